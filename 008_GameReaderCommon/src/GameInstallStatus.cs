@@ -1,0 +1,16 @@
+namespace GameReaderCommon
+{
+    /// <summary>
+    /// GameNotDetected is the default value, so an unset status reads as not detected.
+    /// </summary>
+    public enum GameInstallStatus
+    {
+        GameNotDetected,
+        GameNotConfigured,
+        MissingComponents,
+        GameConfigured,
+        GameDetectionError,
+        GameInstalled,
+        Ignored,
+    }
+}

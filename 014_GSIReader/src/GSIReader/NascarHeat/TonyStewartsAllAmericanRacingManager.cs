@@ -1,0 +1,13 @@
+using GameReaderCommon;
+
+namespace GSIReader.NascarHeat
+{
+    /// <summary>
+    /// Uses the NASCAR Heat telemetry format unchanged.
+    /// </summary>
+    [GameInstallManager(typeof(NascarHeatInstallManager))]
+
+    public class TonyStewartsAllAmericanRacingManager : NascarHeat4Manager
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+
+namespace SimHub.Plugins.Motion.Binary.Serializer
+{
+    /// <summary>
+    /// Writes an 8-byte little-endian double with no length prefix.
+    /// </summary>
+    public class DoubleConverter : ISerializationConverter<double>
+    {  
+        public byte[] GetBytes(double  value)
+        {
+            return BitConverter.GetBytes(value);
+        }
+
+        public void WriteValue(double  lastValue, BinaryWriter fs)
+        {
+            fs.Write(lastValue);
+        }
+
+        public double  Read(BinaryReader fileStream)
+        {
+            return fileStream.ReadDouble();
+        }
+
+   
+    }
+}

@@ -1,0 +1,8 @@
+using SimHub.Plugins.Motion.Effects.Implementations;
+
+namespace SimHub.Plugins.Motion.Contracts;
+
+public interface IDynamicRangeCompressionEffect : IEffectLimiter
+{
+    DynamicRangeCompressionHelper DynamicRangeCompressionHelper { get; }
+}

@@ -1,0 +1,3 @@
+namespace SimHub.Plugins.Motion.Contracts;
+
+public enum WashoutMultiplierMode { Soft, Strong, Extreme }

@@ -1,0 +1,3 @@
+namespace SimHub.Plugins.Motion.Core;
+
+public enum MeasurementMethod { Projection, Distance }

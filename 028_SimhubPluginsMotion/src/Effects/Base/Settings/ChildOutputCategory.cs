@@ -1,0 +1,12 @@
+namespace SimHub.Plugins.Motion.Effects.Base.Settings;
+
+public enum ChildOutputCategory
+{
+    Heave,
+    DedicatedSurge,
+    BeltTensionner,
+    Pitch,
+    Surge,
+    DedicatedSurgeSecondary,
+    DecicatedHeave
+}

@@ -1,0 +1,8 @@
+using SimHub.Plugins.Motion.Effects.Base.Settings;
+
+namespace SimHub.Plugins.Motion.Effects.Base.Settings;
+
+public interface ISimpleRangeSettings
+{
+    ScalingRange ScalingRange { get; }
+}

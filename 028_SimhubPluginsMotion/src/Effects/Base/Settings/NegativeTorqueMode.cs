@@ -1,0 +1,3 @@
+namespace SimHub.Plugins.Motion.Effects.Base.Settings;
+
+public enum NegativeTorqueMode { Disabled, Limited, Absolute }

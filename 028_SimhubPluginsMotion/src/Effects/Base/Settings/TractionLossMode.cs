@@ -1,0 +1,3 @@
+namespace SimHub.Plugins.Motion.Effects.Base.Settings;
+
+public enum TractionLossMode { TractionLoss, LateralVelocity }

@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.Motion.Geometry
+{
+    public enum ActuatorMovementUnit
+    {
+        None, Mm, Degrees, Percent
+    }
+}

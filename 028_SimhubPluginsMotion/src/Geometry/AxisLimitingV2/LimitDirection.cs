@@ -1,0 +1,6 @@
+namespace SimHub.Plugins.Motion.Geometry.AxisLimitingV2;
+
+public enum LimitDirection
+{
+    Both, Positive, Negative
+}

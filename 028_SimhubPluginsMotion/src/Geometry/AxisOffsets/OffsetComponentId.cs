@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.Motion.Geometry.AxisOffsets;
+
+public enum OffsetComponentId
+{
+    Heave,
+    Pitch,
+    Roll
+}

@@ -1,0 +1,7 @@
+using SimHub.Plugins.Motion.MotionCompensation.Common.Model.SP;
+using System.Collections.Concurrent;
+using System.Numerics;
+
+namespace SimHub.Plugins.Motion.MotionCompensation.OpenXR.CorEstimator
+{
+}

@@ -1,0 +1,195 @@
+using Newtonsoft.Json;
+using SimHub.BitmapDisplay.Core;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480.WrapperNX;
+using System;
+using System.Drawing;
+using System.Threading;
+using static TaltaZa.Extensions.LinqExtensions;
+
+#pragma warning disable CS1591
+
+namespace SimHub.BitmapDisplay.USBD480NX
+{
+    public class USBD480NXService : BitmapDisplayServiceBase, IBitmapDisplayService, IRemoteProcessService, IRemoteLoggingService
+    {
+        DisplayInfoNX? CurrentDisplayInfo = null;
+        public  bool NoPicture() => true;
+        bool touchAllowed = false;
+        
+        MMFHelper MMFHelper = new MMFHelper();
+
+        bool wasPressed = false;
+        public LEDInfo CurrentLedsInfo { get; private set; }
+
+        byte[] ledsBuffer;
+
+        int lastDisplayNumber { get; set; }
+
+
+
+
+        public bool ClearScreen()
+        {
+            var i = CurrentDisplayInfo!.Value;
+            // The black frame is reallocated only when the display size changes, at 4 bytes per
+            // pixel. New arrays are zero-filled.
+            if (blackscreen.Length != CurrentDisplayInfo.Value.Width * CurrentDisplayInfo.Value.Height * 4)
+            {                
+                blackscreen = new byte[CurrentDisplayInfo.Value.Width * CurrentDisplayInfo.Value.Height * 4];
+            }
+
+            WrapperNX.Check(WrapperNX.USBD480NX_DrawFullScreenBGRA32(ref i,  blackscreen));
+            
+            return true;
+        }
+
+        public bool IsOpen() => CurrentDisplayInfo.HasValue;
+        
+        
+
+
+        public bool CloseDisplay()
+        {
+            try
+            {
+                MutexHelper.ReleaseMutex();
+                if (CurrentDisplayInfo.HasValue)
+                {
+                    var i = CurrentDisplayInfo.Value;
+                    WrapperNX.USBD480NX_SetTouchMode(ref i, 0); // turn off touch
+                    CurrentDisplayInfo = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logging.Current.Error(ex.ToString());
+            }
+            finally
+            {
+                // Cleared in finally, so IsOpen is false afterwards even if turning touch off
+                // throws.
+                CurrentDisplayInfo = null;                
+            }
+
+            return true;
+        }
+        byte[] blackscreen = new byte[4];
+        public bool Draw(DrawRequest drawRequest)
+        {
+                       
+            unsafe
+            {
+                var pointer = (byte*)MMFHelper.GetPointer(drawRequest.MMFName);
+                var i = CurrentDisplayInfo!.Value;
+                                               
+                try
+                {                    
+                    // One retry after a 100 ms pause; if the second draw also fails, its exception
+                    // reaches the caller. The shared-memory frame is read as Width*Height*4 bytes
+                    // of BGRA32.
+                    WrapperNX.Check(WrapperNX.USBD480NX_DrawFullScreenBGRA32(ref i, (IntPtr)pointer));
+                }
+                catch (Exception)
+                {
+                    Thread.Sleep(100);
+                    WrapperNX.Check(WrapperNX.USBD480NX_DrawFullScreenBGRA32(ref i, (IntPtr)pointer));
+                }
+            }
+            return true;
+        }
+
+        
+
+        public bool PollTouch()
+        {
+            try
+            {
+                if (touchAllowed)
+                {
+                    var i = CurrentDisplayInfo!.Value;
+                    TouchReport report = default(TouchReport);
+                    WrapperNX.USBD480NX_GetTouchReport(ref i, ref report);
+                    // Pen 0 with pressure above 4 counts as a press. A press event is raised on
+                    // every poll while it is held.
+                    if (report.Pen == 0 && report.Pressure > 4)
+                    {
+                        wasPressed = true;
+                        RaiseTouchPointsChanged(new BitmapTouchPoint(0, new Point((int)report.X, (int)report.Y), BitmapTouchPointState.Press));
+
+                    }
+                    else if (wasPressed)
+                    {
+                        wasPressed = false;
+                        RaiseTouchPointsChanged();
+                    }
+                }
+               
+            }
+            catch (Exception ex)
+            {
+                Logging.Current.Info("Touch thread unexpextectedly exited " + ex.ToString());
+                // The error is logged and then rethrown, so the polling caller still sees it.
+                throw;
+            }
+            return true;
+        }
+
+
+
+
+        public bool SendLeds(Color[] colors)
+        {
+            uint size = CurrentLedsInfo.BufferSize;
+
+            if (ledsBuffer.Length != size)
+            {
+                ledsBuffer = new byte[size];
+            }
+
+            // Three bytes per LED in R,G,B order, e.g. BufferSize 30 gives 10 LEDs. Missing
+            // colours become black and extra colours are ignored.
+            int maxLeds = (int)(CurrentLedsInfo.BufferSize / 3);
+
+            var i = CurrentDisplayInfo!.Value;
+
+            bool changed = false;
+
+            for (int l = 0; l < maxLeds; l++)
+            {
+                var color = colors.ItemAtIndexOrDefault(l, Color.Black);
+                int index = l * 3;
+
+                changed |= SetBuffer(index, color.R);
+                changed |= SetBuffer(index + 1, color.G);
+                changed |= SetBuffer(index + 2, color.B);
+            }
+            // The LEDs are sent only when at least one byte differs from the last values written.
+            if (changed)
+
+                WrapperNX.Check(WrapperNX.USBD480NX_UpdateLEDs(ref i, ledsBuffer, 255));
+            return true;
+        }
+
+        /// <summary>
+        /// Writes past the buffer end are skipped. Returns true only when the stored byte actually
+        /// changed.
+        /// </summary>
+        bool SetBuffer(int index, byte value)
+        {
+            if (ledsBuffer.Length > index && ledsBuffer[index] != value)
+            {
+                ledsBuffer[index] = value;
+                return true;
+            }
+            return false;
+        }
+
+        public bool SetBrightness(int brightness)
+        {
+            var i = CurrentDisplayInfo!.Value;
+            // A negative brightness wraps to a large unsigned value.
+            WrapperNX.Check(WrapperNX.USBD480NX_SetBrightness(ref i, (uint)brightness));
+            return true;
+        }
+    }
+}

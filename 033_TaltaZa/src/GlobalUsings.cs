@@ -1,0 +1,3 @@
+global using System.Linq;
+global using System.Diagnostics;
+global using System.Diagnostics.CodeAnalysis;

@@ -1,0 +1,29 @@
+using System.Drawing;
+using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Attributes;
+using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Base;
+
+namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status
+{
+    [ContainerMetadata(ContainerMetadata.ContainerGroup.Status,
+        "Abs ON",
+        "Generates a static effect when the ABS is ON",
+        "Status leds", false, true)]
+    public class AbsOnContainer : StaticColorContainerBase, ILed_LedCount,
+        ILed_SingleColor
+    {
+        protected override bool IsActiveBase(LedsGameData data)
+        {
+            // The effect lights only while a game is running and ABS is reported active; any other
+            // state leaves the LEDs to other effects.
+            return data.GameRunning && data.AbsEnabled;
+        }
+
+        public override void LoadDefaultSettings()
+        {
+            // Applied when no saved colour exists, so a new effect starts blue.
+            Color = Color.Blue;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Windows.Controls;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
+using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Utils;
+using SimHub.Plugins.UI;
+
+namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Common
+{
+    /// <summary>
+    /// Logique d'interaction pour AdvancedOptions.xaml
+    /// </summary>
+    public partial class AdvancedOptions : SHDialogContentBase
+    {
+        /// <summary>
+        /// Advanced options dialog that offers only an OK button.
+        /// </summary>
+        public AdvancedOptions()
+        {
+            this.InitializeComponent();
+            this.ShowOk = true;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using SimHub.Audio;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
+using System.Windows.Controls;
+using TaltaZa.MVVM;
+using CylarixPreferences.Core.Settings;
+
+namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Outputs.Audio
+{
+    /// <summary>
+    /// Logique d'interaction pour PropertyChoice.xaml
+    /// </summary>
+    public partial class PropertyChoice : UserControl
+    {
+        /// <summary>
+        /// Layout and bindings live entirely in the XAML; there is no code-behind logic.
+        /// </summary>
+        public PropertyChoice()
+        {
+            InitializeComponent();
+        }
+    }
+}

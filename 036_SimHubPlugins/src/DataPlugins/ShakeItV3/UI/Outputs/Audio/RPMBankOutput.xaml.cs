@@ -1,0 +1,21 @@
+using SimHub.Audio;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
+using System.Windows.Controls;
+using CylarixPreferences.Core.Settings;
+
+namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Outputs.Audio
+{
+    /// <summary>
+    /// Logique d'interaction pour RPMBankOutput.xaml
+    /// </summary>
+    public partial class RPMBankOutput : UserControl
+    {
+        /// <summary>
+        /// Layout and bindings come entirely from the XAML; there is no code-behind logic.
+        /// </summary>
+        public RPMBankOutput()
+        {
+            InitializeComponent();
+        }
+    }
+}

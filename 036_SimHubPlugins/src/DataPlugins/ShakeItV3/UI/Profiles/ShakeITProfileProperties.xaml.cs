@@ -1,0 +1,21 @@
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
+using System.Windows.Controls;
+using TaltaZa.MVVM;
+using CylarixPreferences.Core.Settings;
+
+namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Profiles
+{
+    /// <summary>
+    /// Logique d'interaction pour ShakeITProfileProperties.xaml
+    /// </summary>
+    public partial class ShakeITProfileProperties : UserControl
+    {
+        /// <summary>
+        /// Layout and bindings live entirely in the XAML; there is no code-behind logic.
+        /// </summary>
+        public ShakeITProfileProperties()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
+{
+    /// <summary>
+    /// How several inputs are merged into one value.
+    /// </summary>
+    public enum CombinationMode
+    {
+        Max,
+        Average,
+        Sum
+    }
+}

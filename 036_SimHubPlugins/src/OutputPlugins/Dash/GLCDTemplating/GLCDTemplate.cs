@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using SimHub.Plugins.OutputPlugins.Dash.BA63Plugin;
+
+namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
+{
+    /// <summary>
+    /// A display holding an ordered list of screen templates, starting empty.
+    /// </summary>
+    public class GLCDTemplate : DisplayBase
+    {
+        public GLCDTemplate()
+        {
+            Templates = new List<GLCDTemplateParser>();
+        }
+
+        private List<GLCDTemplateParser> templates;
+
+        public List<GLCDTemplateParser> Templates
+        {
+            get => templates;
+            set
+            {
+                if (Equals(templates, value))
+                    return;
+
+                templates = value;
+                RaisePropertyChanged(nameof(Templates));
+            }
+        }
+    }
+}

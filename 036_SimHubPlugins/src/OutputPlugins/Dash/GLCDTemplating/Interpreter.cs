@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
+{
+    public enum Interpreter
+    {
+        NCalc,
+        Javascript,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.Dash
+{
+    public interface IBlinkableDisplay
+    {
+        int BlinkFrequency { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.Dash
+{
+    public enum PreviewType
+    {
+        SevSeg,
+        LCD,
+        Text
+    }
+}

@@ -1,0 +1,11 @@
+namespace SimHub.Plugins.OutputPlugins.Dash
+{
+    public enum ScreenPartMode
+    {
+        Unknown,
+        Text,
+        Expression,
+        LineReturn,
+        Formula
+    }
+}

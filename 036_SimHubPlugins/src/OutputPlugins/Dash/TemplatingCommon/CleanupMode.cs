@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
+{
+    public enum CleanupMode
+    {
+        Lazy,
+        Timer
+    }
+}

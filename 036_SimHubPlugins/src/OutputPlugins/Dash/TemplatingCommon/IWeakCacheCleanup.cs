@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
+{
+    public interface IWeakCacheCleanup
+    {
+        void Cleanup();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.Dash
+{
+    public enum TestMode
+    {
+        None, Min, Max, Zero
+    }
+}

@@ -1,0 +1,27 @@
+using SimHub.Plugins.DataPlugins;
+using System;
+using GameReaderCommon;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText.Imp
+{
+    public class MainGPULoad : DoubleBehaviorBase
+    {
+        public MainGPULoad() : base("System", "Main GPU Load", 20, data => GetPluginValue(data), () => "%") { }
+        /// <summary>
+        /// A missing plugin, settings or sensor yields 0 instead of throwing.
+        /// </summary>
+        private static double GetPluginValue(GameData data)
+        {
+            var provider = PluginManager.Instance.GetPlugin<SystemInfosProvider>();
+            return Convert.ToDouble(provider?.Settings?.MainGPULoad?.GetValue() ?? 0d);
+        }
+
+        /// <summary>
+        /// Always active, independent of whether a game is running.
+        /// </summary>
+        public override bool IsActive(GameData data)
+        {
+            return true;
+        }
+    }
+}

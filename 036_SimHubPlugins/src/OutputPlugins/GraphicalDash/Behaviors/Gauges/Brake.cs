@@ -1,0 +1,62 @@
+using GameReaderCommon;
+using SimHub.Plugins.Dashstudio.Behaviors.Core.Implementations;
+using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.Gauges
+{
+    /// <summary>
+    /// Gauge for brake input on a fixed 0 to 100 scale, with no per-item settings.
+    /// </summary>
+    public class Brake : GaugeBehaviorBase<NoSettings>
+    {
+        public override bool ControlsMaximum()
+        {
+            return true;
+        }
+
+        public override bool ControlsMinimum()
+        {
+            return true;
+        }
+
+        public override bool ControlsValue()
+        {
+            return true;
+        }
+
+        public override string GetBehaviorCategory()
+        {
+            return "Telemetry";
+        }
+
+        public override string GetBehaviorName()
+        {
+            return "Brake";
+        }
+
+        public override double GetDefaultValue()
+        {
+            return 0;
+        }
+
+        public override double GetMaximum()
+        {
+            return 100;
+        }
+
+        public override double GetMinimum()
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// The raw brake value is passed through unscaled, so it must already be on the 0 to 100
+        /// range.
+        /// </summary>
+        protected override double GetValue(GameData data)
+        {
+            return data.NewData.Brake;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using GameReaderCommon;
+using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.StringText.Imp;
+
+/// <summary>
+/// Shows the user's local pressure unit; the default is read once at construction.
+/// </summary>
+public class PressureUnit : StringBehaviorBase
+{
+    public PressureUnit()
+        : base("Telemetry", "Pressure Unit",
+            PluginManager.Instance.GameManager.GameUnitSettings.LocalPressureUnit.ToString(),
+            data => PluginManager.Instance.GameManager.GameUnitSettings.LocalPressureUnit.ToString())
+    {
+    }
+
+    /// <summary>
+    /// Active without telemetry since the unit comes from the settings.
+    /// </summary>
+    public override bool IsActive(GameData data)
+    {
+        return true;
+    }
+    public override string GetDesignerText()
+    {
+        return PluginManager.Instance.GameManager.GameUnitSettings.LocalPressureUnit.ToString();
+    }
+}

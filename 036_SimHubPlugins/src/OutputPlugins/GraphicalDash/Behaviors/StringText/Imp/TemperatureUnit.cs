@@ -1,0 +1,28 @@
+using GameReaderCommon;
+using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.StringText.Imp;
+
+/// <summary>
+/// Shows the user's local temperature unit; the default is read once at construction.
+/// </summary>
+public class TemperatureUnit : StringBehaviorBase
+{
+    public TemperatureUnit() : base("Telemetry", "Temperature Unit",
+        PluginManager.Instance.GameManager.GameUnitSettings.LocalTemperatureUnit.ToString(),
+        data => PluginManager.Instance.GameManager.GameUnitSettings.LocalTemperatureUnit.ToString())
+    {
+    }
+
+    /// <summary>
+    /// Active without telemetry since the unit comes from the settings.
+    /// </summary>
+    public override bool IsActive(GameData data)
+    {
+        return true;
+    }
+    public override string GetDesignerText()
+    {
+        return PluginManager.Instance.GameManager.GameUnitSettings.LocalTemperatureUnit.ToString();
+    }
+}

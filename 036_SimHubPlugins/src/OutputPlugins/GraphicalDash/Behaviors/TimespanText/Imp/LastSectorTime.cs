@@ -1,0 +1,18 @@
+using GameReaderCommon;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
+
+/// <summary>
+/// Reports itself as not a sector behavior despite the name.
+/// </summary>
+public class LastSectorTime : TimespanBehaviorBase
+{
+    /// <summary>
+    /// Returning false here makes the base treat this item as a lap-time behavior.
+    /// </summary>
+    public override bool IsSectorBehavior()
+    {
+        return false;
+    }
+}

@@ -1,0 +1,11 @@
+using GameReaderCommon;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
+
+/// <summary>
+/// Adds nothing to TimespanBehaviorBase; all its behaviour is inherited.
+/// </summary>
+public class PersonalBestLapTime : TimespanBehaviorBase
+{
+}

@@ -1,0 +1,10 @@
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
+
+/// <summary>
+/// Adds nothing to TimespanBehaviorBase; all its behaviour is inherited.
+/// </summary>
+public class SessionBestTime : TimespanBehaviorBase
+{
+}

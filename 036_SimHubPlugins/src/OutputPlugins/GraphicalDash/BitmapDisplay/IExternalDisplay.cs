@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
+{
+    internal interface IExternalDisplay
+    {
+        BitmapDisplayBase BitmapDisplayInstance { get; }
+    }
+}

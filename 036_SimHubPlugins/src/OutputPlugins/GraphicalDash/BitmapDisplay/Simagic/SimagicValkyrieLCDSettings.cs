@@ -1,0 +1,28 @@
+using GameReaderCommon;
+using Newtonsoft.Json;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Simagic
+{
+    /// <summary>
+    /// Valkyrie wheel screen settings: no LEDs, in-process manager.
+    /// </summary>
+    public class SimagicValkyrieLCDSettings : SimagicLCDSettings
+    {
+        /// <summary>
+        /// Zero hardware LEDs.
+        /// </summary>
+        public SimagicValkyrieLCDSettings() : base(null, 0) { }
+        [JsonIgnore]
+        public override bool HasHardwareLEDs => false;
+        /// <summary>
+        /// Sent as "pid" in the connection request.
+        /// </summary>
+        [JsonIgnore]
+        public override int TargetProductId => 0x080E;
+        public override BitmapDisplayBase CreateManagerInstance()
+        {
+            return new RemoteSimagicValkyrieLCDManager(this) { UseExternalProcess = false };
+        }
+    }
+}

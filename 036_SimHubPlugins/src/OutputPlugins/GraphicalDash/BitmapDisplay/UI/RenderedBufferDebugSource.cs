@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.UI
+{
+    internal enum RenderedBufferDebugSource
+    {
+        FinalDisplay,
+        CefPrimary
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    public enum CloseReason
+    {
+        None,
+        MonitorLoss,
+        External
+    }
+}

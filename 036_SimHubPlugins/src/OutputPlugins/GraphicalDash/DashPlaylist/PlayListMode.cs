@@ -1,0 +1,10 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist
+{
+    public enum PlayListMode
+    {
+        AllDashboards,
+        FavoriteDashboards,
+        SpecifiedList,
+        DashboardsCategory
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    public enum DashRenderMode
+    {
+        Default,
+        WPF,
+        HTMLWebView2
+    }
+}

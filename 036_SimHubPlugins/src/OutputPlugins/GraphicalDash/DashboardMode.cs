@@ -1,0 +1,11 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    public enum DashboardMode
+    {
+        None,
+        Indeterminate,
+        Idle,
+        Game,
+        Pit
+    }
+}

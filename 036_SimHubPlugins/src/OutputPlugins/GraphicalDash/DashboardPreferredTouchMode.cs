@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    public enum DashboardPreferredTouchMode
+    {
+        User,
+        Simple,
+        Advanced
+    }
+}

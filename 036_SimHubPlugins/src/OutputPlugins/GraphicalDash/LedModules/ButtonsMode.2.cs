@@ -1,0 +1,13 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
+{
+    public enum ButtonsMode
+    {
+        /// <summary>
+        /// AlwaysOnWhenGameIsRunning keeps buttons lit only while a game runs.
+        /// </summary>
+        AlwaysOn,
+        AlwaysOnWhenGameIsRunning,
+        Advanced,
+        Off,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
+{
+    public enum IndividualLEDsMode
+    {
+        Disabled, Combined, Exclusive
+    }
+}

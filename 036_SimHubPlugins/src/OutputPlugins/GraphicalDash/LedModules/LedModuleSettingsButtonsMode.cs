@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
+{
+    public enum LedModuleSettingsButtonsMode
+    {
+        AlwaysOn,
+        OnWhenInGame
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
+{
+    public enum PotentiometerMode
+    {
+        RGBBrightness,
+        ButtonsBrightness,
+        Disabled
+    }
+}

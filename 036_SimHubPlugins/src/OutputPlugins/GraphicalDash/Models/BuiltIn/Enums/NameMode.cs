@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn.Enums
+{
+    public enum NameMode
+    {
+        Full,
+        Initials,
+        ShortName
+    }
+}

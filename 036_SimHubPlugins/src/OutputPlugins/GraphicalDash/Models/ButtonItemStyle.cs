@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    public enum ButtonItemStyle
+    {
+        Momentary,
+        Toggle
+    }
+}

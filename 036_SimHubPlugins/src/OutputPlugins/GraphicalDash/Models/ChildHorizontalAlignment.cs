@@ -1,0 +1,11 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    public enum ChildHorizontalAlignment
+    {
+        Absolute,
+        Left,
+        Center,
+        Right,
+        Stretch,
+    }
+}

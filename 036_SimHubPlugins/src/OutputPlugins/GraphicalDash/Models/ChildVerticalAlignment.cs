@@ -1,0 +1,11 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    public enum ChildVerticalAlignment
+    {
+        Absolute,
+        Top,
+        Center,
+        Bottom,
+        Stretch,
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    public enum ChildsAlignment
+    {
+        LeftOrTop,
+        Center,
+        RightOrBottom
+    }
+}

@@ -1,0 +1,10 @@
+using System.ComponentModel;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    public interface IBuiltIn
+    {
+        [Browsable(false)]
+        string Category { get;}
+    }
+}

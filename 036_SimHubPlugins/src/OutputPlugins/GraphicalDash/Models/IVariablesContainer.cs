@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    public interface IVariablesContainer
+    {
+        VariablesContainer Variables { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    public enum LeaderBoardMode
+    {
+        UserPreference,
+        Full,
+        PlayerClassOnly
+    }
+}

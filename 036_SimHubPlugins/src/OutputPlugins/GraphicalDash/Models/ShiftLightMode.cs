@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    public enum ShiftLightMode
+    {
+        ShiftLight1, ShiftLight2, RedLineReached
+    }
+}

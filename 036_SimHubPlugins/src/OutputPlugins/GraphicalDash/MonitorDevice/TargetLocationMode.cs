@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.MonitorDevice
+{
+    public enum TargetLocationMode
+    {
+        Monitor,
+        SpecificCoordinates,
+        LastCoordinates
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    public enum OverlayLayoutDeferMode
+    {
+        StartEveryTime,
+        StartAndStop,
+        StartOnce
+    }
+}

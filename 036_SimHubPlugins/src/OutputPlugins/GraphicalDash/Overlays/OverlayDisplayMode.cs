@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Overlays
+{
+    public enum OverlayDisplayMode
+    {
+        Auto,
+        ForceHide,
+        ForceShow
+    }
+}

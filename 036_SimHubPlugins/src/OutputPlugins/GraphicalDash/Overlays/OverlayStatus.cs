@@ -1,0 +1,12 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Overlays
+{
+    public enum OverlayStatus
+    {
+        WaitingForGame,
+        ForceHidden,
+        ForceVisible,
+        GameConnected,
+        Editing,
+        AlwaysVisible
+    }
+}

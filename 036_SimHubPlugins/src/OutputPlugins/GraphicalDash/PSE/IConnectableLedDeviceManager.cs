@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
+{
+    public interface IConnectableLedDeviceManager
+    {
+        void EnsureConnected();
+    }
+}

@@ -1,0 +1,14 @@
+using LanleLio;
+using LanleLio.Mapper;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
+{
+    public class SymProjectsGearUPManager : LedsGenericManager<SymProjectsGearUPDriver>
+    {
+        public override SymProjectsGearUPDriver GetDriver()
+        {
+            // Eight LEDs are passed through unmapped. The device is matched by product id 0xDECA.
+            return SymProjectsGearUPDriver.GetDevice(new NeutralLedsMapper(ledCount: 8), pid: 0xDECA);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
+{
+    public enum ChangeDetection
+    {
+        None,
+        Handled,
+        Unhandled
+    }
+}

@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    public enum RenderTarget
+    {
+        PrimarySplit,
+        SecondarySplit
+    }
+}

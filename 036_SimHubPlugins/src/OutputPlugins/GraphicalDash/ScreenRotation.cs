@@ -1,0 +1,10 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    public enum ScreenRotation
+    {
+        Landscape,
+        Portrait,
+        LandscapeReversed,
+        PortraitReversed
+    }
+}

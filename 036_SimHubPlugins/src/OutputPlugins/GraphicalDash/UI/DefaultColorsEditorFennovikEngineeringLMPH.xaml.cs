@@ -1,0 +1,36 @@
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
+{
+    /// <summary>
+    /// Interaction logic for DefaultColorsEditorFennovikEngineeringLMPH.xaml
+    /// </summary>
+    public partial class DefaultColorsEditorFennovikEngineeringLMPH : UserControl, IDefaultColorsEditor
+    {
+        public DefaultColorsEditorFennovikEngineeringLMPH()
+        {
+            InitializeComponent();
+        }
+
+        public void SetContext(System.Collections.Generic.List<DefaultLedModel> model, System.Drawing.Color[] defaultcolors)
+        {
+            // Only DefaultButtonColor children of the canvas count, taken in their child order, so
+            // that order decides which list entry each button gets.
+            var vals = mainCanvas.Children.OfType<DefaultButtonColor>();
+            int i = 0;
+            foreach (var item in vals)
+            {
+                // Both model and defaultcolors must hold at least as many entries as there are
+                // buttons, or indexing throws; extra entries are left unused.
+                item.DefaultLedModel = model[i];
+                // Each button also gets the whole list and colour array, not just its own entry.
+                item.LedModels = model;
+                item.DefaultColors = defaultcolors;
+                item.DefaultColor = defaultcolors[i];
+                i++;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
+{
+    public interface IDashboardDeviceContext
+    {
+        string DashboardDeviceDefinitionId { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.ProfilesCommon
+{
+    public enum ProfileSwitchingMode
+    {
+        LastPerGame,
+        Last,
+        BestMatch
+    }
+}

@@ -1,0 +1,7 @@
+namespace SimHub.Plugins.ProfilesCommon
+{
+    public enum ProfilesCycleMode
+    {
+        All, CurrentGame
+    }
+}

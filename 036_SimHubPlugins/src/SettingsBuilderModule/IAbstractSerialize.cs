@@ -1,0 +1,10 @@
+namespace SimHub.Plugins.SettingsBuilderModule
+{
+    public interface IAbstractSerialize
+    {
+        string TypeName
+        {
+            get;
+        }
+    }
+}

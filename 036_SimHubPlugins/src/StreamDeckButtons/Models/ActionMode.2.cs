@@ -1,0 +1,11 @@
+namespace SimHub.Plugins.StreamDeckButtons.Models
+{
+    /// <summary>
+    /// Override replaces the default action.
+    /// </summary>
+    public enum ActionMode
+    {
+        Default,
+        Override
+    }
+}

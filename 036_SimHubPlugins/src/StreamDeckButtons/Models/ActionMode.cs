@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.StreamDeckButtons.Models
+{
+    public enum ActionMode
+    {
+        Default,
+        Override
+    }
+}

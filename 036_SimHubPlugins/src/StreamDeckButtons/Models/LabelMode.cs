@@ -1,0 +1,9 @@
+namespace SimHub.Plugins.StreamDeckButtons.Models
+{
+    public enum LabelMode
+    {
+        Static,
+        Dynamic,
+        DefaultState,
+    }
+}

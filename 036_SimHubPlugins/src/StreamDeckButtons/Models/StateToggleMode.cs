@@ -1,0 +1,8 @@
+namespace SimHub.Plugins.StreamDeckButtons.Models
+{
+    public enum StateToggleMode
+    {
+        Press,
+        Computed
+    }
+}

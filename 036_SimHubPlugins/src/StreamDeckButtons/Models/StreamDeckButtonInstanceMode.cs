@@ -1,0 +1,10 @@
+namespace SimHub.Plugins.StreamDeckButtons.Models
+{
+    /// <summary>
+    /// Template follows a shared button definition.
+    /// </summary>
+    public enum StreamDeckButtonInstanceMode
+    {
+        Custom, Template
+    }
+}

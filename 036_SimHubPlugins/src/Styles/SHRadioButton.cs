@@ -1,0 +1,29 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SimHub.Plugins.Styles;
+
+public class SHRadioButton : RadioButton
+{
+    static SHRadioButton()
+    {
+        DefaultStyleKeyProperty.OverrideMetadata(typeof(SHRadioButton),
+                new FrameworkPropertyMetadata(typeof(SHRadioButton)));
+    }
+
+    public event EventHandler<CheckboxTogglingEventArgs> Toggling;
+
+    /// <summary>
+    /// Toggling is raised before the state changes, so a handler can set Cancel to keep the button
+    /// as it is.
+    /// </summary>
+    protected override void OnToggle()
+    {
+        // A null IsChecked counts as false, so NewValue is then true.
+        CheckboxTogglingEventArgs e = new CheckboxTogglingEventArgs(!IsChecked.GetValueOrDefault());
+        Toggling?.Invoke(this, e);
+        if(!e.Cancel)
+            base.OnToggle();
+    }
+}

@@ -1,0 +1,10 @@
+namespace SimHub.Plugins.UI
+{
+    /// <summary>
+    /// Allows closing a dialog from code.
+    /// </summary>
+    public interface IDialogHost
+    {
+        void ForceClose();
+    }
+}

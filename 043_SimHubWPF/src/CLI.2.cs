@@ -1,0 +1,14 @@
+using SimHub.Plugins;
+using SimHubWPF.Properties;
+namespace SimHubWPF
+{
+	/// <summary>
+	/// Holds no state or behaviour.
+	/// </summary>
+	internal class CLI
+	{
+		public CLI()
+		{
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace SimHubWPF.Controls
+{
+    public partial class Loading : UserControl
+    {
+        public Loading()
+        {
+            // Loads the XAML layout; without this call the panel shows nothing.
+            InitializeComponent();
+        }
+    }
+}

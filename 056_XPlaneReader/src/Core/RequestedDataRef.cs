@@ -1,0 +1,12 @@
+namespace XPlaneReader.Core
+{
+    public class RequestedDataRef
+    {
+        public string Name { get; set; }
+
+        public RequestedDataRef(string name)
+        {
+            Name = name;
+        }
+    }
+}
