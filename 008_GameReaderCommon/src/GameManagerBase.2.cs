@@ -1,6 +1,6 @@
 using GameReaderCommon.Feedback;
 using GameReaderCommon.GameSettings.Car;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.Numerics;
@@ -15,7 +15,6 @@ using GameReaderCommon.Replays;
 using SimHub.Plugins;
 using Newtonsoft.Json;
 using GameReaderCommon.GameSettings;
-using GameReaderCommon.PersistantTrackerPlugin;
 
 namespace GameReaderCommon
 {

@@ -1,6 +1,6 @@
 using GameReaderCommon.Feedback;
 using GameReaderCommon.GameSettings.Car;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,7 +9,6 @@ using System.Net;
 using TaltaZa.Extensions;
 using GameReaderCommon.Replays;
 using GameReaderCommon.GameSettings;
-using GameReaderCommon.PersistantTrackerPlugin;
 
 namespace GameReaderCommon
 {

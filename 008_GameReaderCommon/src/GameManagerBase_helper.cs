@@ -1,11 +1,10 @@
 using GameReaderCommon.Feedback;
 using GameReaderCommon.GameSettings.Car;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using TaltaZa.Extensions;
 using GameReaderCommon.Replays;
 using GameReaderCommon.GameSettings;
-using GameReaderCommon.PersistantTrackerPlugin;
 
 namespace GameReaderCommon
 {
