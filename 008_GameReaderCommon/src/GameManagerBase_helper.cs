@@ -15,7 +15,11 @@ namespace GameReaderCommon
         /// <summary>
         /// Capabilities from the game, before shared estimates are added.
         /// </summary>
-        protected abstract GameReaderCommon.Feedback.FeedbackCapabilities GD_GetFeedbackCapabilities(bool contextual);
+        protected virtual GameReaderCommon.Feedback.FeedbackCapabilities GD_GetFeedbackCapabilities(bool contextual) => GD_GetFeedbackCapabilities();
+        /// <summary>
+        /// For readers whose capabilities do not depend on the situation; none by default.
+        /// </summary>
+        protected virtual GameReaderCommon.Feedback.FeedbackCapabilities GD_GetFeedbackCapabilities() => new GameReaderCommon.Feedback.FeedbackCapabilities();
 
         public abstract void Exit();
 

@@ -1,0 +1,162 @@
+using System;
+using System.IO;
+using System.IO.MemoryMappedFiles;
+using System.Runtime.InteropServices;
+using System.Timers;
+
+namespace GameReaderCommon
+{
+    /// <summary>
+    /// Reads a structure that a game publishes in a named shared memory map. The map is opened
+    /// either by Start (with autoReconnect a timer then retries every second until it opens) or on
+    /// demand by TryOpenDebounced, which tries at most once a second. Read copies the bytes first;
+    /// ReadFast reads the structure straight from the mapped view.
+    /// </summary>
+    public class SharedMemoryReader<T> : IDisposable where T : struct
+    {
+        private readonly object sync = new object();
+        private readonly Timer retryTimer;
+        private readonly bool autoReconnect;
+        private MemoryMappedFile mmf;
+        private MemoryMappedViewAccessor view;
+        private DateTime lastOpenAttempt = DateTime.MinValue;
+
+        public SharedMemoryReader(string mmfName, bool autoReconnect = true)
+        {
+            MMFName = mmfName;
+            this.autoReconnect = autoReconnect;
+            retryTimer = new Timer(1000) { AutoReset = true };
+            retryTimer.Elapsed += (s, e) => TryOpen();
+        }
+
+        public string MMFName { get; }
+
+        public DateTime ConnectedAt { get; private set; }
+
+        public bool IsRunning
+        {
+            get
+            {
+                lock (sync)
+                {
+                    return view != null || TryOpenDebounced();
+                }
+            }
+        }
+
+        public void Start()
+        {
+            if (!TryOpen() && autoReconnect)
+            {
+                retryTimer.Start();
+            }
+        }
+
+        public void Stop()
+        {
+            retryTimer.Stop();
+            Close();
+        }
+
+        /// <summary>
+        /// True when the map is open; otherwise tries to open it, but not more than once a second.
+        /// </summary>
+        public bool TryOpenDebounced()
+        {
+            lock (sync)
+            {
+                if (view != null) return true;
+                if ((DateTime.Now - lastOpenAttempt).TotalSeconds < 1) return false;
+                return TryOpen();
+            }
+        }
+
+        private bool TryOpen()
+        {
+            lock (sync)
+            {
+                if (view != null) return true;
+                lastOpenAttempt = DateTime.Now;
+                try
+                {
+                    mmf = MemoryMappedFile.OpenExisting(MMFName, MemoryMappedFileRights.Read);
+                    view = mmf.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
+                    ConnectedAt = DateTime.Now;
+                    retryTimer.Stop();
+                    return true;
+                }
+                catch (Exception ex) when (ex is FileNotFoundException || ex is IOException || ex is UnauthorizedAccessException || ex is PlatformNotSupportedException)
+                {
+                    Close();
+                    return false;
+                }
+            }
+        }
+
+        private void Close()
+        {
+            lock (sync)
+            {
+                view?.Dispose();
+                view = null;
+                mmf?.Dispose();
+                mmf = null;
+            }
+        }
+
+        /// <summary>
+        /// The structure as it stands in the map now, copied out first; default when not open.
+        /// </summary>
+        public T Read()
+        {
+            lock (sync)
+            {
+                if (view == null) return default(T);
+                var size = Marshal.SizeOf(typeof(T));
+                var buffer = new byte[size];
+                view.ReadArray(0, buffer, 0, (int)Math.Min(size, view.Capacity));
+                var handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+                try
+                {
+                    return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+                }
+                finally
+                {
+                    handle.Free();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Like Read, without the intermediate copy; the map must hold a whole T.
+        /// </summary>
+        public unsafe T ReadFast()
+        {
+            lock (sync)
+            {
+                if (view == null) return default(T);
+                byte* pointer = null;
+                view.SafeMemoryMappedViewHandle.AcquirePointer(ref pointer);
+                try
+                {
+                    return (T)Marshal.PtrToStructure((IntPtr)(pointer + view.PointerOffset), typeof(T));
+                }
+                finally
+                {
+                    view.SafeMemoryMappedViewHandle.ReleasePointer();
+                }
+            }
+        }
+
+        public T Data()
+        {
+            return Read();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            retryTimer.Dispose();
+        }
+    }
+}
