@@ -1,4 +1,3 @@
-using TaltaZa.Extension;
 
 namespace TaltaZa.NetworkInfos;
 

@@ -1,4 +1,3 @@
-using static TaltaZa.RawInput.Win32.Hid;
 
 namespace TaltaZa.RawInput
 {

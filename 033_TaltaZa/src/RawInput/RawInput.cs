@@ -1,9 +1,6 @@
 using Microsoft.Win32;
 using System;
-using TaltaZa.Extension;
 using TaltaZa.MonitorExtendedInfos.Native;
-using static TaltaZa.RawInput.Win32.Hid;
-using static TaltaZa.Utils.RawInput;
 
 namespace TaltaZa.RawInput
 {

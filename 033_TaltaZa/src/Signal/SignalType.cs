@@ -1,0 +1,13 @@
+namespace TaltaZa.Signal
+{
+    /// <summary>
+    /// Wave shapes SignalGenerator.GetValue produces.
+    /// </summary>
+    public enum SignalType
+    {
+        Sine,
+        Square,
+        Triangle,
+        Sawtooth
+    }
+}
