@@ -10,9 +10,9 @@ using System.Windows;
 using System.Windows.Interop;
 using Microsoft.Win32;
 using log4net;
-using static TaltaZa.MonitorExtendedInfos.Native.CCDDisplayConfig;
 using static TaltaZa.MonitorExtendedInfos.Native.NativeMethods;
 using Monitor = TaltaZa.MonitorExtendedInfos.Monitor;
+using NativeMethods = TaltaZa.MonitorExtendedInfos.Native.NativeMethods;
 
 namespace TaltaZa.MonitorExtendedInfos
 {

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Runtime.Remoting;
-using static TaltaZa.MonitorExtendedInfos.Native.MonitorInfo;
 
 namespace TaltaZa.MonitorExtendedInfos.Native;
 

@@ -158,7 +158,7 @@ namespace TaltaZa.WPF.MaximizerFix
 			else
 			{
 				var targetRect = winRect.Value;
-				List<WindowHelper.Taskbar> list = WindowHelper.GetTaskbars().Where(taskbar => new Rectangle(taskbar.Position.X, taskbar.Position.Y, taskbar.Position.Width, taskbar.Position.Height).IntersectsWith(targetRect) && !taskbar.AutoHide)
+				List<WindowHelper.Taskbar> list = WindowHelper.Taskbar.GetTaskbars().Where(taskbar => new Rectangle(taskbar.Position.X, taskbar.Position.Y, taskbar.Position.Width, taskbar.Position.Height).IntersectsWith(targetRect) && !taskbar.AutoHide)
 					.Where(taskbar =>
 					{
 						var intersection = Rectangle.Intersect(new Rectangle(taskbar.Position.X, taskbar.Position.Y, taskbar.Position.Width, taskbar.Position.Height), targetRect);
