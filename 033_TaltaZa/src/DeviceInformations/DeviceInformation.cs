@@ -83,14 +83,14 @@ namespace TaltaZa.DeviceInformations
             };
         }
 
-        public static DeviceIndex GetDeviceInformation(string className)
+        public static DeviceIndex GetDeviceInformation(string className = null, bool forceRefresh = false)
         {
             List<DeviceInformation> result = new List<DeviceInformation>();
-            // Only the unfiltered, all-class query is cached. A class-name query is enumerated
-            // fresh on every call and never touches the cache.
+            // Only the unfiltered, all-class query is cached; forceRefresh rebuilds it. A
+            // class-name query is enumerated fresh on every call and never touches the cache.
             if (className == null)
             {
-                var cached = cachedDeviceIndex;
+                var cached = forceRefresh ? null : cachedDeviceIndex;
                 if (cached == null)
                 {
                     lock (lockobj)
@@ -98,7 +98,7 @@ namespace TaltaZa.DeviceInformations
                         // The cache is read again inside the lock so that threads that waited on
                         // it reuse the index the first thread built. A cached index with no
                         // devices is treated as missing and rebuilt.
-                        cached = cachedDeviceIndex;
+                        cached = forceRefresh ? null : cachedDeviceIndex;
                         if (cached == null || cached.Devices.Count == 0)
                         {
                             // DIGCF_ALLCLASSES with no class GUID returns every present device.
@@ -161,10 +161,10 @@ namespace TaltaZa.DeviceInformations
                 {
                     var current = new DeviceInformation()
                     {
-                        InstanceId = PInvoke.SetupDiGetDeviceRegistryProperty(ptrDeviceInfoSet, devInfo, SPDRP.SPDRP_LOCATION_INFORMATION) as string,
+                        InstanceId = PInvoke.SetupDiGetDeviceInstanceId(ptrDeviceInfoSet, devInfo),
                         Name = PInvoke.SetupDiGetDeviceRegistryProperty(ptrDeviceInfoSet, devInfo, SPDRP.SPDRP_FRIENDLYNAME) as string,
                         BusReportedDeviceDesc = PInvoke.SetupDiGetDeviceRegistryProperty(ptrDeviceInfoSet, devInfo, SPDRP.SPDRP_BUSREPORTEDDEVICEDESC) as string,
-                        DeviceDriverVersion = PInvoke.SetupDiGetDeviceRegistryProperty(ptrDeviceInfoSet, devInfo, SPDRP.SPDRP_DRIVER) as string,
+                        DeviceDriverVersion = PInvoke.SetupDiGetDeviceRegistryProperty(ptrDeviceInfoSet, devInfo, SPDRP.SPDRP_DRIVER_VERSION) as string,
                         DriverInfPath = PInvoke.SetupDiGetDeviceRegistryProperty(ptrDeviceInfoSet, devInfo, SPDRP.SPDRP_INF_PATH) as string,
                         DeviceService = PInvoke.SetupDiGetDeviceRegistryProperty(ptrDeviceInfoSet, devInfo, SPDRP.SPDRP_SERVICE) as string,
                         ClassGuid = devInfo.ClassGuid,
