@@ -1,4 +1,4 @@
-// Written for GameReaderCommon (issue 4): the dictionary helpers its callers use; no TaltaZa file declared them.
+// The dictionary helpers GameReaderCommon and TaltaZa call; no TaltaZa file declared them.
 using System;
 using System.Collections.Generic;
 
@@ -27,7 +27,7 @@ namespace TaltaZa.Extensions
             return value;
         }
 
-        public static V GetValueOrDefault<K, V>(this IDictionary<K, V> dictionary, K key, V defaultValue)
+        public static V GetValueOrDefault<K, V>(this IDictionary<K, V> dictionary, K key, V defaultValue = default)
         {
             return dictionary.TryGetValue(key, out V value) ? value : defaultValue;
         }
