@@ -5,7 +5,7 @@ using System.Resources;
 using System.Xml.Linq;
 
 namespace WelraLix {
-    public class ResXWrapper {
+    public class ResXWrapper : IResXWrapper {
         protected Dictionary<string, Entry> EntriesInternal { get; set; }
         public IReadOnlyDictionary<string, Entry> Entries { get { return EntriesInternal; } }
         public string Filename { get; }
