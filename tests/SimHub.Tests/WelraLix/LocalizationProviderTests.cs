@@ -10,21 +10,6 @@ namespace SimHub.Tests.WelraLix
 {
     public class LocalizationProviderTests : IDisposable
     {
-        /// <summary>
-        /// LocalizationProvider reads the WPF design mode (PresentationFramework), which Mono lacks:
-        /// these tests run on Windows and are skipped elsewhere.
-        /// </summary>
-        public class WpfFactAttribute : FactAttribute
-        {
-            public WpfFactAttribute()
-            {
-                if (Type.GetType("System.ComponentModel.DesignerProperties, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null)
-                {
-                    Skip = "PresentationFramework is not available here";
-                }
-            }
-        }
-
         readonly string folder = Path.Combine(Path.GetTempPath(), "welralix-" + Guid.NewGuid().ToString("N"));
 
         public LocalizationProviderTests()
