@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO.Pipes;
 using NamedPipeWrapper;
-using SimHub.Logging;
+using static SimHub.Logging;
 
 namespace SimHub.BitmapDisplay.Core
 {
