@@ -135,6 +135,35 @@ namespace SimHub.BitmapDisplay.MMF
         }
 
         /// <summary>
+        /// Attaches to the render block of request.screenId, which the display program must have
+        /// created, and takes the size it asks for as the rendering size.
+        /// </summary>
+        public unsafe ConnectionResult ConnectToScreen(ConnectRequest request)
+        {
+            var result = new ConnectionResult();
+            if (pointer != null)
+            {
+                CloseMMF();
+            }
+            if (!OpenMMF(request))
+            {
+                return result;
+            }
+            MMFHeaderV2* header = (MMFHeaderV2*)pointer;
+            renderingSize = new Size((*header).RequestedRenderWidthPixels, (*header).RequestedRenderHeightPixels);
+            lastReadCount = (*header).ReadCount;
+            lastReadingChange = DateTime.UtcNow;
+            (*header).SimHubConnected = true;
+            result.Connected = true;
+            result.DisplayId = request.screenId;
+            result.DisplayWidth = renderingSize.Width;
+            result.DisplayHeight = renderingSize.Height;
+            result.ExtraInfos = "";
+            result.ModelName = "MMF Render";
+            return result;
+        }
+
+        /// <summary>
         /// Must match the display program's name exactly, including the lowercase v.
         /// </summary>
         private static string MMFName(SimHub.BitmapDisplay.Core.ConnectRequest request)

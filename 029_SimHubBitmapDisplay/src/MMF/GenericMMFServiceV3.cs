@@ -231,6 +231,22 @@ namespace SimHub.BitmapDisplay.MMF
                     {
                         if ((*device).Available)
                         {
+                            if (request.targetMatchingID == (*device).GetDeviceID() && OpenMMF(request, device))
+                            {
+                                MMFHeaderV3* render = (MMFHeaderV3*)pointer;
+                                renderingSize = new Size((*render).RequestedRenderWidthPixels, (*render).RequestedRenderHeightPixels);
+                                lastReadCount = (*render).ReadCount;
+                                lastReadingChange = DateTime.UtcNow;
+                                (*render).SimHubConnected = true;
+                                result = new SimHub.BitmapDisplay.Core.ConnectionResult();
+                                result.Connected = true;
+                                result.DisplayId = (*device).GetDeviceID();
+                                result.DisplayWidth = renderingSize.Width;
+                                result.DisplayHeight = renderingSize.Height;
+                                result.AvailableLedCount = Math.Min(requestedLedCount, MMFHeaderV3.MaxLeds);
+                                result.ExtraInfos = "";
+                                result.ModelName = (*device).GetDeviceInfo();
+                            }
                         }
                     });
 
@@ -338,6 +354,81 @@ namespace SimHub.BitmapDisplay.MMF
                     return false;
                 }
             }
+            return true;
+        }
+
+        /// <summary>
+        /// Copies one frame into a render buffer, as V2 does. Throws when the request is inactive,
+        /// when the reader has stalled, or when the requested size no longer equals renderingSize.
+        /// </summary>
+        public unsafe bool Draw(DrawRequest drawRequest)
+        {
+            var srcPointer = (IntPtr)MMFHelper.GetPointer(drawRequest.MMFName);
+            MMFHeaderV3* header = (MMFHeaderV3*)pointer;
+            if (!(*header).RequestActive)
+            {
+                throw new Exception("Rendering request stopped");
+            }
+            if (lastReadCount != (*header).ReadCount)
+            {
+                lastReadCount = (*header).ReadCount;
+                lastReadingChange = DateTime.UtcNow;
+            }
+            var timeoutDelay = (*header).ReadTimeout == 0 ? 5 : (*header).ReadTimeout;
+            if ((DateTime.UtcNow - lastReadingChange).TotalSeconds > timeoutDelay)
+            {
+                throw new Exception("Rendering request timeout");
+            }
+            if (new Size((*header).RequestedRenderWidthPixels, (*header).RequestedRenderHeightPixels) != renderingSize)
+            {
+                throw new Exception("Rendering size changed");
+            }
+            int bufferToWrite = (*header).LastFilledBuffer == 1 && (*header).RequestDoubleBuffer ? 2 : 1;
+            (*header).BufferCurrentlyWritten = bufferToWrite;
+            if (bufferToWrite == 1)
+            {
+                (*header).RenderBuffer1.UpdateCount++;
+            }
+            else
+            {
+                (*header).RenderBuffer2.UpdateCount++;
+            }
+            (*header).RenderedDataSize = renderingSize.Width * renderingSize.Height * 4;
+            (*header).BytesPerRow = renderingSize.Width * 4;
+            (*header).RenderedHeightPixels = renderingSize.Height;
+            (*header).RenderedWidthPixels = renderingSize.Width;
+            var target = bufferToWrite == 1 ? nameof(MMFHeaderV3.RenderBuffer1) : nameof(MMFHeaderV3.RenderBuffer2);
+            Native.memcpy((IntPtr)pointer + (int)Marshal.OffsetOf<MMFHeaderV3>(target), srcPointer, (UIntPtr)(renderingSize.Width * renderingSize.Height * 4));
+            (*header).WriteCount++;
+            (*header).BufferCurrentlyWritten = 0;
+            (*header).LastFilledBuffer = bufferToWrite;
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the colors (ARGB) when they changed, or at least once a second so a restarted
+        /// display program gets them again. Ignored when no render mapping is open.
+        /// </summary>
+        public unsafe bool SendLeds(Color[] colors)
+        {
+            MMFHeaderV3* header = (MMFHeaderV3*)pointer;
+            if (header == null || colors == null)
+            {
+                return true;
+            }
+            if (lastColors != null && lastColors.SequenceEqual(colors) && (DateTime.UtcNow - lastLedsWrite).TotalSeconds < 1)
+            {
+                return true;
+            }
+            var count = Math.Min(colors.Length, MMFHeaderV3.MaxLeds);
+            for (int i = 0; i < count; i++)
+            {
+                (*header).Leds.Colors[i] = colors[i].ToArgb();
+            }
+            (*header).LedsCount = count;
+            (*header).LedsWriteCount++;
+            lastColors = (Color[])colors.Clone();
+            lastLedsWrite = DateTime.UtcNow;
             return true;
         }
 
