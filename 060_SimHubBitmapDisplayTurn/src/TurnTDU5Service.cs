@@ -11,7 +11,7 @@ namespace SimHub.BitmapDisplay.Turn
     /// <summary>
     /// Talks to one TDU5 unit through a native handle: 800x480 frames in RGBA8888 and 20 RGB LEDs.
     /// </summary>
-    public class TurnTDU5Service : BitmapDisplayServiceBase
+    public class TurnTDU5Service : BitmapDisplayServiceBase, IBitmapDisplayService
     {
         IntPtr _handle;
         /// <summary>

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using SimHub.BitmapDisplay.Core;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480.WrapperNX;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480;
+using static SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480.WrapperNX;
 using System;
 using System.Drawing;
 using System.Threading;
@@ -41,6 +42,59 @@ namespace SimHub.BitmapDisplay.USBD480NX
             WrapperNX.Check(WrapperNX.USBD480NX_DrawFullScreenBGRA32(ref i,  blackscreen));
             
             return true;
+        }
+
+        /// <summary>
+        /// Scans the attached displays (under the scan mutex) and opens the one whose serial is
+        /// request.screenId, or the first free one when it is null; each opened display is owned
+        /// through a mutex named after its serial until CloseDisplay.
+        /// </summary>
+        public ConnectionResult ConnectToScreen(ConnectRequest request)
+        {
+            var result = new ConnectionResult();
+            NXScanHelper.EnumerateScreens((displayInfoExt, index) =>
+            {
+                var info = displayInfoExt.Info;
+                var serial = info.GetSerialNumber();
+                result.DiscoveredIds.Add(serial);
+                if (CurrentDisplayInfo.HasValue || (request.screenId != null && request.screenId != serial))
+                {
+                    return;
+                }
+                MutexHelper.ForceCreateSharableMutex("USBD480NX" + serial);
+                if (!MutexHelper.WaitForMutex(500))
+                {
+                    Log("Port was busy " + serial);
+                    MutexHelper.ReleaseMutex();
+                    return;
+                }
+                try
+                {
+                    WrapperNX.Check(WrapperNX.USBD480NX_Open(ref info, 0));
+                    touchAllowed = WrapperNX.IsTouchAllowed(info);
+                    WrapperNX.USBD480NX_SetTouchMode(ref info, touchAllowed ? 1u : 0u);
+                    var ledInfo = new LEDInfo();
+                    WrapperNX.USBD480NX_GetLEDConfiguration(ref info, ref ledInfo);
+                    CurrentLedsInfo = ledInfo;
+                    ledsBuffer = new byte[ledInfo.BufferSize];
+                    lastDisplayNumber = index;
+                    CurrentDisplayInfo = info;
+
+                    result.Connected = true;
+                    result.DisplayId = serial;
+                    result.DisplayWidth = (int)info.Width;
+                    result.DisplayHeight = (int)info.Height;
+                    result.AvailableLedCount = (int)(ledInfo.BufferSize / 3);
+                    result.ModelName = info.GetName();
+                    result.ExtraInfos = JsonConvert.SerializeObject(new { info.Width, info.Height, info.Version, ledInfo.BufferSize });
+                }
+                catch (Exception e)
+                {
+                    Log("Could not open " + serial + " : " + e.Message);
+                    MutexHelper.ReleaseMutex();
+                }
+            });
+            return result;
         }
 
         public bool IsOpen() => CurrentDisplayInfo.HasValue;
