@@ -123,11 +123,12 @@ namespace GameReaderCommon
             WarningMessage = warningMessage;
             PackageName = packageName;
         }
-        public GamePakInstallManagerAttribute(string pakPath, Type pakManagerType, string warningMessage = null)
+        public GamePakInstallManagerAttribute(string pakPath, Type pakManagerType, string warningMessage = null, string packageName = null)
         {
             PakPath = pakPath;
             PakManagerType = pakManagerType;
             WarningMessage = warningMessage;
+            PackageName = packageName;
         }
 
         public string PakPath { get; }

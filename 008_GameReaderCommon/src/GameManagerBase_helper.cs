@@ -225,13 +225,13 @@ namespace GameReaderCommon
         /// May be null when the game has no ground speed.
         /// </summary>
         [NotAvailable]
-        protected abstract double? GD_GroundSpeedKmH();
+        protected virtual double? GD_GroundSpeedKmH() => null;
 
         public abstract int GD_TurnIndicatorLeft();
 
         public abstract int GD_TurnIndicatorRight();
 
-        public abstract bool? GD_PushToPassActive();
+        public virtual bool? GD_PushToPassActive() => null;
 
         /// <summary>
         /// Reads one raw frame from the game each live tick.

@@ -404,12 +404,6 @@ namespace GameReaderCommon
         }
 
         [NotAvailable]
-        protected override double? GD_GroundSpeedKmH()
-        {
-            return null;
-        }
-
-        [NotAvailable]
         protected override double[] GD_CarCoordinates()
         {
             return null;
@@ -573,12 +567,6 @@ namespace GameReaderCommon
 
         [NotAvailable]
         protected override string GD_TrackName()
-        {
-            return null;
-        }
-
-        [NotAvailable]
-        public override bool? GD_PushToPassActive()
         {
             return null;
         }
