@@ -74,9 +74,24 @@ namespace GameReaderCommon.UDP
         /// Running means a packet arrived within the last 10 seconds; paused means none for over 2
         /// seconds.
         /// </summary>
-        public bool IsRunning => (DateTime.Now - LatestDataReceived).TotalSeconds < 10;
+        public bool IsRunning => (DateTime.Now - LatestDataReceived).TotalSeconds < DisconnectTimeoutSeconds;
 
-        public bool IsPaused => (DateTime.Now - LatestDataReceived).TotalSeconds > 2;
+        public bool IsPaused => (DateTime.Now - LatestDataReceived).TotalSeconds > PauseDelaySeconds;
+
+        /// <summary>
+        /// Seconds without a packet after which the game counts as gone (IsRunning false).
+        /// </summary>
+        public virtual int DisconnectTimeoutSeconds => 10;
+
+        /// <summary>
+        /// Seconds without a packet after which the game counts as paused.
+        /// </summary>
+        public virtual double PauseDelaySeconds => 2;
+
+        /// <summary>
+        /// Raised for each received datagram before it is converted; a handler may refuse it.
+        /// </summary>
+        public event AcceptBytesEventHandler OnAcceptBytes;
 
         public DateTime LatestDataReceived { get; private set; }
 
@@ -108,6 +123,12 @@ namespace GameReaderCommon.UDP
                         // Forwarding happens before conversion, so targets receive packets even
                         // when this reader cannot parse them.
                         forwarder.Forward(data);
+                        var accept = new AcceptEventArgs();
+                        OnAcceptBytes?.Invoke(this, data, accept);
+                        if (!accept.Accept)
+                        {
+                            continue;
+                        }
                         var result = Convert(data);
                         LatestDataReceived = DateTime.Now;
                         LatestData = result;

@@ -1,0 +1,15 @@
+using System;
+
+namespace GameReaderCommon.UDP
+{
+    /// <summary>
+    /// Lets a handler of UDPTelemetryReaderBase.OnAcceptBytes drop a datagram before it is
+    /// converted: setting Accept to false skips it. Datagrams are accepted by default.
+    /// </summary>
+    public class AcceptEventArgs : EventArgs
+    {
+        public bool Accept { get; set; } = true;
+    }
+
+    public delegate void AcceptBytesEventHandler(object sender, byte[] data, AcceptEventArgs e);
+}
