@@ -14,6 +14,20 @@ namespace GameReaderCommon.Enums
         FrontRight,
         RearLeft,
         RearRight,
-        
+        Center,
+        Chassis,
+        FrontLeftLaterale,
+        FrontRightLaterale,
+        RearLeftLaterale,
+        RearRightLaterale,
+        LowLeft,
+        LowRight,
+        SteeringWheelLeftLateral,
+        SteeringWheelRightLateral,
+        Wheel1Vibration,
+        Wheel2Vibration,
+        Wheel3Vibration,
+        Wheel4Vibration,
+        None,
     }
 }
