@@ -6,12 +6,12 @@ namespace TaltaZa
     /// Darkens colours while keeping alpha; brightness is a factor where 1.0 or more leaves the
     /// colour unchanged and 0 or less gives black.
     /// </summary>
-    public static class ColorBrighness
+    public static class ColorBrightness
     {
 		private static bool useLuminosityAlgorithm = false;
 		public static bool UseLuminosityAlgorithm { get => useLuminosityAlgorithm; set { useLuminosityAlgorithm = value; } }
 
-		public static Color ApplyBrightness(Color color, double brightness, bool? preferHSL = null)
+		public static Color ApplyBrightness(this Color color, double brightness, bool? preferHSL = null)
 		{
 			// The global switch overrides the caller, so preferHSL false or null cannot force RGB
 			// scaling.
@@ -26,6 +26,15 @@ namespace TaltaZa
 			if (color.A == 0) return color;
 			// Casting truncates, so 200 at 0.5 gives 100 and 1 at 0.5 gives 0.
 			return Color.FromArgb(color.A, (int)(color.R * brightness), (int)(color.G * brightness), (int)(color.B * brightness));
+		}
+
+		/// <summary>
+		/// The same with the preference as the LED settings hold it: PreferHSL asks for the
+		/// luminosity algorithm, the others leave the choice to UseLuminosityAlgorithm.
+		/// </summary>
+		public static Color ApplyBrightness(this Color color, double brightness, HSLPreference hslPreference)
+		{
+			return ApplyBrightness(color, brightness, hslPreference == HSLPreference.PreferHSL ? true : hslPreference == HSLPreference.PreferRGB ? false : (bool?)null);
 		}
 
 		public static Color ApplyBrightnessFromLuminosity(Color color, double brightness)
@@ -43,5 +52,15 @@ namespace TaltaZa
 			// Rebuilt with the source alpha so the HSL round trip cannot change transparency.
 			return Color.FromArgb(color.A, rgb.R, rgb.G, rgb.B);
 		}
+	}
+
+	/// <summary>
+	/// Which brightness algorithm a LED output prefers; Default follows the global setting.
+	/// </summary>
+	public enum HSLPreference
+	{
+		Default,
+		PreferHSL,
+		PreferRGB
 	}
 }
