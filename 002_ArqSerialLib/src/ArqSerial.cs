@@ -697,10 +697,10 @@ namespace ArqSerialLib
                 // reader loop.
                 if (e?.TargetSite?.Name == "EndRead")
                 {
-                    ((Component)this.Serial).Dispose();
+                    this.Serial.Dispose();
                 }
                 else
-                    if (!this.Serial.IsOpen) ((Component)this.Serial).Dispose();
+                    if (!this.Serial.IsOpen) this.Serial.Dispose();
             }
         }
 
@@ -736,14 +736,14 @@ namespace ArqSerialLib
         private void SerialWrite(string data)
         {
             this.Serial.Write(data);
-            this.Serial.BaseStream.Flush();
+            this.Serial.BaseStreamFlush();
         }
 
         // Write data to the serial port and flush the base stream.
         private void SerialWrite(byte[] data)
         {
             this.Serial.Write(data, 0, data.Length);
-            this.Serial.BaseStream.Flush();
+            this.Serial.BaseStreamFlush();
         }
 
         private void SynchronizeUpTo(int aheadDatagrams)

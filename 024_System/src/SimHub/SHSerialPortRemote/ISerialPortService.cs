@@ -80,6 +80,24 @@ namespace SimHub.SHSerialPortRemote
         [OperationContract]
         int GetBytesToRead(Guid h);
 
+        [OperationContract]
+        int GetReceivedBytesThreshold(Guid h);
+
+        [OperationContract]
+        void SetReceivedBytesThreshold(Guid h, int v);
+
+        [OperationContract]
+        Handshake GetHandshake(Guid h);
+
+        [OperationContract]
+        void SetHandshake(Guid h, Handshake v);
+
+        [OperationContract]
+        int GetWriteBufferSize(Guid h);
+
+        [OperationContract]
+        void SetWriteBufferSize(Guid h, int v);
+
         // Methods
         [OperationContract]
         void Close(Guid h);
@@ -109,10 +127,16 @@ namespace SimHub.SHSerialPortRemote
         void WriteData(Guid h, byte[] data);
 
         [OperationContract]
+        void WriteLine(Guid h, string text);
+
+        [OperationContract]
         string ReadExisting(Guid h);
 
         [OperationContract]
         string ReadLine(Guid h);
+
+        [OperationContract]
+        int ReadByte(Guid h);
 
         [OperationContract]
         void DiscardOutBuffer(Guid h);
@@ -135,11 +159,10 @@ namespace SimHub.SHSerialPortRemote
         [OperationContract]
         string[] GetAllPortNames(Guid h);
         /// <summary>
-        /// The byte array is passed by value over the wire, so data read into it does not reach the
-        /// caller's buffer; only the return count does.
+        /// The byte array goes over the wire both ways, so the data read comes back in it.
         /// </summary>
         [OperationContract]
-        int Read(Guid handle, byte[] buffer, int offset, int count);
+        int Read(Guid handle, ref byte[] buffer, int offset, int count);
     }
 
     // -------------------------
@@ -153,5 +176,8 @@ namespace SimHub.SHSerialPortRemote
         /// </summary>
         [OperationContract(IsOneWay = true)]
         void DataReceived(Guid handle);
+
+        [OperationContract(IsOneWay = true)]
+        void ErrorReceived(Guid handle, SerialError error);
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.IO.Ports;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace SimHub.SHSerialPortRemote
 {
@@ -16,7 +18,9 @@ namespace SimHub.SHSerialPortRemote
         private readonly Guid _handle;
         private readonly DuplexChannelFactory<ISerialPortService> _factory;
 
-        public event SerialDataReceivedEventHandler DataReceived;
+        public event SHSerialDataReceivedEventHandler DataReceived;
+
+        public event SHSerialErrorReceivedEventHandler ErrorReceived;
 
         /// <summary>
         /// Creating this object opens the connection, creates a port on the service and subscribes
@@ -73,6 +77,12 @@ namespace SimHub.SHSerialPortRemote
 
         public int BytesToRead => Get(_svc.GetBytesToRead);
 
+        public int ReceivedBytesThreshold { get => Get(_svc.GetReceivedBytesThreshold); set => Set(_svc.SetReceivedBytesThreshold, value); }
+
+        public Handshake Handshake { get => Get(_svc.GetHandshake); set => Set(_svc.SetHandshake, value); }
+
+        public int WriteBufferSize { get => Get(_svc.GetWriteBufferSize); set => Set(_svc.SetWriteBufferSize, value); }
+
         public void Close() => _svc.Close(_handle);
 
         public ISerialPort EnableFaultRetry()
@@ -109,11 +119,26 @@ namespace SimHub.SHSerialPortRemote
 
         public void Write(params byte[] d) => _svc.WriteData(_handle, d);
 
+        public void WriteLine(string t) => _svc.WriteLine(_handle, t);
+
+        public Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken token) => Task.Run(() => Write(buffer, offset, count));
+
         public string ReadExisting() => _svc.ReadExisting(_handle);
 
         public string ReadLine() => _svc.ReadLine(_handle);
 
-        public int Read(byte[] buffer, int offset, int count) => _svc.Read(_handle, buffer, offset, count);
+        public int Read(byte[] buffer, int offset, int count)
+        {
+            var b = buffer;
+            int read = _svc.Read(_handle, ref b, offset, count);
+            if (!ReferenceEquals(b, buffer) && read > 0)
+                Array.Copy(b, offset, buffer, offset, read);
+            return read;
+        }
+
+        public int ReadByte() => _svc.ReadByte(_handle);
+
+        public Task<int> ReadAsync(byte[] buffer, int offset, int count) => Task.Run(() => Read(buffer, offset, count));
 
         public void DiscardOutBuffer() => _svc.DiscardOutBuffer(_handle);
 
@@ -124,6 +149,17 @@ namespace SimHub.SHSerialPortRemote
         public string[] GetAllPortNames() => _svc.GetAllPortNames(_handle);
 
         /// <summary>
+        /// The remote port keeps no log of its own, like SHSerialPortBase.
+        /// </summary>
+        public void LogExternalEvent(string eventName, string message) { }
+
+        public void LogSeparator() { }
+
+        public void MarkNextBinaryDataKind(string kind, int dedupLevel) { }
+
+        public void TerminateLoggingSession() { }
+
+        /// <summary>
         /// The callback contract is shared, so notifications for other handles are ignored.
         /// </summary>
         void ISerialPortCallback.DataReceived(Guid handle)
@@ -132,6 +168,14 @@ namespace SimHub.SHSerialPortRemote
             {
                 // Event args are always null here, so handlers must not read them.
                 DataReceived?.Invoke(this, null);
+            }
+        }
+
+        void ISerialPortCallback.ErrorReceived(Guid handle, SerialError error)
+        {
+            if (handle == _handle)
+            {
+                ErrorReceived?.Invoke(this, new SHSerialErrorReceivedEventArgs(error));
             }
         }
 

@@ -39,6 +39,13 @@ namespace SimHub.SHSerialPortRemote
                     try { c.DataReceived(handle); } catch { }
                 }
             };
+            sp.ErrorReceived += (s, e) =>
+            {
+                foreach (var c in subs.ToArray())
+                {
+                    try { c.ErrorReceived(handle, e.EventType); } catch { }
+                }
+            };
 
             Channel.Closed += (_, __) => CleanupSession();  // detect cancelation
             Channel.Faulted += (_, __) => CleanupSession(); // detect cancelation
@@ -75,6 +82,12 @@ namespace SimHub.SHSerialPortRemote
         public int GetWriteTimeout(Guid h) => sp.WriteTimeout;
         public int GetBytesToRead(Guid h) => sp.BytesToRead;
         public void SetWriteTimeout(Guid h, int v) => sp.WriteTimeout = v;
+        public int GetReceivedBytesThreshold(Guid h) => sp.ReceivedBytesThreshold;
+        public void SetReceivedBytesThreshold(Guid h, int v) => sp.ReceivedBytesThreshold = v;
+        public Handshake GetHandshake(Guid h) => sp.Handshake;
+        public void SetHandshake(Guid h, Handshake v) => sp.Handshake = v;
+        public int GetWriteBufferSize(Guid h) => sp.WriteBufferSize;
+        public void SetWriteBufferSize(Guid h, int v) => sp.WriteBufferSize = v;
 
         public string[] GetAllPortNames(Guid h) => sp.GetAllPortNames();
         public void Open(Guid h) => sp.Open();
@@ -89,10 +102,12 @@ namespace SimHub.SHSerialPortRemote
         public void WriteBytes(Guid h, byte[] buf, int off, int cnt) => sp.Write(buf, off, cnt);
         public void WriteString(Guid h, string text) => sp.Write(text);
         public void WriteData(Guid h, byte[] data) => sp.Write(data);
+        public void WriteLine(Guid h, string text) => sp.WriteLine(text);
 
         public string ReadExisting(Guid h) => sp.ReadExisting();
         public string ReadLine(Guid h) => sp.ReadLine();
-        public int Read(Guid handle, byte[] buffer, int offset, int count) => sp.Read(buffer, offset, count);
+        public int ReadByte(Guid h) => sp.ReadByte();
+        public int Read(Guid handle, ref byte[] buffer, int offset, int count) => sp.Read(buffer, offset, count);
 
         public void DiscardOutBuffer(Guid h) => sp.DiscardOutBuffer();
         public void DiscardInBuffer(Guid h) => sp.DiscardInBuffer();

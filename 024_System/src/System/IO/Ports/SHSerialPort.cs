@@ -127,13 +127,11 @@ namespace System.IO.Ports
             RaiseArrorReceived(e.EventType);
         }
 
-        /// <summary>
-        /// This constructor wires no DataReceived or ErrorReceived handlers, so events on this
-        /// instance never fire.
-        /// </summary>
         public SHSerialPort(string portName)
         {
             port = new SHSerialPortFix(portName);
+            port.DataReceived += new SerialDataReceivedEventHandler(Res_DataReceived);
+            port.ErrorReceived += new SerialErrorReceivedEventHandler(Res_ErrorReceived);
         }
 
         public override void WriteLine(string text)
