@@ -1,7 +1,7 @@
 namespace SerialDash
 {
     using ArqSerialLib;
-    using SimHub.Logging;
+    using static SimHub.Logging;
     using System;
     using System.Runtime.CompilerServices;
     using System.Threading;
