@@ -2,13 +2,12 @@ using LanleLio.Base;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using TaltaZa.Helpers;
 
 namespace LanleLio
 {

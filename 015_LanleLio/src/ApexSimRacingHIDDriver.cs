@@ -2,7 +2,7 @@ using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
 using HidSharp.Reports;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

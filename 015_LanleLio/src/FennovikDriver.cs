@@ -3,7 +3,7 @@ using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
 using HidSharp.Reports;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Drawing;
 using System.Linq;

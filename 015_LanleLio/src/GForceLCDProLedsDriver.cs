@@ -33,6 +33,11 @@ namespace LanleLio
 
         [System.Runtime.InteropServices.DllImport("msvcrt.dll", EntryPoint = "memcmp", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         private static extern int memcmp(byte[] b1, byte[] b2, long count);
+        public bool SendLeds(Color[] rGBLedsState, bool forceRefresh)
+        {
+            return SendLeds(rGBLedsState, 0, forceRefresh);
+        }
+
         public bool SendLeds(Color[] rGBLedsState, int brightness, bool forceRefresh)
         {
             byte[] leds = new byte[64];

@@ -1,3 +1,4 @@
+using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
 using SimHub;

@@ -8,7 +8,7 @@ namespace LanleLio
     public class HidLogContext : CommLogContext
     {
         public HidLogContext(string deviceName, string customTag = null)
-            : base(logToConsole: true, deviceName: deviceName, customTag: customTag)
+            : base(startEnabledState: true, deviceName: deviceName, customTag: customTag)
         {
         }
 

@@ -1,6 +1,6 @@
 using LanleLio.Mapper;
 
-namespace LanleLio
+namespace LanleLio.Interfaces
 {
     public interface ILedButtonsDriver : ILedDriverBase
     {

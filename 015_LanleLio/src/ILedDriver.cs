@@ -1,3 +1,4 @@
+using LanleLio.Interfaces;
 using System.Drawing;
 
 namespace LanleLio

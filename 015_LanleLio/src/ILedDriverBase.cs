@@ -1,6 +1,6 @@
 using System;
 
-namespace LanleLio
+namespace LanleLio.Interfaces
 {
     /// <summary>
     /// Common methods of all ILedDriver. It allows to pass ILedDriver class and ILedButtonsDriver class and other implementations together in methods

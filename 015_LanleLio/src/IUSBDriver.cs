@@ -1,6 +1,6 @@
 using System;
 
-namespace LanleLio
+namespace LanleLio.Interfaces
 {
     /// <summary>
     /// Same members as ILedDriverBase, declared separately, so implementing one does not implement

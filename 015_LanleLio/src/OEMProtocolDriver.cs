@@ -1,9 +1,7 @@
 using LanleLio.Base;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
-using LanleLio.OEMProtocol;
-using LanleLio.Tools;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,7 +1,7 @@
 using LanleLio.Base;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.IO.Ports;
 using TaltaZa.Serial;

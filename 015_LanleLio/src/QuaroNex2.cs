@@ -2,7 +2,7 @@ using LanleLio.Base;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Drawing;
 using System.IO.Ports;

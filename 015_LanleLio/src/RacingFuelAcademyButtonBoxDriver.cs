@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System.Linq;
 using LanleLio.Base;
 

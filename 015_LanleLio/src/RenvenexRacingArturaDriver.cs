@@ -1,7 +1,7 @@
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -8,7 +8,7 @@ using LanleLio.HIDWrapper;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
-using SimHub.Logging;
+using SimHub;
 
 namespace LanleLio
 {

@@ -4,7 +4,7 @@ using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
 using Newtonsoft.Json.Linq;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ using LanleLio.Base;
 using LanleLio.Interfaces;
 using HidSharp;
 using HidSharp.Reports;
-using SimHub.Logging;
+using static SimHub.Logging;
 using TaltaZa;
 using TaltaZa.Extensions;
 

@@ -5,7 +5,7 @@ using LanleLio.Mapper;
 using HidSharp;
 using HidSharp.Reports;
 using HidSharp.Reports.Input;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

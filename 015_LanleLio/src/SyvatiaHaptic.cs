@@ -1,7 +1,7 @@
 using LanleLio.Base;
 using LanleLio.Interfaces;
 using HidSharp;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
 using LanleLio.Base;
 using LanleLio.Interfaces;
 using HidSharp;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using LanleLio.Base;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using HidSharp;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

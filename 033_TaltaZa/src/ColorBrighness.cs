@@ -6,12 +6,12 @@ namespace TaltaZa
     /// Darkens colours while keeping alpha; brightness is a factor where 1.0 or more leaves the
     /// colour unchanged and 0 or less gives black.
     /// </summary>
-    public static class ColorBrighness
+    public static class ColorBrightness
     {
 		private static bool useLuminosityAlgorithm = false;
 		public static bool UseLuminosityAlgorithm { get => useLuminosityAlgorithm; set { useLuminosityAlgorithm = value; } }
 
-		public static Color ApplyBrightness(Color color, double brightness, bool? preferHSL = null)
+		public static Color ApplyBrightness(this Color color, double brightness, bool? preferHSL = null)
 		{
 			// The global switch overrides the caller, so preferHSL false or null cannot force RGB
 			// scaling.

@@ -41,7 +41,7 @@ namespace LanleLio.FakeHid
             throw new NotImplementedException();
         }
 
-        public override string GetManufacturer()
+        public override string GetManufacturer(GetStringFlags flags)
         {
             throw new NotImplementedException();
         }
@@ -61,12 +61,12 @@ namespace LanleLio.FakeHid
             throw new NotImplementedException();
         }
 
-        public override string GetProductName()
+        public override string GetProductName(GetStringFlags flags)
         {
             throw new NotImplementedException();
         }
 
-        public override string GetSerialNumber()
+        public override string GetSerialNumber(GetStringFlags flags)
         {
             return "123";
         }

@@ -1,6 +1,7 @@
 using HidSharp;
+using LanleLio.FakeHid;
 
-namespace LanleLio.FakeHid
+namespace LanleLio.HIDWrapper
 {
     public static class HidDeviceExtensions
     {
@@ -15,6 +16,12 @@ namespace LanleLio.FakeHid
         /// </summary>
         public static bool TryOpenWrapper(this HidDevice device, out IHIDStreamWrapper stream)
         {
+            // A fake device has no stream to open; it gets the logging mock instead.
+            if (device is FakeHidDevice fake)
+            {
+                stream = new MockLoggingHIDStreamWrapper(fake);
+                return true;
+            }
             var result = device.TryOpen(out var s);
             if (result)
             {

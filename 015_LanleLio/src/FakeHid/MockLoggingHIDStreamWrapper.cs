@@ -1,5 +1,5 @@
 using HidSharp;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Linq;
 
@@ -47,6 +47,36 @@ namespace LanleLio.FakeHid
         {
             Logging.Current.Info($"DummyHIDStreamWrapper:Close");
 
+        }
+
+        public int ReadTimeout { get; set; }
+
+        public int WriteTimeout { get; set; }
+
+        /// <summary>
+        /// There is no device to read from: the mock bytes are the report.
+        /// </summary>
+        public byte[] Read(byte[] mockBytes = null)
+        {
+            return mockBytes;
+        }
+
+        public void GetFeature(byte[] buffer, byte[] mockReply = null)
+        {
+            if (mockReply != null)
+            {
+                Array.Copy(mockReply, buffer, Math.Min(mockReply.Length, buffer.Length));
+            }
+        }
+
+        public void SetFeature(byte[] buffer)
+        {
+            Logging.Current.Info($"DummyHIDStreamWrapper:SetFeature " + string.Join(" ", buffer.Select(i => i.ToString("X02")).ToList()));
+        }
+
+        public void SetFeature(byte[] buffer, int offset, int count)
+        {
+            Logging.Current.Info($"DummyHIDStreamWrapper:SetFeature(off:{offset}, count:{count}) " + string.Join(" ", buffer.Skip(offset).Take(count).Select(i => i.ToString("X02")).ToList()));
         }
     }
 }

@@ -1,7 +1,7 @@
 using LanleLio.Mapper;
 using HidSharp;
 using Newtonsoft.Json;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

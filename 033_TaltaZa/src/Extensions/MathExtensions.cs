@@ -1,6 +1,6 @@
 namespace TaltaZa.Extensions
 {
-    public static class MathExtensions
+    public static partial class MathExtensions
     {
         /// <summary>
         /// Where value stands between min and max, as a fraction: 0 at min, 1 at max (min may be

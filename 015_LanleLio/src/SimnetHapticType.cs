@@ -1,0 +1,17 @@
+namespace LanleLio
+{
+    /// <summary>
+    /// Kind of haptic actuator fitted to a pedal; a rumble motor has no frequency or intensity setting.
+    /// </summary>
+    public enum SimnetHapticType
+    {
+        RumbleMotor,
+    }
+
+    /// <summary>
+    /// Intensity setting of a pedal's haptic actuator.
+    /// </summary>
+    public enum SimnetHapticIntensity
+    {
+    }
+}
