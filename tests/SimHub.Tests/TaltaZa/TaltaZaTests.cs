@@ -158,10 +158,10 @@ namespace SimHub.Tests.TaltaZa
         public void BrightnessScalesRgbOrLuminosityAndKeepsAlpha()
         {
             var color = Color.FromArgb(128, 200, 100, 50);
-            Assert.Equal(Color.FromArgb(128, 100, 50, 25), ColorBrighness.ApplyBrightness(color, 0.5));
-            var dimmed = ColorBrighness.ApplyBrightness(Color.FromArgb(255, 0, 0), 0.5, preferHSL: true);
+            Assert.Equal(Color.FromArgb(128, 100, 50, 25), ColorBrightness.ApplyBrightness(color, 0.5));
+            var dimmed = ColorBrightness.ApplyBrightness(Color.FromArgb(255, 0, 0), 0.5, preferHSL: true);
             Assert.Equal(Color.FromArgb(255, 128, 0, 0), dimmed);
-            Assert.Equal(color, ColorBrighness.ApplyBrightness(color, 1.5));
+            Assert.Equal(color, ColorBrightness.ApplyBrightness(color, 1.5));
         }
 
         [Fact]
