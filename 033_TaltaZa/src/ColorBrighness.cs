@@ -28,6 +28,15 @@ namespace TaltaZa
 			return Color.FromArgb(color.A, (int)(color.R * brightness), (int)(color.G * brightness), (int)(color.B * brightness));
 		}
 
+		/// <summary>
+		/// The same with the preference as the LED settings hold it: PreferHSL asks for the
+		/// luminosity algorithm, the others leave the choice to UseLuminosityAlgorithm.
+		/// </summary>
+		public static Color ApplyBrightness(this Color color, double brightness, HSLPreference hslPreference)
+		{
+			return ApplyBrightness(color, brightness, hslPreference == HSLPreference.PreferHSL ? true : hslPreference == HSLPreference.PreferRGB ? false : (bool?)null);
+		}
+
 		public static Color ApplyBrightnessFromLuminosity(Color color, double brightness)
 		{
 			//"brightness" here is actually 'luminosity'
@@ -43,5 +52,15 @@ namespace TaltaZa
 			// Rebuilt with the source alpha so the HSL round trip cannot change transparency.
 			return Color.FromArgb(color.A, rgb.R, rgb.G, rgb.B);
 		}
+	}
+
+	/// <summary>
+	/// Which brightness algorithm a LED output prefers; Default follows the global setting.
+	/// </summary>
+	public enum HSLPreference
+	{
+		Default,
+		PreferHSL,
+		PreferRGB
 	}
 }
