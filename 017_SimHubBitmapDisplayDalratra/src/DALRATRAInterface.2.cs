@@ -11,7 +11,7 @@ using SimHub.LibUsbNative.Interop.Windows.Model;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
-using SimHub.Logging;
+using static SimHub.Logging;
 using SimHub.LibUsbNative.Interop;
 
 namespace SimHub.BitmapDisplay.Dalratra
@@ -207,7 +207,7 @@ namespace SimHub.BitmapDisplay.Dalratra
         {
             // V7B boards take at most 16 data bytes per I2C write, other boards 59; larger writes
             // are refused by v2s_i2c_write_reg8.
-            MAX_I2C_PACK = model == Core.BoardModel.V7B ? (byte)16 : (byte)59;
+            MAX_I2C_PACK = model == BoardModel.V7B ? (byte)16 : (byte)59;
         }
 
         static LibUsbWindows LibUsbWindows = new LibUsbWindows();
@@ -307,12 +307,12 @@ namespace SimHub.BitmapDisplay.Dalratra
             // code.
             var boardModel = model.BoardModel ?? GetBoardModel(version);
 
-            var firmware = boardModel == Core.BoardModel.MPRO ? get_firwareversion(deviceHandle) : null;
+            var firmware = boardModel == BoardModel.MPRO ? get_firwareversion(deviceHandle) : null;
             bool lz4 = false;
             bool partialUpdates = false;
             // Firmware features are only probed on MPRO boards; parse failures leave both flags
             // false.
-            if (firmware != null && boardModel == Core.BoardModel.MPRO)
+            if (firmware != null && boardModel == BoardModel.MPRO)
             {
                 try
                 {
@@ -344,8 +344,8 @@ namespace SimHub.BitmapDisplay.Dalratra
         {
             // Codes 0 to 2 and uint.MaxValue map to V7B; every other code maps to MPRO.
             if (code <= 2 || code == uint.MaxValue)
-                return Core.BoardModel.V7B;
-            return Core.BoardModel.MPRO;
+                return BoardModel.V7B;
+            return BoardModel.MPRO;
         }
 
         private uint get_screen(IntPtr deviceHandle)

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using SimHub.BitmapDisplay.Core;
-using SimHub.Logging;
+using static SimHub.Logging;
 using LibUsbIs8and16Bits = SimHub.LibUsbNative.Interop.Windows.LibUsbWindows;
 using K4os.Compression.LZ4;
 using Microsoft.Win32.SafeHandles;
@@ -101,6 +101,112 @@ namespace SimHub.BitmapDisplay.Dalratra
                 isClosing = false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Opens the first DALRATRA screen whose id is request.screenId (any screen when null) and
+        /// that no other process holds; every screen seen is listed in DiscoveredIds. The port
+        /// mutex and the USB handle stay held until CloseDisplay.
+        /// </summary>
+        public ConnectionResult ConnectToScreen(ConnectRequest request)
+        {
+            Log("Trying to connect to dalratra " + request.screenId);
+            var result = new ConnectionResult();
+            var extra = request.ExtraParamameters ?? new Dictionary<string, object>();
+            var productId = Convert.ToUInt16(extra.TryGetValue("pid", out var pid) ? pid : DalratraProductId);
+            var vendorId = Convert.ToUInt16(extra.TryGetValue("vid", out var vid) ? vid : DalratraVendorId);
+            var ledCount = extra.TryGetValue("LEDsCount", out var leds) ? Convert.ToInt32(leds) : 0;
+
+            var scannedDevices = LibUsbWindows.libusb_get_device_list(ContextFactory.DefaultContext, vendorId, productId, deviceHandle =>
+            {
+                if (deviceHandle == IntPtr.Zero)
+                {
+                    return;
+                }
+                var connection = IntPtr.Zero;
+                try
+                {
+                    var portSignature = LibUsbWindows.GetPortSignature(deviceHandle);
+                    Log("Scanning port " + portSignature);
+                    MutexHelper.ForceCreateSharableMutex("DalratraSimhub" + productId + "," + vendorId + "," + portSignature);
+                    if (!MutexHelper.WaitForMutex(500))
+                    {
+                        Log("Port was busy " + portSignature);
+                        MutexHelper.ReleaseMutex();
+                        return;
+                    }
+                    LibUsbWindows.libusb_open(deviceHandle, out connection);
+                    if (connection == IntPtr.Zero)
+                    {
+                        Log("Could not open port " + portSignature);
+                        MutexHelper.ReleaseMutex();
+                        return;
+                    }
+                    CheckResult(LibUsbWindows.libusb_claim_interface(connection, 0));
+                    CheckResult(LibUsbWindows.libusb_set_interface_alt_setting(connection, 0, 0));
+
+                    var instanceInfos = DALRATRAInterface.GetInstanceInfos(connection);
+                    var screenId = DALRATRAInterface.GetScreenId(connection);
+                    Log("Found screen " + screenId);
+                    result.DiscoveredIds.Add(screenId);
+
+                    if (OpenedDisplay == IntPtr.Zero && (request.screenId == null || screenId == request.screenId))
+                    {
+                        var model = instanceInfos.Model;
+                        DALRATRAInterface.SetLedPack(instanceInfos.BoardModel);
+                        DALRATRAInterface.QuitSleep(connection);
+                        DALRATRAInterface.Flip(connection, model);
+                        if (ledCount > 0)
+                        {
+                            DALRATRAInterface.InitLeds(connection);
+                        }
+
+                        CurrentInstanceInfos = instanceInfos;
+                        OpenedDisplay = connection;
+                        LedCount = ledCount;
+                        // The frame rows run along the long side in landscape, as the full-frame
+                        // header in Draw lays them out.
+                        ChangesDetector = model.Landscape ? new ChangeDetector16Bits(model.Width, model.Height) : new ChangeDetector16Bits(model.Height, model.Width);
+                        partialBuffer = new byte[model.Width * model.Height * 2];
+                        isFirstFrame = true;
+                        oldbrightness = -1;
+
+                        result.DisplayWidth = model.Width;
+                        result.DisplayHeight = model.Height;
+                        result.DisplayId = screenId;
+                        result.AvailableLedCount = ledCount;
+                        result.ExtraInfos = JsonConvert.SerializeObject(model);
+                        result.ModelName = model.ModelName + " (Screen 0x" + instanceInfos.Screen + ", Firmware Ver. " + instanceInfos.FirmwareVersion + ")";
+                        result.Connected = true;
+
+                        if (request.EnableTouch)
+                        {
+                            touchThread = new Thread(pollTouch) { IsBackground = true, Name = "DALRATRA touch" };
+                            touchThread.Start();
+                        }
+                        return;
+                    }
+
+                    LibUsbWindows.libusb_release_interface(connection, 0);
+                    LibUsbWindows.libusb_close(connection);
+                    MutexHelper.ReleaseMutex();
+                }
+                catch (Exception e)
+                {
+                    Log("Could not use screen : " + e.Message);
+                    MutexHelper.ReleaseMutex();
+                    if (connection != IntPtr.Zero && connection != OpenedDisplay)
+                    {
+                        LibUsbWindows.libusb_close(connection);
+                    }
+                }
+            });
+
+            if (scannedDevices == 0)
+            {
+                Log("No DALRATRA LCD found");
+            }
+            return result;
         }
 
         byte[] partialBuffer;
