@@ -11,12 +11,12 @@ using SimHub.LibUsbNative.Interop;
 using SimHub.LibUsbNative.Interop.Windows;
 using TaltaZa.Extensions;
 using TaltaZa.DeviceInformations;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System.Drawing;
 
 namespace SimHub.BitmapDisplay.Syvatia
 {
-    public class SyvatiaLCDService : BitmapDisplayServiceBase
+    public class SyvatiaLCDService : BitmapDisplayServiceBase, IBitmapDisplayService
     {
         /// <summary>
         /// How long a finger can be missing from reads before it counts as released.
@@ -398,9 +398,9 @@ namespace SimHub.BitmapDisplay.Syvatia
                 Thread.CurrentThread.Priority = ThreadPriority.Highest;
                 int width = 480;
                 int height = 854;
-                // DataSize must equal the bulk length below: 480 × 854 pixels × 2 bytes = 819,840
+                // data_length must equal the bulk length below: 480 × 854 pixels × 2 bytes = 819,840
                 // bytes.
-                var header = Packer.PackPCtl(Encoding.ASCII.GetBytes("es_sc"), 1, new { MemoryOffset = 0, DataSize = width * height * 2 });
+                var header = Packer.PackPCtl(Encoding.ASCII.GetBytes("es_sc"), 1, new { offset = 0, data_length = width * height * 2 });
                 var dataPtr = MMFHelper.GetPointer(drawRequest.MMFName);
 
                 try
@@ -441,7 +441,7 @@ namespace SimHub.BitmapDisplay.Syvatia
 
         public bool SendLeds(Color[] colors)
         {
-            var control = Packer.PackPCtl(Encoding.ASCII.GetBytes("es_sc"), 5, new { LedsCount = ledCount, DataSize = ledCount * 3 });
+            var control = Packer.PackPCtl(Encoding.ASCII.GetBytes("es_sc"), 5, new { num = ledCount, length = ledCount * 3 });
             // 3 bytes per LED in R, G, B order, sized by ledCount rather than by colors. Example:
             // 8 LEDs give 24 bytes, and any extra colours are ignored.
             var buffer = new byte[ledCount * 3];
