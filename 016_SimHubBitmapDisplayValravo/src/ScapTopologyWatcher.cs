@@ -5,7 +5,7 @@
 //
 
 using Microsoft.Win32.SafeHandles;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 

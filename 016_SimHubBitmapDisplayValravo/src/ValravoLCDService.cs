@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using Newtonsoft.Json;
 using SimHub.BitmapDisplay.Core;
-using SimHub.Logging;
+using static SimHub.Logging;
 
 namespace SimHub.BitmapDisplay.Valravo
 {
