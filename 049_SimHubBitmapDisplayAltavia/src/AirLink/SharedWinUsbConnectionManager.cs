@@ -8,8 +8,8 @@ using SimHub.BitmapDisplay.Altavia.AirLink;
 using SimHub.BitmapDisplay.Core;
 using SimHub.LibUsbNative.Interop;
 using SimHub.LibUsbNative.Interop.Windows;
-using SimHub.Logging;
-using Log = SimHub.Logging.Log;
+using static SimHub.Logging;
+using Log = SimHub.Logging;
 
 namespace SimHub.BitmapDisplay.Altavia.AirLink
 {
