@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Diagnostics;
 using System.IO;

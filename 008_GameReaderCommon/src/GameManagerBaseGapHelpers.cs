@@ -1,7 +1,7 @@
 using GameReaderCommon.Delta;
 using log4net;
 using log4net.Config;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Concurrent;
 using System.Timers;

@@ -1,6 +1,6 @@
 using GameReaderCommon.Feedback;
 using GameReaderCommon.GameSettings.Car;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using TaltaZa.Extensions;
 using GameReaderCommon.Replays;

@@ -8,10 +8,9 @@ namespace GameReaderCommon.Replays
         void Close();
 
         /// <summary>
-        /// Returns false when no more samples remain; deserialize false advances without filling
-        /// Data.
+        /// Returns Finished when no more samples remain.
         /// </summary>
-        bool Read(bool deserialize = true);
+        ReadResult Read();
 
         void Reset();
 

@@ -65,6 +65,8 @@ namespace GameReaderCommon.Replays
 
         public T Data { get; private set; }
 
+        ReadResult IReplayReader<T>.Read() => Read() ? ReadResult.Success : ReadResult.Finished;
+
         public bool Read(bool deserialize = true)
         {
             byte[] picturedata;

@@ -10,7 +10,7 @@ namespace GameReaderCommon.UDP
     /// Listens on one UDP port on a background thread, forwards each packet, then converts it and
     /// keeps the latest result.
     /// </summary>
-    public abstract class UDPTelemetryReaderBase<T> : IUDPForward, IDisposable
+    public abstract class UDPTelemetryReaderBase<T> : IUDPForward, IUDPStatus, IDisposable
     {
         private T latestData = default(T);
         private Thread telemCaptureThread = null;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows;
 using Newtonsoft.Json;
-using SimHub.Logging;
+using static SimHub.Logging;
 using TaltaZa;
 
 namespace GameReaderCommon.GameSettings.Car

@@ -1,0 +1,4 @@
+namespace GameReaderCommon
+{
+    public delegate void LowFuelLapsAlertDelegate(double remainingLaps, IGameManager manager);
+}

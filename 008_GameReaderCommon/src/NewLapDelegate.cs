@@ -1,0 +1,4 @@
+namespace GameReaderCommon
+{
+    public delegate void NewLapDelegate(int completedLapNumber, bool testLap, IGameManager manager);
+}

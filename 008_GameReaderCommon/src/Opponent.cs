@@ -1,0 +1,8 @@
+using System;
+
+namespace GameReaderCommon
+{
+    public class Opponent
+    {
+    }
+}

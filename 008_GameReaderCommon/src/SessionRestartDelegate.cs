@@ -1,0 +1,4 @@
+namespace GameReaderCommon
+{
+    public delegate void SessionRestartDelegate(IGameManager manager);
+}
