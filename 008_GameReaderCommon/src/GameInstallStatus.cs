@@ -12,5 +12,8 @@ namespace GameReaderCommon
         GameDetectionError,
         GameInstalled,
         Ignored,
+        Installed,
+        NotInstalled,
+        WrongConfiguration,
     }
 }

@@ -15,7 +15,6 @@ using GameReaderCommon.Replays;
 using SimHub.Plugins;
 using Newtonsoft.Json;
 using GameReaderCommon.GameSettings;
-using GameReaderCommon.PersistantTrackerPlugin;
 
 namespace GameReaderCommon
 {

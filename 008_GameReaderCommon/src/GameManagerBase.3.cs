@@ -19,7 +19,6 @@ using SimHub.Plugins;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using GameReaderCommon.GameSettings;
-using GameReaderCommon.PersistantTrackerPlugin;
 
 namespace GameReaderCommon
 {
@@ -1169,9 +1168,9 @@ namespace GameReaderCommon
             persist.LapMaxSpeed = Math.Max(data.NewData.SpeedKmh, persist.LapMaxSpeed);
             data.NewData.MaxSpeedKmh = persist.SessionMaxSpeed;
             data.NewData.MaxSpeedMph = Math.Round(persist.SessionMaxSpeed * 0.6213712096214294, 2);
-            this.data.NewData.MaxSpeedLocal = this.GameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.KPH ? this.data.NewData.MaxSpeedKmh : this.data.NewData.MaxSpeedMph;
+            this.data.NewData.MaxSpeedLocal = this.GameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.Kmh ? this.data.NewData.MaxSpeedKmh : this.data.NewData.MaxSpeedMph;
 
-            if (this.GameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.KPH)
+            if (this.GameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.Kmh)
             {
                 data.NewData.SpeedLocal = data.NewData.SpeedKmh;
                 data.NewData.SpeedLocalUnit = "KMH";
@@ -1805,7 +1804,7 @@ namespace GameReaderCommon
         /// </summary>
         public double KmhToLocalSpeedUnit(double value)
         {
-            if (this.GameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.KPH)
+            if (this.GameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.Kmh)
             {
                 return value;
             }
@@ -1818,7 +1817,7 @@ namespace GameReaderCommon
                 return null;
             }
 
-            if (this.GameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.KPH)
+            if (this.GameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.Kmh)
             {
                 return value.Value;
             }

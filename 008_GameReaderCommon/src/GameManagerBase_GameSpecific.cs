@@ -9,7 +9,6 @@ using System.Net;
 using TaltaZa.Extensions;
 using GameReaderCommon.Replays;
 using GameReaderCommon.GameSettings;
-using GameReaderCommon.PersistantTrackerPlugin;
 
 namespace GameReaderCommon
 {

@@ -5,7 +5,6 @@ using System;
 using TaltaZa.Extensions;
 using GameReaderCommon.Replays;
 using GameReaderCommon.GameSettings;
-using GameReaderCommon.PersistantTrackerPlugin;
 
 namespace GameReaderCommon
 {

@@ -48,7 +48,7 @@ namespace GameReaderCommon
         public double LapMaxSpeed { get; internal set; }
         public Guid SessionId { get; internal set; }
         /// <summary>
-        /// Only sectors flagged valid are returned, because includeNotValid is false.
+        /// The time of this sector alone, without the time of the sectors before it.
         /// </summary>
         internal TimeSpan? GetSectorTime(int sectorIndex)
         {
@@ -140,7 +140,7 @@ namespace GameReaderCommon
         internal TimeSpan? GetBestSectorTime(int sectorIndex)
         {
             // Only valid laps count. Returns null if no valid lap has this sector recorded.
-            var bestTimes = SessionLapHistory.Where(i => i.IsValid).Select(i => i.SectorDetails.GetSectorTime(sectorIndex, includeNotValid:false)).Where(i => i != null).ToList();
+            var bestTimes = SessionLapHistory.Where(i => i.IsValid).Select(i => i.SectorDetails.GetSectorTime(sectorIndex, false)).Where(i => i != null).ToList();
             if (bestTimes.Any())
             {
                 return bestTimes.Min(i => i.Value);

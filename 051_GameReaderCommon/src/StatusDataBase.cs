@@ -12,7 +12,7 @@ namespace GameReaderCommon
     /// expose the raw game structure through GetRawDataObject.
     /// </summary>
     [Serializable]
-    public abstract class StatusDataBase
+    public abstract partial class StatusDataBase
     {
         /// <summary>
         /// Returns the game-specific data this status was built from, so consumers can read fields
@@ -45,7 +45,7 @@ namespace GameReaderCommon
             this.TemperatureUnit = CurrentGameUnitSettings.LocalTemperatureUnit.ToString();
             this.FuelUnit = CurrentGameUnitSettings.LocalFuelUnit.ToString();
             // Any speed unit other than KMH is labelled "MPH".
-            this.SpeedLocalUnit = CurrentGameUnitSettings.LocalSpeedUnit == GameUnitSettings.SpeedUnit.KMH ? "KMH" : "MPH";
+            this.SpeedLocalUnit = CurrentGameUnitSettings.LocalSpeedUnit == LocalSpeedUnit.Kmh ? "KMH" : "MPH";
 
             // Without this flag the arrays, lists, opponent and feedback objects stay null, and
             // MaxRpm, Gear and PlayerName keep their type defaults.

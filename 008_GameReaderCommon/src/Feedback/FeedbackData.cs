@@ -1,4 +1,3 @@
-using GameReaderCommon.Utils;
 using Newtonsoft.Json;
 using System;
 

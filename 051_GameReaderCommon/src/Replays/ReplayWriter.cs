@@ -18,11 +18,13 @@ namespace GameReaderCommon.Replays
         ScreenCapture ScreenCapture;
         public bool DataAppendSinceLastCapture;
 
-        public ReplayWriter(string fileName, string[] processNames, int CaptureFPS)
+        public ReplayWriter(string fileName, string[] processNames, int CaptureFPS, string captureDeviceName = null, ReplayMetadata metadata = null)
         {
             FileName = fileName;
             ProcessNames = processNames;
             this.CaptureFPS = CaptureFPS;
+            CaptureDeviceName = captureDeviceName;
+            Metadata = metadata;
 
             serializer = new JsonSerializer();
         }
@@ -30,6 +32,8 @@ namespace GameReaderCommon.Replays
         public string FileName { get; }
         public string[] ProcessNames { get; }
         public int CaptureFPS { get; }
+        public string CaptureDeviceName { get; }
+        public ReplayMetadata Metadata { get; }
         public DateTime? WriteStart { get; private set; }
         public DateTime LastWrite { get; private set; }
 
@@ -66,7 +70,7 @@ namespace GameReaderCommon.Replays
                     //Start Screen Capture if desired
                     if (CaptureFPS > 0)
                     {
-                        ScreenCapture = new ScreenCapture(CaptureFPS, 2);
+                        ScreenCapture = new ScreenCapture(CaptureFPS, 2, CaptureDeviceName);
                         ScreenCapture.CaptureReady = CaptureReady;
                     }
                 }

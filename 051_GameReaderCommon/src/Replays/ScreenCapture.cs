@@ -38,15 +38,18 @@ namespace GameReaderCommon.Replays
 
         private readonly int downscale;
 
+        private readonly string deviceName;
+
         /// <summary>
         /// The capture thread starts right away, so the frame rate and downscale must be set here
         /// before it reads them. A frame rate of zero turns the sleep at the end of each frame into
         /// an infinite value that does not fit in an int.
         /// </summary>
-        public ScreenCapture(int TargetFrameRate, int downscale = 2)
+        public ScreenCapture(int TargetFrameRate, int downscale = 2, string deviceName = null)
         {
             this.TargetFrameRate = TargetFrameRate;
             this.downscale = downscale;
+            this.deviceName = deviceName;
             captureThread = new Thread(CaptureWorker);
             captureThread.Start();
         }
@@ -73,15 +76,27 @@ namespace GameReaderCommon.Replays
                             using (var factory = new Factory1())
                             {
                                 Adapter1 adapter = null;
+                                int outputIndex = 0;
+                                // A named display is looked up on every adapter; without a name,
+                                // or when none matches, the first output is taken as below.
+                                foreach (var candidate in deviceName == null ? new Adapter1[0] : factory.Adapters1)
+                                {
+                                    var found = Array.FindIndex(candidate.Outputs, o => o.Description.DeviceName == deviceName);
+                                    if (found >= 0 && adapter == null)
+                                    {
+                                        adapter = candidate;
+                                        outputIndex = found;
+                                    }
+                                }
                                 // Uses the second adapter when the first has no monitor attached,
                                 // so the duplicated output is always one with a desktop. A machine
                                 // whose only adapter has no outputs makes the indexer throw, and
                                 // the outer loop keeps retrying.
-                                if (factory.Adapters1[0].Outputs.Length == 0)
+                                if (adapter == null && factory.Adapters1[0].Outputs.Length == 0)
                                 {
                                     adapter = factory.Adapters1[1];
                                 }
-                                else
+                                else if (adapter == null)
                                 {
                                     adapter = factory.Adapters1[0];
                                 }
@@ -89,7 +104,7 @@ namespace GameReaderCommon.Replays
 
                                 using (var device = new SharpDX.Direct3D11.Device(adapter))
                                 {
-                                    using (var output = adapter.GetOutput(0))
+                                    using (var output = adapter.GetOutput(outputIndex))
                                     {
                                         SimHub.Logging.Current.Info($"[ScreenCapture] Starting capture on device {output.Description.DeviceName}, {output.Description.DesktopBounds}");
 

@@ -16,7 +16,7 @@ namespace GameReaderCommon.GameSettings.Car
     /// as rpm per car and optionally per gear.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class CarManager
+    public partial class CarManager
     {
         public event EventHandler RedlineValueChanged;
         public event EventHandler LowFuelAlertValueChanged;

@@ -1,0 +1,31 @@
+// Written for GameReaderCommon (issue 4): the name helpers its callers use; no TaltaZa file declared them.
+using System;
+
+namespace TaltaZa.Extensions
+{
+    public static class StringExtensions
+    {
+        /// <summary>
+        /// First letter of each word, upper case: "Jane van Doe" gives "JVD".
+        /// </summary>
+        public static string GetInitials(this string name)
+        {
+            var words = name.Split(new[] { ' ', '\t', '-' }, StringSplitOptions.RemoveEmptyEntries);
+            return string.Concat(words.Select(i => char.ToUpperInvariant(i[0])));
+        }
+
+        /// <summary>
+        /// First name cut to its initial, the rest kept: "Jane van Doe" gives "J. van Doe"; a
+        /// single word is kept whole.
+        /// </summary>
+        public static string GetShortName(this string name)
+        {
+            var words = name.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length < 2)
+            {
+                return name.Trim();
+            }
+            return char.ToUpperInvariant(words[0][0]) + ". " + string.Join(" ", words.Skip(1));
+        }
+    }
+}

@@ -1,0 +1,30 @@
+// Written for GameReaderCommon (issue 4): the file helpers its callers use; no TaltaZa file declared them.
+using System.Collections.Generic;
+using System.IO;
+
+namespace TaltaZa
+{
+    public static class FileOP
+    {
+        /// <summary>
+        /// Files of the folder (not its subfolders) whose extension is the one given, ".json" say.
+        /// </summary>
+        public static IEnumerable<string> GetFilesWithExtension(string path, string extension)
+        {
+            return Directory.GetFiles(path, "*" + extension).Where(i => string.Equals(Path.GetExtension(i), extension, System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Replaces each character that a file name may not hold by "_".
+        /// </summary>
+        public static string CleanFileName(string fileName)
+        {
+            if (fileName == null) return null;
+            foreach (var c in Path.GetInvalidFileNameChars())
+            {
+                fileName = fileName.Replace(c, '_');
+            }
+            return fileName;
+        }
+    }
+}
