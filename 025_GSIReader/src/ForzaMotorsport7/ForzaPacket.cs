@@ -78,6 +78,11 @@ namespace GSIReader.ForzaMotorsport7
         public float SurfaceRumbleRearLeft;
         public float SurfaceRumbleRearRight;
 
+        public float TireSlipAngleFrontLeft;     // Tire normalized slip angle, = 0 means 100% grip and |angle| > 1.0 means loss of grip.
+        public float TireSlipAngleFrontRight;
+        public float TireSlipAngleRearLeft;
+        public float TireSlipAngleRearRight;
+
         [ExposeName("TireCombinedSlip")]
         public float TireCombinedSlipFrontLeft; // Tire normalized combined slip, = 0 means 100% grip and |slip| > 1.0 means loss of grip.
         

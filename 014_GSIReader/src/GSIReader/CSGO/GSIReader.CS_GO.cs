@@ -2,7 +2,7 @@ using CSGSI;
 using CSGSI.Nodes;
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Net.Sockets;
 

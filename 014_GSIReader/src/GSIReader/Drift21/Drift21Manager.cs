@@ -9,7 +9,7 @@ namespace GSIReader.Drift21
     /// <summary>
     /// The install pack's path is relative to the application folder.
     /// </summary>
-    [GamePakInstallManager(@"_Addons\GamePlugins\DRIFT21\install.pak", null, "SimHub.Drift21")]
+    [GamePakInstallManager(@"_Addons\GamePlugins\DRIFT21\install.pak", null, packageName: "SimHub.Drift21")]
     public class Drift21Manager : SimpleGameManagerBase<Drift21Telemetry, SharedMemoryReaderLegacy<Drift21Telemetry>>
     {
         public Drift21Manager()

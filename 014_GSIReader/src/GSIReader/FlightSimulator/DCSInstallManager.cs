@@ -1,5 +1,4 @@
 using GameReaderCommon;
-using INIFileParser;
 using System;
 using System.IO;
 using System.Threading.Tasks;

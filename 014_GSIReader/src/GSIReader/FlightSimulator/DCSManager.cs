@@ -3,7 +3,6 @@ using GSIReader.DCS.Models;
 using System;
 using System.Linq;
 using System.Numerics;
-using TaltaZa.Drivers;
 using Feedback = GameReaderCommon.Feedback;
 
 namespace GSIReader.FlightSimulator

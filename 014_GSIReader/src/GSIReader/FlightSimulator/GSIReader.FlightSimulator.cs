@@ -3,7 +3,7 @@ using GameReaderCommon.Feedback;
 using GSIReader.Condor;
 using log4net;
 using Newtonsoft.Json;
-using SimHub.Logging;
+using static SimHub.Logging;
 using SimHubFS.DataDefinition;
 using System;
 using System.CodeDom;

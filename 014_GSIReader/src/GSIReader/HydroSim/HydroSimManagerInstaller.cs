@@ -1,5 +1,5 @@
 using GameReaderCommon;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.IO;
 using System.Linq;

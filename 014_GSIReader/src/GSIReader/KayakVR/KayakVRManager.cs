@@ -5,7 +5,7 @@ using System.IO.Compression;
 using GSIReader.ProjectMotorRacing.Marshaller;
 using GSIReader.ProjectMotorRacing.Models;
 using GSIReader.KayakVR.Models;
-using SimHub.Logging;
+using static SimHub.Logging;
 using GameReaderCommon.Feedback;
 using GameReaderCommon.UDP;
 

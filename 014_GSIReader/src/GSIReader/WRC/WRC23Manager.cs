@@ -1,4 +1,3 @@
-using GSIReader.Common;
 using System;
 
 namespace GSIReader.WRC
