@@ -22,6 +22,34 @@ namespace LorvoTro.F12021.Packets
         SessionHistory = 11,
     }
 
+    /// <summary>
+    /// Bits of the button status the game reports (one name per bit, listed when held).
+    /// </summary>
+    [System.Flags]
+    public enum Buttons : uint
+    {
+        CrossOrA = 0x00000001,
+        TriangleOrY = 0x00000002,
+        CircleOrB = 0x00000004,
+        SquareOrX = 0x00000008,
+        DpadLeft = 0x00000010,
+        DpadRight = 0x00000020,
+        DpadUp = 0x00000040,
+        DpadDown = 0x00000080,
+        OptionsOrMenu = 0x00000100,
+        L1OrLB = 0x00000200,
+        R1OrRB = 0x00000400,
+        L2OrLT = 0x00000800,
+        R2OrRT = 0x00001000,
+        LeftStickClick = 0x00002000,
+        RightStickClick = 0x00004000,
+        RightStickLeft = 0x00008000,
+        RightStickRight = 0x00010000,
+        RightStickUp = 0x00020000,
+        RightStickDown = 0x00040000,
+        Special = 0x00080000,
+    }
+
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct PacketHeader
     {

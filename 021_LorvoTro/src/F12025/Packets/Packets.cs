@@ -87,8 +87,6 @@ namespace LorvoTro.F12025.Packets
         public bool IsComplete()
         {
 
-            // Compared against UtcNow, while the reader stamps times with DateTime.Now; outside
-            // UTC the window shifts by the local offset.
             var invalidBefore = DateTime.UtcNow.AddSeconds(-120);
 
             var isCompleteNow =
