@@ -55,6 +55,21 @@ namespace SimHub.Tests.WelraLix
             Assert.Equal("", new ResXWrapper(path).GetEntry("Save").Value);
         }
 
+        [Fact]
+        public void LanguageFilesAreGroupedByTheCultureAfterTheLastDot()
+        {
+            var french = CultureHelper.ParseResxFile("Languages/Strings.fr-FR.resx");
+            var english = CultureHelper.ParseResxFile("Languages/SimHub.resx");
+            var dotted = CultureHelper.ParseResxFile("Languages/My.Plugin.resx");
+            var suffixedEnglish = CultureHelper.ParseResxFile("Languages/SimHub.en.resx");
+
+            Assert.Equal(("Strings", "fr-FR"), (french.BaseName, french.Culture.Name));
+            Assert.Equal(("SimHub", "en"), (english.BaseName, english.Culture.Name));
+            Assert.Equal(("My.Plugin", "en"), (dotted.BaseName, dotted.Culture.Name));
+            Assert.False(CultureHelper.IsInvalidEnglish(english));
+            Assert.True(CultureHelper.IsInvalidEnglish(suffixedEnglish));
+        }
+
         [WpfFact]
         public void LookupUsesTheCurrentLanguageThenEnglishThenTheDefault()
         {
