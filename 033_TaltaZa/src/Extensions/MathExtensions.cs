@@ -3,7 +3,7 @@ using System;
 
 namespace TaltaZa.Extensions
 {
-    public static class MathExtensions
+    public static partial class MathExtensions
     {
         public static T Clamp<T>(this T value, T min, T max) where T : IComparable<T>
         {
