@@ -203,5 +203,29 @@ namespace SimHub.Tests.TaltaZa
             Assert.Equal(302, raised);
             Assert.Equal(201, container.LastLogs.Count);
         }
+        [Fact]
+        public void DispatcherAppenderFeedsTheLogViewsAndChildContainers()
+        {
+            var child = new LogContainer("SimHub.Tests.Dispatch");
+            LogDispatcherAppender.Instance.ChildAppenders.Add(child);
+            var seen = 0;
+            EventHandler<log4net.Core.LoggingEvent> handler = (s, e) => { if (e.LoggerName == "SimHub.Tests.Dispatch") seen++; };
+            LogDispatcherAppender.Logging += handler;
+            try
+            {
+                var log = log4net.LogManager.GetLogger("SimHub.Tests.Dispatch");
+                log.Error("broken");
+                log4net.LogManager.GetLogger("SimHub.Tests.Other").Info("other");
+            }
+            finally
+            {
+                LogDispatcherAppender.Logging -= handler;
+                LogDispatcherAppender.Instance.ChildAppenders.Remove(child);
+            }
+            Assert.Equal(1, seen);
+            Assert.Equal(1, child.ErrorsCount);
+            Assert.Single(child.LastLogs);
+            Assert.Contains(LogDispatcherAppender.LastLogs, e => e.LoggerName == "SimHub.Tests.Other");
+        }
     }
 }
