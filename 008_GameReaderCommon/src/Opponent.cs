@@ -29,7 +29,7 @@ namespace GameReaderCommon
         public string CarClassTextColor { get; set; }
         public string ClubName { get; set; }
         public string LicenceString { get; set; }
-        public int? IRacing_IRating { get; set; }
+        public long? IRacing_IRating { get; set; }
         public int? P2PCount { get; set; }
         public bool? P2PStatus { get; set; }
         public string FrontTyreCompound { get; set; }
