@@ -19,22 +19,12 @@ namespace GameReaderCommon
             PakPath = pakPath;
         }
 
-        public string PakPath { get; }
+        private string PakPath { get; }
 
         /// <summary>
         /// A package the plugin also needs, if any.
         /// </summary>
         public string PackageName { get; set; }
-
-        public override List<string> GetRequiredPackages()
-        {
-            var res = base.GetRequiredPackages();
-            if (!string.IsNullOrEmpty(PackageName))
-            {
-                res.Add(PackageName);
-            }
-            return res;
-        }
 
         public virtual Task<bool> ConfigureGame()
         {

@@ -23,15 +23,13 @@ namespace GameReaderCommon
 
         public SharedMemoryReader(string mmfName, bool autoReconnect = true)
         {
-            MMFName = mmfName;
+            this.mmfName = mmfName;
             this.autoReconnect = autoReconnect;
             retryTimer = new Timer(1000) { AutoReset = true };
             retryTimer.Elapsed += (s, e) => TryOpen();
         }
 
-        public string MMFName { get; }
-
-        public DateTime ConnectedAt { get; private set; }
+        private readonly string mmfName;
 
         public bool IsRunning
         {
@@ -79,9 +77,8 @@ namespace GameReaderCommon
                 lastOpenAttempt = DateTime.Now;
                 try
                 {
-                    mmf = MemoryMappedFile.OpenExisting(MMFName, MemoryMappedFileRights.Read);
+                    mmf = MemoryMappedFile.OpenExisting(mmfName, MemoryMappedFileRights.Read);
                     view = mmf.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
-                    ConnectedAt = DateTime.Now;
                     retryTimer.Stop();
                     return true;
                 }

@@ -5,24 +5,14 @@ using System.Collections.ObjectModel;
 namespace GameReaderCommon
 {
     /// <summary>
-    /// Observable collection that keeps its items in order (IComparable, or the comparer given):
-    /// an added item is inserted at its sorted place.
+    /// Observable collection that keeps its items in their natural order (IComparable): an added
+    /// item is inserted at its sorted place.
     /// </summary>
     public class SortedObservableCollection<T> : ObservableCollection<T>
     {
-        private readonly IComparer<T> comparer;
-
-        public SortedObservableCollection() : this(Comparer<T>.Default)
-        {
-        }
-
-        public SortedObservableCollection(IComparer<T> comparer)
-        {
-            this.comparer = comparer;
-        }
-
         protected override void InsertItem(int index, T item)
         {
+            var comparer = Comparer<T>.Default;
             int position = 0;
             while (position < Count && comparer.Compare(this[position], item) <= 0)
             {

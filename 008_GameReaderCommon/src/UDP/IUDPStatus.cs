@@ -1,15 +1,10 @@
-using System;
-
 namespace GameReaderCommon.UDP
 {
     /// <summary>
-    /// What a UDP reader tells of its socket: the port it listens on and when data last came.
+    /// Marks a reader fed by UDP, so the host can offer its UDP activity; UDPTelemetryReaderBase
+    /// implements it.
     /// </summary>
     public interface IUDPStatus
     {
-        int UdpPort { get; }
-        bool IsRunning { get; }
-        bool IsPaused { get; }
-        DateTime LatestDataReceived { get; }
     }
 }

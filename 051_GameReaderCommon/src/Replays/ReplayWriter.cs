@@ -23,8 +23,8 @@ namespace GameReaderCommon.Replays
             FileName = fileName;
             ProcessNames = processNames;
             this.CaptureFPS = CaptureFPS;
+            // The metadata is written beside the file by the game manager when recording ends.
             CaptureDeviceName = captureDeviceName;
-            Metadata = metadata;
 
             serializer = new JsonSerializer();
         }
@@ -33,7 +33,6 @@ namespace GameReaderCommon.Replays
         public string[] ProcessNames { get; }
         public int CaptureFPS { get; }
         public string CaptureDeviceName { get; }
-        public ReplayMetadata Metadata { get; }
         public DateTime? WriteStart { get; private set; }
         public DateTime LastWrite { get; private set; }
 
