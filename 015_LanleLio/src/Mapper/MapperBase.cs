@@ -1,4 +1,5 @@
 using System.Drawing;
+using TaltaZa;
 
 namespace LanleLio.Mapper
 {
@@ -9,9 +10,9 @@ namespace LanleLio.Mapper
     public abstract class MapperBase
     {
         /// <summary>
-        /// Handed to the brightness function: null keeps the global choice.
+        /// Handed to the brightness function: Default keeps the global choice.
         /// </summary>
-        public bool? HSLPreference { get; set; }
+        public HSLPreference HSLPreference { get; set; }
 
         /// <summary>
         /// Colour at index idx, or black when the array is null or idx is outside it.
