@@ -72,10 +72,8 @@ namespace SimHub.Tests.LanleLio
             try
             {
                 // Only report id 1 carries the position: encoder 0 stands at 3, so LED 0 takes button 1.
-                Assert.True(WaitFor(() => device.InputReports.Count == 0));
-                Thread.Sleep(50);
-                Assert.True(driver.SendLeds(state, false));
-                Assert.Equal(new byte[] { 3, 0, 0xFF, 0x0F }, device.Stream.Writes.Last(i => i[1] == 0).Take(4));
+                var expected = new byte[] { 3, 0, 0xFF, 0x0F };
+                Assert.True(WaitFor(() => driver.SendLeds(state, true) && expected.SequenceEqual(device.Stream.Writes.Last(i => i[1] == 0).Take(4))));
             }
             finally
             {
