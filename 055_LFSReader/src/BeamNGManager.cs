@@ -197,6 +197,8 @@ namespace LFSReader {
     /// <summary>
     /// Releases the reader's socket. It does nothing if no port was ever set.
     /// </summary>
+    public IDisposable GetNewReader(int port) => new OutGaugeDataReaderBeamNG(port);
+
     public override void Exit() {
       // Cleanup
       datareader?.Dispose();

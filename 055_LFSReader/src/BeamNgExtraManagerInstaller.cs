@@ -182,10 +182,10 @@ namespace LFSReader
                         }
                     }
 
-                    return valid ? GameInstallStatus.Installed : GameInstallStatus.NotConfigured;
+                    return valid ? GameInstallStatus.Installed : GameInstallStatus.GameNotConfigured;
                 }
 
-                return GameInstallStatus.GameNotFound;
+                return GameInstallStatus.GameNotDetected;
             }
             catch (Exception ex)
             {

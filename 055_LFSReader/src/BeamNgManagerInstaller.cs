@@ -140,16 +140,16 @@ namespace LFSReader
 
                     if (protocols_outgauge_enabled && protocols_outgauge_port && protocols_motionSim_enabled && protocols_motionSim_port)
                         return GameInstallStatus.Installed;
-                    return GameInstallStatus.Incomplete;
+                    return GameInstallStatus.WrongConfiguration;
                 }
                 // NotFound means the settings file is missing. Any exception is logged and
                 // reported as Error instead.
-                return GameInstallStatus.NotFound;
+                return GameInstallStatus.GameNotDetected;
             }
             catch (Exception ex)
             {
                 SimHub.Logging.Current.Error(ex.ToString());
-                return GameInstallStatus.Error;
+                return GameInstallStatus.GameDetectionError;
             }
         }
 

@@ -62,6 +62,8 @@ namespace LFSReader
 
         private BinaryUDPReader<OutSimPack2> OutSim { get; set; }
 
+        public IDisposable GetNewReader(int port) => new OutGaugeDataReader(port);
+
         private InSim insim;
 
         public LFSManager()

@@ -105,14 +105,14 @@ namespace LFSReader
                         && autoexec.Any(i => i.Trim() == "/say /insim 29999")
                         )
                         return GameInstallStatus.Installed;
-                    return GameInstallStatus.Incomplete;
+                    return GameInstallStatus.WrongConfiguration;
                 }
-                return GameInstallStatus.NotFound;
+                return GameInstallStatus.GameNotDetected;
             }
             catch (Exception ex)
             {
                 SimHub.Logging.Current.Error(ex.ToString());
-                return GameInstallStatus.Error;
+                return GameInstallStatus.GameDetectionError;
             }
         }
 

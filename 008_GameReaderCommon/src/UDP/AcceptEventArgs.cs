@@ -12,4 +12,9 @@ namespace GameReaderCommon.UDP
     }
 
     public delegate void AcceptBytesEventHandler(object sender, byte[] data, AcceptEventArgs e);
+
+    /// <summary>
+    /// Lets a handler of UDPTelemetryReaderBase.OnAccept drop a converted packet (Accept = false).
+    /// </summary>
+    public delegate void AcceptEventHandler<T>(object sender, ref T data, AcceptEventArgs e);
 }

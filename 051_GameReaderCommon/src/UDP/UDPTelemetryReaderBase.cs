@@ -93,6 +93,11 @@ namespace GameReaderCommon.UDP
         /// </summary>
         public event AcceptBytesEventHandler OnAcceptBytes;
 
+        /// <summary>
+        /// Raised for each converted datagram before it becomes LatestData; a handler may refuse it.
+        /// </summary>
+        public event AcceptEventHandler<T> OnAccept;
+
         public DateTime LatestDataReceived { get; private set; }
 
         public T LatestData
@@ -130,6 +135,12 @@ namespace GameReaderCommon.UDP
                             continue;
                         }
                         var result = Convert(data);
+                        var acceptData = new AcceptEventArgs();
+                        OnAccept?.Invoke(this, ref result, acceptData);
+                        if (!acceptData.Accept)
+                        {
+                            continue;
+                        }
                         LatestDataReceived = DateTime.Now;
                         LatestData = result;
                     }
