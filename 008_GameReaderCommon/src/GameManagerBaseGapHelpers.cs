@@ -65,7 +65,7 @@ namespace GameReaderCommon
             // ShortestDifferencePercent wraps across the start/finish line, so a car just behind
             // the line counts as close, not a lap away.
             i.TrackPositionPercentToPlayer = MathExtensions.ShortestDifferencePercent(player.TrackPositionPercent.Value, i.TrackPositionPercent.Value);
-            // The sign is flipped so the relative distance is positive when the car is ahead of
+            // The sign is flipped so the relative distance is positive when the car is behind
             // the player.
             i.RelativeDistanceToPlayer = -Math.Round(i.TrackPositionPercentToPlayer.Value * trackLength, 2);
             if (simhubGapMode == SimhubGapMode.MicroSectors)
