@@ -69,6 +69,7 @@ namespace SerialDash
         private bool[] invertedScreens = new bool[0];
         private LedColor[,] ledColors = new LedColor[0, 8];
         private Color[] rgbLeds = new Color[0];
+        private List<Color> rgbMatrix;
 
         public DashSettings Settings { get; }
         public DeviceDetails ConnectedDevice { get; private set; }
@@ -200,6 +201,15 @@ namespace SerialDash
         }
 
         /// <summary>
+        /// Colours of the RGB led matrix, one a led, sent with the next update when the dash has
+        /// one.
+        /// </summary>
+        public void SetRgbMatrixContent(List<Color> colors)
+        {
+            rgbMatrix = colors;
+        }
+
+        /// <summary>
         /// Sends the whole dash state, the user protocol message and the custom message, then reads
         /// the buttons when the settings ask for it. A fake send writes nothing and only keeps the
         /// statistics and DataSent going.
@@ -232,6 +242,19 @@ namespace SerialDash
                 {
                     var frame = new List<byte> { DashProtocol.PROTOCOL_COMMAND_HEADER, DashProtocol.PROTOCOL_COMMAND_SENDRGB };
                     foreach (var c in rgbLeds)
+                    {
+                        frame.Add(c.R);
+                        frame.Add(c.G);
+                        frame.Add(c.B);
+                    }
+                    serial.Write(frame.ToArray());
+                }
+
+                var matrix = rgbMatrix;
+                if (matrix != null && device.HasRGBMatrix)
+                {
+                    var frame = new List<byte> { DashProtocol.PROTOCOL_COMMAND_HEADER, DashProtocol.PROTOCOL_COMMAND_SENDMATRIXRGB };
+                    foreach (var c in matrix)
                     {
                         frame.Add(c.R);
                         frame.Add(c.G);

@@ -21,12 +21,13 @@ namespace SimHub.Tests.SerialDash
         public string Features = "TU";
         public string Name = "TestDash";
         public string UniqueId = "ID42";
-        public byte Modules = 1, RgbLeds = 2, AdditionalButtons = 3;
+        public byte Modules = 1, RgbLeds = 2, AdditionalButtons = 3, Lcds = 1;
         public byte[] Buttons = { 0 };
 
         private readonly List<byte> stream = new List<byte>();
         private readonly Thread thread;
         private volatile bool stop;
+        private int lastId = -1;
 
         public DashDevice()
         {
@@ -58,6 +59,9 @@ namespace SimHub.Tests.SerialDash
                     for (int i = 0; i < len; i++) data[i] = Next();
                     Next(); // crc, checked by the ArqSerial tests
                     Port.Send(3, id);
+                    // A datagram resent after a slow ack is acked again but taken once.
+                    if (id == lastId) continue;
+                    lastId = id;
                     stream.AddRange(data);
                     Parse();
                 }
@@ -85,6 +89,12 @@ namespace SimHub.Tests.SerialDash
                 if (stream[0] != DashProtocol.PROTOCOL_COMMAND_HEADER) { stream.RemoveAt(0); continue; }
                 byte command = stream[1];
                 int length = 2 + ArgumentLength(command);
+                if (command == DashProtocol.PROTOCOL_COMMAND_NOKIALCD)
+                {
+                    if (stream.Count < 3) return;
+                    length = LcdLength(stream[2]);
+                    if (length < 0) return;
+                }
                 if (command == DashProtocol.PROTOCOL_COMMAND_USERPROTOCOL)
                 {
                     int nl = stream.IndexOf((byte)'\n');
@@ -96,6 +106,28 @@ namespace SimHub.Tests.SerialDash
                 stream.RemoveRange(0, length);
                 Commands.Enqueue(frame);
                 Answer(command);
+            }
+        }
+
+        /// <summary>
+        /// Header, 'K', sub-command, then the LCD index and the arguments; -1 while a text is not
+        /// complete.
+        /// </summary>
+        private int LcdLength(byte sub)
+        {
+            switch (sub)
+            {
+                case DashProtocol.PROTOCOL_COMMAND_NOKIALCD_COUNT:
+                case DashProtocol.PROTOCOL_COMMAND_NOKIALCD_COUNTOLED: return 3;
+                case DashProtocol.PROTOCOL_COMMAND_NOKIALCD_DRAW_LINE: return 4 + 5;
+                case DashProtocol.PROTOCOL_COMMAND_NOKIALCD_DRAW_TICK_LINE:
+                case DashProtocol.PROTOCOL_COMMAND_NOKIALCD_RECTANGLE:
+                case DashProtocol.PROTOCOL_COMMAND_NOKIALCD_FILL_RECTANGLE: return 4 + 6;
+                case DashProtocol.PROTOCOL_COMMAND_NOKIALCD_PRINT:
+                    if (stream.Count <= 4 + 7) return -1;
+                    int end = stream.IndexOf(DashProtocol.PROTOCOL_COMMAND_NOKIALCD_PRINT_TERMINATOR, 4 + 7);
+                    return end < 0 ? -1 : end + 1;
+                default: return 4;
             }
         }
 
@@ -119,10 +151,26 @@ namespace SimHub.Tests.SerialDash
                 case DashProtocol.PROTOCOL_COMMAND_RGBLEDCOUNT: Reply(RgbLeds); break;
                 case DashProtocol.PROTOCOL_COMMAND_ADDITIONALBUTTONSCOUNT: Reply(AdditionalButtons); break;
                 case DashProtocol.PROTOCOL_COMMAND_GETBUTTONS: Reply(Buttons); break;
+                case DashProtocol.PROTOCOL_COMMAND_NOKIALCD:
+                    var frame = Commands.Last();
+                    if (frame[2] == DashProtocol.PROTOCOL_COMMAND_NOKIALCD_COUNT) Reply(Lcds);
+                    if (frame[2] == DashProtocol.PROTOCOL_COMMAND_NOKIALCD_COUNTOLED) Reply(0);
+                    break;
             }
         }
 
         public byte[] Command(byte command) => Commands.FirstOrDefault(i => i[1] == command);
+
+        /// <summary>
+        /// Send only flushes, so the last datagrams may still be on their way.
+        /// </summary>
+        public void WaitFor(Func<bool> condition)
+        {
+            var until = DateTime.UtcNow.AddSeconds(2);
+            while (!condition() && DateTime.UtcNow < until) Thread.Sleep(5);
+        }
+
+        public List<byte[]> LcdCommands() => Commands.Where(i => i[1] == DashProtocol.PROTOCOL_COMMAND_NOKIALCD && i.Length > 3).ToList();
 
         public void Dispose()
         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using ArqSerialLib;
 using SerialDash;
 using Xunit;
@@ -14,7 +15,7 @@ namespace SimHub.Tests.SerialDash
             using (var device = new DashDevice())
             {
                 var settings = new DashSettings { readButtons = true };
-                var controller = new SerialDashController(settings, new ArqSerial(device.Port));
+                var controller = new SerialDashController(settings, new ArqSerial(device.Port) { ReadTimeout = 5000 });
                 try
                 {
                     Assert.True(controller.Connect());
@@ -55,6 +56,43 @@ namespace SimHub.Tests.SerialDash
                     pressed.Clear();
                     controller.Send(null, false);
                     Assert.Equal(new[] { "0:Button1:False" }, pressed);
+                }
+                finally
+                {
+                    controller.End();
+                }
+            }
+        }
+
+        [Fact]
+        public void GraphicalLcdItemsGoOutBetweenAClearAndADisplay()
+        {
+            using (var device = new DashDevice { Features = "K", Modules = 0, RgbLeds = 0, AdditionalButtons = 0 })
+            {
+                var controller = new SerialDashController(new DashSettings(), new ArqSerial(device.Port) { ReadTimeout = 5000 });
+                try
+                {
+                    Assert.True(controller.Connect());
+                    var lcd = new LcdData();
+                    lcd.RenderData.Add(new LcdText { X = 2, Y = 3, Text = "Hi" });
+                    // A quarter of the way, horizontal: 1 + 40 * 0.25 dots from the left.
+                    lcd.RenderData.Add(new LcdProgressBar { X = 0, Y = 10, Width = 42, Heigth = 6, MinValue = 0, MaxValue = 100, Value = 25, Fill = true });
+                    lcd.RenderData.Add(new LcdLine { X1 = 1, Y1 = 1, X2 = 300, Y2 = -4, Thickness = 2 });
+                    controller.GraphLcdData[0] = lcd;
+
+                    controller.Send(null, false);
+                    device.WaitFor(() => device.LcdCommands().Any(i => i[2] == DashProtocol.PROTOCOL_COMMAND_NOKIALCD_DISPLAY));
+
+                    var k = DashProtocol.PROTOCOL_COMMAND_NOKIALCD;
+                    Assert.Equal(new[]
+                    {
+                        new byte[] { 3, k, (byte)'C', 0 },
+                        new byte[] { 3, k, (byte)'P', 0, 2, 3, 1, 1, 1, 0, 0, (byte)'H', (byte)'i', 0 },
+                        new byte[] { 3, k, (byte)'R', 0, 0, 10, 42, 6, 0, 1 },
+                        new byte[] { 3, k, (byte)'F', 0, 1, 11, 10, 4, 0, 1 },
+                        new byte[] { 3, k, (byte)'T', 0, 1, 1, 255, 0, 1, 2 },
+                        new byte[] { 3, k, (byte)'D', 0 },
+                    }, device.LcdCommands());
                 }
                 finally
                 {
