@@ -150,7 +150,7 @@ namespace SerialDash
                 ledColors = new LedColor[device.TM1638ModulesCount, 8];
                 for (int m = 0; m < device.TM1638ModulesCount; m++)
                     for (int l = 0; l < 8; l++)
-                        ledColors[m, l] = LedColor.None;
+                        ledColors[m, l] = LedColor.Off;
                 rgbLeds = Enumerable.Repeat(Color.Black, device.RGBLedsCount).ToArray();
                 GraphLcdData = new LcdData[device.GLCDCount];
                 lastButtons = new byte[device.TM1638ModulesCount];
