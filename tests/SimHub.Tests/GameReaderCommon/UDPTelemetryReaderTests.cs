@@ -9,6 +9,16 @@ using Xunit;
 
 namespace SimHub.Tests.GameReaderCommon
 {
+    [CollectionDefinition(nameof(UDPTelemetryReaderTests), DisableParallelization = true)]
+    public class UDPTelemetryReaderCollection
+    {
+    }
+
+    /// <summary>
+    /// Runs alone: the reader forwards through Parallel.ForEach, which waits on the thread pool that
+    /// parallel tests keep busy.
+    /// </summary>
+    [Collection(nameof(UDPTelemetryReaderTests))]
     public class UDPTelemetryReaderTests
     {
         private class TextReader : UDPTelemetryReaderBase<string>
