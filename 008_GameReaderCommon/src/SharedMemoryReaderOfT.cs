@@ -20,6 +20,7 @@ namespace GameReaderCommon
         private MemoryMappedFile mmf;
         private MemoryMappedViewAccessor view;
         private DateTime lastOpenAttempt = DateTime.MinValue;
+        private DateTime connectedAt;
 
         public SharedMemoryReader(string mmfName, bool autoReconnect = true)
         {
@@ -31,12 +32,21 @@ namespace GameReaderCommon
 
         private readonly string mmfName;
 
+        /// <summary>
+        /// A map held open for more than 5 seconds is closed and opened again, so a map the game
+        /// left behind when it closed is not taken for a running game.
+        /// </summary>
         public bool IsRunning
         {
             get
             {
                 lock (sync)
                 {
+                    if (view != null && (DateTime.Now - connectedAt).TotalSeconds > 5)
+                    {
+                        Close();
+                        return TryOpen();
+                    }
                     return view != null || TryOpenDebounced();
                 }
             }
@@ -79,6 +89,7 @@ namespace GameReaderCommon
                 {
                     mmf = MemoryMappedFile.OpenExisting(mmfName, MemoryMappedFileRights.Read);
                     view = mmf.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
+                    connectedAt = DateTime.Now;
                     retryTimer.Stop();
                     return true;
                 }
