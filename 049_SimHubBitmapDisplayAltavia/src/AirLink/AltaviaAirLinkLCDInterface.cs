@@ -9,8 +9,10 @@ using SimHub.BitmapDisplay.Core;
 using SimHub.LibUsbNative;
 using SimHub.LibUsbNative.Interop;
 using SimHub.LibUsbNative.Interop.Windows;
-using SimHub.Logging;
-using Log = SimHub.Logging.Log;
+using static SimHub.Logging;
+using Log = SimHub.Logging;
+using AltaviaVersionInfo = SimHub.BitmapDisplay.Altavia.SimagicVersionInfo;
+using AltaviaInstanceInfo = SimHub.BitmapDisplay.Altavia.SimagicInstanceInfo;
 
 namespace SimHub.BitmapDisplay.Altavia.AirLink
 {
@@ -111,7 +113,7 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                 var lstImageDatas = SimSDK.DashFrame.GetScreenFrame(800, 480, SimSDK.SimImageFormat.JPEG, nFrameIndex, dev.MasterAddr, dev.SlaveAddr, this.buffer, (int) ms.Position);
                 foreach (var imageData in lstImageDatas)
                 {
-                    if (!global::Altavia.SimDeviceHelper.UsbDevice.WritePipe(deviceHandle, 0x01, imageData))
+                    if (!global::Simagic.SimDeviceHelper.UsbDevice.WritePipe(deviceHandle, 0x01, imageData))
                         throw new Exception("Altavia LCD USB connection lost : Check USB cable, EMI, USB HUBs");
                 }
             }

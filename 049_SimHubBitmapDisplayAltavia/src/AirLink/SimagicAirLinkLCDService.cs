@@ -1,13 +1,12 @@
 using SimHub.BitmapDisplay.Core;
 using SimHub.BitmapDisplay.Altavia.AirLink;
-using SimSDK;
+using static SimHub.BitmapDisplay.Altavia.AirLink.SimSDK;
 using System;
 using System.Diagnostics;
 using System.Drawing;
-using TaltaZa.DeviceManagement;
 using TaltaZa.DeviceInformations;
 using System.Linq;
-using Simagic.SimDeviceHelper;
+using static Simagic.SimDeviceHelper;
 using System.Runtime.Remoting.Messaging;
 using Microsoft.Win32.SafeHandles;
 using Logging = SimHub.Logging;

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Simagic.SimDeviceHelper;
+using static Simagic.SimDeviceHelper;
 using System.Threading;
-using SimSDK;
+using static SimHub.BitmapDisplay.Altavia.AirLink.SimSDK;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using Microsoft.Win32.SafeHandles;
@@ -52,7 +52,7 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
             41, 42, 43, 44, 45, 46, 47, 48, 49, 50, 51, 52, 53, 54, 55, 56, 57, 58, 59, 60, 61, 62, 63, 64, 65, 66, 67, 68, 69,
         };
 
-        SimagicAirLinkLCDInterface SimagicInterface = new SimagicAirLinkLCDInterface();
+        AltaviaAirLinkLCDInterface SimagicInterface = new AltaviaAirLinkLCDInterface();
 
         public SimagicWinUsbConnection(string devicePath)
         {

@@ -1,15 +1,17 @@
 using Microsoft.Win32.SafeHandles;
 using Newtonsoft.Json;
 using Simagic;
+using LanleLio;
 using SimHub.BitmapDisplay.Core;
-using SimHub.BitmapDisplay.Altavia.AirLink.SimSDK;
-using SimHub.Logging;
+using static SimHub.BitmapDisplay.Altavia.AirLink.SimSDK;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using TaltaZa;
+using DeviceInformations = TaltaZa.DeviceInformations;
 using static Simagic.SimDeviceHelper;
 
 namespace SimHub.BitmapDisplay.Altavia.Dash4

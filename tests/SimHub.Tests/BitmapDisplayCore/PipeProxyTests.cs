@@ -16,6 +16,7 @@ namespace SimHub.Tests.BitmapDisplayCore
             public static readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
 
             public event TouchChangeDelegate TouchChange;
+            public event TouchPointsChangeDelegate TouchPointsChange;
             public event CommandTriggeredDelegate CommandTriggered;
             public event MessageDelegate LoggingMessage;
             public event EventHandler HostShutdownRequested;

@@ -6,6 +6,11 @@ namespace SimHub.BitmapDisplay.Core
     {
         event TouchChangeDelegate TouchChange;
 
+        /// <summary>
+        /// All contacts on the display, for displays that read several at once.
+        /// </summary>
+        event TouchPointsChangeDelegate TouchPointsChange;
+
         event CommandTriggeredDelegate CommandTriggered;
 
         /// <summary>
