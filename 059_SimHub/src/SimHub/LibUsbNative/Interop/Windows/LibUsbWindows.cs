@@ -11,16 +11,21 @@ namespace SimHub.LibUsbNative.Interop.Windows
     /// </summary>
     public class LibUsbWindows
     {
-        private readonly ILibUsbApi api;
+        private readonly ILibUsbApi boundApi;
 
-        public LibUsbWindows() : this(LibUsbLibrary.Api)
+        /// <summary>
+        /// Uses the process-wide binding, LibUsbLibrary.Api.
+        /// </summary>
+        public LibUsbWindows()
         {
         }
 
         public LibUsbWindows(ILibUsbApi api)
         {
-            this.api = api;
+            boundApi = api;
         }
+
+        private ILibUsbApi api => boundApi ?? LibUsbLibrary.Api;
 
         /// <summary>
         /// Calls onDevice with each attached device that has these ids and returns how many there
