@@ -13,90 +13,101 @@ using Xunit;
 
 namespace SimHub.Tests.BitmapDisplayDalratra
 {
-    public class DALRATRAServiceTests
+    /// <summary>
+    /// Stands in for libusb with one screen of the given ids attached, answering the I2C register reads that the
+    /// AlnoNor and DALRATRA boards share: model/screen 4, version 2, id A1-…-A8.
+    /// </summary>
+    public class FakeScreenUsb : ILibUsbApi
     {
-        /// <summary>
-        /// Stands in for libusb with one DALRATRA 4" screen (screen 4, version 2: 800x480, V7B board) attached.
-        /// </summary>
-        private class FakeDalratraUsb : ILibUsbApi
+        private static readonly IntPtr Device = (IntPtr)0x10;
+        private static readonly IntPtr Handle = (IntPtr)0x99;
+        private readonly ushort vendorId;
+        private readonly ushort productId;
+        private byte selectedRegister;
+        public readonly ConcurrentQueue<byte[]> Bulk = new ConcurrentQueue<byte[]>();
+        public readonly ConcurrentQueue<byte[]> Touches = new ConcurrentQueue<byte[]>();
+        public volatile bool Closed;
+
+        public FakeScreenUsb(ushort vendorId, ushort productId)
         {
-            private static readonly IntPtr Device = (IntPtr)0x10;
-            private static readonly IntPtr Handle = (IntPtr)0x99;
-            private byte selectedRegister;
-            public readonly ConcurrentQueue<byte[]> Bulk = new ConcurrentQueue<byte[]>();
-            public readonly ConcurrentQueue<byte[]> Touches = new ConcurrentQueue<byte[]>();
-            public volatile bool Closed;
-
-            public Result libusb_init(out IntPtr context) { context = IntPtr.Zero; return Result.LIBUSB_SUCCESS; }
-
-            public IntPtr libusb_get_device_list(IntPtr context, out IntPtr list)
-            {
-                list = Marshal.AllocHGlobal(IntPtr.Size * 2);
-                Marshal.WriteIntPtr(list, Device);
-                Marshal.WriteIntPtr(list, IntPtr.Size, IntPtr.Zero);
-                return (IntPtr)1;
-            }
-
-            public void libusb_free_device_list(IntPtr list, int unrefDevices) => Marshal.FreeHGlobal(list);
-
-            public Result libusb_get_device_descriptor(IntPtr device, out DeviceDescriptor descriptor)
-            {
-                descriptor = new DeviceDescriptor { idVendor = 0xc872, idProduct = 0x1004 };
-                return Result.LIBUSB_SUCCESS;
-            }
-
-            public byte libusb_get_bus_number(IntPtr device) => 1;
-            public int libusb_get_port_numbers(IntPtr device, byte[] portNumbers, int portNumbersLength) { portNumbers[0] = 2; return 1; }
-            public Result libusb_open(IntPtr device, out IntPtr handle) { handle = Handle; return Result.LIBUSB_SUCCESS; }
-            public void libusb_close(IntPtr handle) => Closed = true;
-            public Result libusb_claim_interface(IntPtr handle, int interfaceNumber) => Result.LIBUSB_SUCCESS;
-            public Result libusb_release_interface(IntPtr handle, int interfaceNumber) => Result.LIBUSB_SUCCESS;
-            public Result libusb_set_interface_alt_setting(IntPtr handle, int interfaceNumber, int alternateSetting) => Result.LIBUSB_SUCCESS;
-
-            public Result libusb_control_transfer(IntPtr handle, byte requestType, byte request, ushort value, ushort index, byte[] data, ushort length, uint timeout)
-            {
-                if (request == 0xB5)
-                    selectedRegister = data[4];
-                if (request == 0xB7)
-                {
-                    if (selectedRegister == 0xFC)
-                        BitConverter.GetBytes(4).CopyTo(data, 1);
-                    else if (selectedRegister == 0xF8)
-                        BitConverter.GetBytes(2).CopyTo(data, 1);
-                    else if (selectedRegister == 0xF0)
-                        new byte[] { 0xA1, 0xA2, 0xA3, 0xA4, 0xA5, 0xA6, 0xA7, 0xA8 }.CopyTo(data, 1);
-                }
-                return (Result)length;
-            }
-
-            public Result libusb_bulk_transfer(IntPtr handle, byte endpoint, IntPtr data, int length, out int transferred, uint timeout)
-            {
-                var copy = new byte[length];
-                Marshal.Copy(data, copy, 0, length);
-                Bulk.Enqueue(copy);
-                transferred = length;
-                return Result.LIBUSB_SUCCESS;
-            }
-
-            public Result libusb_interrupt_transfer(IntPtr handle, byte endpoint, IntPtr data, int length, out int transferred, uint timeout)
-            {
-                transferred = 0;
-                if (!Touches.TryDequeue(out var report))
-                {
-                    Thread.Sleep(5);
-                    return Result.LIBUSB_ERROR_TIMEOUT;
-                }
-                Marshal.Copy(report, 0, data, report.Length);
-                transferred = report.Length;
-                return Result.LIBUSB_SUCCESS;
-            }
+            this.vendorId = vendorId;
+            this.productId = productId;
         }
 
+        public Result libusb_init(out IntPtr context) { context = IntPtr.Zero; return Result.LIBUSB_SUCCESS; }
+
+        public IntPtr libusb_get_device_list(IntPtr context, out IntPtr list)
+        {
+        list = Marshal.AllocHGlobal(IntPtr.Size * 2);
+        Marshal.WriteIntPtr(list, Device);
+        Marshal.WriteIntPtr(list, IntPtr.Size, IntPtr.Zero);
+        return (IntPtr)1;
+        }
+
+        public void libusb_free_device_list(IntPtr list, int unrefDevices) => Marshal.FreeHGlobal(list);
+
+        public Result libusb_get_device_descriptor(IntPtr device, out DeviceDescriptor descriptor)
+        {
+        descriptor = new DeviceDescriptor { idVendor = vendorId, idProduct = productId };
+        return Result.LIBUSB_SUCCESS;
+        }
+
+        public byte libusb_get_bus_number(IntPtr device) => 1;
+        public int libusb_get_port_numbers(IntPtr device, byte[] portNumbers, int portNumbersLength) { portNumbers[0] = 2; return 1; }
+        public Result libusb_open(IntPtr device, out IntPtr handle) { handle = Handle; return Result.LIBUSB_SUCCESS; }
+        public void libusb_close(IntPtr handle) => Closed = true;
+        public Result libusb_claim_interface(IntPtr handle, int interfaceNumber) => Result.LIBUSB_SUCCESS;
+        public Result libusb_release_interface(IntPtr handle, int interfaceNumber) => Result.LIBUSB_SUCCESS;
+        public Result libusb_set_interface_alt_setting(IntPtr handle, int interfaceNumber, int alternateSetting) => Result.LIBUSB_SUCCESS;
+
+        public Result libusb_control_transfer(IntPtr handle, byte requestType, byte request, ushort value, ushort index, byte[] data, ushort length, uint timeout)
+        {
+        if (request == 0xB5)
+            selectedRegister = data[4];
+        if (request == 0xB7)
+        {
+            if (selectedRegister == 0xFC)
+            BitConverter.GetBytes(4).CopyTo(data, 1);
+            else if (selectedRegister == 0xF8)
+            BitConverter.GetBytes(2).CopyTo(data, 1);
+            else if (selectedRegister == 0xF0)
+            new byte[] { 0xA1, 0xA2, 0xA3, 0xA4, 0xA5, 0xA6, 0xA7, 0xA8 }.CopyTo(data, 1);
+        }
+        return (Result)length;
+        }
+
+        public Result libusb_bulk_transfer(IntPtr handle, byte endpoint, IntPtr data, int length, out int transferred, uint timeout)
+        {
+        var copy = new byte[length];
+        Marshal.Copy(data, copy, 0, length);
+        Bulk.Enqueue(copy);
+        transferred = length;
+        return Result.LIBUSB_SUCCESS;
+        }
+
+        public Result libusb_interrupt_transfer(IntPtr handle, byte endpoint, IntPtr data, int length, out int transferred, uint timeout)
+        {
+        transferred = 0;
+        if (!Touches.TryDequeue(out var report))
+        {
+            Thread.Sleep(5);
+            return Result.LIBUSB_ERROR_TIMEOUT;
+        }
+        Marshal.Copy(report, 0, data, report.Length);
+        transferred = report.Length;
+        return Result.LIBUSB_SUCCESS;
+        }
+    }
+
+
+    [Collection("LibUsbLibrary.Api")]
+    public class DALRATRAServiceTests
+    {
         [Fact]
         public void ConnectedScreenGetsTheFrameAndReportsTouch()
         {
             const int frameSize = 800 * 480 * 2;
-            var usb = new FakeDalratraUsb();
+            var usb = new FakeScreenUsb(0xc872, 0x1004);
             var previous = LibUsbLibrary.Api;
             LibUsbLibrary.Api = usb;
             var frameName = "SimHubDashBuffer" + Guid.NewGuid();
