@@ -6,6 +6,7 @@ using TaltaZa;
 using TaltaZa.DeviceInformations;
 using TaltaZa.Extensions;
 using TaltaZa.MonitorExtendedInfos;
+using TaltaZa.PngQuantitizer;
 using TaltaZa.Queues;
 using TaltaZa.Serial;
 using TaltaZa.Shell;
@@ -226,6 +227,30 @@ namespace SimHub.Tests.TaltaZa
             Assert.Equal(1, child.ErrorsCount);
             Assert.Single(child.LastLogs);
             Assert.Contains(LogDispatcherAppender.LastLogs, e => e.LoggerName == "SimHub.Tests.Other");
+        }
+        [Fact]
+        public void QuantizerKeepsFewColoursExactlyAndBoundsManyColours()
+        {
+            var few = new Bitmap(4, 2, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            var colors = new[] { Color.FromArgb(255, 255, 0, 0), Color.FromArgb(255, 0, 0, 255), Color.FromArgb(0, 0, 0, 0), Color.FromArgb(128, 0, 255, 0) };
+            for (int x = 0; x < 4; x++) { few.SetPixel(x, 0, colors[x]); few.SetPixel(x, 1, colors[x]); }
+            using (var quantized = (Bitmap)new WuQuantizer().QuantizeImage(few))
+            {
+                Assert.Equal(System.Drawing.Imaging.PixelFormat.Format8bppIndexed, quantized.PixelFormat);
+                for (int x = 0; x < 4; x++) Assert.Equal(colors[x].ToArgb(), quantized.GetPixel(x, 1).ToArgb());
+            }
+
+            var many = new Bitmap(64, 64, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            for (int x = 0; x < 64; x++) for (int y = 0; y < 64; y++) many.SetPixel(x, y, Color.FromArgb(255, x * 4, y * 4, (x + y) * 2));
+            byte[] png;
+            using (var stream = new System.IO.MemoryStream()) { many.Save(stream, System.Drawing.Imaging.ImageFormat.Png); png = WuQuantizer.OptimizetoPng(stream.ToArray()); }
+            using (var reloaded = new Bitmap(new System.IO.MemoryStream(png)))
+            {
+                Assert.Equal(System.Drawing.Imaging.PixelFormat.Format8bppIndexed, reloaded.PixelFormat);
+                var original = many.GetPixel(40, 20);
+                var reduced = reloaded.GetPixel(40, 20);
+                Assert.InRange(Math.Abs(original.R - reduced.R) + Math.Abs(original.G - reduced.G) + Math.Abs(original.B - reduced.B), 0, 24);
+            }
         }
     }
 }
