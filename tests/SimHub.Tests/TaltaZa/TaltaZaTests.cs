@@ -252,5 +252,36 @@ namespace SimHub.Tests.TaltaZa
                 Assert.InRange(Math.Abs(original.R - reduced.R) + Math.Abs(original.G - reduced.G) + Math.Abs(original.B - reduced.B), 0, 24);
             }
         }
+        [Fact]
+        public void DebounceRunsTheLastCallOnceAfterTheBurst()
+        {
+            var seen = new System.Collections.Generic.List<object>();
+            Exception failure = null;
+            var thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+                    var debouncer = new global::TaltaZa.WPF.DebounceDispatcher();
+                    for (int i = 1; i <= 3; i++)
+                    {
+                        debouncer.Debounce(30, o => seen.Add(o), i, System.Windows.Threading.DispatcherPriority.Normal);
+                    }
+                    var frame = new System.Windows.Threading.DispatcherFrame();
+                    var stop = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromMilliseconds(300), System.Windows.Threading.DispatcherPriority.Normal, (s, e) => frame.Continue = false, dispatcher);
+                    stop.Start();
+                    System.Windows.Threading.Dispatcher.PushFrame(frame);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(5000));
+            Assert.Null(failure);
+            Assert.Equal(new object[] { 3 }, seen);
+        }
     }
 }
