@@ -283,5 +283,22 @@ namespace SimHub.Tests.TaltaZa
             Assert.Null(failure);
             Assert.Equal(new object[] { 3 }, seen);
         }
+        [Fact]
+        public void FitImageLetterboxesIntoTheBox()
+        {
+            var wide = new Bitmap(40, 20);
+            using (var g = Graphics.FromImage(wide)) g.Clear(Color.Red);
+            byte[] png = wide.ImageToByte();
+            using (var fitted = Images.FitImage(10, 10, new System.IO.MemoryStream(png), Color.Transparent))
+            {
+                Assert.Equal(new Size(10, 10), fitted.Size);
+                Assert.Equal(0, fitted.GetPixel(5, 0).A);
+                Assert.Equal(Color.Red.ToArgb(), fitted.GetPixel(5, 5).ToArgb());
+            }
+            using (var filled = (Bitmap)Images.FillImage(10, 10, new System.IO.MemoryStream(png), Color.Black))
+            {
+                Assert.Equal(Color.Red.ToArgb(), filled.GetPixel(5, 0).ToArgb());
+            }
+        }
     }
 }
