@@ -300,5 +300,24 @@ namespace SimHub.Tests.TaltaZa
                 Assert.Equal(Color.Red.ToArgb(), filled.GetPixel(5, 0).ToArgb());
             }
         }
+        class Holder { public Holder Inner { get; set; } public int Level { get; set; } }
+
+        [Fact]
+        public void MemberNameGivesTheBindingPath()
+        {
+            System.Linq.Expressions.Expression<Func<Holder, object>> nested = h => h.Inner.Level;
+            Assert.Equal("Inner.Level", nested.GetMemberName());
+            Assert.Throws<ArgumentException>(() => ExpressionHelper.GetMemberName((System.Linq.Expressions.Expression<Func<Holder, object>>)(h => 3)));
+        }
+
+        [Fact]
+        public void DebouncerDropsCallsWithinTheInterval()
+        {
+            var debouncer = new global::TaltaZa.Debouncer(60000);
+            var runs = 0;
+            Assert.True(debouncer.Debounce(() => runs++));
+            Assert.False(debouncer.Debounce(() => runs++));
+            Assert.Equal(1, runs);
+        }
     }
 }
