@@ -206,11 +206,11 @@ namespace TaltaZa.DeviceInformations
                     GetRevFromHardwareId(current);
 
                     //Serial port detection 
-                    var matches = Regex.Matches(current?.Name ?? string.Empty, @"\(COM([0-9]+)\)");
+                    var matches = Regex.Matches(current?.Name ?? string.Empty, @"\((COM[0-9]+)\)");
                     if (matches.Count > 0)
                     {
                         // When the name holds several "(COMn)" groups, the last one is used. For
-                        // example, "USB Serial Device (COM3)" gives "3".
+                        // example, "USB Serial Device (COM3)" gives "COM3".
                         current.SerialPortName = matches.Cast<Match>().Last().Groups[1].Value;
                     }
 
