@@ -99,17 +99,13 @@ namespace Trackmania
 
             if (dataUsable)
             {
-                // Velocity magnitude scaled by 3.6 turns metres per second into km/h, e.g. 50 m/s
-                // gives 180.
-                output.GroundSpeed = GameReaderCommon.Feedback.FeedbackData.ToSpeed(NewData.Raw.Object.Velocity.x, NewData.Raw.Object.Velocity.y, NewData.Raw.Object.Velocity.z) * 3.6;
-
                 // slip
                 for (int i = 0; i < 4; i++)
                 {
                     // A slipping wheel reports a value that grows with speed over the 0 to 200
                     // range, so slip at low speed gives a weaker effect; a wheel that is not
                     // slipping reports 0.
-                    output.WheelSlip[i] = (NewData.Raw.Vehicle.WheelsIsSliping[i] ? 1 : 0) * this.data.NewData.SpeedKmh.Offset(0, 200, true);
+                    output.WheelSlip[i] = (NewData.Raw.Vehicle.WheelsIsSliping[i] ? 1 : 0) * MathExtensions.Offset(0, 200, this.data.NewData.SpeedKmh, true);
                 }
 
                 // Only the first four wheels are read, although the arrays hold 128 entries.
@@ -125,6 +121,13 @@ namespace Trackmania
             return output;
         }
 
+
+        protected override double? GD_GroundSpeedKmH()
+        {
+            // Velocity magnitude scaled by 3.6 turns metres per second into km/h, e.g. 50 m/s
+            // gives 180.
+            return GameReaderCommon.Feedback.FeedbackData.ToSpeed(NewData.Raw.Object.Velocity.x, NewData.Raw.Object.Velocity.y, NewData.Raw.Object.Velocity.z) * 3.6;
+        }
 
         [NotAvailable]
         protected override int? GD_EngineMap()
@@ -631,74 +634,74 @@ namespace Trackmania
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontLeftInner()
         {
-            // Inner, middle and outer tyre temperatures all reuse the base per-corner value.
-            return base.GD_TyreTemperatureFrontLeft();
+            // Inner, middle and outer tyre temperatures all reuse the per-corner value.
+            return GD_TyreTemperatureFrontLeft();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontLeftMiddle()
         {
-            return base.GD_TyreTemperatureFrontLeft();
+            return GD_TyreTemperatureFrontLeft();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontLeftOuter()
         {
-            return base.GD_TyreTemperatureFrontLeft();
+            return GD_TyreTemperatureFrontLeft();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontRightInner()
         {
-            return base.GD_TyreTemperatureFrontRight();
+            return GD_TyreTemperatureFrontRight();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontRightMiddle()
         {
-            return base.GD_TyreTemperatureFrontRight();
+            return GD_TyreTemperatureFrontRight();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontRightOuter()
         {
-            return base.GD_TyreTemperatureFrontRight();
+            return GD_TyreTemperatureFrontRight();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureRearLeftInner()
         {
-            return base.GD_TyreTemperatureRearLeft();
+            return GD_TyreTemperatureRearLeft();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureRearLeftMiddle()
         {
-            return base.GD_TyreTemperatureRearLeft();
+            return GD_TyreTemperatureRearLeft();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureRearLeftOuter()
         {
-            return base.GD_TyreTemperatureRearLeft();
+            return GD_TyreTemperatureRearLeft();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureRearRightInner()
         {
-            return base.GD_TyreTemperatureRearRight();
+            return GD_TyreTemperatureRearRight();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureRearRightMiddle()
         {
-            return base.GD_TyreTemperatureRearRight();
+            return GD_TyreTemperatureRearRight();
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureRearRightOuter()
         {
-            return base.GD_TyreTemperatureRearRight();
+            return GD_TyreTemperatureRearRight();
         }
 
         [NotAvailable]

@@ -121,7 +121,7 @@ namespace NoLimits2Reader
         {
             // The body-to-world conversion, Z flip and YXZ order together fix the axis convention.
             // Pitch and roll are then negated, so changing any step changes the signs of the cues.
-            var euleurAngle = AttitudeBuilder.FromQuaternion(new Quaternion(NewData.Raw.RotationQuaternionX, NewData.Raw.RotationQuaternionY,
+            var euleurAngle = AttitudeBuilder.FromQuaternion(new System.Numerics.Quaternion(NewData.Raw.RotationQuaternionX, NewData.Raw.RotationQuaternionY,
                 NewData.Raw.RotationQuaternionZ, NewData.Raw.RotationQuaternionW))
                  .EnsureBodyToWorld(true)
                  .FlipAxes(1, 1, -1)

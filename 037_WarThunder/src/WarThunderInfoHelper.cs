@@ -71,6 +71,12 @@ namespace WarThunder
 	public class WarThunderInfoHelper
 	{
 		private const string baseUrl = "http://127.0.0.1:8111/";
+
+		/// <summary>
+		/// Where the game's local web interface answers (baseUrl's host and port).
+		/// </summary>
+		public static string Address { get; set; } = "127.0.0.1";
+		public static int Port { get; set; } = 8111;
 		
 		public static Indicators GetIndicators()
 		{
@@ -91,8 +97,8 @@ namespace WarThunder
 		/// </summary>
 		private static string GetString(string path)
 		{
-			string ipAddress = "127.0.0.1";
-			int port = 8111;
+			string ipAddress = Address;
+			int port = Port;
 
 			IPEndPoint endPoint = new IPEndPoint(
 				IPAddress.Parse(ipAddress),

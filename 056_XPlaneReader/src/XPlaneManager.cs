@@ -96,16 +96,27 @@ namespace XPlaneReader
 
         int lastContactscount = 0;
 
+        // Ground speed and the body rates reach FeedbackData through the base class, which takes
+        // them from these getters; the rates only while the aircraft moves and a previous sample exists.
+        private bool FeedbackEnabled() => data.GameRunning && data.NewData.SpeedKmh > 1 && data.GameOldData != null;
+
+        protected override double? GD_GroundSpeedKmH() => Math.Sqrt(data.GameNewData.Raw.SharedData.vx_acf_axis * data.GameNewData.Raw.SharedData.vx_acf_axis +
+                       data.GameNewData.Raw.SharedData.vy_acf_axis * data.GameNewData.Raw.SharedData.vy_acf_axis +
+                       data.GameNewData.Raw.SharedData.vz_acf_axis * data.GameNewData.Raw.SharedData.vz_acf_axis) * 3.6;
+
+        protected override double? GD_RollChangeVelocity() => FeedbackEnabled() ? data.GameNewData.Raw.SharedData.roll_rate : (double?)null;
+
+        protected override double? GD_PitchChangeVelocity() => FeedbackEnabled() ? -data.GameNewData.Raw.SharedData.pitch_rate : (double?)null;
+
+        protected override double? GD_YawChangeVelocity() => FeedbackEnabled() ? data.GameNewData.Raw.SharedData.yaw_rate : (double?)null;
+
         protected override FeedbackData GD_FeedbackData()
         {
-            var enable = data.GameRunning && data.NewData.SpeedKmh > 1 && data.GameOldData != null;
+            var enable = FeedbackEnabled();
             var result = new FeedbackData
             {
 
                 DefaultMaxSpeed = 200,
-                GroundSpeed = Math.Sqrt(data.GameNewData.Raw.SharedData.vx_acf_axis * data.GameNewData.Raw.SharedData.vx_acf_axis +
-                       data.GameNewData.Raw.SharedData.vy_acf_axis * data.GameNewData.Raw.SharedData.vy_acf_axis +
-                       data.GameNewData.Raw.SharedData.vz_acf_axis * data.GameNewData.Raw.SharedData.vz_acf_axis) * 3.6,
 
             };
 
@@ -132,9 +143,6 @@ namespace XPlaneReader
                 };
                 float dt = NewData.Raw.SharedData.sim_time_sec - OldData.Raw.SharedData.sim_time_sec;
 
-                result.RollChangeVelocity = data.GameNewData.Raw.SharedData.roll_rate;
-                result.PitchChangeVelocity = -data.GameNewData.Raw.SharedData.pitch_rate;
-                result.YawChangeVelocity = data.GameNewData.Raw.SharedData.yaw_rate;
                 result.FlightGroundContactsCount = lastContactscount;
                 for (int i = 0; i < 10; i++)
                 {
@@ -178,12 +186,12 @@ namespace XPlaneReader
 
         public XPlaneManager()
         {
-            data.datareader = new XPlaneDataReader(false);
+            datareader = new XPlaneDataReader(false);
         }
 
         public override void Exit()
         {
-            data.datareader?.Dispose();
+            datareader?.Dispose();
         }
 
         protected override void PreParseData()
@@ -217,13 +225,13 @@ namespace XPlaneReader
 
         public override bool IsGameInRace()
         {
-            return data.datareader.Latest.IsSimActive && data.datareader.Latest.SharedData.is_aircraft_loaded > 0;
+            return datareader.Latest.IsSimActive && datareader.Latest.SharedData.is_aircraft_loaded > 0;
         }
 
         protected override XPlaneDataResult GetNewRawData()
         {
 
-            return data.datareader.Latest;
+            return datareader.Latest;
 
         }
 
@@ -236,14 +244,14 @@ namespace XPlaneReader
 
         protected override bool IsGameRunning()
         {
-            var result = data.datareader.TryConnect();
+            var result = datareader.TryConnect();
             if (!result.Success)
             {
                 return false;
             }
 
-            data.datareader.UpdateData();
-            return data.datareader.Latest.IsGameConnected;
+            datareader.UpdateData();
+            return datareader.Latest.IsGameConnected;
 
 
         }
