@@ -1,4 +1,5 @@
 using GameReaderCommon;
+using GameReaderCommon.UDP;
 using GameReaderCommon.Feedback;
 using System;
 using System.Net;
@@ -205,12 +206,12 @@ namespace GTReader
         protected override int GD_Position()
         {
             // Clamps to at least 1, so zero or negative values never reach the host.
-            return Math.Max(1, NewData.Raw.PreRaceStartPositionOrQualiPos);
+            return Math.Max(1, (int)NewData.Raw.PreRaceStartPositionOrQualiPos);
         }
 
-        protected override int GD_OpponentsCount()
+        protected int GD_OpponentsCount()
         {
-            return Math.Max(1, NewData.Raw.NumCarsAtPreRace);
+            return Math.Max(1, (int)NewData.Raw.NumCarsAtPreRace);
         }
 
         protected override double GD_Rpms()
@@ -235,7 +236,7 @@ namespace GTReader
 
         public override GTPacket GetDataSample()
         {
-            return PacketUtilities.ConvertToPacket<GTPacket>(new byte[10]);
+            return PacketUtilities.ConvertToPacket<GTPacket>(new byte[System.Runtime.InteropServices.Marshal.SizeOf(typeof(GTPacket))]);
         }
 
         public override bool IsGameInRace()

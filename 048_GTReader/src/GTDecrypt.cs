@@ -1,4 +1,5 @@
 using GameReaderCommon;
+using GameReaderCommon.UDP;
 using System;
 using System.Linq;
 using System.Numerics;
@@ -39,6 +40,10 @@ namespace GTReader
         private int? lapPacketcount = null;
         public GTPacket ToPacket(byte[] data)
         {
+            // The struct holds more than the wire packet (computed values after CarCode): the
+            // missing tail reads as zeros.
+            if (data.Length < System.Runtime.InteropServices.Marshal.SizeOf(typeof(GTPacket)))
+                Array.Resize(ref data, System.Runtime.InteropServices.Marshal.SizeOf(typeof(GTPacket)));
             var result = PacketUtilities.ConvertToPacket<GTPacket>(data);
             result.Wheel_Speed = new float[4];
             for (int i = 0; i < 4; i++)
