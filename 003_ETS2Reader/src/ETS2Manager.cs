@@ -75,7 +75,7 @@ namespace ETS2Reader
 				WheelsRPS = true,
 				WheelsSpeed = false,
                 Speed = true,
-                UseSimpleBraking = true,
+                WheelSlipUseSimpleBraking = true,
                 Sway = true
             };
 		}
@@ -278,7 +278,7 @@ namespace ETS2Reader
 		}
 
 		[NotAvailable]
-		protected override TimeSpan GD_AllTimeBest()
+		protected override TimeSpan? GD_AllTimeBest()
 		{
 			return TimeSpan.Zero;
 		}

@@ -11,6 +11,15 @@ using Xunit;
 
 namespace SimHub.Tests.GTReader
 {
+    [CollectionDefinition(nameof(GTPacketTests), DisableParallelization = true)]
+    public class GTPacketTestsCollection
+    {
+    }
+
+    /// <summary>
+    /// Runs alone: the UDP reader receives on its own thread and the heartbeat thread sends every two seconds.
+    /// </summary>
+    [Collection(nameof(GTPacketTests))]
     public class GTPacketTests
     {
         private static byte[] Hex(string s) => Enumerable.Range(0, s.Length / 2).Select(i => System.Convert.ToByte(s.Substring(i * 2, 2), 16)).ToArray();
@@ -65,7 +74,7 @@ namespace SimHub.Tests.GTReader
                 // A datagram no known format decrypts is dropped.
                 console.Send(new byte[0x13C], 0x13C, new IPEndPoint(IPAddress.Loopback, port));
                 console.Send(datagram, datagram.Length, new IPEndPoint(IPAddress.Loopback, port));
-                for (int i = 0; i < 100 && reader.LatestData.Magic == 0; i++) Thread.Sleep(20);
+                for (int i = 0; i < 250 && reader.LatestData.Magic == 0; i++) Thread.Sleep(20);
 
                 var data = reader.LatestData;
                 Assert.Equal(GT7LatestDecrypt.GT7Magic, data.Magic);

@@ -8,6 +8,15 @@ using Xunit;
 
 namespace SimHub.Tests.NoLimits2Reader
 {
+    [CollectionDefinition(nameof(NoLimits2ClientTests), DisableParallelization = true)]
+    public class NoLimits2ClientTestsCollection
+    {
+    }
+
+    /// <summary>
+    /// Runs alone: the client polls on a long-running task and waits a second before connecting.
+    /// </summary>
+    [Collection(nameof(NoLimits2ClientTests))]
     public class NoLimits2ClientTests
     {
         /// <summary>The simulator's telemetry reply: 86 bytes, big-endian, 'N' ... 'L'.</summary>
@@ -54,7 +63,7 @@ namespace SimHub.Tests.NoLimits2Reader
 
             using (var client = new NoLimits2Client(port))
             {
-                for (int i = 0; i < 150 && answered < 20; i++) Thread.Sleep(20);
+                for (int i = 0; i < 300 && answered < 20; i++) Thread.Sleep(20);
                 Thread.Sleep(50);
                 Assert.True(client.Connected);
                 Assert.Equal(20f, client.LastData.Speed);

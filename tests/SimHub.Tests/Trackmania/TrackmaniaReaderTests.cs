@@ -9,6 +9,15 @@ using Xunit;
 
 namespace SimHub.Tests.Trackmania
 {
+    [CollectionDefinition(nameof(TrackmaniaReaderTests), DisableParallelization = true)]
+    public class TrackmaniaReaderTestsCollection
+    {
+    }
+
+    /// <summary>
+    /// Runs alone: the reader connects from a timer, which runs on the thread pool that parallel tests keep busy.
+    /// </summary>
+    [Collection(nameof(TrackmaniaReaderTests))]
     public class TrackmaniaReaderTests
     {
         [Fact]
@@ -44,7 +53,7 @@ namespace SimHub.Tests.Trackmania
 
                 Assert.False(reader.IsRunning);
                 reader.Start();
-                for (int i = 0; i < 150 && !reader.IsRunning; i++) Thread.Sleep(20);
+                for (int i = 0; i < 300 && !reader.IsRunning; i++) Thread.Sleep(20);
                 Assert.True(reader.IsRunning);
 
                 var data = reader.Data();
