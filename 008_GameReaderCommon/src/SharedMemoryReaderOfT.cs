@@ -20,25 +20,33 @@ namespace GameReaderCommon
         private MemoryMappedFile mmf;
         private MemoryMappedViewAccessor view;
         private DateTime lastOpenAttempt = DateTime.MinValue;
+        private DateTime connectedAt;
 
         public SharedMemoryReader(string mmfName, bool autoReconnect = true)
         {
-            MMFName = mmfName;
+            this.mmfName = mmfName;
             this.autoReconnect = autoReconnect;
             retryTimer = new Timer(1000) { AutoReset = true };
             retryTimer.Elapsed += (s, e) => TryOpen();
         }
 
-        public string MMFName { get; }
+        private readonly string mmfName;
 
-        public DateTime ConnectedAt { get; private set; }
-
+        /// <summary>
+        /// A map held open for more than 5 seconds is closed and opened again, so a map the game
+        /// left behind when it closed is not taken for a running game.
+        /// </summary>
         public bool IsRunning
         {
             get
             {
                 lock (sync)
                 {
+                    if (view != null && (DateTime.Now - connectedAt).TotalSeconds > 5)
+                    {
+                        Close();
+                        return TryOpen();
+                    }
                     return view != null || TryOpenDebounced();
                 }
             }
@@ -79,9 +87,9 @@ namespace GameReaderCommon
                 lastOpenAttempt = DateTime.Now;
                 try
                 {
-                    mmf = MemoryMappedFile.OpenExisting(MMFName, MemoryMappedFileRights.Read);
+                    mmf = MemoryMappedFile.OpenExisting(mmfName, MemoryMappedFileRights.Read);
                     view = mmf.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
-                    ConnectedAt = DateTime.Now;
+                    connectedAt = DateTime.Now;
                     retryTimer.Stop();
                     return true;
                 }
