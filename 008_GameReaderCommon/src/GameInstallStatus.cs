@@ -15,5 +15,8 @@ namespace GameReaderCommon
         Installed,
         NotInstalled,
         WrongConfiguration,
+        NeedUpdate,
+        InstallError,
+        Unknown,
     }
 }

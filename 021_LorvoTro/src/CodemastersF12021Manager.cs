@@ -325,7 +325,7 @@ namespace LorvoTro
             // track length from skewing or dividing by zero.
             return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 :
                 -(GD_CompletedLaps()-
-                Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance)/ Math.Max(1, NewData.Raw.PacketSessionData.m_trackLength)));
+                Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance)/ Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength)));
         }
 
         protected override TimeSpan? GD_Sector1Time()

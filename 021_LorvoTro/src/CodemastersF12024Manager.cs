@@ -281,7 +281,7 @@ namespace LorvoTro
             // is 99, where the figure is used as is. Math.Max(1, ...) keeps the division defined
             // when track length is 0. Example: with 10.0 laps of fuel and lap number 4, completed
             // laps is 3, so the result is 10.0 - (3 - distance term).
-            return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() - Math.Max(0, (int)NewData.Raw.PlayerLapData.m_lapDistance / Math.Max(1, NewData.Raw.PacketSessionData.m_trackLength))));
+            return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() - Math.Max(0, (int)NewData.Raw.PlayerLapData.m_lapDistance / Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength))));
         }
 
         protected override TimeSpan? GD_Sector1Time()
@@ -627,7 +627,7 @@ return null;        }
 
         protected override double GD_MaxRpm()
         {
-            return Math.Max(0, NewData.Raw.PlayerCarStatusData.m_maxRPM);
+            return Math.Max(0, (int)NewData.Raw.PlayerCarStatusData.m_maxRPM);
         }
 
         [NotAvailable]

@@ -267,8 +267,8 @@ namespace LorvoTro
         [NotAvailable] protected override int GD_PitLimiterOn() => 0;
         [NotAvailable] protected override TimeSpan GD_SessionTimeLeft() => TimeSpan.Zero;
         [NotAvailable] protected override string GD_SessionTypeName() => null;
-        [NotAvailable] protected override int GD_TurnIndicatorLeft() => 0;
-        [NotAvailable] protected override int GD_TurnIndicatorRight() => 0;
+        [NotAvailable] public override int GD_TurnIndicatorLeft() => 0;
+        [NotAvailable] public override int GD_TurnIndicatorRight() => 0;
         [NotAvailable] public override bool? GD_PushToPassActive() => null;
         [NotAvailable] protected override double GD_TyreDirtFrontLeft() => 0;
         [NotAvailable] protected override double GD_TyreDirtFrontRight() => 0;

@@ -26,7 +26,7 @@ namespace LorvoTro
         public T Data;
     }
 
-    public abstract class F1XXXXTelemetryReaderBase<TTelemetryContainer, TPacketHeader> where TTelemetryContainer : ICMFIXXXTelemetryContainer
+    public abstract class F1XXXXTelemetryReaderBase<TTelemetryContainer, TPacketHeader> : System.IDisposable where TTelemetryContainer : ICMFIXXXTelemetryContainer
     {
         protected Thread telemCaptureThread;
         protected UdpClient udpSocket;

@@ -1,6 +1,5 @@
 using LorvoTro.F12023;
 using LorvoTro.F12023.Packets;
-using LorvoTro.F12023.Processors;
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
 using System;
@@ -12,7 +11,7 @@ using TaltaZa.Extensions;
 
 namespace LorvoTro
 {
-    [GameInstallManager(typeof(LordatecF12023InstallManager))]
+    [GameInstallManager(typeof(CodemastersF12023InstallManager))]
     public class LordatecF12023Manager : GameManagerBase<F12023TelemetryContainerEx, F12023TelemetryReader>, IUDPGame, IUDPForward
     {
         [NotAvailable]
@@ -303,7 +302,7 @@ namespace LorvoTro
             // 3 laps done and lapDistance 2500 of 5000 gives 10 - (3 - 0.5) = 7.5. Max(1, ...)
             // keeps a zero track length from dividing by zero, and Max(0, ...) stops a negative
             // lap distance from adding laps.
-            return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() - (Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1, NewData.Raw.PacketSessionData.m_trackLength))));
+            return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() - (Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength))));
         }
 
         protected override TimeSpan? GD_Sector1Time()

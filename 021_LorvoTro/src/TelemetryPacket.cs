@@ -78,6 +78,15 @@ namespace LorvoTro
         public float IdleRpm;
         public float MaxGears;
 
+        public float sSuspensionVelocityFrontLeft => SuspensionVelocityFrontLeft;
+        public float sSuspensionVelocityFrontRight => SuspensionVelocityFrontRight;
+        public float sSuspensionVelocityRearLeft => SuspensionVelocityRearLeft;
+        public float sSuspensionVelocityRearRight => SuspensionVelocityRearRight;
+        public float sWheelSpeedFrontLeft => WheelSpeedFrontLeft;
+        public float sWheelSpeedFrontRight => WheelSpeedFrontRight;
+        public float sWheelSpeedRearLeft => WheelSpeedRearLeft;
+        public float sWheelSpeedRearRight => WheelSpeedRearRight;
+
         // The flag is kept beside the instance, not in it, so the marshalled layout stays the
         // game's 264 bytes.
         private static readonly ConditionalWeakTable<TelemetryPacket, object> f1Gearing = new ConditionalWeakTable<TelemetryPacket, object>();

@@ -1,6 +1,6 @@
 using LorvoTro.F12021.Packets;
 using GameReaderCommon;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Linq;
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using LorvoTro.F12025.Packets;
 using GameReaderCommon;
-using SimHub.Logging;
+using static SimHub.Logging;
 
 namespace LorvoTro.F12025
 {

@@ -1,7 +1,5 @@
 using GameReaderCommon;
-using GameReaderCommon.DataModels;
 using GameReaderCommon.Feedback;
-using SimHub.Data;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -22,5 +22,11 @@ namespace LorvoTro.WRC23
         public GeometryUtilities.EulerAngle SessionUpdateYawPitchRoll;
         public Vector3 SessionUpdateLocalVelocity;
         public Vector3 SessionUpdateLocalAcceleration;
+
+        /// <summary>
+        /// A copy of the fields as they are now, so a reader replacing them later leaves the copy
+        /// unchanged.
+        /// </summary>
+        public WRC23TelemetryContainer ShallowCopy() => (WRC23TelemetryContainer)MemberwiseClone();
     }
 }

@@ -317,7 +317,7 @@ namespace LorvoTro.F12021.Packets
         public byte m_raceNumber;
         public byte m_nationality;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
-        public byte[] m_name; // UTF-8, nul-terminated
+        public char[] m_name; // UTF-8, nul-terminated
         public byte m_yourTelemetry;
     }
 
@@ -474,7 +474,7 @@ namespace LorvoTro.F12021.Packets
         public byte m_teamId;
         public byte m_nationality;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
-        public byte[] m_name; // UTF-8, nul-terminated
+        public char[] m_name; // UTF-8, nul-terminated
         public byte m_carNumber;
         public byte m_readyStatus;
     }
@@ -555,5 +555,16 @@ namespace LorvoTro.F12021.Packets
         public LapHistoryData[] m_lapHistoryData;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
         public TyreStintHistoryData[] m_tyreStintsHistoryData;
+    }
+
+    /// <summary>
+    /// Order of the wheel arrays of the motion packet.
+    /// </summary>
+    public enum MotionDataWheelOrder
+    {
+        RearLeft = 0,
+        RearRight = 1,
+        FrontLeft = 2,
+        FrontRight = 3,
     }
 }

@@ -196,6 +196,30 @@ namespace LorvoTro.F12022.Packets
         public byte m_ruleSet;
         public uint m_timeOfDay;
         public byte m_sessionLength;
+
+        /// <summary>
+        /// Values of m_sessionType.
+        /// </summary>
+        public static class Session
+        {
+            public static class Type
+            {
+                public const byte UNKNOWN = 0;
+                public const byte PRACTICE1 = 1;
+                public const byte PRACTICE2 = 2;
+                public const byte PRACTICE3 = 3;
+                public const byte SHORT_PRACTICE = 4;
+                public const byte QUALIFYING1 = 5;
+                public const byte QUALIFYING2 = 6;
+                public const byte QUALIFYING3 = 7;
+                public const byte SHORT_QUALIFYING = 8;
+                public const byte OSQ = 9;
+                public const byte RACE = 10;
+                public const byte RACE2 = 11;
+                public const byte RACE3 = 12;
+                public const byte TIME_TRIAL = 13;
+            }
+        }
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -337,7 +361,7 @@ namespace LorvoTro.F12022.Packets
         public byte m_raceNumber;
         public byte m_nationality;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
-        public byte[] m_name; // UTF-8, nul-terminated
+        public char[] m_name; // UTF-8, nul-terminated
         public byte m_yourTelemetry;
     }
 
@@ -496,7 +520,7 @@ namespace LorvoTro.F12022.Packets
         public byte m_teamId;
         public byte m_nationality;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
-        public byte[] m_name; // UTF-8, nul-terminated
+        public char[] m_name; // UTF-8, nul-terminated
         public byte m_carNumber;
         public byte m_readyStatus;
     }
@@ -580,5 +604,16 @@ namespace LorvoTro.F12022.Packets
         public LapHistoryData[] m_lapHistoryData;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
         public TyreStintHistoryData[] m_tyreStintsHistoryData;
+    }
+
+    /// <summary>
+    /// Order of the wheel arrays of the motion packet.
+    /// </summary>
+    public enum WheelIndex
+    {
+        RearLeft = 0,
+        RearRight = 1,
+        FrontLeft = 2,
+        FrontRight = 3,
     }
 }

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using TaltaZa.Extensions;
-using TaltaZa.PacketUtility.Abstract;
 
 /// <summary>
 /// Snapshot of the container, copied so that it no longer changes while later packets arrive.
