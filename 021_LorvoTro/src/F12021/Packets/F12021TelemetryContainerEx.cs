@@ -67,7 +67,7 @@ namespace LorvoTro.F12021.Packets
 				PlayerCarDamageData = PacketCarDamageData.m_carDamageData[playerIndex];
 			} else
 			{
-				PlayerCarDamageData = PacketUtilities.ConvertToPacket<CarDamageData>(new byte[1]);
+				PlayerCarDamageData = PacketUtilities.ConvertToPacket<CarDamageData>(new byte[System.Runtime.InteropServices.Marshal.SizeOf(typeof(CarDamageData))]);
 			}
 
 			// Stays at the default value when no session history packet has yet arrived for this

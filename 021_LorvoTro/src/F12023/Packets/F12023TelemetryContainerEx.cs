@@ -186,7 +186,7 @@ public class F12023TelemetryContainerEx : CMPacket
         }
         else
         {
-            PlayerCarDamageData = GameReaderCommon.PacketUtilities.ConvertToPacket<CarDamageData>(new byte[1]);
+            PlayerCarDamageData = GameReaderCommon.PacketUtilities.ConvertToPacket<CarDamageData>(new byte[System.Runtime.InteropServices.Marshal.SizeOf(typeof(CarDamageData))]);
         }
 
         lock (source.PacketTyreSetsData)

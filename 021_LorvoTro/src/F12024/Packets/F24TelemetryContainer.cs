@@ -67,9 +67,9 @@ public class F12024TelemetryContainerEx : CMPacket
         }
         else
         {
-            // With no damage data, a one-byte buffer is converted to give a placeholder instead of
+            // With no damage data, a zeroed buffer is converted to give a placeholder instead of
             // leaving the field unset.
-            PlayerCarDamageData  = GameReaderCommon.PacketUtilities.ConvertToPacket<CarDamageData>(new byte[1]);
+            PlayerCarDamageData  = GameReaderCommon.PacketUtilities.ConvertToPacket<CarDamageData>(new byte[System.Runtime.InteropServices.Marshal.SizeOf(typeof(CarDamageData))]);
         }
 
         lock (source.PacketTyreSetsData)

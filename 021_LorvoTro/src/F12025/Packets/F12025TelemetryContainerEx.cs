@@ -88,9 +88,9 @@ namespace LorvoTro.F12025.Packets
             }
             else
             {
-                // With no damage array, a one-byte buffer is converted so that a zeroed damage
+                // With no damage array, a zeroed buffer is converted so that a zeroed damage
                 // record is still returned.
-                PlayerCarDamageData = PacketUtilities.ConvertToPacket<CarDamageData>(new byte[1]);
+                PlayerCarDamageData = PacketUtilities.ConvertToPacket<CarDamageData>(new byte[System.Runtime.InteropServices.Marshal.SizeOf(typeof(CarDamageData))]);
             }
 
             lock (source.PacketTyreSetsData)
