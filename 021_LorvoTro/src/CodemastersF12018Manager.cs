@@ -1,4 +1,3 @@
-using Codemasters.F1_2018;
 using LorvoTro.F12018;
 using LorvoTro.F12018.Packets;
 using GameReaderCommon;
@@ -423,7 +422,7 @@ namespace LorvoTro
 
         protected override double[] GD_CarCoordinates()
         {
-            return new[] { NewData.Raw.PlayerMotionData.m_worldPositionX, NewData.Raw.PlayerMotionData.m_worldPositionY, NewData.Raw.PlayerMotionData.m_worldPositionZ };
+            return new double[] { NewData.Raw.PlayerMotionData.m_worldPositionX, NewData.Raw.PlayerMotionData.m_worldPositionY, NewData.Raw.PlayerMotionData.m_worldPositionZ };
         }
 
         [NotAvailable]
@@ -596,7 +595,7 @@ namespace LorvoTro
         protected override double GD_MaxRpm()
         {
             // Negative values are clamped to zero.
-            return Math.Max(0, NewData.Raw.PlayerCarStatusData.m_maxRPM);
+            return Math.Max(0, (int)NewData.Raw.PlayerCarStatusData.m_maxRPM);
         }
 
         [NotAvailable]
@@ -793,7 +792,7 @@ namespace LorvoTro
                         CarName = F12018Strings.GetTeamName(participantData.m_teamId),
                         BestLapTime = TimeSpanFromSeconds(lapData.m_bestLapTime),
                         LastLapTime = TimeSpanFromSeconds(lapData.m_lastLapTime),
-                        Coordinates = new[] { carMotion.m_worldPositionX, carMotion.m_worldPositionY, carMotion.m_worldPositionZ },
+                        Coordinates = new double[] { carMotion.m_worldPositionX, carMotion.m_worldPositionY, carMotion.m_worldPositionZ },
                         Position = lapData.m_carPosition,
                         IsPlayer = (i == NewData.Raw.PacketLapData.m_header.m_playerCarIndex),
                         Name = F12018Strings.GetDriverName(participantData.m_driverId) + (driverCount > 1 ? $" {driverCount}" : ""),
