@@ -12,7 +12,7 @@ using TaltaZa.Extensions;
 namespace LorvoTro
 {
     [GameInstallManager(typeof(CodemastersF12023InstallManager))]
-    public class LordatecF12023Manager : GameManagerBase<F12023TelemetryContainerEx, F12023TelemetryReader>, IUDPGame, IUDPForward
+    public class CodemastersF12023Manager : GameManagerBase<F12023TelemetryContainerEx, F12023TelemetryReader>, IUDPGame, IUDPForward
     {
         [NotAvailable]
         public override bool? GD_PushToPassActive()
