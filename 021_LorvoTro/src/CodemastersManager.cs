@@ -13,13 +13,77 @@ namespace LorvoTro
     /// titles that send the long datagram with F1 gear numbering (0 = reverse, 1 = neutral) and
     /// plain rpm.
     /// </summary>
-    public class CodemastersManager : GameManagerBase<TelemetryPacket, TelemetryReader<TelemetryPacket>>, IUDPGame, IUDPForward
+    public class CodemastersManager : CodemastersManagerBase<TelemetryPacket>
+    {
+        public CodemastersManager(bool largeBin) : base(largeBin)
+        {
+        }
+
+        protected override double GD_MaxRpm() => NewData.Raw.MaxRpm * datareader.RPMRatio(NewData.Raw.IsF1Gearing);
+
+        protected override double GD_Fuel() => NewData.Raw.FuelInTank;
+
+        protected override double GD_MaxFuel() => NewData.Raw.FuelCapacity;
+
+        protected override int GD_TotalLaps() => (int)NewData.Raw.TotalLaps;
+
+        protected override int GD_Position() => (int)NewData.Raw.RacePosition;
+
+        protected override TimeSpan GD_LastLapTime() => TimeSpanFromSeconds(NewData.Raw.PreviousLapTime);
+
+        protected override int GD_CurrentSectorIndex() => (int)NewData.Raw.Sector + 1;
+
+        protected override TimeSpan? GD_Sector1Time() => NewData.Raw.TimeSector1 > 0 ? TimeSpan.FromSeconds(NewData.Raw.TimeSector1) : (TimeSpan?)null;
+
+        protected override TimeSpan? GD_Sector2Time() => NewData.Raw.TimeSector2 > 0 ? TimeSpan.FromSeconds(NewData.Raw.TimeSector2) : (TimeSpan?)null;
+
+        protected override double GD_TrackLength() => NewData.Raw.TrackLength;
+
+        /// <summary>
+        /// The datagram names no car: the car is told apart by its rev range.
+        /// </summary>
+        protected override string GD_CarModel() => NewData.Raw.MaxRpm > 0 ? "RPM-" + NewData.Raw.MaxRpm.ToString("0") : null;
+
+        protected override int GD_IsInPit() => NewData.Raw.InPits >= 2 ? 1 : 0;
+
+        protected override int GD_IsInPitLane() => NewData.Raw.InPits >= 1 ? 1 : 0;
+
+        protected override int GD_DRSEnabled() => NewData.Raw.Drs > 0 ? 1 : 0;
+
+        protected override int GD_TCLevel() => (int)NewData.Raw.TractionControl;
+
+        protected override int GD_ABSLevel() => (int)NewData.Raw.AntiLockBrakes;
+
+        protected override double GD_BrakeTemperatureFrontLeft() => NewData.Raw.BrakeTemperatureFrontLeft;
+
+        protected override double GD_BrakeTemperatureFrontRight() => NewData.Raw.BrakeTemperatureFrontRight;
+
+        protected override double GD_BrakeTemperatureRearLeft() => NewData.Raw.BrakeTemperatureRearLeft;
+
+        protected override double GD_BrakeTemperatureRearRight() => NewData.Raw.BrakeTemperatureRearRight;
+
+        protected override double GD_TyrePressureFrontLeft() => NewData.Raw.WheelPressureFrontLeft;
+
+        protected override double GD_TyrePressureFrontRight() => NewData.Raw.WheelPressureFrontRight;
+
+        protected override double GD_TyrePressureRearLeft() => NewData.Raw.WheelPressureRearLeft;
+
+        protected override double GD_TyrePressureRearRight() => NewData.Raw.WheelPressureRearRight;
+    }
+
+    /// <summary>
+    /// What every level of the Codemasters motion datagram carries, read the same way for both;
+    /// what only the full datagram carries is read by CodemastersManager and reported here as not
+    /// available.
+    /// </summary>
+    public abstract class CodemastersManagerBase<TPacket> : GameManagerBase<TPacket, TelemetryReader<TPacket>>, IUDPGame, IUDPForward
+        where TPacket : TelemetryPacketExtradata1, new()
     {
         private const double Gravity = 9.80665;
 
         private readonly bool largeBin;
 
-        public CodemastersManager(bool largeBin)
+        public CodemastersManagerBase(bool largeBin)
         {
             this.largeBin = largeBin;
         }
@@ -36,13 +100,13 @@ namespace LorvoTro
                     datareader.Dispose();
                     forwards = datareader.UDPForwardTargets;
                 }
-                datareader = new TelemetryReader<TelemetryPacket>(largeBin, value) { UDPForwardTargets = forwards };
+                datareader = new TelemetryReader<TPacket>(largeBin, value) { UDPForwardTargets = forwards };
             }
         }
 
         public IDisposable GetNewReader(int port)
         {
-            return new TelemetryReader<TelemetryPacket>(largeBin, port);
+            return new TelemetryReader<TPacket>(largeBin, port);
         }
 
         public override void Exit()
@@ -50,9 +114,9 @@ namespace LorvoTro
             datareader?.Dispose();
         }
 
-        public override TelemetryPacket GetDataSample() => new TelemetryPacket();
+        public override TPacket GetDataSample() => new TPacket();
 
-        protected override TelemetryPacket GetNewRawData() => datareader.LatestData;
+        protected override TPacket GetNewRawData() => datareader.LatestData;
 
         protected override bool IsGameRunning() => datareader.IsRunning;
 
@@ -110,7 +174,7 @@ namespace LorvoTro
         /// <summary>
         /// World velocity projected on the car's axes, as (lateral, upward, forward).
         /// </summary>
-        protected virtual Vector3 GetLocalVelocity(StatusData<TelemetryPacket> data)
+        protected virtual Vector3 GetLocalVelocity(StatusData<TPacket> data)
         {
             var raw = data.Raw;
             var velocity = new Vector3(raw.WorldSpeedX, raw.WorldSpeedY, raw.WorldSpeedZ);
@@ -138,11 +202,11 @@ namespace LorvoTro
 
         protected override double GD_Rpms() => NewData.Raw.EngineRevs * datareader.RPMRatio(NewData.Raw.IsF1Gearing);
 
-        protected override double GD_MaxRpm() => NewData.Raw.MaxRpm * datareader.RPMRatio(NewData.Raw.IsF1Gearing);
+        [NotAvailable] protected override double GD_MaxRpm() => 0;
 
         protected override string GD_Gear() => datareader.GetGear((int)NewData.Raw.Gear, NewData.Raw.IsF1Gearing);
 
-        protected override int GD_MaxGears() => (int)NewData.Raw.MaxGears;
+        [NotAvailable] protected override int GD_MaxGears() => 0;
 
         protected override double GD_SpeedKmh() => NewData.Raw.Speed * 3.6;
 
@@ -155,19 +219,19 @@ namespace LorvoTro
         [NotAvailable]
         protected override double GD_Handbrake() => 0;
 
-        protected override double GD_Fuel() => NewData.Raw.FuelInTank;
+        [NotAvailable] protected override double GD_Fuel() => 0;
 
-        protected override double GD_MaxFuel() => NewData.Raw.FuelCapacity;
+        [NotAvailable] protected override double GD_MaxFuel() => 0;
 
         protected override int GD_CompletedLaps() => (int)NewData.Raw.Lap;
 
-        protected override int GD_TotalLaps() => (int)NewData.Raw.TotalLaps;
+        [NotAvailable] protected override int GD_TotalLaps() => 0;
 
-        protected override int GD_Position() => (int)NewData.Raw.RacePosition;
+        [NotAvailable] protected override int GD_Position() => 0;
 
         protected override TimeSpan GD_CurrentLapTime() => TimeSpanFromSeconds(NewData.Raw.LapTime);
 
-        protected override TimeSpan GD_LastLapTime() => TimeSpanFromSeconds(NewData.Raw.PreviousLapTime);
+        [NotAvailable] protected override TimeSpan GD_LastLapTime() => TimeSpan.Zero;
 
         [NotAvailable]
         protected override TimeSpan GD_BestLapTime() => TimeSpan.Zero;
@@ -181,13 +245,13 @@ namespace LorvoTro
         [NotAvailable]
         protected override double? GD_DeltaToSessionBest() => null;
 
-        protected override int GD_CurrentSectorIndex() => (int)NewData.Raw.Sector + 1;
+        [NotAvailable] protected override int GD_CurrentSectorIndex() => 0;
 
-        protected override TimeSpan? GD_Sector1Time() => NewData.Raw.TimeSector1 > 0 ? TimeSpan.FromSeconds(NewData.Raw.TimeSector1) : (TimeSpan?)null;
+        [NotAvailable] protected override TimeSpan? GD_Sector1Time() => null;
 
-        protected override TimeSpan? GD_Sector2Time() => NewData.Raw.TimeSector2 > 0 ? TimeSpan.FromSeconds(NewData.Raw.TimeSector2) : (TimeSpan?)null;
+        [NotAvailable] protected override TimeSpan? GD_Sector2Time() => null;
 
-        protected override double GD_TrackLength() => NewData.Raw.TrackLength;
+        [NotAvailable] protected override double GD_TrackLength() => 0;
 
         protected override double GD_TrackPositionPercent() => GD_TrackLength() > 0 ? NewData.Raw.LapDistance / GD_TrackLength() : 0;
 
@@ -199,47 +263,44 @@ namespace LorvoTro
         [NotAvailable]
         protected override string GD_TrackConfig() => null;
 
-        /// <summary>
-        /// The datagram names no car: the car is told apart by its gear count and rev range.
-        /// </summary>
-        protected override string GD_CarModel() => NewData.Raw.MaxRpm > 0 ? NewData.Raw.MaxGears.ToString("0") + "-" + NewData.Raw.IdleRpm.ToString("0") + "-" + NewData.Raw.MaxRpm.ToString("0") : null;
+        [NotAvailable] protected override string GD_CarModel() => null;
 
         protected override double[] GD_CarCoordinates() => new double[] { NewData.Raw.X, NewData.Raw.Y, NewData.Raw.Z };
 
-        protected override int GD_IsInPit() => NewData.Raw.InPits >= 2 ? 1 : 0;
+        [NotAvailable] protected override int GD_IsInPit() => 0;
 
-        protected override int GD_IsInPitLane() => NewData.Raw.InPits >= 1 ? 1 : 0;
+        [NotAvailable] protected override int GD_IsInPitLane() => 0;
 
-        protected override int GD_DRSEnabled() => NewData.Raw.Drs > 0 ? 1 : 0;
+        [NotAvailable] protected override int GD_DRSEnabled() => 0;
 
         [NotAvailable]
         protected override int GD_DRSAvailable() => 0;
 
-        protected override int GD_TCLevel() => (int)NewData.Raw.TractionControl;
+        [NotAvailable] protected override int GD_TCLevel() => 0;
 
         [NotAvailable]
         protected override int GD_TCActive() => 0;
 
-        protected override int GD_ABSLevel() => (int)NewData.Raw.AntiLockBrakes;
+        [NotAvailable] protected override int GD_ABSLevel() => 0;
 
         [NotAvailable]
         protected override int GD_ABSActive() => 0;
 
-        protected override double GD_BrakeTemperatureFrontLeft() => NewData.Raw.BrakeTemperatureFrontLeft;
+        [NotAvailable] protected override double GD_BrakeTemperatureFrontLeft() => 0;
 
-        protected override double GD_BrakeTemperatureFrontRight() => NewData.Raw.BrakeTemperatureFrontRight;
+        [NotAvailable] protected override double GD_BrakeTemperatureFrontRight() => 0;
 
-        protected override double GD_BrakeTemperatureRearLeft() => NewData.Raw.BrakeTemperatureRearLeft;
+        [NotAvailable] protected override double GD_BrakeTemperatureRearLeft() => 0;
 
-        protected override double GD_BrakeTemperatureRearRight() => NewData.Raw.BrakeTemperatureRearRight;
+        [NotAvailable] protected override double GD_BrakeTemperatureRearRight() => 0;
 
-        protected override double GD_TyrePressureFrontLeft() => NewData.Raw.WheelPressureFrontLeft;
+        [NotAvailable] protected override double GD_TyrePressureFrontLeft() => 0;
 
-        protected override double GD_TyrePressureFrontRight() => NewData.Raw.WheelPressureFrontRight;
+        [NotAvailable] protected override double GD_TyrePressureFrontRight() => 0;
 
-        protected override double GD_TyrePressureRearLeft() => NewData.Raw.WheelPressureRearLeft;
+        [NotAvailable] protected override double GD_TyrePressureRearLeft() => 0;
 
-        protected override double GD_TyrePressureRearRight() => NewData.Raw.WheelPressureRearRight;
+        [NotAvailable] protected override double GD_TyrePressureRearRight() => 0;
 
         // What the datagram does not carry.
         [NotAvailable] protected override double GD_AirTemperature() => 0;
@@ -297,10 +358,10 @@ namespace LorvoTro
     }
 
     /// <summary>
-    /// Base of the older titles set to the first datagram layout (Dirt 2, Dirt 3, Dirt Showdown,
-    /// GRID, GRID 2): the same datagram is read; the titles override what theirs lacks.
+    /// Reader of the older titles that send the first level of the datagram (Dirt 2, Dirt 3, Dirt
+    /// Showdown, GRID, GRID 2).
     /// </summary>
-    public class CodemastersExtradata1Manager : CodemastersManager
+    public class CodemastersExtradata1Manager : CodemastersManagerBase<TelemetryPacketExtradata1>
     {
         public CodemastersExtradata1Manager(bool largeBin) : base(largeBin)
         {

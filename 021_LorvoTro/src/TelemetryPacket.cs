@@ -4,12 +4,11 @@ using System.Runtime.InteropServices;
 namespace LorvoTro
 {
     /// <summary>
-    /// The Codemasters motion datagram ("extradata 3"): 66 little-endian floats, 264 bytes, as Dirt
-    /// Rally, Dirt 4, the GRID games, the F1 titles up to 2016 and the games that copy the format
-    /// send it. Longer datagrams (F1 2015/2016) start with the same 66 values.
+    /// The Codemasters motion datagram at its first level ("extradata 1"): 38 little-endian
+    /// floats, 152 bytes, as the titles read by CodemastersExtradata1Manager send it.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public class TelemetryPacket : CMPacket
+    public class TelemetryPacketExtradata1 : CMPacket
     {
         public float Time;                       // seconds since the session started
         public float LapTime;                    // seconds
@@ -49,6 +48,40 @@ namespace LorvoTro
         public float LongitudinalAcceleration;   // G
         public float Lap;                        // laps completed
         public float EngineRevs;                 // rpm / 10, except the F1 titles (rpm)
+
+        public float sSuspensionVelocityFrontLeft => SuspensionVelocityFrontLeft;
+        public float sSuspensionVelocityFrontRight => SuspensionVelocityFrontRight;
+        public float sSuspensionVelocityRearLeft => SuspensionVelocityRearLeft;
+        public float sSuspensionVelocityRearRight => SuspensionVelocityRearRight;
+        public float sWheelSpeedFrontLeft => WheelSpeedFrontLeft;
+        public float sWheelSpeedFrontRight => WheelSpeedFrontRight;
+        public float sWheelSpeedRearLeft => WheelSpeedRearLeft;
+        public float sWheelSpeedRearRight => WheelSpeedRearRight;
+
+        // The flag is kept beside the instance, not in it, so the marshalled layout stays the
+        // game's 264 bytes.
+        private static readonly ConditionalWeakTable<TelemetryPacketExtradata1, object> f1Gearing = new ConditionalWeakTable<TelemetryPacketExtradata1, object>();
+
+        public bool IsF1Gearing
+        {
+            get { return f1Gearing.TryGetValue(this, out _); }
+            set
+            {
+                f1Gearing.Remove(this);
+                if (value) f1Gearing.Add(this, new object());
+            }
+        }
+    }
+
+    /// <summary>
+    /// The full Codemasters motion datagram ("extradata 3"): the 38 values of the first level and
+    /// 26 more, 64 floats, 256 bytes. Dirt Rally, Dirt 4, the later GRID games, the F1 titles up to
+    /// 2017 and the games that copy the format send it; longer datagrams (Dirt Rally 2.0, F1
+    /// 2015-2017) start with the same values.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public class TelemetryPacket : TelemetryPacketExtradata1
+    {
         public float SliProNativeSupport;
         public float RacePosition;
         public float KersRemaining;
@@ -75,30 +108,5 @@ namespace LorvoTro
         public float TrackLength;                // metres
         public float PreviousLapTime;            // seconds (KT titles: milliseconds)
         public float MaxRpm;                     // same scale as EngineRevs
-        public float IdleRpm;
-        public float MaxGears;
-
-        public float sSuspensionVelocityFrontLeft => SuspensionVelocityFrontLeft;
-        public float sSuspensionVelocityFrontRight => SuspensionVelocityFrontRight;
-        public float sSuspensionVelocityRearLeft => SuspensionVelocityRearLeft;
-        public float sSuspensionVelocityRearRight => SuspensionVelocityRearRight;
-        public float sWheelSpeedFrontLeft => WheelSpeedFrontLeft;
-        public float sWheelSpeedFrontRight => WheelSpeedFrontRight;
-        public float sWheelSpeedRearLeft => WheelSpeedRearLeft;
-        public float sWheelSpeedRearRight => WheelSpeedRearRight;
-
-        // The flag is kept beside the instance, not in it, so the marshalled layout stays the
-        // game's 264 bytes.
-        private static readonly ConditionalWeakTable<TelemetryPacket, object> f1Gearing = new ConditionalWeakTable<TelemetryPacket, object>();
-
-        public bool IsF1Gearing
-        {
-            get { return f1Gearing.TryGetValue(this, out _); }
-            set
-            {
-                f1Gearing.Remove(this);
-                if (value) f1Gearing.Add(this, new object());
-            }
-        }
     }
 }

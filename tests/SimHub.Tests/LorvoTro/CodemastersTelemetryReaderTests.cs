@@ -23,7 +23,7 @@ namespace SimHub.Tests.LorvoTro
             var port = LoopbackGame.FreePort();
             using (var reader = new TelemetryReader<TelemetryPacket>(true, port))
             {
-                // The long F1 datagram: its first 66 values are the common ones.
+                // The long F1 datagram: its first 64 values are the common ones.
                 var datagram = Datagram(80, f =>
                 {
                     f[0] = 12.5f;   // time
@@ -33,7 +33,7 @@ namespace SimHub.Tests.LorvoTro
                     f[37] = 5120;   // engine rpm
                     f[61] = 4000;   // track length
                     f[62] = 83.25f; // previous lap time
-                    f[65] = 7;      // max gears
+                    f[63] = 1500;   // max rpm
                 });
                 Assert.True(LoopbackGame.SendUntil(port, () => reader.LatestData != null, datagram));
 
@@ -44,7 +44,7 @@ namespace SimHub.Tests.LorvoTro
                 Assert.Equal(5120f, p.EngineRevs);
                 Assert.Equal(4000f, p.TrackLength);
                 Assert.Equal(83.25f, p.PreviousLapTime);
-                Assert.Equal(7f, p.MaxGears);
+                Assert.Equal(1500f, p.MaxRpm);
                 Assert.True(p.IsF1Gearing);
                 Assert.True(reader.IsRunning);
             }
