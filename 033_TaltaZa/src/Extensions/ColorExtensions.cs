@@ -1,4 +1,4 @@
-// Written for GameReaderCommon (issue 4): the colour conversion its callers use; no TaltaZa file declared it.
+// The colour conversions GameReaderCommon, TaltaZa's converters and the plugins call; no TaltaZa file declared them.
 namespace TaltaZa.Extensions
 {
     /// <summary>
