@@ -25,6 +25,11 @@ namespace LorvoTro
 
         protected override double GD_MaxFuel() => NewData.Raw.FuelCapacity;
 
+        /// <summary>
+        /// Fuel is computed only for the titles that leave the datagram's fuel capacity empty.
+        /// </summary>
+        public override bool GD_EmulateFuel() => !(NewData?.Raw?.FuelCapacity > 0);
+
         protected override int GD_TotalLaps() => (int)NewData.Raw.TotalLaps;
 
         protected override int GD_Position() => (int)NewData.Raw.RacePosition;
@@ -131,8 +136,7 @@ namespace LorvoTro
         }
 
         /// <summary>
-        /// The datagram carries fuel in tank and capacity only for the titles that fill them; the
-        /// others get it computed.
+        /// The first level of the datagram carries no fuel: it is computed.
         /// </summary>
         public override bool GD_EmulateFuel() => true;
 
