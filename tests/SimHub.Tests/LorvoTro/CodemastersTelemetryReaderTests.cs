@@ -5,6 +5,7 @@ using Xunit;
 
 namespace SimHub.Tests.LorvoTro
 {
+    [Collection(LoopbackGame.Collection)]
     public class CodemastersTelemetryReaderTests
     {
         private static byte[] Datagram(int floats, Action<float[]> fill)

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace SimHub.Tests.LorvoTro
 {
+    [Collection(LoopbackGame.Collection)]
     public class F12026TelemetryReaderTests
     {
         private const byte Player = 1;

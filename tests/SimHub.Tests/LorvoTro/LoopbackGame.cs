@@ -7,10 +7,21 @@ using System.Threading;
 namespace SimHub.Tests.LorvoTro
 {
     /// <summary>
+    /// The loopback tests run alone, after the others: their polling would otherwise hold the
+    /// thread pool that other tests' readers forward with.
+    /// </summary>
+    [Xunit.CollectionDefinition(LoopbackGame.Collection, DisableParallelization = true)]
+    public class LoopbackCollection
+    {
+    }
+
+    /// <summary>
     /// Stands in for the game: sends its datagrams to a reader listening on 127.0.0.1.
     /// </summary>
     internal static class LoopbackGame
     {
+        public const string Collection = "LorvoTro loopback";
+
         public static int FreePort()
         {
             WpfMessageBoxStandIn.Install();

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace SimHub.Tests.LorvoTro
 {
+    [Collection(LoopbackGame.Collection)]
     public class WRC23TelemetryReaderTests
     {
         private static T Datagram<T>(string code)
