@@ -4,7 +4,7 @@ namespace LorvoTro
     /// A decoded Codemasters datagram or snapshot: the readers mark each one with the gear
     /// numbering the game uses (TelemetryReader sets it from its F1Gearing).
     /// </summary>
-    public interface CMPacket
+    public interface CMPacket : CMPacketBase
     {
         bool IsF1Gearing { get; set; }
     }

@@ -253,7 +253,7 @@ namespace LorvoTro
             // 2.5. A negative lap distance is clamped to 0, and a track length below 1 is clamped
             // to 1 so the division cannot hit zero. When the total lap count is 99, the game value
             // passes through unchanged.
-            return  NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() - Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / (Math.Max(1, NewData.Raw.PacketSessionData.m_trackLength))));
+            return  NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() - Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / (Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength))));
         }
 
         protected override TimeSpan? GD_Sector1Time()
@@ -506,7 +506,7 @@ namespace LorvoTro
         /// <summary>
         /// A negative max RPM is clamped to 0.
         /// </summary>
-        protected override double GD_MaxRpm() { return Math.Max(0, NewData.Raw.PlayerCarStatusData.m_maxRPM); }
+        protected override double GD_MaxRpm() { return Math.Max(0, (int)NewData.Raw.PlayerCarStatusData.m_maxRPM); }
 
         [NotAvailable]
         protected override double GD_MaxTurbo() { return 0; }

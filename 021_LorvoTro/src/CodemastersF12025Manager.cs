@@ -241,7 +241,7 @@ namespace LorvoTro
         protected override double? GD_EstimatedFuelRemaingLaps() => NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps +
             (GD_TotalLaps() == 99
             ? 0
-            : -(GD_CompletedLaps() - Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1, NewData.Raw.PacketSessionData.m_trackLength)));
+            : -(GD_CompletedLaps() - Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength)));
 
         protected override TimeSpan? GD_Sector1Time() => TimeSpan.FromSeconds(NewData.Raw.PlayerLapData.m_sector1TimeInMS() / 1000.0);
 

@@ -8,7 +8,7 @@ namespace LorvoTro
 
     using GameReaderCommon;
 
-    using SimHub.Logging;
+    using static SimHub.Logging;
 
     /// <summary>
     /// Writes and checks the telemetry settings in the game's UserSettings.cfg. Each setting is one

@@ -3,8 +3,7 @@ using GameReaderCommon;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using SimHub.Logging;
-using LorvoTro.F12021.Packets;
+using static SimHub.Logging;
 
 namespace LorvoTro.F12023
 {

@@ -1,6 +1,6 @@
 using LorvoTro.F12024.Packets;
 using GameReaderCommon;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Linq;
 
@@ -50,7 +50,7 @@ namespace LorvoTro.F12024
 
                     // Codes with no payload type, such as DRSE, leave this null and are recorded
                     // as a bare event below.
-                    EventData eventData = null;
+                    EventData<PacketHeader> eventData = null;
 
                     switch (eventType)
                     {

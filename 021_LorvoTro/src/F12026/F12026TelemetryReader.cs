@@ -2,8 +2,7 @@ using System;
 using System.Linq;
 using LorvoTro.F12026.Packets;
 using GameReaderCommon;
-using InputManagerCS;
-using SimHub.Logging;
+using static SimHub.Logging;
 using TaltaZa;
 
 namespace LorvoTro.F12026

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace GameReaderCommon.UDP
+namespace GameReaderCommon
 {
     public static class PacketUtilities
     {
@@ -26,7 +26,7 @@ namespace GameReaderCommon.UDP
         /// Reads a T from the start of the array; trailing bytes beyond the struct size are
         /// ignored.
         /// </summary>
-        public static T ConvertToPacket<T>(byte[] bytes)
+        public static T ConvertToPacket<T>(this byte[] bytes)
         {
             // Rejects null and short input so marshalling never reads past the end of the array.
             if (bytes == null || bytes.Length < Marshal.SizeOf(typeof(T)))

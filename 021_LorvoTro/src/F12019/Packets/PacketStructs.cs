@@ -213,7 +213,7 @@ namespace LorvoTro.F12019.Packets
         public byte m_raceNumber;
         public byte m_nationality;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
-        public byte[] m_name; // UTF-8, nul-terminated
+        public char[] m_name; // UTF-8, nul-terminated
         public byte m_yourTelemetry;
     }
 

@@ -258,7 +258,7 @@ namespace LorvoTro.F12020.Packets
         public byte m_raceNumber;
         public byte m_nationality;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
-        public byte[] m_name; // UTF-8, nul-terminated
+        public char[] m_name; // UTF-8, nul-terminated
         public byte m_yourTelemetry;
     }
 
@@ -424,7 +424,7 @@ namespace LorvoTro.F12020.Packets
         public byte m_teamId;
         public byte m_nationality;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
-        public byte[] m_name; // UTF-8, nul-terminated
+        public char[] m_name; // UTF-8, nul-terminated
         public byte m_readyStatus;
     }
 

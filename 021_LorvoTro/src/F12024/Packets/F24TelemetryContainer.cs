@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using TaltaZa.Extensions;
-using TaltaZa.PacketUtility.Abstract;
 
 /// <summary>
 /// Snapshot of the container, copied so that it no longer changes while later packets arrive.
@@ -68,9 +67,9 @@ public class F12024TelemetryContainerEx : CMPacket
         }
         else
         {
-            // With no damage data, a one-byte buffer is converted to give a placeholder instead of
+            // With no damage data, a zeroed buffer is converted to give a placeholder instead of
             // leaving the field unset.
-            PlayerCarDamageData  = GameReaderCommon.PacketUtilities.ConvertToPacket<CarDamageData>(new byte[1]);
+            PlayerCarDamageData  = GameReaderCommon.PacketUtilities.ConvertToPacket<CarDamageData>(new byte[System.Runtime.InteropServices.Marshal.SizeOf(typeof(CarDamageData))]);
         }
 
         lock (source.PacketTyreSetsData)

@@ -746,4 +746,18 @@ namespace LorvoTro.F12024.Packets
         public TimeTrialDataSet m_personalBestDataSet;
         public TimeTrialDataSet m_rivalDataSet;
     }
+
+    /// <summary>
+    /// Order of the wheel arrays of the motion packets.
+    /// </summary>
+    public static class DamageProperties
+    {
+        public enum WheelIndex
+        {
+            REAR_LEFT = 0,
+            REAR_RIGHT = 1,
+            FRONT_LEFT = 2,
+            FRONT_RIGHT = 3,
+        }
+    }
 }
