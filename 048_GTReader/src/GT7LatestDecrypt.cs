@@ -77,7 +77,7 @@ namespace GTReader
                 Array.Resize(ref data, size);
             }
 
-            var result = GameReaderCommon.UDP.PacketUtilities.ConvertToPacket<GT7LatestPacket>(data);
+            var result = GameReaderCommon.PacketUtilities.ConvertToPacket<GT7LatestPacket>(data);
             result.Wheel_Speed = new float[4];
             result.Wheel_Slip = new float[4];
             for (int i = 0; i < 4; i++)

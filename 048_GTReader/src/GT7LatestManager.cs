@@ -152,7 +152,7 @@ namespace GTReader
 
         protected override double GD_MaxRpm() => NewData.Raw.MaxAlertRPM;
 
-        public override GT7LatestPacket GetDataSample() => GameReaderCommon.UDP.PacketUtilities.ConvertToPacket<GT7LatestPacket>(new byte[Marshal.SizeOf(typeof(GT7LatestPacket))]);
+        public override GT7LatestPacket GetDataSample() => GameReaderCommon.PacketUtilities.ConvertToPacket<GT7LatestPacket>(new byte[Marshal.SizeOf(typeof(GT7LatestPacket))]);
 
         public override bool IsGameInRace() => NewData.Raw.Flags.HasFlag(GTFlags.CarOnTrack) && !NewData.Raw.Flags.HasFlag(GTFlags.LoadingOrProcessing);
 

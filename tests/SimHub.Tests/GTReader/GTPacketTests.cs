@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Numerics;
 using System.Runtime.InteropServices;
 using System.Threading;
-using GameReaderCommon.UDP;
+using GameReaderCommon;
 using GTReader;
 using Xunit;
 

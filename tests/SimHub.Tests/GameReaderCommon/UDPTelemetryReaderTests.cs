@@ -55,12 +55,23 @@ namespace SimHub.Tests.GameReaderCommon
             using (var second = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             using (var reader = new TextReader(port))
             {
-                second.Client.ReceiveTimeout = 2000;
+                second.Client.ReceiveTimeout = 200;
                 reader.UDPForwardTargets = new List<IPEndPoint> { (IPEndPoint)second.Client.LocalEndPoint };
                 var from = new IPEndPoint(IPAddress.Any, 0);
 
-                Send(port, "speed=80");
-                Assert.Equal("speed=80", Encoding.ASCII.GetString(second.Receive(ref from)));
+                // The reader binds its socket on its own thread: the game repeats its datagram until
+                // the reader listens.
+                string forwarded = null;
+                for (int i = 0; i < 50 && forwarded == null; i++)
+                {
+                    Send(port, "speed=80");
+                    try { forwarded = Encoding.ASCII.GetString(second.Receive(ref from)); }
+                    catch (SocketException) { }
+                }
+                Assert.Equal("speed=80", forwarded);
+                Thread.Sleep(100);
+                while (second.Available > 0) second.Receive(ref from);
+                second.Client.ReceiveTimeout = 5000;
                 for (int i = 0; i < 100 && reader.LatestData == null; i++) Thread.Sleep(20);
                 Assert.Equal("speed=80", reader.LatestData);
                 Assert.True(reader.IsRunning);
