@@ -51,6 +51,16 @@ namespace GameReaderCommon
         /// Walks public instance fields by reflection and recurses into nested structs and array
         /// elements; the value is boxed, so changes land on the object passed in.
         /// </summary>
+        /// <summary>
+        /// Same for a struct variable: it is boxed, filled, and written back.
+        /// </summary>
+        public static void FillSharedMemory<T>(ref T res) where T : struct
+        {
+            object boxed = res;
+            FillSharedMemory(ref boxed);
+            res = (T)boxed;
+        }
+
         public static void FillSharedMemory(ref object res)
         {
             // A self-referencing type would recurse forever; breaking at 400 frames shows this in

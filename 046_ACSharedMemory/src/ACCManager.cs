@@ -72,6 +72,8 @@ namespace ACSharedMemory
 
         private object carUpdatesLock = new object();
 
+        public IDisposable GetNewReader(int port) => throw new NotSupportedException();
+
         public override int UDPPort
         {
             get

@@ -47,7 +47,7 @@ namespace ACSharedMemory
             return (this.NewData.Raw.Physics.P2PStatus > 0);
         }
 
-        protected override NewLapTrigger NewLapTrigger => NewLapTrigger.DistanceTraveled;
+        protected override NewLapTrigger NewLapTrigger => NewLapTrigger.LapTime;
 
         public ACEVORawData LastData { get; private set; }
 

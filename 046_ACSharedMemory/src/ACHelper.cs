@@ -3,7 +3,7 @@ using ACSharedMemory.Models.Track;
 using ACToolsUtilities.Serialisation;
 using IniParser.Model;
 using SimHub;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -49,7 +49,7 @@ namespace ACSharedMemory
         }
         protected override NewLapTrigger NewLapTrigger
         {
-            get { return NewLapTrigger.CurrentSector3; }
+            get { return (NewLapTrigger)20; }
         }
         protected override int GD_MaxGears()
         {
@@ -284,10 +284,10 @@ namespace ACSharedMemory
             object graphics = new Graphics();
             SharedMemoryHelper.FillSharedMemory(ref graphics);
 
-            object staticInfo = new StaticInfo();
+            object staticInfo = new ACR.MMFModels.StaticInfo();
             SharedMemoryHelper.FillSharedMemory(ref staticInfo);
 
-            ACRRawData ret = new ACRRawData() { Graphics = (Graphics)graphics, Physics = (Physics)physics, StaticInfo = (StaticInfo)staticInfo };
+            ACRRawData ret = new ACRRawData() { Graphics = (Graphics)graphics, Physics = (Physics)physics, StaticInfo = (ACR.MMFModels.StaticInfo)staticInfo };
             return ret;
         }
         public override bool IsGameInRace()

@@ -33,7 +33,7 @@ namespace ACSharedMemory
         /// summed absolute change. With fewer than three samples both are 0. Example velocities 0,
         /// 2, 1: d=-2, d2=1, so count is 1 and distance is 2.
         /// </summary>
-        public (double, double) Analyse(int wheelindex)
+        public (double DirectionChanges, double OverallAmplitude) Analyse(int wheelindex)
         {
             int count = 0;
             double totalDistance = 0;
