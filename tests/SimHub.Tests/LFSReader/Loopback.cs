@@ -1,0 +1,47 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace SimHub.Tests.LFSReader
+{
+    /// <summary>Loopback helpers: a free port, one datagram, and a bounded wait.</summary>
+    internal static class Loopback
+    {
+        public static int FreeUdpPort()
+        {
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+        }
+
+        public static void Send(int port, byte[] data)
+        {
+            using (var sender = new UdpClient())
+                sender.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, port));
+        }
+
+        /// <summary>Sends the datagram every 50 ms until the condition holds (at most 3 s).</summary>
+        public static bool SendUntil(int port, byte[] data, Func<bool> done)
+        {
+            for (var i = 0; i < 60; i++)
+            {
+                Send(port, data);
+                Thread.Sleep(50);
+                if (done())
+                    return true;
+            }
+            return false;
+        }
+
+        public static bool WaitFor(Func<bool> done)
+        {
+            for (var i = 0; i < 60; i++)
+            {
+                if (done())
+                    return true;
+                Thread.Sleep(50);
+            }
+            return done();
+        }
+    }
+}
