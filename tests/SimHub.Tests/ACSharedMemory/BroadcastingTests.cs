@@ -12,6 +12,8 @@ using Xunit;
 
 namespace SimHub.Tests.ACSharedMemory
 {
+    // Loopback tests run one after another, so that their waits do not hold several threads.
+    [Collection("Loopback")]
     public class BroadcastingTests
     {
         private static void Str(BinaryWriter w, string s)

@@ -10,6 +10,8 @@ using Xunit;
 
 namespace SimHub.Tests.LFSReader
 {
+    // Loopback tests run one after another, so that their waits do not hold several threads.
+    [Collection("Loopback")]
     public class InSimTests
     {
         private static byte[] Sta(byte viewPlid, string track, byte laps)
@@ -61,10 +63,9 @@ namespace SimHub.Tests.LFSReader
             insim.Bind<IS_NPL>((i, p) => npl = p);
             try
             {
-                var accept = game.AcceptTcpClientAsync();
                 insim.Initialize(new InSimSettings { Host = "127.0.0.1", Port = port, Admin = string.Empty, IName = "SimHub" });
-                Assert.True(accept.Wait(3000));
-                using (var conn = accept.Result)
+                // The connection waits in the listener's backlog.
+                using (var conn = game.AcceptTcpClient())
                 {
                     var s = conn.GetStream();
                     s.ReadTimeout = 3000;
@@ -92,7 +93,7 @@ namespace SimHub.Tests.LFSReader
                         read += s.Read(tiny, read, 4 - read);
                     Assert.Equal(new byte[] { 1, (byte)PacketType.ISP_TINY, 0, 0 }, tiny);
                 }
-                Assert.True(Loopback.WaitFor(() => lap != null));
+                Assert.True(Loopback.WaitFor(() => lap != null), "lap");
                 Assert.Equal(7, sta.ViewPLID);
                 Assert.Equal("BL1R", sta.Track);
                 Assert.Equal(5, sta.RaceLaps);
@@ -100,7 +101,7 @@ namespace SimHub.Tests.LFSReader
                 Assert.Equal(TimeSpan.FromMilliseconds(83456), lap.LTime);
                 Assert.Equal(2, lap.LapsDone);
                 // The game closed the connection.
-                Assert.True(Loopback.WaitFor(() => !insim.IsConnected));
+                Assert.True(Loopback.WaitFor(() => !insim.IsConnected), "closed");
             }
             finally
             {

@@ -8,10 +8,26 @@ namespace SimHub.Tests.LFSReader
     /// <summary>Loopback helpers: a free port, one datagram, and a bounded wait.</summary>
     internal static class Loopback
     {
+        private static int next = 20000 + new Random().Next(5000);
+
+        /// <summary>
+        /// A free port below the ephemeral range, so that it cannot be the one another test has
+        /// just been handed by the system for its own reader.
+        /// </summary>
         public static int FreeUdpPort()
         {
-            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            while (true)
+            {
+                var port = Interlocked.Increment(ref next);
+                try
+                {
+                    using (new UdpClient(new IPEndPoint(IPAddress.Any, port)))
+                        return port;
+                }
+                catch (SocketException)
+                {
+                }
+            }
         }
 
         public static void Send(int port, byte[] data)

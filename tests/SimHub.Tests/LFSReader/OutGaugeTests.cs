@@ -10,6 +10,8 @@ using Xunit;
 
 namespace SimHub.Tests.LFSReader
 {
+    // Loopback tests run one after another, so that their waits do not hold several threads.
+    [Collection("Loopback")]
     public class OutGaugeTests
     {
         /// <summary>An OutGauge packet as the game sends it (96 bytes with the ID).</summary>

@@ -7,6 +7,8 @@ using Xunit;
 
 namespace SimHub.Tests.LFSReader
 {
+    // Loopback tests run one after another, so that their waits do not hold several threads.
+    [Collection("Loopback")]
     public class RBRUdpTests
     {
         [Fact]
