@@ -36,6 +36,8 @@ namespace SimHub.Tests.ACSharedMemory
             // The same physics layout stands behind the EVO page.
             Assert.Equal(Marshal.SizeOf(typeof(Acc.Physics)), Marshal.SizeOf(typeof(SPageFilePhysics)));
             Assert.Equal(212.5f, FromBytes<SPageFilePhysics>(physics).speedKmh);
+            // Assetto Corsa's physics page is the front part of it.
+            Assert.Equal(Marshal.OffsetOf(typeof(Acc.Physics), "tyreTemp"), Marshal.OffsetOf(typeof(global::ACSharedMemory.AC.MMFModels.Physics), "tyreTemp"));
 
             // Graphics: status at 4, the UTF-16 time strings from 12 (15 chars each).
             var graphics = new byte[Marshal.SizeOf(typeof(Acc.Graphics))];
