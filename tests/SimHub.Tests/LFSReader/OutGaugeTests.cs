@@ -43,6 +43,10 @@ namespace SimHub.Tests.LFSReader
                 var packet = OutGaugePacket("XRT", 3, 27.5f, 6500f, DashLightFlags.SIGNAL_L | DashLightFlags.PITSPEED, 42);
                 Assert.True(Loopback.SendUntil(port, packet, () => reader.LatestData != null));
 
+                // A packet cut short is dropped and counts as the game gone.
+                Loopback.Send(port, new byte[40]);
+                Assert.True(Loopback.WaitFor(() => !reader.IsRunning));
+
                 var d = new LFSData(reader.LatestData, (OutSimEventArgs)null);
                 Assert.Equal("XRT", d.Car);
                 Assert.Equal(3, d.Gear);
@@ -55,7 +59,6 @@ namespace SimHub.Tests.LFSReader
                 Assert.False(d.ShowLights.HasFlag(DashLightFlags.SIGNAL_R));
                 Assert.True(d.DashLights.HasFlag(DashLightFlags.ABS));
                 Assert.Equal(42, d.ID);
-                Assert.True(reader.IsRunning);
             }
         }
 
