@@ -16,6 +16,8 @@ namespace ACSharedMemory
         public ACManager()
         {
             datareader = new ACSharedMemoryGroupReader();
+            // The game's executables, as ACHelper lists them.
+            AddProcessNames(new[] { "acs", "acs_x86", "acs_pro", "acs_dmm" });
         }
 
         public ACRawData LastData { get; private set; }
