@@ -1,6 +1,6 @@
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
