@@ -166,6 +166,15 @@ namespace ProSwitchPanelSDK
             SendControlPacket(0xFF, 0xAB, 0x52, 0, 0, 0, 0, 0, 0, 0, 0);
         }
 
+        /// <summary>
+        /// Has the panel show the colours kept in its firmware again. LastColors stays as it was, so
+        /// only buttons whose colour changes afterwards are sent over them.
+        /// </summary>
+        public void ApplyFirmwareSettingsColors()
+        {
+            RestoreFirmwareSettings();
+        }
+
         public void SetColor(int x, int y, Color color, uint brightness)
         {
             SetColor(x + y * 4, color, brightness);
