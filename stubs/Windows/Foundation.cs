@@ -1,0 +1,35 @@
+// Stand-in for Windows.Foundation (asynchronous operations and typed events of the Windows Runtime); only
+// what 006_SimHubBluetooth calls. The awaiter that System.Runtime.WindowsRuntime adds to an operation as
+// an extension in namespace System is a member here, since the callers do not all import System.
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+
+namespace Windows.Foundation
+{
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+
+    /// <summary>
+    /// An operation that completes with a result.
+    /// </summary>
+    public interface IAsyncOperation<TResult>
+    {
+        TaskAwaiter<TResult> GetAwaiter();
+    }
+
+    /// <summary>
+    /// Runs the operation's work on the thread pool, as the platform completes its operations off the
+    /// calling thread.
+    /// </summary>
+    internal class AsyncOperation<TResult> : IAsyncOperation<TResult>
+    {
+        private readonly Task<TResult> task;
+
+        public AsyncOperation(Func<TResult> work)
+        {
+            task = Task.Run(work);
+        }
+
+        public TaskAwaiter<TResult> GetAwaiter() => task.GetAwaiter();
+    }
+}
