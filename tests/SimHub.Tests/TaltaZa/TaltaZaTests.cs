@@ -252,5 +252,72 @@ namespace SimHub.Tests.TaltaZa
                 Assert.InRange(Math.Abs(original.R - reduced.R) + Math.Abs(original.G - reduced.G) + Math.Abs(original.B - reduced.B), 0, 24);
             }
         }
+        [Fact]
+        public void DebounceRunsTheLastCallOnceAfterTheBurst()
+        {
+            var seen = new System.Collections.Generic.List<object>();
+            Exception failure = null;
+            var thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+                    var debouncer = new global::TaltaZa.WPF.DebounceDispatcher();
+                    for (int i = 1; i <= 3; i++)
+                    {
+                        debouncer.Debounce(30, o => seen.Add(o), i, System.Windows.Threading.DispatcherPriority.Normal);
+                    }
+                    var frame = new System.Windows.Threading.DispatcherFrame();
+                    var stop = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromMilliseconds(300), System.Windows.Threading.DispatcherPriority.Normal, (s, e) => frame.Continue = false, dispatcher);
+                    stop.Start();
+                    System.Windows.Threading.Dispatcher.PushFrame(frame);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(5000));
+            Assert.Null(failure);
+            Assert.Equal(new object[] { 3 }, seen);
+        }
+        [Fact]
+        public void FitImageLetterboxesIntoTheBox()
+        {
+            var wide = new Bitmap(40, 20);
+            using (var g = Graphics.FromImage(wide)) g.Clear(Color.Red);
+            byte[] png = wide.ImageToByte();
+            using (var fitted = Images.FitImage(10, 10, new System.IO.MemoryStream(png), Color.Transparent))
+            {
+                Assert.Equal(new Size(10, 10), fitted.Size);
+                Assert.Equal(0, fitted.GetPixel(5, 0).A);
+                Assert.Equal(Color.Red.ToArgb(), fitted.GetPixel(5, 5).ToArgb());
+            }
+            using (var filled = (Bitmap)Images.FillImage(10, 10, new System.IO.MemoryStream(png), Color.Black))
+            {
+                Assert.Equal(Color.Red.ToArgb(), filled.GetPixel(5, 0).ToArgb());
+            }
+        }
+        class Holder { public Holder Inner { get; set; } public int Level { get; set; } }
+
+        [Fact]
+        public void MemberNameGivesTheBindingPath()
+        {
+            System.Linq.Expressions.Expression<Func<Holder, object>> nested = h => h.Inner.Level;
+            Assert.Equal("Inner.Level", nested.GetMemberName());
+            Assert.Throws<ArgumentException>(() => ExpressionHelper.GetMemberName((System.Linq.Expressions.Expression<Func<Holder, object>>)(h => 3)));
+        }
+
+        [Fact]
+        public void DebouncerDropsCallsWithinTheInterval()
+        {
+            var debouncer = new global::TaltaZa.Debouncer(60000);
+            var runs = 0;
+            Assert.True(debouncer.Debounce(() => runs++));
+            Assert.False(debouncer.Debounce(() => runs++));
+            Assert.Equal(1, runs);
+        }
     }
 }
