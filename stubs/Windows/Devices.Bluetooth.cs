@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using Windows.Devices.Bluetooth.Advertisement;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using Windows.Foundation;
@@ -129,7 +128,7 @@ namespace Windows.Devices.Bluetooth.Advertisement
                 return;
             started = true;
             StandInRadio.Advertised += OnAdvertised;
-            Task.Run(() =>
+            StandInRadio.Dispatch(() =>
             {
                 foreach (var device in StandInRadio.InRange)
                     OnAdvertised(device);
@@ -142,12 +141,12 @@ namespace Windows.Devices.Bluetooth.Advertisement
             if (!started)
                 return;
             started = false;
-            Task.Run(() => Stopped?.Invoke(this, new BluetoothLEAdvertisementWatcherStoppedEventArgs()));
+            StandInRadio.Dispatch(() => Stopped?.Invoke(this, new BluetoothLEAdvertisementWatcherStoppedEventArgs()));
         }
 
         private void OnAdvertised(StandInDevice device)
         {
-            Task.Run(() =>
+            StandInRadio.Dispatch(() =>
             {
                 if (started)
                     Received?.Invoke(this, new BluetoothLEAdvertisementReceivedEventArgs(device.BluetoothAddress));

@@ -2,7 +2,6 @@
 // watcher lists the Bluetooth LE devices of StandInRadio, all of which count as unpaired.
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using Windows.Devices.Bluetooth;
 using Windows.Foundation;
 
@@ -71,7 +70,7 @@ namespace Windows.Devices.Enumeration
                 reported.Clear();
             }
             StandInRadio.Advertised += OnAdvertised;
-            Task.Run(() =>
+            StandInRadio.Dispatch(() =>
             {
                 foreach (var device in StandInRadio.InRange)
                     OnAdvertised(device);
@@ -87,12 +86,12 @@ namespace Windows.Devices.Enumeration
                     return;
                 started = false;
             }
-            Task.Run(() => Stopped?.Invoke(this, null));
+            StandInRadio.Dispatch(() => Stopped?.Invoke(this, null));
         }
 
         private void OnAdvertised(StandInDevice device)
         {
-            Task.Run(() =>
+            StandInRadio.Dispatch(() =>
             {
                 lock (eventLock)
                 {

@@ -18,8 +18,8 @@ namespace Windows.Foundation
     }
 
     /// <summary>
-    /// Runs the operation's work on the thread pool, as the platform completes its operations off the
-    /// calling thread.
+    /// The stand-in has no radio to wait for, so the work is done at once and the operation is complete
+    /// when returned (an exception is kept for the awaiter, as the platform does).
     /// </summary>
     internal class AsyncOperation<TResult> : IAsyncOperation<TResult>
     {
@@ -27,7 +27,14 @@ namespace Windows.Foundation
 
         public AsyncOperation(Func<TResult> work)
         {
-            task = Task.Run(work);
+            try
+            {
+                task = Task.FromResult(work());
+            }
+            catch (Exception ex)
+            {
+                task = Task.FromException<TResult>(ex);
+            }
         }
 
         public TaskAwaiter<TResult> GetAwaiter() => task.GetAwaiter();

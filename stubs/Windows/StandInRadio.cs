@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 
 namespace Windows.Devices.Bluetooth
@@ -36,6 +37,14 @@ namespace Windows.Devices.Bluetooth
         {
             lock (inRange)
                 inRange.Remove(device);
+        }
+
+        /// <summary>
+        /// Watcher events come on a thread of their own, off the caller's, as the platform raises them.
+        /// </summary>
+        internal static void Dispatch(Action raise)
+        {
+            Task.Factory.StartNew(raise, TaskCreationOptions.LongRunning);
         }
 
         internal static bool IsInRange(StandInDevice device)

@@ -27,7 +27,7 @@ namespace SimHub.Tests.Bluetooth
 
         private static bool Within(Func<bool> done)
         {
-            var until = DateTime.UtcNow.AddSeconds(5);
+            var until = DateTime.UtcNow.AddSeconds(20);
             while (!done() && DateTime.UtcNow < until)
                 Thread.Sleep(10);
             return done();

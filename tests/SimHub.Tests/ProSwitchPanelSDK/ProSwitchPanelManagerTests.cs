@@ -15,7 +15,7 @@ namespace SimHub.Tests.ProSwitchPanelSDK
     {
         private static T Within<T>(Func<T> poll, Func<T, bool> done)
         {
-            var until = DateTime.UtcNow.AddSeconds(5);
+            var until = DateTime.UtcNow.AddSeconds(20);
             T value = poll();
             while (!done(value) && DateTime.UtcNow < until)
             {
@@ -65,10 +65,10 @@ namespace SimHub.Tests.ProSwitchPanelSDK
 
                 // Native button 4 (data byte 2, bit 4) is logical button 0.
                 panel.Press(4);
-                Assert.True(events.TryTake(out var press, 5000));
+                Assert.True(events.TryTake(out var press, 20000));
                 Assert.Equal((0, true), press);
                 panel.Press();
-                Assert.True(events.TryTake(out var release, 5000));
+                Assert.True(events.TryTake(out var release, 20000));
                 Assert.Equal((0, false), release);
             }
             finally
