@@ -61,12 +61,9 @@ namespace HidLibraryPSP
             if (deviceData.Data != null && deviceData.Data.Length > 0)
             {
                 ReportId = deviceData.Data[0];
-                Exists = true;
                 Array.Copy(deviceData.Data, 1, data, 0, Math.Min(deviceData.Data.Length - 1, reportSize - 1));
             }
         }
-
-        public bool Exists { get; private set; }
 
         public HidDeviceData.ReadStatus ReadStatus { get; private set; }
 

@@ -25,7 +25,7 @@ namespace Windows.Storage.Streams
     /// <summary>
     /// Reads a buffer from its start.
     /// </summary>
-    public sealed class DataReader : IDisposable
+    public sealed class DataReader
     {
         private readonly byte[] bytes;
         private int position;
@@ -47,14 +47,12 @@ namespace Windows.Storage.Streams
             Array.Copy(bytes, position, value, 0, value.Length);
             position += value.Length;
         }
-
-        public void Dispose() { }
     }
 
     /// <summary>
     /// Collects bytes until DetachBuffer hands them out as a buffer and starts afresh.
     /// </summary>
-    public sealed class DataWriter : IDisposable
+    public sealed class DataWriter
     {
         private List<byte> bytes = new List<byte>();
 
@@ -69,7 +67,5 @@ namespace Windows.Storage.Streams
             bytes = new List<byte>();
             return buffer;
         }
-
-        public void Dispose() { }
     }
 }
