@@ -15,5 +15,10 @@ namespace GameReaderCommon
         Installed,
         NotInstalled,
         WrongConfiguration,
+        ConfiguredOk,
+        NotConfigured,
+        NeedUpdate,
+        Unknown,
+        UnknownError,
     }
 }

@@ -11,6 +11,11 @@ namespace GameReaderCommon.Feedback
     {
         public double DefaultMaxSpeed { get; set; } = 150;
 
+        public const int FRONT_LEFT_WHEEL = 0;
+        public const int FRONT_RIGHT_WHEEL = 1;
+        public const int REAR_LEFT_WHEEL = 2;
+        public const int REAR_RIGHT_WHEEL = 3;
+
 
         /// <summary>
         /// Always replace these arrays with four-element arrays, because the named wheel accessors

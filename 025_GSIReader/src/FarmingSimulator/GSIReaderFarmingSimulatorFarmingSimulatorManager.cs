@@ -55,7 +55,7 @@ namespace GSIReader.FarmingSimulator
             datareader.Stop();
         }
 
-        protected override GameReaderCommon.Feedback.FeedbackCapabilities GD_GetFeedbackCapabilities(bool contextual)
+        protected override GameReaderCommon.Feedback.FeedbackCapabilities GD_GetFeedbackCapabilities()
         {
             return new GameReaderCommon.Feedback.FeedbackCapabilities() { Speed = true, RPM = true };
         }

@@ -27,7 +27,7 @@ namespace TaltaZa.Extensions
             return value;
         }
 
-        public static V GetValueOrDefault<K, V>(this IDictionary<K, V> dictionary, K key, V defaultValue)
+        public static V GetValueOrDefault<K, V>(this IDictionary<K, V> dictionary, K key, V defaultValue = default)
         {
             return dictionary.TryGetValue(key, out V value) ? value : defaultValue;
         }

@@ -20,5 +20,20 @@ namespace TaltaZa.Extensions
             }
             return count == 0 ? 0 : sum / count;
         }
+
+        /// <summary>
+        /// Average of the selected values, or defaultValue for an empty sequence.
+        /// </summary>
+        public static double AverageOrDefault<T>(this IEnumerable<T> source, Func<T, double> selector, double defaultValue)
+        {
+            double sum = 0;
+            int count = 0;
+            foreach (var item in source)
+            {
+                sum += selector(item);
+                count++;
+            }
+            return count == 0 ? defaultValue : sum / count;
+        }
     }
 }

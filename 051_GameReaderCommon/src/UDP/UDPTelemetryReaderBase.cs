@@ -22,6 +22,12 @@ namespace GameReaderCommon.UDP
 
         abstract public T Convert(byte[] data);
 
+        /// <summary>
+        /// Raised for each datagram after forwarding; a handler that clears Accept keeps it from
+        /// being converted.
+        /// </summary>
+        public event AcceptBytesEventHandler OnAcceptBytes;
+
         public List<IPEndPoint> UDPForwardTargets
         {
             get => forwarder.ForwardTargets;
@@ -71,12 +77,16 @@ namespace GameReaderCommon.UDP
         }
 
         /// <summary>
-        /// Running means a packet arrived within the last 10 seconds; paused means none for over 2
-        /// seconds.
+        /// Running means a packet arrived within the last DisconnectTimeoutSeconds (10 unless a
+        /// reader says otherwise); paused means none for over PauseDelaySeconds (2).
         /// </summary>
-        public bool IsRunning => (DateTime.Now - LatestDataReceived).TotalSeconds < 10;
+        public bool IsRunning => (DateTime.Now - LatestDataReceived).TotalSeconds < DisconnectTimeoutSeconds;
 
-        public bool IsPaused => (DateTime.Now - LatestDataReceived).TotalSeconds > 2;
+        public bool IsPaused => (DateTime.Now - LatestDataReceived).TotalSeconds > PauseDelaySeconds;
+
+        public virtual int DisconnectTimeoutSeconds => 10;
+
+        public virtual double PauseDelaySeconds => 2;
 
         public DateTime LatestDataReceived { get; private set; }
 
@@ -108,6 +118,12 @@ namespace GameReaderCommon.UDP
                         // Forwarding happens before conversion, so targets receive packets even
                         // when this reader cannot parse them.
                         forwarder.Forward(data);
+                        var accept = new AcceptEventArgs();
+                        OnAcceptBytes?.Invoke(this, data, accept);
+                        if (!accept.Accept)
+                        {
+                            continue;
+                        }
                         var result = Convert(data);
                         LatestDataReceived = DateTime.Now;
                         LatestData = result;
