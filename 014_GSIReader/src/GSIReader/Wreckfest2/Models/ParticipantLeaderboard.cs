@@ -15,25 +15,25 @@ namespace GSIReader.Wreckfest2.Models
         /// <summary>
         /// Lap the participant is on.
         /// </summary>
-        public ushort lapCurrent;                                   // 01..02
+        public int lapCurrent;                                      // 01..04
 
         /// <summary>
         /// Lap the timing data belongs to; it trails lapCurrent for a moment at the line.
         /// </summary>
-        public ushort lapTiming;                                    // 03..04
+        public int lapTiming;                                       // 05..08
 
         /// <summary>
         /// Seconds behind the leader.
         /// </summary>
-        public float deltaLeader;                                   // 05..08
+        public float deltaLeader;                                   // 09..0C
 
         [MarshalAs(
             UnmanagedType.ByValArray,
-            SizeConst = 7,
+            SizeConst = 3,
             ArraySubType = UnmanagedType.U1
         )]
         [GameReaderCommon.DoNotExpose]
         [Newtonsoft.Json.JsonIgnore]
-        public byte[] reserved;                                     // 09..0F
+        public byte[] reserved;                                     // 0D..0F
     }
 }
