@@ -1,4 +1,4 @@
-// Written for GameReaderCommon (issue 4): the dictionary helpers its callers use; no TaltaZa file declared them.
+// The dictionary helpers GameReaderCommon and TaltaZa call; no TaltaZa file declared them.
 using System;
 using System.Collections.Generic;
 
