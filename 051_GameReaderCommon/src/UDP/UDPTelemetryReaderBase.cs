@@ -22,12 +22,6 @@ namespace GameReaderCommon.UDP
 
         abstract public T Convert(byte[] data);
 
-        /// <summary>
-        /// Raised for each datagram after forwarding; a handler that clears Accept keeps it from
-        /// being converted.
-        /// </summary>
-        public event AcceptBytesEventHandler OnAcceptBytes;
-
         public List<IPEndPoint> UDPForwardTargets
         {
             get => forwarder.ForwardTargets;
@@ -77,16 +71,27 @@ namespace GameReaderCommon.UDP
         }
 
         /// <summary>
-        /// Running means a packet arrived within the last DisconnectTimeoutSeconds (10 unless a
-        /// reader says otherwise); paused means none for over PauseDelaySeconds (2).
+        /// Running means a packet arrived within the last 10 seconds; paused means none for over 2
+        /// seconds.
         /// </summary>
         public bool IsRunning => (DateTime.Now - LatestDataReceived).TotalSeconds < DisconnectTimeoutSeconds;
 
         public bool IsPaused => (DateTime.Now - LatestDataReceived).TotalSeconds > PauseDelaySeconds;
 
+        /// <summary>
+        /// Seconds without a packet after which the game counts as gone (IsRunning false).
+        /// </summary>
         public virtual int DisconnectTimeoutSeconds => 10;
 
+        /// <summary>
+        /// Seconds without a packet after which the game counts as paused.
+        /// </summary>
         public virtual double PauseDelaySeconds => 2;
+
+        /// <summary>
+        /// Raised for each received datagram before it is converted; a handler may refuse it.
+        /// </summary>
+        public event AcceptBytesEventHandler OnAcceptBytes;
 
         public DateTime LatestDataReceived { get; private set; }
 
