@@ -20,5 +20,8 @@ namespace GameReaderCommon
         NeedUpdate,
         Unknown,
         UnknownError,
+        NotAvailable,
+        Error,
+        GameNotFound,
     }
 }

@@ -26,5 +26,13 @@ namespace TaltaZa
             }
             return fileName;
         }
+
+        /// <summary>
+        /// Whether the file exists; false for a null or empty path.
+        /// </summary>
+        public static bool Exists(string path)
+        {
+            return !string.IsNullOrEmpty(path) && File.Exists(path);
+        }
     }
 }
