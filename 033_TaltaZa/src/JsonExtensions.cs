@@ -11,6 +11,15 @@ namespace TaltaZa
     /// </summary>
     public static class JsonExtensions
     {
+        /// <summary>
+        /// A copy made by writing the object to JSON and reading it back; only what JSON carries
+        /// is copied.
+        /// </summary>
+        public static T JsonCloneSimple<T>(this T value)
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(Newtonsoft.Json.JsonConvert.SerializeObject(value));
+        }
+
         public static string ToJson(this object value, bool prettyPrint = true)
         {
             return JsonConvert.SerializeObject(value, prettyPrint ? Formatting.Indented : Formatting.None);

@@ -75,6 +75,9 @@ namespace GSIReader.IL2.Models
         UNKNOWN = 15
     };
 
+#if IL2_LINK_INDICATOR_IDS
+    // The link library's own indicator ids; the reader decodes the telemetry indicator ids of
+    // IndicatorID.cs, so this enum of the same name is left out of the build.
     /// <summary>
     /// Indicator id.
     /// <para>Can get some values from indicator with this id.</para>
@@ -135,6 +138,7 @@ namespace GSIReader.IL2.Models
         /// </summary>
         UNKNOWN = 13
     }
+#endif
     /// <summary>
     /// Indicator.
     /// <para>Values indicator from simulator.</para>
