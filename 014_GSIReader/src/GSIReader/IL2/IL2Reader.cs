@@ -1,4 +1,5 @@
 using GameReaderCommon;
+using GameReaderCommon.UDP;
 using GSIReader.IL2.Models;
 using System;
 using System.Collections.Generic;
