@@ -18,5 +18,11 @@ namespace GameReaderCommon
         NeedUpdate,
         InstallError,
         Unknown,
+        ConfiguredOk,
+        NotConfigured,
+        UnknownError,
+        NotAvailable,
+        Error,
+        GameNotFound,
     }
 }
