@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using TaltaZa.Extensions;
+using Feedback = GameReaderCommon.Feedback;
 using static RfactorReader.AMS.AMSSharedMemoryReader;
 
 namespace RfactorReader
@@ -84,7 +85,7 @@ namespace RfactorReader
         }
         public AutomobilistaManager()
         {
-            this.datareader = new AMSSharedMemoryReader();
+            this.datareader = new AMS.AMSSharedMemoryReader();
         }
 
         protected override bool IsGameInMenus()

@@ -1,7 +1,5 @@
 using System;
 using GameReaderCommon;
-using GameReaderCommon.Attributes;
-using GameReaderCommon.GameBlackboard;
 
 namespace RfactorReader
 {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -13,9 +13,9 @@ using System.Xml.Serialization;
 using TaltaZa.Extensions;
 using static CrewChiefV4.rFactor2.RF2GameStateMapper;
 using static CrewChiefV4.rFactor2.rFactor2Constants;
-using static CrewChiefV4.rFactor2_V2.rFactor2Data;
+using CrewChiefV4.rFactor2_V2;
+using CrewChiefV4.rFactor2_V2.rFactor2Data;
 using static CrewChiefV4.rFactor2_V2.RF2SharedMemoryReader;
-using static RfactorReader.RF2.WrapScan;
 
 namespace RfactorReader
 {
