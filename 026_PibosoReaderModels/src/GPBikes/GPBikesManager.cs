@@ -740,10 +740,11 @@ namespace PibosoReader.Models.GPBikes
                 FrontRightWheelRumble = this.NewData.Raw.m_sData.m_aiWheelMaterial[0].In(5, 6, 7) ? 1 : 0,
                 RearLeftWheelRumble = this.NewData.Raw.m_sData.m_aiWheelMaterial[1].In(5, 6, 7) ? 1 : 0,
                 RearRightWheelRumble = this.NewData.Raw.m_sData.m_aiWheelMaterial[1].In(5, 6, 7) ? 1 : 0,
-                GroundSpeed = Feedback.FeedbackData.ToSpeed(this.data.GameNewData.Raw.m_sData.m_fVelocityX, this.data.GameNewData.Raw.m_sData.m_fVelocityY, this.data.GameNewData.Raw.m_sData.m_fVelocityZ) * 3.6,
                 LocalVelocity = new Feedback.LocalVelocity(localVelocity.Z, localVelocity.X, localVelocity.Y)
             };
         }
+
+        protected override double? GD_GroundSpeedKmH() => Feedback.FeedbackData.ToSpeed(this.data.GameNewData.Raw.m_sData.m_fVelocityX, this.data.GameNewData.Raw.m_sData.m_fVelocityY, this.data.GameNewData.Raw.m_sData.m_fVelocityZ) * 3.6;
 
         /// <summary>
         /// Turns the world-axis velocity into the bike's own frame using the reported yaw, pitch

@@ -1,7 +1,6 @@
 using System;
 using GameReaderCommon;
 using System.Linq;
-using static GameReaderCommon.SharedMemoryReader;
 using System.Numerics;
 using GameReaderCommon.Feedback;
 
