@@ -74,9 +74,29 @@ namespace GameReaderCommon.UDP
         /// Running means a packet arrived within the last 10 seconds; paused means none for over 2
         /// seconds.
         /// </summary>
-        public bool IsRunning => (DateTime.Now - LatestDataReceived).TotalSeconds < 10;
+        public bool IsRunning => (DateTime.Now - LatestDataReceived).TotalSeconds < DisconnectTimeoutSeconds;
 
-        public bool IsPaused => (DateTime.Now - LatestDataReceived).TotalSeconds > 2;
+        public bool IsPaused => (DateTime.Now - LatestDataReceived).TotalSeconds > PauseDelaySeconds;
+
+        /// <summary>
+        /// Seconds without a packet after which the game counts as gone (IsRunning false).
+        /// </summary>
+        public virtual int DisconnectTimeoutSeconds => 10;
+
+        /// <summary>
+        /// Seconds without a packet after which the game counts as paused.
+        /// </summary>
+        public virtual double PauseDelaySeconds => 2;
+
+        /// <summary>
+        /// Raised for each received datagram before it is converted; a handler may refuse it.
+        /// </summary>
+        public event AcceptBytesEventHandler OnAcceptBytes;
+
+        /// <summary>
+        /// Raised for each converted datagram before it becomes LatestData; a handler may refuse it.
+        /// </summary>
+        public event AcceptEventHandler<T> OnAccept;
 
         public DateTime LatestDataReceived { get; private set; }
 
@@ -108,7 +128,19 @@ namespace GameReaderCommon.UDP
                         // Forwarding happens before conversion, so targets receive packets even
                         // when this reader cannot parse them.
                         forwarder.Forward(data);
+                        var accept = new AcceptEventArgs();
+                        OnAcceptBytes?.Invoke(this, data, accept);
+                        if (!accept.Accept)
+                        {
+                            continue;
+                        }
                         var result = Convert(data);
+                        var acceptData = new AcceptEventArgs();
+                        OnAccept?.Invoke(this, ref result, acceptData);
+                        if (!acceptData.Accept)
+                        {
+                            continue;
+                        }
                         LatestDataReceived = DateTime.Now;
                         LatestData = result;
                     }
