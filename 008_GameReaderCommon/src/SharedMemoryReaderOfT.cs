@@ -56,6 +56,13 @@ namespace GameReaderCommon
             Close();
         }
 
+        private bool initialConnectRaised;
+
+        /// <summary>
+        /// Raised once, the first time the map opens (the readers log what the game publishes).
+        /// </summary>
+        public event EventHandler OnInitialConnect;
+
         /// <summary>
         /// True when the map is open; otherwise tries to open it, but not more than once a second.
         /// </summary>
@@ -80,6 +87,11 @@ namespace GameReaderCommon
                     mmf = MemoryMappedFile.OpenExisting(mmfName, MemoryMappedFileRights.Read);
                     view = mmf.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
                     retryTimer.Stop();
+                    if (!initialConnectRaised)
+                    {
+                        initialConnectRaised = true;
+                        OnInitialConnect?.Invoke(this, EventArgs.Empty);
+                    }
                     return true;
                 }
                 catch (Exception ex) when (ex is FileNotFoundException || ex is IOException || ex is UnauthorizedAccessException || ex is PlatformNotSupportedException)

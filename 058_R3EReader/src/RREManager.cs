@@ -676,7 +676,7 @@ namespace R3EReader {
         }
 
         // Method to get the new lap trigger
-        protected override NewLapTrigger NewLapTrigger => NewLapTrigger.LapCompleted;
+        protected override NewLapTrigger NewLapTrigger => NewLapTrigger.NewLapCountArrived;
 
         // Property to store the logging
         public object Logging { get; private set; }

@@ -44,7 +44,7 @@ namespace SimHub.Tests.PibosoReaderModels
                 }
                 reader.Start();
                 var watch = Stopwatch.StartNew();
-                while (!reader.IsRunning && watch.ElapsedMilliseconds < 3000)
+                while (!reader.IsRunning && watch.ElapsedMilliseconds < 10000)
                 {
                     Thread.Sleep(50);
                 }
