@@ -1,5 +1,7 @@
 // Written for the game readers (issue 8): the readers set members that GameReaderCommon keeps
-// internal (StatusDataBase.CurrentLapTime, FeedbackCapabilities.SuspensionVelocityPartial).
+// internal (StatusDataBase.CurrentLapTime, FeedbackCapabilities.SuspensionVelocityPartial, and
+// FeedbackData.GroundSpeed/TCActive/ABSActive, which the manager sets again after GD_FeedbackData).
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("RfactorReader")]
+[assembly: InternalsVisibleTo("PCarsSharedMemory")]

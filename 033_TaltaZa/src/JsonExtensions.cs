@@ -9,7 +9,7 @@ namespace TaltaZa
     /// Reads and writes objects as JSON files. The "WithVersionning" pair keeps the previous copies
     /// of a file as "file.1" (newest) to "file.N", and reads the newest copy that can be parsed.
     /// </summary>
-    public static class JsonExtensions
+    public static partial class JsonExtensions
     {
         public static string ToJson(this object value, bool prettyPrint = true)
         {

@@ -348,11 +348,11 @@ namespace GameReaderCommon.Feedback
         public double OrientationYawChangePerSecond { get; set; }
 
         /// <summary>
-        /// Null means no ground speed is available. Only SetGroundSpeed, within this assembly, can
-        /// change it.
+        /// Null means no ground speed is available. The manager sets it (SetGroundSpeed) after
+        /// GD_FeedbackData, over whatever a reader that GameReaderCommon lets in put there.
         /// </summary>
         [LogToInflux]
-        public double? GroundSpeed { get; private set; }
+        public double? GroundSpeed { get; internal set; }
         internal void SetGroundSpeed(double? value) => GroundSpeed = value;
 
         [LogToInflux]
@@ -366,10 +366,10 @@ namespace GameReaderCommon.Feedback
         public float LongitudinalAcceleration { get; set; }
         public float LateralAcceleration { get; set; }
 
-        public int TCActive { get; private set; }
+        public int TCActive { get; internal set; }
         internal void SetTCActive(int value) => TCActive = value;
 
-        public int ABSActive { get; private set; }
+        public int ABSActive { get; internal set; }
         internal void SetABSActive(int value) => ABSActive = value;
         public bool LimiterActive { get; set; }
 

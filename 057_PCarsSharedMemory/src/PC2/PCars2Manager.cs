@@ -6,7 +6,7 @@ using GameReaderCommon.Feedback;
 using PCarsSharedMemory.PC2.Enums;
 using PCarsSharedMemory.PC2.Models;
 using PCarsSharedMemory.PC2.Reader;
-using SimHub.Logging;
+using static SimHub.Logging;
 using TaltaZa;
 
 namespace PCarsSharedMemory.PC2
