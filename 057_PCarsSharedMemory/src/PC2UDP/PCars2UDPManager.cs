@@ -62,7 +62,7 @@ namespace PCarsSharedMemory.PC2UDP
             return new PCARS2UdpReader(port);
         }
 
-        protected override NewLapTrigger NewLapTrigger { get; } = NewLapTrigger.LapTimesUpdate;
+        protected override NewLapTrigger NewLapTrigger { get; } = NewLapTrigger.LapTime;
 
         [NotAvailableAttribute]
         protected override int? GD_EngineMap()
