@@ -119,6 +119,10 @@ namespace PCarsSharedMemory {
 
     public ProjectCarsListener.Packets.sParticipantInfoStrings LastUPDParticipants { get; private set; }
 
+    public IDisposable GetNewReader(int port) {
+      return new ProjectCarsListener.ProjectCarsListener(port);
+    }
+
     public override System.Collections.Generic.List<IPEndPoint> UDPForwardTargets {
       // This throws if UDPPort has never been set, since udplistener is only created in the
       // UDPPort setter.
