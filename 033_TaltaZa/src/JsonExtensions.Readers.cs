@@ -1,5 +1,6 @@
 // Written for the game readers (issue 8): JsonClone, which the Project CARS readers (and the motion
-// part) call and no TaltaZa file declared.
+// part) call, and ToSecureJsonFile, which the iRacing reader calls; no TaltaZa file declared them.
+using System.IO;
 using Newtonsoft.Json;
 
 namespace TaltaZa
@@ -14,6 +15,21 @@ namespace TaltaZa
             if (value == null)
                 return default(T);
             return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
+        }
+
+        /// <summary>
+        /// Writes value as JSON next to fileName first and then puts it in place, so a crash
+        /// mid-write never leaves a half-written fileName.
+        /// </summary>
+        public static void ToSecureJsonFile(this object value, string fileName, bool prettyPrint = true)
+        {
+            var folder = Path.GetDirectoryName(Path.GetFullPath(fileName));
+            Directory.CreateDirectory(folder);
+            var temp = fileName + ".tmp";
+            value.ToJsonFile(temp, prettyPrint);
+            if (File.Exists(fileName))
+                File.Delete(fileName);
+            File.Move(temp, fileName);
         }
     }
 }

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TaltaZa;
 using TaltaZa.Extensions;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
 using ICarsReader;
