@@ -88,11 +88,29 @@ namespace iRacingSDK
             var session = lastSession;
             if (session == null || session.InfoUpdate != sessionInfoUpdate)
             {
-                var text = Encoding.GetEncoding("ISO-8859-1").GetString(memory, sessionInfoOffset, Math.Min(sessionInfoLen, memory.Length - sessionInfoOffset));
+                var text = SessionText(memory, sessionInfoOffset, Math.Min(sessionInfoLen, memory.Length - sessionInfoOffset));
                 session = DeserialiseSessionInfo(ref text, sessionInfoUpdate, false);
             }
             telemetry.SessionData = session;
             return new DataSample { IsConnected = true, Telemetry = telemetry, SessionData = session };
+        }
+
+        /// <summary>
+        /// iRacing writes the YAML in ISO-8859-1 unless its app.ini asks for UTF-8; text that is
+        /// valid UTF-8 is read as UTF-8, anything else as ISO-8859-1.
+        /// </summary>
+        private static string SessionText(byte[] memory, int offset, int length)
+        {
+            var end = Array.IndexOf(memory, (byte)0, offset, length);
+            var count = end < 0 ? length : end - offset;
+            try
+            {
+                return new UTF8Encoding(false, true).GetString(memory, offset, count);
+            }
+            catch (DecoderFallbackException)
+            {
+                return Encoding.GetEncoding("ISO-8859-1").GetString(memory, offset, count);
+            }
         }
 
         private static int Size(int type) => type == 0 || type == 1 ? 1 : type == 5 ? 8 : 4;

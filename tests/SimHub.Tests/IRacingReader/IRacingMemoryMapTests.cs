@@ -10,7 +10,7 @@ namespace SimHub.Tests.IRacingReader
 {
     public class IRacingMemoryMapTests
     {
-        private const string Yaml = "---\nWeekendInfo:\n TrackName: spa 2024\n TrackLength: 6.93 km\n TrackPitSpeedLimit: 60.00 kph\nSessionInfo:\n Sessions:\n - SessionNum: 0\n   SessionType: Race\n   SessionLaps: 12\n   ResultsPositions:\n   - Position: 1\n     CarIdx: 2\n     FastestTime: 137.25\nDriverInfo:\n DriverCarIdx: 2\n DriverCarRedLine: 7500.000\n Drivers:\n - CarIdx: 2\n   UserName: Max Power\n   CarScreenName: Porsche 911 GT3 R\n   IRating: 3120\nSplitTimeInfo:\n Sectors:\n - SectorNum: 0\n   SectorStartPct: 0.000000\n - SectorNum: 1\n   SectorStartPct: 0.400000\n...\n";
+        private const string Yaml = "---\nWeekendInfo:\n TrackName: spa 2024\n TrackLength: 6.93 km\n TrackPitSpeedLimit: 60.00 kph\nSessionInfo:\n Sessions:\n - SessionNum: 0\n   SessionType: Race\n   SessionLaps: 12\n   ResultsPositions:\n   - Position: 1\n     CarIdx: 2\n     FastestTime: 137.25\nDriverInfo:\n DriverCarIdx: 2\n DriverCarRedLine: 7500.000\n Drivers:\n - CarIdx: 2\n   UserName: José Pérez\n   CarScreenName: Porsche 911 GT3 R\n   IRating: 3120\nSplitTimeInfo:\n Sectors:\n - SectorNum: 0\n   SectorStartPct: 0.000000\n - SectorNum: 1\n   SectorStartPct: 0.400000\n...\n";
 
         private static void Var(byte[] m, int index, int type, int offset, int count, string name)
         {
@@ -47,7 +47,7 @@ namespace SimHub.Tests.IRacingReader
             Var(m, 2, 3, 12, 1, "SessionFlags");
             Var(m, 3, 2, 16, 3, "CarIdxTrackSurface");
             Var(m, 4, 1, 28, 3, "CarIdxOnPitRoad");
-            Encoding.ASCII.GetBytes(Yaml).CopyTo(m, session);
+            Encoding.GetEncoding("ISO-8859-1").GetBytes(Yaml).CopyTo(m, session);
             BitConverter.GetBytes(10.0).CopyTo(m, buf0);
             BitConverter.GetBytes(321.5).CopyTo(m, buf1);
             BitConverter.GetBytes(0.5f).CopyTo(m, buf1 + 8);
@@ -91,7 +91,7 @@ namespace SimHub.Tests.IRacingReader
             var sd = sample.SessionData;
             Assert.Equal(3, sd.InfoUpdate);
             Assert.Equal("6.93 km", sd.WeekendInfo.TrackLength);
-            Assert.Equal("Max Power", sd.DriverInfo.Drivers[0].UserName);
+            Assert.Equal("José Pérez", sd.DriverInfo.Drivers[0].UserName);
             Assert.Equal(3120, sd.DriverInfo.Drivers[0].IRating);
             Assert.Equal(137.25, sd.SessionInfo.Sessions[0].ResultsPositions[0].FastestTime);
             Assert.Equal(7500, sd.DriverInfo.DriverCarRedLine);
