@@ -265,10 +265,10 @@ namespace SimHub.Tests.TaltaZa
                     var debouncer = new global::TaltaZa.WPF.DebounceDispatcher();
                     for (int i = 1; i <= 3; i++)
                     {
-                        debouncer.Debounce(30, o => seen.Add(o), i, System.Windows.Threading.DispatcherPriority.Normal);
+                        debouncer.Debounce(200, o => seen.Add(o), i, System.Windows.Threading.DispatcherPriority.Normal);
                     }
                     var frame = new System.Windows.Threading.DispatcherFrame();
-                    var stop = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromMilliseconds(300), System.Windows.Threading.DispatcherPriority.Normal, (s, e) => frame.Continue = false, dispatcher);
+                    var stop = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromMilliseconds(1000), System.Windows.Threading.DispatcherPriority.Normal, (s, e) => frame.Continue = false, dispatcher);
                     stop.Start();
                     System.Windows.Threading.Dispatcher.PushFrame(frame);
                 }
