@@ -24,5 +24,6 @@ namespace GameReaderCommon
         NotAvailable,
         Error,
         GameNotFound,
+        Configured,
     }
 }

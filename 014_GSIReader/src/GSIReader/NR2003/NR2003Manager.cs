@@ -182,9 +182,8 @@ namespace GSIReader.NR2003 {
         }
 
         /// <summary>
-        /// Lap time is the current sample time, plus the milliseconds-since-header field, minus the
-        /// time of the last crossing. The sum is passed straight to FromSeconds, so that field must
-        /// be in the same unit as the other two.
+        /// Lap time is the current sample time, plus the milliseconds-since-header field in seconds,
+        /// minus the time of the last crossing.
         /// </summary>
         protected override TimeSpan GD_CurrentLapTime() {
             var cd = NewData.Raw.GetPlayerCarsData();
@@ -193,7 +192,7 @@ namespace GSIReader.NR2003 {
             if (cd == null || !cd.Value.DriverEntryFilled) {
                 return TimeSpan.Zero;
             }
-            return TimeSpan.FromSeconds(NewData.Raw.SampleHeader.time + NewData.Raw.ElapsedMsSinceLastHeader - cd.Value.LastLapCrossing.crossedAt);
+            return TimeSpan.FromSeconds(NewData.Raw.SampleHeader.time + NewData.Raw.ElapsedMsSinceLastHeader / 1000.0 - cd.Value.LastLapCrossing.crossedAt);
         }
 
         protected override int GD_Flag_Green() {
@@ -382,7 +381,7 @@ namespace GSIReader.NR2003 {
         }
 
         protected override double GD_TyreTemperatureFrontLeft() {
-            // The average of the three tread readings, indexed 0 inner, 1 middle, 2 outer.
+            // The average of the three tread readings, indexed 0 inner, 1 outer, 2 middle.
             return NewData.Raw.TireData.w[0].temp.Average();
         }
 
@@ -415,35 +414,35 @@ namespace GSIReader.NR2003 {
         }
 
         protected override double GD_TyreTemperatureFrontLeftMiddle() {
-            return NewData.Raw.TireData.w[0].temp[1];
-        }
-
-        protected override double GD_TyreTemperatureFrontRightMiddle() {
-            return NewData.Raw.TireData.w[1].temp[1];
-        }
-
-        protected override double GD_TyreTemperatureRearLeftMiddle() {
-            return NewData.Raw.TireData.w[2].temp[1];
-        }
-
-        protected override double GD_TyreTemperatureRearRightMiddle() {
-            return NewData.Raw.TireData.w[3].temp[1];
-        }
-
-        protected override double GD_TyreTemperatureFrontLeftOuter() {
             return NewData.Raw.TireData.w[0].temp[2];
         }
 
-        protected override double GD_TyreTemperatureFrontRightOuter() {
+        protected override double GD_TyreTemperatureFrontRightMiddle() {
             return NewData.Raw.TireData.w[1].temp[2];
         }
 
-        protected override double GD_TyreTemperatureRearLeftOuter() {
+        protected override double GD_TyreTemperatureRearLeftMiddle() {
             return NewData.Raw.TireData.w[2].temp[2];
         }
 
-        protected override double GD_TyreTemperatureRearRightOuter() {
+        protected override double GD_TyreTemperatureRearRightMiddle() {
             return NewData.Raw.TireData.w[3].temp[2];
+        }
+
+        protected override double GD_TyreTemperatureFrontLeftOuter() {
+            return NewData.Raw.TireData.w[0].temp[1];
+        }
+
+        protected override double GD_TyreTemperatureFrontRightOuter() {
+            return NewData.Raw.TireData.w[1].temp[1];
+        }
+
+        protected override double GD_TyreTemperatureRearLeftOuter() {
+            return NewData.Raw.TireData.w[2].temp[1];
+        }
+
+        protected override double GD_TyreTemperatureRearRightOuter() {
+            return NewData.Raw.TireData.w[3].temp[1];
         }
         protected override void PreParseData()
         {
