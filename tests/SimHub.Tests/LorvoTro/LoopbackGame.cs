@@ -24,7 +24,6 @@ namespace SimHub.Tests.LorvoTro
 
         public static int FreePort()
         {
-            WpfMessageBoxStandIn.Install();
             var l = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             var port = ((IPEndPoint)l.Client.LocalEndPoint).Port;
             l.Close();

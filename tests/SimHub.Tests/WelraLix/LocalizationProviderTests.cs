@@ -70,7 +70,7 @@ namespace SimHub.Tests.WelraLix
             Assert.True(CultureHelper.IsInvalidEnglish(suffixedEnglish));
         }
 
-        [WpfFact]
+        [Fact]
         public void LookupUsesTheCurrentLanguageThenEnglishThenTheDefault()
         {
             var provider = new LocalizationProvider(folder);
@@ -88,7 +88,7 @@ namespace SimHub.Tests.WelraLix
             Assert.Equal("en", provider.CurrentLanguage.Code);
         }
 
-        [WpfFact]
+        [Fact]
         public void ListenersSeeTheNewLanguageAndSingleEntryUpdates()
         {
             var provider = new LocalizationProvider(folder);

@@ -1,0 +1,55 @@
+// Run-time stand-in for the Windows-only PresentationFramework (WPF), so the program's code can run under
+// Mono in the tests: the design-mode check that the localisation provider makes (never in a designer here),
+// and the message box that the UDP port check names (shows nothing; answers OK).
+namespace System.ComponentModel
+{
+    public static class DesignerProperties
+    {
+        public static bool GetIsInDesignMode(System.Windows.DependencyObject element)
+        {
+            return false;
+        }
+    }
+}
+
+namespace System.Windows
+{
+    public enum MessageBoxButton
+    {
+        OK = 0,
+        OKCancel = 1,
+        YesNoCancel = 3,
+        YesNo = 4,
+    }
+
+    public enum MessageBoxImage
+    {
+        None = 0,
+        Error = 16,
+        Question = 32,
+        Warning = 48,
+        Information = 64,
+    }
+
+    public enum MessageBoxResult
+    {
+        None = 0,
+        OK = 1,
+        Cancel = 2,
+        Yes = 6,
+        No = 7,
+    }
+
+    public static class MessageBox
+    {
+        public static MessageBoxResult Show(string messageBoxText)
+        {
+            return MessageBoxResult.OK;
+        }
+
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
+        {
+            return MessageBoxResult.OK;
+        }
+    }
+}
