@@ -6,7 +6,5 @@ namespace ACSharedMemory
     public static class CoordinatesExtensions
     {
         public static float[] Coordinates(this ACC.MMFModels.Coordinates c) => new[] { c.X, c.Y, c.Z };
-
-        public static float[] Coordinates(this Coordinates c) => new[] { c.X, c.Y, c.Z };
     }
 }

@@ -23,11 +23,6 @@ namespace InSimDotNet.Out
     [Flags]
     public enum OutGaugeFlags : ushort
     {
-        SHIFT = 1,
-        CTRL = 2,
-        TURBO = 8192,
-        KM = 16384,
-        BAR = 32768,
     }
 
     /// <summary>
@@ -37,29 +32,18 @@ namespace InSimDotNet.Out
     [Flags]
     public enum DashLightFlags : uint
     {
-        SHIFT = 1 << 0,
-        FULLBEAM = 1 << 1,
-        HANDBRAKE = 1 << 2,
         PITSPEED = 1 << 3,
         TC = 1 << 4,
         SIGNAL_L = 1 << 5,
         SIGNAL_R = 1 << 6,
         SIGNAL_ANY = 1 << 7,
-        OILWARN = 1 << 8,
-        BATTERY = 1 << 9,
         ABS = 1 << 10,
-        SPARE = 1 << 11,
 
-        SHIFT_LIGHT = SHIFT,
-        FULL_BEAMS = FULLBEAM,
-        HANDBRAKE_ACTIVE = HANDBRAKE,
         PIT_SPEED_LIMITER = PITSPEED,
         TRACTION_CONTROL_ACTIVE = TC,
         LEFT_TURN_SIGNAL = SIGNAL_L,
         RIGHT_TURN_SIGNAL = SIGNAL_R,
         HAZARDS = SIGNAL_ANY,
-        OIL_PRESSURE_WARNING = OILWARN,
-        BATTERY_WARNING = BATTERY,
         ABS_ACTIVE = ABS,
     }
 

@@ -21,7 +21,7 @@ namespace SimHub.Tests.LFSReader
             var w = new BinaryWriter(ms);
             w.Write(12345u);                                  // Time (ms)
             w.Write(Encoding.ASCII.GetBytes(car.PadRight(4, '\0')));
-            w.Write((ushort)OutGaugeFlags.KM);
+            w.Write((ushort)16384);                         // Flags: KM
             w.Write(gear);
             w.Write((byte)7);                                 // PLID
             w.Write(speed); w.Write(rpm); w.Write(0.5f);      // Speed, RPM, Turbo
