@@ -18,29 +18,6 @@ namespace LorvoTro.F12018.Packets
         CarStatus = 7,
     }
 
-    /// <summary>
-    /// Bits of the button status the game reports (one name per bit, listed when held).
-    /// </summary>
-    [System.Flags]
-    public enum Buttons : uint
-    {
-        CrossOrA = 0x00000001,
-        TriangleOrY = 0x00000002,
-        CircleOrB = 0x00000004,
-        SquareOrX = 0x00000008,
-        DpadLeft = 0x00000010,
-        DpadRight = 0x00000020,
-        DpadUp = 0x00000040,
-        DpadDown = 0x00000080,
-        OptionsOrMenu = 0x00000100,
-        L1OrLB = 0x00000200,
-        R1OrRB = 0x00000400,
-        L2OrLT = 0x00000800,
-        R2OrRT = 0x00001000,
-        LeftStickClick = 0x00002000,
-        RightStickClick = 0x00004000,
-    }
-
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct PacketHeader
     {
@@ -258,7 +235,7 @@ namespace LorvoTro.F12018.Packets
         public PacketHeader m_header;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20)]
         public CarTelemetryData[] m_carTelemetryData;
-        public uint m_buttonStatus; // bit flags, see Buttons
+        public uint m_buttonStatus; // bit flags
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]

@@ -176,32 +176,7 @@ namespace LorvoTro.F12019.Packets
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
         public byte[] m_eventStringCode;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 5)]
-        public byte[] m_eventDetails; // read apart, by the event code, through the Event... structs
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventFastestLap
-    {
-        public byte vehicleIdx;
-        public float lapTime; // seconds
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventRetirement
-    {
-        public byte vehicleIdx;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventTeamMateInPits
-    {
-        public byte vehicleIdx;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventRaceWinner
-    {
-        public byte vehicleIdx;
+        public byte[] m_eventDetails;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]

@@ -320,31 +320,6 @@ namespace LorvoTro.F12022.Packets
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventStartLIghts
-    {
-        public byte numLights;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventDriveThroughPenaltyServed
-    {
-        public byte vehicleIdx;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventStopGoPenaltyServed
-    {
-        public byte vehicleIdx;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventFlashback
-    {
-        public uint flashbackFrameIdentifier;
-        public float flashbackSessionTime;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct EventButtons
     {
         public uint m_buttonStatus; // bit flags of the buttons held

@@ -377,26 +377,6 @@ namespace LorvoTro.F12024.Packets
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventDriveThroughPenaltyServed
-    {
-        public byte vehicleIdx;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventStopGoPenaltyServed
-    {
-        public byte vehicleIdx;
-        public float stopTime;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct EventFlashback
-    {
-        public uint flashbackFrameIdentifier;
-        public float flashbackSessionTime;
-    }
-
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct EventButtons
     {
         public uint buttonStatus; // bit flags of the buttons held
