@@ -13,7 +13,7 @@ namespace SerialDash
     /// PROTOCOL_COMMAND_HEADER, the command byte and its arguments; a command that answers is read
     /// back on the same link, since ArqSerial flushes and waits for the acks before reading.
     /// </summary>
-    public class SerialDashController : IDisposable
+    public class SerialDashController
     {
         /// <summary>
         /// Asked of every listener before a port is scanned for a dash; any of them may mark the
@@ -49,8 +49,6 @@ namespace SerialDash
         /// An additional button changed; its name is its number, from 1.
         /// </summary>
         public event NamedButtonChangedDelegate AdditionalButtonChanged;
-
-        public event DataSentDelegate DataSent;
 
         /// <summary>
         /// Baud rates the dash firmware can run at; DashSettings.speedLevel indexes this list.
@@ -90,11 +88,6 @@ namespace SerialDash
         /// What each graphical LCD (Nokia or OLED) shows; a null slot is left as it is.
         /// </summary>
         public LcdData[] GraphLcdData { get; private set; } = new LcdData[0];
-
-        public SerialDashController(DashSettings settings, string portName, int baudRate)
-            : this(settings, new ArqSerial(portName, baudRate))
-        {
-        }
 
         public SerialDashController(DashSettings settings, ArqSerial serial)
         {
@@ -212,7 +205,7 @@ namespace SerialDash
         /// <summary>
         /// Sends the whole dash state, the user protocol message and the custom message, then reads
         /// the buttons when the settings ask for it. A fake send writes nothing and only keeps the
-        /// statistics and DataSent going.
+        /// statistics going.
         /// </summary>
         public void Send(byte[] customMessage, bool fakeSend)
         {
@@ -319,8 +312,6 @@ namespace SerialDash
                 sentSinceLastRefresh = 0;
                 refreshWatch.Restart();
             }
-
-            DataSent?.Invoke(this);
         }
 
         /// <summary>
@@ -403,11 +394,6 @@ namespace SerialDash
                 ConnectedDevice.InUse = false;
             if (Settings.Controller == this)
                 Settings.Controller = null;
-        }
-
-        public void Dispose()
-        {
-            End();
         }
 
         private void Command(params byte[] command)

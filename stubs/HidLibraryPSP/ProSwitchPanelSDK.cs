@@ -15,10 +15,6 @@ namespace HidLibraryPSP
         public enum ReadStatus
         {
             Success = 0,
-            WaitTimedOut = 1,
-            WaitFail = 2,
-            NoDataRead = 3,
-            ReadError = 4,
             NotConnected = 5
         }
 

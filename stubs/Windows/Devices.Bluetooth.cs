@@ -91,7 +91,6 @@ namespace Windows.Devices.Bluetooth.Advertisement
 {
     public enum BluetoothLEScanningMode
     {
-        Passive = 0,
         Active = 1
     }
 

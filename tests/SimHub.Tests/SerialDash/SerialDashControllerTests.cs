@@ -39,8 +39,6 @@ namespace SimHub.Tests.SerialDash
                     var pressed = new List<string>();
                     controller.TM1638_ButtonChanged += (screen, button, status) => pressed.Add(screen + ":" + button + ":" + status);
                     controller.AdditionalButtonChanged += (name, status) => pressed.Add("extra" + name + ":" + status);
-                    int sent = 0;
-                    controller.DataSent += source => sent++;
 
                     controller.Send(null, false);
 
@@ -49,7 +47,6 @@ namespace SimHub.Tests.SerialDash
                     Assert.Equal(new byte[] { 3, 0x55, 77 }, device.Command(DashProtocol.PROTOCOL_COMMAND_BOOST));
                     Assert.Equal(new byte[] { 3, 0x54, 1, 44, 1 }, device.Command(DashProtocol.PROTOCOL_COMMAND_TACHIMETER));
                     Assert.Equal(new[] { "0:Button1:True", "0:Button3:True", "extra2:True" }, pressed);
-                    Assert.Equal(1, sent);
 
                     // Unchanged buttons raise nothing; a release is reported.
                     device.Buttons = new byte[] { 0x04, 0x02 };
