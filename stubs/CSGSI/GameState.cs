@@ -23,8 +23,6 @@ namespace CSGSI
 
         private string Section(string name) => data[name]?.ToString() ?? "";
 
-        public string JSON => data.ToString();
-
         public ProviderNode Provider { get; }
         public MapNode Map { get; }
         public RoundNode Round { get; }

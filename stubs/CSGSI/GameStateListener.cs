@@ -14,9 +14,7 @@ namespace CSGSI
         private Thread thread;
         private volatile bool running;
 
-        public int Port { get; }
-
-        public bool Running => running;
+        private int Port { get; }
 
         /// <summary>
         /// The last state posted, an empty one until the first post.

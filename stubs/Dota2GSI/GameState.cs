@@ -23,8 +23,6 @@ namespace Dota2GSI
 
         private string Section(string name) => data[name]?.ToString() ?? "";
 
-        public string JSON => data.ToString();
-
         public Provider Provider { get; }
         public Map Map { get; }
         public Player Player { get; }

@@ -10,9 +10,6 @@ namespace F4SharedMem
     /// </summary>
     public class FlightData
     {
-        public float x;
-        public float y;
-        public float z;
         public float pitch;
         public float roll;
         public float yaw;

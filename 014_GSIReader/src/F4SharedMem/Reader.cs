@@ -35,9 +35,6 @@ namespace F4SharedMem
                 var flight = Read<FlightDataPrimary>(primary);
                 var data = new FlightData
                 {
-                    x = flight.x,
-                    y = flight.y,
-                    z = flight.z,
                     pitch = flight.pitch,
                     roll = flight.roll,
                     yaw = flight.yaw

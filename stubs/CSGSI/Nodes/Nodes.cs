@@ -10,8 +10,6 @@ namespace CSGSI.Nodes
     {
         protected readonly JObject _Data;
 
-        public string JSON => _Data.ToString();
-
         internal NodeBase(string json)
         {
             _Data = string.IsNullOrWhiteSpace(json) ? new JObject() : JObject.Parse(json);

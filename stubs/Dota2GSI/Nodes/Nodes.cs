@@ -1,18 +1,11 @@
-// Stand-in for Dota2GSI's node classes (outside library, not served): each node wraps one section
-// of the posted JSON.
-using Newtonsoft.Json.Linq;
-
+// Stand-in for Dota2GSI's node classes (outside library, not served): one node per section of the
+// posted JSON; the readers hand the nodes on and read none of their values.
 namespace Dota2GSI.Nodes
 {
     public class Node
     {
-        protected readonly JObject _ParsedData;
-
-        public string JSON => _ParsedData.ToString();
-
         internal Node(string json)
         {
-            _ParsedData = string.IsNullOrWhiteSpace(json) ? new JObject() : JObject.Parse(json);
         }
     }
 

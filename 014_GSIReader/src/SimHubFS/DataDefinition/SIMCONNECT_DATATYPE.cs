@@ -5,23 +5,9 @@ namespace SimHubFS.DataDefinition
     /// </summary>
     public enum SIMCONNECT_DATATYPE
     {
-        INVALID,
-        INT32,
-        INT64,
-        FLOAT32,
-        FLOAT64,
-        STRING8,
-        STRING32,
-        STRING64,
-        STRING128,
-        STRING256,
-        STRING260,
-        STRINGV,
-        INITPOSITION,
-        MARKERSTATE,
-        WAYPOINT,
-        LATLONALT,
-        XYZ,
-        MAX
+        INT32 = 1,
+        FLOAT32 = 3,
+        FLOAT64 = 4,
+        STRING256 = 9
     }
 }
