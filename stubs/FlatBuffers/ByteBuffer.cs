@@ -9,14 +9,9 @@ namespace FlatBuffers
     {
         private readonly byte[] buffer;
 
-        public ByteBuffer(byte[] buffer) : this(buffer, 0)
-        {
-        }
-
-        public ByteBuffer(byte[] buffer, int position)
+        public ByteBuffer(byte[] buffer)
         {
             this.buffer = buffer;
-            Position = position;
         }
 
         public int Position { get; }
