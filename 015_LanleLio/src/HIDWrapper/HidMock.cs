@@ -7,12 +7,6 @@ namespace LanleLio.HIDWrapper
     {
         public HidMock(string devicePath, string serialNumber)
         {
-            DevicePath = devicePath;
-            SerialNumber = serialNumber;
         }
-
-        public string DevicePath { get; }
-
-        public string SerialNumber { get; }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO.Pipes;
-using System.Threading;
 
 namespace NamedPipeWrapper
 {
@@ -13,53 +12,37 @@ namespace NamedPipeWrapper
     {
         public event ConnectionMessageEventHandler<TRead, TWrite> ServerMessage;
 
-        public event ConnectionEventHandler<TRead, TWrite> Disconnected;
-
-        public event PipeExceptionEventHandler Error;
-
-        private readonly string pipeName;
-        private readonly string serverName;
-        private readonly ManualResetEvent connected = new ManualResetEvent(false);
-        private NamedPipeConnection<TRead, TWrite> connection;
-
-        public NamedPipeClient(string pipeName, string serverName = ".")
-        {
-            this.pipeName = pipeName;
-            this.serverName = serverName;
-        }
-
         /// <summary>
         /// Milliseconds to wait for the server to accept the connection.
         /// </summary>
-        public int ConnectTimeout { get; set; } = 10000;
+        private const int ConnectTimeout = 10000;
+
+        private readonly string pipeName;
+        private NamedPipeConnection<TRead, TWrite> connection;
+
+        public NamedPipeClient(string pipeName)
+        {
+            this.pipeName = pipeName;
+        }
 
         /// <summary>
         /// Connects synchronously and starts reading.
         /// </summary>
         public void Start()
         {
-            var stream = new NamedPipeClientStream(serverName, pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
+            var stream = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
             try
             {
                 stream.Connect(ConnectTimeout);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 stream.Dispose();
-                Error?.Invoke(e);
                 throw;
             }
             connection = ConnectionFactory.CreateConnection<TRead, TWrite>(pipeName, stream);
             connection.ReceiveMessage += (c, message) => ServerMessage?.Invoke(c, message);
-            connection.Disconnected += c => Disconnected?.Invoke(c);
-            connection.Error += (c, e) => Error?.Invoke(e);
             connection.Open();
-            connected.Set();
-        }
-
-        public bool WaitForConnection(int millisecondsTimeout)
-        {
-            return connected.WaitOne(millisecondsTimeout);
         }
 
         public void PushMessage(TWrite message)
@@ -79,7 +62,7 @@ namespace NamedPipeWrapper
     public class NamedPipeClient<TReadWrite> : NamedPipeClient<TReadWrite, TReadWrite>
         where TReadWrite : class
     {
-        public NamedPipeClient(string pipeName, string serverName = ".") : base(pipeName, serverName)
+        public NamedPipeClient(string pipeName) : base(pipeName)
         {
         }
     }

@@ -19,8 +19,6 @@ namespace NamedPipeWrapper
 
         public event ConnectionMessageEventHandler<TRead, TWrite> ClientMessage;
 
-        public event PipeExceptionEventHandler Error;
-
         private readonly string pipeName;
         private readonly List<NamedPipeConnection<TRead, TWrite>> connections = new List<NamedPipeConnection<TRead, TWrite>>();
         private NamedPipeServerStream listeningStream;
@@ -34,18 +32,7 @@ namespace NamedPipeWrapper
         public void Start()
         {
             shouldKeepRunning = true;
-            var worker = new Worker();
-            worker.Error += OnError;
-            worker.DoWork(ListenSync);
-        }
-
-        public void PushMessage(TWrite message)
-        {
-            lock (connections)
-            {
-                foreach (var client in connections)
-                    client.PushMessage(message);
-            }
+            new Worker().DoWork(ListenSync);
         }
 
         public void Stop()
@@ -91,8 +78,7 @@ namespace NamedPipeWrapper
                 var connection = ConnectionFactory.CreateConnection<TRead, TWrite>(pipeName, stream);
                 connection.ReceiveMessage += (c, message) => ClientMessage?.Invoke(c, message);
                 connection.Disconnected += OnClientDisconnected;
-                connection.Error += (c, e) => OnError(e);
-                lock (connections)
+                    lock (connections)
                     connections.Add(connection);
                 connection.Open();
                 ClientConnected?.Invoke(connection);
@@ -104,11 +90,6 @@ namespace NamedPipeWrapper
             lock (connections)
                 connections.Remove(connection);
             ClientDisconnected?.Invoke(connection);
-        }
-
-        private void OnError(Exception exception)
-        {
-            Error?.Invoke(exception);
         }
     }
 

@@ -58,11 +58,6 @@ namespace SimHub.BitmapDisplay.Core
             CommandTriggered?.Invoke(command);
         }
 
-        protected void RaiseHostShutdownRequested()
-        {
-            HostShutdownRequested?.Invoke(this, EventArgs.Empty);
-        }
-
         public virtual ConnectionResult ConnectToScreen(ConnectRequest request) => new ConnectionResult();
 
         public virtual bool Draw(DrawRequest drawRequest) => false;

@@ -11,21 +11,7 @@ namespace SimHub.LibUsbNative.Interop.Windows
     /// </summary>
     public class LibUsbWindows
     {
-        private readonly ILibUsbApi boundApi;
-
-        /// <summary>
-        /// Uses the process-wide binding, LibUsbLibrary.Api.
-        /// </summary>
-        public LibUsbWindows()
-        {
-        }
-
-        public LibUsbWindows(ILibUsbApi api)
-        {
-            boundApi = api;
-        }
-
-        private ILibUsbApi api => boundApi ?? LibUsbLibrary.Api;
+        private ILibUsbApi api => LibUsbLibrary.Api;
 
         /// <summary>
         /// Calls onDevice with each attached device that has these ids and returns how many there
