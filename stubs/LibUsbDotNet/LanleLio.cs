@@ -13,13 +13,7 @@ namespace LibUsbDotNet.Main
     {
         public UsbDeviceFinder(int vid, int pid)
         {
-            Vid = vid;
-            Pid = pid;
         }
-
-        public int Vid { get; }
-
-        public int Pid { get; }
     }
 
     /// <summary>
@@ -29,8 +23,6 @@ namespace LibUsbDotNet.Main
     {
         public byte RequestType;
         public byte Request;
-        public short Value;
-        public short Index;
         public short Length;
     }
 }
