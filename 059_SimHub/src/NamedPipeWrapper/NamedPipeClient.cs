@@ -40,7 +40,7 @@ namespace NamedPipeWrapper
                 stream.Dispose();
                 throw;
             }
-            connection = ConnectionFactory.CreateConnection<TRead, TWrite>(pipeName, stream);
+            connection = ConnectionFactory.CreateConnection<TRead, TWrite>(stream);
             connection.ReceiveMessage += (c, message) => ServerMessage?.Invoke(c, message);
             connection.Open();
         }

@@ -15,26 +15,16 @@ namespace NamedPipeWrapper
         where TRead : class
         where TWrite : class
     {
-        public readonly int Id;
-
-        public string Name { get; }
-
-        public bool IsConnected => streamWrapper.IsConnected;
-
         public event ConnectionEventHandler<TRead, TWrite> Disconnected;
 
         public event ConnectionMessageEventHandler<TRead, TWrite> ReceiveMessage;
-
-        public event ConnectionExceptionEventHandler<TRead, TWrite> Error;
 
         private readonly PipeStreamWrapper<TRead, TWrite> streamWrapper;
         private readonly BlockingCollection<TWrite> writeQueue = new BlockingCollection<TWrite>();
         private int notifiedDisconnected;
 
-        internal NamedPipeConnection(int id, string name, PipeStream stream)
+        internal NamedPipeConnection(PipeStream stream)
         {
-            Id = id;
-            Name = name;
             streamWrapper = new PipeStreamWrapper<TRead, TWrite>(stream);
         }
 
@@ -86,7 +76,6 @@ namespace NamedPipeWrapper
 
         private void OnError(Exception exception)
         {
-            Error?.Invoke(this, exception);
             OnSucceeded();
         }
 
@@ -122,13 +111,11 @@ namespace NamedPipeWrapper
 
     internal static class ConnectionFactory
     {
-        private static int lastId;
-
-        public static NamedPipeConnection<TRead, TWrite> CreateConnection<TRead, TWrite>(string name, PipeStream stream)
+        public static NamedPipeConnection<TRead, TWrite> CreateConnection<TRead, TWrite>(PipeStream stream)
             where TRead : class
             where TWrite : class
         {
-            return new NamedPipeConnection<TRead, TWrite>(Interlocked.Increment(ref lastId), name, stream);
+            return new NamedPipeConnection<TRead, TWrite>(stream);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace NamedPipeWrapper
                     return;
                 }
 
-                var connection = ConnectionFactory.CreateConnection<TRead, TWrite>(pipeName, stream);
+                var connection = ConnectionFactory.CreateConnection<TRead, TWrite>(stream);
                 connection.ReceiveMessage += (c, message) => ClientMessage?.Invoke(c, message);
                 connection.Disconnected += OnClientDisconnected;
                     lock (connections)

@@ -15,7 +15,7 @@ namespace SimHub.BitmapDisplay.Core
         private NamedPipeClient<PipeMessage> client;
         private readonly object callLock = new object();
 
-        public TService ServiceInstance { get; private set; }
+        private TService ServiceInstance;
 
         public void Init(string pipename)
         {

@@ -24,7 +24,7 @@ namespace SimHub.BitmapDisplay.Core
         /// <summary>
         /// Milliseconds WaitForClient waits for the client to connect.
         /// </summary>
-        public int ConnectTimeout { get; set; } = 20000;
+        private const int ConnectTimeout = 20000;
 
         /// <summary>
         /// Starts listening on pipename. isRemoteAlive tells whether the other end still runs;
