@@ -30,9 +30,9 @@ namespace SimHub.BitmapDisplay.Core
 
         public int Width { get; }
 
-        public int Height { get; }
+        private int Height { get; }
 
-        public int TileSize { get; }
+        private int TileSize { get; }
 
         private int TilesX => (Width + TileSize - 1) / TileSize;
 
