@@ -48,11 +48,8 @@ namespace GameReaderCommon
         }
 
         /// <summary>
-        /// Walks public instance fields by reflection and recurses into nested structs and array
-        /// elements; the value is boxed, so changes land on the object passed in.
-        /// </summary>
-        /// <summary>
-        /// Same for a struct variable: it is boxed, filled, and written back.
+        /// As FillSharedMemory(ref object) below, for a struct variable: it is boxed, filled, and
+        /// written back.
         /// </summary>
         public static void FillSharedMemory<T>(ref T res) where T : struct
         {
@@ -61,6 +58,10 @@ namespace GameReaderCommon
             res = (T)boxed;
         }
 
+        /// <summary>
+        /// Walks public instance fields by reflection and recurses into nested structs and array
+        /// elements; the value is boxed, so changes land on the object passed in.
+        /// </summary>
         public static void FillSharedMemory(ref object res)
         {
             // A self-referencing type would recurse forever; breaking at 400 frames shows this in

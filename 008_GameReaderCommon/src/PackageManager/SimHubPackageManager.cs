@@ -14,9 +14,9 @@ namespace SimHub.PackageManager
     /// </summary>
     public class SimHubPackageManager
     {
-        public string PackagesFolder { get; set; } = @"_Addons\Packages";
+        public string PackagesFolder { get; } = @"_Addons\Packages";
 
-        public string InstallFolder { get; set; } = ".";
+        public string InstallFolder { get; } = ".";
 
         /// <summary>
         /// False when the package is missing or cannot be unpacked. An installed package is only
