@@ -1,4 +1,4 @@
-using SimHub.Logging;
+using static SimHub.Logging;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
