@@ -15,13 +15,11 @@ namespace GameReaderCommon {
         }
 
         /// <summary>
-        /// Also gives the largest value the member takes, e.g. 255 for a byte pedal.
+        /// The form the readers use to also give the largest value the member takes, e.g. 255 for a
+        /// byte pedal; nothing reads that value, so it is not kept.
         /// </summary>
         public ExposeNameAttribute(string name, double maxValue) : this(name) {
-            MaxValue = maxValue;
         }
-
-        public double? MaxValue { get; }
 
         public string Name {
             get { return _name; }

@@ -5,7 +5,8 @@ namespace GameReaderCommon
     /// <summary>
     /// Marks a value that the game does not provide, so it is not offered as available data. On a
     /// member it marks that member; at assembly level it names a reader type and the value
-    /// (without its "GD_" prefix) that this reader does not provide.
+    /// (without its "GD_" prefix) that this reader does not provide; nothing reads the two, so
+    /// they are not kept.
     /// </summary>
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class NotAvailableAttribute : Attribute
@@ -16,12 +17,6 @@ namespace GameReaderCommon
 
         public NotAvailableAttribute(Type readerType, string propertyName)
         {
-            ReaderType = readerType;
-            PropertyName = propertyName;
         }
-
-        public Type ReaderType { get; }
-
-        public string PropertyName { get; }
     }
 }
