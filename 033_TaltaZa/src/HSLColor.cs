@@ -15,26 +15,10 @@ namespace TaltaZa
         private double saturation = 1.0;
         private double luminosity = 1.0;
 
-        public double Hue
-        {
-            get { return hue * scale; }
-            set { hue = CheckRange(value / scale); }
-        }
-
-        public double Saturation
-        {
-            get { return saturation * scale; }
-            set { saturation = CheckRange(value / scale); }
-        }
-
         public double Luminosity
         {
             get { return luminosity * scale; }
             set { luminosity = CheckRange(value / scale); }
-        }
-
-        public HSLColor()
-        {
         }
 
         public HSLColor(Color color)
@@ -45,13 +29,6 @@ namespace TaltaZa
         public HSLColor(int red, int green, int blue)
         {
             SetRGB(red, green, blue);
-        }
-
-        public HSLColor(double hue, double saturation, double luminosity)
-        {
-            Hue = hue;
-            Saturation = saturation;
-            Luminosity = luminosity;
         }
 
         private static double CheckRange(double value)

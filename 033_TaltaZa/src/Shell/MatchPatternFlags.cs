@@ -8,8 +8,6 @@ namespace TaltaZa.Shell
     [Flags]
     public enum MatchPatternFlags : uint
     {
-        Normal = 0x00000000,
-        Multiple = 0x00000001,
-        DontStripSpaces = 0x00010000
+        Normal = 0x00000000
     }
 }

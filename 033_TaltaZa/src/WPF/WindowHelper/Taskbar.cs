@@ -16,16 +16,11 @@ namespace TaltaZa.WPF.WindowHelper
         {
             SWP_NOSIZE = 0x0001,
             SWP_NOMOVE = 0x0002,
-            SWP_NOZORDER = 0x0004,
-            SWP_NOACTIVATE = 0x0010,
             SWP_SHOWWINDOW = 0x0040,
-            SWP_HIDEWINDOW = 0x0080,
             NOSIZE = SWP_NOSIZE,
             NOMOVE = SWP_NOMOVE,
-            NOZORDER = SWP_NOZORDER,
-            NOACTIVATE = SWP_NOACTIVATE,
-            SHOWWINDOW = SWP_SHOWWINDOW,
-            HIDEWINDOW = SWP_HIDEWINDOW
+            NOACTIVATE = 0x0010,
+            SHOWWINDOW = SWP_SHOWWINDOW
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -63,8 +58,6 @@ namespace TaltaZa.WPF.WindowHelper
         [DllImport("shell32.dll")]
         private static extern IntPtr SHAppBarMessage(uint dwMessage, ref APPBARDATA pData);
 
-        public IntPtr Handle { get; private set; }
-
         public Rectangle Position { get; private set; }
 
         public bool AutoHide { get; private set; }
@@ -86,7 +79,6 @@ namespace TaltaZa.WPF.WindowHelper
                     {
                         result.Add(new Taskbar
                         {
-                            Handle = hwnd,
                             Position = Rectangle.FromLTRB(rect.Left, rect.Top, rect.Right, rect.Bottom),
                             AutoHide = autoHide
                         });
