@@ -26,23 +26,12 @@ namespace USBLib
         private const int BufferSize = 2048;
 
         /// <summary>
-        /// The standard 18-byte USB device descriptor; the last byte, the number of
-        /// configurations, is 0 when no descriptor could be read.
+        /// The fields read from the standard 18-byte USB device descriptor; the last byte, the
+        /// number of configurations, is 0 when no descriptor could be read.
         /// </summary>
         public class USBDescriptor
         {
-            public byte bLength;
-            public byte bDescriptorType;
-            public ushort bcdUSB;
-            public byte bDeviceClass;
-            public byte bDeviceSubClass;
-            public byte bDeviceProtocol;
-            public byte bMaxPacketSize0;
-            public ushort idVendor;
-            public ushort idProduct;
             public ushort bcdDevice;
-            public byte iManufacturer;
-            public byte iProduct;
             public byte iSerialNumber;
             public byte bNumDescriptors;
 
@@ -50,18 +39,7 @@ namespace USBLib
             {
                 return new USBDescriptor
                 {
-                    bLength = buffer[offset],
-                    bDescriptorType = buffer[offset + 1],
-                    bcdUSB = BitConverter.ToUInt16(buffer, offset + 2),
-                    bDeviceClass = buffer[offset + 4],
-                    bDeviceSubClass = buffer[offset + 5],
-                    bDeviceProtocol = buffer[offset + 6],
-                    bMaxPacketSize0 = buffer[offset + 7],
-                    idVendor = BitConverter.ToUInt16(buffer, offset + 8),
-                    idProduct = BitConverter.ToUInt16(buffer, offset + 10),
                     bcdDevice = BitConverter.ToUInt16(buffer, offset + 12),
-                    iManufacturer = buffer[offset + 14],
-                    iProduct = buffer[offset + 15],
                     iSerialNumber = buffer[offset + 16],
                     bNumDescriptors = buffer[offset + 17],
                 };
@@ -74,8 +52,6 @@ namespace USBLib
         public class USBDevice
         {
             public string InstanceID { get; internal set; }
-            public string DriverKey { get; internal set; }
-            public int PortNumber { get; internal set; }
             public string SerialNumber { get; internal set; }
             public USBDescriptor DeviceDescriptor { get; internal set; }
         }
@@ -150,8 +126,6 @@ namespace USBLib
                     var driverKey = GetName(hub, IOCTL_USB_GET_NODE_CONNECTION_DRIVERKEY_NAME, port, 8);
                     var device = new USBDevice
                     {
-                        PortNumber = port,
-                        DriverKey = driverKey,
                         DeviceDescriptor = descriptor,
                         InstanceID = driverKey != null && instanceIdsByDriverKey.TryGetValue(driverKey, out var id) ? id : null,
                         SerialNumber = descriptor.iSerialNumber > 0 ? GetStringDescriptor(hub, port, descriptor.iSerialNumber) : null,
