@@ -12,14 +12,7 @@ using System.Windows.Media.Animation;
 
 namespace System.Windows.Interactivity
 {
-    public interface IAttachedObject
-    {
-        DependencyObject AssociatedObject { get; }
-        void Attach(DependencyObject dependencyObject);
-        void Detach();
-    }
-
-    public abstract class Behavior : Animatable, IAttachedObject
+    public abstract class Behavior : Animatable
     {
         private readonly Type associatedType;
         private DependencyObject associatedObject;
@@ -29,11 +22,7 @@ namespace System.Windows.Interactivity
             this.associatedType = associatedType;
         }
 
-        protected Type AssociatedType => associatedType;
-
         protected DependencyObject AssociatedObject => associatedObject;
-
-        DependencyObject IAttachedObject.AssociatedObject => associatedObject;
 
         protected virtual void OnAttached()
         {
@@ -92,7 +81,7 @@ namespace System.Windows.Interactivity
     /// Attaches each behaviour added to it to the element the collection is attached to, and
     /// detaches removed ones.
     /// </summary>
-    public sealed class BehaviorCollection : FreezableCollection<Behavior>, IAttachedObject
+    public sealed class BehaviorCollection : FreezableCollection<Behavior>
     {
         private DependencyObject associatedObject;
 
@@ -100,8 +89,6 @@ namespace System.Windows.Interactivity
         {
             ((INotifyCollectionChanged)this).CollectionChanged += OnCollectionChanged;
         }
-
-        public DependencyObject AssociatedObject => associatedObject;
 
         public void Attach(DependencyObject dependencyObject)
         {
