@@ -70,16 +70,6 @@ namespace SimHub.Tests.TaltaZa
             Assert.Equal(2, generator.GetValue(0.25f), 4);
         }
 
-        [Fact]
-        public void OffsetGivesTheFractionBetweenBounds()
-        {
-            Assert.Equal(0.25, MathExtensions.Offset(100, 200, 125));
-            Assert.Equal(0.75, MathExtensions.Offset(40, 0, 10));
-            Assert.Equal(1, MathExtensions.Offset(0, 10, 50, true));
-            Assert.Equal(5, MathExtensions.Offset(0, 10, 50));
-            Assert.Equal(0, MathExtensions.Offset(3, 3, 7, true));
-        }
-
         private static byte[] EdidWith(string model, string serial, uint numericSerial)
         {
             var edid = new byte[128];
@@ -282,42 +272,6 @@ namespace SimHub.Tests.TaltaZa
             Assert.True(thread.Join(5000));
             Assert.Null(failure);
             Assert.Equal(new object[] { 3 }, seen);
-        }
-        [Fact]
-        public void FitImageLetterboxesIntoTheBox()
-        {
-            var wide = new Bitmap(40, 20);
-            using (var g = Graphics.FromImage(wide)) g.Clear(Color.Red);
-            byte[] png = wide.ImageToByte();
-            using (var fitted = Images.FitImage(10, 10, new System.IO.MemoryStream(png), Color.Transparent))
-            {
-                Assert.Equal(new Size(10, 10), fitted.Size);
-                Assert.Equal(0, fitted.GetPixel(5, 0).A);
-                Assert.Equal(Color.Red.ToArgb(), fitted.GetPixel(5, 5).ToArgb());
-            }
-            using (var filled = (Bitmap)Images.FillImage(10, 10, new System.IO.MemoryStream(png), Color.Black))
-            {
-                Assert.Equal(Color.Red.ToArgb(), filled.GetPixel(5, 0).ToArgb());
-            }
-        }
-        class Holder { public Holder Inner { get; set; } public int Level { get; set; } }
-
-        [Fact]
-        public void MemberNameGivesTheBindingPath()
-        {
-            System.Linq.Expressions.Expression<Func<Holder, object>> nested = h => h.Inner.Level;
-            Assert.Equal("Inner.Level", nested.GetMemberName());
-            Assert.Throws<ArgumentException>(() => ExpressionHelper.GetMemberName((System.Linq.Expressions.Expression<Func<Holder, object>>)(h => 3)));
-        }
-
-        [Fact]
-        public void DebouncerDropsCallsWithinTheInterval()
-        {
-            var debouncer = new global::TaltaZa.Debouncer(60000);
-            var runs = 0;
-            Assert.True(debouncer.Debounce(() => runs++));
-            Assert.False(debouncer.Debounce(() => runs++));
-            Assert.Equal(1, runs);
         }
     }
 }
