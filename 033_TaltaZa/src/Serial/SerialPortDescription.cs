@@ -37,7 +37,6 @@ namespace TaltaZa.Serial
         /// Why the port should not be used by the user's devices; null when it is free to use.
         /// </summary>
         public string ReservedReason { get; set; }
-        public bool IsReserved => !string.IsNullOrEmpty(ReservedReason);
 
         public bool IsCH340 { get; set; }
         public bool IsFakeCH340 { get; set; }
