@@ -17,20 +17,6 @@ namespace CrewChiefV4.rFactor2
         public const string MM_GRAPHICS_FILE_NAME = "$rFactor2SMMP_Graphics$";
         public const string MM_EXTENDED_FILE_NAME = "$rFactor2SMMP_Extended$";
 
-        public enum rF2GamePhase
-        {
-            Garage = 0,
-            WarmUp = 1,
-            GridWalk = 2,
-            Formation = 3,
-            Countdown = 4,
-            GreenFlag = 5,
-            FullCourseYellow = 6,
-            SessionStopped = 7,
-            SessionOver = 8,
-            PausedOrHeartbeat = 9
-        }
-
         public enum rF2YellowFlagState
         {
             Invalid = -1,
@@ -60,23 +46,6 @@ namespace CrewChiefV4.rFactor2
             Sector3 = 0,
             Sector1 = 1,
             Sector2 = 2
-        }
-
-        public enum rF2FinishStatus
-        {
-            None = 0,
-            Finished = 1,
-            Dnf = 2,
-            Dq = 3
-        }
-
-        public enum rF2PitState
-        {
-            None = 0,
-            Request = 1,
-            Entering = 2,
-            Stopped = 3,
-            Exiting = 4
         }
     }
 
@@ -376,14 +345,6 @@ namespace CrewChiefV4.rFactor2_V2.rFactor2Data
         public float mBestLapSector2;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
         public byte[] mExpansion;
-    }
-
-    /// <summary>Shared header of every buffer: equal begin and end versions mean a whole write.</summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 4)]
-    public struct rF2MappedBufferVersionBlock
-    {
-        public uint mVersionUpdateBegin;
-        public uint mVersionUpdateEnd;
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 4)]

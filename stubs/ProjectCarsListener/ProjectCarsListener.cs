@@ -75,7 +75,7 @@ namespace ProjectCarsListener
         /// The low 2 bits of the third byte give the packet type; a datagram shorter than its
         /// packet is dropped.
         /// </summary>
-        public void Dispatch(byte[] data)
+        private void Dispatch(byte[] data)
         {
             if (data == null || data.Length < 3) return;
             switch (data[2] & 0x03)

@@ -15,7 +15,7 @@ namespace iRacingSDK
         public static event Action<DataSample> NewData;
 
         /// <summary>How often the map is read, in milliseconds (iRacing writes at 60 Hz).</summary>
-        public static int PollIntervalMs { get; set; } = 16;
+        private const int PollIntervalMs = 16;
 
         public static void StartListening()
         {

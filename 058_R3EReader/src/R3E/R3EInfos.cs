@@ -25,32 +25,17 @@ namespace RREReader.QuickType
     {
         [JsonProperty("Name")]
         public string Name { get; set; }
-
-        [JsonProperty("Id")]
-        public long Id { get; set; }
     }
 
     public partial class PurpleCar
     {
         [JsonProperty("Name")]
         public string Name { get; set; }
-
-        [JsonProperty("Id")]
-        public long Id { get; set; }
-
-        [JsonProperty("Class")]
-        public long Class { get; set; }
     }
 
     public partial class Team
     {
         [JsonProperty("Name")]
         public string Name { get; set; }
-
-        [JsonProperty("Id")]
-        public long Id { get; set; }
-
-        [JsonProperty("Car")]
-        public long Car { get; set; }
     }
 }

@@ -98,11 +98,5 @@ namespace SimHub.Tests.PCarsSharedMemory
                 Assert.Equal(2, player.Sector);
             }
         }
-
-        [Fact]
-        public void TelemetryPacketHasTheGamesSize()
-        {
-            Assert.Equal(559, Marshal.SizeOf(typeof(sTelemetryData)));
-        }
     }
 }

@@ -98,15 +98,5 @@ namespace SimHub.Tests.R3EReader
             Assert.Equal(3, shared.NumCars);
             Assert.Equal(2, shared.DriverData[0].Place);
         }
-
-        [Fact]
-        public void DataFileNamesClassesCarsAndTeamsById()
-        {
-            var infos = R3EInfos.FromJson("{\"classes\":{\"1703\":{\"Name\":\"GTR 3\",\"Id\":1703}},\"cars\":{\"4516\":{\"Name\":\"Audi R8 LMS\",\"Id\":4516,\"Class\":1703}},\"teams\":{\"9\":{\"Name\":\"Phoenix\",\"Id\":9,\"Car\":4516}},\"tracks\":{}}");
-
-            Assert.Equal("GTR 3", infos.Classes["1703"].Name);
-            Assert.Equal(1703, infos.Cars["4516"].Class);
-            Assert.Equal("Phoenix", infos.Teams["9"].Name);
-        }
     }
 }
