@@ -207,7 +207,6 @@ namespace RfactorReader.AMS
 
         public class AMSStructWrapper
         {
-            public long ticksWhenRead;
             public AMSShared data;
         }
 
@@ -228,7 +227,7 @@ namespace RfactorReader.AMS
                 {
                     throw new GameDataReadException("Failed to initialise Automobilista shared memory");
                 }
-                return new AMSStructWrapper() { ticksWhenRead = DateTime.UtcNow.Ticks, data = buffer.GetMappedData() };
+                return new AMSStructWrapper() { data = buffer.GetMappedData() };
             }
         }
 

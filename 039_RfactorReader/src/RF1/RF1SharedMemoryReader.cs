@@ -16,7 +16,6 @@ namespace CrewChiefV4.rFactor1
 
         public class RF1StructWrapper
         {
-            public long ticksWhenRead;
             public rfShared data;
         }
 
@@ -37,7 +36,7 @@ namespace CrewChiefV4.rFactor1
                 {
                     throw new GameDataReadException("Failed to initialise rFactor 1 shared memory");
                 }
-                return new RF1StructWrapper() { ticksWhenRead = DateTime.UtcNow.Ticks, data = buffer.GetMappedData() };
+                return new RF1StructWrapper() { data = buffer.GetMappedData() };
             }
         }
 

@@ -22,7 +22,6 @@ namespace CrewChiefV4.rFactor2_V2
 
         public class RF2StructWrapper
         {
-            public long ticksWhenRead;
             public rF2Telemetry telemetry;
             public rF2Scoring scoring;
             public rF2Rules rules;
@@ -78,7 +77,6 @@ namespace CrewChiefV4.rFactor2_V2
                 }
                 var wrapper = new RF2StructWrapper()
                 {
-                    ticksWhenRead = DateTime.UtcNow.Ticks,
                     telemetry = telemetry,
                     scoring = scoring,
                     extended = extendedBuffer.GetMappedData(),

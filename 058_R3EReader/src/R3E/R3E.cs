@@ -5,11 +5,6 @@ using System;
 // is read through R3EVersion2.
 namespace R3E.Constant
 {
-    public static class SharedMemory
-    {
-        public const string Name = "$R3E";
-    }
-
     public enum Session
     {
         Unavailable = -1,
@@ -17,17 +12,6 @@ namespace R3E.Constant
         Qualify = 1,
         Race = 2,
         Warmup = 3,
-    }
-
-    public enum SessionPhase
-    {
-        Unavailable = -1,
-        Garage = 1,
-        Gridwalk = 2,
-        Formation = 3,
-        Countdown = 4,
-        Green = 5,
-        Checkered = 6,
     }
 
     public enum TireSubtype
@@ -38,18 +22,6 @@ namespace R3E.Constant
         Soft = 2,
         Medium = 3,
         Hard = 4,
-    }
-
-    /// <summary>TireOnMtrl values.</summary>
-    public enum MtrlType
-    {
-        Unavailable = -1,
-        None = 0,
-        Tarmac = 1,
-        Grass = 2,
-        Dirt = 3,
-        Gravel = 4,
-        Rumble = 5,
     }
 }
 
@@ -65,11 +37,6 @@ namespace R3E
         public static double MpsToKph(double mps)
         {
             return mps * 3.6;
-        }
-
-        public static double RadianToDegree(double radian)
-        {
-            return radian * (180 / Math.PI);
         }
     }
 }
