@@ -14,15 +14,7 @@ namespace rFactor1Data
     /// <summary>gamePhase.</summary>
     public enum GamePhase
     {
-        Garage = 0,
-        WarmUp = 1,
-        GridWalk = 2,
-        Formation = 3,
-        Countdown = 4,
-        GreenFlag = 5,
-        FullCourseYellow = 6,
-        SessionStopped = 7,
-        SessionOver = 8
+        GreenFlag = 5
     }
 
     /// <summary>session: 0 test day, 1-4 practice, 5-8 qualifying, 9 warmup, 10-13 race.</summary>

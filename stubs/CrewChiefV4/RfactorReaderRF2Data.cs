@@ -19,26 +19,14 @@ namespace CrewChiefV4.rFactor2
 
         public enum rF2YellowFlagState
         {
-            Invalid = -1,
-            NoFlag = 0,
-            Pending = 1,
-            PitClosed = 2,
-            PitLeadLap = 3,
-            PitOpen = 4,
-            LastLap = 5,
-            Resume = 6,
-            RaceHalt = 7
+            Pending = 1
         }
 
         public enum rF2SurfaceType
         {
-            Dry = 0,
-            Wet = 1,
             Grass = 2,
-            Dirt = 3,
             Gravel = 4,
-            Kerb = 5,
-            Special = 6
+            Kerb = 5
         }
 
         public enum rF2Sector
@@ -57,23 +45,12 @@ namespace CrewChiefV4.rFactor2
     {
         public enum RF2GamePhase
         {
-            Garage = 0,
-            WarmUp = 1,
-            GridWalk = 2,
-            Formation = 3,
-            Countdown = 4,
-            GreenFlag = 5,
-            FullCourseYellow = 6,
-            SessionStopped = 7,
-            SessionOver = 8,
-            PausedOrHeartbeat = 9
+            GreenFlag = 5
         }
 
         /// <summary>mFinishStatus of a vehicle.</summary>
         public enum FinishStatus
         {
-            None = 0,
-            Finished = 1,
             DNF = 2,
             DQ = 3
         }

@@ -33,21 +33,14 @@ namespace iRacingSDK
     [Flags]
     public enum EngineWarnings
     {
-        WaterTemperatureWarning = 0x01,
-        FuelPressureWarning = 0x02,
-        OilPressureWarning = 0x04,
         StallValue = 0x08,
         PitSpeedLimiter = 0x10,
-        RevLimiterActive = 0x20,
-        OilTempWarning = 0x40,
     }
 
     public enum TrackLocation
     {
         NotInWorld = -1,
-        OffTrack = 0,
         InPitStall = 1,
-        AproachingPits = 2,
         OnTrack = 3,
     }
 }
