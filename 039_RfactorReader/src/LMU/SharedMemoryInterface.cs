@@ -49,7 +49,6 @@ namespace RfactorReader.LMU
 
     public static class LMUConstants
     {
-        public const string MM_FILE_NAME = "LMU_Data";
         public const int MAX_VEHICLES = 104;
         public const int MAX_PATH = 260;
         public const int SCORING_STREAM_SIZE = 65536;

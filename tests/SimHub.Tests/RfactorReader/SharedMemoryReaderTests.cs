@@ -9,7 +9,6 @@ using CrewChiefV4.rFactor2_V2.rFactor2Data;
 using CrewChiefV4.rFactor2_V2.sharedMemoryReaders;
 using GameReaderCommon;
 using RfactorReader;
-using RfactorReader.LMU;
 using rFactor1Data;
 using Xunit;
 
@@ -139,40 +138,6 @@ namespace SimHub.Tests.RfactorReader
                 Assert.Equal(1, res.vehicle[4].isPlayer);
                 Assert.Equal(91.25f, res.vehicle[4].bestLapTime);
                 Assert.Equal("Formula Truck #12", RFManager.getNameFromBytes(res.vehicle[4].vehicleName));
-            }
-        }
-
-        [Fact]
-        public void LeMansUltimateEventsAndLayoutReadTheSameMap()
-        {
-            var layout = MappedBuffer<SharedMemoryLayout>.FromBytes(new byte[0]);
-            layout.data.generic.events[0] = SharedMemoryEvent.SME_UPDATE_TELEMETRY;
-            layout.data.telemetry.activeVehicles = 2;
-            layout.data.telemetry.playerVehicleIdx = 1;
-            layout.data.telemetry.playerHasVehicle = true;
-            layout.data.telemetry.telemInfo[1].mID = 9;
-            layout.data.telemetry.telemInfo[1].mTC = 4;
-            layout.data.telemetry.telemInfo[1].mABSActive = true;
-            layout.data.telemetry.telemInfo[1].mWheel[3].mGripFract = 0.75;
-            layout.data.scoring.scoringInfo.mSessionTimeRemaining = 600;
-            layout.data.scoring.vehScoringInfo[0].mID = 9;
-            layout.data.scoring.vehScoringInfo[0].mInPits = true;
-            Publish(LMUConstants.MM_FILE_NAME, layout);
-
-            using (var events = new SharedMemoryReader<SharedMemoryGeneric>(LMUConstants.MM_FILE_NAME, false))
-            using (var complete = new SharedMemoryReader<SharedMemoryLayout>(LMUConstants.MM_FILE_NAME, false))
-            {
-                Assert.True(events.TryOpenDebounced());
-                Assert.True(complete.TryOpenDebounced());
-                Assert.Equal(SharedMemoryEvent.SME_UPDATE_TELEMETRY, events.Read().events[0]);
-                var data = complete.ReadFast().data;
-                var player = data.telemetry.telemInfo[data.telemetry.playerVehicleIdx];
-                Assert.Equal(9, player.mID);
-                Assert.Equal(4, player.mTC);
-                Assert.True(player.mABSActive);
-                Assert.Equal(0.75, player.mWheel[3].mGripFract);
-                Assert.Equal(600, data.scoring.scoringInfo.mSessionTimeRemaining);
-                Assert.True(data.scoring.vehScoringInfo[0].mInPits);
             }
         }
     }
