@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using System.IO.MemoryMappedFiles;
-using System.Runtime.InteropServices;
+using CrewChiefV4.rFactor2_V2.sharedMemoryReaders;
 using GTR2SharedMemory.GTR2Data;
 
 namespace RenbeLia.GTR2IW
@@ -22,19 +21,20 @@ namespace RenbeLia.GTR2IW
             public GTR2Extended extended;
         }
 
-        private MemoryMappedFile telemetryMap;
-        private MemoryMappedFile scoringMap;
-        private MemoryMappedFile extendedMap;
+        private readonly MappedBuffer<GTR2Telemetry> telemetryBuffer = new MappedBuffer<GTR2Telemetry>(GTR2Constants.MM_TELEMETRY_FILE_NAME);
+        private readonly MappedBuffer<GTR2Scoring> scoringBuffer = new MappedBuffer<GTR2Scoring>(GTR2Constants.MM_SCORING_FILE_NAME);
+        private readonly MappedBuffer<GTR2Extended> extendedBuffer = new MappedBuffer<GTR2Extended>(GTR2Constants.MM_EXTENDED_FILE_NAME);
 
         public object ReadGameData(bool forSpotter)
         {
-            telemetryMap = telemetryMap ?? MemoryMappedFile.OpenExisting(GTR2Constants.MM_TELEMETRY_FILE_NAME);
-            scoringMap = scoringMap ?? MemoryMappedFile.OpenExisting(GTR2Constants.MM_SCORING_FILE_NAME);
-            extendedMap = extendedMap ?? MemoryMappedFile.OpenExisting(GTR2Constants.MM_EXTENDED_FILE_NAME);
+            if (!telemetryBuffer.Connect() || !scoringBuffer.Connect() || !extendedBuffer.Connect())
+            {
+                throw new FileNotFoundException("GTR2 shared memory is not published");
+            }
 
-            var telemetry = Read<GTR2Telemetry>(telemetryMap);
-            var scoring = Read<GTR2Scoring>(scoringMap);
-            var extended = Read<GTR2Extended>(extendedMap);
+            var telemetry = telemetryBuffer.GetMappedData();
+            var scoring = scoringBuffer.GetMappedData();
+            var extended = extendedBuffer.GetMappedData();
 
             if (telemetry.mVersionUpdateBegin != telemetry.mVersionUpdateEnd
                 || scoring.mVersionUpdateBegin != scoring.mVersionUpdateEnd
@@ -46,32 +46,11 @@ namespace RenbeLia.GTR2IW
             return new GTR2StructWrapper { telemetry = telemetry, scoring = scoring, extended = extended };
         }
 
-        private static T Read<T>(MemoryMappedFile map)
-        {
-            int size = Marshal.SizeOf(typeof(T));
-            var bytes = new byte[size];
-            using (var view = map.CreateViewStream(0, 0, MemoryMappedFileAccess.Read))
-            {
-                int read = 0, r;
-                while (read < size && (r = view.Read(bytes, read, size - read)) > 0) read += r;
-            }
-            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            try
-            {
-                return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
-            }
-            finally
-            {
-                handle.Free();
-            }
-        }
-
         public void Dispose()
         {
-            telemetryMap?.Dispose();
-            scoringMap?.Dispose();
-            extendedMap?.Dispose();
-            telemetryMap = scoringMap = extendedMap = null;
+            telemetryBuffer.Dispose();
+            scoringBuffer.Dispose();
+            extendedBuffer.Dispose();
         }
     }
 }
