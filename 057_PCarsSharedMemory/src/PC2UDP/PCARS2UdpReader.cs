@@ -73,7 +73,7 @@ namespace PCarsSharedMemory.PC2UDP
                             foreach (var vehicle in vehicles.sVehicles)
                             {
                                 if (vehicle.sIndex < PC2UDPTelemetryContainer.MaxParticipants)
-                                    container.ParticipantVehiclesInfo[vehicle.sIndex] = new ParticipantName { Name = PacketText.Read(vehicle.sName) };
+                                    container.ParticipantVehiclesInfo[vehicle.sIndex] = new ParticipantName { Name = PC2Helper.getNameFromBytes(vehicle.sName) };
                             }
                         }
                         break;

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace PCarsSharedMemory.PC2UDP.Structs
 {
@@ -333,10 +332,5 @@ namespace PCarsSharedMemory.PC2UDP.Structs
     public class ParticipantName
     {
         public string Name { get; set; }
-    }
-
-    public static class PacketText
-    {
-        public static string Read(byte[] bytes) => bytes == null ? null : Encoding.UTF8.GetString(bytes).Split('\0')[0];
     }
 }
