@@ -64,19 +64,9 @@ namespace CrewChiefV4.rFactor2_V2.sharedMemoryReaders
             return FromBytes(buffer);
         }
 
-        /// <summary>
-        /// Lays the raw bytes of one block out as T; a short block leaves the rest zero.
-        /// </summary>
-        public static T FromBytes(byte[] bytes)
+        private static T FromBytes(byte[] bytes)
         {
-            var size = Marshal.SizeOf(typeof(T));
-            var block = bytes;
-            if (bytes.Length < size)
-            {
-                block = new byte[size];
-                Array.Copy(bytes, block, bytes.Length);
-            }
-            var handle = GCHandle.Alloc(block, GCHandleType.Pinned);
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
             try
             {
                 return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));

@@ -1,6 +1,7 @@
 using System;
 using CrewChiefV4.rFactor2_V2.rFactor2Data;
 using CrewChiefV4.rFactor2_V2.sharedMemoryReaders;
+using GameReaderCommon;
 using RfactorReader;
 using static CrewChiefV4.rFactor2.rFactor2Constants;
 
@@ -83,9 +84,9 @@ namespace CrewChiefV4.rFactor2_V2
                 };
                 if (!forSpotter)
                 {
-                    wrapper.rules = rulesBuffer.Connect() ? rulesBuffer.GetMappedData() : MappedBuffer<rF2Rules>.FromBytes(new byte[0]);
+                    wrapper.rules = rulesBuffer.Connect() ? rulesBuffer.GetMappedData() : SharedMemoryHelper.CreateZeroInitialized<rF2Rules>();
                     wrapper.forceFeedback = forceFeedbackBuffer.Connect() ? forceFeedbackBuffer.GetMappedData() : default(rF2ForceFeedback);
-                    wrapper.graphics = graphicsBuffer.Connect() ? graphicsBuffer.GetMappedData() : MappedBuffer<rF2Graphics>.FromBytes(new byte[0]);
+                    wrapper.graphics = graphicsBuffer.Connect() ? graphicsBuffer.GetMappedData() : SharedMemoryHelper.CreateZeroInitialized<rF2Graphics>();
                 }
                 return wrapper;
             }

@@ -26,7 +26,7 @@ namespace PCarsSharedMemory.PC2UDP
         {
             if (data == null || data.Length < Marshal.SizeOf(typeof(PacketBase)))
                 return container;
-            var header = Read<PacketBase>(data);
+            var header = data.ConvertToPacket<PacketBase>();
             lock (container)
             {
                 switch (header.mPacketType)
@@ -34,18 +34,18 @@ namespace PCarsSharedMemory.PC2UDP
                     case EUDPStreamerPacketHandlerType.eCarPhysics:
                         if (Fits<sTelemetryData>(data))
                         {
-                            container.sTelemetryData = Read<sTelemetryData>(data);
+                            container.sTelemetryData = data.ConvertToPacket<sTelemetryData>();
                             container.sTelemetryDataReceived = DateTime.Now;
                         }
                         break;
                     case EUDPStreamerPacketHandlerType.eRaceDefinition:
                         if (Fits<sRaceData>(data))
-                            container.sRaceData = Read<sRaceData>(data);
+                            container.sRaceData = data.ConvertToPacket<sRaceData>();
                         break;
                     case EUDPStreamerPacketHandlerType.eParticipants:
                         if (Fits<sParticipantsData>(data))
                         {
-                            var participants = Read<sParticipantsData>(data);
+                            var participants = data.ConvertToPacket<sParticipantsData>();
                             container.sParticipantsData = participants;
                             var first = header.mPartialPacketIndex > 0 ? (header.mPartialPacketIndex - 1) * 16 : 0;
                             for (int i = 0; i < 16 && first + i < PC2UDPTelemetryContainer.MaxParticipants; i++)
@@ -56,20 +56,20 @@ namespace PCarsSharedMemory.PC2UDP
                         break;
                     case EUDPStreamerPacketHandlerType.eTimings:
                         if (Fits<sTimingsData>(data))
-                            container.sTimingsData = Read<sTimingsData>(data);
+                            container.sTimingsData = data.ConvertToPacket<sTimingsData>();
                         break;
                     case EUDPStreamerPacketHandlerType.eGameState:
                         if (Fits<sGameStateData>(data))
-                            container.sGameStateData = Read<sGameStateData>(data);
+                            container.sGameStateData = data.ConvertToPacket<sGameStateData>();
                         break;
                     case EUDPStreamerPacketHandlerType.eTimeStats:
                         if (Fits<sTimeStatsData>(data))
-                            container.sTimeStatsData = Read<sTimeStatsData>(data);
+                            container.sTimeStatsData = data.ConvertToPacket<sTimeStatsData>();
                         break;
                     case EUDPStreamerPacketHandlerType.eParticipantVehicleNames:
                         if (Fits<sParticipantVehicleNamesData>(data))
                         {
-                            var vehicles = Read<sParticipantVehicleNamesData>(data);
+                            var vehicles = data.ConvertToPacket<sParticipantVehicleNamesData>();
                             foreach (var vehicle in vehicles.sVehicles)
                             {
                                 if (vehicle.sIndex < PC2UDPTelemetryContainer.MaxParticipants)
@@ -83,18 +83,5 @@ namespace PCarsSharedMemory.PC2UDP
         }
 
         private static bool Fits<T>(byte[] data) => data.Length >= Marshal.SizeOf(typeof(T));
-
-        private static T Read<T>(byte[] data) where T : struct
-        {
-            var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
-            }
-            finally
-            {
-                handle.Free();
-            }
-        }
     }
 }

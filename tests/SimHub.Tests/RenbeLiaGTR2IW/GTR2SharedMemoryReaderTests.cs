@@ -2,7 +2,7 @@ using System;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
 using System.Text;
-using CrewChiefV4.rFactor2_V2.sharedMemoryReaders;
+using GameReaderCommon;
 using GTR2SharedMemory.GTR2Data;
 using RenbeLia.GTR2IW;
 using RfactorReader;
@@ -44,10 +44,10 @@ namespace SimHub.Tests.RenbeLiaGTR2IW
         [Fact]
         public void ReadsThePluginBlocksAndRefusesATornWrite()
         {
-            var telemetry = MappedBuffer<GTR2Telemetry>.FromBytes(new byte[0]);
+            var telemetry = SharedMemoryHelper.CreateZeroInitialized<GTR2Telemetry>();
             telemetry.mVersionUpdateBegin = telemetry.mVersionUpdateEnd = 5;
             telemetry.mPlayerTelemetry.mWheel[3].mGripFract = 0.75;
-            var scoring = MappedBuffer<GTR2Scoring>.FromBytes(new byte[0]);
+            var scoring = SharedMemoryHelper.CreateZeroInitialized<GTR2Scoring>();
             scoring.mVersionUpdateBegin = scoring.mVersionUpdateEnd = 9;
             scoring.mScoringInfo.mLapDist = 4100;
             scoring.mScoringInfo.mNumVehicles = 2;
@@ -55,7 +55,7 @@ namespace SimHub.Tests.RenbeLiaGTR2IW
             scoring.mVehicles[1].mLapDist = 1025;
             var name = Encoding.UTF8.GetBytes("Bob");
             Array.Copy(name, scoring.mVehicles[1].mDriverName, name.Length);
-            var extended = MappedBuffer<GTR2Extended>.FromBytes(new byte[0]);
+            var extended = SharedMemoryHelper.CreateZeroInitialized<GTR2Extended>();
             extended.mExtendedVehicleScoring[1].mFuelCapacityLiters = 100;
 
             using (Publish(GTR2Constants.MM_TELEMETRY_FILE_NAME, telemetry))

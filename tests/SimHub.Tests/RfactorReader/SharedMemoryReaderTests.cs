@@ -56,7 +56,7 @@ namespace SimHub.Tests.RfactorReader
 
         private void PublishRF2(uint telemetryBegin, uint telemetryEnd)
         {
-            var telemetry = MappedBuffer<rF2Telemetry>.FromBytes(new byte[0]);
+            var telemetry = SharedMemoryHelper.CreateZeroInitialized<rF2Telemetry>();
             telemetry.mVersionUpdateBegin = telemetryBegin;
             telemetry.mVersionUpdateEnd = telemetryEnd;
             telemetry.mNumVehicles = 2;
@@ -64,7 +64,7 @@ namespace SimHub.Tests.RfactorReader
             telemetry.mVehicles[1].mGear = 3;
             telemetry.mVehicles[1].mEngineRPM = 6500;
             telemetry.mVehicles[1].mWheels[2].mBrakeTemp = 573;
-            var scoring = MappedBuffer<rF2Scoring>.FromBytes(new byte[0]);
+            var scoring = SharedMemoryHelper.CreateZeroInitialized<rF2Scoring>();
             scoring.mScoringInfo.mNumVehicles = 2;
             scoring.mScoringInfo.mLapDist = 5000;
             scoring.mScoringInfo.mCurrentET = 123.5;
@@ -73,7 +73,7 @@ namespace SimHub.Tests.RfactorReader
             scoring.mVehicles[1].mIsPlayer = 1;
             scoring.mVehicles[1].mLapDist = 1250;
             Name(scoring.mVehicles[1].mDriverName, "Alice");
-            var extended = MappedBuffer<rF2Extended>.FromBytes(new byte[0]);
+            var extended = SharedMemoryHelper.CreateZeroInitialized<rF2Extended>();
             extended.mPhysics.mTractionControl = 2;
             Publish(CrewChiefV4.rFactor2.rFactor2Constants.MM_TELEMETRY_FILE_NAME, telemetry);
             Publish(CrewChiefV4.rFactor2.rFactor2Constants.MM_SCORING_FILE_NAME, scoring);
@@ -117,7 +117,7 @@ namespace SimHub.Tests.RfactorReader
         [Fact]
         public void RFactor1BlockIsRead()
         {
-            var shared = MappedBuffer<rfShared>.FromBytes(new byte[0]);
+            var shared = SharedMemoryHelper.CreateZeroInitialized<rfShared>();
             shared.currentET = 42.5f;
             shared.gear = -1;
             shared.wheel[1].temperature[2] = 350;
