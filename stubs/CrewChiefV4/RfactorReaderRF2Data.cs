@@ -17,42 +17,16 @@ namespace CrewChiefV4.rFactor2
         public const string MM_GRAPHICS_FILE_NAME = "$rFactor2SMMP_Graphics$";
         public const string MM_EXTENDED_FILE_NAME = "$rFactor2SMMP_Extended$";
 
-        public enum rF2GamePhase
-        {
-            Garage = 0,
-            WarmUp = 1,
-            GridWalk = 2,
-            Formation = 3,
-            Countdown = 4,
-            GreenFlag = 5,
-            FullCourseYellow = 6,
-            SessionStopped = 7,
-            SessionOver = 8,
-            PausedOrHeartbeat = 9
-        }
-
         public enum rF2YellowFlagState
         {
-            Invalid = -1,
-            NoFlag = 0,
-            Pending = 1,
-            PitClosed = 2,
-            PitLeadLap = 3,
-            PitOpen = 4,
-            LastLap = 5,
-            Resume = 6,
-            RaceHalt = 7
+            Pending = 1
         }
 
         public enum rF2SurfaceType
         {
-            Dry = 0,
-            Wet = 1,
             Grass = 2,
-            Dirt = 3,
             Gravel = 4,
-            Kerb = 5,
-            Special = 6
+            Kerb = 5
         }
 
         public enum rF2Sector
@@ -60,23 +34,6 @@ namespace CrewChiefV4.rFactor2
             Sector3 = 0,
             Sector1 = 1,
             Sector2 = 2
-        }
-
-        public enum rF2FinishStatus
-        {
-            None = 0,
-            Finished = 1,
-            Dnf = 2,
-            Dq = 3
-        }
-
-        public enum rF2PitState
-        {
-            None = 0,
-            Request = 1,
-            Entering = 2,
-            Stopped = 3,
-            Exiting = 4
         }
     }
 
@@ -88,23 +45,12 @@ namespace CrewChiefV4.rFactor2
     {
         public enum RF2GamePhase
         {
-            Garage = 0,
-            WarmUp = 1,
-            GridWalk = 2,
-            Formation = 3,
-            Countdown = 4,
-            GreenFlag = 5,
-            FullCourseYellow = 6,
-            SessionStopped = 7,
-            SessionOver = 8,
-            PausedOrHeartbeat = 9
+            GreenFlag = 5
         }
 
         /// <summary>mFinishStatus of a vehicle.</summary>
         public enum FinishStatus
         {
-            None = 0,
-            Finished = 1,
             DNF = 2,
             DQ = 3
         }
@@ -376,14 +322,6 @@ namespace CrewChiefV4.rFactor2_V2.rFactor2Data
         public float mBestLapSector2;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
         public byte[] mExpansion;
-    }
-
-    /// <summary>Shared header of every buffer: equal begin and end versions mean a whole write.</summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 4)]
-    public struct rF2MappedBufferVersionBlock
-    {
-        public uint mVersionUpdateBegin;
-        public uint mVersionUpdateEnd;
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 4)]

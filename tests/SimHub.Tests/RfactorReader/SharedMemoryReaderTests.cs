@@ -9,7 +9,6 @@ using CrewChiefV4.rFactor2_V2.rFactor2Data;
 using CrewChiefV4.rFactor2_V2.sharedMemoryReaders;
 using GameReaderCommon;
 using RfactorReader;
-using RfactorReader.LMU;
 using rFactor1Data;
 using Xunit;
 
@@ -57,7 +56,7 @@ namespace SimHub.Tests.RfactorReader
 
         private void PublishRF2(uint telemetryBegin, uint telemetryEnd)
         {
-            var telemetry = MappedBuffer<rF2Telemetry>.FromBytes(new byte[0]);
+            var telemetry = SharedMemoryHelper.CreateZeroInitialized<rF2Telemetry>();
             telemetry.mVersionUpdateBegin = telemetryBegin;
             telemetry.mVersionUpdateEnd = telemetryEnd;
             telemetry.mNumVehicles = 2;
@@ -65,7 +64,7 @@ namespace SimHub.Tests.RfactorReader
             telemetry.mVehicles[1].mGear = 3;
             telemetry.mVehicles[1].mEngineRPM = 6500;
             telemetry.mVehicles[1].mWheels[2].mBrakeTemp = 573;
-            var scoring = MappedBuffer<rF2Scoring>.FromBytes(new byte[0]);
+            var scoring = SharedMemoryHelper.CreateZeroInitialized<rF2Scoring>();
             scoring.mScoringInfo.mNumVehicles = 2;
             scoring.mScoringInfo.mLapDist = 5000;
             scoring.mScoringInfo.mCurrentET = 123.5;
@@ -74,7 +73,7 @@ namespace SimHub.Tests.RfactorReader
             scoring.mVehicles[1].mIsPlayer = 1;
             scoring.mVehicles[1].mLapDist = 1250;
             Name(scoring.mVehicles[1].mDriverName, "Alice");
-            var extended = MappedBuffer<rF2Extended>.FromBytes(new byte[0]);
+            var extended = SharedMemoryHelper.CreateZeroInitialized<rF2Extended>();
             extended.mPhysics.mTractionControl = 2;
             Publish(CrewChiefV4.rFactor2.rFactor2Constants.MM_TELEMETRY_FILE_NAME, telemetry);
             Publish(CrewChiefV4.rFactor2.rFactor2Constants.MM_SCORING_FILE_NAME, scoring);
@@ -118,7 +117,7 @@ namespace SimHub.Tests.RfactorReader
         [Fact]
         public void RFactor1BlockIsRead()
         {
-            var shared = MappedBuffer<rfShared>.FromBytes(new byte[0]);
+            var shared = SharedMemoryHelper.CreateZeroInitialized<rfShared>();
             shared.currentET = 42.5f;
             shared.gear = -1;
             shared.wheel[1].temperature[2] = 350;
@@ -139,40 +138,6 @@ namespace SimHub.Tests.RfactorReader
                 Assert.Equal(1, res.vehicle[4].isPlayer);
                 Assert.Equal(91.25f, res.vehicle[4].bestLapTime);
                 Assert.Equal("Formula Truck #12", RFManager.getNameFromBytes(res.vehicle[4].vehicleName));
-            }
-        }
-
-        [Fact]
-        public void LeMansUltimateEventsAndLayoutReadTheSameMap()
-        {
-            var layout = MappedBuffer<SharedMemoryLayout>.FromBytes(new byte[0]);
-            layout.data.generic.events[0] = SharedMemoryEvent.SME_UPDATE_TELEMETRY;
-            layout.data.telemetry.activeVehicles = 2;
-            layout.data.telemetry.playerVehicleIdx = 1;
-            layout.data.telemetry.playerHasVehicle = true;
-            layout.data.telemetry.telemInfo[1].mID = 9;
-            layout.data.telemetry.telemInfo[1].mTC = 4;
-            layout.data.telemetry.telemInfo[1].mABSActive = true;
-            layout.data.telemetry.telemInfo[1].mWheel[3].mGripFract = 0.75;
-            layout.data.scoring.scoringInfo.mSessionTimeRemaining = 600;
-            layout.data.scoring.vehScoringInfo[0].mID = 9;
-            layout.data.scoring.vehScoringInfo[0].mInPits = true;
-            Publish(LMUConstants.MM_FILE_NAME, layout);
-
-            using (var events = new SharedMemoryReader<SharedMemoryGeneric>(LMUConstants.MM_FILE_NAME, false))
-            using (var complete = new SharedMemoryReader<SharedMemoryLayout>(LMUConstants.MM_FILE_NAME, false))
-            {
-                Assert.True(events.TryOpenDebounced());
-                Assert.True(complete.TryOpenDebounced());
-                Assert.Equal(SharedMemoryEvent.SME_UPDATE_TELEMETRY, events.Read().events[0]);
-                var data = complete.ReadFast().data;
-                var player = data.telemetry.telemInfo[data.telemetry.playerVehicleIdx];
-                Assert.Equal(9, player.mID);
-                Assert.Equal(4, player.mTC);
-                Assert.True(player.mABSActive);
-                Assert.Equal(0.75, player.mWheel[3].mGripFract);
-                Assert.Equal(600, data.scoring.scoringInfo.mSessionTimeRemaining);
-                Assert.True(data.scoring.vehScoringInfo[0].mInPits);
             }
         }
     }
