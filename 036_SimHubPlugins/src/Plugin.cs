@@ -1,5 +1,4 @@
 using SimHub;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TextMappings;
 using System;
 using System.Windows;
 

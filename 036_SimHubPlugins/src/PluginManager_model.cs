@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 
 namespace SimHub.Plugins
 {
