@@ -42,7 +42,7 @@ namespace SimHub.Plugins.UI
         // Core model
         private bool _linesChangedPending = false;
 
-        private IO.Ports.ILogFileModel _model;
+        private System.IO.Ports.ILogFileModel _model;
 
         /// <summary>
         /// Being within 2 lines of Maximum counts as "at the bottom". This drives AutoScroll and
@@ -142,7 +142,7 @@ namespace SimHub.Plugins.UI
             // The old model is released first so its events stop reaching this control before the
             // new model is attached.
             DisposeModel();
-            _model = IO.Ports.LogFileModelFactory.Create(path, 1000000);
+            _model = System.IO.Ports.LogFileModelFactory.Create(path, 1000000);
             _model.LinesChanged += OnLinesChanged;
             _model.LinesDiscarded += OnLinesDiscarded;
             // The scroll range is set from the new model's line count before the rows are read.

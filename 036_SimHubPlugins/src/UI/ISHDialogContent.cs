@@ -1,4 +1,3 @@
-using SimHub.Plugins.UI.DialogsControl;
 using System.Threading.Tasks;
 using WelraLix;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using TaltaZa.UI;
 
 namespace SimHub.Plugins.UI
 {

@@ -13,7 +13,6 @@ using TaltaZa.MonitorExtendedInfos;
 using SimHub.Plugins;
 using MahApps.Metro.Controls;
 using TaltaZa;
-using TaltaZa.Avalon;
 using WelraLix;
 
 namespace SimHub.Plugins.UI

@@ -17,7 +17,7 @@ namespace SimHub.Plugins.UI
         /// <summary>
         /// Closes the dialog with no result, which IDialogHost callers can use without passing one.
         /// </summary>
-        public void Close()
+        public void ForceClose()
         {
             Close(null);
         }

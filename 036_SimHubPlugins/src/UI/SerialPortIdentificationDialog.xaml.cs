@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using TaltaZa;
-using TaltaZa.Extentions;
+using TaltaZa.Extensions;
 using TaltaZa.Serial;
 using Xceed.Wpf.Toolkit;
 

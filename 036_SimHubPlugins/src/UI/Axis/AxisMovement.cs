@@ -5,9 +5,7 @@ using SimHub.Plugins.UI;
 using System.Windows;
 using System.Windows.Controls;
 using TaltaZa;
-using TaltaZa.Extentions;
-using TaltaZa.MSBuild;
-using TaltaZa.Wpf.SHDialogs;
+using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.UI.Axis
 {
