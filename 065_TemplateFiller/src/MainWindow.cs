@@ -22,6 +22,7 @@ using TemplateFiller.Utilities;
 using static TemplateFiller.Utilities.ArduinoBoards;
 using TaltaZa.Extensions;
 using TaltaZa;
+using TaltaZa.Serial;
 using TemplateFiller.PinoutControls;
 using System.ComponentModel;
 
@@ -50,6 +51,15 @@ namespace TemplateFiller
         {
             Settings.LastPreset = CurrentSettingsToPreset();
             SettingsHelpers.SaveSettings(Settings);
+        }
+
+        /// <summary>
+        /// Keeps the preset being uploaded, newest first, as an automatic backup profile.
+        /// </summary>
+        private void UpdateUploadHistory()
+        {
+            Settings.RecentUploads.Insert(0, CurrentSettingsToPreset());
+            SaveSettings();
         }
 
         private string filename = null;

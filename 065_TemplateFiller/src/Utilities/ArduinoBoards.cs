@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using IntelHexFormatReader;
+using TaltaZa.Serial;
 using TemplateFiller.PinoutControls;
 
 namespace TemplateFiller.Utilities
