@@ -14,7 +14,7 @@ namespace GameReaderCommon.UDP
     {
         private T latestData = default(T);
         private Thread telemCaptureThread = null;
-        private UdpClient udpSocket = null;
+        private ISHUdpClient udpSocket = null;
         private bool disposedValue = false;
         private int port;
         private UDPFordarder forwarder = new UDPFordarder();
@@ -56,7 +56,7 @@ namespace GameReaderCommon.UDP
                 // Does nothing once disposed, so the loop cannot reopen the socket after Dispose.
                 if (udpSocket == null && !disposedValue)
                 {
-                    udpSocket = new UdpClient(port);
+                    udpSocket = CreateClient(port);
                 }
             }
             catch
@@ -64,6 +64,11 @@ namespace GameReaderCommon.UDP
                 udpSocket = null;
             }
         }
+
+        /// <summary>
+        /// Opens the port; a reader may share it with other readers of this process.
+        /// </summary>
+        protected virtual ISHUdpClient CreateClient(int port) => new SHUdpClient(port);
 
         private void Application_ApplicationExit(object sender, EventArgs e)
         {

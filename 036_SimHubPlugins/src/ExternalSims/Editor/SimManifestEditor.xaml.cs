@@ -2,12 +2,9 @@ using GameReaderCommon;
 using Microsoft.Win32;
 using SimHub.Plugins.ExternalSims;
 using SimHub.Plugins.ExternalSims.CodeGen;
-using SimHub.Plugins.ExternalSims.Configuration;
-using SimHub.Plugins.ExternalSims.EditorEx;
 using SimHub.Plugins.ExternalSims.Fields;
 using SimHub.Plugins.ExternalSims.Fields.CustomFields;
 using SimHub.Plugins.ExternalSims.Fields.StandardFields;
-using SimHub.Plugins.ExternalSims.MvvmHost;
 using SimHub.Plugins.ExternalSims.Runtime;
 using SimHub.Plugins.Styles;
 using System;
@@ -608,7 +605,7 @@ namespace SimHub.Plugins.ExternalSims.Editor
         {
             // Both register and unregister refresh the flag at once, without waiting for the poll
             // observer.
-            Manifest?.Register(register:true);
+            Manifest?.Register();
             UpdateRegistration(true);
         }
 

@@ -30,7 +30,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
             public IReadOnlyList<ExternalSimManifest> AllManifests { get; }
         }
 
-        public event EventHandler<ManifestsChangedEventArgs> ManifestsChanged;
+        public static event EventHandler<ManifestsChangedEventArgs> ManifestsChanged;
 
         private readonly object _gate = new object();
         private readonly AutoResetEvent _wake = new AutoResetEvent(false);

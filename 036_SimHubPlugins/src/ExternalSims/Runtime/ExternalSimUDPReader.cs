@@ -17,6 +17,18 @@ namespace SimHub.Plugins.ExternalSims.Runtime
     {
         private DateTime lastAcceptedPacket;
         private ulong lastAcceptedEmmiter = 0;
+
+        public ExternalSimUDPReader(ExternalSimManifest manifest, int? port = null) : base(port ?? manifest.DefaultUDPPort)
+        {
+            Manifest = manifest;
+            Parser = new ExternalSimTelemetryParser(manifest);
+            OnAcceptBytes += ExternalGameUDPReader_OnAcceptBytes;
+        }
+
+        public ulong PacketCounter { get; private set; }
+
+        public ulong PacketValidCounter { get; private set; }
+
         protected override ISHUdpClient CreateClient(int port)
         {
             // The 256 passed here is the only buffer setting this client receives.
@@ -30,6 +42,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
         {
             var res = Parser.GetStatus(data);
             LastStatus = res.Item1;
+            PacketCounter++;
             // Packets that fail validation are dropped before any emitter check, so they never
             // claim or refresh the current emitter.
             if (res.Item1 != ParseStatus.Valid)
@@ -37,6 +50,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 e.Accept = false;
                 return;
             }
+            PacketValidCounter++;
             var now = DateTime.UtcNow;
             var id = res.Item2.EmitterInstanceId;
             // An id of 0 marks no emitter yet, so a sender using id 0 never holds the slot and the

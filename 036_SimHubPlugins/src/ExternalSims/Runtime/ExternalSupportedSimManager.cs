@@ -45,7 +45,12 @@ namespace SimHub.Plugins.ExternalSims.Runtime
 
         public override GameReaderCommon.IGameManager CreateReader(SupportedGameManagerGameReader reader)
         {
-            return new ExternalSimManager(Manifest);
+            return Manifest.ManagerVersion switch
+            {
+                ExternalSimManagerVersion.V3 => new ExternalSimManagerV3(Manifest),
+                ExternalSimManagerVersion.V2 => new ExternalSimManagerV2(Manifest),
+                _ => new ExternalSimManager(Manifest),
+            };
         }
 
         private void InitReaders()
