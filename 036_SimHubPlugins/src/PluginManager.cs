@@ -300,11 +300,11 @@ namespace SimHub.Plugins
                 GameManager.SessionRestart -= GameManager_SessionRestart;
                 GameManager.CarChanged -= GameManager_CarChanged;
                 GameManager.TrackChanged -= GameManager_TrackChanged;
-                GameManager.Stop();
             }
+            GameDescription?.Deactivate();
 
             GameDescription = game;
-            GameManager = game?.Instance;
+            GameManager = game?.Activate();
             LastData = null;
             LastCarId = null;
 

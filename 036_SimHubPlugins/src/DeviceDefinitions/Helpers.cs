@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using SimHub;
-using SimHub.Plugins.Configuration;
 using SimHub.Plugins.Devices.Registry.DescriptorBuilder;
 using System;
 using System.Collections.Generic;
