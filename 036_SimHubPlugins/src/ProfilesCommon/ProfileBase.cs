@@ -19,7 +19,7 @@ namespace SimHub.Plugins.ProfilesCommon
     /// Base for plugin profiles; TProfile must be the concrete subclass itself, since
     /// ParentProfile, Clone and the name numbering cast this to TProfile.
     /// </summary>
-    public abstract class ProfileBase<TProfile, TSettings> : IProfile<TProfile, TSettings>, IDataErrorInfo, INotifyPropertyChanged
+    public abstract class ProfileBase<TProfile, TSettings> : IProfile, IProfile<TProfile, TSettings>, IDataErrorInfo, INotifyPropertyChanged
         where TProfile : class, IProfile, new()
         where TSettings : IProfileSettings<TProfile>
     {

@@ -1,4 +1,3 @@
-using ACToolsUtilities.WPF.Extensions;
 using SimHub.Plugins.UI;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,5 @@
 namespace SimHub.Plugins.ProfilesCommon
 {
-	using Common;
-
 	using GongSolutions.Wpf.DragDrop;
 
 	using MahApps.Metro.IconPacks;

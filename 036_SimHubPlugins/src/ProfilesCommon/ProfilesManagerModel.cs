@@ -3,8 +3,6 @@ namespace SimHub.Plugins.ProfilesCommon
 	using System.Collections.ObjectModel;
 	using System.ComponentModel;
 
-	using SimHub.Plugins.Models;
-
 	/// <summary>
 	/// View model for the profiles dialog; profiles must also be their own generic profile type
 	/// with a public parameterless constructor.

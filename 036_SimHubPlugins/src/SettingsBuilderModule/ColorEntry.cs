@@ -7,8 +7,6 @@ using NCalc;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.Styles;
-using SimHub.Plugins.Themes;
-using SimHub.Plugins.Utils;
 using Image = System.Drawing.Image;
 
 namespace SimHub.Plugins.SettingsBuilderModule

@@ -4,7 +4,6 @@ using System.Windows;
 using NCalc;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
-using SimHub.Plugins.Utils;
 
 namespace SimHub.Plugins.SettingsBuilderModule
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using Newtonsoft.Json;
 using SimHub.Plugins.ProfilesCommon;
-using SimHub.Plugins.Utils;
 
 namespace SimHub.Plugins.SettingsBuilderModule
 {

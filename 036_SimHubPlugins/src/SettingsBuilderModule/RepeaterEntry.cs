@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using Newtonsoft.Json;
-using SimHub.Plugins.Utils;
 using TaltaZa;
 
 namespace SimHub.Plugins.SettingsBuilderModule

@@ -123,6 +123,11 @@ namespace SimHub.Plugins.SettingsBuilderModule
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
+        {
+            PropertyChanged?.Invoke(this, eventArgs);
+        }
+
         private string name;
         private bool isEnabled = true;
         private bool isVisible = true;

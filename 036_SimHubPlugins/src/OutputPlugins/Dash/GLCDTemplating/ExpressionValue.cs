@@ -164,6 +164,12 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
             }
         }
 
+        /// <summary>
+        /// Settings entry owning this formula; its scope answers the "scopedsettings." names.
+        /// </summary>
+        [JsonIgnore]
+        public SimHub.Plugins.SettingsBuilderModule.ISettingEntry SettingScope { get; set; }
+
         [JsonIgnore]
         public bool IsNone => string.IsNullOrWhiteSpace(this.Expression);
 
@@ -454,7 +460,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
 
         NCalc.Expression loadedExpression;
         [JsonIgnore]
-        internal Expression LoadedExpression
+        internal NCalc.Expression LoadedExpression
         {
             get => loadedExpression;
             set

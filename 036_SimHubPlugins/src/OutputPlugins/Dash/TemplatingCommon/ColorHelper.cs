@@ -98,7 +98,7 @@ internal static class ColorHelper
         return ToHtml(c);
     }
 
-    public static string ToHtml(System.Drawing.Color c)
+    public static string ToHtml(this System.Drawing.Color c)
     {
         string rgb = c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
         // Alpha is prefixed only when not opaque: A=128, R=255, G=0, B=0 gives "#80FF0000", while

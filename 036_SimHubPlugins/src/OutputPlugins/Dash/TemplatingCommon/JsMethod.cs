@@ -1,4 +1,5 @@
 using Jint;
+using Jint.Native;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using System;
 
