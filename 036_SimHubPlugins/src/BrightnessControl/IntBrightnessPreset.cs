@@ -11,7 +11,7 @@ namespace SimHub.Plugins.BrightnessControl
         /// Casts to double first so integer division does not truncate; 50 of 255 gives about 19.6.
         /// </summary>
         [JsonIgnore]
-        public override double BrightnessPercent => (double)Brightness / MaxValue * 100d;
+        public override double BrightnessPercent { get => (double)Brightness / MaxValue * 100d; set => Brightness = (int)Math.Round(value / 100d * MaxValue); }
         [JsonIgnore]
         public int MaxValue { get; }
 
@@ -31,7 +31,7 @@ namespace SimHub.Plugins.BrightnessControl
         /// With the default MaxValue of 100, a brightness of 42.5 reports 42.5.
         /// </summary>
         [JsonIgnore]
-        public override double BrightnessPercent => Brightness / MaxValue * 100d;
+        public override double BrightnessPercent { get => Brightness / MaxValue * 100d; set => Brightness = value / 100d * MaxValue; }
         [JsonIgnore]
         public double MaxValue { get; }
 
