@@ -1,6 +1,8 @@
 // Run-time stand-in for the Windows-only PresentationFramework (WPF), so the program's code can run under
 // Mono in the tests: the design-mode check that the localisation provider makes (never in a designer here),
-// and the message box that the UDP port check names (shows nothing; answers OK).
+// the message box that the UDP port check names (shows nothing; answers OK), and the FrameworkElement
+// type that the licence manager's stored delegates name (a type only, so that class loads). It holds no
+// Window: the tests' WpfFact looks for that type to tell whether the real WPF is there.
 namespace System.ComponentModel
 {
     public static class DesignerProperties
@@ -14,6 +16,10 @@ namespace System.ComponentModel
 
 namespace System.Windows
 {
+    public class FrameworkElement
+    {
+    }
+
     public enum MessageBoxButton
     {
         OK = 0,

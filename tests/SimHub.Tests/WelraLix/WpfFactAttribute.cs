@@ -11,7 +11,7 @@ namespace SimHub.Tests.WelraLix
     {
         public WpfFactAttribute()
         {
-            if (Type.GetType("System.Windows.FrameworkElement, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null)
+            if (Type.GetType("System.Windows.Window, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null)
             {
                 Skip = "PresentationFramework is not available here";
             }

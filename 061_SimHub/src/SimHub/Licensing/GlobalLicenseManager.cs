@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
 using SimHub.Licensing.Internal;
-using SimHub.Licensing.Internal.Motion;
+using 맨;
 
 namespace SimHub.Licensing
 {
@@ -36,7 +36,7 @@ namespace SimHub.Licensing
                 }
             }
 
-            if (MotionXl.IsActive())
+            if (SessionTimer.Instance.IsActive())
             {
                 return 60;
             }
@@ -81,7 +81,7 @@ namespace SimHub.Licensing
         {
             // The revocation list is refreshed before stored keys are validated so revoked keys
             // are marked banned while loading.
-            RevocationList.Instance().Refresh(100);
+            UnauthorizedProviders.Instance.WaitLoaded(100);
 
             // Stored keys that fail to parse are skipped silently so one bad key does not block
             // the rest. The delegates are set only after loading, so loading does not persist back
@@ -198,14 +198,14 @@ namespace SimHub.Licensing
             licence.Status().UpdateStatus(licence.GrantedLicenseKey());
             // The refresh runs after the status update, so the ban check just below reads a flag
             // computed against the list as it was before this refresh.
-            RevocationList.Instance().Refresh(3000);
+            UnauthorizedProviders.Instance.WaitLoaded(3000);
 
             if (licence.Status().IsBanned())
                 throw new BannedLicenceException();
 
-            if (LicenceServer.HasExpired(licence.Status().LicenseId()))
+            if (ActivationClient.IsAuthorized(licence.Status().LicenseId()))
             {
-                Task.Run(() => LicenceServer.Report(licence.Status().LicenseId()));
+                Task.Run(() => ActivationClient.NotifyServer(licence.Status().LicenseId()));
                 System.Windows.Forms.MessageBox.Show(LicensingStrings.LicenceExpiredMessage(), LicensingStrings.LicenceExpiredCaption());
                 return null;
             }
@@ -310,22 +310,22 @@ namespace SimHub.Licensing
 
         public static void StartMotionTrial()
         {
-            MotionXl.StartTrial();
+            SessionTimer.Instance.Start();
         }
 
         public static void SuspendMotionTrial()
         {
-            MotionXl.Suspend();
+            SessionTimer.Instance.Stop();
         }
 
         public static TimeSpan MotionTrialRemainingTime()
         {
-            return MotionXl.RemainingTime();
+            return SessionTimer.Instance.GetRemaining();
         }
 
         public static bool MotionTrialActive()
         {
-            return MotionXl.IsActive();
+            return SessionTimer.Instance.IsActive();
         }
     }
 }
@@ -522,13 +522,13 @@ namespace SimHub.Licensing.Internal
                 LicensingStrings.UnauthorizedEventName(), AssureValidationResult);
             // The revocation list holds lower-case ids, so the id is lowered before lookup. The
             // banned message and report fire only on the first transition to banned.
-            if (RevocationList.Instance().Contains(response.LicenseId().ToString().ToLower()))
+            if (UnauthorizedProviders.Instance.Contains(response.LicenseId().ToString().ToLower()))
             {
                 if (!IsBanned())
                 {
                     IsBanned(true);
                     UpdatedEvent?.Invoke(this, new EventArgs());
-                    Task.Run(() => LicenceServer.Report(response.LicenseId().ToString()));
+                    Task.Run(() => ActivationClient.NotifyServer(response.LicenseId().ToString()));
                     System.Windows.Forms.MessageBox.Show(LicensingStrings.BannedLicenceMessage());
                 }
 
@@ -597,7 +597,7 @@ namespace SimHub.Licensing.Internal
         {
             try
             {
-                if (RevocationList.Instance().Contains(LicenseId()?.ToLower()))
+                if (UnauthorizedProviders.Instance.Contains(LicenseId()?.ToLower()))
                 {
                     ProcessValidationResult(LicenceKey());
                     UpdatedEvent?.Invoke(this, new EventArgs());
@@ -610,14 +610,14 @@ namespace SimHub.Licensing.Internal
 
         internal void RemoveLicenceInBackground()
         {
-            LicenceServer.RemoveLicence(LicenseId());
+            ActivationClient.NotifyServerWithSuffix(LicenseId());
         }
 
         private void CheckRevocation()
         {
             try
             {
-                LicenceServer.CheckRevocation(LicenseId());
+                ActivationClient.NotifyServerAlternate(LicenseId());
             }
             catch
             {
