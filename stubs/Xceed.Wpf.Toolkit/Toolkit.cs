@@ -6,3 +6,10 @@ namespace Xceed.Wpf.Toolkit
     {
     }
 }
+
+namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -1,5 +1,4 @@
 using System;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Telemetries;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

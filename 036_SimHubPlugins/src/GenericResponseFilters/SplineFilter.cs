@@ -9,7 +9,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using TaltaZa;
 using TaltaZa.Extensions;
-using TaltaZa.MVVM.Views;
 
 namespace SimHub.Plugins.GenericResponseFilters
 {
@@ -253,6 +252,23 @@ namespace SimHub.Plugins.GenericResponseFilters
                 maxX = orderedList.Last();
             }
             scalerObsolete = false;
+        }
+
+        /// <summary>
+        /// The curve's value for an input in the 0..1 range, held to the X range of the first and
+        /// last points; the scaler is rebuilt first when the points or the fitting changed.
+        /// </summary>
+        public override double GetOutput(double input)
+        {
+            if (scalerObsolete || scaler == null)
+            {
+                LoadScaler();
+            }
+            if (scaler == null)
+            {
+                return input;
+            }
+            return scaler.Interpolate(System.Math.Max(minX.X / 100, System.Math.Min(maxX.X / 100, input)));
         }
 
         internal void CopyFrom(SplineFilter editedFilter)

@@ -28,7 +28,7 @@ namespace SimHub.Plugins.ScreenCapture
         /// Window placement taken when the resize started; every move applies the total cursor
         /// offset to this, not to the last placement, so drift does not build up.
         /// </summary>
-        WINDOWPLACEMENT originalPosition;
+        TaltaZa.WPF.WindowPlacementStore.WINDOWPLACEMENT originalPosition;
 
 
 
