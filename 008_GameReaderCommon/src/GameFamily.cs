@@ -7,6 +7,7 @@ namespace GameReaderCommon
     {
         None,
         Racing,
-        Flight
+        Flight,
+        Arcade
     }
 }

@@ -12,5 +12,7 @@ namespace GameReaderCommon
         Racing = 1,
         Flight = 2,
         Guns = 4,
+        BasicTelemetry = 8,
+        DashOnly = 16,
     }
 }

@@ -198,5 +198,20 @@ namespace SimHub.Plugins
         public string TriggerAction => Trigger?.Substring(Trigger.IndexOf('.') + 1);
 
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs) => PropertyChanged?.Invoke(this, eventArgs);
+
+        /// <summary>
+        /// Shared change arguments, one per property; each name must match its property.
+        /// </summary>
+        private static class MetaData
+        {
+            public static readonly PropertyChangedEventArgs Trigger = new PropertyChangedEventArgs(nameof(DynamicAction.Trigger));
+            public static readonly PropertyChangedEventArgs TriggerPlugin = new PropertyChangedEventArgs(nameof(DynamicAction.TriggerPlugin));
+            public static readonly PropertyChangedEventArgs TriggerAction = new PropertyChangedEventArgs(nameof(DynamicAction.TriggerAction));
+            public static readonly PropertyChangedEventArgs PressType = new PropertyChangedEventArgs(nameof(DynamicAction.PressType));
+            public static readonly PropertyChangedEventArgs ActionName = new PropertyChangedEventArgs(nameof(DynamicAction.ActionName));
+            public static readonly PropertyChangedEventArgs ActionStart = new PropertyChangedEventArgs(nameof(DynamicAction.ActionStart));
+            public static readonly PropertyChangedEventArgs ActionEnd = new PropertyChangedEventArgs(nameof(DynamicAction.ActionEnd));
+            public static readonly PropertyChangedEventArgs PressFallback = new PropertyChangedEventArgs(nameof(DynamicAction.PressFallback));
+        }
     }
 }

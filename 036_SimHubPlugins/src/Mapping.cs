@@ -130,5 +130,10 @@ namespace SimHub.Plugins
         {
             PropertyChanged?.Invoke(this, eventArgs);
         }
+
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+        }
     }
 }

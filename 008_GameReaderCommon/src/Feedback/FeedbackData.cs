@@ -25,6 +25,8 @@ namespace GameReaderCommon.Feedback
         public double[] WheelRPS { get; set; } = new double[4];
         [DoNotExpose]
         public double[] WheelSlip { get; set; } = new double[4];
+        [DoNotExpose]
+        public double[] WheelLock { get; set; } = new double[4];
 
         [DoNotExpose]
         public double[] WheelSpeed { get; set; } = new double[4];

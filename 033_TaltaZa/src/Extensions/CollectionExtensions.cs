@@ -1,4 +1,5 @@
 // Written for ACToolsUtilities (issue 3): the collection helper its callers (and 028/036) use; no TaltaZa file declared it.
+using System.Collections;
 using System.Collections.Generic;
 
 namespace TaltaZa.Extensions
@@ -13,6 +14,32 @@ namespace TaltaZa.Extensions
             foreach (var item in items)
             {
                 collection.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Moves the item one place towards the start of the list; the first item stays.
+        /// </summary>
+        public static void Up(this IList list, object item)
+        {
+            var index = list.IndexOf(item);
+            if (index > 0)
+            {
+                list.RemoveAt(index);
+                list.Insert(index - 1, item);
+            }
+        }
+
+        /// <summary>
+        /// Moves the item one place towards the end of the list; the last item stays.
+        /// </summary>
+        public static void Down(this IList list, object item)
+        {
+            var index = list.IndexOf(item);
+            if (index >= 0 && index < list.Count - 1)
+            {
+                list.RemoveAt(index);
+                list.Insert(index + 1, item);
             }
         }
     }

@@ -27,5 +27,16 @@ namespace TaltaZa.Extensions
             }
             return char.ToUpperInvariant(words[0][0]) + ". " + string.Join(" ", words.Skip(1));
         }
+
+        /// <summary>
+        /// The MD5 hash of the text's UTF-8 bytes, as lowercase hexadecimal.
+        /// </summary>
+        public static string GetMd5Hash(string input)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                return string.Concat(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+            }
+        }
     }
 }

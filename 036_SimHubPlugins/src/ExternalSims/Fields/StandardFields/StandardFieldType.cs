@@ -511,6 +511,21 @@ namespace SimHub.Plugins.ExternalSims.Fields.StandardFields
         [NumericFieldFormat(BinaryDataType.Byte, "Orange flag", "Orange flag active")]
         FlagOrange=130,
 
+        /// <summary>
+        /// Lock runs from 0 (rolling) to 1 (locked wheel).
+        /// </summary>
+        [NumericFieldFormat(BinaryDataType.Float32, "Wheel lock FL", "Front left wheel lock (0, rolling - 1 locked)")]
+        WheelLockFrontLeft=131,
+
+        [NumericFieldFormat(BinaryDataType.Float32, "Wheel lock FR", "Front right wheel lock (0, rolling - 1 locked)")]
+        WheelLockFrontRight=132,
+
+        [NumericFieldFormat(BinaryDataType.Float32, "Wheel lock RL", "Rear left wheel lock (0, rolling - 1 locked)")]
+        WheelLockRearLeft=133,
+
+        [NumericFieldFormat(BinaryDataType.Float32, "Wheel lock RR", "Rear right wheel lock (0, rolling - 1 locked)")]
+        WheelLockRearRight=134,
+
         [NumericFieldFormat(BinaryDataType.Byte, "Checkered flag", "Checkered flag active")]
         FlagCheckered = 131,
     }
