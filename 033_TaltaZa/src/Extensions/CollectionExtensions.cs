@@ -1,5 +1,7 @@
-// Written for ACToolsUtilities (issue 3): the collection helper its callers (and 028/036) use; no TaltaZa file declared it.
+// Written for ACToolsUtilities (issue 3): the collection helpers their callers (and 028/036) use; no TaltaZa file declared them.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TaltaZa.Extensions
 {
@@ -14,6 +16,20 @@ namespace TaltaZa.Extensions
             {
                 collection.Add(item);
             }
+        }
+
+        /// <summary>
+        /// Removes every item that matches, as List.RemoveAll does, for any collection (one
+        /// Remove per item, so an observable collection raises one change each); returns the count.
+        /// </summary>
+        public static int RemoveAll<T>(this ICollection<T> collection, Func<T, bool> match)
+        {
+            var removed = collection.Where(match).ToList();
+            foreach (var item in removed)
+            {
+                collection.Remove(item);
+            }
+            return removed.Count;
         }
     }
 }

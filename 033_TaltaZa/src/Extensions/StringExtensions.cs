@@ -1,4 +1,4 @@
-// Written for GameReaderCommon (issue 4): the name helpers its callers use; no TaltaZa file declared them.
+// Written for GameReaderCommon (issue 4) and SimHub.Plugins (issue 15): the string helpers their callers use; no TaltaZa file declared them.
 using System;
 
 namespace TaltaZa.Extensions
@@ -26,6 +26,14 @@ namespace TaltaZa.Extensions
                 return name.Trim();
             }
             return char.ToUpperInvariant(words[0][0]) + ". " + string.Join(" ", words.Skip(1));
+        }
+
+        /// <summary>
+        /// Whether value occurs in source, compared with the invariant culture, ignoring case.
+        /// </summary>
+        public static bool ContainsInvariantIgnoreCase(this string source, string value)
+        {
+            return source.IndexOf(value, StringComparison.InvariantCultureIgnoreCase) >= 0;
         }
     }
 }

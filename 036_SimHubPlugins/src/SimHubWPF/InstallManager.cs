@@ -45,8 +45,8 @@ namespace SimHubWPF
 
                 var newStatus = source.GameInstallStatusSafe();
 
-                // Only Finished counts as success; any other status shows the failure message.
-                if (newStatus == GameInstallStatus.Finished)
+                // Only Installed counts as success; any other status shows the failure message.
+                if (newStatus == GameInstallStatus.Installed)
                 {
                     PluginManager.Instance.GameManager.AutomaticConfigurationApplied();
                     await SHMessageBox.Show(

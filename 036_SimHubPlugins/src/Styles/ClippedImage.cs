@@ -50,6 +50,21 @@ namespace SimHub.Plugins.Styles
         }
 
         /// <summary>
+        /// Clips to the rectangle the bitmap occupies, with CornerRadius rounded corners; no clip
+        /// while there is no source or no size yet.
+        /// </summary>
+        private void UpdateClip()
+        {
+            if (Source == null || Source.Width <= 0 || Source.Height <= 0 || ActualWidth <= 0 || ActualHeight <= 0)
+            {
+                Clip = null;
+                return;
+            }
+            var rect = GetImageRenderRect(new Size(Source.Width, Source.Height), new Size(ActualWidth, ActualHeight), Stretch);
+            Clip = new RectangleGeometry(rect, CornerRadius, CornerRadius);
+        }
+
+        /// <summary>
         /// This returns the rectangle that the bitmap actually occupies inside the container for a
         /// given Stretch mode.
         /// </summary>

@@ -155,6 +155,23 @@ namespace SimHub.Plugins.UI
             UpdateOverlayBounds();
         }
 
+        /// <summary>
+        /// Lays the flyout host over the owner control: same top-left (in root grid coordinates)
+        /// and same size. Nothing to do while no flyout is open.
+        /// </summary>
+        private void UpdateOverlayBounds()
+        {
+            if (flyoutHost == null || rootGrid == null || !ownerControl.IsDescendantOf(rootGrid))
+            {
+                return;
+            }
+            var topLeft = ownerControl.TransformToAncestor(rootGrid).Transform(new Point(0, 0));
+            Canvas.SetLeft(flyoutHost, topLeft.X);
+            Canvas.SetTop(flyoutHost, topLeft.Y);
+            flyoutHost.Width = ownerControl.ActualWidth;
+            flyoutHost.Height = ownerControl.ActualHeight;
+        }
+
         private void EnsureOverlayCanvas()
         {
             if (overlayCanvas != null)

@@ -43,6 +43,15 @@ namespace SimHub.Plugins.UI
         }
 
         /// <summary>
+        /// The reset button is enabled only while Value differs from DefaultValue.
+        /// </summary>
+        private static void changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var button = (SHResetDoubleButton)d;
+            button.ButtonEnabled = button.Value != button.DefaultValue;
+        }
+
+        /// <summary>
         /// Writes DefaultValue back into Value, which updates the bound setting through the two-way
         /// binding.
         /// </summary>

@@ -60,7 +60,7 @@ namespace SimHub.Plugins.UI
                 // Visibility follows the window's ShowTopMostButton through the converter.
                 bind = new System.Windows.Data.Binding("ShowTopMostButton");
                 bind.Source = win;
-                bind.Converter = new SHBoolToVisibilityConverter();
+                bind.Converter = new BooleanToVisibilityConverter();
                 SetBinding(System.Windows.Controls.Primitives.ToggleButton.VisibilityProperty, bind);
             }
 

@@ -163,7 +163,7 @@ namespace SimHubWPF.Controls
             var redirect = ((FrameworkElement)sender).DataContext as AdditionnalRedirect;
 
             redirect.UDPForwardPort = Model.SupportedGameManager.CurrentReader.DefaultUdpForwardPort;
-            redirect.UDPForwardIpAddress = IPAddress.Parse("127.0.0.1");
+            redirect.UDPForwardIpAddress = "127.0.0.1";
         }
 
         private void removeRedirect_Click(object sender, RoutedEventArgs e)

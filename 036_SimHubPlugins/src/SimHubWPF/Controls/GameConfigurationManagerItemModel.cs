@@ -68,7 +68,7 @@ namespace SimHubWPF.Controls
             }
         }
 
-        public bool IsConfigured => Status == GameInstallStatus.Finished;
+        public bool IsConfigured => Status == GameInstallStatus.Installed;
         public bool IsFolderProtectionEnabled
         {
             get => _IsFolderProtectionEnabled;
@@ -87,11 +87,11 @@ namespace SimHubWPF.Controls
         /// install manager.
         /// </summary>
         public bool IsInstalled =>
-            Status == GameInstallStatus.Finished ||
-            Status == GameInstallStatus.NeedRefresh ||
-            Status == GameInstallStatus.ManagerDetected;
+            Status == GameInstallStatus.Installed ||
+            Status == GameInstallStatus.NeedUpdate ||
+            Status == GameInstallStatus.GameInstalled;
 
-        public bool IsNotConfigured => Status == GameInstallStatus.NeedRefresh;
+        public bool IsNotConfigured => Status == GameInstallStatus.NeedUpdate;
 
         /// <summary>
         /// True only when there is no install manager and no help path; throws if
@@ -101,7 +101,7 @@ namespace SimHubWPF.Controls
             InstallManager == null &&
             String.IsNullOrEmpty(SupportedGameManager.CurrentReader.HelpPath);
 
-        public bool IsNotDetected => Status == GameInstallStatus.NotDetected;
+        public bool IsNotDetected => Status == GameInstallStatus.GameNotDetected;
 
         public bool ShowTelemetryUI
         {
@@ -132,7 +132,7 @@ namespace SimHubWPF.Controls
             {
                 // With no install manager, a detected install path is the only sign that the game
                 // is present.
-                Status = SupportedGameManager.DetectedInstallPath != null ? GameInstallStatus.ManagerDetected : GameInstallStatus.NotDetected;
+                Status = SupportedGameManager.DetectedInstallPath != null ? GameInstallStatus.GameInstalled : GameInstallStatus.GameNotDetected;
             }
             IsFolderProtectionEnabled = ProtectedFolderAlert.IsFolderProtectionEnabled;
         }
