@@ -38,5 +38,13 @@ namespace TaltaZa.Extensions
                 return string.Concat(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
             }
         }
+
+        /// <summary>
+        /// Whether value occurs in source, compared with the invariant culture, ignoring case.
+        /// </summary>
+        public static bool ContainsInvariantIgnoreCase(this string source, string value)
+        {
+            return source.IndexOf(value, StringComparison.InvariantCultureIgnoreCase) >= 0;
+        }
     }
 }
