@@ -2,11 +2,14 @@ namespace GameReaderCommon
 {
     /// <summary>
     /// None is the default value, so an unset family reads as None rather than Racing.
+    /// Unknown and Undefined are other names of None, used by callers for an unset family.
     /// </summary>
     public enum GameFamily
     {
         None,
         Racing,
-        Flight
+        Flight,
+        Unknown = None,
+        Undefined = None
     }
 }

@@ -9,7 +9,7 @@ namespace TaltaZa
         /// <summary>
         /// Files of the folder (not its subfolders) whose extension is the one given, ".json" say.
         /// </summary>
-        public static IEnumerable<string> GetFilesWithExtension(string path, string extension)
+        public static IEnumerable<string> GetFilesWithExtension(this string path, string extension)
         {
             return Directory.GetFiles(path, "*" + extension).Where(i => string.Equals(Path.GetExtension(i), extension, System.StringComparison.OrdinalIgnoreCase));
         }
@@ -17,7 +17,7 @@ namespace TaltaZa
         /// <summary>
         /// Replaces each character that a file name may not hold by "_".
         /// </summary>
-        public static string CleanFileName(string fileName)
+        public static string CleanFileName(this string fileName)
         {
             if (fileName == null) return null;
             foreach (var c in Path.GetInvalidFileNameChars())

@@ -1,4 +1,5 @@
 // Written for ACToolsUtilities (issue 3): the collection helper its callers (and 028/036) use; no TaltaZa file declared it.
+using System;
 using System.Collections.Generic;
 
 namespace TaltaZa.Extensions
@@ -14,6 +15,21 @@ namespace TaltaZa.Extensions
             {
                 collection.Add(item);
             }
+        }
+
+        /// <summary>
+        /// The first item matching the predicate; when none does, the factory's item is added and returned.
+        /// </summary>
+        public static T FindOrAdd<T>(this ICollection<T> collection, Func<T, bool> predicate, Func<T> factory)
+        {
+            foreach (var item in collection)
+            {
+                if (predicate(item))
+                    return item;
+            }
+            var created = factory();
+            collection.Add(created);
+            return created;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -23,6 +24,43 @@ namespace TaltaZa.Extensions
                     return item;
             }
             return defaultValue;
+        }
+
+        /// <summary>
+        /// The item after current, or the first one when current is the last or not in the list;
+        /// default for an empty list.
+        /// </summary>
+        public static T NextCycleOrFirst<T>(this IList<T> list, T current)
+        {
+            if (list.Count == 0)
+                return default(T);
+            var index = list.IndexOf(current);
+            return index >= 0 && index < list.Count - 1 ? list[index + 1] : list[0];
+        }
+
+        /// <summary>
+        /// The item before current, or the last one when current is the first or not in the list;
+        /// default for an empty list.
+        /// </summary>
+        public static T PreviousCycleOrLast<T>(this IList<T> list, T current)
+        {
+            if (list.Count == 0)
+                return default(T);
+            var index = list.IndexOf(current);
+            return index > 0 ? list[index - 1] : list[list.Count - 1];
+        }
+
+        /// <summary>
+        /// FirstOrDefault by index, without an enumerator.
+        /// </summary>
+        public static T FirstOrDefaultFast<T>(this IList<T> list, Func<T, bool> predicate)
+        {
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (predicate(list[i]))
+                    return list[i];
+            }
+            return default(T);
         }
     }
 }

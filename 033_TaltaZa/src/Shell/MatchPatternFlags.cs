@@ -8,6 +8,10 @@ namespace TaltaZa.Shell
     [Flags]
     public enum MatchPatternFlags : uint
     {
-        Normal = 0x00000000
+        Normal = 0x00000000,
+        /// <summary>
+        /// Not a PathMatchSpecEx flag: MatchPattern matches only the file's extension and clears it before the call.
+        /// </summary>
+        PMF_EXTENSION_ONLY = 0x80000000
     }
 }

@@ -1,15 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace TaltaZa.Shell
 {
-    public class PathExtensions
+    public static class PathExtensions
     {
         [DllImport("Shlwapi.dll", CharSet = CharSet.Unicode, ExactSpelling = true)]
         private static extern int PathMatchSpecExW([MarshalAs(UnmanagedType.LPWStr)] string file, [MarshalAs(UnmanagedType.LPWStr)] string spec, MatchPatternFlags flags);
 
-        public static string[] GetExtensions(string input)
+        public static string[] GetExtensions(this string input)
         {
             // Returns null, not an empty array, when there is no '|' separator.
             if (string.IsNullOrEmpty(input) || input.IndexOf('|') == -1)
@@ -36,7 +37,7 @@ namespace TaltaZa.Shell
         /// use PathMatchSpecEx to compare strings ex: MatchPattern("test.json", "*.json")
         /// can compare multiple patterns like *.csv;*.json
         /// </summary>
-        public static bool MatchPattern(string file, string spec, MatchPatternFlags flags)
+        public static bool MatchPattern(this string file, string spec, MatchPatternFlags flags)
         {
             if (string.IsNullOrEmpty(file))
             {
@@ -46,6 +47,12 @@ namespace TaltaZa.Shell
             {
                 // An empty spec matches every non-empty file name.
                 return true;
+            }
+            if ((flags & MatchPatternFlags.PMF_EXTENSION_ONLY) != 0)
+            {
+                // Only the extension is matched: the name part stands as "*", which a spec like "*.json" takes.
+                file = "*" + Path.GetExtension(file);
+                flags &= ~MatchPatternFlags.PMF_EXTENSION_ONLY;
             }
             // Only S_OK (0) counts as a match; S_FALSE and error codes give false.
             return PathMatchSpecExW(file, spec, flags) == 0;

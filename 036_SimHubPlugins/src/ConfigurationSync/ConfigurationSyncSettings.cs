@@ -59,7 +59,7 @@ public class ConfigurationSyncSettingsProfile : ProfileBase<ConfigurationSyncSet
                 return;
 
             profileInitialized = value;
-            NotifyPropertyChanged(nameof(ProfileInitialized), profileInitialized);
+            OnPropertyChanged(nameof(ProfileInitialized));
         }
     }
 

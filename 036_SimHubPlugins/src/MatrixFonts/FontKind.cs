@@ -10,6 +10,8 @@ namespace SimHub.Plugins.MatrixFonts
     {
         None = 1,
         Gear = 1,
-        Text = 2
+        Text = 2,
+        /// <summary>Another name of Gear.</summary>
+        GearFont = Gear
     }
 }

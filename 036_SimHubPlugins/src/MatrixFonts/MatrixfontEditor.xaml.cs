@@ -17,12 +17,12 @@ namespace SimHub.Plugins.MatrixFonts
         protected override void OnGotFocus(RoutedEventArgs e)
         {
             base.OnGotFocus(e);
-            SimHub.Plugins.UI.Scaling.AutomationHelper.RemoveAutomationClients(this);
+            SimHub.Plugins.UI.Scaling.ScaledMetroWindow.RemoveAutomationClients(this);
         }
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            SimHub.Plugins.UI.Scaling.AutomationHelper.RemoveAutomationClients(this);
+            SimHub.Plugins.UI.Scaling.ScaledMetroWindow.RemoveAutomationClients(this);
             base.OnClosing(e);
         }
 

@@ -67,7 +67,7 @@ namespace SimHub.Plugins.ProfilesCommon
             // The car-change event may arrive off the UI thread, and a dependency property may
             // only be set on the dispatcher thread. Invoke blocks the raising thread until the
             // update finishes.
-            App.Current.Dispatcher.Invoke(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 CandicateCarChoice = CarChoiceHelper.FromCarId(PluginManager.Instance.GameName, PluginManager.Instance.LastCarId);
             });

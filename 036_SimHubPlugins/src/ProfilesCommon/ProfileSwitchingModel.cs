@@ -8,7 +8,9 @@ namespace SimHub.Plugins.ProfilesCommon
     public enum ProfilesCycleMode
     {
         All,
-        CurrentGame
+        CurrentGame,
+        /// <summary>Another name of All.</summary>
+        AllGames = All
     }
 
     public enum ProfileSwitchingMode
@@ -19,5 +21,9 @@ namespace SimHub.Plugins.ProfilesCommon
         LastPerGame = 0,
         Last = 1,
         BestMatch = 2,
+        /// <summary>
+        /// Another name of LastPerGame: the one profile last active for the game is made current.
+        /// </summary>
+        SingleActiveProfile = LastPerGame,
     }
 }

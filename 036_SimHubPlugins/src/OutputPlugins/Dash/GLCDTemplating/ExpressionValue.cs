@@ -8,6 +8,7 @@ using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using MahApps.Metro;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
+using LanguagesDefinitions = SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon.LanguagesDefinitions;
 using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
