@@ -58,5 +58,20 @@ namespace TaltaZa.Extensions
             }
             return removed.Count;
         }
+
+        /// <summary>
+        /// The first item matching the predicate; when none does, the factory's item is added and returned.
+        /// </summary>
+        public static T FindOrAdd<T>(this ICollection<T> collection, Func<T, bool> predicate, Func<T> factory)
+        {
+            foreach (var item in collection)
+            {
+                if (predicate(item))
+                    return item;
+            }
+            var created = factory();
+            collection.Add(created);
+            return created;
+        }
     }
 }
