@@ -173,6 +173,7 @@ namespace SimHub.Plugins
         public override string Target
         {
             get => base.Target;
+            set => base.Target = value;
         }
 
         [JsonIgnore]
