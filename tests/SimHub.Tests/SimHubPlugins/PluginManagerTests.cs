@@ -126,5 +126,13 @@ namespace SimHub.Tests.SimHubPlugins
             var mapping = Assert.Single(reloaded.Settings.InputActionMapping);
             Assert.Equal("RecordingPlugin.Count", mapping.Target);
         }
+
+        [Fact]
+        public void WithNoLicenceTheLicenceQuestionsAnswerNo()
+        {
+            Assert.False(manager.IsSimHubLicenceValid);
+            Assert.False(manager.IsSimHubMotionLicenceInstalled);
+            Assert.False(manager.IsSimHubMotionLicenceValid);
+        }
     }
 }
