@@ -118,5 +118,29 @@ namespace TaltaZa
             }
             return default(T);
         }
+
+        /// <summary>
+        /// Reads the file, or when it is missing or broken the newest of its maxVersions earlier
+        /// copies that parses; default when none does.
+        /// </summary>
+        public static T FromJsonFileWithVersionning<T>(this string fileName, int maxVersions)
+        {
+            for (int i = 0; i <= maxVersions; i++)
+            {
+                var candidate = i == 0 ? fileName : fileName + "." + i;
+                try
+                {
+                    var res = candidate.FromJsonFile<T>();
+                    if (res != null)
+                    {
+                        return res;
+                    }
+                }
+                catch
+                {
+                }
+            }
+            return default(T);
+        }
     }
 }

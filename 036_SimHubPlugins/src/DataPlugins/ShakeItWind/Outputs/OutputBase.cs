@@ -1,6 +1,7 @@
 using SimHub.Plugins.DataPlugins.ShakeItWind.Settings;
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItWind.Outputs
 {
@@ -54,7 +55,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Outputs
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected void OnPropertyChanged(string propertyName)
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

@@ -33,7 +33,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
             {
                 if (globalGain == value) return;
                 globalGain = value;
-                this.NotifyPropertyChanged(nameof(GlobalGain));
+                this.OnPropertyChanged(nameof(GlobalGain));
             }
         }
 
@@ -46,7 +46,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
             {
                 if (Equals(staticWindSettings, value)) return;
                 staticWindSettings = value;
-                this.NotifyPropertyChanged(nameof(StaticWindSettings));
+                this.OnPropertyChanged(nameof(StaticWindSettings));
             }
         }
 
@@ -59,7 +59,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
             {
                 if (Equals(dynamicWindSettings, value)) return;
                 dynamicWindSettings = value;
-                this.NotifyPropertyChanged(nameof(DynamicWindSettings));
+                this.OnPropertyChanged(nameof(DynamicWindSettings));
             }
         }
 

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using SimHub.Plugins.ProfilesCommon;
 using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
 {
@@ -57,6 +58,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
                 OnPropertyChanged();
             }
         }
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null) => RaisePropertyChanged(propertyName);
+
         public CorrectionSettings CorrectionSettings { get; } = new CorrectionSettings();
 
         [JsonIgnore]

@@ -1,0 +1,16 @@
+using System;
+
+namespace SimHub.Plugins
+{
+    public partial class PluginManager
+    {
+        /// <summary>
+        /// The start/end/press-fallback action of AddAction(name, type, isInput, ...), named after
+        /// the plugin type TPlugin.
+        /// </summary>
+        public void AddAction<TPlugin>(string name, bool isInput, Action<PluginManager, string> actionStart, Action<PluginManager, string> actionEnd, Action<PluginManager, string> pressFallback = null)
+        {
+            AddAction(name, typeof(TPlugin), isInput, actionStart, actionEnd, pressFallback);
+        }
+    }
+}
