@@ -29,6 +29,14 @@ namespace SerialDash
             public string ComPort { get; }
             public bool PortIsBusy { get; set; }
             public string BusyReason { get; set; }
+
+            private TaltaZa.Serial.SerialPortDescription serialPortDescription;
+
+            /// <summary>
+            /// The port's USB description (VID/PID), looked up once; null when the port is not listed.
+            /// </summary>
+            public TaltaZa.Serial.SerialPortDescription SerialPortDescription => serialPortDescription ??
+                (serialPortDescription = TaltaZa.Serial.SerialPortDescriptionHelper.GetSerialPorts().FirstOrDefault(i => string.Equals(i.PortName, ComPort, StringComparison.OrdinalIgnoreCase)));
         }
 
         public enum EncoderDirection

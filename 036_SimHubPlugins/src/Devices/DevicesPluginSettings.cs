@@ -10,7 +10,6 @@ using PropertyChanged;
 using SimHub.Plugins.Devices.DeviceExtensions;
 using SimHub.Plugins.Devices.Extensions;
 using SimHub.Plugins.Styles;
-using SimHub.Plugins.Helper;
 using TaltaZa;
 using static SimHub.Plugins.Devices.Extensions.ConverterExtensions;
 using System.Collections.ObjectModel;
@@ -250,7 +249,7 @@ namespace SimHub.Plugins.Devices
 
 				// updateSettingsProperties is false here, unlike the defaults path, so imported
 				// values are kept as saved.
-				instance.SetSettings(deviceSaveSettings.Settings, updateSettingsProperties: false);
+				instance.SetSettings(deviceSaveSettings.Settings, isDefault: false);
 
 				// Ensure forced settings
 				instance.DeviceDescriptor.EnsureForcedSettings(instance);

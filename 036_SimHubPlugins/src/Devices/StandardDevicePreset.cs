@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using SimHub.Plugins.Base;
 using TaltaZa;
 
 namespace SimHub.Plugins.Devices;

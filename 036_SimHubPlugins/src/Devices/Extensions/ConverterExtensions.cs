@@ -61,7 +61,7 @@ internal static class ConverterExtensions
     /// <summary>
     /// Returns null when no descriptor matches the saved DeviceTypeID.
     /// </summary>
-    public static DeviceInstance ConvertToInstance(this DeviceSaveSettings device, DevicesPluginSettings settings, bool isDefault)
+    public static DeviceInstance ConvertToInstance(this DeviceSaveSettings device, DevicesPluginSettings settings, bool isDefault = false)
     {
         DeviceInstance result = null;
         var model = settings

@@ -12,7 +12,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder
         {
             // Hex IDs are zero padded to four digits, e.g. VID 0x2341 gives "VID_2341". Nothing is
             // written if the key does not exist.
-            RegistryKey oemKey = Registry.CurrentUser.OpenSubKey(@"System\CurrentControlSet\Control\MediaProperties\PrivateProperties\Joystick\OEM\VID_" + customVid.ToString("X").PadLeft(4, '0') + "&PID_" + customPid.ToString("X").PadLeft(4, '0'), true);
+            RegistryKey oemKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"System\CurrentControlSet\Control\MediaProperties\PrivateProperties\Joystick\OEM\VID_" + customVid.ToString("X").PadLeft(4, '0') + "&PID_" + customPid.ToString("X").PadLeft(4, '0'), true);
             if (oemKey != null)
             {
                 oemKey.SetValue("OEMName", customName);

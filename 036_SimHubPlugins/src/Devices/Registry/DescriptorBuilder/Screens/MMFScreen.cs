@@ -20,7 +20,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         [Newtonsoft.Json.JsonIgnore]
         public override ScreenModel ScreenModel => ScreenModel.MMF;
 
-        internal override OutputPlugins.GraphicalDash.CompositableDeviceInstance Create(int screenLedsPassThrough)
+        internal override CompositableDeviceInstance Create(int screenLedsPassThrough)
         {
             // The mapping name comes from the descriptor's unique id, the same value IndexMMFName
             // exposes, so both sides must use the same id.

@@ -16,7 +16,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         [Newtonsoft.Json.JsonIgnore]
         public override ScreenModel ScreenModel => ScreenModel.RemoteHTML;
 
-        internal override OutputPlugins.GraphicalDash.CompositableDeviceInstance Create(int screenLedsPassThrough)
+        internal override CompositableDeviceInstance Create(int screenLedsPassThrough)
         {
             return new DescriptorWebDashDevice()
             {

@@ -20,7 +20,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         [Newtonsoft.Json.JsonIgnore]
         public abstract ScreenModel ScreenModel { get; }
 
-        internal abstract OutputPlugins.GraphicalDash.CompositableDeviceInstance Create(int screenLedsPassThrough);
+        internal abstract CompositableDeviceInstance Create(int screenLedsPassThrough);
 
         public abstract ScreenUSBRequest GetScreenDetection(bool standalone);
 

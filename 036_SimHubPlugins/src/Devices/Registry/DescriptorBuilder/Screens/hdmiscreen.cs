@@ -11,7 +11,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         [Newtonsoft.Json.JsonIgnore]
         public override ScreenModel ScreenModel => ScreenModel.HDMI;
 
-        internal override OutputPlugins.GraphicalDash.CompositableDeviceInstance Create(int screenLedsPassThrough)
+        internal override CompositableDeviceInstance Create(int screenLedsPassThrough)
         {
             return new DashMonitorDevice()
             {

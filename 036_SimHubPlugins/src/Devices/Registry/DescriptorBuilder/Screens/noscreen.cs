@@ -11,7 +11,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         [Newtonsoft.Json.JsonIgnore]
         public override ScreenModel ScreenModel => ScreenModel.Undefined;
 
-        internal override OutputPlugins.GraphicalDash.CompositableDeviceInstance Create(int screenLedsPassThrough)
+        internal override CompositableDeviceInstance Create(int screenLedsPassThrough)
         {
             throw new NotSupportedException();
         }
