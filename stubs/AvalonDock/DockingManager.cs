@@ -7,6 +7,8 @@ using System.Windows.Controls;
 using AvalonDock.Controls;
 using AvalonDock.Themes;
 
+[assembly: System.Windows.Markup.XmlnsDefinition("https://github.com/Dirkster99/AvalonDock", "AvalonDock")]
+
 namespace AvalonDock
 {
     public class DockingManager : Control

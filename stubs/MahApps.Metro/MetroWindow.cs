@@ -14,6 +14,7 @@ namespace MahApps.Metro.Controls
         public static readonly DependencyProperty ShowMaxRestoreButtonProperty = DependencyProperty.Register(nameof(ShowMaxRestoreButton), typeof(bool), typeof(MetroWindow), new PropertyMetadata(true));
         public static readonly DependencyProperty SaveWindowPositionProperty = DependencyProperty.Register(nameof(SaveWindowPosition), typeof(bool), typeof(MetroWindow), new PropertyMetadata(false));
         public static readonly DependencyProperty RightWindowCommandsProperty = DependencyProperty.Register(nameof(RightWindowCommands), typeof(WindowCommands), typeof(MetroWindow), new PropertyMetadata(null));
+        public static readonly DependencyProperty TitleTemplateProperty = DependencyProperty.Register(nameof(TitleTemplate), typeof(DataTemplate), typeof(MetroWindow), new PropertyMetadata(null));
 
         public MetroWindow()
         {
@@ -45,6 +46,13 @@ namespace MahApps.Metro.Controls
         {
             get => (WindowCommands)GetValue(RightWindowCommandsProperty);
             set => SetValue(RightWindowCommandsProperty, value);
+        }
+
+        /// <summary>Template of the caption's content; read by a style's template only, like the switches above.</summary>
+        public DataTemplate TitleTemplate
+        {
+            get => (DataTemplate)GetValue(TitleTemplateProperty);
+            set => SetValue(TitleTemplateProperty, value);
         }
     }
 }
