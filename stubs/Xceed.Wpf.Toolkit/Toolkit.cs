@@ -13,3 +13,4 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
     {
     }
 }
+
