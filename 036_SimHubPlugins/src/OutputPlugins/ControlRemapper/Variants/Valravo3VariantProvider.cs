@@ -110,8 +110,8 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Variants
 
         private static long GetUsbKey(ValravoTopologyDeviceInfo device)
         {
-            var vendorId = device.UsbVendorId;
-            var productId = device.UsbProductId;
+            int vendorId = device.UsbVendorId;
+            int productId = device.UsbProductId;
 
             // Ids parsed from the HID path override the reported USB ids, but only when both VID
             // and PID parse.
