@@ -1,6 +1,4 @@
 using GameReaderCommon;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.BuildIn.BuildInBehaviors.MediaPlayerManagement;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.BuildIn.BuildInBehaviors.Mp3LedManagement;
 using System;
 using System.Collections.Concurrent;
 using System.Windows.Controls;

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace TaltaZa
 {
-    public static class FileOP
+    public static partial class FileOP
     {
         /// <summary>
         /// Files of the folder (not its subfolders) whose extension is the one given, ".json" say.
