@@ -1,7 +1,9 @@
 // Run-time stand-in for the Windows-only PresentationFramework (WPF), so the program's code can run under
 // Mono in the tests: the design-mode check that the localisation provider makes (never in a designer here),
 // the message box that the UDP port check names (shows nothing; answers OK), and the FrameworkElement
-// type that the licence manager's stored delegates name (a type only, so that class loads). It holds no
+// type that the licence manager's stored delegates name (a type only, so that class loads), and the Control
+// type that a plugin's settings screen method (IWPFSettings.GetWPFSettingsControl) returns (a type only, so
+// those plugin classes load). It holds no
 // Window: the tests' WpfFact looks for that type to tell whether the real WPF is there.
 namespace System.ComponentModel
 {
@@ -57,5 +59,12 @@ namespace System.Windows
         {
             return MessageBoxResult.OK;
         }
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public class Control : FrameworkElement
+    {
     }
 }

@@ -1,14 +1,18 @@
 using System;
+using System.Linq;
 
 namespace SimHub.Plugins.DataPlugins.Telemetry
 {
     public class ScreenShotWriterFactory
     {
-        public static Func<IScreenShotWriter> factory;
+        /// <summary>
+        /// By default the writer class that PluginFinder finds in the program's DLLs (the Telemetry video part's).
+        /// </summary>
+        public static Func<IScreenShotWriter> factory = () => (IScreenShotWriter)Activator.CreateInstance(
+            PluginFinder.GetResolver(typeof(IScreenShotWriter).FullName, typeof(IScreenShotWriter)).GetPlugins().First());
         public static IScreenShotWriter Create()
         {
-            // Throws if factory was never assigned, so it must be set before any TelemetryWriter
-            // is built.
+            // Throws if no writer class is found (or factory was set to null).
             return factory();
         }
     }
