@@ -10,6 +10,7 @@ namespace GameReaderCommon
         Racing,
         Flight,
         Arcade,
+        Motorsports,
         Unknown = None,
         Undefined = None
     }

@@ -25,5 +25,8 @@ namespace GameReaderCommon
         Error,
         GameNotFound,
         Configured,
+        UserDismissedAutomaticConfigure,
+        Unsupported,
+        PluginNotInstalled,
     }
 }

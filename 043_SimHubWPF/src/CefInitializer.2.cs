@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using CefSharp;
 using CefSharp.OffScreen;
-using SimHub.Logging;
+using static SimHub.Logging;
 using SimHubWPF.Properties;
 namespace SimHubWPF
 {

@@ -1,6 +1,6 @@
 using CefSharp;
 using CefSharp.OffScreen;
-using SimHub.Logging;
+using static SimHub.Logging;
 using SimHubWPF.Properties;
 using System;
 using System.IO;

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CefSharp;
 using CefSharp.OffScreen;
-using SimHub.Logging;
+using static SimHub.Logging;
 using SimHub.Plugins;
 using SimHubWPF.Properties;
 namespace SimHubWPF

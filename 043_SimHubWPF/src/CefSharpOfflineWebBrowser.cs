@@ -8,7 +8,7 @@ using CefSharp;
 using SimHub.Plugins;
 using System.Threading;
 using System.Windows.Forms;
-using SimHub.Logging;
+using static SimHub.Logging;
 using CefSharp.Structs;
 using CefSharp.Enums;
 using System.Linq;

@@ -34,7 +34,6 @@ using GSIReader.Wreckfest2;
 using GTReader;
 using LFSReader;
 using NoLimits2Reader;
-using OmsiReader;
 using PCarsSharedMemory;
 using PCarsSharedMemory.AMS2;
 using PCarsSharedMemory.PC2;
@@ -625,7 +624,7 @@ namespace SimHubWPF
             Configuration.Games.Add(new SupportedGameManager(
                               code: "eXpanSIM",
                               name: "eXpanSIM",
-                              readerType: () => typeof(eXpanSIMManager),
+                              readerType: () => Type.GetType("GSIReader.eXpanSIM.eXpanSIMManager, GSIReader"),
                               helpPath: "_Addons\\GamePlugins\\expansim",
                               defaultUdpPort: 0,
                               defaultUdpForwardPort: 0,
@@ -739,7 +738,7 @@ namespace SimHubWPF
 		/// under that full text.
 		/// </summary>
 		public class OMSI2ManagerDiscovery : IGameManagerDiscovery {
-			public Func<Type> ReaderType { get { return () => typeof(OMSI2Manager); } }
+			public Func<Type> ReaderType { get { return () => Type.GetType("OmsiReader.OMSI2Manager, OmsiReader"); } }
 			public string SteamId { get => "252530"; }
 			public string HelpPath { get { return "_Addons\\GamePlugins\\OMSI2"; } }
 			public string Name { get { return "OMSI 2 (Beta)"; } }

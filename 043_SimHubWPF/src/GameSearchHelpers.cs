@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using TaltaZa;
-using SimHub.Logging;
+using static SimHub.Logging;
 
 namespace SimHubWPF
 {

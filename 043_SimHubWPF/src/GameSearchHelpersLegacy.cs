@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
-using SimHub.Logging;
+using static SimHub.Logging;
 
 namespace SimHubWPF
 {

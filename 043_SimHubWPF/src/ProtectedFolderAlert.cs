@@ -1,4 +1,4 @@
-using SimHub.Plugins.Configuration;
+using static SimHub.Plugins.Configuration;
 using System;
 using System.IO;
 using ToastNotifications;

@@ -36,6 +36,7 @@ namespace CefSharp.OffScreen
 
         public ChromiumWebBrowser(string address, BrowserSettings browserSettings, object requestContext = null, bool autoDispose = true, Action<IBrowser> onAfterBrowserCreated = null, bool automaticallyCreateBrowser = true)
         {
+            Address = address;
             var handler = new DefaultRenderHandler();
             handler.Resize(size);
             RenderHandler = handler;
@@ -46,6 +47,14 @@ namespace CefSharp.OffScreen
         public IRenderProcessMessageHandler RenderProcessMessageHandler { get; set; }
 
         public bool IsBrowserInitialized => false;
+
+        /// <summary>The page asked for; with no engine, nothing is fetched.</summary>
+        public string Address { get; private set; }
+
+        public void Load(string url)
+        {
+            Address = url;
+        }
 
         public Size Size
         {

@@ -9,6 +9,19 @@ namespace TaltaZa.Extensions
     public static class CollectionExtensions
     {
         /// <summary>
+        /// Sorts the collection in place by the key (stable), moving items so that bindings see the moves.
+        /// </summary>
+        public static void SortObservable<T, TKey>(this System.Collections.ObjectModel.ObservableCollection<T> collection, Func<T, TKey> keySelector)
+        {
+            var sorted = collection.OrderBy(keySelector).ToList();
+            for (int i = 0; i < sorted.Count; i++)
+            {
+                var index = collection.IndexOf(sorted[i]);
+                if (index != i) collection.Move(index, i);
+            }
+        }
+
+        /// <summary>
         /// Adds each item in order (for a set, items already there are skipped as Add does).
         /// </summary>
         public static void AddAll<T>(this ICollection<T> collection, IEnumerable<T> items)

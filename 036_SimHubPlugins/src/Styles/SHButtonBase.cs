@@ -24,5 +24,22 @@ namespace SimHub.Plugins.Styles
                 typeof(SHButtonBase),
                 new PropertyMetadata(new CornerRadius(3))
         );
+
+        /// <summary>
+        /// The key (e.g. the button's own text) that presses the button from the keyboard, registered with AccessKeyManager.
+        /// </summary>
+        public string AccessKey
+        {
+            get => (string)GetValue(AccessKeyProperty);
+            set => SetValue(AccessKeyProperty, value);
+        }
+
+        public static readonly DependencyProperty AccessKeyProperty =
+            DependencyProperty.Register(nameof(AccessKey), typeof(string), typeof(SHButtonBase),
+                new PropertyMetadata(null, (d, e) =>
+                {
+                    if (e.OldValue is string oldKey && oldKey.Length > 0) System.Windows.Input.AccessKeyManager.Unregister(oldKey, (IInputElement)d);
+                    if (e.NewValue is string newKey && newKey.Length > 0) System.Windows.Input.AccessKeyManager.Register(newKey, (IInputElement)d);
+                }));
     }
 }

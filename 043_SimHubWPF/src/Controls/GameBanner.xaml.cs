@@ -1,5 +1,4 @@
 using GameReaderCommon;
-using Microsoft.Diagnostics.Runtime;
 using Newtonsoft.Json;
 using SimHub;
 using SimHub.Plugins;
@@ -134,8 +133,8 @@ namespace SimHubWPF.Controls
                     // A new install manager is taken from the current reader on every check rather
                     // than reusing the old one.
                     GameManager.InstallManager = game.CurrentReader.GetInstallManager();
-                    Logging.Current.Info("Checking configuration status for " + GameManager.GameName());
-                    Logging.Current.Info("Detected install path : " + (game.DetectedInstallPath ?? "None"));
+                    SimHub.Logging.Current.Info("Checking configuration status for " + GameManager.GameName());
+                    SimHub.Logging.Current.Info("Detected install path : " + (game.DetectedInstallPath ?? "None"));
                     var status = GameManager.InstallManager.GetInstallStatus();
                     // A dismissal overrides whatever was detected. SetGameStatus then falls to its
                     // last branch and hides both strips.
@@ -144,14 +143,14 @@ namespace SimHubWPF.Controls
                         status = GameInstallStatus.UserDismissedAutomaticConfigure;
                     }
                     SetGameStatus(status, game.Name);
-                    Logging.Current.Info("Configuration status for " + GameManager.GameName()+": "+status.ToString());
+                    SimHub.Logging.Current.Info("Configuration status for " + GameManager.GameName()+": "+status.ToString());
 
                 }
                 catch (Exception e)
                 {
                     // Any failure while detecting is logged and shown as Unsupported, which hides
                     // both strips.
-                    Logging.Current.Error(e.ToString());
+                    SimHub.Logging.Current.Error(e.ToString());
                     SetGameStatus(GameInstallStatus.Unsupported,game.Name);
                 }
             }

@@ -1,7 +1,7 @@
 using GameReaderCommon;
 using MahApps.Metro.SimpleChildWindow;
 using SimHub.Plugins;
-using SimHub.Plugins.Configuration;
+using static SimHub.Plugins.Configuration;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using SimHub.Plugins;
-using SimHubWPF.Models.Homepage;
 
 namespace SimHubWPF.Controls;
 

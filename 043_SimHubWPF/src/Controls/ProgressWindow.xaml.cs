@@ -3,7 +3,6 @@ using SimHub.Plugins.UI;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 using System.Threading.Tasks;
 
 namespace SimHubWPF.Controls

@@ -9,7 +9,6 @@ using SimHub.Plugins.UI;
 using GameReaderCommon.Replays;
 using TaltaZa.WPF;
 using TaltaZa.WPF.MaximizerFix;
-using SimHub.Plugins.UI.Util;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Threading;

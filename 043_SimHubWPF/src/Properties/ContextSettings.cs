@@ -14,5 +14,11 @@ namespace SimHubWPF.Properties
         /// A public field rather than a property, unlike LastGame.
         /// </summary>
         public string LastTabShown = "";
+
+        /// <summary>The user's choice to run plugins that are not certified.</summary>
+        public bool AllowNonCertifiedPlugins { get; set; }
+
+        /// <summary>The password that unlocks the kiosk lock; none, the window cannot be locked.</summary>
+        public string KioskPassword { get; set; }
     }
 }

@@ -1,0 +1,87 @@
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using GameReaderCommon;
+using GamePipeLib.Model.Steam;
+using PropertyChanged;
+using SimHub.Plugins;
+
+namespace SimHubWPF
+{
+    /// <summary>
+    /// The main window's model: the one PluginManager, the game list and the current game, the replay mode,
+    /// the header options and the kiosk lock that the main window's controls bind to.
+    /// </summary>
+    [AddINotifyPropertyChangedInterface]
+    public class MainModel : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public MainModel(ProgramStart start)
+        {
+            Start = start;
+            SupportedGames = new ObservableCollection<SupportedGameManager>(Configuration.Games);
+            RefreshShownGames();
+        }
+
+        public ProgramStart Start { get; }
+
+        public PluginManager PluginManager => Start.PluginManager;
+
+        /// <summary>Every registered game, in the order GameRegistry added them.</summary>
+        public ObservableCollection<SupportedGameManager> SupportedGames { get; }
+
+        /// <summary>The games the user keeps shown in the game list, by name.</summary>
+        public ObservableCollection<SupportedGameManager> ShownGames { get; } = new ObservableCollection<SupportedGameManager>();
+
+        public SupportedGameManager CurrentGame { get; set; }
+
+        public GameInstallStatus GameSetupStatus { get; set; }
+
+        public bool ShowUdpActivityInHeader { get; set; }
+
+        public ReplayModes ReplayMode { get; set; }
+
+        public bool IsKioskLockActive { get; private set; }
+
+        public void RefreshShownGames()
+        {
+            ShownGames.Clear();
+            foreach (var game in SupportedGames.Where(i => i.IsShown).OrderBy(i => i.Name))
+            {
+                ShownGames.Add(game);
+            }
+        }
+
+        /// <summary>
+        /// Shows the games found on this machine: those whose install folder was detected or that the Steam library holds.
+        /// </summary>
+        public void AutoDetectGames()
+        {
+            foreach (var game in SupportedGames)
+            {
+                if (!string.IsNullOrEmpty(game.DetectedInstallPath) || (!string.IsNullOrEmpty(game.SteamId) && SteamRoot.Instance.GetGame(game.SteamId) != null))
+                {
+                    game.IsShown = true;
+                }
+            }
+            RefreshShownGames();
+        }
+
+        /// <summary>Locks the window behind the kiosk overlay; only a defined kiosk password can lock it.</summary>
+        public void LockKiosk()
+        {
+            IsKioskLockActive = !string.IsNullOrEmpty(Start.Settings.KioskPassword);
+        }
+
+        public bool UnlockKiosk(string password)
+        {
+            if (IsKioskLockActive && password == Start.Settings.KioskPassword)
+            {
+                IsKioskLockActive = false;
+                return true;
+            }
+            return false;
+        }
+    }
+}

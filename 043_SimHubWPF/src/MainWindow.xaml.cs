@@ -1,0 +1,166 @@
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using GameReaderCommon;
+using SimHub.Plugins;
+using SimHub.Plugins.OutputPlugins.Dash.WPFUI;
+using SimHub.Plugins.UI;
+using SimHubWPF.Controls;
+
+namespace SimHubWPF
+{
+    /// <summary>
+    /// The main window: the game banner and the left menu (home, each plugin's settings screen, car settings,
+    /// logging) over the screen of the chosen entry; the game change overlay and the kiosk lock overlay on top.
+    /// </summary>
+    public partial class MainWindow : SHMetroWindow, IMainWindow
+    {
+        /// <summary>The program's one PluginManager, as the controls reach it.</summary>
+        public static PluginManager PluginManager { get; private set; }
+
+        public MainModel Model { get; }
+
+        public ObservableCollection<MainMenuEntry> MenuEntries { get; } = new ObservableCollection<MainMenuEntry>();
+
+        private readonly HomePageWidgets homePage;
+
+        public MainWindow(ProgramStart start)
+        {
+            PluginManager = start.PluginManager;
+            Model = new MainModel(start);
+            InitializeComponent();
+            DataContext = this;
+
+            PluginManager.PluginUIRequested += (s, plugin) => Dispatcher.Invoke(() => ShowPlugin(plugin));
+            PluginManager.ApplicationExitRequested += (s, restart) => Dispatcher.Invoke(() => ExitApplication(restart));
+            PluginManager.GameStartRequested += (s, e) => Dispatcher.Invoke(() => Model.CurrentGame?.Launcher?.Launch());
+
+            homePage = new HomePageWidgets { MainModel = Model };
+            homePage.ChangeGame += (s, game) => ChangeGame(game);
+            homePage.ApplyGameSettings += (s, game) => ChangeGame(game);
+
+            BuildMenu(start);
+            ChangeGame(start.GetStartGame());
+            menu.SelectedItem = MenuEntries.FirstOrDefault(i => i.Key == start.Settings.LastTabShown) ?? MenuEntries.First();
+        }
+
+        /// <summary>Home first, then each started plugin with a settings screen shown in the main menu (by position), car settings and logging.</summary>
+        private void BuildMenu(ProgramStart start)
+        {
+            MenuEntries.Add(new MainMenuEntry("Home", "Home", () => homePage));
+            var plugins = PluginManager.GetPlugins<IWPFSettings>()
+                .Select(p => new { Plugin = p, Activation = start.PluginActivations.FirstOrDefault(a => a.ClassName == p.GetType().FullName) })
+                .Where(i => i.Activation == null || (i.Activation.ShowInMainMenu ?? i.Activation.ShowInMainMenuDefault) || i.Plugin is IMainMenu)
+                .OrderBy(i => (i.Plugin as IMainMenu)?.Priority ?? int.MaxValue)
+                .ThenBy(i => i.Activation?.ShowInMainMenuPosition ?? 0);
+            foreach (var i in plugins)
+            {
+                var plugin = i.Plugin;
+                var title = (plugin as IWPFSettingsV2)?.LeftMenuTitle ?? PluginFinder.GetName(plugin);
+                MenuEntries.Add(new MainMenuEntry(plugin.GetType().FullName, title, () => plugin.GetWPFSettingsControl(PluginManager), plugin));
+            }
+            MenuEntries.Add(new MainMenuEntry("Logging", "Logging", () => new Logging()));
+        }
+
+        private void menu_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (menu.SelectedItem is MainMenuEntry entry)
+            {
+                content.Content = entry.GetScreen();
+                Model.Start.Settings.LastTabShown = entry.Key;
+            }
+        }
+
+        /// <summary>Shows the screen of a plugin (PluginUIRequested), bringing the window up.</summary>
+        public void ShowPlugin(IPlugin plugin)
+        {
+            Restore();
+            menu.SelectedItem = MenuEntries.FirstOrDefault(i => i.Plugin == plugin);
+        }
+
+        /// <summary>
+        /// Makes a game current: the ChangeGame overlay shows the game while PluginManager stops the previous
+        /// game's reader and starts this one's; the banner then shows its setup status.
+        /// </summary>
+        public void ChangeGame(SupportedGameManager game)
+        {
+            if (game == null) return;
+            changeGame.SetGame(game);
+            changeGame.Visibility = Visibility.Visible;
+            changeGame.SetStatus("Loading " + game.Name);
+            Model.Start.SetGame(game);
+            Model.CurrentGame = game;
+            homePage.gameList.UpdateGameStatus(game, PluginManager.GameManager);
+            changeGame.Visibility = Visibility.Collapsed;
+        }
+
+        public void ShowGameSettings_Click(object sender, RoutedEventArgs e)
+        {
+            homePage.gameList.btnConfigureGames_Click(sender, e);
+        }
+
+        public void ShowCarSettings()
+        {
+            Restore();
+            menu.SelectedItem = MenuEntries.FirstOrDefault(i => i.Key == "CarSettings") ?? menu.SelectedItem;
+        }
+
+        /// <summary>Shows the Arduino setup, the screen of the serial dash plugin when it runs.</summary>
+        public void ShowArduinoSetup()
+        {
+            Restore();
+            menu.SelectedItem = MenuEntries.FirstOrDefault(i => i.Plugin?.GetType().Name == "SerialDashPlugin") ?? menu.SelectedItem;
+        }
+
+        public void Restore()
+        {
+            Show();
+            if (WindowState == WindowState.Minimized) WindowState = WindowState.Normal;
+            Activate();
+        }
+
+        private void ExitApplication(bool restart)
+        {
+            Close();
+            if (restart)
+            {
+                System.Diagnostics.Process.Start(System.Reflection.Assembly.GetEntryAssembly().Location);
+            }
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            if (!e.Cancel)
+            {
+                Model.Start.End();
+            }
+        }
+    }
+
+    /// <summary>An entry of the main window's left menu; its screen is created the first time it is shown.</summary>
+    public class MainMenuEntry
+    {
+        private readonly Func<Control> screenFactory;
+        private Control screen;
+
+        public MainMenuEntry(string key, string title, Func<Control> screenFactory, IWPFSettings plugin = null)
+        {
+            Key = key;
+            Title = title;
+            this.screenFactory = screenFactory;
+            Plugin = plugin;
+        }
+
+        public string Key { get; }
+
+        public string Title { get; }
+
+        public IWPFSettings Plugin { get; }
+
+        public Control GetScreen() => screen ?? (screen = screenFactory());
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using SimHub.Plugins;
+using SimHubWPF.Properties;
+using TaltaZa;
+
+namespace SimHubWPF
+{
+    /// <summary>
+    /// The program's start without its window: creates the one PluginManager, fills the game list through
+    /// GameRegistry, keeps the plugin activations, lets the manager find and start the plugins, makes the
+    /// game of the settings current, and at exit ends the plugins and saves the settings.
+    /// </summary>
+    public class ProgramStart
+    {
+        private readonly string root;
+
+        public ProgramStart(IToastManager toastManager, string root = "PluginsData")
+        {
+            this.root = root;
+            SettingsEx.Root = root;
+            PluginManager = new PluginManager(root) { ToastManager = toastManager };
+            Settings = ContextSettingsPath.FromJsonFileOrDefault<ContextSettings>() ?? new ContextSettings();
+            PluginActivations = ActivationsPath.FromJsonFileOrDefault<List<PluginActivation>>() ?? new List<PluginActivation>();
+            PluginManager.IsPluginEnabled = IsPluginEnabled;
+        }
+
+        public PluginManager PluginManager { get; }
+
+        public ContextSettings Settings { get; }
+
+        /// <summary>One entry a plugin type found, with the user's choice (enabled, shown in the main menu).</summary>
+        public List<PluginActivation> PluginActivations { get; }
+
+        private string ContextSettingsPath => PluginManager.GetCommonStoragePath("ContextSettings.json");
+
+        private string ActivationsPath => PluginManager.GetCommonStoragePath("PluginActivations.json");
+
+        /// <summary>Registers the supported games once (GameRegistry adds every game again on a second call).</summary>
+        public void LoadGames()
+        {
+            if (Configuration.Games.Count == 0)
+            {
+                GameRegistry.LoadReaders();
+            }
+        }
+
+        /// <summary>
+        /// Builds an activation for each plugin type PluginFinder finds (a new one is enabled unless marked
+        /// NoAutoEnablePlugin), then has the manager start those enabled and allowed.
+        /// </summary>
+        public void LoadPlugins()
+        {
+            var types = PluginFinder.GetCorePlugins().Concat(PluginFinder.GetMainMenuPlugins()).Concat(PluginFinder.GetUserPlugins()).Distinct();
+            foreach (var type in types)
+            {
+                var activation = PluginActivations.FirstOrDefault(i => i.ClassName == type.FullName);
+                if (activation == null)
+                {
+                    activation = new PluginActivation
+                    {
+                        ClassName = type.FullName,
+                        IsEnabled = !type.GetCustomAttributes(typeof(NoAutoEnablePluginAttribute), true).Any()
+                    };
+                    PluginActivations.Add(activation);
+                }
+                activation.Type = type;
+                activation.Name = PluginFinder.GetTranslatableName(type);
+                activation.Author = PluginFinder.GetAuthor(type);
+                activation.Description = PluginFinder.GetTranslatableDescription(type);
+                activation.IsCertified = PluginFinder.IsCertified(type);
+                activation.IsAddon = PluginFinder.IsAddon(type);
+                activation.IsBeta = PluginFinder.IsBeta(type);
+                activation.AddOnInfoUrl = PluginFinder.GetAddonInfoUrl(type);
+                activation.ShowInMainMenuDefault = typeof(IMainMenu).IsAssignableFrom(type);
+                activation.AllowNonCertified = Settings.AllowNonCertifiedPlugins;
+            }
+            PluginManager.LoadPlugins();
+        }
+
+        private bool IsPluginEnabled(Type type)
+        {
+            var activation = PluginActivations.FirstOrDefault(i => i.ClassName == type.FullName);
+            return activation != null && activation.IsEnabled && activation.Allowed;
+        }
+
+        /// <summary>The game of the settings (LastGame), else the first shown game.</summary>
+        public SupportedGameManager GetStartGame()
+        {
+            return Configuration.Games.FirstOrDefault(i => i.Code == Settings.LastGame)
+                ?? Configuration.Games.FirstOrDefault(i => i.IsShown)
+                ?? Configuration.Games.FirstOrDefault();
+        }
+
+        /// <summary>Makes the game current in the manager (its reader starts) and keeps it as the game of the settings.</summary>
+        public void SetGame(SupportedGameManager game)
+        {
+            PluginManager.SetCurrentGame(game);
+            Settings.LastGame = game?.Code ?? "";
+            SaveSettings();
+        }
+
+        public void SaveSettings()
+        {
+            Settings.ToJsonFile(ContextSettingsPath);
+            PluginActivations.ToJsonFile(ActivationsPath);
+            PluginActivations.ForEach(i => i.CleanDirty());
+        }
+
+        /// <summary>At exit: the manager ends the plugins and saves its settings, then the program's settings are saved.</summary>
+        public void End()
+        {
+            PluginManager.End();
+            SaveSettings();
+        }
+    }
+}
