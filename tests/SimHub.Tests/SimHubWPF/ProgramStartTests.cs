@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameReaderCommon;
+using SimHub.Plugins;
+using SimHubWPF;
+using TaltaZa;
+using Xunit;
+
+namespace SimHub.Tests.SimHubWPF
+{
+    /// <summary>A user plugin as the program finds it in the program folder: it records each update.</summary>
+    public class StartRecordingPlugin : IDataPlugin
+    {
+        public PluginManager PluginManager { get; set; }
+        public readonly List<GameData> Updates = new List<GameData>();
+
+        public void Init(PluginManager pluginManager)
+        {
+        }
+
+        public void End(PluginManager pluginManager)
+        {
+        }
+
+        public void DataUpdate(PluginManager pluginManager, ref GameData data)
+        {
+            Updates.Add(data);
+        }
+    }
+
+    public class ProgramStartTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "ProgramStartTests" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        private ProgramStart Start(bool allowNonCertified)
+        {
+            var start = new ProgramStart(null, root);
+            start.Settings.AllowNonCertifiedPlugins = allowNonCertified;
+            start.LoadGames();
+            start.LoadPlugins();
+            return start;
+        }
+
+        [Fact]
+        public void StartFillsTheGameListAndAStartedPluginGetsTheData()
+        {
+            var start = Start(true);
+
+            var codes = Configuration.Games.Select(i => i.Code).ToList();
+            Assert.Contains("AssettoCorsa", codes);
+            Assert.Contains("AssettoCorsaCompetizione", codes);
+            Assert.Contains("PCars2", codes);
+            Assert.Equal(codes.Count, codes.Distinct().Count());
+
+            // PluginFinder finds no DLL on Linux (AssemblyHelper.GetDlls lowercases the paths), so the
+            // plugin is started as LoadPlugins starts each found type.
+            start.PluginManager.EnablePlugin(typeof(StartRecordingPlugin));
+            var plugin = start.PluginManager.GetPlugin<StartRecordingPlugin>();
+            start.PluginManager.OnDataUpdated(new GameData());
+            Assert.Single(plugin.Updates);
+
+            start.End();
+            Assert.True(File.Exists(start.PluginManager.GetCommonStoragePath("PluginActivations.json")));
+            Assert.True(File.Exists(start.PluginManager.GetCommonStoragePath("PluginManagerSettings.json")));
+        }
+
+        [Fact]
+        public void ManagerAsksTheSavedActivationsWhetherAPluginRuns()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "Common"));
+            new List<PluginActivation>
+            {
+                new PluginActivation { ClassName = typeof(StartRecordingPlugin).FullName, IsEnabled = false },
+                new PluginActivation { ClassName = typeof(ProgramStartTests).FullName, IsEnabled = true }
+            }.ToJsonFile(Path.Combine(root, "Common", "PluginActivations.json"));
+
+            var start = Start(false);
+            var isEnabled = start.PluginManager.IsPluginEnabled;
+
+            Assert.False(isEnabled(typeof(StartRecordingPlugin)));
+            // Enabled, but neither certified nor allowed by the user.
+            Assert.False(isEnabled(typeof(ProgramStartTests)));
+            start.PluginActivations[1].AllowNonCertified = true;
+            Assert.True(isEnabled(typeof(ProgramStartTests)));
+            // A type with no activation does not run.
+            Assert.False(isEnabled(typeof(string)));
+        }
+
+        [Fact]
+        public void GameOfTheSettingsIsTheStartGame()
+        {
+            var start = Start(true);
+            start.Settings.LastGame = "PCars2";
+
+            Assert.Equal("PCars2", start.GetStartGame().Code);
+        }
+    }
+}
