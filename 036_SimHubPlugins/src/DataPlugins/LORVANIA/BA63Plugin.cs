@@ -19,14 +19,14 @@ namespace SimHub.Plugins.DataPlugins.LORVANIA
     [PluginName("LORVANIA USB Display plugin")]
     [PluginDescription("Connect a Diebold Nixdorf LORVANIA Display")]
     [PluginAuthor("SimHub")]
-    public class BA63Plugin
+    public class BA63Plugin : IDataPlugin
     {
         public BA63PluginSettings Settings { get; private set; }
         public PluginManager PluginManager { get; set; }
 
         public string SettingsPath => this.PluginManager.GetCommonStoragePath("BA63PluginSettings.json");
 
-        public LanleLio.LanleLio Device { get; private set; }
+        public global::LanleLio.LanleLio Device { get; private set; }
 
         private Task refreshTask;
         private DateTime lasttry;
@@ -44,7 +44,7 @@ namespace SimHub.Plugins.DataPlugins.LORVANIA
             // opened device get a full redraw.
             if (this.Device == null && this.lasttry.AddSeconds(5) < DateTime.Now)
             {
-                this.Device = LanleLio.LanleLio.GetDevice(512);
+                this.Device = global::LanleLio.LanleLio.GetDevice(512);
                 this.lasttry = DateTime.Now;
                 this.lastText = null;
             }

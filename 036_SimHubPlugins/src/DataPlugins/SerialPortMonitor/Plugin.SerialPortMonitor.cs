@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using Newtonsoft.Json;
 using TaltaZa;
 using TaltaZa.Extensions;
-using TaltaZa.Extensions.IEnumerableExtensions;
 using TaltaZa.Serial;
 
 namespace SimHub.Plugins.DataPlugins.SerialPortMonitor

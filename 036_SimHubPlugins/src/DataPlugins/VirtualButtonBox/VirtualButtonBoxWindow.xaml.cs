@@ -1,4 +1,3 @@
-using SimHub.Plugins.ProSwitchPanelFeature;
 using SimHub.Plugins.Properties;
 using System;
 using System.Runtime.InteropServices;
