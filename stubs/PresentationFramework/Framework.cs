@@ -1,7 +1,8 @@
 // Run-time stand-in for the Windows-only PresentationFramework (WPF), so the program's code can run under
 // Mono in the tests: the design-mode check that the localisation provider makes (never in a designer here),
 // the message box that the UDP port check names (shows nothing; answers OK), and the FrameworkElement
-// type that the licence manager's stored delegates name (a type only, so that class loads). It holds no
+// type that the licence manager's stored delegates name (a type only, so that class loads), and the
+// UserControl type (with its bases) of a plugin's settings-screen field (a type only, so the plugin loads). It holds no
 // Window: the tests' WpfFact looks for that type to tell whether the real WPF is there.
 namespace System.ComponentModel
 {
@@ -57,5 +58,20 @@ namespace System.Windows
         {
             return MessageBoxResult.OK;
         }
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public class Control : FrameworkElement
+    {
+    }
+
+    public class ContentControl : Control
+    {
+    }
+
+    public class UserControl : ContentControl
+    {
     }
 }
