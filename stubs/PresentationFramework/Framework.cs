@@ -2,8 +2,7 @@
 // Mono in the tests: the design-mode check that the localisation provider makes (never in a designer here),
 // the message box that the UDP port check names (shows nothing; answers OK), and the FrameworkElement
 // type that the licence manager's stored delegates name (a type only, so that class loads), and the Control
-// type that a plugin's settings screen method (IWPFSettings.GetWPFSettingsControl) returns (a type only, so
-// those plugin classes load). It holds no
+// and UserControl types of a plugin's settings screen (types only, so those plugin classes load). It holds no
 // Window: the tests' WpfFact looks for that type to tell whether the real WPF is there.
 namespace System.ComponentModel
 {
@@ -65,6 +64,14 @@ namespace System.Windows
 namespace System.Windows.Controls
 {
     public class Control : FrameworkElement
+    {
+    }
+
+    public class ContentControl : Control
+    {
+    }
+
+    public class UserControl : ContentControl
     {
     }
 }
