@@ -11,8 +11,6 @@ using Newtonsoft.Json.Linq;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 
 using TaltaZa.Extensions;
-using TaltaZa.SimHub.GameDataProvider;
-using TaltaZa.Telemetry;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3
 {

@@ -3,7 +3,6 @@ using GameReaderCommon.Feedback;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.General.UI.EffectsPresets;
 using System;
 using Loc = WelraLix.Localization;
 using TaltaZa.Extensions;

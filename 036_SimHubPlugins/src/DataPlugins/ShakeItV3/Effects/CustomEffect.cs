@@ -1,20 +1,15 @@
 using GameReaderCommon;
 using GameReaderCommon.Enums;
 using GameReaderCommon.Feedback;
-using GameReaderCommon.Gears;
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
-using SimHub.Plugins.DataPlugins.ShakeItV3.EffectList;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Helpers;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.BuiltInSimHubEditors;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using System;
 using System.Linq;
 using TaltaZa;
 using TaltaZa.Extensions;
-using static SimHub.Plugins.DataPlugins.ShakeItV3.Constants;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 {

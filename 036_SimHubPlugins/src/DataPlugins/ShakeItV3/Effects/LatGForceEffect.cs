@@ -1,11 +1,8 @@
 using GameReaderCommon;
 using GameReaderCommon.Enums;
 using GameReaderCommon.Feedback;
-using GameReaderCommon.Gears;
-using GameReaderCommon.Statistics;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Helpers;
 using System.Linq;
 using TaltaZa;
 using TaltaZa.Extensions;

@@ -1,12 +1,10 @@
 using GameReaderCommon;
 using GameReaderCommon.Enums;
 using GameReaderCommon.Feedback;
-using GameReaderCommon.Gears;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using System.Linq;
 using TaltaZa.Extensions;
-using static SimHub.Plugins.Main;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 {

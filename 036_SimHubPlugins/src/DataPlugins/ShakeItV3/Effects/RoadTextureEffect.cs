@@ -4,7 +4,6 @@ using GameReaderCommon.Feedback;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Extensions;
 using System;
 using TaltaZa.Extensions;
 

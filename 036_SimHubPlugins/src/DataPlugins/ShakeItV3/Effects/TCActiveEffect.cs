@@ -3,7 +3,6 @@ using GameReaderCommon.Enums;
 using GameReaderCommon.Feedback;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Helpers;
 using System;
 using System.Linq;
 using TaltaZa.Extensions;

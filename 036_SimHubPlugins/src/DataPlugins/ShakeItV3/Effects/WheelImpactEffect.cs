@@ -2,7 +2,6 @@ using GameReaderCommon;
 using GameReaderCommon.Feedback;
 using GameReaderCommon.Enums;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Extensions;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using TaltaZa.Extensions;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects.Helpers;

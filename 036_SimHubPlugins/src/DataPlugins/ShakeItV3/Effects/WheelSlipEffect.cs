@@ -5,11 +5,8 @@ using GameReaderCommon;
 using GameReaderCommon.Enums;
 using GameReaderCommon.Feedback;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
-using SimHub.Plugins.DataPlugins.ShakeItV3.CommonViewModel;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects.Helpers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Base;
-using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Base.OutputProcessor;
 using TaltaZa.Extensions;
 using static SimHub.Plugins.DataPlugins.ShakeItV3.Effects.Helpers.EffectHelper;
 

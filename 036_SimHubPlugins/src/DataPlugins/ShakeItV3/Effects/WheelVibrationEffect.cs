@@ -5,7 +5,6 @@ using GameReaderCommon.Feedback;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects.Helpers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Extensions;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 {

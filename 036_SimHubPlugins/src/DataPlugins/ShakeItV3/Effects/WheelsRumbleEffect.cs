@@ -5,7 +5,6 @@ using GameReaderCommon.Enums;
 using GameReaderCommon.Feedback;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects.Helpers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Extensions;
 using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects

@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
-using ShakeItV3.UI.Components.EffectControls;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Attributes;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Filters;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio;
 using Newtonsoft.Json;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Filters.Abstract;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
 {

@@ -1,4 +1,3 @@
-using Main.StreamDeckLibrary;
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Attributes;
@@ -8,8 +7,6 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Utilities;
-using SimHub.Plugins.ProSwitchPanel;
-using SimHub.Plugins.ProSwitchPanel.Interfaces;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;

@@ -3,13 +3,10 @@ using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Filters;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects;
-using SytaRa.SimHub.Common;
 using System.Windows;
 using Microsoft.Win32;
 using SimHub.Plugins.DataPlugins.ShakeItV3;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Parameters;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Extensions;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
 {

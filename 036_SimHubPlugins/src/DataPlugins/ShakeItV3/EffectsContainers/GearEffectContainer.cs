@@ -6,11 +6,8 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Attributes;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Filters;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects;
-using SytaRa.SimHub.Common;
 using System.Windows.Controls;
 using System.Windows;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Extensions;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Actions.Container;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
 {

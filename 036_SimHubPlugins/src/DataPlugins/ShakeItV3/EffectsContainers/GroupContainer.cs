@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Attributes;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Filters.Abstract;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI;
 using GongSolutions.Wpf.DragDrop;
 using GongSolutions.Wpf.DragDrop.Utilities;

@@ -5,7 +5,6 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Windows.Controls;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Actions.Container;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
 {

@@ -4,7 +4,6 @@ using GameReaderCommon.Feedback;
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Attributes;
-using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Base;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Filters;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects;

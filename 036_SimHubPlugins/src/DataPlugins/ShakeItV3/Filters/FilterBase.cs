@@ -6,7 +6,6 @@ using OxyPlot;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Utilities;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Filters;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Settings;
 using Newtonsoft.Json;
 using PropertyChanged;
 

@@ -1,7 +1,5 @@
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Interfaces;
-using SimHub.Plugins.DataPlugins.ShakeItV3.SimHubWrapping;
 using Container = SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.EffectsContainerBase;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Outputs

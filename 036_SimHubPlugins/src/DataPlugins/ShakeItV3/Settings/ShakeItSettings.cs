@@ -3,8 +3,6 @@ using SimHub.Plugins.ProfilesCommon;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using Newtonsoft.Json;
 using TaltaZa;
-using SimHub.Plugins.OutputPlugins.Dash.SimhubWrappers.Effects;
-using SimHub.Plugins.Games.Effects;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings
 {

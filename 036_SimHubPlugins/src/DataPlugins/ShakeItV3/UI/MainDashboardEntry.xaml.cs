@@ -4,13 +4,11 @@ using System.Windows.Media.Effects;
 using MahApps.Metro.IconPacks;
 using System.Windows.Automation;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
-using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Containers;
 using System.Runtime.CompilerServices;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using System.Windows.Media.Animation;
 using SimHub.Plugins.Styles;
 using TaltaZa.Extensions;
-using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Interface;
 using System.Windows.Media.Converters;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI

@@ -6,7 +6,6 @@ using GameReaderCommon.Enums;
 using log4net.Repository.Hierarchy;
 using SimHub.BitmapDisplay.Core;
 using SimHub.BitmapDisplay.AlnoNor;
-using SimHub.Plugins.DataPlugins.ActionParser;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.Simagic;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;

@@ -1,7 +1,6 @@
 using global::InterHaptics.Contracts;
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MefContracts;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using System.Timers;

@@ -7,7 +7,6 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MefContracts;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio.Renderers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;

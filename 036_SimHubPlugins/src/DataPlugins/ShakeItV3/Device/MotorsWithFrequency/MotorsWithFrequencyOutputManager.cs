@@ -1,5 +1,4 @@
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency.UI;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Effects.Placement;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio.Renderers;

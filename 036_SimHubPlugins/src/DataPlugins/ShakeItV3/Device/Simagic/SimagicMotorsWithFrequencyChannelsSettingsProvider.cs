@@ -2,7 +2,6 @@ using LanleLio;
 using SimHub.BitmapDisplay.AlnoNor;
 using SimHub.Plugins.Devices;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
-using SimHub.Plugins.OutputPlugins.SymProjects.Devices;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.Simagic.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;

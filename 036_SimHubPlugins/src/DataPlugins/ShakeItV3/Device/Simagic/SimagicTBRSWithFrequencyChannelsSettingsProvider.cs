@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
-using SimHub.Plugins.OutputPlugins.SymProjects.Devices;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device.Simagic
 {

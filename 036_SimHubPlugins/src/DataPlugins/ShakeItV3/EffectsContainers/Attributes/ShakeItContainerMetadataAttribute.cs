@@ -10,21 +10,21 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers.Attributes
         /// remove the excluded one, so a target named in both never applies.
         /// </summary>
         public ShakeItContainerMetadataAttribute(
-            int effectOrder,
+            int order,
             string name,
             string description,
-            string group,
-            OutputMode effectPlatform = OutputMode.Any,
-            bool hidden = false,
-            DeviceTarget includeTarget = DeviceTarget.Generic, DeviceTarget exceptTarget = DeviceTarget.None)
+            string grouping,
+            OutputMode outputMode = OutputMode.Any,
+            bool isVisualizerEffect = false,
+            DeviceTarget audioOutputType = DeviceTarget.Generic, DeviceTarget interhapticsType = DeviceTarget.None)
         {
             Name = name;
             Description = description;
-            EffectPlatform = effectPlatform;
-            Hidden = hidden;
-            DeviceTargetContainer = new DeviceTargetContainer(includeTarget).Except(exceptTarget);
-            Group = group;
-            EffectOrder = effectOrder;
+            EffectPlatform = outputMode;
+            Hidden = isVisualizerEffect;
+            DeviceTargetContainer = new DeviceTargetContainer(audioOutputType).Except(interhapticsType);
+            Group = grouping;
+            EffectOrder = order;
         }
 
         public bool AppliesToTarget(DeviceTarget target)

@@ -7,7 +7,6 @@ using LanleLio;
 using log4net;
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Settings;
 using SimHub.Plugins.OutputPlugins.CommonDevices.Devices;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 

@@ -1,7 +1,5 @@
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using System.Windows.Controls;
-using TaltaZa.MVVM;
-using CylarixPreferences.Core.Settings;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Profiles
 {

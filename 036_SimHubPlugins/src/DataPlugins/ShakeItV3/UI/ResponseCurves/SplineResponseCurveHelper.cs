@@ -1,21 +1,15 @@
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using NextionCommon.Settings;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using SharedPluginFeatures.Models;
-using SimHub.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Filters;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using TaltaZa.Extensions;
-using TaltaZa.MVVM;
-using TaltaZa.UI;
-using CylarixPreferences.Core.Settings;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.ResponseCurves
 {

@@ -1,7 +1,6 @@
 using MathNet.Numerics.Distributions;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Calibration.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
 using System;
@@ -90,6 +89,11 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio.Renderers
             }
 
             return targetfreq;
+        }
+
+        public float GetCurrentFrequency()
+        {
+            return lastFreq;
         }
 
         public int GetCurrentDelay()

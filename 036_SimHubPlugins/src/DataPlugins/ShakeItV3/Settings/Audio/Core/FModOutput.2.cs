@@ -5,7 +5,6 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
-using SimHub.Plugins.DataPlugins.ShakeItV3.SimHubWrapping;
 using System;
 using System.Collections.Generic;
 using System.Linq;

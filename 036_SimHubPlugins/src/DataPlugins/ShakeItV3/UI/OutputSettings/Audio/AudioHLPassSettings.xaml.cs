@@ -3,14 +3,10 @@ using System.Windows.Controls;
 using GameReaderCommon;
 using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.ShakeItV3;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MotionControl.AudioProcessor;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MotionControl.Wheel;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Settings;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Vibration;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Utils;
 using SimHub.Plugins.UI;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Audio

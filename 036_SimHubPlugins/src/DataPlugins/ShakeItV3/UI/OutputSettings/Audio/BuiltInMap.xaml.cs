@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MotionControl.Wheel;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Wheel;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Audio
 {

@@ -4,11 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using SimHub.Plugins.DataPlugins.ShakeItV3;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MotionControl.Wheel;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Audio;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Audio.Visualizer;
 using SimHub.Plugins.UI;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Audio

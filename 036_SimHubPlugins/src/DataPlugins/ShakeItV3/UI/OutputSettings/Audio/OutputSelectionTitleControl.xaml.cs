@@ -3,9 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Utils;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText;
-using static SimHub.Plugins.DataPlugins.ShakeItV3.MotionControl.AudioProcessor.Basic;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Audio
 {

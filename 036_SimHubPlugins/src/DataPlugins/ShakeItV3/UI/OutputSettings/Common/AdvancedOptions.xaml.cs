@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Utils;
 using SimHub.Plugins.UI;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Common

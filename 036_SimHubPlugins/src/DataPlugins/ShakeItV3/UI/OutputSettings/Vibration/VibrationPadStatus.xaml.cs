@@ -3,12 +3,8 @@ using System.Windows.Controls;
 using GameReaderCommon;
 using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.ShakeItV3;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MotionControl.AudioProcessor;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MotionControl.Wheel;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Settings;
-using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Utils;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Vibration
 {

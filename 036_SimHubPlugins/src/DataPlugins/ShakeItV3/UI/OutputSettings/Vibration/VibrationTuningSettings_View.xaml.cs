@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.UI;
-using SimHub.Plugins.Utils;
-using SimHub.Plugins.Vibrations;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Vibration
 {

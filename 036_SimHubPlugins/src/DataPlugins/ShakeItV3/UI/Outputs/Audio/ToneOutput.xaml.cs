@@ -1,8 +1,6 @@
-using SimHub.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CylarixPreferences.Core.Settings;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Outputs.Audio
 {
