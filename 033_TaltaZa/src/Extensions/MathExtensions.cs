@@ -24,7 +24,7 @@ namespace TaltaZa.Extensions
         /// Where value stands between min (0) and max (1); min may be above max. With clamp, the
         /// result stays within 0..1. Equal bounds give 0.
         /// </summary>
-        public static double Offset(double min, double max, double value, bool clamp = false)
+        public static double Offset(this double min, double max, double value, bool clamp = false)
         {
             if (max == min)
             {

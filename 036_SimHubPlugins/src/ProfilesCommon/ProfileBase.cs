@@ -91,6 +91,7 @@ namespace SimHub.Plugins.ProfilesCommon
         public bool ShouldSerializeTargetGameFamily() => TargetGameFamily != default(GameFamily);
 
         protected virtual void RaisePropertyChanged(object source, string propertyName) => PropertyChanged?.Invoke(source, new PropertyChangedEventArgs(propertyName));
+        protected void RaisePropertyChanged(PropertyChangedEventArgs eventArgs) => RaisePropertyChanged(this, eventArgs.PropertyName);
 
         public string this[string columnName]
         {

@@ -537,6 +537,7 @@ namespace SimHub.Plugins.ProfilesCommon
         protected virtual void RaisePropertyChanged(object source, string propertyName) => PropertyChanged?.Invoke(source, new PropertyChangedEventArgs(propertyName));
 
         protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        protected void RaisePropertyChanged(PropertyChangedEventArgs eventArgs) => RaisePropertyChanged(this, eventArgs.PropertyName);
 
         private void Profiles_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {

@@ -121,7 +121,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Calibration
         public FeedbackCapabilities FeedbackCapabilities { get; }
     }
 
-    public class CalibrationData : ICalibrationData
+    public partial class CalibrationData : ICalibrationData
     {
         public double Max = 0;
 

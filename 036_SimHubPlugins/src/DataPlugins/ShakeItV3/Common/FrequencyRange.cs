@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace SimHub.Plugins.DataPlugins.ShakeItV3.Common
+namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
 {
   /// <summary>
   /// All properties are get-only and set in the constructor, so the change event is never raised by

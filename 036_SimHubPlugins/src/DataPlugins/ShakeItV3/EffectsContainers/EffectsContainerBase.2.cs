@@ -7,6 +7,7 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Utilities;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;

@@ -5,6 +5,7 @@ using System.Windows;
 using OxyPlot;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Utilities;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Utilities;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI.Filters;
 using Newtonsoft.Json;
 using PropertyChanged;

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Utilities;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,0 +1,25 @@
+using System.ComponentModel;
+
+namespace SimHub.Plugins.DataPlugins.ShakeItV3
+{
+    /// <summary>
+    /// Change notification arguments of the ShakeIt settings' properties, built once and shared.
+    /// </summary>
+    internal static class PropertyNames
+    {
+        public static readonly PropertyChangedEventArgs AutoCalibrationRatio = new PropertyChangedEventArgs(nameof(AutoCalibrationRatio));
+        public static readonly PropertyChangedEventArgs Decrement = new PropertyChangedEventArgs(nameof(Decrement));
+        public static readonly PropertyChangedEventArgs EffectiveGlobalGain = new PropertyChangedEventArgs(nameof(EffectiveGlobalGain));
+        public static readonly PropertyChangedEventArgs Engine = new PropertyChangedEventArgs(nameof(Engine));
+        public static readonly PropertyChangedEventArgs ExportPropertyDirty = new PropertyChangedEventArgs(nameof(ExportPropertyDirty));
+        public static readonly PropertyChangedEventArgs GlobalGain = new PropertyChangedEventArgs(nameof(GlobalGain));
+        public static readonly PropertyChangedEventArgs IncludeOutputSettingsInProfile = new PropertyChangedEventArgs(nameof(IncludeOutputSettingsInProfile));
+        public static readonly PropertyChangedEventArgs Increment = new PropertyChangedEventArgs(nameof(Increment));
+        public static readonly PropertyChangedEventArgs OutputManager = new PropertyChangedEventArgs(nameof(OutputManager));
+        public static readonly PropertyChangedEventArgs Randomization = new PropertyChangedEventArgs(nameof(Randomization));
+        public static readonly PropertyChangedEventArgs ResetCalibration = new PropertyChangedEventArgs(nameof(ResetCalibration));
+        public static readonly PropertyChangedEventArgs ToggleMute = new PropertyChangedEventArgs(nameof(ToggleMute));
+        public static readonly PropertyChangedEventArgs UnmuteEffectsAfterSimhubRestart = new PropertyChangedEventArgs(nameof(UnmuteEffectsAfterSimhubRestart));
+        public static readonly PropertyChangedEventArgs UseProfileGain = new PropertyChangedEventArgs(nameof(UseProfileGain));
+    }
+}
