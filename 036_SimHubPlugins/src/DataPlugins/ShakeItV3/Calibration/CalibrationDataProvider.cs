@@ -140,7 +140,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Calibration
 
         private static double GetVelocity(GameData data, Func<StatusDataBase, double> accessor)
         {
-            return accessor(data.NewData) - accessor(data.OldData) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalMilliseconds;
+            return (accessor(data.NewData) - accessor(data.OldData)) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalMilliseconds;
         }
 
         public void Update(FeedbackCapabilities caps, GameData data)
