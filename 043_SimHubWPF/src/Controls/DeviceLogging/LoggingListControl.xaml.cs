@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SimHub.Plugins.Styles;
 using TaltaZa.Extensions;
+using SimHub.Plugins;
 using PropertyChanged;
 using System.IO;
 using SimHub.Plugins.UI;
