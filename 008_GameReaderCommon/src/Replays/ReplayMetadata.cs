@@ -1,4 +1,5 @@
 using System;
+using PropertyChanged;
 
 namespace GameReaderCommon
 {
@@ -6,6 +7,7 @@ namespace GameReaderCommon
     /// What is kept beside a replay file (as "file.metadata"): the game and reader, car, track,
     /// recording span and the user's description.
     /// </summary>
+    [AddINotifyPropertyChangedInterface]
     public class ReplayMetadata
     {
         public string GameAndReader { get; set; }
@@ -14,5 +16,7 @@ namespace GameReaderCommon
         public DateTime? StartDate { get; set; }
         public DateTime? EndDate { get; set; }
         public string Description { get; set; }
+        /// <summary>Made for a replay that had no metadata file (to hold a comment).</summary>
+        public bool IsEmpty { get; set; }
     }
 }

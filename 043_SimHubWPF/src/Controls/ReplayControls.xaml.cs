@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
+using SimHub.Plugins;
 using SimHub.Plugins.UI;
 
 using GameReaderCommon.Replays;
@@ -89,7 +90,7 @@ namespace SimHubWPF.Controls
             ReplayStatus status = DataContext as ReplayStatus;
             status.SaveBookmarks();
             ReplayClosed = true;
-            (System.Windows.Application.Current.MainWindow as SimHubWPF.MainWindow).Model.ReplayMode = ReplayModes.NotInReplay;
+            (System.Windows.Application.Current.MainWindow as SimHubWPF.MainWindow).Model.ReplayMode = ReplayModes.Live;
         }
 
 

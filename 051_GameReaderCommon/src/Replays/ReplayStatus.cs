@@ -246,6 +246,16 @@ namespace GameReaderCommon.Replays
             Metadata.ToJsonFile(FileName + ".metadata");
         }
 
+        /// <summary>
+        /// Raised by the replay window's timer on the UI thread: the reader's thread moves Position at every
+        /// frame, the window's slider and preview follow it here.
+        /// </summary>
+        public void UpdateUIData()
+        {
+            OnPropertyChanged(nameof(Position));
+            OnPropertyChanged(nameof(PreviewImage));
+        }
+
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));

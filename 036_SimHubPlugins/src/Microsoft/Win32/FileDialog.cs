@@ -6,7 +6,7 @@ namespace Microsoft.Win32
 {
     public class SHOpenFileDialog : SHFileDialog<OpenFileDialog>
     {
-        public SHOpenFileDialog(string rememberKey, string defaultDirectory) : base(rememberKey, defaultDirectory)
+        public SHOpenFileDialog(string rememberKey, string defaultDirectory = null) : base(rememberKey, defaultDirectory)
         {
         }
 
@@ -21,7 +21,7 @@ namespace Microsoft.Win32
 
     public class SHSaveFileDialog : SHFileDialog<SaveFileDialog>
     {
-        public SHSaveFileDialog(string rememberKey, string defaultDirectory) : base(rememberKey, defaultDirectory)
+        public SHSaveFileDialog(string rememberKey, string defaultDirectory = null) : base(rememberKey, defaultDirectory)
         {
         }
 
