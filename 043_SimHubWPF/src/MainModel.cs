@@ -42,6 +42,15 @@ namespace SimHubWPF
 
         public ReplayModes ReplayMode { get; set; }
 
+        /// <summary>Called by Fody when ReplayMode changes: the current game's manager goes live, records or replays.</summary>
+        private void OnReplayModeChanged()
+        {
+            if (PluginManager.GameManager != null)
+            {
+                PluginManager.GameManager.ReplayMode = ReplayMode;
+            }
+        }
+
         public bool IsKioskLockActive { get; private set; }
 
         public void RefreshShownGames()

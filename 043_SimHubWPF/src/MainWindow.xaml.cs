@@ -3,12 +3,15 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using System.Runtime.InteropServices;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using GameReaderCommon;
 using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.Dash.WPFUI;
 using SimHub.Plugins.UI;
 using SimHubWPF.Controls;
+using SimHubWPF.Controls.DeviceLogging;
 
 namespace SimHubWPF
 {
@@ -27,6 +30,8 @@ namespace SimHubWPF
 
         private readonly HomePageWidgets homePage;
 
+        private readonly CarSettings carSettings = new CarSettings();
+
         public MainWindow(ProgramStart start)
         {
             PluginManager = start.PluginManager;
@@ -43,6 +48,7 @@ namespace SimHubWPF
             homePage.ApplyGameSettings += (s, game) => ChangeGame(game);
 
             BuildMenu(start);
+            homePage.Update(PluginManager);
             ChangeGame(start.GetStartGame());
             menu.SelectedItem = MenuEntries.FirstOrDefault(i => i.Key == start.Settings.LastTabShown) ?? MenuEntries.First();
         }
@@ -62,7 +68,9 @@ namespace SimHubWPF
                 var title = (plugin as IWPFSettingsV2)?.LeftMenuTitle ?? PluginFinder.GetName(plugin);
                 MenuEntries.Add(new MainMenuEntry(plugin.GetType().FullName, title, () => plugin.GetWPFSettingsControl(PluginManager), plugin));
             }
+            MenuEntries.Add(new MainMenuEntry("CarSettings", "Car settings", () => carSettings));
             MenuEntries.Add(new MainMenuEntry("Logging", "Logging", () => new Logging()));
+            MenuEntries.Add(new MainMenuEntry("DeviceLogging", "Device logs", () => new LoggingListControl()));
         }
 
         private void menu_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -91,8 +99,10 @@ namespace SimHubWPF
             changeGame.SetGame(game);
             changeGame.Visibility = Visibility.Visible;
             changeGame.SetStatus("Loading " + game.Name);
+            Model.ReplayMode = ReplayModes.Live;
             Model.Start.SetGame(game);
             Model.CurrentGame = game;
+            carSettings.DataContext = (PluginManager.GameManager as ICarManager)?.CarManager;
             homePage.gameList.UpdateGameStatus(game, PluginManager.GameManager);
             changeGame.Visibility = Visibility.Collapsed;
         }
@@ -100,6 +110,39 @@ namespace SimHubWPF
         public void ShowGameSettings_Click(object sender, RoutedEventArgs e)
         {
             homePage.gameList.btnConfigureGames_Click(sender, e);
+        }
+
+        /// <summary>Starts recording the current game after the record settings are confirmed; a second click stops it.</summary>
+        private async void Record_Click(object sender, RoutedEventArgs e)
+        {
+            if (Model.ReplayMode == ReplayModes.Record)
+            {
+                Model.ReplayMode = ReplayModes.Live;
+            }
+            else if (await new RecordSettings().ShowDialogWindowAsync(this) == System.Windows.Forms.DialogResult.OK)
+            {
+                Model.ReplayMode = ReplayModes.Record;
+            }
+        }
+
+        /// <summary>Lists the current game's replays; the one played is read by the game's manager and steered by the replay window.</summary>
+        private async void Replays_Click(object sender, RoutedEventArgs e)
+        {
+            var replays = new ReplayManager(PluginManager.GameManager.GetReplays());
+            replays.OK += (s, file) =>
+            {
+                PluginManager.GameManager.RequestedReplay = file;
+                Model.ReplayMode = ReplayModes.Replay;
+                new ReplayControls { DataContext = PluginManager.GameManager.GetReplayStatus(), Owner = this }.Show();
+            };
+            await replays.ShowDialogWindowAsync(this);
+        }
+
+        /// <summary>Lets the user choose the games shown in the game list.</summary>
+        private async void GameList_Click(object sender, RoutedEventArgs e)
+        {
+            await new GameListSetupDialog { MainModel = Model }.ShowDialogWindowAsync(this);
+            Model.RefreshShownGames();
         }
 
         public void ShowCarSettings()
@@ -129,6 +172,45 @@ namespace SimHubWPF
             {
                 System.Diagnostics.Process.Start(System.Reflection.Assembly.GetEntryAssembly().Location);
             }
+        }
+
+        private static readonly Guid GUID_CONSOLE_DISPLAY_STATE = new Guid("6FE69556-704A-47A0-8F24-C28D936FDA47");
+        private const int WM_POWERBROADCAST = 0x0218;
+        private const int PBT_POWERSETTINGCHANGE = 0x8013;
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr RegisterPowerSettingNotification(IntPtr hRecipient, ref Guid powerSettingGuid, int flags);
+
+        [StructLayout(LayoutKind.Sequential, Pack = 4)]
+        private struct POWERBROADCAST_SETTING
+        {
+            public Guid PowerSetting;
+            public uint DataLength;
+            public uint Data;
+        }
+
+        /// <summary>Asks Windows for the display's power notices (off, on, dimmed), handled in WndProc.</summary>
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            var source = (HwndSource)PresentationSource.FromVisual(this);
+            var guid = GUID_CONSOLE_DISPLAY_STATE;
+            RegisterPowerSettingNotification(source.Handle, ref guid, 0);
+            source.AddHook(WndProc);
+        }
+
+        /// <summary>Passes the display state to PluginManager: off (0) is false, on (1) and dimmed (2) are true.</summary>
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == WM_POWERBROADCAST && wParam.ToInt32() == PBT_POWERSETTINGCHANGE)
+            {
+                var setting = Marshal.PtrToStructure<POWERBROADCAST_SETTING>(lParam);
+                if (setting.PowerSetting == GUID_CONSOLE_DISPLAY_STATE)
+                {
+                    PluginManager.SetMonitorPowerStatus(setting.Data != 0);
+                }
+            }
+            return IntPtr.Zero;
         }
 
         protected override void OnClosing(CancelEventArgs e)

@@ -79,7 +79,6 @@ namespace SimHub.Plugins.HomeWidgets
             if (SearchWidget != null)
             {
                 container.WidgetControl = SearchWidget;
-                container.PluginSourceType = container.PluginSourceId;
             }
             else
             {

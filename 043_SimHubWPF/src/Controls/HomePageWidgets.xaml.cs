@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using SimHub.Plugins;
+using SimHub.Plugins.HomeWidgets;
 
 namespace SimHubWPF.Controls;
 
@@ -53,7 +54,11 @@ public partial class HomePageWidgets : UserControl
         (Window.GetWindow(this) as MainWindow).ShowGameSettings_Click(sender, e);
     }
 
+    /// <summary>Shows the widgets of the home page's settings, each from the started plugin that provides it.</summary>
     public void Update(PluginManager manager)
     {
+        var widgetManager = new WidgetManager();
+        widgetManager.Init(MainModel.Start.Settings.HomepageSettings.WidgetSettings, manager.GetPlugins());
+        widgets.Manager = widgetManager;
     }
 }

@@ -20,5 +20,8 @@ namespace SimHubWPF.Properties
 
         /// <summary>The password that unlocks the kiosk lock; none, the window cannot be locked.</summary>
         public string KioskPassword { get; set; }
+
+        /// <summary>The home page's widgets.</summary>
+        public SimHubWPF.Models.Homepage.HomepageSettings HomepageSettings { get; set; } = new SimHubWPF.Models.Homepage.HomepageSettings();
     }
 }
