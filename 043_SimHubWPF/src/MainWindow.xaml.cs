@@ -69,6 +69,8 @@ namespace SimHubWPF
                 MenuEntries.Add(new MainMenuEntry(plugin.GetType().FullName, title, () => plugin.GetWPFSettingsControl(PluginManager), plugin));
             }
             MenuEntries.Add(new MainMenuEntry("CarSettings", "Car settings", () => carSettings));
+            MenuEntries.Add(new MainMenuEntry("InputMapping", "Controls", () => new InputMappingList { DataContext = PluginManager.Settings.InputActionMapping }));
+            MenuEntries.Add(new MainMenuEntry("EventMapping", "Events", () => new EventMappingList { DataContext = PluginManager.Settings.EventActionMapping }));
             MenuEntries.Add(new MainMenuEntry("Logging", "Logging", () => new Logging()));
             MenuEntries.Add(new MainMenuEntry("DeviceLogging", "Device logs", () => new LoggingListControl()));
         }

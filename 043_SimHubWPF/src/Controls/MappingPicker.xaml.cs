@@ -40,7 +40,7 @@ namespace SimHubWPF.Controls
         /// Unlike ShowInputDialog, this never subscribes to InputTriggered, so physical inputs are
         /// not captured here.
         /// </summary>
-        public async Task ShowDialog(FrameworkElement source, PluginManager pluginManager, System.Collections.Generic.List<string> list1, System.Collections.Generic.List<string> list2, Mapping mapping, System.Action<Mapping> OnOkAction, Action OnCancelAction)
+        public async Task ShowDialog(FrameworkElement source, PluginManager pluginManager, System.Collections.Generic.List<string> list1, System.Collections.Generic.List<string> list2, Mapping mapping, System.Action<Mapping> OnOkAction, Action OnCancelAction = null)
         {
             FillModel(list1, list2, mapping);
 
@@ -100,7 +100,7 @@ namespace SimHubWPF.Controls
             }
         }
 
-        public async Task ShowInputDialog(FrameworkElement source, PluginManager pluginManager, System.Collections.Generic.List<string> list1, System.Collections.Generic.List<string> list2, InputMapping mapping, System.Action<InputMapping> OnOkAction, Action OnCancelAction)
+        public async Task ShowInputDialog(FrameworkElement source, PluginManager pluginManager, System.Collections.Generic.List<string> list1, System.Collections.Generic.List<string> list2, InputMapping mapping, System.Action<InputMapping> OnOkAction, Action OnCancelAction = null)
         {
             FillModel(list1, list2, mapping);
             MainWindow.PluginManager.InputTriggered += PluginManager_InputTriggered;
