@@ -1,0 +1,105 @@
+// Stand-in for GongSolutions.Wpf.DragDrop's drop-target side (outside library, not served): the attached
+// properties the XAML sets (IsDragSource, IsDropTarget, DropHandler), the drop-target/drop-info contracts,
+// a default handler that reorders an item inside its own list, and the visual-tree helper the parts call.
+using System.Collections;
+using System.Windows;
+using System.Windows.Markup;
+using System.Windows.Media;
+
+[assembly: XmlnsDefinition("urn:gong-wpf-dragdrop", "GongSolutions.Wpf.DragDrop")]
+
+namespace GongSolutions.Wpf.DragDrop
+{
+    public interface IDragInfo
+    {
+        object SourceItem { get; }
+        IEnumerable SourceCollection { get; }
+        int SourceIndex { get; }
+    }
+
+    public interface IDropInfo
+    {
+        IDragInfo DragInfo { get; }
+        IEnumerable TargetCollection { get; }
+        int InsertIndex { get; }
+        DragDropEffects Effects { get; set; }
+    }
+
+    public interface IDropTarget
+    {
+        void DragOver(IDropInfo dropInfo);
+        void DragEnter(IDropInfo dropInfo);
+        void DragLeave(IDropInfo dropInfo);
+        void Drop(IDropInfo dropInfo);
+    }
+
+    public class DefaultDropHandler : IDropTarget
+    {
+        public virtual void DragOver(IDropInfo dropInfo)
+        {
+            dropInfo.Effects = dropInfo.DragInfo?.SourceItem != null && dropInfo.TargetCollection is IList ? DragDropEffects.Move : DragDropEffects.None;
+        }
+
+        public virtual void DragEnter(IDropInfo dropInfo)
+        {
+        }
+
+        public virtual void DragLeave(IDropInfo dropInfo)
+        {
+        }
+
+        /// <summary>Moves the dragged item to the insert index; an item from another list is inserted.</summary>
+        public virtual void Drop(IDropInfo dropInfo)
+        {
+            var target = dropInfo.TargetCollection as IList;
+            var item = dropInfo.DragInfo?.SourceItem;
+            if (target == null || item == null) return;
+            var index = dropInfo.InsertIndex;
+            var old = target.IndexOf(item);
+            if (old >= 0)
+            {
+                target.RemoveAt(old);
+                if (old < index) index--;
+            }
+            target.Insert(System.Math.Max(0, System.Math.Min(index, target.Count)), item);
+        }
+    }
+
+    public static class DragDrop
+    {
+        public static readonly DependencyProperty IsDragSourceProperty = DependencyProperty.RegisterAttached("IsDragSource", typeof(bool), typeof(DragDrop), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsDropTargetProperty = DependencyProperty.RegisterAttached("IsDropTarget", typeof(bool), typeof(DragDrop), new PropertyMetadata(false));
+        public static readonly DependencyProperty DropHandlerProperty = DependencyProperty.RegisterAttached("DropHandler", typeof(IDropTarget), typeof(DragDrop));
+
+        public static bool GetIsDragSource(UIElement target) => (bool)target.GetValue(IsDragSourceProperty);
+        public static void SetIsDragSource(UIElement target, bool value) => target.SetValue(IsDragSourceProperty, value);
+        public static bool GetIsDropTarget(UIElement target) => (bool)target.GetValue(IsDropTargetProperty);
+        public static void SetIsDropTarget(UIElement target, bool value) => target.SetValue(IsDropTargetProperty, value);
+        public static IDropTarget GetDropHandler(UIElement target) => (IDropTarget)target.GetValue(DropHandlerProperty);
+        public static void SetDropHandler(UIElement target, IDropTarget value) => target.SetValue(DropHandlerProperty, value);
+    }
+}
+
+namespace GongSolutions.Wpf.DragDrop.Utilities
+{
+    public static class VisualTreeExtensions
+    {
+        /// <summary>First descendant of type T, breadth first.</summary>
+        public static T GetVisualDescendent<T>(this DependencyObject d) where T : DependencyObject
+        {
+            var queue = new System.Collections.Generic.Queue<DependencyObject>();
+            if (d != null) queue.Enqueue(d);
+            while (queue.Count > 0)
+            {
+                var cur = queue.Dequeue();
+                for (var i = 0; i < VisualTreeHelper.GetChildrenCount(cur); i++)
+                {
+                    var child = VisualTreeHelper.GetChild(cur, i);
+                    if (child is T found) return found;
+                    queue.Enqueue(child);
+                }
+            }
+            return null;
+        }
+    }
+}
