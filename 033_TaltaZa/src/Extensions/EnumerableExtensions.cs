@@ -35,5 +35,20 @@ namespace TaltaZa.Extensions
             }
             return count == 0 ? defaultValue : sum / count;
         }
+
+        /// <summary>
+        /// Sum of the selected values, or defaultValue for an empty sequence (used by LedSplit).
+        /// </summary>
+        public static int SumOrDefault<T>(this IEnumerable<T> source, Func<T, int> selector, int defaultValue)
+        {
+            int sum = 0;
+            int count = 0;
+            foreach (var item in source)
+            {
+                sum += selector(item);
+                count++;
+            }
+            return count == 0 ? defaultValue : sum;
+        }
     }
 }

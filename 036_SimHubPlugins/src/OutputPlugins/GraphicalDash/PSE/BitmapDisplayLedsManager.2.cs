@@ -47,7 +47,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// <summary>
         /// Zero interval and no attempt limit.
         /// </summary>
-        public override int ReConnectIntervalSeconds => 0;
+        public override double ReConnectIntervalSeconds => 0;
         public override int? ReConnectAttempts => null;
 
         #region LedsGenericManager

@@ -41,7 +41,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         public event EventHandler OnError;
         public event EventHandler OnDisconnect;
 
-        public abstract T GetDriver();
+        /// <summary>The driver of the device; managers that name no driver (found by their type only) open none.</summary>
+        public virtual T GetDriver() => null;
 
         public T Device { get; private set; }
 
