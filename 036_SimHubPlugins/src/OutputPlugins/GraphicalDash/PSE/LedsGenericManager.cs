@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using LanleLio;
 using LanleLio.Base;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
