@@ -44,7 +44,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
                 });
 
             // Device id 8204, with 8 passed where the other wheels pass 4.
-            return CubeControlsLedsDriverV2.GetDevice(mapping,
+            return (CubeControlsLedsDriverV2)CubeControlsLedsDriverV2.GetDevice(mapping,
                 8204,
                 -1,
                 8,

@@ -15,7 +15,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
             // Buttons 10 and 11 each appear twice, so two consecutive positions share one index.
             // LedMap 0 to 14 sit between the button entries, and buttons 12 and 13 come last. The
             // order must be kept as written.
-            return LanleLio.CubeControlsLedsDriverV2.GetDevice(new PhysicalMapper(
+            return (LanleLio.CubeControlsLedsDriverV2)LanleLio.CubeControlsLedsDriverV2.GetDevice(new PhysicalMapper(
                 new LanleLio.Mapper.ButtonMap(0),
                 new LanleLio.Mapper.ButtonMap(1),
                 new LanleLio.Mapper.ButtonMap(2),
@@ -65,7 +65,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
             // button. The ColorOrder.BRG entries differ from their plain counterparts only in
             // colour order. Keep each IgnoreMap where it is, because it holds a position in the
             // sequence.
-            return LanleLio.CubeControlsLedsDriverV2.GetDevice(new PhysicalMapper(
+            return (LanleLio.CubeControlsLedsDriverV2)LanleLio.CubeControlsLedsDriverV2.GetDevice(new PhysicalMapper(
                 new LanleLio.Mapper.ButtonMap(0),
                 new LanleLio.Mapper.ButtonMap(1),
                 new LanleLio.Mapper.ButtonMap(2),
@@ -120,7 +120,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             // The mapping comes from CubeControlsHelper and is not declared inline, so edits to
             // that helper affect this device.
-            return LanleLio.CubeControlsLedsDriverV2.GetDevice(CubeControlsHelper.GetCSX3FPROMapping(), 8199, -1, 4, 51314, -1);
+            return (LanleLio.CubeControlsLedsDriverV2)LanleLio.CubeControlsLedsDriverV2.GetDevice(CubeControlsHelper.GetCSX3FPROMapping(), 8199, -1, 4, 51314, -1);
         }
     }
 
@@ -157,7 +157,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
             // The LED count given to NeutralLedsMapper differs per device: 20 here and in the
             // button box, 16 for the GT wheel, 12 for the GT EVO. It must match the device it is
             // paired with.
-            return LanleLio.RacingFuelBrakeLightDriver.GetDevice(
+            return (LanleLio.RacingFuelBrakeLightDriver)LanleLio.RacingFuelBrakeLightDriver.GetDevice(
                 new LanleLio.Mapper.NeutralLedsMapper(20), 41962);
         }
     }
@@ -166,7 +166,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
     {
         public override LanleLio.RacingFuelAcademyButtonBoxDriver GetDriver()
         {
-            return LanleLio.RacingFuelAcademyButtonBoxDriver.GetDevice(
+            return (LanleLio.RacingFuelAcademyButtonBoxDriver)LanleLio.RacingFuelAcademyButtonBoxDriver.GetDevice(
                 new LanleLio.Mapper.NeutralLedsMapper(20), 41998);
         }
     }
@@ -176,7 +176,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
     {
         public override LanleLio.RacingFuelAcademyGTWheelDriver GetDriver()
         {
-            return LanleLio.RacingFuelAcademyGTWheelDriver.GetDevice(
+            return (LanleLio.RacingFuelAcademyGTWheelDriver)LanleLio.RacingFuelAcademyGTWheelDriver.GetDevice(
                 new LanleLio.Mapper.NeutralLedsMapper(16), 41822);
         }
     }
@@ -185,7 +185,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
     {
         public override LanleLio.RacingFuelGTEVODriver GetDriver()
         {
-            return LanleLio.RacingFuelGTEVODriver.GetDevice(
+            return (LanleLio.RacingFuelGTEVODriver)LanleLio.RacingFuelGTEVODriver.GetDevice(
                 new LanleLio.Mapper.NeutralLedsMapper(12), 42176);
         }
     }
@@ -202,7 +202,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             // Group indices run from 0 to 17 without gaps. The LedRangeMap sits between groups 13
             // and 14 but does not consume a group index.
-            return LanleLio.SimagicGTNeoDriver.GetDevice(new PhysicalMapper(
+            return (LanleLio.SimagicGTNeoDriver)LanleLio.SimagicGTNeoDriver.GetDevice(new PhysicalMapper(
                 new LanleLio.Mapper.ButtonGroupMap(0, 1),
                 new LanleLio.Mapper.ButtonGroupMap(1, 1),
                 new LanleLio.Mapper.ButtonGroupMap(2, 1),
@@ -278,7 +278,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
             // There are four ButtonGroupMap(…, 12) entries and four values in the array. Across
             // these Simagic wheels, the array length always equals the number of such groups. Keep
             // the two counts in step when adding or removing a group.
-            return LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
+            return (LanleLio.SimagicWheelDriver)LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
                 new LanleLio.Mapper.ButtonGroupMap(0, 1),
                 new LanleLio.Mapper.ButtonGroupMap(1, 1),
                 new LanleLio.Mapper.ButtonGroupMap(2, 1),
@@ -321,7 +321,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             // There are three ButtonGroupMap(…, 12) entries, matching the three array values.
             // Button group numbering continues at 13 after the LedRangeMap.
-            return LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
+            return (LanleLio.SimagicWheelDriver)LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
                 new LanleLio.Mapper.ButtonGroupMap(0, 1),
                 new LanleLio.Mapper.ButtonGroupMap(1, 1),
                 new LanleLio.Mapper.ButtonGroupMap(2, 1),
@@ -352,7 +352,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             // Two 12-groups are paired with two array values. The last two entries are plain
             // ButtonMap, unlike the grouped entries before them.
-            return LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
+            return (LanleLio.SimagicWheelDriver)LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
                 new LanleLio.Mapper.ButtonGroupMap(0, 1),
                 new LanleLio.Mapper.ButtonGroupMap(1, 1),
                 new LanleLio.Mapper.ButtonGroupMap(2, 1),
@@ -379,7 +379,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
             // Group 9 is listed before group 8, and the array lists 29 before 17. Both are kept in
             // this order rather than sorted, so reordering one without the other changes the
             // pairing.
-            return LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
+            return (LanleLio.SimagicWheelDriver)LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
                 new LanleLio.Mapper.ButtonGroupMap(0, 1),
                 new LanleLio.Mapper.ButtonGroupMap(1, 1),
                 new LanleLio.Mapper.ButtonGroupMap(2, 1),
@@ -404,7 +404,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             // The UD68, UD2S and DS5S managers share SimCoreUD68Driver. They differ only in LED
             // count (22, 26, 23) and the number passed to GetDevice.
-            return LanleLio.SimCoreUD68Driver.GetDevice(
+            return (LanleLio.SimCoreUD68Driver)LanleLio.SimCoreUD68Driver.GetDevice(
                 new LanleLio.Mapper.NeutralLedsMapper(22), 600);
         }
     }
@@ -413,7 +413,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
     {
         public override LanleLio.SimCoreUD68Driver GetDriver()
         {
-            return LanleLio.SimCoreUD68Driver.GetDevice(
+            return (LanleLio.SimCoreUD68Driver)LanleLio.SimCoreUD68Driver.GetDevice(
                 new LanleLio.Mapper.NeutralLedsMapper(26), 800);
         }
     }
@@ -421,7 +421,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
     {
         public override LanleLio.SimCoreUD68Driver GetDriver()
         {
-            return LanleLio.SimCoreUD68Driver.GetDevice(
+            return (LanleLio.SimCoreUD68Driver)LanleLio.SimCoreUD68Driver.GetDevice(
                 new LanleLio.Mapper.NeutralLedsMapper(23), 900);
         }
     }
@@ -431,7 +431,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             // Buttons run from 7 down to 0 after the LED range, so the first button position uses
             // index 7. Reversing the list would mirror the layout.
-            return LanleLio.SimCoreSTD98Driver.GetDevice(
+            return (LanleLio.SimCoreSTD98Driver)LanleLio.SimCoreSTD98Driver.GetDevice(
                 new PhysicalMapper(
                 new LanleLio.Mapper.LedRangeMap(0, 8),
                 new LanleLio.Mapper.ButtonMap(7),

@@ -11,7 +11,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// </summary>
         public override CubeControlsLedsDriverV2 GetDriver()
         {
-            return CubeControlsLedsDriverV2.GetDevice(
+            return (CubeControlsLedsDriverV2)CubeControlsLedsDriverV2.GetDevice(
                 new PhysicalMapper(new IMap[] {
                     new ButtonMap(0),
                     new ButtonMap(1),

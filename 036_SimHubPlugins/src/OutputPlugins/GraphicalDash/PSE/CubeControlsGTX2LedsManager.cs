@@ -13,7 +13,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
 
             // Buttons 6 and 1, and others, appear twice because two outputs share one button.
-            return CubeControlsLedsDriverV2.GetDevice(
+            return (CubeControlsLedsDriverV2)CubeControlsLedsDriverV2.GetDevice(
                     new PhysicalMapper(new IMap[] {
                     new ButtonMap(0),
                     new ButtonMap(5),

@@ -120,7 +120,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         public override CubeControlsLedsDriverV2 GetDriver()
         {
 
-            return CubeControlsLedsDriverV2.GetDevice(
+            return (CubeControlsLedsDriverV2)CubeControlsLedsDriverV2.GetDevice(
                 CubeControlsHelper.GetCSX3FPROMapping(),
                 8200,
                 -1,

@@ -24,7 +24,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
 
             // The vid given to the constructor is not passed to the driver, which gets 51314
             // instead.
-            return CubeControlsLedsDriverV2.GetDevice(
+            return (CubeControlsLedsDriverV2)CubeControlsLedsDriverV2.GetDevice(
                 this.Mapper,
                 this.Pid,
                 -1,

@@ -8,6 +8,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
     /// </summary>
     public class GForceLCDProLedsManager : LedsGenericManager<GForceLCDProLedsDriver>
     {
-        public override GForceLCDProLedsDriver GetDriver() => GForceLCDProLedsDriver.GetDevice(512);
+        public override GForceLCDProLedsDriver GetDriver() => (GForceLCDProLedsDriver)GForceLCDProLedsDriver.GetDevice(512);
     }
 }

@@ -12,7 +12,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// <summary>
         /// Same button layout as the Formula Pro Elite V2 manager but with 16 LEDs instead of 20.
         /// </summary>
-        public override GSISimOSDriver GetDriver() => GSISimOSDriver.GetDevice(new PhysicalMapper(
+        public override GSISimOSDriver GetDriver() => (GSISimOSDriver)GSISimOSDriver.GetDevice(new PhysicalMapper(
                 new ButtonGroupMap(0, 5),
                 new ButtonGroupMap(1, 4),
                 new ButtonGroupMap(2, 5),

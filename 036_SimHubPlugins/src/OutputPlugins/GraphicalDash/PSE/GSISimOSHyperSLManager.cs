@@ -12,7 +12,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// <summary>
         /// Same 17-by-4 button layout as the Hyper P1 manager with 18 LEDs instead of 20.
         /// </summary>
-        public override GSISimOSDriver GetDriver() => GSISimOSDriver.GetDevice(new PhysicalMapper(
+        public override GSISimOSDriver GetDriver() => (GSISimOSDriver)GSISimOSDriver.GetDevice(new PhysicalMapper(
                    new ButtonGroupMap(0, 4),
                    new ButtonGroupMap(1, 4),
                    new ButtonGroupMap(2, 4),

@@ -37,7 +37,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             // Arguments are positional: mapper, pid, serial, controllerPid, vid, controllerVid.
             // Keep this order when editing.
-            return AlnoNorUniversalHID.GetDevice(PhysicalMapper, pid, RequestedSerialNumber, controllerPid, vid, controllerVid);
+            return (AlnoNorUniversalHID)AlnoNorUniversalHID.GetDevice(PhysicalMapper, pid, RequestedSerialNumber, controllerPid, vid, controllerVid);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             // Maps 16 single LEDs, then 16 groups of 4 button LEDs. The controller product id is
             // 0xE5D4.
-            return AlnoNorUniversalHID.GetDevice(new PhysicalMapper(
+            return (AlnoNorUniversalHID)AlnoNorUniversalHID.GetDevice(new PhysicalMapper(
                    new RepeatGroup(new LedMap(0), 16),
                    new RepeatGroup(new ButtonGroupMap(0, 4), 16)// on alnonor dash you have 16 rotaries + 64 buttons
                ), pid: 0xE5D3, null, 0xE5D4);

@@ -11,6 +11,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// <summary>
         /// The product id 0x9DEF must match the one given to the base constructor.
         /// </summary>
-        public override PSEDDXLedsDriver GetDriver() => PSEDDXLedsDriver.GetDevice(0x9DEF, new[] { 2, 3, 7 }, RequestedSerialNumber);
+        public override PSEDDXLedsDriver GetDriver() => (PSEDDXLedsDriver)PSEDDXLedsDriver.GetDevice(0x9DEF, new[] { 2, 3, 7 }, RequestedSerialNumber);
     }
 }

@@ -12,6 +12,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// The array 2, 3, 7, 8 is passed to the driver as given; the GPX and DDR managers pass 2,
         /// 3, 7 only.
         /// </summary>
-        public override PSEDDXLedsDriver GetDriver() => PSEDDXLedsDriver.GetDevice(0xACCA, new[] { 2, 3, 7, 8 }, RequestedSerialNumber);
+        public override PSEDDXLedsDriver GetDriver() => (PSEDDXLedsDriver)PSEDDXLedsDriver.GetDevice(0xACCA, new[] { 2, 3, 7, 8 }, RequestedSerialNumber);
     }
 }

@@ -7,6 +7,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// <summary>
         /// A null serial is always passed, so no particular unit can be chosen.
         /// </summary>
-        public override PSEDDXLedsDriver GetDriver() => PSEDDXLedsDriver.GetDevice(0xF1CA, new[] { 2, 3, 7 }, null);
+        public override PSEDDXLedsDriver GetDriver() => (PSEDDXLedsDriver)PSEDDXLedsDriver.GetDevice(0xF1CA, new[] { 2, 3, 7 }, null);
     }
 }

@@ -27,7 +27,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
 
         public override RenvenexRacingArturaDriver GetDriver()
         {
-            return RenvenexRacingArturaDriver.GetDevice(this.mapper, this.pid);
+            return (RenvenexRacingArturaDriver)RenvenexRacingArturaDriver.GetDevice(this.mapper, this.pid);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         public override SymProjectsGearUPDriver GetDriver()
         {
             // Eight LEDs are passed through unmapped. The device is matched by product id 0xDECA.
-            return SymProjectsGearUPDriver.GetDevice(new NeutralLedsMapper(ledCount: 8), pid: 0xDECA);
+            return (SymProjectsGearUPDriver)SymProjectsGearUPDriver.GetDevice(new NeutralLedsMapper(8), pid: 0xDECA);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
 
 
             // Shares the Cube Controls driver with this layout; only the device ids below differ.
-            return CubeControlsLedsDriverV2.GetDevice(
+            return (CubeControlsLedsDriverV2)CubeControlsLedsDriverV2.GetDevice(
                 new PhysicalMapper(new IMap[] {
                     new ButtonMap(0),
                     new ButtonMap(5),
