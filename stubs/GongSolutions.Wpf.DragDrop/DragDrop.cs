@@ -1,5 +1,5 @@
-// Stand-in for GongSolutions.Wpf.DragDrop (outside library, not served): the parts import the
-// GongSolutions.Wpf.DragDrop namespace but call none of its members, so it holds no public type.
+// Stand-in for GongSolutions.Wpf.DragDrop (outside library, not served): marks the namespace; the types the
+// parts use are in DropTarget.cs.
 namespace GongSolutions.Wpf.DragDrop
 {
     internal static class NamespaceMarker
