@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
-using SimHub.Logging;
+using static SimHub.Logging;
 using SimHub.Plugins.ScreenCapture;
 using SimHub.ScreenCapture;
 using System;

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Net;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System.IO;
 
 namespace SimHub.Plugins.Web.Controllers
