@@ -1,7 +1,9 @@
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
 using System;
 using System.Linq;
+using System.Reflection;
 
 namespace SimHub.Plugins.Web.Controllers
 {
@@ -21,7 +23,9 @@ namespace SimHub.Plugins.Web.Controllers
 
         public void OnActionExecuting(ActionExecutingContext context)
         {
-            var attrs = context.ActionDescriptor.EndpointMetadata.OfType<MotionApiEnabledAttribute>();
+            // ASP.NET Core 2.3 (the 2.1 API) has no EndpointMetadata: the mark is read from the action and its controller.
+            var action = context.ActionDescriptor as ControllerActionDescriptor;
+            var attrs = action == null ? Enumerable.Empty<MotionApiEnabledAttribute>() : action.MethodInfo.GetCustomAttributes<MotionApiEnabledAttribute>(true).Concat(action.ControllerTypeInfo.GetCustomAttributes<MotionApiEnabledAttribute>(true));
             if (!attrs.Any())
                 return;
 
