@@ -45,6 +45,23 @@ namespace HelixToolkit.Wpf
         public MouseGesture PanGesture { get; set; }
         public MouseGesture PanGesture2 { get; set; }
         public bool ShowViewCube { get; set; }
+        public bool IsPanEnabled { get; set; } = true;
+        public bool IsZoomEnabled { get; set; } = true;
+        public bool ZoomExtentsWhenLoaded { get; set; }
+        public double OrthographicWidth { get; set; } = 10;
+
+        /// <summary>Swaps the camera for an orthographic one of OrthographicWidth (or back to a perspective one).</summary>
+        public bool Orthographic
+        {
+            get => Viewport.Camera is OrthographicCamera;
+            set
+            {
+                var c = Camera;
+                Viewport.Camera = value
+                    ? (ProjectionCamera)new OrthographicCamera(c.Position, c.LookDirection, c.UpDirection, OrthographicWidth)
+                    : new PerspectiveCamera(c.Position, c.LookDirection, c.UpDirection, 45);
+            }
+        }
 
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
@@ -75,7 +92,7 @@ namespace HelixToolkit.Wpf
                 camera.Position = turn.Transform(camera.Position);
                 camera.LookDirection = turn.Transform(camera.LookDirection);
             }
-            else if (Matches(PanGesture) || Matches(PanGesture2))
+            else if (IsPanEnabled && (Matches(PanGesture) || Matches(PanGesture2)))
             {
                 var right = Vector3D.CrossProduct(camera.LookDirection, camera.UpDirection);
                 right.Normalize();
@@ -88,7 +105,7 @@ namespace HelixToolkit.Wpf
         {
             base.OnMouseWheel(e);
             var camera = Camera;
-            if (camera == null) return;
+            if (camera == null || !IsZoomEnabled) return;
             double f = e.Delta > 0 ? 0.1 : -0.1;
             camera.Position += camera.LookDirection * f;
             camera.LookDirection *= 1 - f;

@@ -1,4 +1,4 @@
-// Stand-in for HelixToolkit.Wpf's visuals: DefaultLights, LinesVisual3D, BillboardTextVisual3D, SphereVisual3D
+// Stand-in for HelixToolkit.Wpf's visuals: DefaultLights, SunLight, LinesVisual3D, BillboardTextVisual3D, SphereVisual3D
 // and BoxVisual3D, each a ModelVisual3D that rebuilds its model when a property changes.
 using System.Windows;
 using System.Windows.Controls;
@@ -16,6 +16,14 @@ namespace HelixToolkit.Wpf
             lights.Children.Add(new DirectionalLight(Colors.White, new Vector3D(-1, -1, -1)));
             lights.Children.Add(new DirectionalLight(Color.FromRgb(128, 128, 128), new Vector3D(1, 1, -0.5)));
             Content = lights;
+        }
+    }
+
+    public class SunLight : ModelVisual3D
+    {
+        public SunLight()
+        {
+            Content = new DirectionalLight(Colors.White, new Vector3D(-0.3, -0.5, -1));
         }
     }
 

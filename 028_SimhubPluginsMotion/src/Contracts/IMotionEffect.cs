@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.MotionCompensation.Base;
 using Simhub.Plugins.Motion.Models;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Plugins.SettingsBuilderModule;

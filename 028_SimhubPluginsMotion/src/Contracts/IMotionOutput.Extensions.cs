@@ -8,8 +8,6 @@ using SimHub.Plugins.Motion.Outputs;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Outputs.ControllersAggregator;
 using SimHub.Plugins.Motion.Outputs.ControllersAggregator.UI;
-using SimHub.Plugins.Motion.Outputs.ExitTest;
-using SimHub.Plugins.Motion.Outputs.Vibration;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
 using System;

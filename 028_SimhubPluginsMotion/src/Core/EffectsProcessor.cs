@@ -7,8 +7,6 @@ using SimHub.Plugins.Motion.Transitions;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Motion;
 using SimHub.Plugins.Motion;
-using SimHub.Plugins.Motion.Telemetry.Definitions;
-using SimHub.Plugins.Motion.Telemetry.SharedMemories;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SimHub.Plugins.Motion.Common;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Models;
 using TaltaZa.Extensions;

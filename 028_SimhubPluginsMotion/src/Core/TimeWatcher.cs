@@ -3,7 +3,6 @@ using SimHub.Logging;
 using System.Numerics;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Plugins.Motion.Models;
-using WYUtils;
 using System.Diagnostics;
 
 namespace SimHub.Plugins.Motion.Core

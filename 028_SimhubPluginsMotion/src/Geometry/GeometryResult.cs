@@ -1,14 +1,12 @@
 using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
-using SimHub.Plugins.TotalMotionDash2.Data;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using TaltaZa.Extensions;
-using TaltaZa.Extensions.MathNet;
 
 namespace SimHub.Plugins.Motion.Geometry
 {

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using SimHub.Plugins.Motion.Geometry.MotionCompensation;
-using SimHub.Plugins.Motion.MotionCompensation.Base;
 using SimHub.Plugins.SettingsBuilderModule;
 using System.Collections.Generic;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.Controllers;
 
 namespace SimHub.Plugins.Motion.Geometry
 {

@@ -18,7 +18,6 @@ using SimHub.Plugins.Motion.Geometry.ExtraAxis.PitchRoll;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.TLFrontRear;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.TLSingle;
 using SimHub.Plugins.Motion.MotionCompensation._6DofData;
-using SimHub.Plugins.Motion.Ressources;
 using Simhub.Plugins.Motion.Settings;
 
 using TaltaZa.Extensions;

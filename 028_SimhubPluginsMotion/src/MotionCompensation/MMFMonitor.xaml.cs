@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.Plugin.Settings;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
 using System;

@@ -20,14 +20,8 @@ using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Outputs.Booster;
 using SimHub.Plugins.Motion.Setup.Review;
 using SimHub.Plugins.Motion.Transitions;
-using SimHub.Plugins.MoveTo.Comm;
-using SimHub.Plugins.MoveTo.Geometry;
-using SimHub.Plugins.MoveTo.Outputs;
-using SimHub.WitMotion.Comm;
-using TaltaZa.Comm;
 using TaltaZa.Collections;
 using TaltaZa.Extensions;
-using TaltaZa.Telemetry;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Color = System.Drawing.Color;
@@ -36,20 +30,12 @@ using Point = System.Drawing.Point;
 using ScrollChangedEventArgs = System.Windows.Controls.ScrollChangedEventArgs;
 using TextBlock = System.Windows.Controls.TextBlock;
 using MessageBox = System.Windows.MessageBox;
-using SimHub.Plugins.Motion.Outputs.PWM;
-using SimHub.Plugins.Motion.Outputs.Serial.SerialControllers;
 using TaltaZa;
 using Timer = System.Timers.Timer;
 using Vector = System.Windows.Vector;
-using SimHub.Motion.Flags;
 using System.Security.Policy;
-using SimHub.Plugins.Motion.Outputs.Serial.SerialControllers.FireBeetle;
 using Console = System.Diagnostics.Debug;
-using SimHub.Plugins.Motion.Helpers;
-using SimHub.Plugins.MoveTo.Comm.SerialControllers.Profiles;
-using SimHub.Plugins.Motion.Controls.Settings;
 using SimHub.Plugins.SettingsBuilderModule;
-using TaltaZa.Extensions.JSON;
 
 namespace SimHub.Plugins.Motion.Outputs
 {

@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Motion;
 using SimHub.Plugins.Motion;
-using SimHub.Plugins.Motion.Compatibility;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;

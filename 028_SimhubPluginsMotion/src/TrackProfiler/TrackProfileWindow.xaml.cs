@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Wpf.Controls.PanAndZoom;
-using PanAndZoom;
 using SimHub.Plugins.UI;
 using TaltaZa.Extensions;
 using TaltaZa;

@@ -1,11 +1,7 @@
 using GameReaderCommon;
 using log4net.Core;
 using NAudio.Wave;
-using PanAndZoom;
-using SimHub.Plugins.Debugging;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
-using SimHub.Plugins.Motion.IRacing;
-using SimHub.Plugins.Motion.PSE;
 using SimHub.Plugins.Motion.TrackProfiler;
 using SimHub.Plugins.Motion.Transitions;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;

@@ -1,8 +1,6 @@
 using GameReaderCommon;
 using Newtonsoft.Json;
-using PanAndZoom;
 using log4net.Core;
-using SimHub.Plugins.Debugging;
 using SimHub.Plugins.UI;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using TaltaZa;

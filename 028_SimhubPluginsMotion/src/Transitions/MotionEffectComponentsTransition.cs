@@ -1,6 +1,5 @@
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry;
-using SimHub.Plugins.Motion.Geometry.LayoutManagement;
 using SimHub.Plugins.Motion.Models;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using SimHub.Plugins.Motion.Contracts;
-using SimHub.Plugins.Motion.Controllers;
 
 namespace SimHub.Plugins.Motion.UI
 {

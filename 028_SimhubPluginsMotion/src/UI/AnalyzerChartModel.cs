@@ -1,7 +1,6 @@
 using PropertyChanged;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText.Imp;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Render;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Settings;
 using Simhub.Plugins.Motion.Models;
 using System;
 

@@ -10,7 +10,6 @@ using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Geometry.Common;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.Serialization;
 using TaltaZa;
 
 namespace SimHub.Plugins.Motion.UI;

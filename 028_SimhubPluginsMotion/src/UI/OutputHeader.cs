@@ -1,10 +1,6 @@
 using MahApps.Metro.IconPacks;
-using SimHub.Licensing.Update;
-using SimHub.Plugins.Helpers;
-using SimHub.Plugins.Motion.DataStructures;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
-using SimHub.SimToolbar;
 using System.Windows;
 using System.Windows.Controls;
 

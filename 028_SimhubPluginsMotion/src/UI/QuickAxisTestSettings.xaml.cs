@@ -1,4 +1,3 @@
-using Simhub.Plugins.Motion.Calibrate;
 using System.Windows;
 using System.Windows.Controls;
 using static SimHub.Plugins.ThemeProvider;

@@ -8,8 +8,6 @@ using SimHub.Plugins.Motion.UI.Configuration;
 using SimHub.Plugins.OutputPlugins.EditorControls;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
-using SimHub.Plugins.Wotever;
-using SimHub.Plugins.Wotever.MainUI;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItWind.Device;
 using SimHub.Plugins.DataPlugins.ShakeItWind;
-using SimHub.SHSerialPort;
 using SimHub.WitMotion;
 using System.Windows.Controls;
 

@@ -6,7 +6,6 @@ using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.Utils;
 using System;
 using System.Collections.Generic;
 using TaltaZa.Extensions;

@@ -16,7 +16,6 @@ using Newtonsoft.Json;
 using SimHub.Motion;
 using SimHub.Plugins.Audio;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
-using SimHub.Plugins.Motion.Effects.Base.Settings.Curves;
 using SimHub.Plugins.Motion.Effects.Implementations.UI;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Geometry;

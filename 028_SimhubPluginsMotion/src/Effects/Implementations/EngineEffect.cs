@@ -13,14 +13,11 @@ using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
-using SimHub.Plugins.Motion.Effects.Base.Settings.Configuration;
-using SimHub.Plugins.Motion.Effects.Base.Settings.PresetSystem.Samples;
 using SimHub.Plugins.Motion.Effects.Implementations.UI;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Geometry.Composites;
 using SimHub.Plugins.Motion.Models;
 
-using SimHub.Plugins.Motion.Extensions;
 
 using TaltaZa.Extensions;
 

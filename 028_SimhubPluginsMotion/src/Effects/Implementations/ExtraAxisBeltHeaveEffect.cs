@@ -6,7 +6,6 @@ using GameReaderCommon.Feedback;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
-using SimHub.Plugins.Motion.Effects.Helpers;
 using SimHub.Plugins.Motion.Effects.Implementations.UI;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
-using SimHub.Plugins.Motion.Effects.Base.Settings.Axis;
 using SimHub.Plugins.Motion.Models;
 
 namespace SimHub.Plugins.Motion.Effects.Implementations

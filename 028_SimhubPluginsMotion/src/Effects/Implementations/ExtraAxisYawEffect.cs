@@ -1,6 +1,5 @@
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
-using SimHub.Plugins.Motion.Effects.Base.Settings.Axis;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.Yaw;
 using SimHub.Plugins.Motion.Models;

@@ -1,14 +1,12 @@
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
 using Newtonsoft.Json;
-using SimHub.Plugins.Motion.Constants;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Effects.Implementations.UI;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.Utilities;
 using SimHub.Plugins.SettingsBuilderModule;
 using System;
 using System.Collections.Generic;

@@ -1,13 +1,10 @@
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
-using SimHub.Plugins.Motion.Constants;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Geometry;
-using SimHub.Plugins.Motion.Local;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.Utilities;
 using System;
 using System.Collections.Generic;
 

@@ -13,7 +13,6 @@ using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Geometry.Composites;
 using SimHub.Plugins.Motion.Geometry.G2Actuators;
 using SimHub.Plugins.Motion.Effects.Base;
-using SimHub.Plugins.Motion.Utils;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Effects.Implementations.UI;
 

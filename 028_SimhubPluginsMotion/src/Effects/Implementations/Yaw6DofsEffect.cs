@@ -1,13 +1,9 @@
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
-using SimHub.Plugins.Motion.Effects.Implementations.Models;
 using SimHub.Plugins.Motion.Effects.Implementations.UI;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Geometry.Common;
-using SimHub.Plugins.Motion.Geometry.Standards.Capabilities;
-using SimHub.Plugins.Motion.Geometry.Standards.Compateability;
-using SimHub.Plugins.Motion.Geometry.Standards.Factories;
 using SimHub.Plugins.Motion.Models;
 using GameReaderCommon;
 using GameReaderCommon.Feedback;

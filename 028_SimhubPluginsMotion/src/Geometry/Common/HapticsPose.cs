@@ -1,7 +1,6 @@
 using GameReaderCommon;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry.Common;
-using SimHub.Plugins.Motion.Physics.Geometry.Contracts;
 using System.Linq;
 using System.Numerics;
 using Vector3 = System.Numerics.Vector3;

@@ -1,8 +1,6 @@
 using HelixToolkit.Wpf;
 using log4net;
-using SimHub.Plugins.Motion.Core.Exceptions;
 using SimHub.Plugins.Motion.Core.Maths;
-using SimHub.Plugins.Motion.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;

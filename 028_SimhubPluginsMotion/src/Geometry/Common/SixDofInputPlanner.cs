@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.Physics.Geometry.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Numerics;

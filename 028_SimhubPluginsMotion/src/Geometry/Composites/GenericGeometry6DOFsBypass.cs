@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry.Null;
-using SimHub.Plugins.Motion.Geometry.StewartCommon;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Transitions;

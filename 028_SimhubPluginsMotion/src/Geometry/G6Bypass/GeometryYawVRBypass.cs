@@ -14,7 +14,6 @@ using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Outputs.YawVR;
 using Simhub.Plugins.Motion.Settings;
-using YawVRAPI;
 
 namespace SimHub.Plugins.Motion.Geometry.G6Bypass;
 

@@ -18,7 +18,6 @@ using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Setup.Review;
-using SimHub.Plugins.Motion.Units;
 using TaltaZa.Extensions;
 using TaltaZa;
 using static SimHub.Plugins.Motion.Geometry.Common.Hexapods.HexapodKinematicSolver;

@@ -9,7 +9,6 @@ using SimHub.Plugins.Motion.Geometry.Common.Actuators.Linear;
 using SimHub.Plugins.Motion.Geometry.Common.Hexapods;
 using SimHub.Plugins.Motion.Geometry.Common.HitBoxes;
 using SimHub.Plugins.Motion.Geometry.G6RotaryActuators.UI;
-using SimHub.Plugins.Motion.Units;
 using SimHub.Plugins.UI;
 using TaltaZa;
 

@@ -9,7 +9,6 @@ using SimHub.Plugins.Motion.Geometry.G4Actuators;
 using SimHub.Plugins.Motion.Geometry.G6Stewart.UI;
 using SimHub.Plugins.Motion.Geometry.G6RotaryActuators.UI;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
-using SimHub.Plugins.Motion.Units;
 using System.Collections.ObjectModel;
 using System.Windows.Media.Media3D;
 using SimHub.Plugins.Motion.Geometry.G6RotaryActuators;

@@ -7,8 +7,6 @@ using SimHub.Plugins.Motion.Geometry.Common.Hexapods;
 
 using System.Windows.Media.Media3D;
 using SimHub.Plugins.Motion.Core.Maths;
-using SimHub.Plugins.Motion.ViewModels;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.Motion.Metadatas;
 using System;
 
 namespace SimHub.Plugins.Motion.Geometry.G6Stewart

@@ -1,9 +1,7 @@
 using SimHub.Plugins.Motion.Geometry.Common;
 using SimHub.Plugins.Motion.Geometry.SeatMovers.UI;
 using System.Windows.Controls;
-using SimHub.Plugins.Motion.Core.Enums;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
-using SimHub.Plugins.Motion.Display;
 
 namespace SimHub.Plugins.Motion.Geometry.SeatMovers
 {

@@ -4,9 +4,7 @@ using SimHub.Plugins.Motion.Geometry.Common.Actuators.Linear;
 using SimHub.Plugins.Motion.Geometry.Common.SeatMovers;
 using System.Windows.Media.Media3D;
 using System.Windows;
-using SimHub.Plugins.Motion.Geometry.Common.Exceptions;
 using SimHub.Plugins.Motion.Geometry.SeatMovers;
-using LinearAlgebra;
 using SimHub.Plugins.Motion.Geometry.G2Actuators;
 
 namespace SimHub.Plugins.Motion.Geometry.SeatMovers

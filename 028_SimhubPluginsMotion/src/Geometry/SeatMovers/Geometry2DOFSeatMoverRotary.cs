@@ -2,7 +2,6 @@ using SimHub.Plugins.Motion.Geometry.Common;
 using SimHub.Plugins.Motion.Geometry.SeatMovers.UI;
 using System.Windows.Controls;
 using SimHub.Plugins.Motion.Geometry.G2Actuators;
-using SimHub.Plugins.Motion.Core.Enums;
 
 namespace SimHub.Plugins.Motion.Geometry.SeatMovers
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Media.Media3D;
-using LinearAlgebra;
 using SimHub.Plugins.Motion.Core.Maths;
 using SimHub.Plugins.Motion.Geometry.Common;
 using SimHub.Plugins.Motion.Geometry.Common.Actuators.Rotary;

@@ -6,7 +6,6 @@ using SimHub.Motion;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry;
-using SimHub.Plugins.Motion.Log;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.MotionCompensation._6DofData;
 using SimHub.Plugins.Motion.MotionCompensation.OpenXR.CorEstimator;

@@ -1,4 +1,3 @@
-using OpenVRAdvancedSettings.OpenVRInterop;
 using SimHub.Plugins.Motion.MotionCompensation.OpenXR.CorEstimator;
 
 namespace SimHub.Plugins.Motion.MotionCompensation._6DofData

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using Simhub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.LogicalOutputs;
-using SimHub.Plugins.Motion.Outputs.Serial;
 using TaltaZa.Serial;
 using System.ComponentModel;
 using System.Windows;

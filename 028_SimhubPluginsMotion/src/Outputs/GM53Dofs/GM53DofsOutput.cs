@@ -2,7 +2,6 @@ using System.IO.Ports;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;
 using SimHub.Plugins.Motion.Outputs.GenericSerialV2;
-using SimHub.Plugins.Motion.Views;
 
 namespace SimHub.Plugins.Motion.Outputs.GM53Dofs
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using SimHub.Plugins.Motion.Outputs.GenericCommon.OutputEditor;
 using TaltaZa;
-using TaltaZa.WpfExtensions.ModelsBase;
 using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.Motion.Outputs.GenericCommon

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using TaltaZa;
-using TaltaZa.WpfExtensions.ModelsBase;
 
 namespace SimHub.Plugins.Motion.Outputs.GenericCommon
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using PropertyChanged;
-using SimHub.Plugins.ModuleManager;
 using SimHub.Plugins.SettingsBuilderModule;
 
 namespace SimHub.Plugins.Motion.Outputs.GenericCommon

@@ -7,8 +7,6 @@ using Simhub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;
 using SimHub.Plugins.Motion.Outputs.SerialCommon;
-using SimHub.Plugins.Motion.Setup.Assignment;
-using SimHub.Plugins.Motion.Setup.Validation;
 using TaltaZa.Serial;
 
 namespace SimHub.Plugins.Motion.Outputs.GenericSerialV2

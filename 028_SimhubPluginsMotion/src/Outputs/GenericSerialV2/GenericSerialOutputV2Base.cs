@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Controls;
 using GameReaderCommon;
 using SerialDash;
-using SimhubSdk;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;

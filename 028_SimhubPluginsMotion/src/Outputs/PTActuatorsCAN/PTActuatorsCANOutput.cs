@@ -5,12 +5,7 @@ using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltDual;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
-using SimHub.Plugins.Motion.Outputs.Converters.ADT;
-using SimHub.Plugins.Motion.Outputs.Helpers;
 using SimHub.Plugins.Motion.Outputs.PTActuatorsCAN.UI;
-using SimHub.Plugins.Motion.Outputs.Simple;
-using SimHub.Plugins.Motion.Outputs.Units;
-using SimHub.Plugins.Motion.Services;
 using SimHub.Plugins.Motion.Setup.Review;
 
 using System;

@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.SettingsControl.RelayCommands;
 using SimHub.Plugins.Motion.Setup.Review;
 using System.Drawing.Imaging;
 namespace SimHub.Plugins.Motion.Outputs.SMC3_V2

@@ -2,15 +2,11 @@ using Newtonsoft.Json;
 using SimHub.Motion;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry;
-using SimHub.Plugins.Motion.Geometry.Response;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
-using SimHub.Plugins.Motion.Outputs.GameSource.CalculatedSource;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;
 using SimHub.Plugins.Motion.Outputs.SMC3_V2.Core;
 using SimHub.Plugins.Motion.Outputs.SMC3_V2.UI;
 using SimHub.Plugins.Motion.Setup.Review;
-using SimHub.Plugins.SettingsBuilderModule.AbstractSerialization;
-using SimHub.Plugins.SettingsBuilderModule.Activation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,7 +15,6 @@ using System.Linq;
 using System.Windows.Controls;
 using TaltaZa;
 using TaltaZa.Extensions;
-using TaltaZa.GeoMath;
 using TaltaZa.Serial;
 
 namespace SimHub.Plugins.Motion.Outputs.SMC3_V2

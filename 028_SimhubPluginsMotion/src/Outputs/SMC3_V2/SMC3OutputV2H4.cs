@@ -1,5 +1,4 @@
 using SimHub.Plugins.Motion.Geometry;
-using SimHub.Plugins.Motion.Outputs.GameSource.CalculatedSource;
 using SimHub.Plugins.Motion.Outputs.SMC3_V2.Core;
 using SimHub.Plugins.Motion.Outputs.SMC3_V2.UI;
 using SimHub.Plugins.Motion.Setup.Review;

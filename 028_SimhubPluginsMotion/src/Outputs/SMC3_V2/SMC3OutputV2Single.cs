@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.Outputs.ChairyThing;
 using SimHub.Plugins.Motion.Setup.Review;
 using TaltaZa.Serial;
 

@@ -1,6 +1,5 @@
 using MathNet.Numerics.Statistics;
 using Newtonsoft.Json;
-using SimHub.Plugins.DataPlugins.GForceProvider.Settings;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

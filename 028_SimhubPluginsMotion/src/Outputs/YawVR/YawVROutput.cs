@@ -1,11 +1,8 @@
-using InpinVR;
 using SimHub.Motion;
-using SimHub.Plugins.Motion.Abstract;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Geometry.Common;
 using SimHub.Plugins.Motion.Outputs.YawVR.UI;
-using SimHub.Plugins.Motion.Services;
 using SimHub.Plugins.Motion.Setup.Review;
 using System;
 using Newtonsoft.Json;
@@ -21,11 +18,8 @@ using System.Threading;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using YawVR_Game_Engine.SDK.ProfileDownload;
 using System.Drawing.Text;
 using System.IO.MemoryMappedFiles;
-using YawVR_Game_Engine.Network.Communication;
-using YawVR_Game_Engine.Network.DataTransfer;
 using System.Threading.Tasks;
 using System.Diagnostics.Eventing.Reader;
 

@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.UI.Remote;
 using SimHub.Plugins.UI;
 using System.Windows;
 

@@ -10,12 +10,8 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using MediaBrush = System.Windows.Media.Brush;
 using MediaSystemFonts = System.Windows.SystemFonts;
-using SimHub.Plugins.Motion.Logging;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.MotionEngine;
-using SimHub.Plugins.Motion.MotionFiles;
 using SimHub.Plugins.Motion.MotionPresets;
-using SimHub.Plugins.Motion.Settings;
 using SimHub.Plugins.UI;
 
 namespace SimHub.Plugins.Motion.UI.Configuration

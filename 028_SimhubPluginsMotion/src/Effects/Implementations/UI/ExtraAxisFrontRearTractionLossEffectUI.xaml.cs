@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.Effects.Implementations.TractionLoss;
 using System.Windows;
 using System.Windows.Controls;
 

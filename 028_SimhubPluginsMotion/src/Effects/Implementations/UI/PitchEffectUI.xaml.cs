@@ -1,4 +1,3 @@
-using SimHub.Plugins.Utils;
 using System.Windows;
 using System.Windows.Controls;
 

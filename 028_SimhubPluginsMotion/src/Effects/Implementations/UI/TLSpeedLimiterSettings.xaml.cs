@@ -1,5 +1,4 @@
 using SimHub.Plugins.Motion.Effects.Base.Settings;
-using SimHub.Plugins.Motion.Effects.Implementations.TractionLoss;
 using System.Windows;
 using System.Windows.Controls;
 

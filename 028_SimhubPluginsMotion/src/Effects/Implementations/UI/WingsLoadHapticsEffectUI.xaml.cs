@@ -1,5 +1,3 @@
-using SimHub.Plugins.Motion.Effects.Implementations.TractionLoss;
-using SimHub.Plugins.Utils;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -2,7 +2,6 @@ using HelixToolkit.Wpf;
 using SimHub.Plugins.Motion.Geometry.Common.HitBoxes;
 using SimHub.Plugins.Motion.Geometry.Common.Hexapods;
 using SimHub.Plugins.Motion.Geometry.Common.Simulation;
-using SimHub.Plugins.Motion.Ressources;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,6 @@ using HelixToolkit.Wpf;
 using SimHub.Plugins.Motion.Geometry.Common;
 using SimHub.Plugins.Motion.Geometry.Common.SeatMovers;
 using SimHub.Plugins.Motion.Geometry.Common.Simulation;
-using SimHub.Plugins.Motion.Ressources;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,23 +1,14 @@
 using GameReaderCommon;
 using log4net.Repository.Hierarchy;
 using Newtonsoft.Json;
-using SimHub.Plugins.Controls.Primitives;
-using SimHub.Plugins.Models;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core.Maths;
 using SimHub.Plugins.Motion.Geometry.AxisLimitingV2;
 using SimHub.Plugins.Motion.Geometry.Common.Actuators;
 using SimHub.Plugins.Motion.Geometry.Common.Simulation;
-using SimHub.Plugins.Motion.Geometry.SimulationJob;
-using SimHub.Plugins.Motion.HapticsIntegration;
-using SimHub.Plugins.Motion.Haptics;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.MotionCompensation;
 using SimHub.Plugins.Motion.MotionCompensation._6DofData;
-using SimHub.Plugins.Motion.Rendering;
-using SimHub.Plugins.Motion.Validation;
-using SimHub.Plugins.Styles.SettingsControls.Simulator.Motion;
-using SimHub.Plugins.Utils.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -33,7 +24,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using TaltaZa;
 using TaltaZa.Extensions;
-using TaltaZa.Wpf.View.Helpers;
 
 namespace SimHub.Plugins.Motion.Geometry.Common.FourDofs
 {

@@ -10,7 +10,6 @@ using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Geometry.Common;
 using SimHub.Plugins.Motion.Geometry.Common.Actuators;
 using SimHub.Plugins.Motion.Geometry.Common.SeatMovers;
-using SimHub.Plugins.Motion.Geometry.Stewart;
 using SimHub.Plugins.Motion.MotionCompensation._6DofData;
 
 using System;

@@ -1,9 +1,6 @@
-using INIFileParser;
 using Newtonsoft.Json;
 using SimHub.Plugins.GenericResponseFilters;
-using SimHub.Plugins.Motion.Geometry.Axis;
 using SimHub.Plugins.Motion.Geometry.AxisLimiting;
-using SimHub.Plugins.Motion.Geometry.AxisMisalignment;
 using System;
 using System.ComponentModel;
 using System.Linq;

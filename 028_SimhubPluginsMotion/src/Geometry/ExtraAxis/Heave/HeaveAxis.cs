@@ -4,16 +4,12 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.Heave
     using System.Collections.Generic;
     using System.Linq;
     using System.Numerics;
-    using Common.Core;
     using Contracts;
     using Core;
-    using Models.Geometry;
     using Models;
-    using Helpers;
     using Outputs.ActuatorOrdering;
     using Outputs;
     using Geometry.AxisLimiting;
-    using GeometryBinding;
     using Setup.Review;
 
     /// <summary>

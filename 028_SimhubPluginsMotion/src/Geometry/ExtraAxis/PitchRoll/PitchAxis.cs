@@ -5,14 +5,10 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.PitchRoll
     using System.Linq;
     using System.Numerics;
     using Contracts;
-    using Models.Geometry;
     using Outputs.ActuatorOrdering;
-    using GeometryBinding;
     using System.Windows.Media.Media3D;
     using Models;
-    using Helpers;
     using Outputs;
-    using Common.Core;
     using Core;
     using System.Windows.Controls;
     using Setup.Review;

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using SimHub.Plugins.Motion.Geometry.Common.Actuators.Linear;
 using SimHub.Plugins.Motion.Geometry.Common.FourDofs;
-using TaltaZa.Extensions.Functions;
-using TaltaZa.Extensions.Win;
 
 namespace SimHub.Plugins.Motion.Geometry.FourDofs.UI
 {

@@ -5,21 +5,13 @@ using System.Windows.Media.Media3D;
 using SimHub.Plugins.Motion.Geometry.Common.FourDofs;
 using SimHub.Plugins.Motion.Geometry.Common.Actuators.Linear;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
-using SimHub.Plugins.Motion.Helpers;
-using TaltaZa.Extensions.Maths;
 using SimHub.Plugins.Motion.Core.Maths;
 using SimHub.Plugins.UI;
 using SimHub.Plugins.Motion.Geometry.Common;
 using TaltaZa;
-using TaltaZa.Extensions.Functions;
-using TaltaZa.Extensions.Win;
 using Newtonsoft.Json;
-using SimHub.Plugins.Motion.Platform;
 using SimHub.Plugins.Motion.MotionCompensation;
 using SimHub.Plugins.Motion.Setup.Review;
-using SimHub.Plugins.Motion.Geometry.G6RotaryActuators.Simulation;
-using SimHub.Plugins.Motion.Geometry.FourDofs.Simulation;
-using SimHub.Plugins.Motion.Geometry.G6RotaryActuators.AxisLimiter;
 using SimHub.Plugins.Motion.Models;
 
 namespace SimHub.Plugins.Motion.Geometry.FourDofs.UI

@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using SimHub.Plugins.Motion.Geometry.Common.FourDofs;
 using SimHub.Plugins.Styles;
-using TaltaZa.Extensions.Functions;
-using TaltaZa.Extensions.Win;
 
 namespace SimHub.Plugins.Motion.Geometry.FourDofs.UI
 {

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using SimHub.Plugins.Motion.Geometry.Common.FourDofs;
-using TaltaZa.Extensions.Functions;
-using TaltaZa.Extensions.Win;
 
 namespace SimHub.Plugins.Motion.Geometry.FourDofs.UI
 {

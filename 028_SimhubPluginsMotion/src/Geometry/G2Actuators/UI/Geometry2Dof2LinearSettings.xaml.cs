@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.Settings;
 using System.Windows;
 using System.Windows.Controls;
 

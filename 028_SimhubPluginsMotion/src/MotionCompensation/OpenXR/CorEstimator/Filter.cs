@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.MotionCompensation.Common.Model.SP;
 using System.Collections.Concurrent;
 using System.Numerics;
 

@@ -10,13 +10,10 @@ using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Outputs.ControllersAggregator;
 using SimHub.Plugins.Motion.Transitions;
-using SimHub.Plugins.Settings;
 using SimHub.Plugins.Styles;
-using SimHub.Plugins.Types;
 using SimHub.Plugins.UI;
 using TaltaZa.Extensions;
 using WelraLix;
-using WoteverViewModels.ViewModels;
 
 namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering.UI
 {

@@ -1,4 +1,3 @@
-using SimHub.Plugins.Motion.Outputs.Legacy.GenericV2;
 using SimHub.Plugins.UI;
 using System.Windows;
 

@@ -1,12 +1,10 @@
 using HelixToolkit.Wpf;
 using PropertyChanged;
-using SimHub.Plugins.Motion.Ressources;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
-using TaltaZa.Extensions.Windows;
 
 namespace SimHub.Plugins.Motion.Geometry.Common.Actuators.Rotary
 {

@@ -1,5 +1,4 @@
 using SimHub.Plugins.Motion.Geometry.Common.Hexapods;
-using SimHub.Plugins.Motion.Geometry.G12Actuators;
 using SimHub.Plugins.Motion.Geometry.G6RotaryActuators.UI;
 using System.Windows;
 using System.Windows.Controls;

@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.Extensions;
 using SimHub.Plugins.Motion.Outputs.UI;
 
 namespace SimHub.Plugins.Motion.Outputs.ControllersAggregator.UI
