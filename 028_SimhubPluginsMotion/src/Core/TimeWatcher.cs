@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System.Numerics;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Plugins.Motion.Models;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameReaderCommon;
-using SimHub.Logging;
+using static SimHub.Logging;
 using Simhub.Plugins.Motion.Settings;
 using TaltaZa;
 

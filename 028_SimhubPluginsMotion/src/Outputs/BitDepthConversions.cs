@@ -1,4 +1,4 @@
-using TaltaZa.Extensions.MathExtensions;
+using static TaltaZa.Extensions.MathExtensions;
 
 namespace SimHub.Plugins.Motion.Outputs
 {

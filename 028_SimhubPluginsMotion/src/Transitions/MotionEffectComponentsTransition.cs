@@ -4,7 +4,7 @@ using SimHub.Plugins.Motion.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TaltaZa.Extensions.MathExtensions;
+using static TaltaZa.Extensions.MathExtensions;
 
 namespace SimHub.Plugins.Motion.Transitions
 {

@@ -1,6 +1,6 @@
 using SimHub.Plugins.Motion.Contracts;
 using System;
-using TaltaZa.Extensions.MathExtensions;
+using static TaltaZa.Extensions.MathExtensions;
 
 namespace SimHub.Plugins.Motion.Transitions
 {

@@ -2,7 +2,7 @@ using SimHub.Motion;
 using SimHub.Plugins.Motion.Contracts;
 using System;
 using System.Text;
-using TaltaZa.Extensions.MathExtensions;
+using static TaltaZa.Extensions.MathExtensions;
 
 namespace SimHub.Plugins.Motion.Transitions
 {

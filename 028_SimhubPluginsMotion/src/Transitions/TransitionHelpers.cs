@@ -1,6 +1,6 @@
 using System.Linq;
 using System;
-using TaltaZa.Extensions.MathExtensions;
+using static TaltaZa.Extensions.MathExtensions;
 
 namespace SimHub.Plugins.Motion.Transitions
 {

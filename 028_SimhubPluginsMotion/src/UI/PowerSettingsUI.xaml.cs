@@ -2,7 +2,6 @@ using SimHub.Plugins.UI;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using static SimHub.Plugins.ThemeProvider;
 
 namespace SimHub.Plugins.Motion.UI
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using SimHub.Plugins.UI;
-using static SimHub.Plugins.ThemeProvider;
 using Simhub.Plugins.Motion.Settings;
 
 namespace SimHub.Plugins.Motion.UI

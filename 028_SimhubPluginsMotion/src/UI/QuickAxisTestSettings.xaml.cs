@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using static SimHub.Plugins.ThemeProvider;
 
 namespace SimHub.Plugins.Motion.UI
 {

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using static SimHub.Plugins.ThemeProvider;
 
 namespace SimHub.Plugins.Motion.UI
 {

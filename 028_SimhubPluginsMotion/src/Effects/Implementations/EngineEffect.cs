@@ -21,7 +21,6 @@ using SimHub.Plugins.Motion.Models;
 
 using TaltaZa.Extensions;
 
-using static SimHub.Plugins.Motion.Data.FfbAxis;
 
 namespace SimHub.Plugins.Motion.Effects.Implementations {
     public partial class EngineEffect : MotionEffectBase<EngineEffectSettings> {

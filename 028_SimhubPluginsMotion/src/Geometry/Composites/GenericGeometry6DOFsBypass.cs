@@ -9,9 +9,7 @@ using SimHub.Plugins.Motion.Transitions;
 using System.Windows;
 using System.Windows.Controls;
 using TaltaZa.Extensions;
-using static SimHub.Plugins.Motion.Geometry.AutomaticGenerator.GeneratorBoundsHelper;
 using static SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltCommon.BeltAxisBase;
-using static SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltQuadratic.BeltQuadratic4Points;
 
 namespace SimHub.Plugins.Motion.Geometry.Composites
 {

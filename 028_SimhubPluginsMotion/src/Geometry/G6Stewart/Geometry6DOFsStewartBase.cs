@@ -20,7 +20,6 @@ using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Setup.Review;
 using TaltaZa.Extensions;
 using TaltaZa;
-using static SimHub.Plugins.Motion.Geometry.Common.Hexapods.HexapodKinematicSolver;
 using static SimHub.Plugins.Motion.Geometry.Common.Hexapods.HexapodSimulator;
 using Newtonsoft.Json;
 using Point = System.Windows.Point;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using SimHub.Plugins.Motion.Outputs.GenericCommon.PartsEditors;
 using SimHub.Plugins.UI;
 using TaltaZa.Extensions;
-using static SimHub.Plugins.Motion.Outputs.GenericCommon.CommandParser;
 
 namespace SimHub.Plugins.Motion.Outputs.GenericCommon
 {

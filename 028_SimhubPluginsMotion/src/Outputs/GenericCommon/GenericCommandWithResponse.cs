@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Geometry;
-using static SimHub.Plugins.Motion.Outputs.GenericCommon.CommandParser;
 
 namespace SimHub.Plugins.Motion.Outputs.GenericCommon
 {

@@ -13,7 +13,6 @@ using SimHub.Plugins.Motion.Outputs.GenericSerialV2.UI;
 using SimHub.Plugins.Motion.Setup.Review;
 using TaltaZa.Extensions;
 using TaltaZa.Serial;
-using MathUtils = TaltaZa.Extensions.MathUtils;
 
 namespace SimHub.Plugins.Motion.Outputs.GenericSerialV2
 {

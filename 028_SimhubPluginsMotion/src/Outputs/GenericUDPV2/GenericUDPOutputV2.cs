@@ -1,5 +1,5 @@
 using GameReaderCommon;
-using SimHub.Logging;
+using static SimHub.Logging;
 using SimHub.Motion;
 using SimHub.Plugins.Motion;
 using SimHub.Plugins.Motion.Contracts;

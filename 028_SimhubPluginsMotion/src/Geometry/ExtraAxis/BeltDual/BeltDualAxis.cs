@@ -6,7 +6,6 @@ using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using static SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltCommon.BeltAxisBase;
 
 namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltDual
 {
