@@ -22,10 +22,10 @@ namespace SimHub.Plugins.Motion.Geometry
         /// <summary>
         /// Kept as a private settable property so Clone can give the copy its own dictionary.
         /// </summary>
-        private Dictionary<ActuatorOrdering.ActuatorRole, ActuatorPosition> _Axis { get; set; } = new Dictionary<ActuatorOrdering.ActuatorRole, ActuatorPosition>();
-        public Dictionary<ActuatorOrdering.ActuatorRole, double> UnscaledAxisCenter { get; } = new Dictionary<ActuatorOrdering.ActuatorRole, double>();
-        public IReadOnlyDictionary<ActuatorOrdering.ActuatorRole, ActuatorPosition> Axis => _Axis;
-        public void SetAxisPosition(ActuatorOrdering.ActuatorRole role, double range, ActuatorMovementUnit Unit, double axisValue, double? crankLenght = null,bool acceptBoost = false)
+        private Dictionary<ActuatorRole, ActuatorPosition> _Axis { get; set; } = new Dictionary<ActuatorRole, ActuatorPosition>();
+        public Dictionary<ActuatorRole, double> UnscaledAxisCenter { get; } = new Dictionary<ActuatorRole, double>();
+        public IReadOnlyDictionary<ActuatorRole, ActuatorPosition> Axis => _Axis;
+        public void SetAxisPosition(ActuatorRole role, double range, ActuatorMovementUnit Unit, double axisValue, double? crankLenght = null,bool acceptBoost = false)
         {
             // Replaces the whole entry, so any previous boosted position is dropped. A null crank
             // length is stored as 0.
@@ -43,13 +43,13 @@ namespace SimHub.Plugins.Motion.Geometry
         /// BoostedPosition wins when it has a value, otherwise Position. An absent role returns
         /// defaultValue.
         /// </summary>
-        public double GetBoostedAxisValueOrDefault(ActuatorOrdering.ActuatorRole role, double defaultValue)
+        public double GetBoostedAxisValueOrDefault(ActuatorRole role, double defaultValue)
         {
             var axis = _Axis.GetValueOrDefault(role, null);
             return axis?.BoostedPosition ?? axis?.Position ?? defaultValue;
         }
 
-        public double GetAxisValueOrDefault(ActuatorOrdering.ActuatorRole role, double defaultValue)
+        public double GetAxisValueOrDefault(ActuatorRole role, double defaultValue)
         {
             return _Axis.GetValueOrDefault(role, null)?.Position ?? defaultValue;
         }
@@ -222,7 +222,7 @@ namespace SimHub.Plugins.Motion.Geometry
         public GeometryResult Mix(double sourceRatio, GeometryResult source)
         {
             var sink = new GeometryResult();
-            foreach (ActuatorOrdering.ActuatorRole role in Axis.Select(i => i.Key).Concat(source.Axis.Select(i => i.Key)).Distinct().ToList())
+            foreach (ActuatorRole role in Axis.Select(i => i.Key).Concat(source.Axis.Select(i => i.Key)).Distinct().ToList())
             {
                 // A role missing on one side counts as 0. Plain Position is used, never the
                 // boosted value. Example: lhs 10, rhs 20, ratio 0.25 gives 20*0.25 + 10*0.75 =
@@ -240,7 +240,7 @@ namespace SimHub.Plugins.Motion.Geometry
                     sink._Axis[role] = new ActuatorPosition() { Position = value, Unit = unit?.Unit ?? 0, Range = unit?.Range ?? 0, CrankLength = unit?.CrankLength ?? 0, CanBeBoosted = unit?.CanBeBoosted ?? false };
                 }
             }
-            foreach (ActuatorOrdering.ActuatorRole role in UnscaledAxisCenter.Select(i => i.Key).Concat(source.UnscaledAxisCenter.Select(i => i.Key)).Distinct().ToList())
+            foreach (ActuatorRole role in UnscaledAxisCenter.Select(i => i.Key).Concat(source.UnscaledAxisCenter.Select(i => i.Key)).Distinct().ToList())
             {
                 var lhs = UnscaledAxisCenter.GetValueOrDefault(role, 0);
                 var rhs = source.UnscaledAxisCenter.GetValueOrDefault(role, 0);
@@ -254,7 +254,7 @@ namespace SimHub.Plugins.Motion.Geometry
         /// Merges two actuators into one at their mean position. A missing source counts as 0, so a
         /// single present source at 10 yields 5.
         /// </summary>
-        internal void AverageAndReplace(ActuatorOrdering.ActuatorRole target, ActuatorOrdering.ActuatorRole source1, ActuatorOrdering.ActuatorRole source2)
+        internal void AverageAndReplace(ActuatorRole target, ActuatorRole source1, ActuatorRole source2)
         {
             // Unit, range, crank length and boost flag are copied from source1, or from source2
             // when source1 is absent.
@@ -273,7 +273,7 @@ namespace SimHub.Plugins.Motion.Geometry
             _Axis.Remove(source2);
         }
 
-        internal ActuatorPosition GetAxisDetails(ActuatorOrdering.ActuatorRole role)
+        internal ActuatorPosition GetAxisDetails(ActuatorRole role)
         {
             return _Axis.GetValueOrDefault(role, null);
         }

@@ -18,6 +18,7 @@ using SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltCommon;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.PitchRoll;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.Surge;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.Sway;
+using SimHub.Plugins.Motion.Geometry.ExtraAxis.TLCommon;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.Wind;
 using SimHub.Plugins.Motion.Geometry.ExtraAxis.Yaw;
 using SimHub.Plugins.Motion.Geometry.Null;

@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.Motion.Transitions;
 using GameReaderCommon;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.DataPlugins.ShakeItV3;
 using System.Windows.Interop;
 

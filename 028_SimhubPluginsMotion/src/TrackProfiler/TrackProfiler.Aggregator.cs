@@ -1,7 +1,6 @@
 using GameReaderCommon;
 using log4net.Core;
 using NAudio.Wave;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.Motion.TrackProfiler;
 using SimHub.Plugins.Motion.Transitions;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;

@@ -1,4 +1,5 @@
 using GameReaderCommon;
+using GameReaderCommon.Feedback;
 using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;

@@ -1,4 +1,5 @@
 using GameReaderCommon.Feedback;
+using GameReaderCommon;
 using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base;

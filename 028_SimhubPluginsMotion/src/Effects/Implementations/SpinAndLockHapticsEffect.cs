@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
 using MathNet.Numerics;
+using Control = System.Windows.Controls.Control;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;

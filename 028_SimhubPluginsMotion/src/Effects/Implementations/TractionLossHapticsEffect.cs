@@ -1,4 +1,5 @@
 using GameReaderCommon;
+using GameReaderCommon.Feedback;
 using MathNet.Numerics.Distributions;
 using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Geometry;

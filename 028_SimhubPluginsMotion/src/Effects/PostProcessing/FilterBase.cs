@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Utilities;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

@@ -13,7 +13,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Media.Media3D;
 using SimHub.Plugins.Motion.Geometry.G6RotaryActuators;
 using TaltaZa;
-using static SimHub.Plugins.Motion.Geometry.Common.GeometrySettingsBase;
+using static SimHub.Plugins.Motion.Geometry.GeometrySettingsBase;
 
 namespace SimHub.Plugins.Motion.Geometry.G6Stewart
 {

@@ -1,7 +1,7 @@
 using SimHub.Plugins.Motion.Geometry.Common;
+using SimHub.Plugins.Motion.Geometry.Common.SeatMovers;
 using SimHub.Plugins.Motion.Geometry.SeatMovers.UI;
 using System.Windows.Controls;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 
 namespace SimHub.Plugins.Motion.Geometry.SeatMovers
 {

@@ -1,4 +1,5 @@
 using SimHub.Plugins.Motion.Geometry.Common;
+using SimHub.Plugins.Motion.Geometry.Common.SeatMovers;
 using SimHub.Plugins.Motion.Geometry.SeatMovers.UI;
 using System.Windows.Controls;
 using SimHub.Plugins.Motion.Geometry.G2Actuators;

@@ -1,6 +1,5 @@
 using GameReaderCommon;
 using Newtonsoft.Json;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.Motion.Core.Maths;
 using SimHub.Plugins.Motion.Effects;
 using SimHub.Plugins.Motion.Effects.Filters;

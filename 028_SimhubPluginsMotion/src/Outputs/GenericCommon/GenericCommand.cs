@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

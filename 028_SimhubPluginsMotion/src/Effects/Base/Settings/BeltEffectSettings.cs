@@ -1,4 +1,5 @@
 using SimHub.Plugins.Motion.Contracts;
+using SimHub.Plugins.Motion.Effects.PostProcessing;
 using System.ComponentModel;
 
 namespace SimHub.Plugins.Motion.Effects.Base.Settings

@@ -1,4 +1,5 @@
 using SimHub.Plugins.Motion.Contracts;
+using SimHub.Plugins.Motion.Effects.PostProcessing;
 using SimHub.Plugins.Motion.Models;
 using System;
 using System.ComponentModel;

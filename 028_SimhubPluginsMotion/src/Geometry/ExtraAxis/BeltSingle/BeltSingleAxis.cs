@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SimHub.Plugins.Motion.Outputs;
-using GeometryResult = SimHub.Plugins.Motion.Contracts.GeometryResult;
+using GeometryResult = SimHub.Plugins.Motion.Geometry.GeometryResult;
 
 
 namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltSingle

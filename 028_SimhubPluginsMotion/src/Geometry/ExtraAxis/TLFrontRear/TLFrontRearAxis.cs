@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry.AxisLimiting;
+using SimHub.Plugins.Motion.Geometry.ExtraAxis.TLCommon;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using TaltaZa;

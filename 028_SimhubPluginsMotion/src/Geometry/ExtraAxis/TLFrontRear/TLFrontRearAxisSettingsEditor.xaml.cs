@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Newtonsoft.Json;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using TaltaZa;
 
 namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.TLFrontRear;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using TaltaZa;
 
 namespace SimHub.Plugins.Motion.Geometry.G4Actuators.UI;
