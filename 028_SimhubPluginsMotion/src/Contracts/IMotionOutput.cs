@@ -119,7 +119,7 @@ public interface IMotionOutput : IDisposable, IAbstractSerialize
     bool CanResetSettings { get; }
 
     void DataUpdate(PluginManager pluginManager, GameReaderCommon.GameData data);
-    IEnumerable<(MotionTarget, ActuatorRole)> GetConfiguredAxis();
+    IEnumerable<(MotionTarget MotionTarget, ActuatorRole Role)> GetConfiguredAxis();
     void AfterSaving();
     void AfterLoading();
     void CloseChildViews();

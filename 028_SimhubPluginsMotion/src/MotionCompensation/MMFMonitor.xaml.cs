@@ -18,7 +18,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using TaltaZa.Extensions;
 using TaltaZa.WPF.WindowPlacementStore;
-using static SimHub.Plugins.Motion.MotionCompensation._6DofData;
+using SimHub.Plugins.Motion.MotionCompensation._6DofData;
 
 namespace SimHub.Plugins.Motion.MotionCompensation
 {

@@ -7,7 +7,12 @@ namespace SimHub.Plugins.Motion.Binary.Serializer
     /// Writes an 8-byte little-endian double with no length prefix.
     /// </summary>
     public class DoubleConverter : ISerializationConverter<double>
-    {  
+    {
+        public bool AreEqual(double item, double other)
+        {
+            return item == other;
+        }
+  
         public byte[] GetBytes(double  value)
         {
             return BitConverter.GetBytes(value);

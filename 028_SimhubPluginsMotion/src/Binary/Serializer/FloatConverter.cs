@@ -8,6 +8,11 @@ namespace SimHub.Plugins.Motion.Binary.Serializer
     /// </summary>
     public class FloatConverter : ISerializationConverter<float>
     {
+        public bool AreEqual(float item, float other)
+        {
+            return item == other;
+        }
+
     
         public byte[] GetBytes(float value)
         {
