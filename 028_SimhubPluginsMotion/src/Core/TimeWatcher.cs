@@ -1,9 +1,8 @@
 using Microsoft.Win32;
-using SimHub.Logging;
+using static SimHub.Logging;
 using System.Numerics;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Plugins.Motion.Models;
-using WYUtils;
 using System.Diagnostics;
 
 namespace SimHub.Plugins.Motion.Core

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.Plugin.Settings;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
 using System;
@@ -19,7 +18,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using TaltaZa.Extensions;
 using TaltaZa.WPF.WindowPlacementStore;
-using static SimHub.Plugins.Motion.MotionCompensation._6DofData;
+using SimHub.Plugins.Motion.MotionCompensation._6DofData;
 
 namespace SimHub.Plugins.Motion.MotionCompensation
 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Wpf.Controls.PanAndZoom;
-using PanAndZoom;
 using SimHub.Plugins.UI;
 using TaltaZa.Extensions;
 using TaltaZa;
@@ -15,7 +14,6 @@ using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.Motion.Transitions;
 using GameReaderCommon;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.DataPlugins.ShakeItV3;
 using System.Windows.Interop;
 

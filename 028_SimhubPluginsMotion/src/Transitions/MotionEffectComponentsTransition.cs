@@ -1,11 +1,10 @@
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry;
-using SimHub.Plugins.Motion.Geometry.LayoutManagement;
 using SimHub.Plugins.Motion.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TaltaZa.Extensions.MathExtensions;
+using static TaltaZa.Extensions.MathExtensions;
 
 namespace SimHub.Plugins.Motion.Transitions
 {

@@ -1,7 +1,5 @@
-using Simhub.Plugins.Motion.Calibrate;
 using System.Windows;
 using System.Windows.Controls;
-using static SimHub.Plugins.ThemeProvider;
 
 namespace SimHub.Plugins.Motion.UI
 {

@@ -1,4 +1,5 @@
 using GameReaderCommon;
+using GameReaderCommon.Feedback;
 using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;
@@ -6,7 +7,6 @@ using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
-using SimHub.Plugins.Motion.Utils;
 using System;
 using System.Collections.Generic;
 using TaltaZa.Extensions;

@@ -3,16 +3,13 @@ using Newtonsoft.Json.Linq;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry.Null;
-using SimHub.Plugins.Motion.Geometry.StewartCommon;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Transitions;
 using System.Windows;
 using System.Windows.Controls;
 using TaltaZa.Extensions;
-using static SimHub.Plugins.Motion.Geometry.AutomaticGenerator.GeneratorBoundsHelper;
 using static SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltCommon.BeltAxisBase;
-using static SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltQuadratic.BeltQuadratic4Points;
 
 namespace SimHub.Plugins.Motion.Geometry.Composites
 {

@@ -9,12 +9,11 @@ using SimHub.Plugins.Motion.Geometry.G4Actuators;
 using SimHub.Plugins.Motion.Geometry.G6Stewart.UI;
 using SimHub.Plugins.Motion.Geometry.G6RotaryActuators.UI;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
-using SimHub.Plugins.Motion.Units;
 using System.Collections.ObjectModel;
 using System.Windows.Media.Media3D;
 using SimHub.Plugins.Motion.Geometry.G6RotaryActuators;
 using TaltaZa;
-using static SimHub.Plugins.Motion.Geometry.Common.GeometrySettingsBase;
+using static SimHub.Plugins.Motion.Geometry.GeometrySettingsBase;
 
 namespace SimHub.Plugins.Motion.Geometry.G6Stewart
 {

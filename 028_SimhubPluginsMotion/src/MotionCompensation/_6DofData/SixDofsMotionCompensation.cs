@@ -1,16 +1,9 @@
 using GameReaderCommon;
 using Newtonsoft.Json;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.Motion.Core.Maths;
 using SimHub.Plugins.Motion.Effects;
 using SimHub.Plugins.Motion.Effects.Filters;
-using SimHub.Plugins.Motion.Filters;
 using SimHub.Plugins.Motion.Geometry;
-using SimHub.Plugins.Motion.IMU;
-using SimHub.Plugins.Motion.IMU.Fusion;
-using SimHub.Plugins.Motion.Info;
-using SimHub.Plugins.Motion.MotionCompensation.VJoy;
-using SimHub.Plugins.Motion.Vibration;
 using System;
 using System.Collections.Generic;
 using System.IO.MemoryMappedFiles;

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Controls;
 using GameReaderCommon;
 using SerialDash;
-using SimhubSdk;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;
@@ -14,7 +13,6 @@ using SimHub.Plugins.Motion.Outputs.GenericSerialV2.UI;
 using SimHub.Plugins.Motion.Setup.Review;
 using TaltaZa.Extensions;
 using TaltaZa.Serial;
-using MathUtils = TaltaZa.Extensions.MathUtils;
 
 namespace SimHub.Plugins.Motion.Outputs.GenericSerialV2
 {

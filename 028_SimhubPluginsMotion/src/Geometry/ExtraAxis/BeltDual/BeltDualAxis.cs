@@ -2,12 +2,10 @@ using Newtonsoft.Json;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry.AxisLimiting;
-using SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltSimple;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using static SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltCommon.BeltAxisBase;
 
 namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltDual
 {
