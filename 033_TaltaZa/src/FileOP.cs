@@ -34,5 +34,13 @@ namespace TaltaZa
         {
             return !string.IsNullOrEmpty(path) && File.Exists(path);
         }
+
+        /// <summary>
+        /// Deletes the folder (with its content when recursive).
+        /// </summary>
+        public static void DeleteDirectory(string path, bool recursive)
+        {
+            Directory.Delete(path, recursive);
+        }
     }
 }

@@ -74,6 +74,14 @@ namespace TaltaZa
         /// </summary>
         public static void ToJsonFileWithVersionning(this object value, string fileName, int maxVersions = 3)
         {
+            value.ToJsonFileWithVersionning(fileName, forceIndented: true, maxVersions);
+        }
+
+        /// <summary>
+        /// As above; the file is indented only when forceIndented is set.
+        /// </summary>
+        public static void ToJsonFileWithVersionning(this object value, string fileName, bool forceIndented, int maxVersions = 3)
+        {
             if (File.Exists(fileName) && maxVersions > 0)
             {
                 var oldest = fileName + "." + maxVersions;
@@ -91,7 +99,7 @@ namespace TaltaZa
                 }
                 File.Copy(fileName, fileName + ".1");
             }
-            value.ToJsonFile(fileName);
+            value.ToJsonFile(fileName, forceIndented);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using TaltaZa;
 
 namespace SimHub.Plugins
 {
@@ -15,6 +16,16 @@ namespace SimHub.Plugins
         public static void AttachDelegate<T>(this IPlugin plugin, string name, Func<T> valueProvider)
         {
             plugin.PluginManager.AttachDelegate(name, plugin.GetType(), valueProvider);
+        }
+
+        /// <summary>
+        /// The plugin's settings saved under the name in the common storage (PluginTypeName.name.json); the default
+        /// factory's value when there is no such file or it can't be read.
+        /// </summary>
+        public static T ReadCommonSettings<T>(this IPlugin plugin, string settingsName, Func<T> defaultValue)
+        {
+            var file = plugin.PluginManager.GetCommonStoragePath(plugin.GetType().Name + "." + settingsName + ".json");
+            return file.FromJsonFileWithVersionning<T>() ?? defaultValue();
         }
     }
 }

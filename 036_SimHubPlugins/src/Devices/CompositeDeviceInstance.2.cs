@@ -81,7 +81,7 @@ public class CompositeDeviceInstance : DeviceInstance
         {
             if (Equals(_Devices, value)) return;
             _Devices = value;
-            OnPropertyChanged(nameof(Devices));
+            NotifyPropertyChanged(nameof(Devices));
         }
     }
 

@@ -5,7 +5,6 @@ using PropertyChanged;
 using SerialDash;
 using SimHub.Plugins;
 using SimHub.Plugins.Devices;
-using SimHub.Plugins.Devices.AcquisitionMethods;
 using SimHub.Plugins.Devices.DeviceExtensions;
 using SimHub.Plugins.Devices.Extensions;
 using SimHub.Plugins.Devices.UI;

@@ -258,6 +258,17 @@ namespace SimHub.Plugins.Devices
 			});
 		}
 
+		/// <summary>
+		/// The known devices that one of the connected USB ids (vendor/product) detects, and of which no device is added yet.
+		/// </summary>
+		internal IEnumerable<DeviceDescriptor> GetConnectedDescriptors(IEnumerable<USBRequest> connected)
+		{
+			var ids = connected.ToList();
+			return DeviceDescriptors
+				.Where(i => i.DetectionDescriptors != null && i.DetectionDescriptors.Any(d => d != null && d.IsValid && ids.Any(d.SamePidVid)))
+				.Where(i => !Devices.Any(d => d.DeviceDescriptor == i));
+		}
+
 		internal DeviceDescriptor GetDescriptor(string deviceTypeID)
 		{
 			return DeviceDescriptors.FirstOrDefault(i => i.DeviceTypeID == deviceTypeID);

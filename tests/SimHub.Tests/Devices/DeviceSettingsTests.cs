@@ -29,19 +29,17 @@ namespace SimHub.Tests.Devices
 
     public class DeviceSettingsTests
     {
-        // DeviceInstance and DeviceDescriptor carry WPF types in virtual members (BitmapImage Icon,
-        // Control in DeviceSettingControl): Mono cannot load them, so these run on Windows only.
-        private const string WpfTypes = "DeviceInstance/DeviceDescriptor have WPF types in virtual signatures; Mono cannot load them";
-
+        // The extension filters are set as the plugin sets them at Init (none found here).
         private static DevicesPluginSettings Settings() => new DevicesPluginSettings
         {
+            DeviceExtensionsFilters = new List<IDeviceExtensionFilter>(),
             DeviceDescriptors = new List<DeviceDescriptor>
             {
                 new DeviceDescriptor { DeviceTypeID = "BrightnessDevice", Name = "Brightness device", MaximumInstances = 1, Factory = () => new BrightnessDevice() }
             }
         };
 
-        [Fact(Skip = WpfTypes)]
+        [Fact]
         public void AnAddedDeviceIsKeptInTheSavedSettingsAndReadBack()
         {
             var settings = Settings();
@@ -61,7 +59,7 @@ namespace SimHub.Tests.Devices
             Assert.Same(settings.DeviceDescriptors[0], read.DeviceDescriptor);
         }
 
-        [Fact(Skip = WpfTypes)]
+        [Fact]
         public void ASavedDeviceOfAnUnknownTypeIsNotCreated()
         {
             var saved = new DeviceSaveSettings { DeviceTypeID = "Gone", Settings = new JObject() };
@@ -69,7 +67,7 @@ namespace SimHub.Tests.Devices
             Assert.Null(saved.ConvertToInstance(Settings()));
         }
 
-        [Fact(Skip = WpfTypes)]
+        [Fact]
         public void DefaultsDoNotCarryTheEnabledState()
         {
             var saved = new DeviceSaveSettings { DeviceTypeID = "BrightnessDevice", Enabled = false, Settings = new JObject { ["Brightness"] = 10 } };
@@ -80,7 +78,7 @@ namespace SimHub.Tests.Devices
             Assert.Equal(10, ((BrightnessDevice)read).Brightness);
         }
 
-        [Fact(Skip = WpfTypes)]
+        [Fact]
         public void AFrameReachesOnlyAnEnabledDeviceWhoseMonitorIsOnOrWhichIgnoresIt()
         {
             var data = new GameData();

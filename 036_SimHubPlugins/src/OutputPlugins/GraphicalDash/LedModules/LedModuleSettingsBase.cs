@@ -1,12 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Newtonsoft.Json.Linq;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
+
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
 {
     /// <summary>
-    /// The settings of a LED module, as the LED device managers hold them (ILedDeviceManager.LedModuleSettings).
-    /// Declared by no file; only the type is written here, for the managers that are built. Its members (the
-    /// LED and button profiles, colour managers, labels, driver binding; see LedModuleSettings&lt;T&gt; and
-    /// LedModuleSettings_Extensions) rest on DataPlugins/RGBDriver and are written with it, in its own issue.
+    /// The settings of a LED module, as its device (LedModuleDevice) and its driver (ILedDeviceManager.LedModuleSettings)
+    /// hold them: counts, USB ids, flags, and the driver binding. The LED and button profiles, colour managers and labels
+    /// (see LedModuleSettings&lt;T&gt; and LedModuleSettings_Extensions) rest on DataPlugins/RGBDriver and join here with it.
     /// </summary>
     public class LedModuleSettings
     {
+        private ILedDeviceManager deviceDriver;
+
+        public LedModuleSettings(string filename, string buttonsFileName, string deviceName, Color[] defaultButtonsColor, int buttonsCount, int ledCount, int encodersCount, Color[] defaultEncodersColor, int? rawLedcount)
+        {
+            DeviceName = deviceName;
+            DefaultButtonsColor = defaultButtonsColor;
+            DefaultEncodersColor = defaultEncodersColor;
+            ButtonsCount = buttonsCount;
+            Ledcount = ledCount;
+            EncodersCount = encodersCount;
+            RawLedcount = rawLedcount;
+        }
+
+        public string DeviceName { get; }
+        public int Ledcount { get; }
+        public int ButtonsCount { get; }
+        public int EncodersCount { get; }
+        public int? RawLedcount { get; }
+        public Color[] DefaultButtonsColor { get; }
+        public Color[] DefaultEncodersColor { get; }
+
+        public int? VID { get; set; }
+        public int? PID { get; set; }
+        public bool EnableSerialNumbers { get; set; }
+        public bool IsOEM { get; set; }
+        public bool AllowRemap { get; set; }
+        public bool ShowHSLSetting { get; set; }
+        public string TopInformationMessage { get; set; }
+        public LedSplit LedSplit { get; set; }
+
+        /// <summary>
+        /// The device manager the states are sent to; its display and connect events reach the handlers below.
+        /// </summary>
+        public ILedDeviceManager DeviceDriver
+        {
+            get => deviceDriver;
+            set
+            {
+                if (deviceDriver != null)
+                {
+                    deviceDriver.BeforeDisplay -= DeviceDriver_BeforeDisplay;
+                    deviceDriver.OnConnect -= DeviceDriver_OnConnect;
+                }
+                deviceDriver = value;
+                if (deviceDriver != null)
+                {
+                    deviceDriver.BeforeDisplay += DeviceDriver_BeforeDisplay;
+                    deviceDriver.OnConnect += DeviceDriver_OnConnect;
+                }
+            }
+        }
+
+        protected virtual void DeviceDriver_BeforeDisplay(object sender, EventArgs e)
+        {
+        }
+
+        protected virtual void DeviceDriver_OnConnect(object sender, EventArgs e)
+        {
+        }
+
+        public virtual void SerialPortCanBeScanned(object sender, SerialDash.SerialDashController.ScanArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Telemetry LED colours; they come from the module's LED profile (RGB driver), none without one.
+        /// </summary>
+        protected virtual Color[] GetLedsState() => null;
+
+        /// <summary>
+        /// Button colours: the module's default colours until a colour preset is chosen.
+        /// </summary>
+        protected virtual Color[] GetButtonsState() => DefaultButtonsColor;
+
+        protected virtual Color[] GetEncodersState() => DefaultEncodersColor;
+
+        /// <summary>
+        /// Sends the current state of the module to its driver.
+        /// </summary>
+        public void Display(bool forceRefresh)
+        {
+            DeviceDriver?.Display(GetLedsState, GetButtonsState, GetEncodersState, null, null, null, forceRefresh);
+        }
+
+        /// <summary>
+        /// Saved settings of the module, one entry per part (the profiles add theirs).
+        /// </summary>
+        public virtual Dictionary<string, JToken> GetSettings(bool forTemplate) => new Dictionary<string, JToken>();
+
+        public virtual void SetSettings(Dictionary<string, JToken> res, bool isDefault)
+        {
+        }
+
+        public virtual void LoadDefaults()
+        {
+        }
     }
 }

@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using GameReaderCommon;
+using Newtonsoft.Json.Linq;
+using SerialDash;
+using SimHub.Plugins.Devices;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
+{
+    /// <summary>
+    /// A LED/button module added in the devices plugin, alone or inside a composite device: each frame its settings send
+    /// the module's state to the device manager (ILedDeviceManager), which drives the hardware.
+    /// </summary>
+    public class LedModuleDevice : CompositableDeviceInstance
+    {
+        public LedModuleSettings ledModuleSettings;
+
+        public LedModuleDevice(LedModuleSettings ledSettings)
+        {
+            ledModuleSettings = ledSettings;
+        }
+
+        public override string CompositeLabel => "LEDs";
+
+        public override string CompositeCode => "Leds";
+
+        public override void DataUpdate(PluginManager pluginManager, ref GameData data)
+        {
+            ledModuleSettings.Display(false);
+        }
+
+        public override void End()
+        {
+            ledModuleSettings.DeviceDriver?.Close();
+        }
+
+        public override DeviceState GetDeviceState()
+        {
+            if (!Enabled)
+                return DeviceState.Disabled;
+            return ledModuleSettings.DeviceDriver?.IsConnected() == true ? DeviceState.Connected : DeviceState.Scanning;
+        }
+
+        public override USBRequest GetDetectionDescriptor()
+        {
+            return ledModuleSettings.VID.HasValue && ledModuleSettings.PID.HasValue ? new USBRequest(ledModuleSettings.VID.Value, ledModuleSettings.PID.Value) : null;
+        }
+
+        public override IEnumerable<DynamicButtonAction> GetDynamicButtonActions()
+        {
+            yield break;
+        }
+
+        public override JToken GetSettings(bool forTemplate, bool forDefaultSettings)
+        {
+            return JToken.FromObject(ledModuleSettings.GetSettings(forTemplate));
+        }
+
+        public override void SetSettings(JToken settings, bool isDefault)
+        {
+            ledModuleSettings.SetSettings(settings?.ToObject<Dictionary<string, JToken>>() ?? new Dictionary<string, JToken>(), isDefault);
+        }
+
+        public override void LoadDefaultSettings()
+        {
+            ledModuleSettings.LoadDefaults();
+        }
+
+        /// <summary>
+        /// The LED module screen (UI/LedModule.xaml) edits the LED profiles of the RGB driver; none until it is built.
+        /// </summary>
+        public override IEnumerable<DeviceSettingControl> GetSettingsControls()
+        {
+            yield break;
+        }
+
+        internal override void SerialPortCanBeScanned(object sender, SerialDashController.ScanArgs e)
+        {
+            ledModuleSettings.SerialPortCanBeScanned(sender, e);
+        }
+    }
+}
