@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimHub.Plugins;
 using SimHub.Plugins.Devices;
+using SimHub.Plugins.Devices.DeviceExtensions;
 using SimHub.Plugins.Devices.Extensions;
 using Xunit;
 

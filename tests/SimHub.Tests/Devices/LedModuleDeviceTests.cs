@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Drawing;
+using GameReaderCommon;
+using LanleLio.Interfaces;
+using LanleLio.Mapper;
+using SimHub.Plugins.Devices;
+using SimHub.Plugins.Devices.DeviceExtensions;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
+using Xunit;
+
+namespace SimHub.Tests.Devices
+{
+    /// <summary>
+    /// Devices as the devices plugin holds them: found among the known devices by the USB ids of what is connected,
+    /// and a LED module device sending its state through its device manager to the LanleLio driver.
+    /// </summary>
+    public class LedModuleDeviceTests
+    {
+        // Stands in for the hardware end of a LanleLio LED driver.
+        private class HardwareDriver : ILedButtonsDriver
+        {
+            public bool IsConnected { get; set; } = true;
+            public List<LedDeviceState> Sent = new List<LedDeviceState>();
+            public bool Cleared;
+            public bool SendLeds(LedDeviceState state, bool forceRefresh) { Sent.Add(state); return true; }
+            public void Clear() => Cleared = true;
+            public void Dispose() { }
+        }
+
+        private class Manager : LedsGenericManager<ILedButtonsDriver>
+        {
+            public HardwareDriver Driver = new HardwareDriver();
+            public override ILedButtonsDriver GetDriver() => Driver;
+        }
+
+        private static LedModuleDevice Module(Manager manager) =>
+            new LedModuleDevice(new LedModuleSettings("-", "-", "Button box", new[] { Color.Red, Color.Blue }, 2, 0, 0, null, null) { DeviceDriver = manager });
+
+        [Fact]
+        public void ADeviceIsFoundAmongTheKnownDevicesByItsUsbIds()
+        {
+            var wheel = new DeviceDescriptor { DeviceTypeID = "wheel", Name = "Wheel", MaximumInstances = 1, DetectionDescriptor = new USBRequest(0x04D8, 0xE7FF) };
+            var pedals = new DeviceDescriptor { DeviceTypeID = "pedals", Name = "Pedals", MaximumInstances = 1, DetectionDescriptor = new USBRequest(0x04D8, 0x1234) };
+            var screen = new DeviceDescriptor { DeviceTypeID = "screen", Name = "Screen", MaximumInstances = 1 };
+            var settings = new DevicesPluginSettings { DeviceDescriptors = new List<DeviceDescriptor> { wheel, pedals, screen }, DeviceExtensionsFilters = new List<IDeviceExtensionFilter>() };
+
+            var found = settings.GetConnectedDescriptors(new[] { new USBRequest(0x1111, 0x2222), new USBRequest(0x04D8, 0xE7FF) });
+
+            Assert.Equal(new[] { wheel }, found);
+        }
+
+        [Fact]
+        public void AnAddedDeviceIsNoLongerOfferedAsConnected()
+        {
+            var wheel = new DeviceDescriptor { DeviceTypeID = "wheel", Name = "Wheel", MaximumInstances = 1, DetectionDescriptor = new USBRequest(0x04D8, 0xE7FF) };
+            var settings = new DevicesPluginSettings { DeviceDescriptors = new List<DeviceDescriptor> { wheel }, DeviceExtensionsFilters = new List<IDeviceExtensionFilter>() };
+            settings.Devices.Add(new BrightnessDevice { DeviceDescriptor = wheel });
+
+            Assert.Empty(settings.GetConnectedDescriptors(new[] { new USBRequest(0x04D8, 0xE7FF) }));
+        }
+
+        [Fact]
+        public void ALedModuleSendsItsStateToTheLanleLioDriver()
+        {
+            var manager = new Manager();
+            var device = Module(manager);
+            GameData data = null;
+
+            device.StartUpdate(null, ref data, monitorIsOff: false);
+
+            var sent = Assert.Single(manager.Driver.Sent);
+            Assert.Equal(new[] { Color.Red, Color.Blue }, sent.ButtonsState);
+            Assert.Equal(DeviceState.Connected, device.GetDeviceState());
+        }
+
+        [Fact]
+        public void NothingIsSentWhileDisabledOrHeldForTheMonitorAndEndClearsTheDevice()
+        {
+            var manager = new Manager();
+            var device = Module(manager);
+            GameData data = null;
+
+            device.StartUpdate(null, ref data, monitorIsOff: true);
+            device.Enabled = false;
+            device.StartUpdate(null, ref data, monitorIsOff: false);
+            Assert.Empty(manager.Driver.Sent);
+            Assert.Equal(DeviceState.Disabled, device.GetDeviceState());
+
+            device.Enabled = true;
+            device.StartUpdate(null, ref data, monitorIsOff: false);
+            device.End();
+            Assert.Single(manager.Driver.Sent);
+            Assert.True(manager.Driver.Cleared);
+        }
+    }
+}
