@@ -53,6 +53,13 @@ namespace FMOD
     {
         LOWPASS,
         HIGHPASS,
+        OSCILLATOR,
+    }
+
+    public enum DSP_OSCILLATOR
+    {
+        TYPE,
+        RATE,
     }
 
     public enum DSP_LOWPASS
@@ -153,6 +160,27 @@ namespace FMOD
             dsp = new DSP();
             return h.Call();
         }
+
+        public RESULT playDSP(DSP dsp, ChannelGroup channelgroup, bool paused, out Channel channel)
+        {
+            channel = new Channel();
+            return h.Call();
+        }
+    }
+
+    public struct Channel
+    {
+        private HandleBase h;
+
+        public bool isValid() => h.isValid();
+
+        public RESULT setVolume(float volume) => h.Call();
+
+        public RESULT setPaused(bool paused) => h.Call();
+
+        public RESULT setMixMatrix(float[] matrix, int outchannels, int inchannels, int inchannel_hop) => h.Call();
+
+        public RESULT stop() => h.Call();
     }
 
     public struct ChannelGroup

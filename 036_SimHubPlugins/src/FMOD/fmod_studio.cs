@@ -84,10 +84,28 @@ namespace FMOD.Studio
         }
     }
 
+    public enum STOP_MODE
+    {
+        ALLOWFADEOUT,
+        IMMEDIATE,
+    }
+
     public struct EventInstance
     {
         private HandleBase h;
 
         public bool isValid() => h.isValid();
+
+        public RESULT start() => h.Call();
+
+        public RESULT stop(STOP_MODE mode) => h.Call();
+
+        public RESULT release() => h.Call();
+
+        public RESULT setVolume(float volume) => h.Call();
+
+        public RESULT setPitch(float pitch) => h.Call();
+
+        public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => h.Call();
     }
 }

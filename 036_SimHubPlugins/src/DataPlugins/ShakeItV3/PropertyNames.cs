@@ -21,5 +21,15 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3
         public static readonly PropertyChangedEventArgs ToggleMute = new PropertyChangedEventArgs(nameof(ToggleMute));
         public static readonly PropertyChangedEventArgs UnmuteEffectsAfterSimhubRestart = new PropertyChangedEventArgs(nameof(UnmuteEffectsAfterSimhubRestart));
         public static readonly PropertyChangedEventArgs UseProfileGain = new PropertyChangedEventArgs(nameof(UseProfileGain));
+        public static readonly PropertyChangedEventArgs ChannelCount = new PropertyChangedEventArgs(nameof(ChannelCount));
+        public static readonly PropertyChangedEventArgs Connected = new PropertyChangedEventArgs(nameof(Connected));
+        public static readonly PropertyChangedEventArgs ErrorMessage = new PropertyChangedEventArgs(nameof(ErrorMessage));
+        public static readonly PropertyChangedEventArgs Inverted = new PropertyChangedEventArgs(nameof(Inverted));
+        public static readonly PropertyChangedEventArgs IsInverted = new PropertyChangedEventArgs(nameof(IsInverted));
+        public static readonly PropertyChangedEventArgs MaxChannels = new PropertyChangedEventArgs(nameof(MaxChannels));
+        public static readonly PropertyChangedEventArgs MinimumForce = new PropertyChangedEventArgs(nameof(MinimumForce));
+        public static readonly PropertyChangedEventArgs Threshold = new PropertyChangedEventArgs(nameof(Threshold));
+        public static readonly PropertyChangedEventArgs Value = new PropertyChangedEventArgs(nameof(Value));
+        public static readonly PropertyChangedEventArgs WindAllocated = new PropertyChangedEventArgs(nameof(WindAllocated));
     }
 }

@@ -15,12 +15,12 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 	{
 		private double MaxG;
 
-		public override Enums.FFBPlacement Placement => Acceleration ? Enums.FFBPlacement.Rear : Enums.FFBPlacement.Front;
+		public override GameReaderCommon.Enums.FFBPlacement Placement => Acceleration ? GameReaderCommon.Enums.FFBPlacement.Rear : GameReaderCommon.Enums.FFBPlacement.Front;
 
 		public bool Acceleration { get; }
 
 		public GForceEffect(bool acceleration, string name)
-			: base(name, default(Enums.FFBPlacement))
+			: base(name, default(GameReaderCommon.Enums.FFBPlacement))
 		{
 			Acceleration = acceleration;
 		}

@@ -4,6 +4,7 @@ using GameReaderCommon;
 using GameReaderCommon.Enums;
 using GameReaderCommon.Feedback;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Effects.Helpers;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using TaltaZa.Extensions;
 
@@ -21,6 +22,27 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
         public override bool GetIsSupportedOnCurrentGame(FeedbackCapabilities caps)
         {
             return caps.WheelsRumble;
+        }
+
+        /// <summary>
+        /// Full output while the wheel is on a rumble strip (the game's rumble level, 0 to 1, as a
+        /// percentage). On grass or gravel the output is uneven, half to full level with random
+        /// full pulses, and fades by the container's ramp-down while the wheel stays there.
+        /// </summary>
+        public override double GetEffectValue(GameData data, CalibratedFeedbackData calibratedFeedback, EffectsContainerBase effectsContainer)
+        {
+            if (data?.GameRunning != true || data.OldData == null || calibratedFeedback == null)
+                return 0;
+            var c = effectsContainer as IWheelsRumbleContainer;
+            var index = EffectHelper.PlacementToIndex(Placement);
+            var rumble = calibratedFeedback.Data.WheelRumble[index];
+            var inGrass = calibratedFeedback.Data.WheelInGrassOrGravel[index] && rumble > 0;
+            var rampDown = c != null ? GetGrassRampownFactor(c, Placement, inGrass) : 1;
+            if (rumble <= 0)
+                return 0;
+            if (inGrass)
+                return 100 * rumble * rampDown * Math.Max(GetGrassRandomizer(), IsAddGrassPulse());
+            return 100 * rumble;
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using GameReaderCommon.Feedback;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Filters;
 using System;
 using System.Linq;
 using System.Windows;

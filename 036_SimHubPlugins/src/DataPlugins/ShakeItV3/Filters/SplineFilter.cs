@@ -1,3 +1,4 @@
+using CurveFitting = SimHub.Plugins.GenericResponseFilters.CurveFitting;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -102,7 +102,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Outputs
             }
         }
 
-        [JsonProperty(NullValueHandling = NullValueHandling.Populate)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Populate)]
         public string PropertyName
         {
             get { return propertyName; }

@@ -1,6 +1,7 @@
 using PropertyChanged;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
@@ -15,7 +16,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings
         public abstract bool CanShowOfflineDevices { get; }
         public abstract void Forget(ChannelSettingsBase s);
         public abstract void ForgetAllDisconnected();
-        public abstract IEnumerable<ChannelSettingsBase> ChannelsSettingsEx { get; set; }
+        public abstract IEnumerable<ChannelSettingsBase> ChannelsSettingsEx { get; }
         public abstract IOutput AllocateOutput(T output);
 
         public virtual bool ShowOfflineDevices { get; set; }

@@ -9,6 +9,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings
 {
     public class ShakeItDeviceControlsSettings : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public DynamicButtonAction IncrementGain { get; }
         public DynamicButtonAction DecrementGain { get; }
         public DynamicButtonAction ToggleMute { get; }

@@ -1,3 +1,4 @@
+using CurveFitting = SimHub.Plugins.GenericResponseFilters.CurveFitting;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Filters;
 using SimHub.Plugins.DataPlugins.ShakeItV3.UI.ResponseCurves;
 using SimHub.Plugins.UI;

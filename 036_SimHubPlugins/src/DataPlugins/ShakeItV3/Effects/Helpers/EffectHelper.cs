@@ -1,3 +1,4 @@
+using GameReaderCommon;
 using System;
 using System.Linq;
 using GameReaderCommon.Enums;

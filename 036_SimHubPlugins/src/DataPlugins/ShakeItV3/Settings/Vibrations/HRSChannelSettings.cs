@@ -34,7 +34,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                     return;
                 }
                 connected = value;
-                hvu(brv.Connected);
+                RaisePropertyChanged(PropertyNames.Connected);
             }
         }
 

@@ -33,7 +33,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                     return;
                 }
                 this.errorMessage = value;
-                this.hvu(brv.ErrorMessage);
+                this.RaisePropertyChanged(PropertyNames.ErrorMessage);
             }
         }
 
@@ -54,7 +54,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                     return;
                 }
                 this.connected = value;
-                this.hvu(brv.Connected);
+                this.RaisePropertyChanged(PropertyNames.Connected);
             }
         }
 

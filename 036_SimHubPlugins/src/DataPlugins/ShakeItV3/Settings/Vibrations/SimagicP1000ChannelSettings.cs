@@ -31,8 +31,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                 }
                 inverted = value;
                 // IsInverted is read from Inverted, so both names are notified when it changes.
-                hvu(brv.IsInverted);
-                hvu(brv.Inverted);
+                RaisePropertyChanged(PropertyNames.IsInverted);
+                RaisePropertyChanged(PropertyNames.Inverted);
             }
         }
 

@@ -32,7 +32,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                     return;
                 }
                 this.connected = value;
-                this.hvu(brv.Connected);
+                this.RaisePropertyChanged(PropertyNames.Connected);
             }
         }
 

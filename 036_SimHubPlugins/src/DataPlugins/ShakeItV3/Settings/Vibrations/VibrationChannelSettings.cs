@@ -31,7 +31,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                     return;
                 }
                 this.value = value;
-                OnPropertyChanged(brv.Value);
+                OnPropertyChanged(PropertyNames.Value);
             }
         }
         public VibrationChannelStatus()
@@ -73,7 +73,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                     return;
                 }
                 windAllocated = value;
-                hvu(brv.WindAllocated);
+                RaisePropertyChanged(PropertyNames.WindAllocated);
             }
         }
 
@@ -92,8 +92,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                 }
                 maxChannels = value;
                 // ChannelCount is derived from MaxChannels, so both names are notified.
-                hvu(brv.ChannelCount);
-                hvu(brv.MaxChannels);
+                RaisePropertyChanged(PropertyNames.ChannelCount);
+                RaisePropertyChanged(PropertyNames.MaxChannels);
             }
         }
 
@@ -163,7 +163,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                     return;
                 }
                 minimumForce = value;
-                hvu(brv.MinimumForce);
+                RaisePropertyChanged(PropertyNames.MinimumForce);
             }
         }
 
@@ -181,7 +181,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                     return;
                 }
                 threshold = value;
-                hvu(brv.Threshold);
+                RaisePropertyChanged(PropertyNames.Threshold);
             }
         }
         #endregion

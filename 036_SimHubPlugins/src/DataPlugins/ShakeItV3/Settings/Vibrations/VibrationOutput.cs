@@ -1,5 +1,6 @@
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,6 +7,7 @@ using LanleLio;
 using log4net;
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core;
 using SimHub.Plugins.OutputPlugins.CommonDevices.Devices;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 

@@ -1,14 +1,20 @@
 using System;
+using System.Collections.Generic;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
 {
     /// <summary>
-    /// An output that reports how many channels it can drive and whether it must be recreated.
+    /// An open output: it receives the effects routed to it, reports its last error and whether it
+    /// must be recreated.
     /// </summary>
     public interface IOutput : IDisposable
     {
-        int GetEffectiveChannelsCount();
-
         bool RequireRebuild();
+
+        DateTime? LastErrorDate { get; }
+
+        void UpdateOutput(bool gameinrace, double globalGain, List<KeyValuePair<EffectOutput, EffectToChannelsMap>> mappings);
     }
 }
