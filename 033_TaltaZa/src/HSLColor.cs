@@ -50,6 +50,16 @@ namespace TaltaZa
 
         public static implicit operator Color(HSLColor hslColor)
         {
+            var c = hslColor.ToDoubleColor();
+            return Color.FromArgb((int)Math.Round(c.R), (int)Math.Round(c.G), (int)Math.Round(c.B));
+        }
+
+        /// <summary>
+        /// The colour as RGB channels on the 0-255 scale, unrounded.
+        /// </summary>
+        public DColor ToDoubleColor()
+        {
+            var hslColor = this;
             double r = 0, g = 0, b = 0;
             if (hslColor.luminosity != 0)
             {
@@ -67,7 +77,7 @@ namespace TaltaZa
                     b = GetColorComponent(temp1, temp2, hslColor.hue - 1.0 / 3.0);
                 }
             }
-            return Color.FromArgb((int)Math.Round(255 * r), (int)Math.Round(255 * g), (int)Math.Round(255 * b));
+            return new DColor(255 * r, 255 * g, 255 * b);
         }
 
         public static implicit operator HSLColor(Color color)

@@ -29,6 +29,14 @@ namespace SimHub.Plugins.UI
         /// <summary>
         /// Escape closes a dialog unless this flag is set.
         /// </summary>
-        DoNotCloseOnEscape =        0x00000080
+        DoNotCloseOnEscape =        0x00000080,
+        /// <summary>
+        /// Resizable window opening at a large size (1280x800) instead of following its content.
+        /// </summary>
+        Large =                     0x00000100,
+        /// <summary>
+        /// Resizable window opening maximized.
+        /// </summary>
+        FullScreen =                0x00000200
     }
 }

@@ -259,6 +259,19 @@ namespace SimHub.Plugins.UI
                 window.ShowMaxRestoreButton = true;
             }
 
+            if (dialogOptions.HasFlag(DialogOptions.Large) || dialogOptions.HasFlag(DialogOptions.FullScreen))
+            {
+                window.ResizeMode = ResizeMode.CanResize;
+                window.ShowMaxRestoreButton = true;
+                window.SizeToContent = SizeToContent.Manual;
+                window.Width = 1280;
+                window.Height = 800;
+                if (dialogOptions.HasFlag(DialogOptions.FullScreen))
+                {
+                    window.WindowState = WindowState.Maximized;
+                }
+            }
+
             if (windowMinWidth != null)
             {
                 window.MinWidth = windowMinWidth.Value;

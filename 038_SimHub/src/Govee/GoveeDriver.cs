@@ -1,7 +1,7 @@
 using Govee.Descriptions;
 using Govee.Models;
 using Newtonsoft.Json;
-using SimHub.Logging;
+using SimHub;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

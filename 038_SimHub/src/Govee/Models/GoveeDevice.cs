@@ -35,6 +35,8 @@ namespace Govee.Models
         /// </summary>
         public int SegmentsCount { get { return DeviceDescription.segmentNums; } }
         public int LostCount { get; internal set; }
+
+        public void SetColors(IEnumerable<Color> colors) => Driver.SetColors(this, colors);
         public GoveeDriver Driver { get; }
         public DateTime LastColorsChanged { get; internal set; }
         public bool OfficialListingSupport { get; internal set; }

@@ -38,6 +38,18 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Utilities
             }
         }
 
+        /// <summary>
+        /// Adds the items as one batch (one reset notice).
+        /// </summary>
+        public void AddRange(System.Collections.Generic.IEnumerable<T> items)
+        {
+            DoBulk(() =>
+            {
+                foreach (var item in items)
+                    Add(item);
+            });
+        }
+
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             if (bulkDepth > 0)

@@ -28,6 +28,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public event EventHandler MonitorChanged;
 
+        public bool IsValid() => MonitorAvailable;
+
         public void SetMonitor(Monitor monitor)
         {
             Monitor = monitor;

@@ -478,7 +478,7 @@ namespace SimHub.Plugins.SimuLight
                     var w = Math.Max(1, iWidth / 10);
                     var h = Math.Max(1, iHeight / 10);
 
-                    result = Settings.SceneBrightessSensingArea.ActualPosition.GetAverageLuminosityOfRectangularRegion(bitmapData, h, w);
+                    result = bitmapData.GetAverageLuminosityOfRectangularRegion(Settings.SceneBrightessSensingArea.ActualPosition, h, w);
                 }
             }
 
@@ -744,11 +744,11 @@ namespace SimHub.Plugins.SimuLight
 
                         if (Settings.WeightedAveragingMode)
                         {
-                            area.CurrentColor = area.ActualPosition.GetAverageColorOfRectangularRegion(bitmapData, h, w, weightCenter: true);
+                            area.CurrentColor = bitmapData.GetAverageColorOfRectangularRegion(area.ActualPosition, h, w, square: true);
                         }
                         else
                         {
-                            area.CurrentColor = area.ActualPosition.GetAverageColorOfRectangularRegion(bitmapData, h, w, weightCenter: false);
+                            area.CurrentColor = bitmapData.GetAverageColorOfRectangularRegion(area.ActualPosition, h, w, square: false);
                         }
                     }
                 }

@@ -12,7 +12,6 @@ using Resolution = System.Drawing.Size;
 using Rectangle = System.Drawing.Rectangle;
 using CommonMonitor = TaltaZa.MonitorExtendedInfos.Monitor;
 using TaltaZa;
-using TaltaZa.Json;
 
 namespace SimHub.Plugins.SimuLight.Core
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Simhub.Plugins.SimuLight.Core;
+namespace SimHub.Plugins.SimuLight.Core;
 
 public class GammaCurve
 {

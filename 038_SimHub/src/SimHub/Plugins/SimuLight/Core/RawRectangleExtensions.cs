@@ -4,9 +4,6 @@ using System.Drawing.Imaging;
 using System.Linq;
 using SharpDX.Mathematics.Interop;
 using RawRectangle = SharpDX.Mathematics.Interop.RawRectangle;
-using CommonRectangle = TaltaZa.Rectangle;
-using CommonPoint = TaltaZa.Point;
-using TaltaZa.Drawing;
 using System.Windows.Media;
 using Color = System.Windows.Media.Color;
 

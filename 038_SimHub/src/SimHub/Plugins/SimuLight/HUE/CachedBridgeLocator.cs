@@ -5,7 +5,7 @@ using Q42.HueApi.Interfaces;
 using Q42.HueApi.Models.Bridge;
 using Q42.HueApi.StatusCodes;
 
-using SimHub.Logging;
+using static SimHub.Logging;
 
 using System;
 using System.Collections.Concurrent;

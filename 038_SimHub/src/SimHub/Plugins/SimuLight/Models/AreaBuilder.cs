@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SimHub.Bluetooth.Domain;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Utilities;
 using System;
 using System.Collections.Generic;

@@ -125,7 +125,7 @@ namespace SimHub.Plugins.SimuLight.Models
         {
             try
             {
-                var creds = await HueBridgeCredentialsStore.GetCredential(null, BridgeID);
+                var creds = await HueBridgeCredentialsStore.GetCredential(null, BridgeID, null, false);
 
                 if (creds != null)
                 {

@@ -18,7 +18,7 @@ namespace SimHub.Plugins.SimuLight.Models
     using SimHub.Plugins.SimuLight.Core.Colors;
     using SimHub.Plugins.SimuLight.AreasProfiles;
     using SimHub.Plugins.ProfilesCommon;
-    using Govee.Models;
+    using global::Govee.Models;
     using TaltaZa;
     
     [Fody.ConfigureAwait(false)]
@@ -52,7 +52,7 @@ namespace SimHub.Plugins.SimuLight.Models
             = new RGBLedsDriver("PluginsData\\Common\\SimuLightSettings.BTEffectsSettings.json");
         public AreaProfileStore ProfilesStore { get; } = new AreaProfileStore
             {
-                ProfilesCycleMode = ProfilesCycleMode.Step,
+                ProfilesCycleMode = ProfilesCycleMode.All,
             };
 
         /// <summary>

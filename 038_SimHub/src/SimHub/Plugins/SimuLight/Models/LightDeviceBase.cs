@@ -242,6 +242,8 @@ namespace SimHub.Plugins.SimuLight.Models
             PropertyChanged?.Invoke(source, new PropertyChangedEventArgs(propertyName));
         }
 
+        protected void RaisePropertyChanged(string propertyName) => RaisePropertyChanged(this, propertyName);
+
         protected void OnPropertyChanged([CallerMemberName] string? propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -1,7 +1,6 @@
 using SimHub.Plugins.SimuLight.Models;
 using System.Windows;
 using System.Windows.Controls;
-using AreaOutputProperty = SimHub.Plugins.SimuLight.Models.AreaOutputProperty;
 
 namespace SimHub.Plugins.SimuLight.UI
 {

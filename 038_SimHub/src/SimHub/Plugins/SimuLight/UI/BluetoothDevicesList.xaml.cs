@@ -10,7 +10,6 @@ using SimHub.Plugins.SimuLight.UI;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
 using SimHub.Plugins.UI.DeviceScannerModels;
-using SimHub.Plugins.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using SimHub.Plugins.SimuLight.Bluetooth;
 using SimHub.Plugins.SimuLight.Models;
 using System.Windows;
 using System.Windows.Controls;

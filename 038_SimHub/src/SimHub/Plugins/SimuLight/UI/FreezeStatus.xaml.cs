@@ -1,5 +1,4 @@
 using SimHub.Plugins.SimuLight.Models;
-using SimHub.Plugins.SimuLight.ScreenCapture.PixelsBased;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

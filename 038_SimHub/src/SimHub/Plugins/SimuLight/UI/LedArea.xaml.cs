@@ -9,7 +9,7 @@ namespace SimHub.Plugins.SimuLight.UI;
 public static class UIHelper
 {
     //Main thing that allows to find visual parent of the component
-    public static T FindVisualParent<T>(DependencyObject child) where T : DependencyObject
+    public static T FindVisualParent<T>(this DependencyObject child) where T : DependencyObject
     {
         var parent = VisualTreeHelper.GetParent(child);
         if (parent == null) return null;

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Media;
-using SimHub.BackgroundServices.ScreenCapture;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText;
 using SimHub.Plugins.SimuLight.Models;
 using SimHub.Plugins.UI;
 using TaltaZa;

@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using System.Windows.Media;
-using SimHub.BackgroundServices.ScreenCapture;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText;
 using SimHub.Plugins.SimuLight.Models;
 using SimHub.Plugins.UI;
 using TaltaZa;
