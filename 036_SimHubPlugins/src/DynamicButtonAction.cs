@@ -11,7 +11,7 @@ namespace SimHub.Plugins
     /// </summary>
     public class DynamicButtonAction : IAction
     {
-        public DynamicButtonAction(string actionName, Action<PluginManager, string> actionStart, Action<PluginManager, string> actionEnd, Action<PluginManager, string> pressFallback)
+        public DynamicButtonAction(string actionName, Action<PluginManager, string> actionStart, Action<PluginManager, string> actionEnd = null, Action<PluginManager, string> pressFallback = null)
         {
             ActionName = actionName;
             ActionStart = actionStart;

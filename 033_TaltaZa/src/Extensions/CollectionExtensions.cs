@@ -22,6 +22,16 @@ namespace TaltaZa.Extensions
         }
 
         /// <summary>
+        /// Puts newItem in the place of oldItem (nothing when oldItem is not in the list).
+        /// </summary>
+        public static void Replace<T>(this IList<T> list, T oldItem, T newItem)
+        {
+            var index = list.IndexOf(oldItem);
+            if (index >= 0)
+                list[index] = newItem;
+        }
+
+        /// <summary>
         /// Adds each item in order (for a set, items already there are skipped as Add does).
         /// </summary>
         public static void AddAll<T>(this ICollection<T> collection, IEnumerable<T> items)

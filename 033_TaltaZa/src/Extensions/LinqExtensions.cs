@@ -27,6 +27,24 @@ namespace TaltaZa.Extensions
         }
 
         /// <summary>
+        /// The item after current (the first one after the last); default when current is not in the list.
+        /// </summary>
+        public static T NextCycle<T>(this IList<T> list, T current)
+        {
+            var index = list.IndexOf(current);
+            return index < 0 ? default(T) : list[(index + 1) % list.Count];
+        }
+
+        /// <summary>
+        /// The item before current (the last one before the first); default when current is not in the list.
+        /// </summary>
+        public static T PreviousCycle<T>(this IList<T> list, T current)
+        {
+            var index = list.IndexOf(current);
+            return index < 0 ? default(T) : list[(index + list.Count - 1) % list.Count];
+        }
+
+        /// <summary>
         /// The item after current, or the first one when current is the last or not in the list;
         /// default for an empty list.
         /// </summary>

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using TaltaZa;
 using System;
-using static SimHub.Plugins.OutputPlugins.GraphicalDash.DashboardInstance;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 using TaltaZa;
-using static SimHub.Plugins.OutputPlugins.GraphicalDash.DashboardInstance;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 {

@@ -3,7 +3,6 @@ using TaltaZa;
 using TaltaZa.Extensions;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using static SimHub.Plugins.OutputPlugins.GraphicalDash.DashboardInstance;
 using System;
 using System.Threading;
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using TaltaZa;
 using Newtonsoft.Json.Linq;
-using static SimHub.Plugins.OutputPlugins.GraphicalDash.DashboardInstance;
 using System;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash

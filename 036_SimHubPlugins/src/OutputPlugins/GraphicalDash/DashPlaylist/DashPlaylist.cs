@@ -99,6 +99,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist
         [JsonProperty]
         public string CarName { get; private set; }
 
+        /// <summary>
+        /// The car is a GT3 (a playlist of only this car doesn't hide the default main dash).
+        /// </summary>
+        public bool IsGt3 { get; set; }
+
         internal void SetCar(CarSettings carSettings)
         {
             // CarId is what UpdateState matches against; CarName is copied from CarModel.

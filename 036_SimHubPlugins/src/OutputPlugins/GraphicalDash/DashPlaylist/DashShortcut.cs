@@ -16,7 +16,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist
                 {
                     ShortcutTriggered?.Invoke(this, new System.EventArgs());
                 },
-                null, null, null, null, false, PressType.ShortAndLongPress, false);
+                null, null);
         }
 
         public DynamicButtonAction Trigger { get; }

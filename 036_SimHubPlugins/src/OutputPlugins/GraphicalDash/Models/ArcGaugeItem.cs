@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.EditorControls;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Models.Handlers;
 using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models

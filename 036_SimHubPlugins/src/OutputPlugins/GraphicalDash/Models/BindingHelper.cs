@@ -75,13 +75,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 
             // Entries with mode None are dropped and entries with no target are initialised, so
             // callers only get usable bindings.
-            if (dict.Any(i => (i.Value.Mode == DashboardBindingMode.None) || (i.Value.TargetObject == null)))
+            if (dict.Any(i => (i.Value.Mode == BindingMode.None) || (i.Value.TargetObject == null)))
             {
                 // ToList copies the entries first because the loop removes keys from the
                 // dictionary it reads.
                 foreach (var i in dict.ToList())
                 {
-                    if (i.Value.Mode == DashboardBindingMode.None)
+                    if (i.Value.Mode == BindingMode.None)
                         dict.Remove(i.Key);
 
                     if (i.Value.TargetObject == null)

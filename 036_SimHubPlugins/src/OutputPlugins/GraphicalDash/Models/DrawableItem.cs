@@ -13,15 +13,11 @@ using Newtonsoft.Json;
 using System.Windows.Media.Effects;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models.SubProperties.Shared.BorderSize;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models.SubProperties.Shared;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.PropertyBinder;
 using SimHub.Plugins.OutputPlugins.EditorControls;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.SvgKeyExpression;
 using System.Linq.Expressions;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using static SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.JavascriptDispatcher;
 using log4net;
 using static SimHub.Plugins.OutputPlugins.GraphicalDash.Models.DrawableItem;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Editor.Design.Adorners;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 {

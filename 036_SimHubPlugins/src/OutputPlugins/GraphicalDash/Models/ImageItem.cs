@@ -1,6 +1,5 @@
 using System.Windows.Media;
 using System.ComponentModel;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.PropertyBinder;
 using Newtonsoft.Json;
 using System;
 

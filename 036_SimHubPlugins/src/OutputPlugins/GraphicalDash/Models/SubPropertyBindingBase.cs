@@ -12,10 +12,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
     /// </summary>
     public abstract class SubPropertyBindingBase : BindingBase
     {
-        [ChildChangeListenerIgnore, JsonIgnore, Browsable(false), Web.WebIgnore]
+        [ChildChangeListenerIgnore, JsonIgnore, Browsable(false), WebIgnore]
         public override Dashboard Owner { get; set; }
 
-        [ChildChangeListenerIgnore, JsonIgnore, Browsable(false), Web.WebIgnore]
+        [ChildChangeListenerIgnore, JsonIgnore, Browsable(false), WebIgnore]
         public IGDashItem ParentItem { get; set; }
     }
 }

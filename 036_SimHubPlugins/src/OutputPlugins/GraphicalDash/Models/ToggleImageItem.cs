@@ -1,4 +1,3 @@
-using GraphicalDash.ViewModels;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.EditorControls;
 using System.ComponentModel;

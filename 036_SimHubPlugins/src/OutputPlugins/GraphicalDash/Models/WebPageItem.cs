@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors;
-using TaltaZa.UI_Helper;
 using GameReaderCommon;
 using System.Dynamic;
 using Newtonsoft.Json;

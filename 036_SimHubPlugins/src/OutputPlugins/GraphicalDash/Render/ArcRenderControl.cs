@@ -1,4 +1,3 @@
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using System;
 using System.Linq;
 using System.Windows;

@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Media;
 using TaltaZa.Extensions;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
-using TaltaZa.Extensions.LinqExtensions;
-using TaltaZa.UI.BaseClasses;
-using TaltaZa.UI.Interactive.BaseClasses;
+using static TaltaZa.Extensions.LinqExtensions;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using TaltaZa.Extensions.LinqExtensions;
+using static TaltaZa.Extensions.LinqExtensions;
 using TaltaZa.Queues;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render

@@ -1,7 +1,6 @@
 using GameReaderCommon;
 using SimHub.Plugins.Dashstudio.Behaviors.Core.Implementations;
 using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.Gauges
 {

@@ -24,11 +24,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist.UI
         /// dashboard matches when its DashboardEx is the same, so each one shows up in only one
         /// list.
         /// </summary>
-        public PlaylistEditor(DashPlaylist playlist)
+        public PlaylistEditor(DashPlaylist playlist, IEnumerable<GraphicalDashItem> availableDashboards = null)
         {
             InitializeComponent();            
 
-            var all = GraphicalDashPlugin.GetSettings().ShownItemsNoGroup.Select(i => new PlaylistItem() { DashboardEx = i }).ToList();
+            var all = (availableDashboards ?? GraphicalDashPlugin.GetSettings().ShownItemsNoGroup).Select(i => new PlaylistItem() { DashboardEx = i }).ToList();
 
             all.RemoveAll(i => playlist.Items.Any(j => j.DashboardEx == i.DashboardEx));
             

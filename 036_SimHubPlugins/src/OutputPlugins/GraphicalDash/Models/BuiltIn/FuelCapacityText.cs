@@ -35,5 +35,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
                 return "Fuel Capacity";
             }
         }
+
+        public override double? GetValue(ref StatusDataBase newdata)
+        {
+            return new double?((double)newdata.MaxFuel);
+        }
     }
 }

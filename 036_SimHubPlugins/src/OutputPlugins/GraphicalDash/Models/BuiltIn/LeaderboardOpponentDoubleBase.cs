@@ -7,7 +7,6 @@ using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors;
 using System.ComponentModel;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn.Base;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Adorners.OptionsControls;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn.Enums;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models.SubProperties.Shared;
 

@@ -1,5 +1,4 @@
 using GameReaderCommon;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.StringText.Imp;

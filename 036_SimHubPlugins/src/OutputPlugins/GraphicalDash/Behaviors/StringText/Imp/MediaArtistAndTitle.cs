@@ -1,7 +1,5 @@
 using GameReaderCommon;
 using SimHub.Plugins.DataPlugins;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.StringText.Imp;
 

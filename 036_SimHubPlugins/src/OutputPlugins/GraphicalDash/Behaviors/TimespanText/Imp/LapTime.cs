@@ -1,4 +1,3 @@
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
 

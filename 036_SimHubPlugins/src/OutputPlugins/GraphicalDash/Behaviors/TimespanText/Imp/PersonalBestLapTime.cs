@@ -1,5 +1,4 @@
 using GameReaderCommon;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
 

@@ -5,7 +5,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn.Base
     using System.Windows;
     using System.Windows.Media;
     using GameReaderCommon;
-    using SimHub.Plugins.OutputPlugins.GraphicalDash.Abstractions.Models;
     using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
     using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 

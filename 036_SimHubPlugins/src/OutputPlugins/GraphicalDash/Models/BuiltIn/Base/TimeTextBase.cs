@@ -5,7 +5,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn.Base
     using System.Windows;
     using GameReaderCommon;
     using Newtonsoft.Json;
-    using SimHub.Plugins.OutputPlugins.GraphicalDash.Abstractions.Models;
     using SimHub.Plugins.OutputPlugins.GraphicalDash.Models.ItemSources;
     using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 

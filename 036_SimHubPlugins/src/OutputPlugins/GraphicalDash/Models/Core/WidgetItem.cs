@@ -1,0 +1,29 @@
+using System;
+using System.ComponentModel;
+using Newtonsoft.Json;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
+{
+    /// <summary>
+    /// A dashboard file (FileName, beside the dashboard) placed inside another dashboard as one item.
+    /// </summary>
+    public class WidgetItem : ContainerItemBase
+    {
+        [Browsable(false)]
+        public override string ComponentTypeName => "Widget";
+
+        [NoBinding]
+        public string FileName { get; set; }
+
+        /// <summary>
+        /// Tells apart two copies of the same widget in one dashboard.
+        /// </summary>
+        [Browsable(false), NoBinding]
+        public string UniqueId { get; set; } = Guid.NewGuid().ToString("N");
+
+        public void RenewUniqueId()
+        {
+            UniqueId = Guid.NewGuid().ToString("N");
+        }
+    }
+}
