@@ -73,6 +73,7 @@ namespace System.Windows.Media
         public static Color Black { get { return Color.FromRgb(0x00, 0x00, 0x00); } }
         public static Color White { get { return Color.FromRgb(0xFF, 0xFF, 0xFF); } }
         public static Color Transparent { get { return Color.FromArgb(0x00, 0xFF, 0xFF, 0xFF); } }
+        public static Color Red { get { return Color.FromRgb(0xFF, 0x00, 0x00); } }
 
         internal static readonly Dictionary<string, Color> Named = new Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase)
         {

@@ -17,6 +17,10 @@ namespace System.ComponentModel
 
 namespace System.Windows
 {
+    public enum HorizontalAlignment { Left, Center, Right, Stretch }
+
+    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+
     public class FrameworkElement
     {
     }
