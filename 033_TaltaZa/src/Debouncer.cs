@@ -34,5 +34,24 @@ namespace TaltaZa
             action();
             return true;
         }
+
+        /// <summary>
+        /// True (and counts as a run) unless the last run was less than the interval ago.
+        /// </summary>
+        public bool Debounce()
+        {
+            return Debounce(() => { });
+        }
+
+        /// <summary>
+        /// Forgets the last run, so the next call runs at once.
+        /// </summary>
+        public void ResetDebounce()
+        {
+            lock (sync)
+            {
+                lastRun = DateTime.MinValue;
+            }
+        }
     }
 }

@@ -50,7 +50,7 @@ namespace InputManagerCS
         [DllImport("user32.dll", SetLastError = true)]
         private static extern uint SendInput(uint nInputs, INPUT32[] pInputs, int cbSize);
 
-        private static void Send(Keys key, bool up)
+        internal static void Send(Keys key, bool up)
         {
             var ki = new KEYBDINPUT { wVk = (ushort)key, dwFlags = up ? KEYEVENTF_KEYUP : 0 };
             if (IntPtr.Size == 8)

@@ -1,6 +1,7 @@
 // Stand-in for vJoyInterfaceWrap's vJoy class (outside library, not served; the vJoy driver is a device): a plain
 // in-process virtual joystick so the feeder runs. Devices 1 to 16 exist, start free, have the X, Y and Z axes
 // (0 to 32767) and keep the axis values they are set to.
+// The control remapper's output also presses their 128 buttons.
 using System.Collections.Generic;
 
 namespace vJoyInterfaceWrap
@@ -18,7 +19,11 @@ namespace vJoyInterfaceWrap
     {
         HID_USAGE_X = 0x30,
         HID_USAGE_Y = 0x31,
-        HID_USAGE_Z = 0x32
+        HID_USAGE_Z = 0x32,
+        HID_USAGE_RX = 0x33,
+        HID_USAGE_RY = 0x34,
+        HID_USAGE_RZ = 0x35,
+        HID_USAGE_WHL = 0x38
     }
 
     public class vJoy
@@ -30,8 +35,57 @@ namespace vJoyInterfaceWrap
         /// </summary>
         internal static readonly Dictionary<uint, Dictionary<HID_USAGES, int>> Acquired = new Dictionary<uint, Dictionary<HID_USAGES, int>>();
 
+        /// <summary>
+        /// The buttons held down on each acquired id (1-based button numbers).
+        /// </summary>
+        internal static readonly Dictionary<uint, HashSet<uint>> Buttons = new Dictionary<uint, HashSet<uint>>();
+
         public struct JoystickState
         {
+        }
+
+        /// <summary>
+        /// The driver version; this in-process device answers as version 2.1.9 (0x219).
+        /// </summary>
+        public short GetvJoyVersion()
+        {
+            return 0x219;
+        }
+
+        public bool isVJDExists(uint rID)
+        {
+            return rID >= 1 && rID <= 16;
+        }
+
+        /// <summary>
+        /// Each device has 128 buttons.
+        /// </summary>
+        public int GetVJDButtonNumber(uint rID)
+        {
+            return isVJDExists(rID) ? 128 : 0;
+        }
+
+        public void RelinquishVJD(uint rID)
+        {
+            lock (Acquired)
+            {
+                Acquired.Remove(rID);
+                Buttons.Remove(rID);
+            }
+        }
+
+        /// <summary>
+        /// Presses or releases a button (1 to 128) of an owned device; false when it is not owned.
+        /// </summary>
+        public bool SetBtn(bool Value, uint rID, uint nBtn)
+        {
+            lock (Acquired)
+            {
+                if (!Acquired.ContainsKey(rID) || nBtn < 1 || nBtn > 128) return false;
+                if (!Buttons.TryGetValue(rID, out var held)) Buttons[rID] = held = new HashSet<uint>();
+                if (Value) held.Add(nBtn); else held.Remove(nBtn);
+                return true;
+            }
         }
 
         public bool vJoyEnabled()
@@ -78,6 +132,7 @@ namespace vJoyInterfaceWrap
             lock (Acquired)
             {
                 foreach (var axes in Acquired.Values) axes.Clear();
+                foreach (var held in Buttons.Values) held.Clear();
             }
         }
 

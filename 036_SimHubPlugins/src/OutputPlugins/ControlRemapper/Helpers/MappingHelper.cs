@@ -88,11 +88,11 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
 
             switch (mapping.PressType)
             {
-                case PressType.During:
+                case Models.PressType.During:
                     mapping.IsTriggered = mapping.IsPressed;
                     break;
 
-                case PressType.ShortPress:
+                case Models.PressType.ShortPress:
                     // Fires within 50 ms of a release whose press lasted at most 500, e.g. a 300
                     // ms tap triggers for 50 ms after letting go.
                     if (mapping.ReleasedSince <= simulatedPressDuration && mapping.LastPressDuration <= longPressDelay)
@@ -101,7 +101,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
                     }
                     break;
 
-                case PressType.LongPress:
+                case Models.PressType.LongPress:
                     // Fires once the press reaches 500 and stops after 550, giving a 50 ms pulse
                     // even while the button stays held.
                     if (mapping.IsPressed && mapping.CurrentPressDuration >= longPressDelay && mapping.CurrentPressDuration <= longPressDelay + simulatedPressDuration)
@@ -110,12 +110,12 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
                     }
                     break;
 
-                case PressType.HoldToPress:
+                case Models.PressType.HoldToPress:
                     if (mapping.IsPressed && mapping.CurrentPressDuration >= mapping.HoldDuration)
                         mapping.IsTriggered = true;
                     break;
 
-                case PressType.LatchingToMomentary:
+                case Models.PressType.LatchingToMomentary:
                     // Emits a 50 ms pulse on every state change, so each flip of a latching switch
                     // reads as one tap.
                     if (mapping.ChangedSince <= simulatedPressDuration)
@@ -124,15 +124,15 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
                     }
                     break;
 
-                case PressType.MomentaryToLatching:
-                case PressType.MomentaryToLatchingGroup1:
-                case PressType.MomentaryToLatchingGroup2:
-                case PressType.MomentaryToLatchingGroup3:
-                case PressType.MomentaryToLatchingGroup4:
+                case Models.PressType.MomentaryToLatching:
+                case Models.PressType.MomentaryToLatchingGroup1:
+                case Models.PressType.MomentaryToLatchingGroup2:
+                case Models.PressType.MomentaryToLatchingGroup3:
+                case Models.PressType.MomentaryToLatchingGroup4:
                     mapping.IsTriggered = mapping.LastLatchingState;
                     break;
 
-                case PressType.HoldToLatching:
+                case Models.PressType.HoldToLatching:
                     // Toggles once per hold: LongLatchingToggleDone blocks further toggles until
                     // the press ends or drops below HoldDuration.
                     if (mapping.IsPressed && mapping.CurrentPressDuration >= mapping.HoldDuration)
@@ -150,21 +150,21 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
                     mapping.IsTriggered = mapping.LongLatchingToggleState;
                     break;
 
-                case PressType.Pressed:
+                case Models.PressType.Pressed:
                     if (mapping.PressedSince <= simulatedPressDuration)
                     {
                         mapping.IsTriggered = true;
                     }
                     break;
 
-                case PressType.Released:
+                case Models.PressType.Released:
                     if (mapping.ReleasedSince <= simulatedPressDuration)
                     {
                         mapping.IsTriggered = true;
                     }
                     break;
 
-                case PressType.Inverted:
+                case Models.PressType.Inverted:
                     //mapping isTriggered if button is not pressed. Acting like an !XOR gate 
                     mapping.IsTriggered = !mapping.IsPressed;
                     break;

@@ -2,13 +2,13 @@ using SimHub.Plugins.OutputPlugins.ControlRemapper.Models;
 
 namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
 {
-    internal class POVHelper
+    internal static class POVHelper
     {
         /// <summary>
         /// Maps a hat angle in hundredths of a degree to directions, e.g. 13500 gives 135, Right
         /// and Down. -1 means centred; angles off the eight 45-degree steps also return None.
         /// </summary>
-        public static POVDirection TOPovDirection(int povangle)
+        public static POVDirection TOPovDirection(this int povangle)
         {
             if (povangle != -1)
             {
@@ -40,6 +40,14 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
                 }
             }
             return POVDirection.None;
+        }
+
+        /// <summary>
+        /// True when every direction of flag is in value (None is never set).
+        /// </summary>
+        public static bool IsSet(this POVDirection value, POVDirection flag)
+        {
+            return flag != POVDirection.None && (value & flag) == flag;
         }
     }
 }

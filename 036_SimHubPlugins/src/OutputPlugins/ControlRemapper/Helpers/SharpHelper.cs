@@ -17,7 +17,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
             var joystick = new Joystick(directInput, instanceGuid);
             // Zero window handle with non-exclusive background mode lets input be read while other
             // programs hold focus or the same device.
-            joystick.SetCooperativeLevel(IntPtr.Zero, CooperativeLevel.Nonexclusive | CooperativeLevel.Background);
+            joystick.SetCooperativeLevel(IntPtr.Zero, CooperativeLevel.NonExclusive | CooperativeLevel.Background);
             joystick.Properties.AxisMode = DeviceAxisMode.Absolute;
             // A buffer is needed for buffered reads; 128 is the number of queued events kept.
             joystick.Properties.BufferSize = 128;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using PropertyChanged;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.Annotations;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers;
 using System;
 using System.Collections.Generic;

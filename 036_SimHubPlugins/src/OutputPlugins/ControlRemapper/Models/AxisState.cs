@@ -1,7 +1,6 @@
 using MathNet.Numerics.Statistics;
 using Newtonsoft.Json;
 using PropertyChanged;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.Annotations;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers;
 using System;
 using System.Collections.Generic;

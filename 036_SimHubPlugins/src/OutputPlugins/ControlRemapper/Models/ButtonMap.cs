@@ -25,6 +25,6 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models
       }
 
       [JsonIgnore]
-      public override string InputName => (FNCombo != FNButtonCombo.None ? $"FN{(int)FNCombo}+" : string.Empty) + (ButtonId + 1).ToString();
+      public override string InputName => (FNCombo != FNKey.None ? $"FN{(int)FNCombo}+" : string.Empty) + (ButtonId + 1).ToString();
    }
 }

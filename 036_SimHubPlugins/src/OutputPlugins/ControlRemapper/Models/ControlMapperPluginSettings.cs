@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using PropertyChanged;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.UI;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.UI.Dialogs;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.UI.MapperAssistantOverlay;
 using SimHub.Plugins.UI;
 using System;
@@ -59,7 +58,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models
         /// <summary>
         /// Output is enabled for any mode except None.
         /// </summary>
-        [JsonIgnore] public bool IsEnabled => OutputMode != OutputMode.None;
+        [JsonIgnore] public bool IsEnabled => OutputMode != OutputMode.Disabled;
 
         public void OnOutputModeChanged()
         {

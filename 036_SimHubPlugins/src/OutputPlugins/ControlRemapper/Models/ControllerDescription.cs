@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using PropertyChanged;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.Annotations;
 using System;
 using System.ComponentModel;
 using TaltaZa.Extensions;

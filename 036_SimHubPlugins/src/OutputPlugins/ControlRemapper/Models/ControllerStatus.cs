@@ -9,6 +9,11 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models
         Unplugged,
         Acquired,
         Disabled,
-        Error
+        Error,
+        // The output statuses that the vJoy and bridge outputs report.
+        Configured,
+        Unconfigured,
+        Connected,
+        Polling
     }
 }

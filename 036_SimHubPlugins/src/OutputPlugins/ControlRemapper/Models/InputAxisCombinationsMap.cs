@@ -1,11 +1,10 @@
 using Newtonsoft.Json;
 using PropertyChanged;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.Annotations;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using static SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant;
+using SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant;
 
 namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models
 {
@@ -13,7 +12,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models
     /// Combines the outputs of several child axes into one value that is assigned to a target role.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class InputAxisCombinationsMap : IRoleAssignable
+    public class InputAxisCombinationsMap : IRoleAssignable, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         public event EventHandler<string> TargetRoleChanged;

@@ -1,7 +1,5 @@
 using OxyPlot;
-using SimHub.Plugins.Databinding;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Models;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.UI.Primitives;
 using SimHub.Plugins.Styles;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using SimHub.Plugins.Databinding;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Models;
 using SimHub.Plugins.Styles;
 using System.Windows;

@@ -1,4 +1,3 @@
-using SimHub.Plugins.DataPlugins.ShakeItV3.Controls;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Models;
 using SimHub.Plugins.Styles;
 using System.Windows;

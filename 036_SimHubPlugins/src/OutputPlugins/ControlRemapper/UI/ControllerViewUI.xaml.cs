@@ -4,9 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.Firmware;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Models;
-using WindowsInput;
 
 namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI
 {

@@ -33,7 +33,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Variants
                     {
                         VariantProviders = new List<IVariantProvider>();
                         VariantProviders.Add(new ValravoVariantProvider());
-                        VariantProviders.Add(new JalnerioVariantProvider());
+                        VariantProviders.Add(new SimagicVariantProvider());
                         foreach (var i in VariantProviders)
                         {
                             i.VariantChanged +=(s, e) => VariantChanged?.Invoke(this, e);

@@ -1,4 +1,3 @@
-using GongSolutions.Wpf.DragDrop.Utilities;
 using PropertyChanged;
 using System;
 using System.Collections.ObjectModel;

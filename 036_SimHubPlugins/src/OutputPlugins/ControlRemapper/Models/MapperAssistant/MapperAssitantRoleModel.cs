@@ -1,6 +1,5 @@
 using PropertyChanged;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.Models.Interfaces;
 using System;
 using System.Linq;
 using System.Windows;

@@ -1,5 +1,4 @@
 using PropertyChanged;
-using SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant.Roles;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
