@@ -6,7 +6,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
     /// <summary>
     /// One JavaScript engine running the formulas' scripts.
     /// </summary>
-    public class JsEngine : IDisposable
+    public partial class JsEngine : IDisposable
     {
         private readonly Engine engine = new Engine();
 
