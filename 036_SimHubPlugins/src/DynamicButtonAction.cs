@@ -9,7 +9,7 @@ namespace SimHub.Plugins
     /// An action that inputs are bound to from the plugin's own settings rather than from the
     /// global input mappings; each bound input is one of its triggers.
     /// </summary>
-    public class DynamicButtonAction : IAction
+    public partial class DynamicButtonAction : IAction
     {
         public DynamicButtonAction(string actionName, Action<PluginManager, string> actionStart, Action<PluginManager, string> actionEnd, Action<PluginManager, string> pressFallback)
         {

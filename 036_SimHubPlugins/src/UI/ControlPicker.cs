@@ -112,7 +112,7 @@ namespace SimHub.Plugins.UI
             }, DialogOptions.None);
         }
 
-        public void ShowInputDialog(FrameworkElement owner, PluginManager pluginManager, Action<string, PressType> OnOkAction, Action OnCancelAction)
+        public void ShowInputDialog(FrameworkElement owner, PluginManager pluginManager, Action<string, PressType> OnOkAction, Action OnCancelAction = null)
         {
             // Installed before the window is shown so the first press after opening is captured.
             // The close callback removes it again.

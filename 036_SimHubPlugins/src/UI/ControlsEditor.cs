@@ -67,7 +67,7 @@ namespace SimHub.Plugins.UI
         /// </summary>
         private void ControlsEditor_Unloaded(object sender, RoutedEventArgs e)
         {
-            PluginManager.InputMappingsChanged -= this.PluginManager_InputMappingsChanged;
+            PluginManager.Instance.InputMappingsChanged -= this.PluginManager_InputMappingsChanged;
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace SimHub.Plugins.UI
         {
             if (Model != null && Model.Action != null)
                 Model = new ControlsEditorModel(ActionName, FriendlyName);
-            PluginManager.InputMappingsChanged += this.PluginManager_InputMappingsChanged;
+            PluginManager.Instance.InputMappingsChanged += this.PluginManager_InputMappingsChanged;
         }
         #endregion
 
