@@ -33,7 +33,9 @@ namespace IntelHexFormatReader
             {
                 throw new FormatException("Checksum mismatch: " + line);
             }
-            return new IntelHexRecord { ByteCount = bytes[0] };
+            var data = new byte[bytes[0]];
+            Array.Copy(bytes, 4, data, 0, data.Length);
+            return new IntelHexRecord { ByteCount = bytes[0], Address = (bytes[1] << 8) | bytes[2], RecordType = bytes[3], Bytes = data };
         }
     }
 }

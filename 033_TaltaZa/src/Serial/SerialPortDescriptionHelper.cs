@@ -465,9 +465,9 @@ namespace TaltaZa.Serial
 
         /// <summary>
         /// With allowCacheForDisconnected, a port absent now can still return its last seen
-        /// description.
+        /// description. Without allowNoDescriptionPorts, a port that has no description gives null.
         /// </summary>
-        public static SerialPortDescription GetSerialPort(string serialPort, bool allowCacheForDisconnected = false)
+        public static SerialPortDescription GetSerialPort(string serialPort, bool allowCacheForDisconnected = false, bool allowNoDescriptionPorts = true)
         {
             var pd = GetSerialPorts().FirstOrDefault(d => d?.PortName?.Equals(serialPort, StringComparison.InvariantCultureIgnoreCase) ?? false);
             if (allowCacheForDisconnected)
@@ -478,6 +478,8 @@ namespace TaltaZa.Serial
                 }
             }
 
+            if (!allowNoDescriptionPorts && string.IsNullOrEmpty(pd?.Description))
+                return null;
             return pd;
         }
 
