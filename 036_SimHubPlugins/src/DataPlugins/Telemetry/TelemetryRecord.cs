@@ -5,6 +5,8 @@ using SimHub.Plugins.DataPlugins.Telemetry.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using TaltaZa;
+using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.DataPlugins.Telemetry
 {
