@@ -11,6 +11,8 @@ namespace GameReaderCommon
         Flight,
         Arcade,
         Motorsports,
+        /// <summary>The dash-only pseudo game, which has no lap history (named by the lap history screen).</summary>
+        GraphicalDash,
         Unknown = None,
         Undefined = None
     }

@@ -98,6 +98,15 @@ namespace GameReaderCommon
         public double? GaptoPlayer { get; set; }
         public double? GaptoClassLeader { get; set; }
         public int? LapsToPlayer { get; set; }
+
+        /// <summary>
+        /// The race gap as shown beside a driver: whole laps apart ("+1L", "-2L") when the lap count
+        /// differs, else the time gap in seconds ("+1.3", "-0.4"); null when neither is known.
+        /// </summary>
+        [JsonIgnore]
+        public string GapToPlayerCombined => LapsToPlayer.HasValue && LapsToPlayer != 0
+            ? LapsToPlayer.Value.ToString("+0;-0", System.Globalization.CultureInfo.InvariantCulture) + "L"
+            : GaptoPlayer?.ToString("+0.0;-0.0;0.0", System.Globalization.CultureInfo.InvariantCulture);
         public int? LapsToClassLeader { get; set; }
         public double? DeltaToBest { get; set; }
         public double? DeltaToPlayer { get; set; }

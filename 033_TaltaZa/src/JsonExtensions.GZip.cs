@@ -26,6 +26,22 @@ namespace TaltaZa
         }
 
         /// <summary>
+        /// The object as gzip-compressed JSON bytes (the content ToJsonGZipFile writes).
+        /// </summary>
+        public static byte[] ToJsonGZip(this object value, bool prettyPrint = false)
+        {
+            using (var output = new MemoryStream())
+            {
+                using (var stream = new GZipStream(output, CompressionMode.Compress))
+                {
+                    var bytes = Encoding.UTF8.GetBytes(value.ToJson(prettyPrint));
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+                return output.ToArray();
+            }
+        }
+
+        /// <summary>
         /// Reads a gzip JSON file; default when the file does not exist, a file that is not gzip JSON throws.
         /// </summary>
         public static T FromJsonGZipFile<T>(this string fileName)

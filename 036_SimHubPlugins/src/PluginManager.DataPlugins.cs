@@ -1,4 +1,8 @@
+using System;
+using System.IO;
+using System.Linq;
 using GameReaderCommon;
+using LiteDB;
 
 namespace SimHub.Plugins
 {
@@ -49,6 +53,45 @@ namespace SimHub.Plugins
         {
             var data = LastData;
             newLap?.Invoke(completedLapNumber, testLap, this, ref data);
+        }
+
+        private static readonly object gameDatabaseLock = new object();
+
+        /// <summary>
+        /// The path of a file or folder in the current game's storage folder:
+        /// &lt;root&gt;/&lt;game and reader&gt;/&lt;path...&gt;; the folder holding it is created if missing.
+        /// </summary>
+        public string GetGameStoragePath(params string[] path)
+        {
+            var game = GameManager?.GetRelativeGameAndReaderReplayPath() ?? LastData?.GameName;
+            var fullPath = Path.Combine(new[] { storageRoot, game }.Concat(path).ToArray());
+            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+            return fullPath;
+        }
+
+        /// <summary>
+        /// Runs work on the current game's database (GameDatabase.db in the game's storage folder).
+        /// Given an open database (container), work runs on it; else the file is opened for the
+        /// call only, one call at a time.
+        /// </summary>
+        public T WithGameDatabase<T>(Func<LiteDatabase, T> work, LiteDatabase container = null)
+        {
+            if (container != null)
+            {
+                return work(container);
+            }
+            lock (gameDatabaseLock)
+            {
+                using (var database = new LiteDatabase(GetGameStoragePath("GameDatabase.db")))
+                {
+                    return work(database);
+                }
+            }
+        }
+
+        public void WithGameDatabase(Action<LiteDatabase> work, LiteDatabase container = null)
+        {
+            WithGameDatabase<object>(database => { work(database); return null; }, container);
         }
     }
 }

@@ -26,6 +26,14 @@ namespace TaltaZa.Extensions
         }
 
         /// <summary>
+        /// A frozen WPF image of the encoded picture held in the stream (the map renderer's PNG).
+        /// </summary>
+        public static BitmapSource StreamToImage(this MemoryStream stream)
+        {
+            return ByteToImage(stream.ToArray());
+        }
+
+        /// <summary>
         /// A frozen WPF image of encoded picture bytes (PNG, JPEG, …), usable from any thread.
         /// </summary>
         public static BitmapSource ByteToImage(byte[] picture)

@@ -33,7 +33,7 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
             return manager.WithGameDatabase((GameStore) =>
             {
 
-                var laps = GetCol_DataRecords(GameStore).Find(Query.And(Query.All("RecordDate", Query.Descending),
+                var laps = GetCol_DataRecords(GameStore).Find(Sorted(Query.All("RecordDate", Query.Descending),
                     Query.And(Query.Or(Query.EQ("CarId", new BsonValue(carId)), Query.EQ("CarModel", new BsonValue(carId))),
                         Query.EQ("TrackName", new BsonValue(trackName)), Query.Not("IsDiscarded", true))),0, limit).ToList();
 
@@ -51,11 +51,11 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
             {
                 var Records = GetCol_DataRecords(GameStore);
 
-                Records.Delete(Query.EQ("SessionId", sessionId));
+                Records.DeleteMany(Query.EQ("SessionId", sessionId));
 
                 var Sessions = GetCol_SessionRecords(GameStore);
 
-                Sessions.Delete(Query.EQ("SessionId", sessionId));
+                Sessions.DeleteMany(Query.EQ("SessionId", sessionId));
             });
         }
 
@@ -114,7 +114,7 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
             return manager.WithGameDatabase((GameStore) =>
             {
 
-                var laps = GetCol_SessionRecords(GameStore).Find(Query.And( Query.All("SessionDate", Query.Descending),
+                var laps = GetCol_SessionRecords(GameStore).Find(Sorted( Query.All("SessionDate", Query.Descending),
                     Query.And(Query.EQ("CarModel", carModel), Query.EQ("TrackName", TrackName))),0, limit).ToList();
 
                 return laps;
@@ -218,6 +218,15 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
             };
         }
 
+        /// <summary>
+        /// The sorted query with its filter (LiteDB 5 keeps the order and the filter in one Query).
+        /// </summary>
+        static Query Sorted(Query order, BsonExpression filter)
+        {
+            order.Where.Add(filter);
+            return order;
+        }
+
         static SessionRecord ToDBSessionRecord(DataRecord record)
         {
             return new SessionRecord()
@@ -234,7 +243,7 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
         /// Every collection access re-declares its indexes, so the queries on these fields stay
         /// indexed even on a fresh database.
         /// </summary>
-        LiteCollection<DataRecordBase> GetCol_DataRecords(LiteDatabase GameStore)
+        ILiteCollection<DataRecordBase> GetCol_DataRecords(LiteDatabase GameStore)
         {
             var laps_col = GameStore.GetCollection<DataRecordBase>("ptp_datarecords");
             laps_col.EnsureIndex(x => x.CarModel);
@@ -247,7 +256,7 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
             return laps_col;
         }
 
-        LiteCollection<SessionRecord> GetCol_SessionRecords(LiteDatabase GameStore)
+        ILiteCollection<SessionRecord> GetCol_SessionRecords(LiteDatabase GameStore)
         {
             var col_Sessions = GameStore.GetCollection<SessionRecord>("ptp_sessionrecords");
             col_Sessions.EnsureIndex(x => x.CarModel);

@@ -239,6 +239,66 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
         }
 
         /// <summary>
+        /// Compares the car's position with a reference lap: the nearest point of the reference
+        /// (within 50 units), moved along the segment the car lies on by the car's projection on
+        /// it, gives the time the reference lap took to get there. Delta is the current lap time
+        /// minus that time (positive when slower), EstimatedTime the reference lap time plus the
+        /// delta. With no reference point near the car the result stays empty (zero delta).
+        /// </summary>
+        public static LapDeltaResult GetLapDelta(double[] carCoordinates, TimeSpan currentLapTime, DataRecord record)
+        {
+            var result = new LapDeltaResult();
+            var closest = record.GetTree?.RadialSearch(carCoordinates, 50, 1).FirstOrDefault()?.Value;
+            if (closest == null)
+            {
+                return result;
+            }
+
+            // The car lies on the segment before the closest point when it projects before it.
+            var from = closest;
+            var along = Along(carCoordinates, closest, closest.NextEntry);
+            if (closest.PreviousEntry != null && Along(carCoordinates, closest.PreviousEntry, closest) < 1)
+            {
+                from = closest.PreviousEntry;
+                along = Along(carCoordinates, from, closest);
+            }
+            var to = from.NextEntry;
+            var time = from.Point.Key;
+            var distance = from.Distance;
+            if (to != null)
+            {
+                time += TimeSpan.FromTicks((long)((to.Point.Key - from.Point.Key).Ticks * along));
+                distance += Distance(from.Point.Value, to.Point.Value) * along;
+            }
+
+            result.ClosestPoint = closest;
+            result.Delta = currentLapTime - time;
+            result.EstimatedTime = record.LapTime + result.Delta;
+            result.Position = record.TotalDistance > 0 ? distance / record.TotalDistance : 0;
+            return result;
+        }
+
+        /// <summary>
+        /// Where the point projects on the segment a-b, from 0 (at a) to 1 (at b); 0 without a segment.
+        /// </summary>
+        private static double Along(double[] p, TreeEntry a, TreeEntry b)
+        {
+            if (b == null)
+            {
+                return 0;
+            }
+            var u = a.Point.Value;
+            var v = b.Point.Value;
+            var length = Distance(u, v);
+            if (length == 0)
+            {
+                return 0;
+            }
+            var along = ((p[0] - u[0]) * (v[0] - u[0]) + (p[1] - u[1]) * (v[1] - u[1]) + (p[2] - u[2]) * (v[2] - u[2])) / (length * length);
+            return Math.Max(0, Math.Min(1, along));
+        }
+
+        /// <summary>
         /// Straight-line 3D distance, for example from (0,0,0) to (3,4,0) it is 5. Both arrays need
         /// at least three entries.
         /// </summary>
