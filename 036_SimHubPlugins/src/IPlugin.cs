@@ -143,6 +143,14 @@ namespace SimHub.Plugins
         /// </summary>
         public string DisplayValue { get => string.Format("({0})", ValueProvider() ?? "NULL"); }
 
+        /// <summary>
+        /// The reading's current value (null without a provider).
+        /// </summary>
+        public object GetValue()
+        {
+            return ValueProvider?.Invoke();
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>

@@ -2,7 +2,6 @@ using GameReaderCommon;
 using MSI.Afterburner;
 using Newtonsoft.Json.Linq;
 using PropertyChanged;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText.Imp.Settings;
 using SimHub.Plugins.Styles;
 using System;
 using System.Collections.Concurrent;
