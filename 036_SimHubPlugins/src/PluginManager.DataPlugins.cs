@@ -69,13 +69,18 @@ namespace SimHub.Plugins
             return fullPath;
         }
 
+        [ThreadStatic]
+        private static LiteDatabase openGameDatabase;
+
         /// <summary>
         /// Runs work on the current game's database (GameDatabase.db in the game's storage folder).
-        /// Given an open database (container), work runs on it; else the file is opened for the
-        /// call only, one call at a time.
+        /// Given an open database (container), or called from work already running on this thread
+        /// (a handler of an event raised inside it), work runs on that open database; else the file
+        /// is opened for the call only, one call at a time.
         /// </summary>
         public T WithGameDatabase<T>(Func<LiteDatabase, T> work, LiteDatabase container = null)
         {
+            container = container ?? openGameDatabase;
             if (container != null)
             {
                 return work(container);
@@ -84,7 +89,15 @@ namespace SimHub.Plugins
             {
                 using (var database = new LiteDatabase(GetGameStoragePath("GameDatabase.db")))
                 {
-                    return work(database);
+                    openGameDatabase = database;
+                    try
+                    {
+                        return work(database);
+                    }
+                    finally
+                    {
+                        openGameDatabase = null;
+                    }
                 }
             }
         }

@@ -113,5 +113,19 @@ namespace SimHub.Tests.DataPlugins
             Assert.Equal(TimeSpan.Zero, manager.GetPropertyValue("PersistantTrackerPlugin.AllTimeBest"));
             Assert.Equal(TimeSpan.FromSeconds(60), manager.GetPropertyValue("PersistantTrackerPlugin.PreviousLap_00"));
         }
+
+        [Fact]
+        public void AListenerOfASavedLapReadsTheSessionsLapsBack()
+        {
+            var manager = StartManager();
+            var db = manager.GetPlugin<PersistantTrackerPlugin>().DBManager;
+            int seen = -1;
+            db.NewLapRecorded += (s, lap) => seen = db.GetLaps(lap.SessionId).Count();
+
+            Feed(manager, 0, 500, TimeSpan.FromSeconds(40), TimeSpan.Zero);
+            Feed(manager, 1, 0, TimeSpan.Zero, TimeSpan.FromSeconds(70));
+
+            Assert.Equal(1, seen);
+        }
     }
 }
