@@ -26,7 +26,8 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
         private DataRecord current;
         private bool currentFromLapStart;
         private double speedSum;
-        private string trackAndCar;
+        private string track;
+        private string car;
         private Guid sessionId;
         private DataRecord allTimeBest;
         private DataRecord sessionBest;
@@ -61,9 +62,10 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
                 return;
             }
 
-            if (trackAndCar != d.TrackIdWithConfig + "|" + d.CarId)
+            if (track != d.TrackIdWithConfig || car != d.CarId)
             {
-                trackAndCar = d.TrackIdWithConfig + "|" + d.CarId;
+                track = d.TrackIdWithConfig;
+                car = d.CarId;
                 LoadBestLaps(pluginManager);
                 current = null;
             }
@@ -205,8 +207,7 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
 
         private void ShowPreviousLaps()
         {
-            var parts = trackAndCar.Split('|');
-            var laps = DBManager.GetLastLaps(parts[0], parts[1], attachedData.PreviousLaps.Length).ToList();
+            var laps = DBManager.GetLastLaps(track, car, attachedData.PreviousLaps.Length).ToList();
             for (int i = 0; i < attachedData.PreviousLaps.Length; i++)
             {
                 var lap = i < laps.Count ? laps[i] : null;
