@@ -11,5 +11,11 @@ namespace SerialDash
         public static ComportScanner Instance { get; } = new ComportScanner();
 
         public event EventHandler<SerialDashController.ScanArgs> CanBeScanned;
+
+        /// <summary>
+        /// Set while a window uses the serial ports itself (the firmware builder while flashing), so that
+        /// the scan leaves the ports alone.
+        /// </summary>
+        public bool Suspend { get; set; }
     }
 }

@@ -22,7 +22,20 @@ namespace LanleLio.StandardDriver
         DEVICETYPE_MATRIX = 11,
         DEVICETYPE_MATRIX_PLUS_LEDS = 12,
 
-        DEVICETYPE_FANS = 21
+        DEVICETYPE_FANS = 21,
+
+        /// <summary>
+        /// The firmware builder's device kinds: their names are written as the DEVICE_TYPE token of
+        /// the generated firmware header.
+        /// </summary>
+        MAIN_LEDS,
+        MAIN_LEDS_PROTOCOL_V2OVER12C,
+        MAIN_SCREEN_AND_LEDS,
+        MAIN_SCREEN_AND_LEDS_PROTOCOL_V2OVER12C,
+        MAIN_MATRIX_AND_LEDS_PROTOCOL_V2OVER12C,
+        MATRIX,
+        NEXTION,
+        BOARD_STAND_ALONE_FAN
     }
 
     public enum FansController
@@ -33,12 +46,25 @@ namespace LanleLio.StandardDriver
         /// Custom fan control sits apart from the sequential hardware codes.
         /// </summary>
         FANS_CUSTOM = 99,
+
+        /// <summary>
+        /// The firmware builder's fan controllers: their names are written as the FANS_CONTROLLER
+        /// token of the generated firmware header.
+        /// </summary>
+        NONE,
+        PWM,
     }
 
     public enum LedPostionRole
     {
         Led,
-        Button
+        Button,
+        /// <summary>
+        /// The firmware builder's layout roles: an unassigned position, and a command LED that can
+        /// carry a default colour.
+        /// </summary>
+        None,
+        Command
     }
 
 

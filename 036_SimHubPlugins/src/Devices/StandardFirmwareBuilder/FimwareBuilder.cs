@@ -1,4 +1,3 @@
-using SimHub.Plugins.DataPlugins.ShakeIt.IO;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
-using LoadingDemo.ProgressView;
 using Microsoft.Win32;
 using SerialDash;
 using TaltaZa;

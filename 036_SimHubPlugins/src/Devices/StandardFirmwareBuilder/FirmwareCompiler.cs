@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.IO;
-using LoadingDemo.ProgressView;
 
 namespace SimHub.Plugins.Devices.StandardFirmwareBuilder
 {

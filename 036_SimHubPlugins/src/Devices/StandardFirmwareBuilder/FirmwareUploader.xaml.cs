@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using TaltaZa.Serial;
 using SimHub.Plugins.UI;
-using static SimHub.Plugins.Devices.StandardFirmwareBuilder.DisplayDeviceModel;
 using SimHub.Plugins.Styles;
 
 namespace SimHub.Plugins.Devices.StandardFirmwareBuilder

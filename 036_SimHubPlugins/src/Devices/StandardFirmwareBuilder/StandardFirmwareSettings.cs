@@ -1,6 +1,6 @@
 using LanleLio;
 using Newtonsoft.Json;
-using SimHub.Plugins.UI.Firmware;
+using StandardDriver = LanleLio.StandardDriver;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
