@@ -188,7 +188,12 @@ namespace LanleLio
             this.mapper = mapper;
         }
 
-        public static ILedButtonsDriver? GetDevice(IPhysicalMapper mapper, int pid = 0x1008)
+        /// <summary>
+        /// The product id of the wheel's LED interface, which GetDevice opens by default.
+        /// </summary>
+        public const int DefaultPID = 0x1008;
+
+        public static ILedButtonsDriver? GetDevice(IPhysicalMapper mapper, int pid = DefaultPID)
         {
             // Looks up devices by vendor id 12471 and the given product id. The mock entry is
             // handed to the wrapper as it stands.

@@ -19,7 +19,7 @@ namespace SimHub.Plugins.Devices.Registry.Projects
             {
                 foreach (SimHub.Plugins.Devices.Registry.DescriptorBuilder.DescriptorContent descriptorContent in DeviceProjects.EnumerateProjects(true, true, true, true))
                 {
-                    ProjectDeviceDescriptor descriptorBuilder = new ProjectDeviceDescriptor(descriptorContent, false);
+                    SimHub.Plugins.Devices.Descriptors.DeviceDescriptorImplementation descriptorBuilder = new SimHub.Plugins.Devices.Descriptors.DeviceDescriptorImplementation(descriptorContent, false);
                     // Linear scan per project, so loading is quadratic in project count; a later
                     // duplicate is logged and dropped.
                     if (devices.Any((SimHub.Plugins.Devices.DeviceDescriptor i) => i.DeviceTypeID == descriptorBuilder.DeviceTypeID))
