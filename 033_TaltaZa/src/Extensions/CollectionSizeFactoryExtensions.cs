@@ -1,5 +1,6 @@
-// Written for SimuLight (issue 26): the list resize with a factory for the new items, which SimuLight's
-// multi-area devices (MultipleAreaDevice.UpdateCaptureAreas) call; beside SetSize(size) of CollectionSizeExtensions.
+// Written for SimuLight (issue 26) and the Devices area (issue 18): the list resizes with a factory for the
+// new items, which SimuLight's multi-area devices (MultipleAreaDevice.UpdateCaptureAreas) and the standard
+// firmware builder (LED strips, layout positions, fans) call; beside SetSize(size) of CollectionSizeExtensions.
 using System;
 using System.Collections.Generic;
 
@@ -19,6 +20,18 @@ namespace TaltaZa.Extensions
             while (list.Count < size)
                 list.Add(factory());
             return added;
+        }
+
+        /// <summary>
+        /// Adds items made by create(index) at the end, or removes the last ones, until the list holds
+        /// size items; the items kept are left as they are.
+        /// </summary>
+        public static void SetSize<T>(this IList<T> list, int size, Func<int, T> create)
+        {
+            while (list.Count > size)
+                list.RemoveAt(list.Count - 1);
+            while (list.Count < size)
+                list.Add(create(list.Count));
         }
     }
 }
