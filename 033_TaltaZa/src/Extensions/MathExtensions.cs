@@ -43,6 +43,22 @@ namespace TaltaZa.Extensions
         }
 
         /// <summary>
+        /// Maps value piecewise: from0..from1 onto to0..to1, and from1..from2 onto to1..to2.
+        /// </summary>
+        public static double Map(this double value, double from0, double from1, double from2, double to0, double to1, double to2)
+        {
+            return value <= from1 ? value.Map(from0, from1, to0, to1) : value.Map(from1, from2, to1, to2);
+        }
+
+        /// <summary>
+        /// Keeps value at or above min.
+        /// </summary>
+        public static double LClamp(double value, double min)
+        {
+            return Math.Max(value, min);
+        }
+
+        /// <summary>
         /// Signed difference from one lap fraction (0..1) to another, taken the short way round the
         /// lap: the result lies within -0.5..0.5 and is positive when "to" is ahead.
         /// </summary>

@@ -1,3 +1,6 @@
+using System;
+using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Windows.Controls;
 
 using Newtonsoft.Json;
@@ -8,8 +11,25 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.Utilities
     /// <summary>
     /// Base for settings objects that build their own editing control on first use.
     /// </summary>
-    public abstract class EditableBase
+    public abstract class EditableBase : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected void NotifyPropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
+
+        /// <summary>
+        /// Raises the change of the property the expression reads, e.g. Notify(() => Gain).
+        /// </summary>
+        protected void Notify<T>(Expression<Func<T>> property)
+        {
+            OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
+        }
+
         private UserControl? _editControl;
 
         /// <summary>

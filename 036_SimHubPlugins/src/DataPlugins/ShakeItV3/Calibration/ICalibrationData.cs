@@ -19,5 +19,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Calibration
 
         /// <summary>Bound at the given percent (0..100) of the base percentile's value.</summary>
         double GetBound(double value, double basePercentile);
+
+        double? GetAverage();
     }
 }

@@ -227,6 +227,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
         {
         }
 
+        protected void NotifyPropertyChanged(string propertyName) => OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
         {
             // Copying the delegate first means a handler removed on another thread between the

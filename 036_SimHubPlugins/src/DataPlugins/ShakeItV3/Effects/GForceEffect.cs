@@ -60,7 +60,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 				}
 
 				return ((GForceContainerBase)effectsContainer).LowForce.Offset(num,
-					(double)data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamped: true);
+					(double)data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamp: true);
 			}
 
 			return 0.0;

@@ -47,7 +47,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
                 var container = (effectsContainer as EffectsContainers.GForceContainerBase);
 
                 container.CurrentAutoMaxG = MaxG;
-                var autoMaxG = container.HighForce;
+                double autoMaxG = container.HighForce;
 
                 if (container.AutoMaxG == true)
                 {

@@ -100,7 +100,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
                 // Dividing by MaxRpm + 2 keeps the ratio a little under 1 at max rpm, e.g. 7000 /
                 // 7002 ≈ 0.9997.
                 double rpmRatio = data.NewData.Rpms / (data.NewData.MaxRpm + 2); // 2 is for messed up games that spikes the rpm above max sometimes
-                (c.MinFeedbackRpmPercent / 100).Offset(c.MaxFeedbackRpmPercent / 100, rpmRatio);
+                (c.MinFeedbackRpmPercent / 100d).Offset(c.MaxFeedbackRpmPercent / 100d, rpmRatio);
                 return 0.5;
             }
             else

@@ -6,6 +6,7 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MathNet.Numerics;
 using TaltaZa;
 using TaltaZa.Extensions;
 

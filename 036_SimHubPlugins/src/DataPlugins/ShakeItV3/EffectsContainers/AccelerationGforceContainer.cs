@@ -33,7 +33,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
                 if (Equals(force, value))
                     return;
                 force = value;
-                OnTargetsChanged(Targets.Force);
+                OnPropertyChanged(nameof(Force));
             }
         }
 

@@ -76,7 +76,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
                 // nothing changed.
                 if (sensitivity == value) return;
                 sensitivity = value;
-                NotifySettingChanged(SettingNames.Sensitivity);
+                OnPropertyChanged(nameof(Sensitivity));
             }
         }
 

@@ -73,7 +73,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
                 if (containsEffects == value)
                     return;
                 containsEffects = value;
-                OnTargetsChanged(Targets.ContainsEffects);
+                OnPropertyChanged(nameof(ContainsEffects));
             }
         }
 

@@ -33,7 +33,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
                 if (Equals(leftForce, value))
                     return;
                 leftForce = value;
-                OnTargetsChanged(Targets.LeftForce);
+                OnPropertyChanged(nameof(LeftForce));
             }
         }
 
@@ -48,7 +48,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
                 if (Equals(rightForce, value))
                     return;
                 rightForce = value;
-                OnTargetsChanged(Targets.RightForce);
+                OnPropertyChanged(nameof(RightForce));
             }
         }
 

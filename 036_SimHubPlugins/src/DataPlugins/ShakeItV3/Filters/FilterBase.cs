@@ -62,6 +62,14 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Filters {
         public abstract double GetOutput(double input, bool simulation = false);
 
         /// <summary>
+        /// A setting of the filter changed: raise its change and redraw the response curve.
+        /// </summary>
+        protected void DoUpdate(System.ComponentModel.PropertyChangedEventArgs e) {
+            OnPropertyChanged(e.PropertyName);
+            UpdateResponseCurve();
+        }
+
+        /// <summary>
         /// Any curve update is suppressed from here until OnDeserializedMethod, which rebuilds the
         /// curve once the state has been restored.
         /// </summary>

@@ -23,7 +23,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Profiles
             this.Scale();
         }
 
-        public ProfileProperties(Profile profile, ShakeItSettings settings)
+        public ProfileProperties(ShakeItProfile profile, ShakeItSettings settings)
         {
             InitializeComponent();
             Profile = profile;
@@ -52,7 +52,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Profiles
         }
 
         public Action OK;
-        private Profile Profile;
+        private ShakeItProfile Profile;
 
         /// <summary>
         /// OK must be assigned before Save is clicked. It runs before the window closes.

@@ -19,7 +19,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Profiles
     public class ProfileGroup
     {
         public GroupInfo GroupInfo { get; set; }
-        public Profile Profile { get; internal set; }
+        public ShakeItProfile Profile { get; internal set; }
     }
 
     /// <summary>

@@ -81,6 +81,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
                 throw new Exception(res.ToString());
         }
 
+        /// <summary>
+        /// Lets go of the output (before it is disposed); InitOutput gives it a new one.
+        /// </summary>
+        public void Release()
+        {
+            Stop();
+            fModOutput = null;
+            system = null;
+        }
+
         public void Dispose()
         {
             map.MapChanged -= Map_MapChanged;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Audio
 {
