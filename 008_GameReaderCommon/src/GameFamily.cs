@@ -11,6 +11,10 @@ namespace GameReaderCommon
         Flight,
         Arcade,
         Motorsports,
+        RF2,
+        F1Codemasters,
+        Codemasters,
+        kTEST_ONLY_EMPTY,
         Unknown = None,
         Undefined = None
     }

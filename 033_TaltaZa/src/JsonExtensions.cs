@@ -42,6 +42,27 @@ namespace TaltaZa
         }
 
         /// <summary>
+        /// As ToJsonFile, with the caller's serializer settings (indented).
+        /// </summary>
+        public static void ToJsonFile(this object value, string fileName, JsonSerializerSettings settings)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
+            File.WriteAllText(fileName, JsonConvert.SerializeObject(value, Formatting.Indented, settings));
+        }
+
+        /// <summary>
+        /// As FromJsonFile, with the caller's serializer settings.
+        /// </summary>
+        public static T FromJsonFile<T>(this string fileName, JsonSerializerSettings settings)
+        {
+            if (!File.Exists(fileName))
+            {
+                return default(T);
+            }
+            return JsonConvert.DeserializeObject<T>(File.ReadAllText(fileName), settings);
+        }
+
+        /// <summary>
         /// Returns default when the file does not exist; a file that does not parse throws.
         /// </summary>
         public static T FromJsonFile<T>(this string fileName)

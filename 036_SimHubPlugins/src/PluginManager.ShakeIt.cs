@@ -12,5 +12,13 @@ namespace SimHub.Plugins
         {
             AddAction(name, typeof(TPlugin), isInput, actionStart, actionEnd, pressFallback);
         }
+
+        /// <summary>
+        /// An action (not an input) with a start and an end.
+        /// </summary>
+        public void AddAction(string name, Type pluginType, Action<PluginManager, string> actionStart, Action<PluginManager, string> actionEnd)
+        {
+            AddAction(name, pluginType, false, actionStart, actionEnd);
+        }
     }
 }

@@ -52,7 +52,7 @@ namespace GongSolutions.Wpf.DragDrop.Utilities
     public static class TypeUtilities
     {
         /// <summary>A List&lt;T&gt; where T is the most derived type all the items share.</summary>
-        public static IList CreateDynamicallyTypedList(IEnumerable source)
+        public static IList CreateDynamicallyTypedList(this IEnumerable source)
         {
             var items = source.Cast<object>().ToList();
             Type common = null;

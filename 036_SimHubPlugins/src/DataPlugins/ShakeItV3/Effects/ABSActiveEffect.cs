@@ -15,7 +15,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
     [Loc.Translate]
     public class ABSActiveEffect : EffectBase, IPulseEffect
     {
-        public ABSActiveEffect() : base("ABS Active")
+        public ABSActiveEffect() : base("ABS Active", GameReaderCommon.Enums.FFBPlacement.Left)
         {
         }
 

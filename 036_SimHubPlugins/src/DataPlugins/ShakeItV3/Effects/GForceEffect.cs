@@ -59,7 +59,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 						MaxG * (double)((GForceContainerBase)effectsContainer).MaxGPercent / 100.0);
 				}
 
-				return ((GForceContainerBase)effectsContainer).LowForce.Offset(num,
+				return ((double)((GForceContainerBase)effectsContainer).LowForce).Offset(num,
 					(double)data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamp: true);
 			}
 

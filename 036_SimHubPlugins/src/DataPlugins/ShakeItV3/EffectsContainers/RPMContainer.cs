@@ -19,7 +19,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
             Gain = 20;
         }
 
-        [JsonIgnore] public  EffectBase All { get; } = new RPMEffect("RPM vibrations");
+        [JsonIgnore] public  EffectBase All { get; } = new RPMEffect("RPM vibrations", GameReaderCommon.Enums.FFBPlacement.All);
 
         protected override IEnumerable<EffectBase> AvailableEffects
         {

@@ -84,7 +84,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI
 
         private void EnableEffectButton_Click(object sender, RoutedEventArgs e)
         {
-            ViewModelExtensions.GetDataContext<EffectsContainerBase>(sender as FrameworkElement)?.Enable();
+            FrameworkElementExtensions.GetDataContext<EffectsContainerBase>(sender as FrameworkElement)?.Enable();
         }
 
         private void BtnDashboard_Click(object sender, RoutedEventArgs e)

@@ -30,7 +30,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common
 
         protected void RaisePropertyChanged(PropertyChangedEventArgs eventArgs) => PropertyChanged?.Invoke(this, eventArgs);
 
-        protected void RaisePropertyChanged(string propertyName) => RaisePropertyChanged(new PropertyChangedEventArgs(propertyName));
+        protected void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => RaisePropertyChanged(new PropertyChangedEventArgs(propertyName));
 
         /// <summary>
         /// Raised when the channels mode changes; open outputs rebuild on it.

@@ -35,8 +35,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                 _connectedMotors = value;
                 // HasConnectedMotors is computed from this value and has no setter of its own, so
                 // its change must be raised here too or bindings to it would never refresh.
-                OnPropertyChanged(nameof(HasConnectedMotors));
-                OnPropertyChanged(nameof(ConnectedMotors));
+                RaisePropertyChanged(nameof(HasConnectedMotors));
+                RaisePropertyChanged(nameof(ConnectedMotors));
             }
         }
 
@@ -53,7 +53,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                 // even when the set of channels is the same.
                 if (string.Equals(_channelsAlreadyInUse, value)) return;
                 _channelsAlreadyInUse = value;
-                OnPropertyChanged();
+                RaisePropertyChanged();
             }
         }
 
@@ -76,7 +76,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
             {
                 if (_arduinoPluginDisabled == value) return;
                 _arduinoPluginDisabled = value;
-                OnPropertyChanged();
+                RaisePropertyChanged();
             }
         }
     }

@@ -27,7 +27,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
             {
                 if (_connected == value) return;
                 _connected = value;
-                OnPropertyChanged();
+                RaisePropertyChanged();
             }
         }
 

@@ -27,7 +27,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
             {
                 if (string.Equals(_errorMessage, value)) return;
                 _errorMessage = value;
-                OnPropertyChanged();
+                RaisePropertyChanged();
             }
         }
         [JsonIgnore]
@@ -40,7 +40,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                 // does not notify.
                 if (_connected == value) return;
                 _connected = value;
-                OnPropertyChanged();
+                RaisePropertyChanged();
             }
         }
 

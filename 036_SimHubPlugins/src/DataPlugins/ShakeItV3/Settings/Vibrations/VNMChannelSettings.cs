@@ -30,7 +30,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
                 // message.
                 if (string.Equals(errorMessage, value, StringComparison.Ordinal)) return;
                 errorMessage = value;
-                OnPropertyChanged(new PropertyChangedEventArgs(nameof(ErrorMessage)));
+                RaisePropertyChanged(new PropertyChangedEventArgs(nameof(ErrorMessage)));
             }
         }
 
@@ -46,7 +46,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
             {
                 if (connected == value) return;
                 connected = value;
-                OnPropertyChanged(new PropertyChangedEventArgs(nameof(Connected)));
+                RaisePropertyChanged(new PropertyChangedEventArgs(nameof(Connected)));
             }
         }
 

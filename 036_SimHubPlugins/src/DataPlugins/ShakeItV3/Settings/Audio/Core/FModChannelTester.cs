@@ -88,7 +88,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
         {
             Stop();
             fModOutput = null;
-            system = null;
+            system = default;
         }
 
         public void Dispose()

@@ -4,6 +4,7 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Outputs.Audio.Title
 {
+    using SingleToneOutput = SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio.SingleToneOutput;
 	/// <summary>
 	/// Interaction logic for TitleToneOutput.xaml
 	/// </summary>

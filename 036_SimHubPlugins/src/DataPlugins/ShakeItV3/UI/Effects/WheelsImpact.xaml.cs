@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects
+{
+    /// <summary>
+    /// The editor of the road impacts effect; its settings are bound from the data context.
+    /// </summary>
+    public partial class WheelsImpact : UserControl
+    {
+        public WheelsImpact()
+        {
+            InitializeComponent();
+        }
+    }
+}

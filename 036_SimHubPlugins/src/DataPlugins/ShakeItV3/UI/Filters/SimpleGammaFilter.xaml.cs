@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Filters
+{
+    /// <summary>
+    /// The editor of the simple gamma filter; its settings are bound from the data context.
+    /// </summary>
+    public partial class SimpleGammaFilter : UserControl
+    {
+        public SimpleGammaFilter()
+        {
+            InitializeComponent();
+        }
+    }
+}
