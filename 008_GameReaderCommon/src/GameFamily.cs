@@ -13,6 +13,10 @@ namespace GameReaderCommon
         Motorsports,
         /// <summary>The dash-only pseudo game, which has no lap history (named by the lap history screen).</summary>
         GraphicalDash,
+        RF2,
+        F1Codemasters,
+        Codemasters,
+        kTEST_ONLY_EMPTY,
         Unknown = None,
         Undefined = None
     }

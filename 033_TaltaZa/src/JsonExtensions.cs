@@ -42,6 +42,18 @@ namespace TaltaZa
         }
 
         /// <summary>
+        /// As FromJsonFile, with the caller's serializer settings.
+        /// </summary>
+        public static T FromJsonFile<T>(this string fileName, JsonSerializerSettings settings)
+        {
+            if (!File.Exists(fileName))
+            {
+                return default(T);
+            }
+            return JsonConvert.DeserializeObject<T>(File.ReadAllText(fileName), settings);
+        }
+
+        /// <summary>
         /// Returns default when the file does not exist; a file that does not parse throws.
         /// </summary>
         public static T FromJsonFile<T>(this string fileName)

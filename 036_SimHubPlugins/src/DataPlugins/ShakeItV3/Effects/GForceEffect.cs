@@ -59,8 +59,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 						MaxG * (double)((GForceContainerBase)effectsContainer).MaxGPercent / 100.0);
 				}
 
-				return ((GForceContainerBase)effectsContainer).LowForce.Offset(num,
-					(double)data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamped: true);
+				return ((double)((GForceContainerBase)effectsContainer).LowForce).Offset(num,
+					(double)data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamp: true);
 			}
 
 			return 0.0;
