@@ -15,7 +15,7 @@ namespace SimHub.Plugins.Motion.Geometry
     /// Represents motion geometry.
     /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
-    public abstract class MotionGeometryBase<TSettings> : MotionGeometryItemBase<TSettings>, IMotionGeometry<TSettings>
+    public abstract class MotionGeometryBase<TSettings> : MotionGeometryItemBase<TSettings>, IMotionGeometry
         where TSettings : GeometrySettingsBase
     {
         private Control simulatorControl;

@@ -20,24 +20,30 @@ public class AxisPropertiesAttribute : Attribute
 	/// not allowed as controller output.
 	/// </summary>
 	public bool IncludeInTransitionProtection { get; }
+	public bool IsSigned { get; }
+	public bool IsEditableAxis { get; }
+	public bool IsFade { get; }
+	public bool IsVisible { get; }
 
-	public AxisPropertiesAttribute(
-		UnitKind unit,
-		bool isMotion,
-		string label,
-		string directionLabel1,
-		string directionLabel2,
-		bool allowAsControllerOutput,
-		bool includeInCrashProtection,
-		bool includeInTransitionProtection)
+
+	/// <summary>
+	/// The form the MotionAxis fields use: a visible axis is a motion axis that an output may take;
+	/// a faded axis is protected against crashes and transitions.
+	/// </summary>
+	public AxisPropertiesAttribute(UnitKind unit, bool isSigned, string name, string negativeName, string positiveName,
+		bool isEditableAxis, bool isFade, bool isVisible)
 	{
 		Unit = unit;
-		IsMotion = isMotion;
-		Label = label;
-		DirectionLabel1 = directionLabel1;
-		DirectionLabel2 = directionLabel2;
-		AllowAsControllerOutput = allowAsControllerOutput;
-		IncludeInCrashProtection = includeInCrashProtection;
-		IncludeInTransitionProtection = includeInTransitionProtection;
+		IsMotion = isVisible;
+		Label = name;
+		DirectionLabel1 = negativeName;
+		DirectionLabel2 = positiveName;
+		AllowAsControllerOutput = isVisible;
+		IncludeInCrashProtection = isFade;
+		IncludeInTransitionProtection = isFade;
+		IsSigned = isSigned;
+		IsEditableAxis = isEditableAxis;
+		IsFade = isFade;
+		IsVisible = isVisible;
 	}
 }

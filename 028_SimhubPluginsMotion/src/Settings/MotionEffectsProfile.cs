@@ -39,7 +39,7 @@ namespace Simhub.Plugins.Motion.Settings
         public bool ShouldSerializeTemplateSources() => TemplateSources?.Count > 0;
 
         [JsonIgnore]
-        public override bool IsDerivedProfile => TemplateSources?.Count > 0;
+        public bool IsDerivedProfile => TemplateSources?.Count > 0;
 
         [JsonIgnore]
         public IReadOnlyList<MotionProfileTemplateSourcePreview> TemplateSourcePreviews => templateSourcePreviews ?? (templateSourcePreviews = BuildTemplateSourcePreviews());

@@ -1,5 +1,4 @@
 using PropertyChanged;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText.Imp;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Render;
 using Simhub.Plugins.Motion.Models;
 using System;

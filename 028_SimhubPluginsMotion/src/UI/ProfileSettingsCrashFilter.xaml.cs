@@ -1,7 +1,6 @@
 using Simhub.Plugins.Motion.Settings;
 using System.Windows;
 using System.Windows.Controls;
-using static SimHub.Plugins.Motion.UI.CaptureArea;
 using SimHub.Plugins.Styles;
 
 namespace SimHub.Plugins.Motion.UI

@@ -180,8 +180,10 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             }
 
             yield return new MotionEffectComponent(
-                 MotionTarget, MotionAxis.PitchDegrees, data.OrientationPitchDegrees, pitch, bounds, true, false);
+                 MotionTarget, GetPitchAxis(), data.OrientationPitchDegrees, pitch, bounds, true, false);
         }
+
+        protected virtual MotionAxis GetPitchAxis() => MotionAxis.PitchDegrees;
 
         public override void UpdateUIDataInternal()
         {

@@ -117,9 +117,9 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         {
             // Platform capability is re-read every frame and mirrored into Settings so the
             // settings UI follows geometry changes.
-            HasContinuousYaw = geometry.HasContinuousYaw();
+            HasContinuousYaw = GetHasContinuousYaw(geometry);
             Settings.HasContinuousYaw = HasContinuousYaw;
-            IsContinuousYawEnabled = geometry.IsContinuousYawEnabled();
+            IsContinuousYawEnabled = GetIsContinuousYawEnabled(geometry);
             Settings.IsContinuousYawEnabled = IsContinuousYawEnabled;
 
             if (IsContinuousYawEnabled && settings.UseContinuousYaw)
@@ -129,7 +129,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 if (!wasUnlimited)
                 {
                     ContinuousYawTracker.SetCurrent(data.OrientationYawDegrees, lastYaw.NormalizeAngleTo180());
-                    ResetSmoothing(MotionTarget, MotionAxis.YawDegrees, data.OrientationYawDegrees);
+                    ResetSmoothing(MotionTarget, GetYawAxis(), data.OrientationYawDegrees);
                 }
                 ContinuousYawTracker.Update(data.OrientationYawDegrees);
                 wasUnlimited = true;
@@ -147,7 +147,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
 
                 // Values are negated so positive game heading turns the platform the opposite way;
                 // smoothing is off because the accumulated angle is not bounded.
-                yield return new MotionEffectComponent(MotionTarget, MotionAxis.YawDegrees, -data.OrientationYawDegrees, -value, bounds, applySmoothing: false, false);
+                yield return new MotionEffectComponent(MotionTarget, GetYawAxis(), -data.OrientationYawDegrees, -value, bounds, applySmoothing: false, false);
                 yield break;
             }
             else
@@ -157,7 +157,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 if (wasUnlimited)
                 {
                     ContinuousYawTracker.SetCurrent(data.OrientationYawDegrees, lastYaw.NormalizeAngleTo180());
-                    ResetSmoothing(MotionTarget, MotionAxis.YawDegrees, data.OrientationYawDegrees);
+                    ResetSmoothing(MotionTarget, GetYawAxis(), data.OrientationYawDegrees);
                 }
 
                 ContinuousYawTracker.Update(data.OrientationYawDegrees);
@@ -175,10 +175,16 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 bounds = DynamicRangeCompressionHelper.Compute(settings, value, data.TimeData, bounds);
 
 
-                yield return new MotionEffectComponent(MotionTarget, MotionAxis.YawDegrees, -data.OrientationYawDegrees, -value, bounds, applySmoothing: true, false);
+                yield return new MotionEffectComponent(MotionTarget, GetYawAxis(), -data.OrientationYawDegrees, -value, bounds, applySmoothing: true, false);
             }
 
         }
+
+        protected virtual MotionAxis GetYawAxis() => MotionAxis.YawDegrees;
+
+        protected virtual bool GetHasContinuousYaw(IMotionGeometry geometry) => geometry.HasContinuousYaw();
+
+        protected virtual bool GetIsContinuousYawEnabled(IMotionGeometry geometry) => geometry.IsContinuousYawEnabled();
 
         public override void UpdateSuspended()
         {
@@ -191,7 +197,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         {
             // Remembers the final output, after smoothing and gains, for reseeding the tracker on
             // a mode switch; defaults to 0 when no yaw component was produced.
-            lastYaw = values.FirstOrDefault(i => i.MotionAxis == MotionAxis.YawDegrees)?.OutputValue ?? 0;
+            lastYaw = values.FirstOrDefault(i => i.MotionAxis == GetYawAxis())?.OutputValue ?? 0;
         }
 
         public override void ResetStatesCore()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Utilities;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Utilities;
 using System.ComponentModel;
 using System.Windows;

@@ -100,6 +100,25 @@ public class GeometryYawVRBypass : MotionGeometryBase<GeometryYawVRBypassSetting
         return HapticPattern.Corner;
     }
 
+    /// <summary>
+    /// The limits the seat reports (or last reported): yaw, the larger of the front and back pitch
+    /// limits, and roll.
+    /// </summary>
+    public override double? GetMotionAxisMaxValue(MotionAxis motionAxis)
+    {
+        var status = GetStatusInternal();
+        switch (motionAxis)
+        {
+            case MotionAxis.YawDegrees:
+                return status.YawLimit;
+            case MotionAxis.PitchDegrees:
+                return Math.Max(status.PitchLimitF ?? 0, status.PitchLimitB ?? 0);
+            case MotionAxis.RollDegrees:
+                return status.RollLimit;
+        }
+        return null;
+    }
+
     private YawVRStatus GetStatusInternal()
     {
         IMotionOutput output = MotionDevice?.Output?.AggregatedOutputs?.FirstOrDefault(i => i.Output is YawVROutput)?.Output;

@@ -40,7 +40,7 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
             TelvatraControllerOutputSettingsBase = Settings
         };
 
-        public TelvatraFirmwareData TelvatraFirmwareData { get => telvatraFirmwareData; }
+        public TelvatraFirmwareData TelvatraFirmwareData { get => telvatraFirmwareData; set => telvatraFirmwareData = value; }
 
         #endregion
 

@@ -146,6 +146,29 @@ namespace SimHub.Plugins.Motion.Geometry.Common.SeatMovers
 
         private List<double> OverflowSolution = new List<double>();
 
+        /// <summary>
+        /// Solves the actuators for SixDofInput. When the pose cannot be reached and RunScaler is
+        /// on, the pose is scaled down in 5 % steps until it can; the pose reached, its scale and
+        /// whether it failed are kept, then SimulationUpdated is raised.
+        /// </summary>
+        public void RunSimulation()
+        {
+            double scale = 1;
+            var input = SixDofInput.Clone();
+            bool invalid = RunSimulation(input);
+            while (invalid && RunScaler && scale > 0.05)
+            {
+                scale -= 0.05;
+                input = SixDofInput.ScalePrimary(scale);
+                invalid = RunSimulation(input);
+            }
+
+            SimulationError = invalid;
+            LastScale = scale;
+            LastAcceptedInput = input;
+            SimulationUpdated?.Invoke(this, EventArgs.Empty);
+        }
+
         protected bool RunSimulation(SixDofInput input)
         {
             // Pitch is negated before conversion, so positive input pitch rotates the opposite way

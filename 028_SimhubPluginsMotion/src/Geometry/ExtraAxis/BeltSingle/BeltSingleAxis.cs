@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using SimHub.Plugins.Motion.Outputs;
+using ActuatorOrdering = SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using GeometryResult = SimHub.Plugins.Motion.Geometry.GeometryResult;
 
 

@@ -14,7 +14,7 @@ namespace SimHub.Plugins.Motion.Transitions
         {
         }
 
-        protected override IMotionState Mix(IMotionState newState, IMotionState frozenState, double transitionPosition, ITimeData timeData)
+        protected override IMotionState Mix(IMotionState newState, IMotionState frozenState, double transitionPosition, ITimeData timeData, IMotionState lastMixResult)
         {
             // Weight 1 - position goes to the new state: at position 0.25 it gets 0.75, so the
             // order of arguments matters.

@@ -19,7 +19,7 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
         /// The remaining members do nothing, so a saved configuration still loads without errors
         /// while the output itself stays inert.
         /// </summary>
-        protected override void KeepAliveInternal(GeometryResult geometryResult)
+        protected override void KeepAliveInternal(CompositeGeometryResult geometryResult)
         {
         }
 
@@ -62,7 +62,7 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
         {
         }
 
-        protected override void UpdateInternal(GeometryResult geometryResult, OutputSettingsBase currentSettings)
+        protected override void UpdateInternal(CompositeGeometryResult geometryResult, OutputSettingsBase currentSettings)
         {
         }
     }
