@@ -11,6 +11,15 @@ namespace GameReaderCommon
         Flight,
         Arcade,
         Motorsports,
+        /// <summary>
+        /// Single games whose motion defaults differ from their family's (the motion profiles' target).
+        /// </summary>
+        AmericasTruck,
+        Dirt,
+        Dirt4,
+        DriveClub,
+        RBR,
+        WreckFest,
         Unknown = None,
         Undefined = None
     }

@@ -663,7 +663,7 @@ namespace SimHub.Plugins.Motion
 
             MotionPluginSettings.IsCustomGame = pluginManager.GameManager.IsCustomGame;
             MotionPluginSettings.CurrentGame = pluginManager.GameDescription;
-            VehicleViewSettings.Instance.Showflight = pluginManager.GameFamily == GameReaderCommon.GameFamily.orbit;
+            VehicleViewSettings.Instance.Showflight = pluginManager.GameFamily == GameReaderCommon.GameFamily.Flight;
 
             var capabilities = pluginManager.GameManager.GetFeedbackCapabilities();
 

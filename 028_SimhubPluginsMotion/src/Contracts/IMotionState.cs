@@ -22,6 +22,9 @@ namespace SimHub.Plugins.Motion.Contracts
         double ExtraSurgeMm { get; }
         double ExtraHeaveMm { get; }
         double ExtraSurgeSecondaryMm { get; }
+        double ExtraPitchDegrees { get; }
+        double ExtraRollDegrees { get; }
+        double ExtraYawDegrees { get; }
         double ExtraSwayMm { get; }
         double ExtraTLDegrees { get; }
         double ExtraBeltTensionerLeftPercent { get; }

@@ -10,5 +10,8 @@ public enum MotionCategory
     Haptic,
     BeltTensioner,
     MotionExtraAxisSurgeSecondary,
-    MotionExtraAxisHeave
+    MotionExtraAxisHeave,
+    MotionExtraAxisPitch,
+    MotionExtraAxisRoll,
+    MotionExtraAxisYaw
 }

@@ -97,5 +97,21 @@ namespace SimHub.Plugins.Motion.Geometry
         {
             this.PropertyChanged?.Invoke(source, new PropertyChangedEventArgs(propertyName));
         }
+
+        /// <summary>
+        /// The forms the settings classes call: the change of a property of this object (by
+        /// default the calling property).
+        /// </summary>
+        protected void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => RaisePropertyChanged(this, propertyName);
+
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => RaisePropertyChanged(this, propertyName);
+
+        protected void SendPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => RaisePropertyChanged(this, propertyName);
+
+        protected void NotifyPropChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => RaisePropertyChanged(this, propertyName);
+
+        protected void OnDependentPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => RaisePropertyChanged(this, propertyName);
+
+        protected void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => RaisePropertyChanged(this, propertyName);
     }
 }

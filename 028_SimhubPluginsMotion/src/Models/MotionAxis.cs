@@ -276,6 +276,39 @@ namespace SimHub.Plugins.Motion.Models
             isVisible: true)]
         ExtraHeaveMm,
 
+        [AxisProperties(
+            UnitKind.Degrees,
+            isSigned: true,
+            name: "Extra Pitch",
+            negativeName: "Rear",
+            positiveName: "Front",
+            isEditableAxis: true,
+            isFade: true,
+            isVisible: true)]
+        ExtraPitchDegrees,
+
+        [AxisProperties(
+            UnitKind.Degrees,
+            isSigned: true,
+            name: "Extra Roll",
+            negativeName: "Left",
+            positiveName: "Right",
+            isEditableAxis: true,
+            isFade: true,
+            isVisible: true)]
+        ExtraRollDegrees,
+
+        [AxisProperties(
+            UnitKind.Degrees,
+            isSigned: true,
+            name: "Extra Yaw",
+            negativeName: "Turn to the left",
+            positiveName: "Turn to the right",
+            isEditableAxis: true,
+            isFade: true,
+            isVisible: true)]
+        ExtraYawDegrees,
+
         /// <summary>
         /// Values 100 and 101 sit apart from the axis range and carry no AxisProperties.
         /// </summary>

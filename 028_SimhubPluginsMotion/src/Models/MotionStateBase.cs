@@ -37,6 +37,12 @@ namespace SimHub.Plugins.Motion.Models
 
         public double ExtraSurgeSecondaryMm { get; set; }
 
+        public double ExtraPitchDegrees { get; set; }
+
+        public double ExtraRollDegrees { get; set; }
+
+        public double ExtraYawDegrees { get; set; }
+
         public double ExtraSwayMm { get; set; }
 
         public double ExtraTLDegrees { get; set; }

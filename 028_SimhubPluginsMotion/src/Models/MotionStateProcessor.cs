@@ -30,7 +30,7 @@ namespace SimHub.Plugins.Motion.Models
             foreach (var axis in MotionAxisExtensions.GetAllAxes())
             {
                 var unitKind = axis.GetUnitKind();
-                if (axis == MotionAxis.Yaw)
+                if (axis == MotionAxis.YawDegrees)
                 {
                     var followerYawCont = new T();
                     followerYawCont.SetConfig(_configs[(unitKind, MotionKind.Unbounded)]);
@@ -82,7 +82,7 @@ namespace SimHub.Plugins.Motion.Models
             {
                 // Continuous yaw switches the follower, not the state. The other follower keeps
                 // its stale value until Reset.
-                if (kv.Key == MotionAxis.Yaw && IsContinuousYaw)
+                if (kv.Key == MotionAxis.YawDegrees && IsContinuousYaw)
                 {
                     _followers[(kv.Key, MotionKind.Unbounded)].Update(target.GetAxis(kv.Key), deltaTime);
                     _current.SetAxis(kv.Key, _followers[(kv.Key, MotionKind.Unbounded)].Current);

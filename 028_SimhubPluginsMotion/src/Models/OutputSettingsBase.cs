@@ -134,6 +134,29 @@ namespace Simhub.Plugins.Motion.Models
         }
 
         /// <summary>
+        /// The other forms the output settings call.
+        /// </summary>
+        protected void OnPropertyChanged(PropertyChangedEventArgs e) => this.PropertyChanged?.Invoke(this, e);
+
+        protected void RaisePropertyChanged([CallerMemberName] string propertyName = null) => OnPropertyChanged(propertyName);
+
+        protected void OnPropertyChangedAuto([CallerMemberName] string propertyName = null) => OnPropertyChanged(propertyName);
+
+        protected void FireSettingsChanged(PropertyChangedEventArgs e) => OnPropertyChanged(e);
+
+        /// <summary>
+        /// Shared change notices of the settings' properties.
+        /// </summary>
+        protected static class PropertyChangedArgs
+        {
+            public static readonly PropertyChangedEventArgs EnableDataLogging = new PropertyChangedEventArgs("EnableDataLogging");
+            public static readonly PropertyChangedEventArgs CurrentLoggingFile = new PropertyChangedEventArgs("CurrentLoggingFile");
+            public static readonly PropertyChangedEventArgs LoggingName = new PropertyChangedEventArgs("LoggingName");
+            public static readonly PropertyChangedEventArgs PortDescription = new PropertyChangedEventArgs("PortDescription");
+            public static readonly PropertyChangedEventArgs SerialPort = new PropertyChangedEventArgs("SerialPort");
+        }
+
+        /// <summary>
         /// Collects JSON properties that have no matching member, so that data is not dropped when
         /// the settings are loaded.
         /// </summary>

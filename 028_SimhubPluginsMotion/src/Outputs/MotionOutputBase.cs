@@ -1198,6 +1198,15 @@ namespace SimHub.Plugins.Motion.Outputs
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>
+        /// The form the outputs call: the change of one of their properties (by default the calling one).
+        /// </summary>
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => NotifyPropertyChanged(propertyName);
+
+        protected void FirePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => NotifyPropertyChanged(propertyName);
+
+        protected void OnPropertyChangedAuto([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => NotifyPropertyChanged(propertyName);
+
         public abstract IEnumerable<string> GetReservedSerialPorts();
 
         public virtual IEnumerable<Control> GetHeaderControls()

@@ -208,6 +208,14 @@ namespace Simhub.Plugins.Motion.Settings
             }
         }
 
+        /// <summary>
+        /// Gives the geometry part (with its settings) that these effects drive, null when none.
+        /// </summary>
+        public Func<SimHub.Plugins.Motion.Geometry.IMotionGeometryItem> GeometrySettingsProvider { get; internal set; }
+
+        [JsonIgnore]
+        public SimHub.Plugins.Motion.Geometry.IMotionGeometryItem GeometrySettings => GeometrySettingsProvider?.Invoke();
+
         public Func<string> CollectionSubTitleProvider
         {
             get => mCollectionSubTitleProvider;

@@ -669,7 +669,7 @@ namespace Simhub.Plugins.Motion.Settings
             LowSpeedAccelerationsDampeningSpeed = 80;
 
             // Game specific changes
-            if(gameFamily == GameReaderCommon.GameFamily.Wreckfest)
+            if(gameFamily == GameReaderCommon.GameFamily.WreckFest)
             {
                 CrashDetectionAccelerationsDeltaMode = true;
                 CrashDetectionAccelerationThreshold = 40;

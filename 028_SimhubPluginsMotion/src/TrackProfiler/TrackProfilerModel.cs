@@ -56,7 +56,7 @@ namespace SimHub.Plugins.Motion.TrackProfiler
             }
         }
 
-        public bool ShowTrackProfiler => GameFamily == GameFamily.RacingGames;
+        public bool ShowTrackProfiler => GameFamily == GameFamily.Racing;
 
         private ObservableCollection<TrackProfileMetadata> tracks;
         public ObservableCollection<TrackProfileMetadata> Tracks

@@ -1387,7 +1387,7 @@ namespace SimHub.Plugins.Motion.Effects.Base
 
         public event EventHandler SettingsChanged;
 
-        protected void NotifyPropertyChanged(string propertyName)
+        protected void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 

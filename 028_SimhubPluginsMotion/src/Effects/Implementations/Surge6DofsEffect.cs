@@ -52,7 +52,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             Settings.Smoothing = 50;
             Settings.EnableDynamicRangeCompression = true;
             // Flight simulators get no acceleration filter; every other family keeps it enabled.
-            if (targetGameFamily == GameFamily.FlightSimulator)
+            if (targetGameFamily == GameFamily.Flight)
             {
                 Settings.AccelerationFilter.Enabled = false;
             }

@@ -52,7 +52,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
 
             // Flight games turn the acceleration filter back off; the other defaults apply to
             // every game family.
-            if (targetGameFamily == GameFamily.Flights)
+            if (targetGameFamily == GameFamily.Flight)
             {
                 Settings.AccelerationFilter.Enabled = false;
             }

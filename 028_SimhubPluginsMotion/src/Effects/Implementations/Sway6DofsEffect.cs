@@ -35,7 +35,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             Settings.AccelerationFilter.Enabled = true;
             Settings.EnableDynamicRangeCompression = true;
 
-            if (targetGameFamily == GameFamily.FlightSimulator)
+            if (targetGameFamily == GameFamily.Flight)
             {
                 Settings.Smoothing = 70;
                 Settings.AccelerationFilter.Enabled = false;

@@ -47,7 +47,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             Settings.EnableDynamicRangeCompression = true;
             // Flight games get heavier smoothing and no acceleration filter; other families keep
             // the Smoothing already set on the settings.
-            if (targetGameFamily == GameFamily.Flights)
+            if (targetGameFamily == GameFamily.Flight)
             {
                 Settings.Smoothing = 70;
                 Settings.AccelerationFilter.Enabled = false;

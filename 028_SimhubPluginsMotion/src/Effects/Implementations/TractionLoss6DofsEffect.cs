@@ -43,7 +43,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         {
             Settings.AccelerationFilter.Enabled = true;
             Settings.EnableDynamicRangeCompression = true; 
-            if (targetGameFamily == GameFamily.FlightSimulator)
+            if (targetGameFamily == GameFamily.Flight)
             {
                 Settings.AccelerationFilter.Enabled = false;
             }

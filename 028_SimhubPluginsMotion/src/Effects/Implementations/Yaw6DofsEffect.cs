@@ -37,7 +37,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             Settings.ScalingRange.Output = 20;
             Settings.ScalingRange.Input = 20;
 
-            if (targetGameFamily == GameFamily.FlightSimulator)
+            if (targetGameFamily == GameFamily.Flight)
             {
                 Settings.Smoothing = 70;
                 Settings.AccelerationFilter.Enabled = false;

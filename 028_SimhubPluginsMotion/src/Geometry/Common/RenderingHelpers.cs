@@ -12,7 +12,7 @@ using System.Windows.Media.Media3D;
 
 namespace SimHub.Plugins.Motion.Geometry.Common
 {
-    public class RenderingHelpers
+    public static class RenderingHelpers
     {
         public static BillboardTextVisual3D CreateDimensionBillBoard(string text)
         {
@@ -66,22 +66,32 @@ namespace SimHub.Plugins.Motion.Geometry.Common
                 return null; // No valid position found
             }
         }
-        public static Point3D ToPoint3D(Vector3 vector3)
+        public static Point3D ToPoint3D(this Vector3 vector3)
         {
             return new Point3D(vector3.X, vector3.Y, vector3.Z);
         }
-        public static Point3D ToPoint3D(DVector3 vector3)
+        public static Point3D ToPoint3D(this DVector3 vector3)
         {
             return new Point3D(vector3.X, vector3.Y, vector3.Z);
         }
-        public static Vector3 ToVector3(Point3D pos1)
+        public static Vector3 ToVector3(this Point3D pos1)
         {
             // The coordinates are narrowed from double to float.
             return new Vector3((float)pos1.X, (float)pos1.Y, (float)pos1.Z);
         }
-        public static DVector3 ToDVector3(Point3D pos1)
+        public static DVector3 ToDVector3(this Point3D pos1)
         {
             return new DVector3(pos1.X, pos1.Y, pos1.Z);
+        }
+
+        /// <summary>
+        /// The point at the given distance from start, on the way to end.
+        /// </summary>
+        public static Point3D MoveAlongVector(Point3D start, Point3D end, double distance)
+        {
+            Vector3D direction = end - start;
+            direction.Normalize();
+            return start + direction * distance;
         }
         public static Matrix3D ConvertToMatrixTransform3D(Matrix4x4 matrix)
         {

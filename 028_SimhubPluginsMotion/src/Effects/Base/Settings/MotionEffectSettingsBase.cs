@@ -311,7 +311,7 @@ namespace SimHub.Plugins.Motion.Effects.Base.Settings
             return newItem;
         }
 
-        protected void NotifyPropertyChanged(string propertyName)
+        protected void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

@@ -96,6 +96,8 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        protected void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
         public event EventHandler TopLinksChanged;
 
         public int Index { get; set; }
