@@ -227,10 +227,10 @@ namespace SimHub.Plugins.Motion.Geometry.G4Actuators
             // Protect our tiny innocent actuators :/
             displacements = this.SpeedLimiter.TruncateDisplacementsSpeed(displacements, Settings.ActuatorsSpikeFilterMmPerSecond, Settings.ActuatorsStroke, timeData,  GeometryLimitHitsCounter);
 
-            geometryResult.SetAxisPosition(Outputs.ActuatorOrdering.ActuatorRole.LinearCornerFrontLeft, Settings.ActuatorsStroke, ActuatorMovementUnit.Millimeters, displacements[0].Clamp(-1, 1));
-            geometryResult.SetAxisPosition(Outputs.ActuatorOrdering.ActuatorRole.LinearCornerFrontRight, Settings.ActuatorsStroke, ActuatorMovementUnit.Millimeters, displacements[1].Clamp(-1, 1));
-            geometryResult.SetAxisPosition(Outputs.ActuatorOrdering.ActuatorRole.LinearCornerRearLeft, Settings.ActuatorsStroke, ActuatorMovementUnit.Millimeters, displacements[2].Clamp(-1, 1));
-            geometryResult.SetAxisPosition(Outputs.ActuatorOrdering.ActuatorRole.LinearCornerRearRight, Settings.ActuatorsStroke, ActuatorMovementUnit.Millimeters, displacements[3].Clamp(-1, 1));
+            geometryResult.SetAxisPosition(Outputs.ActuatorOrdering.ActuatorRole.LinearCornerFrontLeft, Settings.ActuatorsStroke, ActuatorMovementUnit.Mm, displacements[0].Clamp(-1, 1));
+            geometryResult.SetAxisPosition(Outputs.ActuatorOrdering.ActuatorRole.LinearCornerFrontRight, Settings.ActuatorsStroke, ActuatorMovementUnit.Mm, displacements[1].Clamp(-1, 1));
+            geometryResult.SetAxisPosition(Outputs.ActuatorOrdering.ActuatorRole.LinearCornerRearLeft, Settings.ActuatorsStroke, ActuatorMovementUnit.Mm, displacements[2].Clamp(-1, 1));
+            geometryResult.SetAxisPosition(Outputs.ActuatorOrdering.ActuatorRole.LinearCornerRearRight, Settings.ActuatorsStroke, ActuatorMovementUnit.Mm, displacements[3].Clamp(-1, 1));
 
             // Overflow follows from the downscaler's last scale. A scale of 0.8 gives 25% and a
             // scale of 1 gives 0%.

@@ -22,7 +22,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericSerial
             ReviewManager.Register(ReviewKey.Controller_Mapping, ReviewDefaultBehaviour.Optional);
         }
 
-        public override Control SettingsControl => new GenericSerialOutputSettings{Output=this};
+        public override Control SettingsControl => new UI.GenericSerialOutputSettings{Output=this};
 
         public override string Name => "Generic serial output (Legacy)";
 

@@ -25,7 +25,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericUDP
             ReviewManager.Register(ReviewKey.Controller_Mapping, ReviewDefaultBehaviour.Optional);
         }
 
-        public override Control SettingsControl => new GenericUDPOutputSettings { Output = this };
+        public override Control SettingsControl => new UI.GenericUDPOutputSettings { Output = this };
 
         public override string Name => "Generic UDP output";
 
