@@ -18,7 +18,7 @@ namespace SimHub.Plugins.Motion.Contracts
             {
                 // Every known axis is blended; sourceRatio 1 gives the source values and 0 keeps
                 // the target values.
-                accessor.Value.SetValue(motionState, Mix(sourceRatio, accessor.Value.GetValue(source), accessor.Value.GetValue(motionState)));
+                accessor.Value.Setter(motionState, Mix(sourceRatio, accessor.Value.Getter(source), accessor.Value.Getter(motionState)));
             }
 
             return motionState;
@@ -58,7 +58,7 @@ namespace SimHub.Plugins.Motion.Contracts
             // returning 0.
             if (MotionAxisAccessors.AxisAccessors.TryGetValue(axis, out var accessor))
             {
-                return accessor.GetValue(state);
+                return accessor.Getter(state);
             }
             throw new ArgumentException($"Unknown axis: {axis}");
         }
@@ -67,7 +67,7 @@ namespace SimHub.Plugins.Motion.Contracts
         {
             if (MotionAxisAccessors.AxisAccessors.TryGetValue(axis, out var accessor))
             {
-                accessor.SetValue(state, value);
+                accessor.Setter(state, value);
             }
             else
             {

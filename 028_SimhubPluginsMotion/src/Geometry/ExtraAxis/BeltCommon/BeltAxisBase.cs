@@ -10,22 +10,22 @@ using TaltaZa.Extensions;
 namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.BeltCommon
 {
     /// <summary>
-    /// Position of one belt actuator: Result on -1..+1 over the full travel (0% gives -1) and the
-    /// centre of the working range on 0..1.
-    /// </summary>
-    public struct BeltResult
-    {
-        public double Result;
-        public double WorkingRangeCenter;
-    }
-
-    /// <summary>
     /// Common part of the belt tensioner axes. An input percent of 0 holds the belt at its centre
     /// position, 100 at the pull limit and MaxReleasePercent (negative) at the release limit; the
     /// centre offset shifts the whole range.
     /// </summary>
     public abstract class BeltAxisBase : MotionGeometryItemBase<BeltAxisSettings>, IMotionExtraAxis
     {
+        /// <summary>
+        /// Position of one belt actuator: Result on -1..+1 over the full travel (0% gives -1) and
+        /// the centre of the working range on 0..1.
+        /// </summary>
+        public struct BeltResult
+        {
+            public double Result;
+            public double WorkingRangeCenter;
+        }
+
         private readonly Dictionary<MotionAxis, double> lastPositions = new Dictionary<MotionAxis, double>();
 
         public override bool IsPrimaryGeometry => false;
