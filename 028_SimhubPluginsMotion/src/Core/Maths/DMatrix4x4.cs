@@ -60,6 +60,9 @@ namespace SimHub.Plugins.Motion.Core.Maths
         public static DMatrix4x4 CreateFromYawPitchRoll(double yaw, double pitch, double roll) =>
             CreateRotationZ(roll) * CreateRotationX(pitch) * CreateRotationY(yaw);
 
+        /// <summary>The point moved by this transform (see DVector3.Transform).</summary>
+        public DVector3 TransformPoint(DVector3 point) => DVector3.Transform(point, this);
+
         public static DMatrix4x4 operator *(DMatrix4x4 a, DMatrix4x4 b)
         {
             double[,] x = a.ToArray(), y = b.ToArray(), r = new double[4, 4];

@@ -7,7 +7,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common;
 /// <summary>
 /// Static helpers that work in the normalised actuator range [-1, 1] and in degrees.
 /// </summary>
-public class GeometryHelpers
+public static class GeometryHelpers
 {
     public static double[] ApplyFinalScale(double[] displacements, double scaleFrom, double scaleTo)
     {
@@ -36,7 +36,7 @@ public class GeometryHelpers
         return delta;
     }
 
-    public static double NormalizeAngleTo180(double angle)
+    public static double NormalizeAngleTo180(this double angle)
     {
         // C# % keeps the dividend's sign, so -350 stays -350 here and becomes 10 below; 540 gives
         // 180.

@@ -87,13 +87,13 @@ namespace SimHub.Plugins.Motion.Geometry.Common
         /// <summary>
         /// The point at the given distance from start, on the way to end.
         /// </summary>
-        public static Point3D MoveAlongVector(Point3D start, Point3D end, double distance)
+        public static Point3D MoveAlongVector(this Point3D start, Point3D end, double distance)
         {
             Vector3D direction = end - start;
             direction.Normalize();
             return start + direction * distance;
         }
-        public static Matrix3D ConvertToMatrixTransform3D(Matrix4x4 matrix)
+        public static Matrix3D ConvertToMatrixTransform3D(this Matrix4x4 matrix)
         {
             // Matrix4x4 and Matrix3D both keep the translation in M41 to M43, so the elements copy
             // straight across without transposing.
@@ -104,7 +104,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common
                  matrix.M41, matrix.M42, matrix.M43, matrix.M44
              );
         }
-        public static Matrix3D ConvertToMatrixTransform3D(DMatrix4x4 matrix)
+        public static Matrix3D ConvertToMatrixTransform3D(this DMatrix4x4 matrix)
         {
             return new Matrix3D(
                  matrix.M11, matrix.M12, matrix.M13, matrix.M14,

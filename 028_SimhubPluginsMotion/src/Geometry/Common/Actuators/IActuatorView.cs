@@ -15,7 +15,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
         /// <summary>
         /// Converts a point relative to the motor into absolute scene coordinates.
         /// </summary>
-        Point3D GetAbsolutePosition(Point3D motorRelativePosition);
+        Point3D GetAbsolutePosition(Point3D motorRelativePosition = default);
         Point3D GetSizeStart();
         IEnumerable<Point3D> GetFloorPoints();
     }

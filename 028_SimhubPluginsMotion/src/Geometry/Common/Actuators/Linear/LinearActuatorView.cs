@@ -297,7 +297,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators.Linear
             Billboard.Position = animationPosition;
         }
 
-        public Point3D GetAbsolutePosition(Point3D motorRelativePosition)
+        public Point3D GetAbsolutePosition(Point3D motorRelativePosition = default)
         {
             // Applies the inner group's transform first, then the outer model translation, mapping
             // a motor-local point to world space.

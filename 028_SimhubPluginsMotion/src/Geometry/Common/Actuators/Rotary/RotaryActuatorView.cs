@@ -318,7 +318,7 @@ WeakEventManager<RotaryActuatorConfig, EventArgs>.AddHandler(
                     Billboard.Position = absolutPosition;
                 }
 
-                public Point3D GetAbsolutePosition(Point3D motorRelativePosition)
+                public Point3D GetAbsolutePosition(Point3D motorRelativePosition = default)
                 {
                     // Applies the motor's own rotation first, then the floor translation, matching
                     // the group nesting.
