@@ -228,7 +228,7 @@ namespace SimHub.Plugins.Motion
                         inputData.SpeedLimiterHit = data.NewData.FeedbackData.SpeedLimiterActive;
                         // The limiter speed comes in m/s and is stored in km/h, so 20 m/s becomes
                         // 72.
-                        inputData.PitLimiterSpeed = InvalidValuesHelper.RemoveInvalidValues((float)((data.NewData.PitLimiterSpeedMs ?? 0) * 3.6));
+                        inputData.PitLimiterSpeed = InvalidValuesHelper.RemoveInvalidValues((float)(data.NewData.PitLimiterSpeedMs * 3.6));
 
                         // Overwrites the GroundSpeed set above; when the game gives no ground
                         // speed, SpeedKmh is used instead of 0.

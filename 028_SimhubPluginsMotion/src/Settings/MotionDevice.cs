@@ -544,7 +544,7 @@ namespace Simhub.Plugins.Motion.Settings
         /// Running means any state except Stopped, NotFound and NotConfigured.
         /// </summary>
         [JsonIgnore]
-        public bool IsRunning => DeviceState != MotionDeviceState.Stopped && DeviceState != MotionDeviceState.NotFound && DeviceState != MotionDeviceState.NotConfigured;
+        public bool IsRunning => DeviceState != MotionDeviceState.Disabled && DeviceState != MotionDeviceState.NotFound && DeviceState != MotionDeviceState.NotConfigured;
 
         private bool isSuspended;
         [JsonIgnore]
@@ -2083,7 +2083,7 @@ namespace Simhub.Plugins.Motion.Settings
             disposing = true;
             if (Output != null)
             {
-                while (Output.ConnectionState != OutputConnectionState.Off)
+                while (Output.ConnectionState != OutputConnectionState.Disconnected)
                 {
                     Thread.Sleep(5);
                 }
