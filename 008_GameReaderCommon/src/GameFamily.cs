@@ -17,6 +17,15 @@ namespace GameReaderCommon
         F1Codemasters,
         Codemasters,
         kTEST_ONLY_EMPTY,
+        /// <summary>
+        /// Single games whose motion defaults differ from their family's (the motion profiles' target).
+        /// </summary>
+        AmericasTruck,
+        Dirt,
+        Dirt4,
+        DriveClub,
+        RBR,
+        WreckFest,
         Unknown = None,
         Undefined = None
     }

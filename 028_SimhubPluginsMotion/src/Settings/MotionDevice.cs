@@ -544,7 +544,7 @@ namespace Simhub.Plugins.Motion.Settings
         /// Running means any state except Stopped, NotFound and NotConfigured.
         /// </summary>
         [JsonIgnore]
-        public bool IsRunning => DeviceState != MotionDeviceState.Stopped && DeviceState != MotionDeviceState.NotFound && DeviceState != MotionDeviceState.NotConfigured;
+        public bool IsRunning => DeviceState != MotionDeviceState.Disabled && DeviceState != MotionDeviceState.NotFound && DeviceState != MotionDeviceState.NotConfigured;
 
         private bool isSuspended;
         [JsonIgnore]
@@ -1901,12 +1901,12 @@ namespace Simhub.Plugins.Motion.Settings
             {
                 new AvailableEffect(typeof(PitchEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(SecondaryPitchEffect), true, GameFamily.Unknown),
-                new AvailableEffect(typeof(PitchRateEffect), true, GameFamily.FlightSim),
-                new AvailableEffect(typeof(SecondaryPitchRateEffect), true, GameFamily.FlightSim),
+                new AvailableEffect(typeof(PitchRateEffect), true, GameFamily.Flight),
+                new AvailableEffect(typeof(SecondaryPitchRateEffect), true, GameFamily.Flight),
                 new AvailableEffect(typeof(RollEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(SecondaryRollEffect), true, GameFamily.Unknown),
-                new AvailableEffect(typeof(RollRateEffect), true, GameFamily.FlightSim),
-                new AvailableEffect(typeof(SecondaryRollRateEffect), true, GameFamily.FlightSim),
+                new AvailableEffect(typeof(RollRateEffect), true, GameFamily.Flight),
+                new AvailableEffect(typeof(SecondaryRollRateEffect), true, GameFamily.Flight),
                 new AvailableEffect(typeof(SurgeEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(Surge6DofsEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(SecondarySurgeEffect), true, GameFamily.Unknown),
@@ -1921,8 +1921,8 @@ namespace Simhub.Plugins.Motion.Settings
                 new AvailableEffect(typeof(SecondaryTractionLossEffect), false, GameFamily.Unknown),
                 new AvailableEffect(typeof(SuspensionEffect), false, GameFamily.Unknown),
                 new AvailableEffect(typeof(TractionLossHapticsEffect), false, GameFamily.Unknown),
-                new AvailableEffect(typeof(WingsLoadHapticsEffect), false, GameFamily.FlightSim),
-                new AvailableEffect(typeof(FlightTouchdownHapticsEffect), false, GameFamily.FlightSim),
+                new AvailableEffect(typeof(WingsLoadHapticsEffect), false, GameFamily.Flight),
+                new AvailableEffect(typeof(FlightTouchdownHapticsEffect), false, GameFamily.Flight),
                 new AvailableEffect(typeof(RumbleStripsEffect), false, GameFamily.Racing),
                 new AvailableEffect(typeof(EngineEffect), false, GameFamily.Unknown),
                 new AvailableEffect(typeof(GearChangeEffect), false, GameFamily.Racing),
@@ -1930,11 +1930,11 @@ namespace Simhub.Plugins.Motion.Settings
                 new AvailableEffect(typeof(ExtraAxisHeaveEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(ExtraAxisPitchEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(ExtraAxisHeaveToPitchEffect), true, GameFamily.Unknown),
-                new AvailableEffect(typeof(ExtraAxisPitchRateEffect), true, GameFamily.FlightSim),
+                new AvailableEffect(typeof(ExtraAxisPitchRateEffect), true, GameFamily.Flight),
                 new AvailableEffect(typeof(ExtraAxisSurgeToPitchEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(ExtraAxisRollEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(ExtraAxisYawEffect), true, GameFamily.Unknown),
-                new AvailableEffect(typeof(ExtraAxisRollRateEffect), true, GameFamily.FlightSim),
+                new AvailableEffect(typeof(ExtraAxisRollRateEffect), true, GameFamily.Flight),
                 new AvailableEffect(typeof(ExtraAxisSwayToRollEffect), true, GameFamily.Unknown),
                 new AvailableEffect(typeof(ExtraAxisTractionLossToRollEffect), false, GameFamily.Unknown),
                 new AvailableEffect(typeof(ExtraAxisSwayEffect), true, GameFamily.Unknown),
@@ -2083,7 +2083,7 @@ namespace Simhub.Plugins.Motion.Settings
             disposing = true;
             if (Output != null)
             {
-                while (Output.ConnectionState != OutputConnectionState.Off)
+                while (Output.ConnectionState != OutputConnectionState.Disconnected)
                 {
                     Thread.Sleep(5);
                 }
