@@ -44,6 +44,7 @@ namespace SimHubWPF
             if (Configuration.Games.Count == 0)
             {
                 GameRegistry.LoadReaders();
+                Configuration.LoadCustomAndExternalGames();
             }
         }
 

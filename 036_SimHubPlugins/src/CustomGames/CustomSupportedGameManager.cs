@@ -90,9 +90,17 @@ public class CustomSupportedGameManager : SupportedGameManager
 
     public ControllerGameManager ControllerGameManagerInstance => Instance as ControllerGameManager ;
 
-    public override string Code => CustomSupportedGameManagerSettings.Code;
+    public override string Code
+    {
+        get => CustomSupportedGameManagerSettings.Code;
+        set => CustomSupportedGameManagerSettings.Code = value;
+    }
 
-    public override string Name => CustomSupportedGameManagerSettings.Name;
+    public override string Name
+    {
+        get => CustomSupportedGameManagerSettings.Name;
+        set => CustomSupportedGameManagerSettings.Name = value;
+    }
 
     /// <summary>
     /// Splits on ';' and trims each name. For example "game.exe; game_x64 ;;" gives ["game.exe",

@@ -1,3 +1,5 @@
+using System;
+using System.Windows;
 namespace SimHub.Plugins.CustomGames.UI;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Windows;
 using SimHub.Plugins.UI;
 
 namespace SimHub.Plugins.CustomGames.UI;
