@@ -1,4 +1,4 @@
-// Written for the motion plugin (issues 23-25): the collection helpers its settings and views call; no TaltaZa file declared them.
+// Written for the motion plugin (issues 23-25): the collection helper its settings and views call (the list resizes are in CollectionSizeExtensions and CollectionSizeFactoryExtensions); no TaltaZa file declared them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,20 +17,5 @@ namespace TaltaZa.Extensions
             var values = source.Select(selector).ToList();
             return values.Count == 0 ? defaultValue : values.Min();
         }
-
-        /// <summary>
-        /// Grows the list to count items (each new one built from its index) or drops its last items.
-        /// </summary>
-        public static void SetSize<T>(this IList<T> list, int count, Func<int, T> create)
-        {
-            while (list.Count > count)
-                list.RemoveAt(list.Count - 1);
-            while (list.Count < count)
-                list.Add(create(list.Count));
-        }
-
-        public static void SetSize<T>(this IList<T> list, int count, Func<T> create) => list.SetSize(count, _ => create());
-
-        public static void SetSize<T>(this IList<T> list, int count) where T : new() => list.SetSize(count, _ => new T());
     }
 }
