@@ -1,7 +1,7 @@
 using GameReaderCommon;
 using Newtonsoft.Json;
 using PropertyChanged;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers;
+using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers;
 using SimHub.Plugins.MatrixFonts;
 using System;
 using System.Runtime.Serialization;
@@ -240,7 +240,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon
         /// </summary>
         public int GearEx
         {
-            get => Gear.GearFromString();
+            get => MatrixFont.GearFromString(Gear);
             set
             {
                 if (GearEx == value)
@@ -248,7 +248,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon
                     return;
                 }
                 
-                Gear = value.GearToString();
+                Gear = MatrixFont.GearToString(value);
             }
         }
 

@@ -95,7 +95,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers
                 LedResult blackBackground = new LedResult(group.HSLPreference) { Position = group.StartPosition - 1 };
                 // Fills one past the highest LED index written, so the background covers every LED
                 // the containers produced.
-                blackBackground.Fill(result.GetMaximumLedIndex() + 1);
+                blackBackground.Fill(result.GetMaximumLedIndex() + 1, System.Drawing.Color.Black);
                 // The group's result is laid over a filled background starting at offset 0, so
                 // LEDs the containers leave unset still show the fill.
                 blackBackground.Merge(result, 0);

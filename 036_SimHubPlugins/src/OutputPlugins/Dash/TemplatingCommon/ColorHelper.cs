@@ -92,7 +92,7 @@ internal static class ColorHelper
         return computed;
     }
 
-    public static string ToHtmlName(System.Drawing.Color c)
+    public static string ToHtmlName(this System.Drawing.Color c)
     {
         if (c.IsNamedColor) return c.Name;
         return ToHtml(c);

@@ -1,6 +1,5 @@
 using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json;
-using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Interface;
 using SimHub.Plugins.DataPlugins.RGBDriver.Settings;
 using SimHub.Plugins.DataPlugins.RGBDriver.UI.LedBehaviourEditors;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon;

@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Windows;
 using GongSolutions.Wpf.DragDrop;
 using System;
-using SimHub.Plugins.DataPlugins.RGBDriver.Providers;
 using NCalc;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using SimHub.Plugins.DataPlugins.RGBDriver.UI.LedBehaviourEditors;

@@ -11,8 +11,7 @@ using SimHub.Plugins.DataPlugins.RGBDriver.UI.Group;
 namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Groups
 {
     /// <summary>
-    /// This group enables its content while TriggerFormula evaluates true. The evaluation is
-    /// handled by ConditionnalGroupContainer.
+    /// This group enables its content while TriggerFormula evaluates true (non-zero).
     /// </summary>
     [ContainerMetadata(80, "When formula is true", "Enable content based on a custom formula", groupPath: "Custom formulas", enableAdditionnalGroupEditor: true)]
     public class CustomConditionalGroupContainer : ConditionnalGroupContainer
@@ -37,5 +36,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Groups
         /// A new editor is built on each read.
         /// </summary>
         public override Control AdditionnalGroupEditor => new CustomConditionalGroup();
+
+        protected override bool IsActive(LedsGameData data) => ParentProfile.NcalcEngine.ParseValueOrDefault(TriggerFormula, 0) != 0;
     }
 }

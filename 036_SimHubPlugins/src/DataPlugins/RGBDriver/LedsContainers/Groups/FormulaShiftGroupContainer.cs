@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows;
 using SimHub.Plugins.DataPlugins.RGBDriver.Settings;
-using SimHub.Plugins.DataPlugins.RGBDriver.Providers;
 using SimHub.Plugins.DataPlugins.RGBDriver.UI.LedBehaviourEditors;
 using GongSolutions.Wpf.DragDrop;
 using NCalc;

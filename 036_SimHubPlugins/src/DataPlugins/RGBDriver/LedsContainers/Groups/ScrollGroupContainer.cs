@@ -5,7 +5,6 @@ using GongSolutions.Wpf.DragDrop;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Attributes;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base;
 using SimHub.Plugins.DataPlugins.RGBDriver.Settings;
-using SimHub.Plugins.DataPlugins.RGBDriver.UI.AvalonEditor;
 using SimHub.Plugins.DataPlugins.RGBDriver.UI.LedBehaviourEditors;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon;
 

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows;
+using System.Windows.Controls;
+using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers;
+using SimHub.Plugins.DataPlugins.RGBDriver.Settings;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon;
+using SimHub.Plugins.UI;
+using TaltaZa;
+
+namespace SimHub.Plugins.DataPlugins.RGBDriver
+{
+    /// <summary>
+    /// Drives an RGB LED strip from a set of profiles: on each data update the current profile's
+    /// effects give the LED colours, which the device output reads with GetResult.
+    /// </summary>
+    public class RGBLedsDriver : IDisposable, INotifyPropertyChanged
+    {
+        private readonly LedsGameData gameLedsData = new LedsGameData();
+        private SHMetroWindow editorWindow;
+        private bool disposed;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public event EventHandler LedsUpdated;
+
+        public RGBLedsDriver(string settingsFileName)
+        {
+            SettingsFileName = settingsFileName;
+            try
+            {
+                Settings = settingsFileName.FromJsonFileWithVersionning<LedsSettings>(5);
+            }
+            catch (Exception ex)
+            {
+                // A damaged file falls back to default settings.
+                Logging.Current.Error(ex.ToString());
+            }
+
+            Settings = Settings ?? new LedsSettings();
+            if (Settings.Profiles.Count == 0)
+            {
+                Settings.AddProfile(new Profile { Name = "Default Profile" }, false);
+            }
+
+            PluginManager.SDataUpdated += UpdateDataCore;
+        }
+
+        public LedsSettings Settings { get; }
+
+        public string SettingsFileName { get; }
+
+        private void UpdateDataCore(ref GameReaderCommon.GameData data, PluginManager manager)
+        {
+            UpdateData(ref data, manager);
+        }
+
+        /// <summary>Computes the current profile's LED colours from the game data.</summary>
+        public void UpdateData(ref GameReaderCommon.GameData data, PluginManager manager)
+        {
+            gameLedsData.Update(data, manager);
+            var profile = Settings.CurrentProfile;
+            var result = profile?.GetGroupResult(gameLedsData, true, new List<Profile>());
+            if (result != null)
+            {
+                result.UsedData = gameLedsData;
+            }
+
+            Settings.LastResult = result;
+            LedsUpdated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The last LED colours at the profile's brightness, blended over blendColor (black when
+        /// transparent LEDs must read as off).
+        /// </summary>
+        public Color[] GetResult(Color blendColor)
+        {
+            var brightness = (Settings.CurrentProfile?.GlobalBrightness ?? 100) / 100d;
+            return Settings.LastResult?.ToArray(brightness, Settings.HSLPreference, blendColor) ?? new Color[0];
+        }
+
+        public void SaveSettings()
+        {
+            if (SettingsFileName != null)
+            {
+                Settings.ToJsonFileWithVersionning(SettingsFileName, 10);
+            }
+        }
+
+        public void ShowEditorWindow(Control owner, string title)
+        {
+            // One editor at a time, so two windows never edit the same profiles.
+            editorWindow?.Close();
+            editorWindow = new SHMetroWindow
+            {
+                Owner = Window.GetWindow(owner),
+                WindowStyle = WindowStyle.ToolWindow,
+                Width = 1000,
+                Height = 800,
+                Title = title + " - Led editor",
+                Content = new UI.LedsEditor { DataContext = Settings }
+            };
+            editorWindow.Closed += (s, e) => editorWindow = null;
+            editorWindow.Show();
+        }
+
+        public void Dispose()
+        {
+            if (disposed) return;
+            disposed = true;
+            PluginManager.SDataUpdated -= UpdateDataCore;
+            SaveSettings();
+        }
+    }
+}

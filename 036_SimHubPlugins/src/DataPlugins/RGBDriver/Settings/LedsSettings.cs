@@ -1,0 +1,34 @@
+using Newtonsoft.Json;
+using SimHub.Plugins.ProfilesCommon;
+using TaltaZa;
+
+namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
+{
+    /// <summary>The RGB LED profiles of one device and the last colours they gave.</summary>
+    public class LedsSettings : ProfileSettingsBase<Profile, LedsSettings>
+    {
+        [JsonIgnore]
+        public LedResult LastResult;
+
+        public LedsSettings()
+        {
+            ProfileSwitchingMode = ProfileSwitchingMode.Last;
+        }
+
+        [JsonIgnore]
+        public override string FileFilter => "Leds effects profile (*.ledsprofile)|*.ledsprofile";
+
+        public HSLPreference HSLPreference { get; set; }
+
+        [JsonIgnore]
+        public bool IsRestrictedColorSet { get; internal set; }
+
+        public override void InitProfile(Profile p)
+        {
+            foreach (var container in p.LedContainers)
+            {
+                container.ParentProfile = p;
+            }
+        }
+    }
+}
