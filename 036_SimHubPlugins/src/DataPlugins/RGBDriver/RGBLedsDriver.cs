@@ -19,7 +19,8 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
     public class RGBLedsDriver : IDisposable, INotifyPropertyChanged
     {
         private readonly LedsGameData gameLedsData = new LedsGameData();
-        private SHMetroWindow editorWindow;
+        // Held as object: the window type is only loaded when the editor is opened.
+        private object editorWindow;
         private bool disposed;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -93,8 +94,8 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
         public void ShowEditorWindow(Control owner, string title)
         {
             // One editor at a time, so two windows never edit the same profiles.
-            editorWindow?.Close();
-            editorWindow = new SHMetroWindow
+            (editorWindow as Window)?.Close();
+            var window = new SHMetroWindow
             {
                 Owner = Window.GetWindow(owner),
                 WindowStyle = WindowStyle.ToolWindow,
@@ -103,8 +104,9 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
                 Title = title + " - Led editor",
                 Content = new UI.LedsEditor { DataContext = Settings }
             };
-            editorWindow.Closed += (s, e) => editorWindow = null;
-            editorWindow.Show();
+            editorWindow = window;
+            window.Closed += (s, e) => editorWindow = null;
+            window.Show();
         }
 
         public void Dispose()
