@@ -545,7 +545,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash
 
         private void SetDashspeedoValue(ref GameData data)
         {
-            if (Settings.SpeedoTestMode != TestMode.Off)
+            if (Settings.SpeedoTestMode != TestMode.None)
             {
                 // Test modes
                 if (Settings.SpeedoTestMode == TestMode.Max)
@@ -585,7 +585,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash
         }
         private void SetDashBoostValue(ref GameData data)
         {
-            if (Settings.BoostTestMode != TestMode.Off)
+            if (Settings.BoostTestMode != TestMode.None)
             {
                 if (Settings.BoostTestMode == TestMode.Max)
                 {
