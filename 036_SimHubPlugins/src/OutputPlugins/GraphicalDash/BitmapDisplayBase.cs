@@ -366,10 +366,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash {
             }
             else if (Settings.SplitScreen) {
                 if (Settings.PrimarySplitTopLeft) {
-                    splitOrientation = isPortrait ? SplitOrientation.HorizontalTopLeft : SplitOrientation.VerticalTopLeft;
+                    splitOrientation = isPortrait ? SplitOrientation.VerticalPrimaryTop : SplitOrientation.HorizontalPrimaryLeft;
                 }
                 else {
-                    splitOrientation = isPortrait ? SplitOrientation.HorizontalBottomRight : SplitOrientation.VerticalBottomRight;
+                    splitOrientation = isPortrait ? SplitOrientation.VerticalPrimaryBottom : SplitOrientation.HorizontalPrimaryRight;
                 }
             }
 

@@ -188,7 +188,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         {
             if(shownDash != null)
             {
-                string dashAdress = shownDash.GetLocalAdress(renderTarget!=RenderTarget.Primary);
+                string dashAdress = shownDash.GetLocalAdress(renderTarget!=RenderTarget.PrimarySplit);
                 if (Source.Settings.SaveLastScreens)
                 {
                     // This suffix makes the address differ per device instance and render target,

@@ -389,7 +389,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             var full = new Rectangle(0, 0, totalW, totalH);
             // No split returns the full area plus an empty rectangle, which RecomputeLayout reads
             // as single-pane.
-            if (split == SplitOrientation.None || splitSize <= 0)
+            if (split == SplitOrientation.NoSplit || splitSize <= 0)
             {
                 return (full, Rectangle.Empty);
             }

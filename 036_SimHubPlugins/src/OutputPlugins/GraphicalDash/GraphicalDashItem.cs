@@ -28,6 +28,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public string Name => Code;
 
+        /// <summary>Address of the dashboard's page on the program's web server; overlay pages draw no controls or messages of their own.</summary>
+        public string GetLocalAdress(bool overlay = false)
+        {
+            return "http://127.0.0.1:" + GraphicalDashPlugin.WebPort + "/Dash#" + Uri.EscapeDataString(Code) + (overlay ? "|overlay|nocontrols|nomessages" : "");
+        }
+
         public DashboardMetadataBase Metadata { get; }
 
         [JsonIgnore]

@@ -1,4 +1,3 @@
-using TaltaZa.MVVM.ViewModel;
 using Newtonsoft.Json;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash {

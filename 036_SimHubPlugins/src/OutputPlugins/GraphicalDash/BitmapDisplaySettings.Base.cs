@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using Newtonsoft.Json;
+using SimHub.Plugins.BrightnessControl;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    /// <summary>
+    /// The settings of one bitmap screen (what BitmapDisplayBase reads on each frame): the dashboards it shows,
+    /// its orientation, split, touch, brightness and LED options. Each kind of screen derives
+    /// BitmapDisplaySettings&lt;T&gt;, says what its hardware can do through the virtual members and creates
+    /// its display manager (CreateManagerInstance). Every change is notified; the display reopens or re-renders on it.
+    /// </summary>
+    public abstract class BitmapDisplaySettings : INotifyPropertyChanged, IScreenOffsetsSettings
+    {
+        protected BitmapDisplaySettings(string ledFileName)
+        {
+            LedFileName = ledFileName;
+            BrightnessPreset = new IntBrightnessPreset(MaxBrightness, MaxBrightness, () => TriggerPropertyChanged(nameof(BrightnessPreset)));
+        }
+
+        protected BitmapDisplaySettings() : this(null)
+        {
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Screen actions (ActionA..D, NextScreen, PreviousScreen, FirstScreen, CycleNextDash, CyclePreviousDash) for the primary dashboard.</summary>
+        public event EventHandler<string> ActionTriggered;
+
+        /// <summary>Screen actions for the overlay dashboard.</summary>
+        public event EventHandler<string> OverlayActionTriggered;
+
+        /// <summary>Screen actions for the second dashboard of a split screen.</summary>
+        public event EventHandler<string> SplitActionTriggered;
+
+        public void TriggerPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        /// <summary>Creates the display manager that drives this kind of screen with these settings.</summary>
+        public abstract BitmapDisplayBase CreateManagerInstance();
+
+        /// <summary>Ids of the screens of this kind seen so far.</summary>
+        public abstract IEnumerable<string> GetIdList();
+
+        [JsonIgnore]
+        public string LedFileName { get; }
+
+        [JsonIgnore]
+        public BitmapDisplayBase BitmapDisplayInstance { get; set; }
+
+        public bool Enabled { get; set; } = true;
+
+        [JsonIgnore]
+        public Status Status { get; set; } = Status.Disconnected;
+
+        [JsonIgnore]
+        public double EffectiveRequestsFPS { get; set; }
+
+        // What the hardware can do
+        [JsonIgnore] public virtual bool SupportsTouch => true;
+        [JsonIgnore] public virtual bool RequireDriver => false;
+        [JsonIgnore] public virtual bool CanAttachToASpecificId => false;
+        [JsonIgnore] public virtual bool HasHardwareLEDs => false;
+        [JsonIgnore] public virtual bool HardwareLEDsConfigurable => false;
+        [JsonIgnore] public virtual bool UseVirtualBrightness => false;
+        [JsonIgnore] public virtual bool CanShift => false;
+        [JsonIgnore] public virtual bool ForceRender => false;
+        [JsonIgnore] public virtual bool CanDoPartialDraws => false;
+        [JsonIgnore] public virtual string PartialDrawsExplanation => null;
+        [JsonIgnore] public virtual bool CanCompressFrames => false;
+        [JsonIgnore] public virtual string CompressionExplanation => null;
+        [JsonIgnore] public virtual bool IsLedsSupported => HasHardwareLEDs;
+        [JsonIgnore] public virtual int MaximumSupportedFramerate => 60;
+        [JsonIgnore] public virtual int MaxBrightness => 100;
+        [JsonIgnore] public virtual int BrightnessSteps => MaxBrightness;
+        [JsonIgnore] public virtual int LedsUpdateDivisor => 1;
+        [JsonIgnore] public virtual bool IsFixedOrientationLegacy => false;
+
+        /// <summary>Family of the screen, one device list for each; null for the screens that have only one.</summary>
+        public virtual string SubFamilyId { get; set; }
+
+        // Connection
+        public bool AttachToSpecificId { get; set; }
+        public string RequestedId { get; set; }
+        public virtual bool EnableTouch { get; set; } = true;
+        public bool TouchModeAuto { get; set; } = true;
+        public TouchMode TouchMode { get; set; }
+
+        /// <summary>Frames per second at most (0: no limit).</summary>
+        public virtual int RefreshRateLimit { get; set; } = 30;
+
+        // Picture
+        public bool Portrait { get; set; }
+        public bool FlipDisplay { get; set; }
+
+        /// <summary>The orientation that Portrait and FlipDisplay (a 180 degree turn) give.</summary>
+        [JsonIgnore]
+        public ScreenRotation ScreenRotation => Portrait ? (FlipDisplay ? ScreenRotation.PortraitReversed : ScreenRotation.Portrait) : (FlipDisplay ? ScreenRotation.LandscapeReversed : ScreenRotation.Landscape);
+
+        /// <summary>Each device instance and render target keeps its own last shown screen of a dashboard.</summary>
+        public bool SaveLastScreens { get; set; } = true;
+        public bool EnableDithering { get; set; }
+        public bool EnablePartialDraws { get; set; }
+        public bool EnableCompression { get; set; }
+        public double RenderPixelRatio { get; set; } = 1;
+        public int Contrast { get; set; } = 100;
+        public int Brightness { get; set; } = 100;
+        public IntBrightnessPreset BrightnessPreset { get; set; }
+        public int LeftRightShift { get; set; }
+        public int TopBottomShift { get; set; }
+        public ScreenMargin ScreenMargin { get; set; } = new ScreenMargin();
+
+        // Dashboards
+        public DashboardSelection CurrentDashboard { get; set; } = new DashboardSelection();
+        public bool UseIdleMode { get; set; }
+        public bool DisableWhenNotPlaying { get; set; }
+        public bool UseIdleDashboard { get; set; }
+        public DashboardSelection CurrentIdleDashboard { get; set; } = new DashboardSelection();
+        public bool UseOverlayDashboard { get; set; }
+        public DashboardSelection CurrentOverlayDashboard { get; set; } = new DashboardSelection();
+        public bool SplitScreen { get; set; }
+        public bool PrimarySplitTopLeft { get; set; } = true;
+        public int PrimarySplitSize { get; set; }
+        public Color SplitLineColor { get; set; } = Color.Transparent;
+        public DashboardSelection SplitDashboard { get; set; } = new DashboardSelection();
+        public DashPlaylistSettings DashPlaylistSettings { get; set; } = new DashPlaylistSettings();
+
+        [JsonIgnore]
+        public DashPlaylistManager DashPlaylistManager { get; set; }
+
+        // LEDs
+        public virtual int HardwareLEDs { get; set; }
+
+        [JsonIgnore]
+        public bool HasLeds => HasHardwareLEDs && HardwareLEDs > 0;
+
+        /// <summary>The LED engine that computes the screen's own LEDs; set by the LED engine (DataPlugins/RGBDriver) when it drives them.</summary>
+        [JsonIgnore]
+        public IBitmapDisplayLedsDriver LedsDriver { get; set; }
+
+        /// <summary>LED colours set from outside (a device's LED module) when the screen has no LED engine of its own.</summary>
+        [JsonIgnore]
+        public Color[] ExternalLedsControllerData { get; set; }
+    }
+
+    /// <summary>What BitmapDisplayBase asks of a screen's LED engine: the colours of its LEDs now.</summary>
+    public interface IBitmapDisplayLedsDriver
+    {
+        Color[] GetResult();
+    }
+}
