@@ -19,7 +19,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         protected BitmapDisplaySettings(string ledFileName)
         {
             LedFileName = ledFileName;
-            BrightnessPreset = new IntBrightnessPreset(MaxBrightness, MaxBrightness, () => TriggerPropertyChanged(nameof(BrightnessPreset)));
         }
 
         protected BitmapDisplaySettings() : this(null)
@@ -108,7 +107,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public double RenderPixelRatio { get; set; } = 1;
         public int Contrast { get; set; } = 100;
         public int Brightness { get; set; } = 100;
-        public IntBrightnessPreset BrightnessPreset { get; set; }
+        private IntBrightnessPreset brightnessPreset;
+
+        /// <summary>Made on first use, at full brightness of the screen's range.</summary>
+        public IntBrightnessPreset BrightnessPreset
+        {
+            get => brightnessPreset ?? (brightnessPreset = new IntBrightnessPreset(MaxBrightness, MaxBrightness, () => TriggerPropertyChanged(nameof(BrightnessPreset))));
+            set => brightnessPreset = value;
+        }
         public int LeftRightShift { get; set; }
         public int TopBottomShift { get; set; }
         public ScreenMargin ScreenMargin { get; set; } = new ScreenMargin();

@@ -37,6 +37,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
 
         protected IBitmapDisplayService Service => proxy?.Service;
 
+        /// <summary>True to run the display service in its own process (a crash of the screen's driver then spares the program).</summary>
+        public bool UseExternalProcess { get; set; }
+
         /// <summary>True when the screen reports touches only when asked (PollTouch each frame).</summary>
         protected virtual bool PollTouch => false;
 
@@ -56,7 +59,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
             CloseDisplay();
             try
             {
-                proxy = new RemoteClassProxy<PipeBitmapDisplayServer, IBitmapDisplayService, PipeBitmapDisplayClient<TService>>(false, false);
+                proxy = new RemoteClassProxy<PipeBitmapDisplayServer, IBitmapDisplayService, PipeBitmapDisplayClient<TService>>(UseExternalProcess, false);
                 Service.TouchPointsChange += points => touchPoints = points;
                 Service.LoggingMessage += message => Logging.Current.Info(DisplayTypeName + " : " + message);
 
