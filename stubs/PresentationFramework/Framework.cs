@@ -2,7 +2,8 @@
 // Mono in the tests: the design-mode check that the localisation provider makes (never in a designer here),
 // the message box that the UDP port check names (shows nothing; answers OK), and the FrameworkElement
 // type that the licence manager's stored delegates name (a type only, so that class loads), and the Control
-// and UserControl types of a plugin's settings screen (types only, so those plugin classes load). It holds no
+// and UserControl types of a plugin's settings screen, and the TabItem of a game's configuration tabs (types
+// only, so those classes load). It holds no
 // Window: the tests' WpfFact looks for that type to tell whether the real WPF is there.
 namespace System.ComponentModel
 {
@@ -76,6 +77,14 @@ namespace System.Windows.Controls
     }
 
     public class UserControl : ContentControl
+    {
+    }
+
+    public class HeaderedContentControl : ContentControl
+    {
+    }
+
+    public class TabItem : HeaderedContentControl
     {
     }
 }
