@@ -115,12 +115,8 @@ namespace SimHub.Plugins.Web.Controllers
         {
             return WithControlMapperPlugin(p => p.StartButtonRole(roleName, ownerId));
         }
-        /// <summary>
-        /// The route says TriggerButtonRole but the method stops the button role; clients must post
-        /// to this route to stop it.
-        /// </summary>
         [HttpPost]
-        [Route("/api/ControlMapper/TriggerButtonRole")]
+        [Route("/api/ControlMapper/StopButtonRole")]
         public ActionResult StopButtonRole(string roleName, string ownerId)
         {
             return WithControlMapperPlugin(p => p.StopButtonRole(roleName, ownerId));
