@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using SimHub.Plugins;
+using SimHub.Plugins.OutputPlugins.ControlRemapper;
+using SimHub.Plugins.Web.Controllers;
+using SimHub.Tests.WelraLix;
+using Xunit;
+
+namespace SimHub.Tests.Web
+{
+    /// <summary>
+    /// The control mapper's web API: its routes served by Kestrel on a free port of 127.0.0.1 (the program's own
+    /// startup, KestrelStartup, is left out with Motion, so the test host maps the controllers the same way), and
+    /// its role calls reaching PluginManager's inputs.
+    /// </summary>
+    public class ControlMapperApiTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "ControlMapperApiTests" + Guid.NewGuid().ToString("N"));
+        private readonly PluginManager manager;
+
+        public ControlMapperApiTests()
+        {
+            manager = new PluginManager(root);
+        }
+
+        public void Dispose()
+        {
+            manager.GetPlugin<ControlMapperPlugin>()?.End(manager);
+            try { Directory.Delete(root, true); } catch { }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void StopButtonRoleIsServedOnItsOwnRoute()
+        {
+            var port = FreePort();
+            using (var host = new WebHostBuilder()
+                .UseKestrel(o => o.Listen(IPAddress.Loopback, port))
+                .ConfigureServices(s => s.AddMvcCore().AddJsonFormatters().AddApplicationPart(typeof(ControlMapperController).Assembly))
+                .Configure(app => app.UseMvc())
+                .Build())
+            using (var client = new HttpClient())
+            {
+                host.Start();
+                var url = "http://127.0.0.1:" + port + "/api/ControlMapper/StopButtonRole?roleName=Fire&ownerId=web";
+                var response = client.PostAsync(url, new StringContent("")).Result;
+
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                // No control mapper is loaded in this manager: the action's own refusal.
+                Assert.Equal("\"KO\"", response.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [WpfFact]
+        public void StartAndStopRoleCallsPressAndReleaseTheRoleInput()
+        {
+            var inputs = new List<string>();
+            manager.InputFilter = (input, type) => { lock (inputs) inputs.Add(input + " " + type); return false; };
+            manager.EnablePlugin(typeof(ControlMapperPlugin));
+            manager.GetPlugin<ControlMapperPlugin>().controlMapperPluginSettings.OutputMapping.ControllerMapping.Buttons[0].TargetRole = "Fire";
+            var controller = new ControlMapperController();
+
+            Assert.Equal("OK", ((Microsoft.AspNetCore.Mvc.JsonResult)controller.StartRole("Fire", "web")).Value);
+            WaitFor(() => { lock (inputs) return inputs.Contains("ControlMapperPlugin.Fire " + PressType.Press); });
+
+            Assert.Equal("OK", ((Microsoft.AspNetCore.Mvc.JsonResult)controller.StopRole("Fire", "web")).Value);
+            WaitFor(() => { lock (inputs) return inputs.Contains("ControlMapperPlugin.Fire " + PressType.Release); });
+            Assert.Equal("KO", ((Microsoft.AspNetCore.Mvc.JsonResult)controller.StartRole("Unmapped", "web")).Value);
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(5);
+            while (!condition() && DateTime.UtcNow < end)
+                Thread.Sleep(10);
+            Assert.True(condition());
+        }
+    }
+}
