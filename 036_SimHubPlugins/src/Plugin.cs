@@ -10,6 +10,16 @@ namespace SimHub.Plugins
     [AttributeUsage(AttributeTargets.Class)]
     internal sealed class CertifiedPluginAttribute : Attribute
     {
+        public enum Logos
+        {
+            SimHub,
+        }
+
+        public Logos CertificationLogo { get; set; }
+
+        public bool EnableOtherAssemblies { get; set; }
+
+        public bool AssemblyIsSimHub { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
