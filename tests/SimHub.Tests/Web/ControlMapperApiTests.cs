@@ -77,10 +77,10 @@ namespace SimHub.Tests.Web
             var controller = new ControlMapperController();
 
             Assert.Equal("OK", ((Microsoft.AspNetCore.Mvc.JsonResult)controller.StartRole("Fire", "web")).Value);
-            WaitFor(() => { lock (inputs) return inputs.Contains("ControlMapperPlugin.Fire " + PressType.Press); });
+            WaitFor(() => { lock (inputs) return inputs.Contains("ControlMapperPlugin.Fire " + PressType.Down); });
 
             Assert.Equal("OK", ((Microsoft.AspNetCore.Mvc.JsonResult)controller.StopRole("Fire", "web")).Value);
-            WaitFor(() => { lock (inputs) return inputs.Contains("ControlMapperPlugin.Fire " + PressType.Release); });
+            WaitFor(() => { lock (inputs) return inputs.Contains("ControlMapperPlugin.Fire " + PressType.Released); });
             Assert.Equal("KO", ((Microsoft.AspNetCore.Mvc.JsonResult)controller.StartRole("Unmapped", "web")).Value);
         }
 
