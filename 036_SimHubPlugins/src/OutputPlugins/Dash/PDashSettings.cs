@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using ACToolsUtilities;
 using ACToolsUtilities.UI;
@@ -28,7 +29,7 @@ public class PDashSettings : DashSettings
             }
 
             _CustomProtocol = value;
-            OnPropertyChanged(nameof(CustomProtocol));
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(CustomProtocol)));
         }
     }
 
@@ -51,7 +52,7 @@ public class PDashSettings : DashSettings
             }
 
             _Rotation = value;
-            OnPropertyChanged(nameof(Rotation));
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Rotation)));
         }
     }
 
