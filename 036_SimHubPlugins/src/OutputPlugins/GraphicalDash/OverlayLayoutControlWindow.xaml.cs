@@ -191,11 +191,4 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             OverlayLayoutManager.ToggleVisibility();
         }
     }
-
-    public class MultiMonitorChoice : System.ComponentModel.INotifyPropertyChanged
-    {
-        public System.Collections.ObjectModel.ObservableCollection<MonitorChoice> MonitorChoices { get; } = new System.Collections.ObjectModel.ObservableCollection<MonitorChoice>();
-
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-    }
 }
