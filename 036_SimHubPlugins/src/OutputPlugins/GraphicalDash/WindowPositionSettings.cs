@@ -51,7 +51,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// Gets or sets the target screen.
         /// </summary>
         /// <value>The target screen.</value>
-        public MonitorExtendedInfos.Monitor TargetScreen { get; set; }
+        public TaltaZa.MonitorExtendedInfos.Monitor TargetScreen { get; set; }
 
         /// <summary>
         /// Indicates whether the current object is equal to another object of the same type.
