@@ -692,7 +692,7 @@ namespace SimHub.Plugins.Devices
             this.RefreshDescriptors();
             foreach (var desc in this.DevicesPluginSettings.DeviceDescriptors)
             {
-                if (desc is Descriptors.DeviceDescriptorImplementation customDesc && customDesc.IsSameDescriptorContentGuid(deviceId))
+                if (desc is Registry.DescriptorBuilder.IDescriptorBasedDevice customDesc && customDesc.IsSameDescriptorContentGuid(deviceId))
                 {
                     var desce2 = customDesc.GetDescriptorContent();
                     await desce2.InstantiateDevice(ui);

@@ -12,14 +12,14 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
 {
     public class LedResult : IEquatable<LedResult>, INotifyPropertyChanged
     {
-        public static LedResult ToLedResult(HSLPreference hslPreference, Color[] colors)
+        public static LedResult ToLedResult(HSLPreference? hslPreference, Color[] colors)
         {
             if (colors == null)
             {
                 return null;
             }
             
-            var ledResult = new LedResult(hslPreference);
+            var ledResult = new LedResult(hslPreference ?? HSLPreference.Default);
             for (var index = 0; index < colors.Length; index++)
             {
                 ledResult[index] = colors[index];

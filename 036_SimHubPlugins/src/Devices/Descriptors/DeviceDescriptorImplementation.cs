@@ -31,13 +31,13 @@ namespace SimHub.Plugins.Devices.Descriptors
     /// A device descriptor backed by a DescriptorContent. The constructor fixes the instance limit,
     /// USB detection and lock state, and BuildDevice assembles the device on demand.
     /// </summary>
-    internal class DeviceDescriptorImplementation : DeviceDescriptor
+    internal class DeviceDescriptorImplementation : DeviceDescriptor, IDescriptorBasedDevice
     {
         private DescriptorContent DescriptorContent;
 
         private bool LockDefaultSettings { get; }
 
-        internal DescriptorContent GetDescriptorContent()
+        public DescriptorContent GetDescriptorContent()
         {
             // Callers can change the copy without touching this descriptor. Directory is assigned
             // by hand after the JSON clone so the copy keeps the source folder.
@@ -70,7 +70,7 @@ namespace SimHub.Plugins.Devices.Descriptors
 
         }
 
-        internal void AfterDefinitionChange(DeviceInstance instance)
+        public void AfterDefinitionChange(DeviceInstance instance)
         {
             // A changed definition gets the same first-creation fixes as a new device.
             AfterCreating(instance);
@@ -973,12 +973,12 @@ namespace SimHub.Plugins.Devices.Descriptors
         /// <summary>
         /// The directory comparison ignores case.
         /// </summary>
-        internal bool IsSameSource(string directory)
+        public bool IsSameSource(string directory)
         {
             return this.DescriptorContent.Directory.Equals(directory, StringComparison.OrdinalIgnoreCase);
         }
 
-        internal bool IsSameDescriptorContentGuid(string deviceId)
+        public bool IsSameDescriptorContentGuid(string deviceId)
         {
             // The GUID text comparison ignores case, so upper- and lower-case forms match.
             return this.DescriptorContent.DescriptorUniqueId.ToString().Equals(deviceId, StringComparison.InvariantCultureIgnoreCase);

@@ -521,7 +521,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
             devicesPlugin.RefreshDescriptors();
 
             var descriptor = devicesPlugin
-                .FindDescriptor(d => d is Descriptors.DeviceDescriptorImplementation udd && udd.IsSameSource(Directory));
+                .FindDescriptor(d => d is IDescriptorBasedDevice udd && udd.IsSameSource(Directory));
 
             if (descriptor != null &&
                 (await devicesPlugin.ShowAddDevice(source, descriptor.DeviceTypeID, false, true)) != null)

@@ -19,6 +19,26 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
             PropertyChanged?.Invoke(source, new PropertyChangedEventArgs(propertyName));
         }
 
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            RaisePropertyChanged(this, propertyName);
+        }
+
+        /// <summary>
+        /// Stores the value and raises PropertyChanged only when it differs from the stored one.
+        /// </summary>
+        protected bool SetProperty<T>(ref T field, T value, string propertyName)
+        {
+            if (Equals(field, value))
+            {
+                return false;
+            }
+
+            field = value;
+            RaisePropertyChanged(propertyName);
+            return true;
+        }
+
         /// <summary>
         /// False by default. An interface that cannot carry the data link is replaced by standard
         /// serial whenever the data link is enabled.

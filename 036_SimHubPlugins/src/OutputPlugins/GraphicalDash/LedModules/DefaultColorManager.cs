@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TaltaZa.Extensions;
-using static SimHub.Plugins.DataPlugins.RGBDriver.RGBControlSettings;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
 {

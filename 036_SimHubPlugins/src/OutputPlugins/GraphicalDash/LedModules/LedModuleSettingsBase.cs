@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Windows.Controls;
 using Newtonsoft.Json.Linq;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 
@@ -16,7 +17,16 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         private ILedDeviceManager deviceDriver;
 
         public LedModuleSettings(string filename, string buttonsFileName, string deviceName, Color[] defaultButtonsColor, int buttonsCount, int ledCount, int encodersCount, Color[] defaultEncodersColor, int? rawLedcount)
+            : this(filename, buttonsFileName, deviceName, defaultButtonsColor, buttonsCount, ledCount, encodersCount, defaultEncodersColor, rawLedcount, false, null)
         {
+        }
+
+        public LedModuleSettings(string filename, string buttonsFileName, string deviceName, Color[] defaultButtonsColor, int buttonsCount, int ledCount, int encodersCount, Color[] defaultEncodersColor, int? rawLedcount, bool rgbMatrix, DataPlugins.RGBMatrixDriver.DeviceKind? rgbMatrixDeviceKind)
+        {
+            RGBMatrix = rgbMatrix;
+            RGBMatrixDeviceKind = rgbMatrixDeviceKind;
+            ButtonsColorManager = new DefaultColorManager { DefaultColors = defaultButtonsColor };
+            EncodersColorManager = new DefaultColorManager { DefaultColors = defaultEncodersColor };
             DeviceName = deviceName;
             DefaultButtonsColor = defaultButtonsColor;
             DefaultEncodersColor = defaultEncodersColor;
@@ -42,6 +52,26 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         public bool ShowHSLSetting { get; set; }
         public string TopInformationMessage { get; set; }
         public LedSplit LedSplit { get; set; }
+        public bool RGBMatrix { get; }
+        public DataPlugins.RGBMatrixDriver.DeviceKind? RGBMatrixDeviceKind { get; }
+        public int Initial8x8Rotation { get; set; }
+        public bool EnableRGBMatrixRotation { get; set; } = true;
+        public bool EnableBrightnessSection { get; set; } = true;
+        public bool ShowConnectionStatus { get; set; } = true;
+        public bool MakeBuiltInAllowed { get; set; }
+        public string DefaultSettingsRootDirectory { get; set; }
+        public string TelemetryLedsLabel { get; set; }
+        public string ButtonsColorLabel { get; set; }
+        public string EncodersColorLabel { get; set; }
+        public DefaultColorManager ButtonsColorManager { get; }
+        public DefaultColorManager EncodersColorManager { get; }
+        public Func<LedModuleSettings, Control> ExtraSettingsControlFactory { get; set; }
+        public Func<LedModuleSettings, Control> ExtraSettingsControlBottomFactory { get; set; }
+
+        /// <summary>
+        /// Called with these settings and the connecting driver each time the driver connects.
+        /// </summary>
+        public Action<LedModuleSettings, object> OnDeviceConnectCallBack { get; set; }
 
         /// <summary>
         /// The device manager the states are sent to; its display and connect events reach the handlers below.
@@ -71,6 +101,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
 
         protected virtual void DeviceDriver_OnConnect(object sender, EventArgs e)
         {
+            OnDeviceConnectCallBack?.Invoke(this, sender);
         }
 
         public virtual void SerialPortCanBeScanned(object sender, SerialDash.SerialDashController.ScanArgs e)

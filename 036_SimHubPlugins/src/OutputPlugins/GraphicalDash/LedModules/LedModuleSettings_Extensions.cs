@@ -1,7 +1,6 @@
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 using System;
 using System.Windows;
-using static SimHub.Plugins.DataPlugins.RGBDriver.RGBControlSettings;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
 {
