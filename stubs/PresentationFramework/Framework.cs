@@ -2,8 +2,8 @@
 // Mono in the tests: the design-mode check that the localisation provider makes (never in a designer here),
 // the message box that the UDP port check names (shows nothing; answers OK), and the FrameworkElement
 // type that the licence manager's stored delegates name (a type only, so that class loads), and the Control
-// and UserControl types of a plugin's settings screen, and the TabItem of a game's configuration tabs (types
-// only, so those classes load). It holds no
+// and UserControl types of a plugin's settings screen, the TabItem of a game's configuration tabs, and the
+// Thickness that a LED module's colour manager keeps as a field (types only, so those classes load). It holds no
 // Window: the tests' WpfFact looks for that type to tell whether the real WPF is there.
 namespace System.ComponentModel
 {
@@ -21,6 +21,10 @@ namespace System.Windows
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
 
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+
+    public struct Thickness
+    {
+    }
 
     public class FrameworkElement
     {

@@ -61,6 +61,22 @@ namespace SimHub.Tests.Devices
         }
 
         [Fact]
+        public void AModuleBuiltFromOptionsDrivesTheGivenManagerAndRefusesAManagerOfAnotherType()
+        {
+            var manager = new Manager();
+            var options = new LedModuleOptions { DeviceName = "Wheel", ButtonsCount = 2, DefaultButtonsColor = new[] { Color.Red, Color.Blue }, LedDriver = manager, VID = 0x04D8, PID = 0xE7FF };
+            var device = new LedModuleDevice(new LedModuleSettings<Manager>(options));
+            GameData data = null;
+
+            device.StartUpdate(null, ref data, monitorIsOff: false);
+
+            Assert.Equal(new[] { Color.Red, Color.Blue }, Assert.Single(manager.Driver.Sent).ButtonsState);
+            Assert.Equal(0x04D8, manager.LedModuleSettings.VID);
+            var error = Assert.Throws<System.Exception>(() => new LedModuleSettings<Manager>(new LedModuleOptions { DeviceName = "Wheel", LedDriver = new object() }));
+            Assert.Equal("Invalid led driver type", error.Message);
+        }
+
+        [Fact]
         public void ALedModuleSendsItsStateToTheLanleLioDriver()
         {
             var manager = new Manager();
