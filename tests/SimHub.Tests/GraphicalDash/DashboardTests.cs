@@ -113,6 +113,15 @@ namespace SimHub.Tests.GraphicalDash
         }
 
         [Fact]
+        public void TheMainWindowFindsTheDashboardsPluginAmongTheScreens()
+        {
+            manager.EnablePlugin(typeof(GraphicalDashPlugin));
+
+            // What the main window lists in its left menu (MainWindow: GetPlugins<IWPFSettings>).
+            Assert.Contains(manager.GetPlugins<IWPFSettings>(), p => p is GraphicalDashPlugin);
+        }
+
+        [Fact]
         public void PlaylistSwitchesToTheCarDashboardThenBackToTheDefaultForOtherCars()
         {
             WriteDashboard("Alpha");

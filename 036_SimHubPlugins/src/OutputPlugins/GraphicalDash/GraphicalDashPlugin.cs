@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Windows.Controls;
 using GameReaderCommon;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using TaltaZa;
@@ -12,7 +13,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// </summary>
     [PluginName("Dashboards")]
     [PluginAuthor("SimHub")]
-    public class GraphicalDashPlugin : IPlugin, IDataPlugin
+    public class GraphicalDashPlugin : IPlugin, IDataPlugin, IWPFSettings
     {
         private const string SettingsFile = "GraphicalDash.json";
 
@@ -61,6 +62,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 var a = action;
                 pluginManager.AddAction(action.ToString(), GetType(), (p, s) => SendCommand(a));
             }
+        }
+
+        public Control GetWPFSettingsControl(PluginManager pluginManager)
+        {
+            return new GraphicalDashPluginList();
         }
 
         public void DataUpdate(PluginManager pluginManager, ref GameData data)

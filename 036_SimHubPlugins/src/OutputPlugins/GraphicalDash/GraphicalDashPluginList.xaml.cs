@@ -1,0 +1,26 @@
+// Written for issue 19: the screen of GraphicalDashPlugin in the main window, the list of the installed
+// dashboards of the plugin's settings (its .xaml was not in the repo).
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash
+{
+    public partial class GraphicalDashPluginList : UserControl
+    {
+        /// <summary>
+        /// The settings of the running plugin, which the list shows.
+        /// </summary>
+        public static GraphicalDashPluginListModel GraphicalDashPluginListModel => GraphicalDashPlugin.GetSettings();
+
+        public GraphicalDashPluginList()
+        {
+            InitializeComponent();
+            DataContext = GraphicalDashPluginListModel;
+        }
+
+        private void Refresh_Click(object sender, RoutedEventArgs e)
+        {
+            GraphicalDashPlugin.Instance?.RefreshDashboards();
+        }
+    }
+}
