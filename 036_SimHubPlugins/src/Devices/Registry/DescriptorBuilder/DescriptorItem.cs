@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 
 namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
@@ -12,6 +13,11 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         protected void RaisePropertyChanged(object source, string propertyName)
         {
             PropertyChanged?.Invoke(source, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         public DescriptorItem(DescriptorContent descriptor)
         {
