@@ -14,13 +14,11 @@ using Newtonsoft.Json;
 using PropertyChanged;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.Pointer.Editor;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Render;
 using SimHub.Plugins.SettingsBuilderModule;
 using SimHub.Plugins.UI;
 using TaltaZa;
 using TaltaZa.Extensions;
-using TaltaZa.MsgBox;
 
 namespace SimHub.Plugins.ChartingWindow {
 	/// <summary>

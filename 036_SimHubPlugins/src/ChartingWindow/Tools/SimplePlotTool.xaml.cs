@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.Text.Editor;
 
 namespace SimHub.Plugins.ChartingWindow.Tools
 {
