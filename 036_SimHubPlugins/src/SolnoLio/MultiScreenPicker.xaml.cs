@@ -272,6 +272,34 @@ namespace SolnoLio
             UpdateSelection();
         }
 
+        private void LoadScreens()
+        {
+            var monitors = MonitorHelper.AttachedMonitors.ToList();
+            var model = new List<ScreenModel>();
+            if (monitors.Count > 0 && ActualWidth > 0 && ActualHeight > 0)
+            {
+                double left = monitors.Min(i => i.Bounds.Left);
+                double top = monitors.Min(i => i.Bounds.Top);
+                double width = monitors.Max(i => i.Bounds.Right) - left;
+                double height = monitors.Max(i => i.Bounds.Bottom) - top;
+                double scale = Math.Min(ActualWidth / width, ActualHeight / height);
+                double offsetX = (ActualWidth - width * scale) / 2;
+                double offsetY = (ActualHeight - height * scale) / 2;
+                model.AddRange(monitors.Select(m => new ScreenModel
+                {
+                    screen = m,
+                    Index = m.Number,
+                    Left = offsetX + (m.Bounds.Left - left) * scale,
+                    Top = offsetY + (m.Bounds.Top - top) * scale,
+                    Width = m.Bounds.Width * scale,
+                    Height = m.Bounds.Height * scale
+                }));
+            }
+            Model = model;
+            ic.ItemsSource = Model;
+            UpdateSelection();
+        }
+
         private void UpdateSelection()
         {
             if (Model != null)
