@@ -584,7 +584,7 @@ namespace SimHub.Plugins.ExternalSims.Editor
             var gen = new CSharpGenerator();
             var global = gen.Generate(Manifest);
             Clipboard.SetText(global);
-            ToastManager.ShowInformation("Code copied to clipboard");
+            PluginManager.GetInstance().ToastManager.ShowInformation("Code copied to clipboard");
         }
 
         private async void Receiver_Click(object sender, RoutedEventArgs e)
@@ -598,7 +598,7 @@ namespace SimHub.Plugins.ExternalSims.Editor
             var gen = new CppWin32Generator();
             var global = gen.Generate(Manifest);
             Clipboard.SetText(global);
-            ToastManager.ShowInformation("Code copied to clipboard");
+            PluginManager.GetInstance().ToastManager.ShowInformation("Code copied to clipboard");
         }
 
         private void RegisterManifest_Click(object sender, RoutedEventArgs e)
