@@ -35,6 +35,11 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
         public string DashboardDirectory { get; set; }
 
         /// <summary>
+        /// The settings of the dashboard (or other owner) that the engine runs for; the settings picker lists them.
+        /// </summary>
+        public SimHub.Plugins.SettingsBuilderModule.SettingsBuilder SettingBuilder { get; set; }
+
+        /// <summary>
         /// The manager whose properties the formulas read: the running one unless set.
         /// </summary>
         public PluginManager PluginManager { get; set; }
