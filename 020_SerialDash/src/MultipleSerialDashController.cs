@@ -29,6 +29,12 @@ namespace SerialDash
 
         public event SerialDashController.TM1638ButtonChangedDelegate TM1638_ButtonChanged;
         public event SerialDashController.NamedButtonChangedDelegate AdditionalButtonChanged;
+        /// <summary>
+        /// A rotary encoder turned, or its button changed (raised by no dash yet: the answer of
+        /// PROTOCOL_COMMAND_ROTARYENCODER is not read).
+        /// </summary>
+        public event SerialDashController.EncoderPositionChangedDelegate EncoderPositionChanged;
+        public event SerialDashController.NamedButtonChangedDelegate EncoderButtonChanged;
 
         public List<DashSettings> Settings { get; }
 
@@ -54,6 +60,42 @@ namespace SerialDash
         public int Boost { get; set; }
         public int TachCylinders { get; set; } = 1;
         public List<TachCalibrationPoint> TachCalibrationPoints { get; set; } = new List<TachCalibrationPoint>();
+        public int Speedo { get; set; }
+        public int Fuel { get; set; }
+        public int Temp { get; set; }
+        public int Consumption { get; set; }
+
+        /// <summary>
+        /// Gear matrix: quarter turns and intensity (0..15) sent with its content.
+        /// </summary>
+        public int MatrixRotations { get; set; }
+        public int MatrixIntensity { get; set; }
+
+        /// <summary>
+        /// Graphical LCDs (Nokia and OLED) of all dashes, numbered across them.
+        /// </summary>
+        public int GLCDCount => ConnectedDevices.Sum(i => i?.GLCDCount ?? 0);
+        public int OLEDCount => ConnectedDevices.Sum(i => i?.OLEDCount ?? 0);
+
+        /// <summary>
+        /// What each graphical LCD shows, by its number across the dashes.
+        /// </summary>
+        public GraphLcdSlots GraphLcdData => new GraphLcdSlots(this);
+
+        public class GraphLcdSlots
+        {
+            private readonly MultipleSerialDashController owner;
+
+            public GraphLcdSlots(MultipleSerialDashController owner)
+            {
+                this.owner = owner;
+            }
+
+            public LcdData this[int index]
+            {
+                set { owner.Locate(index, d => d.GLCDCount, s => int.MaxValue, (c, i) => c.GraphLcdData[i] = value); }
+            }
+        }
 
         /// <summary>
         /// Starts looking for the dashes: every second, each enabled entry without a dash is scanned for.
@@ -98,6 +140,60 @@ namespace SerialDash
             lock (texts) screens = texts.Keys.ToList();
             foreach (var screen in screens)
                 SetText(screen, "");
+        }
+
+        /// <summary>
+        /// Brightness (0..7) of a display module.
+        /// </summary>
+        public void SetIntensity(int screen, int intensity)
+        {
+            Locate(screen, d => d.TM1638ModulesCount + d.SimpleModuleCount, s => s.displayModules, (c, i) => c.SetIntensity(i, intensity));
+        }
+
+        /// <summary>
+        /// Motor values (0..255), numbered across the dashes: a wind channel in use drives its
+        /// motor, else the vibration value does.
+        /// </summary>
+        public void SetMotorOutputs(int?[] wind, int[] vibrations)
+        {
+            int count = controllers.Length == 0 ? 0 : FirstOf(controllers.Length, d => d.MotorsCount, s => s.Motors);
+            for (int motor = 0; motor < count; motor++)
+            {
+                int value = motor < wind.Length && wind[motor] != null ? wind[motor].Value : motor < vibrations.Length ? vibrations[motor] : 0;
+                Locate(motor, d => d.MotorsCount, s => s.Motors, (c, i) => c.SetMotor(i, value));
+            }
+        }
+
+        /// <summary>
+        /// Gear matrix of every dash that has one: all leds off.
+        /// </summary>
+        public void MatrixClear()
+        {
+            foreach (var c in GearMatrixControllers())
+                c.GearMatrix.Clear();
+        }
+
+        /// <summary>
+        /// Prints text on the gear matrix from column x, row y, with the built-in font or the given one.
+        /// </summary>
+        public void MatrixPrint(int x, int y, string text, Dictionary<string, MatrixChar> font = null)
+        {
+            foreach (var c in GearMatrixControllers())
+                c.GearMatrix.Print(x, y, text, font ?? DashFonts.DefaultFont);
+        }
+
+        /// <summary>
+        /// Lights the first part of the shape's steps, as much as ratio (0..1) of them, moved by x and y.
+        /// </summary>
+        public void DrawShape(List<ShapeStep> shape, float ratio, int x, int y)
+        {
+            foreach (var c in GearMatrixControllers())
+                c.GearMatrix.DrawShape(shape, ratio, x, y);
+        }
+
+        private IEnumerable<SerialDashController> GearMatrixControllers()
+        {
+            return controllers.Where(i => i?.ConnectedDevice != null && i.ConnectedDevice.HasGearMatrix > 0);
         }
 
         public void SetInvertedScreen(int screen, bool inverted)
@@ -187,6 +283,8 @@ namespace SerialDash
             c.Boost = Boost;
             c.TachCylinders = TachCylinders;
             c.TachCalibrationPoints = TachCalibrationPoints;
+            c.GearMatrix.Rotations = MatrixRotations;
+            c.GearMatrix.Intensity = MatrixIntensity;
         }
 
         /// <summary>

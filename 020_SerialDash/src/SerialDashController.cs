@@ -47,6 +47,7 @@ namespace SerialDash
 
         public delegate void TM1638ButtonChangedDelegate(int screen, Buttons button, bool status);
         public delegate void NamedButtonChangedDelegate(string name, bool status);
+        public delegate void EncoderPositionChangedDelegate(string encoderId, EncoderDirection direction);
 
         /// <summary>
         /// A button of a TM1638 module changed; screen is the module index.
@@ -76,6 +77,13 @@ namespace SerialDash
         private LedColor[,] ledColors = new LedColor[0, 8];
         private Color[] rgbLeds = new Color[0];
         private List<Color> rgbMatrix;
+        private int[] intensities = new int[0];
+        private byte[] motors = new byte[0];
+
+        /// <summary>
+        /// The 8x8 gear matrix, sent when the dash has one.
+        /// </summary>
+        public GearMatrix GearMatrix { get; } = new GearMatrix();
 
         public DashSettings Settings { get; }
         public DeviceDetails ConnectedDevice { get; private set; }
@@ -148,6 +156,8 @@ namespace SerialDash
                 int screens = device.TM1638ModulesCount + device.SimpleModuleCount;
                 texts = new string[screens];
                 invertedScreens = new bool[screens];
+                intensities = Enumerable.Repeat(7, screens).ToArray();
+                motors = new byte[device.MotorsCount];
                 ledColors = new LedColor[device.TM1638ModulesCount, 8];
                 for (int m = 0; m < device.TM1638ModulesCount; m++)
                     for (int l = 0; l < 8; l++)
@@ -187,6 +197,24 @@ namespace SerialDash
         {
             if (screen >= 0 && screen < invertedScreens.Length)
                 invertedScreens[screen] = inverted;
+        }
+
+        /// <summary>
+        /// Brightness (0..7) of a display module.
+        /// </summary>
+        public void SetIntensity(int screen, int intensity)
+        {
+            if (screen >= 0 && screen < intensities.Length)
+                intensities[screen] = intensity;
+        }
+
+        /// <summary>
+        /// Value (0..255) of a motor, sent with the next update.
+        /// </summary>
+        public void SetMotor(int motor, int value)
+        {
+            if (motor >= 0 && motor < motors.Length)
+                motors[motor] = (byte)Math.Max(0, Math.Min(255, value));
         }
 
         public void SetLedColor(int module, int led, LedColor color)
@@ -261,6 +289,20 @@ namespace SerialDash
                         frame.Add(c.G);
                         frame.Add(c.B);
                     }
+                    serial.Write(frame.ToArray());
+                }
+
+                if (device.HasGearMatrix > 0)
+                {
+                    var frame = new List<byte> { DashProtocol.PROTOCOL_COMMAND_HEADER, DashProtocol.PROTOCOL_COMMAND_SENDLEDMATRIX, (byte)GearMatrix.Rotations, (byte)GearMatrix.Intensity };
+                    frame.AddRange(GearMatrix.GetRows());
+                    serial.Write(frame.ToArray());
+                }
+
+                if (motors.Length > 0)
+                {
+                    var frame = new List<byte> { DashProtocol.PROTOCOL_COMMAND_HEADER, DashProtocol.PROTOCOL_COMMAND_MOTORS, DashProtocol.PROTOCOL_COMMAND_MOTORS_SENDDATA };
+                    frame.AddRange(motors);
                     serial.Write(frame.ToArray());
                 }
 

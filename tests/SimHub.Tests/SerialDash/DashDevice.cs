@@ -21,7 +21,7 @@ namespace SimHub.Tests.SerialDash
         public string Features = "TU";
         public string Name = "TestDash";
         public string UniqueId = "ID42";
-        public byte Modules = 1, RgbLeds = 2, AdditionalButtons = 3, Lcds = 1;
+        public byte Modules = 1, RgbLeds = 2, AdditionalButtons = 3, Lcds = 1, Motors = 0;
         public byte[] Buttons = { 0 };
 
         private readonly List<byte> stream = new List<byte>();
@@ -78,6 +78,7 @@ namespace SimHub.Tests.SerialDash
                 case DashProtocol.PROTOCOL_COMMAND_SENDRGB: return 3 * RgbLeds;
                 case DashProtocol.PROTOCOL_COMMAND_BOOST: return 1;
                 case DashProtocol.PROTOCOL_COMMAND_TACHIMETER: return 3;
+                case DashProtocol.PROTOCOL_COMMAND_SENDLEDMATRIX: return 10;
                 default: return 0;
             }
         }
@@ -94,6 +95,11 @@ namespace SimHub.Tests.SerialDash
                     if (stream.Count < 3) return;
                     length = LcdLength(stream[2]);
                     if (length < 0) return;
+                }
+                if (command == DashProtocol.PROTOCOL_COMMAND_MOTORS)
+                {
+                    if (stream.Count < 3) return;
+                    length = stream[2] == DashProtocol.PROTOCOL_COMMAND_MOTORS_SENDDATA ? 3 + Motors : 3;
                 }
                 if (command == DashProtocol.PROTOCOL_COMMAND_USERPROTOCOL)
                 {
@@ -151,6 +157,9 @@ namespace SimHub.Tests.SerialDash
                 case DashProtocol.PROTOCOL_COMMAND_RGBLEDCOUNT: Reply(RgbLeds); break;
                 case DashProtocol.PROTOCOL_COMMAND_ADDITIONALBUTTONSCOUNT: Reply(AdditionalButtons); break;
                 case DashProtocol.PROTOCOL_COMMAND_GETBUTTONS: Reply(Buttons); break;
+                case DashProtocol.PROTOCOL_COMMAND_MOTORS:
+                    if (Commands.Last()[2] == DashProtocol.PROTOCOL_COMMAND_MOTORS_COUNT) Reply(Motors);
+                    break;
                 case DashProtocol.PROTOCOL_COMMAND_NOKIALCD:
                     var frame = Commands.Last();
                     if (frame[2] == DashProtocol.PROTOCOL_COMMAND_NOKIALCD_COUNT) Reply(Lcds);

@@ -424,10 +424,11 @@ namespace SimHub.Plugins.OutputPlugins.Dash
                 SetDashspeedoValue(ref data);
 
                 // Fuel gauge output
-                SetDashPWMValue(ref data, Settings.FuelGaugeSettings, () => data.NewData.FuelPercent, v => DashController.Fuel = v);
+                var currentData = data; // a ref parameter can't be read in the lambdas
+                SetDashPWMValue(ref data, Settings.FuelGaugeSettings, () => currentData.NewData.FuelPercent, v => DashController.Fuel = v);
 
                 // Temperature gauge output
-                SetDashPWMValue(ref data, Settings.TempGaugeSettings, () => data.NewData.WaterTemperature > 0 ? data.NewData.WaterTemperature : 80, v => DashController.Temp = v);
+                SetDashPWMValue(ref data, Settings.TempGaugeSettings, () => currentData.NewData.WaterTemperature > 0 ? currentData.NewData.WaterTemperature : 80, v => DashController.Temp = v);
 
                 // Consumption gauge output
                 SetDashPWMValue(ref data, Settings.ConsGaugeSettings, () => 0, v => DashController.Consumption = v);
@@ -1415,7 +1416,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash
 
         private void LoadSettings()
         {
-            Settings = SettingsPath.FromJsonFileWithVersionning<SerialDashPluginSettings>(migrateOldFormat: 5);
+            Settings = SettingsPath.FromJsonFileWithVersionning<SerialDashPluginSettings>(5);
 
             // If this is the first time
             if (Settings == null)

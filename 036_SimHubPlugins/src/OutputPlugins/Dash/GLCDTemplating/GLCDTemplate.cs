@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using SimHub.Plugins.OutputPlugins.Dash.BA63Plugin;
 
 namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
 {

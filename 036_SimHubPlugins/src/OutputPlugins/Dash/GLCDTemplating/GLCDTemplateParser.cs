@@ -1,7 +1,4 @@
-using ACToolsUtilities.Libraries;
 using ACToolsUtilities.Serialisation;
-using ACToolsUtilities.Tools;
-using ACToolsUtilities.Wrapper;
 using IniParser.Model;
 using NCalc;
 using SerialDash;

@@ -2,7 +2,7 @@
 // the items after it (OffsetItem, and GLCDTemplateParser reading one); no file declared it.
 namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
 {
-    public interface IOffsetItem : ICoordinatesItem
+    public interface IOffsetItem : ICoordinatesItem, TemplatingCommon.ITemplateItem
     {
     }
 }

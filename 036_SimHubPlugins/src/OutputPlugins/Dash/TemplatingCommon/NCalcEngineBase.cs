@@ -46,7 +46,13 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
 
         private PluginManager Manager => PluginManager ?? PluginManager.GetInstance();
 
-        private object GetProperty(string name) => Manager?.GetPropertyValue(name);
+        /// <summary>
+        /// Variables that the template sets while it runs ("context." and the lowercased name);
+        /// they are read before the manager's properties.
+        /// </summary>
+        public Dictionary<string, object> ContextVariables { get; set; }
+
+        private object GetProperty(string name) => ContextVariables != null && ContextVariables.TryGetValue(name.ToLowerInvariant(), out var value) ? value : Manager?.GetPropertyValue(name);
 
         public object ParseValue(ExpressionValue value, Func<string> contextInfo = null)
         {

@@ -7,9 +7,9 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
 {
     public abstract class TemplateParserBase<T> : NCalcEngineBase where T : ITemplateItem
     {
-        protected long editTime;
-        protected List<T> items;
-        public TemplateParserBase(PluginManager manager) { }
+        protected long nfd;
+        protected List<T> nfe;
+        public TemplateParserBase(PluginManager manager) { PluginManager = manager; }
 
         public TemplateParserBase() { }
 
