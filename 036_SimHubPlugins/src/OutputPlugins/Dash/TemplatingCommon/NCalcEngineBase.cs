@@ -95,6 +95,14 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
             return expression.Evaluate();
         }
 
+        /// <summary>
+        /// The functions that formulas can call, as the function picker lists them.
+        /// </summary>
+        public static IEnumerable<WPFUI.FormulaPropertyEntry> AvailableFunctions { get; } = new List<WPFUI.FormulaPropertyEntry>
+        {
+            new WPFUI.FormulaPropertyEntry("isnull", "isnull(value, alternative)", "Returns value, or alternative when value is null"),
+        };
+
         private void EvaluateFunction(string name, FunctionArgs args)
         {
             if (string.Equals(name, "isnull", StringComparison.OrdinalIgnoreCase) && args.Parameters.Length == 2)
