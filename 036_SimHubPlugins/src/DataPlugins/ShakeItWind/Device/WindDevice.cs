@@ -36,7 +36,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Device
                 // Skips the change notification when the same adapter is assigned again.
                 if (Equals(_WindBaseAdapter, value)) return;
                 _WindBaseAdapter = value;
-                On(nameof(WindBaseAdapter));
+                NotifyPropertyChanged(nameof(WindBaseAdapter));
             }
         }
 
