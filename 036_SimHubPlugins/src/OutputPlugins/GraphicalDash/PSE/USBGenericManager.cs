@@ -22,6 +22,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
 
         public IUSBDriver GetCurrentDriver() => driver;
 
+        /// <summary>
+        /// The driver currently open, or null.
+        /// </summary>
+        public TDriver Device => driver;
+
         public bool IsConnected() => driver?.IsConnected == true;
 
         public void Display(TData data)
