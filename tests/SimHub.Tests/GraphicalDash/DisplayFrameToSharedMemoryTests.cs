@@ -1,88 +1,114 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.IO.MemoryMappedFiles;
-using SimHub.BitmapDisplay.AX206;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Threading.Tasks;
+using GameReaderCommon;
+using SimHub.Plugins;
+using SimHub.Plugins.BrightnessControl;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.MMF;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.MMF;
 using Xunit;
 
 namespace SimHub.Tests.GraphicalDash
 {
     /// <summary>
-    /// A rendered frame goes the way the bitmap screens send it: RemoteDisplayManagerBase opens the display
-    /// service (here the generic shared-memory one, behind its pipe proxy), creates the frame's shared memory,
-    /// and on SendBitmap (what BitmapDisplayBase's render loop calls with the renderer's bitmap) writes the
-    /// pixels there and asks the service to draw; the service copies them into the shared memory that the
-    /// display program reads. The renderer's drawing (an offline browser) is not run here.
+    /// A screen as the devices registry makes it (BitmapDisplayDevice over GenericMMFSettings): each data update
+    /// wakes its display manager (RemoteGenericMMFManager), whose render thread opens the shared-memory display
+    /// service (029's GenericMMFService), renders through the offline browser the program supplies
+    /// (COfflineWebBrowserFactory; here one that holds a made frame, as the WPF/CEF drawing can't run under Mono)
+    /// and sends the frame into the shared memory that the display program reads.
     /// </summary>
-    public class DisplayFrameToSharedMemoryTests
+    public class DisplayFrameToSharedMemoryTests : IDisposable
     {
         private const int Width = 800;
         private const int Height = 480;
         private const int FrameSize = Width * Height * 4;
 
-        private class ScreenSettings : BitmapDisplaySettings<ScreenSettings>
+        private readonly string root = Path.Combine(Path.GetTempPath(), "DisplayFrameTests" + Guid.NewGuid().ToString("N"));
+        private readonly PluginManager manager;
+
+        private class FrameBrowser : IOfflineWebBrowser
         {
-            public override BitmapDisplayBase CreateManagerInstance() => new ScreenManager(this);
+            public Size Size { get; set; }
+            public bool IsBrowserInitialized => true;
+            public byte[] Bitmap { get; set; }
+            public bool IsDirty => true;
+            public string LoadedUrl;
+            public void Load(string url) => LoadedUrl = url;
+            public void ExecuteJavaScriptAsync(string script) { }
+            public Task<JavascriptResponseEx> EvaluateJavaScriptAsync(string script) => Task.FromResult(new JavascriptResponseEx { Success = true });
+            public void SetStartupJavascript(string startupJavascript) { }
+            public void SetTouchPoints(OfflineWebBrowserTouchPoint[] points) { }
+            public void ShowDebugger() { }
+            public void Dispose() { }
         }
 
-        /// <summary>A screen of the generic shared-memory kind, sending as RemoteGenericMMFManager does.</summary>
-        private class ScreenManager : RemoteDisplayManagerBase<GenericMMFService, ScreenSettings, object>
+        public DisplayFrameToSharedMemoryTests()
         {
-            public ScreenManager(ScreenSettings settings) : base(Width, Height, "MMF", settings, 300, 25)
-            {
-            }
+            manager = new PluginManager(Path.Combine(root, "PluginsData"));
+            manager.OnDataUpdated(new GameData());
+            // The game being played, as the game's manager sets it (no reader runs here).
+            typeof(PluginManager).GetProperty(nameof(PluginManager.GameDescription)).SetValue(manager, new SupportedGameManager { Code = "AssettoCorsa" });
+            var dashboards = Path.Combine(root, "DashTemplates");
+            Directory.CreateDirectory(Path.Combine(dashboards, "Alpha"));
+            File.WriteAllText(Path.Combine(dashboards, "Alpha", "Alpha.djson"), @"{ ""BaseWidth"": 800, ""BaseHeight"": 480, ""Screens"": [ { ""Name"": ""Main"" } ] }");
+            manager.EnablePlugin(typeof(GraphicalDashPlugin));
+            manager.GetPlugin<GraphicalDashPlugin>().Settings.DashboardsFolder = dashboards;
+            manager.GetPlugin<GraphicalDashPlugin>().RefreshDashboards();
+        }
 
-            public override int GetBufferSize(object displayinfo) => FrameSize;
-
-            protected override Size GetCurrentSize(object model) => new Size(Width, Height);
-
-            protected override unsafe void SendBitmap(byte[] bmp, int width, int height, bool flipDisplay)
-            {
-                fixed (byte* source = bmp)
-                {
-                    SetMMFContent((IntPtr)source, width * height * 4);
-                }
-                Draw();
-            }
-
-            public void Open() => OpenDisplay();
-
-            public bool IsOpen => IsLCDOpen();
-
-            public void Send(byte[] frame) => SendBitmap(frame, Width, Height, false);
-
-            public void Close() => CloseDisplay();
+        public void Dispose()
+        {
+            COfflineWebBrowserFactory.Factory = null;
+            Directory.Delete(root, true);
         }
 
         [Fact]
         public void RenderedFramePixelsReachTheDisplayProgramsSharedMemory()
         {
-            var settings = new ScreenSettings { Enabled = false, AttachToSpecificId = true, RequestedId = Guid.NewGuid().ToString("N") };
-            var screen = (ScreenManager)settings.CreateManagerInstance();
+            var frame = new byte[FrameSize];
+            for (var i = 0; i < frame.Length; i++)
+                frame[i] = (byte)(i * 7 + i / 4096);
+            var browser = new FrameBrowser { Bitmap = frame };
+            COfflineWebBrowserFactory.Factory = fps => browser;
+
+            var screenId = Guid.NewGuid().ToString("N");
+            var settings = new GenericMMFSettings { AttachToSpecificId = true, RequestedId = screenId, RefreshRateLimit = 0 };
+            // The preset's constructor subscribes through WeakEventManager`2, which Mono's WindowsBase lacks.
+            settings.BrightnessPreset = (IntBrightnessPreset)FormatterServices.GetUninitializedObject(typeof(IntBrightnessPreset));
+            var device = new BitmapDisplayDevice<GenericMMFSettings>(settings);
+            device.SetDashboard("Alpha");
+            // The display program's side: the shared memory it reads the frames from.
+            using (var display = MemoryMappedFile.CreateNew("SimHubDashRender" + screenId, FrameSize))
+            using (var view = display.CreateViewAccessor(0, FrameSize))
             try
             {
-                screen.Open();
-                Assert.True(screen.IsOpen);
-
-                var frame = new byte[FrameSize];
-                for (var i = 0; i < frame.Length; i++)
-                    frame[i] = (byte)(i * 7 + i / 4096);
-                screen.Send(frame);
-
-                using (var display = MemoryMappedFile.OpenExisting(screen.ConnectedId))
-                using (var displayView = display.CreateViewAccessor(0, FrameSize))
+                device.Init(manager);
+                Assert.IsType<RemoteGenericMMFManager>(device.BitmapDisplayInstance);
+                var pixels = new byte[FrameSize];
+                var watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 20000 && !pixels.SequenceEqual(frame))
                 {
-                    var pixels = new byte[FrameSize];
-                    displayView.ReadArray(0, pixels, 0, FrameSize);
-                    Assert.Equal(frame, pixels);
+                    var data = manager.LastData;
+                    device.StartUpdate(manager, ref data, false);
+                    Thread.Sleep(100);
+                    view.ReadArray(0, pixels, 0, FrameSize);
                 }
+                Assert.Equal(frame, pixels);
+                Assert.True(device.IsConnected);
+                Assert.Contains("Alpha", browser.LoadedUrl);
             }
             finally
             {
-                screen.Close();
+                device.End();
             }
-            Assert.False(screen.IsOpen);
         }
     }
 }

@@ -38,6 +38,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public void TriggerPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
+        protected void OnPropertyChanged(string propertyName) => TriggerPropertyChanged(propertyName);
+
+        /// <summary>Raises ActionTriggered: a screen action for the primary dashboard (what the device's TriggerAction asks).</summary>
+        public void TriggerAction(string action) => ActionTriggered?.Invoke(this, action);
+
         /// <summary>Creates the display manager that drives this kind of screen with these settings.</summary>
         public abstract BitmapDisplayBase CreateManagerInstance();
 
@@ -74,12 +79,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         [JsonIgnore] public virtual bool IsLedsSupported => HasHardwareLEDs;
         [JsonIgnore] public virtual int MaximumSupportedFramerate => 60;
         [JsonIgnore] public virtual int MaxBrightness => 100;
-        [JsonIgnore] public virtual int BrightnessSteps => MaxBrightness;
+        [JsonIgnore] public virtual int BrightnessSteps { get => MaxBrightness; set { } }
         [JsonIgnore] public virtual int LedsUpdateDivisor => 1;
         [JsonIgnore] public virtual bool IsFixedOrientationLegacy => false;
 
         /// <summary>Family of the screen, one device list for each; null for the screens that have only one.</summary>
-        public virtual string SubFamilyId { get; set; }
+        public virtual string SubFamilyId => null;
 
         // Connection
         public bool AttachToSpecificId { get; set; }
