@@ -1,4 +1,5 @@
 using System;
+using SimHub.Plugins.ChartingWindow;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Dock
 {
@@ -23,7 +24,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Dock
 					return;
 
 				_name = value;
-				RaisePropertyChanged("Name");
+				OnPropertyChanged("Name");
 			}
 		}
 
@@ -41,7 +42,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Dock
                     return;
 
                 _isVisible = value;
-                RaisePropertyChanged("IsVisible");
+                OnPropertyChanged("IsVisible");
             }
         }
 

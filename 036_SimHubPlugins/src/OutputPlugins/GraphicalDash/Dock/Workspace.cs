@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using SimHub.Plugins.ChartingWindow;
 using TaltaZa;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Dock

@@ -26,6 +26,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
             OnPropertyChanged(propertyName);
         }
 
+        protected void NotifyPropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
+
         [JsonIgnore, Browsable(false), WebIgnore]
         public virtual Dashboard Owner { get; set; }
 

@@ -171,6 +171,16 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             Navigate(Screens.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)));
         }
 
+        /// <summary>
+        /// Goes to the screen with this id; with clearNavigationHistory, "back" cannot return past it.
+        /// </summary>
+        public void GotoScreen(Guid screenId, bool clearNavigationHistory)
+        {
+            Navigate(GetScreenById(screenId));
+            if (clearNavigationHistory)
+                navigationHistory.Clear();
+        }
+
         public void BackToPreviousScreen()
         {
             if (navigationHistory.Count > 0)

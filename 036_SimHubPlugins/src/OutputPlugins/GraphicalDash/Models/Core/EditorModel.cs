@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Linq;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
@@ -110,6 +111,58 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             var model = new EditorModel { Dashboard = dashboard, FileName = fileName, IsDesignMode = isDesignMode, IsEditMode = editMode };
             dashboard.Init(model, editMode);
             return model;
+        }
+
+        public bool IsRunning { get; private set; }
+
+        /// <summary>
+        /// Runs the dashboard: from now on each data update of the plugin manager computes the shown
+        /// screen's items (their bindings over the game data and the properties).
+        /// </summary>
+        public void Start()
+        {
+            if (IsRunning)
+                return;
+            IsRunning = true;
+            PluginManager.SDataUpdated += PluginManager_DataUpdated;
+        }
+
+        public void Stop()
+        {
+            if (!IsRunning)
+                return;
+            IsRunning = false;
+            PluginManager.SDataUpdated -= PluginManager_DataUpdated;
+        }
+
+        private void PluginManager_DataUpdated(ref GameReaderCommon.GameData data, PluginManager manager)
+        {
+            Dashboard.FormulaEngine.PluginManager = manager;
+            Dashboard.UpdateData(data);
+        }
+
+        /// <summary>
+        /// An action sent to the shown dashboard (from the plugin's actions, the window's buttons or a
+        /// dashboard button): screen actions navigate, the others go to the items of the shown screen.
+        /// </summary>
+        public void Instance_CommandReceived(DashActions command)
+        {
+            switch (command)
+            {
+                case DashActions.NextScreen:
+                    Dashboard.SelectNextScreen();
+                    break;
+                case DashActions.PreviousScreen:
+                    Dashboard.SelectPreviousScreen();
+                    break;
+                case DashActions.FirstScreen:
+                    Dashboard.SelectFirstActiveScreen();
+                    break;
+                default:
+                    foreach (var item in Dashboard.SelectedScreen?.GetAllChildItemsAndSelf() ?? Enumerable.Empty<IGDashItem>())
+                        item.CommandReceived(command);
+                    break;
+            }
         }
 
         /// <summary>

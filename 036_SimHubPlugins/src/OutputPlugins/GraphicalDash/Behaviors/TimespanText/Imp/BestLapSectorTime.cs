@@ -24,7 +24,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp
                     return default;
                 }
 
-                return lap.SectorDetails.GetSectorTime(Settings.SectorIndex, includePreviousSectorTime: Settings.IncludePreviousSectorTime);
+                return lap.SectorDetails.GetSectorTime(Settings.SectorIndex, includePreviousSectorsTime: Settings.IncludePreviousSectorTime);
             }
 
             return default;

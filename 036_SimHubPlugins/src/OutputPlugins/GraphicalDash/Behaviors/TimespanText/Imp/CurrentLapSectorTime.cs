@@ -12,7 +12,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp
         public override TimeSpan? GetValue(GameData data)
         {
             // Gives null when there is no data or no sector details yet.
-            return data.NewData?.SectorDetails?.GetSectorTime(Settings.SectorIndex, includePreviousSectorTime: Settings.IncludePreviousSectorTime);
+            return data.NewData?.SectorDetails?.GetSectorTime(Settings.SectorIndex, includePreviousSectorsTime: Settings.IncludePreviousSectorTime);
         }
 
         public override bool IsSectorBehavior()

@@ -13,7 +13,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp
         public override TimeSpan? GetValue(GameData data)
         {
             // Reads the most recent lap in the history; with an empty history the result is null.
-            return data.NewData?.SessionLapHistory?.LastOrDefault()?.SectorDetails?.GetSectorTime(Settings.SectorIndex, includePreviousSectorTime: Settings.IncludePreviousSectorTime);
+            return data.NewData?.SessionLapHistory?.LastOrDefault()?.SectorDetails?.GetSectorTime(Settings.SectorIndex, includePreviousSectorsTime: Settings.IncludePreviousSectorTime);
         }
 
         public override bool IsSectorBehavior()

@@ -28,6 +28,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn.Base
         [JsonIgnore]
         public bool GameDependant = true;
 
+        /// <summary>
+        /// Number of data updates between two refreshes of the text (0: every update), for values
+        /// that change slowly.
+        /// </summary>
+        [JsonIgnore]
+        protected int RenderingSkip;
+        private int skippedUpdates;
+
         public DoubleTextBase() : base()
         {
             this.HorizontalAlignment = HorizontalAlignment.Center;
@@ -130,6 +138,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn.Base
         /// </summary>
         public override void UpdateData(GameData data, Action<IBindable> postAction)
         {
+            if (this.RenderingSkip > 0 && this.skippedUpdates++ % (this.RenderingSkip + 1) != 0)
+            {
+                base.UpdateData(data, postAction);
+                return;
+            }
+
             var newText = this.NoDataText;
             if (!this.GameDependant || data.GameRunning && data.NewData != null)
             {
