@@ -100,6 +100,23 @@ namespace SimHub.Tests.GraphicalDash
 
         // The dashboard items are WPF models (Color, Rect, fonts...): loading them crashes the Mono test host.
         [WpfFact]
+        public void RunningDashboardComputesOnThePluginManagersDataUpdatesUntilStopped()
+        {
+            var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
+            var speed = model.Dashboard.SelectedScreen.GetAllChildItemsAndSelf().OfType<TextItem>().Single(i => i.Name == "Speed");
+
+            model.Start();
+            manager.OnDataUpdated(new GameData());
+            Assert.Equal("122", speed.Text);
+
+            model.Stop();
+            manager.GetPlugin<TelemetryPlugin>().Speed = 10;
+            manager.OnDataUpdated(new GameData());
+            Assert.Equal("122", speed.Text);
+        }
+
+        // The dashboard items are WPF models (Color, Rect, fonts...): loading them crashes the Mono test host.
+        [WpfFact]
         public void SavedDashboardReadsBackWithItsBindings()
         {
             var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
