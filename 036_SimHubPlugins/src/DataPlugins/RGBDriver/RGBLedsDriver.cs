@@ -16,7 +16,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
     /// Drives an RGB LED strip from a set of profiles: on each data update the current profile's
     /// effects give the LED colours, which the device output reads with GetResult.
     /// </summary>
-    public class RGBLedsDriver : IDisposable, INotifyPropertyChanged
+    public partial class RGBLedsDriver : IDisposable, INotifyPropertyChanged
     {
         private readonly LedsGameData gameLedsData = new LedsGameData();
         // Held as object: the window type is only loaded when the editor is opened.
@@ -55,6 +55,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
 
         private void UpdateDataCore(ref GameReaderCommon.GameData data, PluginManager manager)
         {
+            if (enabledCallback?.Invoke() == false) return;
             UpdateData(ref data, manager);
         }
 

@@ -5,7 +5,6 @@ using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.OutputPlugins.Nextion.Common;
 using SimHub.Plugins.OutputPlugins.Nextion.Roles;
-using SimHub.Plugins.OutputPlugins.Nextion.Templating;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 

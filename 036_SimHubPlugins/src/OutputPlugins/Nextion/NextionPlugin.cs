@@ -13,6 +13,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using GameReaderCommon;
 using TaltaZa;
 using TaltaZa.Extensions;
 
@@ -147,7 +148,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
                 // Index is 1-based and taken from list position, matching the number used in the
                 // LED settings file name.
                 display.Index = Settings.Displays.IndexOf(display) + 1;
-                display.RGBDriver = new RGBLedsDriver("PluginsData\\Common\\NextionRGBLedsSettings_" + display.Index + ".json", false);
+                display.RGBDriver = new RGBLedsDriver("PluginsData\\Common\\NextionRGBLedsSettings_" + display.Index + ".json");
                 // LED driver reports enabled only while the display is enabled and has at least
                 // one LED configured.
                 display.RGBDriver.SetEnabledCallback(() => { return display.IsEnabled && display.RGBLeds > 0; });

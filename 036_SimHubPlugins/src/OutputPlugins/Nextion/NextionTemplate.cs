@@ -2,7 +2,6 @@ using NextionCommon.HMI;
 using SimHub.Plugins.DataPlugins.RGBDriver;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
-using SimHub.Plugins.OutputPlugins.GLCDTemplating.TemplateEditor.Data;
 using System.Collections.Generic;
 
 namespace SimHub.Plugins.OutputPlugins.Nextion

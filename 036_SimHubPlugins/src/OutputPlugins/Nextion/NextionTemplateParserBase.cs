@@ -185,7 +185,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
                 UpdateComponents(page, forceUpdate);
 
                 if (LedCount > 0)
-                    Nextion.SetLeds(LedCount,Leddriver.GetResult());
+                    Nextion.SetLeds(LedCount,Leddriver.GetResult(System.Drawing.Color.Black));
 
                 Nextion.StartRefresh();
  
@@ -559,7 +559,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
                 {
                     if (this.PluginManager.GeneratedActions.ContainsKey(action))
                     {
-                        this.PluginManager.TriggerAction(action, true);
+                        this.PluginManager.TriggerAction(action);
                         return true;
                     }
                 }

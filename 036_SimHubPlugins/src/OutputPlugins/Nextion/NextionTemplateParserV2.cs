@@ -302,6 +302,46 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
         }, false);
         }
 
+        /// <summary>
+        /// Sends each bound property of the page's components whose value changed (every one when
+        /// forced), at most once per RefreshDelay; a waveform's "plotN" adds its point on every frame.
+        /// </summary>
+        protected override void UpdateComponents(NextionPageWrapV2 page, bool forceRender)
+        {
+            foreach (var c in page.Page.Components)
+            {
+                var name = GetName(page, c);
+                foreach (var m in GetMappings(c, page.Page))
+                {
+                    var now = DateTime.Now;
+                    if (!forceRender && m.RefreshDelay > 0 && (now - m.LastRefresh).TotalMilliseconds < m.RefreshDelay)
+                        continue;
+                    var value = m.GetNewValue(this);
+                    var isPlot = m.TargetPropertyName.StartsWith("plot") && m.TargetPropertyName.Length == 5;
+                    if (value == null || (!forceRender && !isPlot && Equals(value, m.LastValue)))
+                        continue;
+                    m.LastValue = value;
+                    m.LastRefresh = now;
+                    Nextion.SendCommand(GetCommand(c, name, m.TargetPropertyName, value));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The instruction that sets the property: "vis t0,1", "add 2,0,50" (waveform id, channel,
+        /// value), "t0.txt=\"12\"" or "n0.val=12".
+        /// </summary>
+        private static string GetCommand(ComponentMapping c, string name, string property, object value)
+        {
+            if (property == "vis")
+                return $"vis {name},{((bool)value ? 1 : 0)}";
+            if (property.StartsWith("plot") && property.Length == 5)
+                return $"add {c.HMIComponent.Id},{property[4]},{value}";
+            if (value is string text)
+                return name + "." + property + "=\"" + text.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+            return $"{name}.{property}={Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)}";
+        }
+
         protected override IList<NextionPageWrapV2> Pages => _Pages;
         private IList<NextionPageWrapV2> _Pages;
 

@@ -9,7 +9,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
     {
         protected long editTime;
         protected List<T> items;
-        public TemplateParserBase(PluginManager manager) { }
+        public TemplateParserBase(PluginManager manager) { PluginManager = manager; }
 
         public TemplateParserBase() { }
 

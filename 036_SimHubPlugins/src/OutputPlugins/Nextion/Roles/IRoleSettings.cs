@@ -2,8 +2,6 @@ using NextionCommon.HMI;
 using NextionCommon.Mapping;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
-using SimHub.Plugins.OutputPlugins.Nextion.Templating;
-using SimHub.Plugins.OutputPlugins.Nextion.Templating.StaticValues;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;

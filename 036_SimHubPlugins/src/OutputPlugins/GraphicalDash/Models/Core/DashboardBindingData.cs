@@ -10,7 +10,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
     /// The binding of one property of a dashboard item, as stored in the dashboard file: its mode and
     /// its formula. Before use it is wired to its item (TargetObject, ValueSetter...) by BindingHelper.
     /// </summary>
-    public class DashboardBindingData
+    public partial class DashboardBindingData
     {
         public BindingMode Mode { get; set; }
 
