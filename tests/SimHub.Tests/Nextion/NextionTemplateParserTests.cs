@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using GameReaderCommon;
+using SimHub.Plugins;
+using SimHub.Plugins.OutputPlugins.Nextion;
+using Xunit;
+
+namespace SimHub.Tests.Nextion
+{
+    /// <summary>
+    /// A template (pages of the .hmistruct, bindings of the .hmijmap) run by the V2 page parser onto a
+    /// screen whose serial stream is a memory stream, as NextionPluginCore joins them.
+    /// </summary>
+    public class NextionTemplateParserTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "NextionTests" + Guid.NewGuid().ToString("N"));
+        private readonly PluginManager manager;
+        private readonly MemoryStream screen = new MemoryStream();
+        private readonly NextionTemplateParserV2 parser;
+
+        public NextionTemplateParserTests()
+        {
+            Directory.CreateDirectory(root);
+            File.WriteAllText(Path.Combine(root, "t.hmistruct"), @"{""Pages"":[{""Id"":0,""Name"":""main"",""Components"":[{""Id"":1,""Name"":""t0""},{""Id"":2,""Name"":""n0""}]}]}");
+            File.WriteAllText(Path.Combine(root, "t.hmijmap"), @"{""PagesMappings"":[{""PageName"":""main"",""InGame"":true,""Idle"":true,""ComponentsMappings"":[
+                {""ComponentName"":""t0"",""PropertyBindings"":[{""PropertyName"":""txt"",""Binding"":{""Mode"":""Formula"",""Formula"":{""Expression"":""40+2""}}}]},
+                {""ComponentName"":""n0"",""PropertyBindings"":[{""PropertyName"":""val"",""Binding"":{""Mode"":""Formula"",""Formula"":{""Expression"":""[NextionTemplateParserTests.Gear]""}}}]}]}]}");
+            manager = new PluginManager(Path.Combine(root, "data"));
+            manager.AddProperty("Gear", typeof(NextionTemplateParserTests), 3);
+            manager.OnDataUpdated(new GameData());
+            parser = new NextionTemplateParserV2(manager, Path.Combine(root, "t.hmistruct"), Path.Combine(root, "t.hmijmap"), false, 1, 200, null);
+            parser.SetDisplay(new NextionDisplayEx(screen));
+        }
+
+        public void Dispose()
+        {
+            parser.Dispose();
+            Directory.Delete(root, true);
+        }
+
+        private string[] Sent()
+        {
+            var text = Encoding.GetEncoding("ISO-8859-1").GetString(screen.ToArray());
+            Assert.EndsWith("\xFF\xFF\xFF", text);
+            screen.SetLength(0);
+            return text.Substring(0, text.Length - 3).Split(new[] { "\xFF\xFF\xFF" }, StringSplitOptions.None);
+        }
+
+        [Fact]
+        public void PageValuesBecomeTheScreenInstructions()
+        {
+            parser.Execute();
+
+            Assert.Equal(new[] { "ref_stop", "page 0", "sendxy=0", "t0.txt=\"42\"", "n0.val=3", "ref_star" }, Sent());
+        }
+
+        [Fact]
+        public void OnlyChangedValuesAreSentAgain()
+        {
+            parser.Execute();
+            Sent();
+
+            manager.SetPropertyValue("Gear", typeof(NextionTemplateParserTests), 4);
+            parser.Execute();
+
+            Assert.Equal(new[] { "ref_stop", "n0.val=4", "ref_star" }, Sent());
+        }
+    }
+}
