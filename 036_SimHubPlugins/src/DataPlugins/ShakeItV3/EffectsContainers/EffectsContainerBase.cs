@@ -21,8 +21,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
     {
       if (mode == OutputMode.Shakers && this.EnsureOutputType(typeof (ShakerOutputType), (Func<OutputBase>) (() => (OutputBase) Activator.CreateInstance<ShakerOutputType>())))
         this.SetAudioDefaults((ShakerOutputType) this.Output);
-      // RPM mode uses a plain vibration output, so audio defaults do not apply.
-      if (mode == OutputMode.RPM)
+      // Motors mode uses a plain vibration output, so audio defaults do not apply.
+      if (mode == OutputMode.Motors)
         this.EnsureOutputType(typeof (VibrationOutput), (Func<OutputBase>) (() => (OutputBase) new VibrationOutput()));
       if (mode == OutputMode.MotorsWithFrequency && this.EnsureOutputType(typeof (ShakerOutputType), (Func<OutputBase>) (() => (OutputBase) Activator.CreateInstance<ShakerOutputType>())))
         this.SetAudioDefaults((ShakerOutputType) this.Output);

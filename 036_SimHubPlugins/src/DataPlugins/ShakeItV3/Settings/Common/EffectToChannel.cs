@@ -11,7 +11,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common
     {
         private bool _IsEnabled = true;
         private double _Gain = 100;
-        private double _Frequency = 50;
+        private int _Frequency = 50;
         private bool _OnlyWhenPressed;
         private bool _TestChannel;
 
@@ -40,7 +40,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common
             set { if (_Gain == value) return; _Gain = value; RaisePropertyChanged(nameof(Gain)); }
         }
 
-        public double Frequency
+        public int Frequency
         {
             get => _Frequency;
             set { if (_Frequency == value) return; _Frequency = value; RaisePropertyChanged(nameof(Frequency)); }
