@@ -31,7 +31,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash
         public SerialScanMode ScanMode { get; set; }
         public List<string> BlackList { get; set; } = new List<string>();
         public List<string> WhiteList { get; set; } = new List<string>();
-        public int MaximumFailures { get; set; }
+        public int MaximumFailures { get; set; } = 3;
 
         // Older single-device settings, read once into SingleArduinoSettings
         public Rotation RGBMatrixRotation { get; set; }
