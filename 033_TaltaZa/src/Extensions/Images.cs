@@ -36,7 +36,7 @@ namespace TaltaZa.Extensions
         /// <summary>
         /// A frozen WPF image of encoded picture bytes (PNG, JPEG, …), usable from any thread.
         /// </summary>
-        public static BitmapSource ByteToImage(byte[] picture)
+        public static BitmapImage ByteToImage(this byte[] picture)
         {
             var image = new BitmapImage();
             using (var stream = new MemoryStream(picture))

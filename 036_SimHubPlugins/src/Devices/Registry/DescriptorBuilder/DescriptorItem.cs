@@ -19,6 +19,8 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+        protected void NotifyPropertyChanged(string propertyName) => RaisePropertyChanged(this, propertyName);
+
         public DescriptorItem(DescriptorContent descriptor)
         {
             Descriptor = descriptor;

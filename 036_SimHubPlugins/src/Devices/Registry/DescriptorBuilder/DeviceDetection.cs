@@ -10,8 +10,10 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
     /// first, then product.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class DeviceDetection
+    public class DeviceDetection : System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
         [Newtonsoft.Json.JsonConverter(typeof(IntAsHexConverter))]
         [Newtonsoft.Json.JsonProperty(Order = 1)]
         public int Vid { get; set; } = 0x8888;

@@ -27,7 +27,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         /// <summary>
         /// Stores the value and raises PropertyChanged only when it differs from the stored one.
         /// </summary>
-        protected bool SetProperty<T>(ref T field, T value, string propertyName)
+        protected bool SetProperty<T>(ref T field, T value, string propertyName, params string[] alsoChangedPropertyNames)
         {
             if (Equals(field, value))
             {
@@ -36,6 +36,10 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
 
             field = value;
             RaisePropertyChanged(propertyName);
+            foreach (var name in alsoChangedPropertyNames)
+            {
+                RaisePropertyChanged(name);
+            }
             return true;
         }
 

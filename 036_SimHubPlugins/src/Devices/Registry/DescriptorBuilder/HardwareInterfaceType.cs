@@ -12,6 +12,8 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
 
         ScreenPassThrough,
 
-        NamedProtocol
+        NamedProtocol,
+
+        Valravo
     }
 }

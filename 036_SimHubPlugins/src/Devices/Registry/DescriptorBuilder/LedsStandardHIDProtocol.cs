@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Policy;
 using TaltaZa.Extensions;
-using WelraLix.LocalizableStrings.Definitions;
 
 namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
 {

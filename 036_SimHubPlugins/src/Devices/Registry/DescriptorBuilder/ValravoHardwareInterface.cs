@@ -1,12 +1,10 @@
 using log4net;
 using Newtonsoft.Json;
 using SimHub.BitmapDisplay.Valravo;
-using Strings;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using TaltaZa.Extensions;
-using WelraLix.LocalizableStrings;
 namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
 {
     /// <summary>
@@ -101,9 +99,9 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
             var result = ValravoDeviceDiscovery.Enumerate(3000);
             if (!result.IsTunerAvailable)
             {
-                // Only the Failed status is logged. Other unavailable states return with an empty
+                // Only the Error status is logged. Other unavailable states return with an empty
                 // list and no log entry.
-                if (result.TunerStatus == ValravoTunerStatus.Failed)
+                if (result.TunerStatus == ValravoTunerStatus.Error)
                 {
                     Logging.Current.Debug("Valravo API device scan failed in Device Definition Builder: " + result.ErrorMessage);
                 }

@@ -94,7 +94,7 @@ public class PhysicalMappings : DescriptorItem
 
             this.zeroBasedPhysicalIndices = value;
             this.ShowZeroBasedPhysicalIndicesChanged();
-            this.OnPropertyChanged(PropertyKey.ShowZeroBasedPhysicalIndices);
+            this.RaisePropertyChanged(nameof(ShowZeroBasedPhysicalIndices));
         }
     }
 
@@ -174,7 +174,7 @@ public class PhysicalMappings : DescriptorItem
             // Grows by appending new mappings or shrinks from the end; either way the collection
             // change handler renumbers the items.
             this.Items.SetSize(value, i => new PhysicalMapping());
-            this.OnPropertyChanged(PropertyKey.PhysicalLedCount);
+            this.RaisePropertyChanged(nameof(PhysicalLedCount));
         }
     }
 
@@ -309,7 +309,7 @@ public class PhysicalMappings : DescriptorItem
 
             // The matrix is always treated as 64 cells in 8 rows of 8, and is checked only when
             // the device has a hardware interface; cell 10 is shown as "Matrix #11, Row 2, Col 3".
-            if (this.Descriptor.LedsFeature.Matrix8x8Section.IsEnabled && this.Descriptor.HardwareInterface.InterfaceType != E_InterfaceType.NoInterface)
+            if (this.Descriptor.LedsFeature.Matrix8x8Section.IsEnabled && this.Descriptor.NeedHardwareInterface)
             {
                 for (var I = 0; I < 64; I++)
                 {

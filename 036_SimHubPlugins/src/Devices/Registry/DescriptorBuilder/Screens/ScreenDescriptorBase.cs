@@ -2,6 +2,8 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
 {
     using PropertyChanged;
 
+    using System.ComponentModel;
+
     using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
     using SimHub.Plugins.SettingsBuilderModule;
 
@@ -15,7 +17,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
     /// </summary>
     [Newtonsoft.Json.JsonConverter(typeof(AbstractConverter<ScreenDescriptorBase, NoScreen>))]
     [AddINotifyPropertyChangedInterface]
-    public abstract class ScreenDescriptorBase : IAbstractSerialize
+    public abstract class ScreenDescriptorBase : IAbstractSerialize, INotifyPropertyChanged
     {
         [Newtonsoft.Json.JsonIgnore]
         public abstract ScreenModel ScreenModel { get; }
@@ -38,5 +40,17 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
 
         [Newtonsoft.Json.JsonIgnore]
         public virtual bool HasLedsPassThrough => false;
+
+        /// <summary>
+        /// A message shown with the screen in the device's settings; empty by default.
+        /// </summary>
+        public virtual string InformationMessage { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
     }
 }

@@ -14,7 +14,9 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         USBD480,
         USBD480NX,
         RemoteHTML,
-        MMF
+        MMF,
+        Syvatia,
+        Valravo
     }
 
     public enum ScreenRotation
