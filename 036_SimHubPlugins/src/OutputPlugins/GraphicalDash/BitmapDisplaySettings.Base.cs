@@ -107,6 +107,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// <summary>Each device instance and render target keeps its own last shown screen of a dashboard.</summary>
         public bool SaveLastScreens { get; set; } = true;
         public bool EnableDithering { get; set; }
+
+        /// <summary>False for the screens whose settings page hides the dithering option.</summary>
+        [JsonIgnore]
+        public bool ShowDithering { get; set; } = true;
         public bool EnablePartialDraws { get; set; }
         public bool EnableCompression { get; set; }
         public double RenderPixelRatio { get; set; } = 1;

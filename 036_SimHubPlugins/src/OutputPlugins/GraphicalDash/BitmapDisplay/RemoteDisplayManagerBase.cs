@@ -176,6 +176,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
             Buffer.MemoryCopy((void*)source, pointer, bufferSize, Math.Min(length, bufferSize));
         }
 
+        protected unsafe void SetMMFContent(byte[] source, int length)
+        {
+            fixed (byte* p = source)
+                SetMMFContent((IntPtr)p, length);
+        }
+
         /// <summary>Asks the service to send the frame now in the shared memory to the screen.</summary>
         protected bool Draw() => MMFName != null && Service.Draw(new DrawRequest { MMFName = MMFName });
     }

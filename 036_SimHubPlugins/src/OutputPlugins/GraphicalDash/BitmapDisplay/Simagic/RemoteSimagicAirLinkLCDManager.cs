@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
-using static SimHub.Plugins.Music;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Simagic
 {

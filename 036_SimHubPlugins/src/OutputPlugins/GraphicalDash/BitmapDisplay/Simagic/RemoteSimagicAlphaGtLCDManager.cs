@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using static SimHub.Plugins.Music;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Simagic
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using GameReaderCommon;
 using Newtonsoft.Json;
-using static SimHub.Plugins.Music;
 using System.Runtime.InteropServices;
 using SimHub.BitmapDisplay.Altavia;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors;

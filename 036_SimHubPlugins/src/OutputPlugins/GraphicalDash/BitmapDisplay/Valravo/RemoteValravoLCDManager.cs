@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using SimHub.BitmapDisplay.Valravo;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
-using static SimHub.Plugins.Music;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Valravo
 {
@@ -39,6 +38,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Valravo
         }
         protected override Size GetCurrentSize(ValravoDisplayInfo currentModel)
         {
+            ((ValravoLCDSettings)Settings).AvailableLedCount = currentModel.LedCount;
             return new Size(currentModel.Width, currentModel.Height);
         }
 

@@ -2,7 +2,6 @@ using System;
 using GameReaderCommon;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors;
-using static SimHub.Plugins.Music;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Valravo
 {
@@ -58,6 +57,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Valravo
                 OnPropertyChanged(nameof(ProductId));
             }
         }
+
+        /// <summary>The LED count the connected screen reports (0 until one is connected).</summary>
+        [JsonIgnore]
+        public int AvailableLedCount { get; set; }
 
         // LEDs are fixed by hardware
         public override bool HardwareLEDsConfigurable => false;
