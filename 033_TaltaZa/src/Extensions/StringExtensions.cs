@@ -31,7 +31,7 @@ namespace TaltaZa.Extensions
         /// <summary>
         /// The MD5 hash of the text's UTF-8 bytes, as lowercase hexadecimal.
         /// </summary>
-        public static string GetMd5Hash(string input)
+        public static string GetMd5Hash(this string input)
         {
             using (var md5 = System.Security.Cryptography.MD5.Create())
             {
