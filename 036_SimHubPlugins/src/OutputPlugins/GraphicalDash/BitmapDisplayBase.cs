@@ -993,6 +993,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash {
 
         public event PropertyChangedEventHandler? PropertyChanged;
 
+        protected void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
+
         protected void OnPropertyChanged(string propertyName) {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

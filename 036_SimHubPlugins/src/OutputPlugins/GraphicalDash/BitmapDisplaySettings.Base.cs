@@ -42,6 +42,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         protected void NotifyPropertyChanged(string propertyName) => TriggerPropertyChanged(propertyName);
 
+        protected void RaisePropertyChanged(string propertyName) => TriggerPropertyChanged(propertyName);
+
         /// <summary>Raises ActionTriggered: a screen action for the primary dashboard (what the device's TriggerAction asks).</summary>
         public void TriggerAction(string action) => ActionTriggered?.Invoke(this, action);
 

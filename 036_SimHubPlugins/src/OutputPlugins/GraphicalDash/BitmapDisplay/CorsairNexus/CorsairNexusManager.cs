@@ -139,11 +139,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.CorsairNexus
                     //we'll use the vertical center of the display instead
                     if (x > 0)
                     {
-                        ProcessTouch(new Point(x, DisplayHeight / 2));
+                        ProcessTouch(new[] { new SimHub.BitmapDisplay.Core.BitmapTouchPoint(0, new Point(x, DisplayHeight / 2), SimHub.BitmapDisplay.Core.BitmapTouchPointState.Pressed) });
                     }
                     else
                     {
-                        ProcessTouch(null);
+                        ProcessTouch(new SimHub.BitmapDisplay.Core.BitmapTouchPoint[0]);
                     }
                 }
             }
@@ -276,7 +276,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.CorsairNexus
             DeviceStream.Flush();
         }
 
-        protected override Point? GetTouchPoint()
+        protected override SimHub.BitmapDisplay.Core.BitmapTouchPoint[] GetTouchPoints()
         {
             return null;
         }

@@ -292,7 +292,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.ThermalTakeLC
             }
         }
 
-        protected override Point? GetTouchPoint()
+        protected override SimHub.BitmapDisplay.Core.BitmapTouchPoint[] GetTouchPoints()
         {
             return null;
         }
