@@ -46,6 +46,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
             return Enumerable.Repeat<IGDashItem>(this, 1).Concat(Childrens.SelectMany(i => i.GetAllChildItemsAndSelf()));
         }
         /// <summary>
+        /// The items under this container, at any depth, that match the predicate.
+        /// </summary>
+        public IEnumerable<IGDashItem> FindItems(Func<IGDashItem, bool> predicate)
+        {
+            return Childrens.SelectMany(i => i.GetAllChildItemsAndSelf()).Where(predicate);
+        }
+
+        /// <summary>
         /// Replaces the specified item
         /// </summary>
         /// <param name="oldItem"></param>

@@ -18,7 +18,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText {
         /// CurrentUnit is never reached through Format. allowDecimals false forces whole numbers.
         /// </summary>
         public DoubleBehaviorBase(string category, string name, double designerValue, Func<GameData, double> valueProvider,
-            Func<string> unitProvider, bool allowDecimals = true) {
+            Func<string> unitProvider = null, bool allowDecimals = true) {
             Category = category;
             Name = name;
             DesignerValue = designerValue;
