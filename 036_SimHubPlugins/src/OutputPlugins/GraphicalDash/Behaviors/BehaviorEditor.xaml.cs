@@ -6,12 +6,9 @@ using System.Windows.Media;
 using log4net.Repository.Hierarchy;
 using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Services.Messages;
 using SimHub.Plugins.UI;
-using SimHub.Plugins.Utils;
 using SimHubWPF.Controls;
 using TaltaZa.Extensions;
-using TaltaZa.Extensions.Windows;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors
 {

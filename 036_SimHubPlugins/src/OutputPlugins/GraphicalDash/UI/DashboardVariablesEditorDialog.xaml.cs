@@ -1,4 +1,3 @@
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.Json;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using SimHub.Plugins.UI;
 using System.Windows;

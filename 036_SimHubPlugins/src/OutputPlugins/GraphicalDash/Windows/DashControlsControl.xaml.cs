@@ -2,7 +2,6 @@
 /// Interaction logic for DashControlsControl.xaml
 /// </summary>
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.TurnLeds;
 using System.Windows;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Windows
