@@ -4,7 +4,9 @@ using System.Linq;
 using System.Text;
 using GameReaderCommon;
 using SimHub.Plugins;
+using NextionCommon.Mapping;
 using SimHub.Plugins.OutputPlugins.Nextion;
+using SimHub.Plugins.OutputPlugins.Nextion.Roles;
 using Xunit;
 
 namespace SimHub.Tests.Nextion
@@ -66,6 +68,25 @@ namespace SimHub.Tests.Nextion
             parser.Execute();
 
             Assert.Equal(new[] { "ref_stop", "n0.val=4", "ref_star" }, Sent());
+        }
+
+        [Fact]
+        public void ARoleFeedsItsComponentUnlessThePageBindsTheSameProperty()
+        {
+            File.WriteAllText(Path.Combine(root, "r.hmistruct"), @"{""Pages"":[{""Id"":3,""Name"":""tyres"",""Components"":[{""Id"":1,""Name"":""t0""},{""Id"":2,""Name"":""t1""}]}]}");
+            File.WriteAllText(Path.Combine(root, "r.hmijmap"), @"{""PagesMappings"":[{""PageName"":""tyres"",""InGame"":true,""Idle"":true,""ComponentsMappings"":[
+                {""ComponentName"":""t0"",""ComponentRole"":""TyresWearRole;{\""Precision\"":1}""},
+                {""ComponentName"":""t1"",""ComponentRole"":""TyresWearRole;{}"",""PropertyBindings"":[{""PropertyName"":""txt"",""Binding"":{""Mode"":""Formula"",""Formula"":{""Expression"":""'own'""}}}]}]}]}");
+            // The roles are found among the program's DLLs; under test the role is declared here.
+            if (!NextionMapping.RoleDefinitions.Any(i => i.RoleType == typeof(TyresWearRole)))
+                NextionMapping.RoleDefinitions.Add(new RoleDefinition { RoleType = typeof(TyresWearRole), Title = "Tyre wear" });
+            var roles = new NextionTemplateParserV2(manager, Path.Combine(root, "r.hmistruct"), Path.Combine(root, "r.hmijmap"), false, 2, 200, null);
+            roles.SetDisplay(new NextionDisplayEx(screen));
+
+            roles.Execute();
+            roles.Dispose();
+
+            Assert.Equal(new[] { "ref_stop", "page 3", "sendxy=0", "t0.txt=\"0%\"", "t1.txt=\"own\"", "ref_star" }, Sent());
         }
     }
 }

@@ -2,7 +2,6 @@ using NextionCommon.Mapping;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Wotever.PropertyDescription;
 
 namespace SimHub.Plugins.OutputPlugins.Nextion.Roles
 {
