@@ -10,7 +10,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices.Devices
         public override SimagicHaptic GetDriver()
         {
             // Uses the general GetDevice factory, not GetTBRS or GetTBNeo.
-            return SimagicHaptic.GetDevice(requestedSerialNumber: requestedSerialNumber);
+            return SimagicHaptic.GetDevice(serialNumber: requestedSerialNumber);
         }
 
         protected override bool DisplayCore(SimagicHaptic device, MotorStates data, bool force)

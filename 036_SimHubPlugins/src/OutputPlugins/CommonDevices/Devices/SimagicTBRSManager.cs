@@ -14,7 +14,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices.Devices
     {
         public override SimagicHaptic GetDriver()
         {
-            return SimagicHaptic.GetTBRS(requestedSerialNumber: requestedSerialNumber);
+            return SimagicHaptic.GetTBRS(serialNumber: requestedSerialNumber);
         }
 
         protected override bool DisplayCore(SimagicHaptic device, MotorStates data, bool force)

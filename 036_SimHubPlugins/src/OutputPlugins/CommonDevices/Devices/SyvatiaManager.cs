@@ -10,7 +10,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices.Devices
         public override SyvatiaHaptic GetDriver()
         {
             // Passes null rather than requestedSerialNumber.
-            return SyvatiaHaptic.GetDevice(requestedSerialNumber: null);
+            return SyvatiaHaptic.GetDevice(serialNumber: null);
         }
 
         protected override bool DisplayCore(SyvatiaHaptic device, MotorStates data, bool force)
