@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers;
 using SimHub.Plugins.DataPlugins.RGBDriver.Settings;
+using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.UI;
 using TaltaZa;
 
@@ -46,8 +49,28 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
                 Settings.AddProfile(new Profile { Name = "Default Profile" }, false);
             }
 
+            Settings.ContainerFactories = LoadFactories();
             PluginManager.SDataUpdated += UpdateDataCore;
         }
+
+        private static readonly Resolver resolver = PluginFinder.GetResolver(typeof(RGBLedsDriver).FullName, typeof(LedsContainerBase));
+
+        /// <summary>The LED effects (concrete types with their metadata) that the profiles can create.</summary>
+        private static List<RGBContainerFactory> LoadFactories() => resolver.GetPlugins()
+            .Where(t => t.IsSubclassOf(typeof(LedsContainerBase)) && !t.IsAbstract)
+            .Select(t => new { t, att = t.GetCustomAttributes(typeof(LedsContainers.Attributes.ContainerMetadataAttribute), false).Cast<LedsContainers.Attributes.ContainerMetadataAttribute>().FirstOrDefault() })
+            .Where(i => i.att != null)
+            .Select(i => new RGBContainerFactory
+            {
+                ContainerType = i.t,
+                Description = i.att.Description,
+                Group = i.att.GroupPath,
+                FactoryOrder = i.att.FactoryOrder,
+                Name = i.att.Name,
+                IsRestrictedColorSetCompatible = true,
+                Hidden = i.att.Hidden
+            })
+            .OrderBy(i => i.Name).ToList();
 
         public LedsSettings Settings { get; }
 

@@ -66,7 +66,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver
                 else
                 {
                     this.InitColors();
-                    this.Colors.GetOrAdd(x, () => new Dictionary<int, Color>(16), alwaysHit: false)[y] = value;
+                    this.Colors.GetOrAdd(x, () => new Dictionary<int, Color>(16), false)[y] = value;
                 }
                 this.Width = Math.Max(this.Width, x + 1);
                 this.Height = Math.Max(this.Height, y + 1);

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SimHub.Plugins.Controls;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers;
@@ -363,7 +362,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver
         {
             try
             {
-                Settings = SettingsFileName.FromJsonFileWithVersionning<MatrixSettings>(5, null);
+                Settings = SettingsFileName.FromJsonFileWithVersionning<MatrixSettings>(5);
 
                 if (Settings == null)
                 {

@@ -9,7 +9,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver
     [PluginAuthor("Example Vendor")]
     [PluginDescription("Supports Precision Sim Engeneering Pro Switch Panel.")]
     [PluginName("PSE Pro Switch Panel")]
-    public class RGBPSPDriverPlugin
+    public class RGBPSPDriverPlugin : IPlugin, IDataPlugin, IWPFSettingsV2
     {
         private RGBMatrixDriver ledsDriver;
         public string LeftMenuTitle => null;

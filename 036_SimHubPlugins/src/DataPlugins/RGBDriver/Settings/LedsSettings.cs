@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.ProfilesCommon;
 using TaltaZa;
 
@@ -22,6 +24,10 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
 
         [JsonIgnore]
         public bool IsRestrictedColorSet { get; internal set; }
+
+        /// <summary>The effects that the profiles can create (given by the driver).</summary>
+        [JsonIgnore]
+        public List<RGBContainerFactory> ContainerFactories { get; internal set; } = new List<RGBContainerFactory>();
 
         public override void InitProfile(Profile p)
         {

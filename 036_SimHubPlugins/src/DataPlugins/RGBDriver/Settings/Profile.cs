@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.ProfilesCommon;
 using TaltaZa;
@@ -79,6 +80,20 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
             {
                 container.ParentProfile = this;
             }
+        }
+
+        /// <summary>A new effect of the factory's type for this profile.</summary>
+        public LedsContainerBase CreateEffect(RGBContainerFactory factory, bool loadDefaultSettings)
+        {
+            var container = (LedsContainerBase)System.Activator.CreateInstance(factory.ContainerType);
+            container.ParentProfile = this;
+            if (loadDefaultSettings)
+            {
+                container.LoadDefaultSettings();
+                container.CheckRestrictedColorSetIntegrity();
+            }
+
+            return container;
         }
 
         public List<Profile> GetDependencies() => LedContainers.SelectMany(i => i.GetDependencies()).Distinct().ToList();

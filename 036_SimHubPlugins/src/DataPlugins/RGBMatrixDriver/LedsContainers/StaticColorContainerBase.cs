@@ -20,7 +20,6 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.LedsContainers
         ILed_IdleColor,
         ILed_DualTimingBlink,
         ILed_Blink,
-        ILed_LedCount,
         ILed_SingleColor,
         ILed_SwitchableDualTimingBlink
     {

@@ -48,13 +48,15 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers
         /// This is a depth-first flattening. Nested groups are descended into, but the group
         /// objects themselves are never yielded.
         /// </summary>
-        public static IEnumerable<MatrixContainerBase> GetAllContainers(this IMatrixContainerGroup group)
+        public static IEnumerable<MatrixContainerBase> GetAllContainers(this IMatrixContainerGroup group, bool includeGroups = false)
         {
             foreach (var item in group.LedContainers)
             {
                 if (item is IMatrixContainerGroup childGroup)
                 {
-                    foreach (var nestedItems in childGroup.GetAllContainers())
+                    if (includeGroups)
+                        yield return item;
+                    foreach (var nestedItems in childGroup.GetAllContainers(includeGroups))
                     {
                         yield return nestedItems;
                     }
@@ -65,33 +67,29 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers
                 }
             }
         }
-        public static MatrixResult GetGroupResult(this IMatrixContainerGroup group, LedsGameData data, bool isEnabled, List<Profile> includedFrom)
+        public static MultiMatrixResult GetGroupResult(this IMatrixContainerGroup group, LedsGameData data, bool isEnabled, List<RGBMatrixProfile> includedFrom)
         {
-            // Start positions are 1-based while results are 0-based, so StartPositionX 1 becomes
-            // PositionX 0.
-            var result = new MatrixResult()
-            {
-                PositionX = group.StartPositionX - 1,
-                PositionY = group.StartPositionY - 1
-            };
-            //Compute groupresult by cascading all included containers
+            var result = MatrixResultFactory.CreateResult();
+            //Compute groupresult by cascading all included containers: each one's pixels are layered
+            //over the previous ones, on its own matrix and at its own position.
             foreach (var led in group.LedContainers)
             {
-                var ledRes = led.GetResult(data, isEnabled, includedFrom);
-                // Stack places each child's frame after the previous one. Merge layers the
-                // children onto the same area.
-                if (group.StackLeftToRight) result.Stack(ledRes);
-                else result.Merge(ledRes);
+                result.Merge(0, led.GetResult(data, isEnabled, includedFrom));
             }
-            // A black backdrop the size of the result is laid under it. Pixels the children leave
+            // A black backdrop the size of each result is laid under it. Pixels the children leave
             // empty then overwrite lower layers with black instead of letting them show through.
             // This happens only when enabled.
             if (group.RequireBackgroundClear() && isEnabled)
             {
                 //need to clear it with 0,0,0
-                var clearResult = new MatrixResult { PositionX = group.StartPositionX - 1, PositionY = group.StartPositionY - 1 };
-                clearResult.Fill(result.Width, result.Height, System.Drawing.Color.Black);
-                clearResult.Merge(result, 0);
+                var clearResult = MatrixResultFactory.CreateResult();
+                var matrices = result.GetResults();
+                for (int i = 0; i < matrices.Length; i++)
+                {
+                    if (matrices[i] != null)
+                        clearResult.Fill(i, 0, 0, matrices[i].Width, matrices[i].Height, System.Drawing.Color.Black);
+                }
+                clearResult.Merge(0, result);
                 return clearResult;
             }
             return result;

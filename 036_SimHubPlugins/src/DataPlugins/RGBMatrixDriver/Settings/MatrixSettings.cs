@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using Newtonsoft.Json;
 using SimHub.Plugins.BrightnessControl;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
-using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings.Containers;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
 using SimHub.Plugins.ProfilesCommon;
@@ -37,6 +36,8 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings
         private int _currentResultMatrixCount;
         private RGBMatrixDriver? _driver;
         private Action<Control>? _editHardwareSettings;
+
+        private void OnPropertyChangedWithoutRecalculation(string propertyName) => RaisePropertyChanged(this, propertyName);
 
         public MatrixSettings()
         {

@@ -145,6 +145,8 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
             return section?.Keys[key] ?? defaultValue;
         }
 
+        public void Reset() { js?.Dispose(); js = null; } // drops the JavaScript state, so the next formula starts fresh
+
         public virtual void Dispose()
         {
             js?.Dispose();

@@ -42,12 +42,12 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base
             }
         }
         public double Duration = 100;
-        public override MatrixResult GetResult(LedsGameData data, bool parentEnabled, List<Profile> includedFrom)
+        public override MultiMatrixResult GetResult(LedsGameData data, bool parentEnabled, List<RGBMatrixProfile> includedFrom)
         {
             // Children are composed by the base group first, then the whole combined frame is
             // dimmed to half brightness.
             var res = base.GetResult(data, parentEnabled, includedFrom);
-            res.ChangeBrightness(0.5);
+            foreach (var matrix in res.GetResults()) matrix?.ChangeBrightness(0.5);
             return res;
         }
 
