@@ -1,0 +1,97 @@
+using System;
+using System.Drawing;
+using System.IO;
+using GameReaderCommon;
+using SimHub.Plugins;
+using SimHub.Plugins.DataPlugins.PersistantTracker;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver.LedsContainers;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Status;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings;
+using Xunit;
+
+namespace SimHub.Tests.DataPlugins
+{
+    /// <summary>
+    /// An RGB matrix profile as a device holds it (RGBMatrixDriver), fed game frames by the manager.
+    /// </summary>
+    public class RGBMatrixDriverTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "RGBMatrixDriverTests" + Guid.NewGuid().ToString("N"));
+        private readonly PluginManager manager;
+        private readonly RGBMatrixDriver driver;
+
+        public RGBMatrixDriverTests()
+        {
+            manager = new PluginManager(root);
+            // The lap tracker publishes the live deltas that the LED game data reads.
+            manager.EnablePlugin(typeof(PersistantTrackerPlugin));
+            driver = new RGBMatrixDriver(Path.Combine(root, "matrix.json"), DeviceKind.Matrix4x4);
+        }
+
+        public void Dispose()
+        {
+            driver.Dispose();
+            Directory.Delete(root, true);
+        }
+
+        private void Feed(int absLevel, int drs)
+        {
+            var data = new GameData { OldData = new GameFrame(), NewData = new GameFrame(), GameName = "TestGame" };
+            GameFrame.Set(data, nameof(GameData.GameRunning), true);
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.ABSLevel), absLevel);
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.DRSEnabled), drs);
+            manager.OnDataUpdated(data);
+        }
+
+        private static int Argb(Color[] pixels, int x, int y) => pixels[y * 4 + x].ToArgb();
+
+        [Fact]
+        public void StatusEffectsPaintTheirBlocksOfTheMatrix()
+        {
+            // ABS paints the 2x2 top-left block; DRS, drawn over it, paints a 1x4 column at x = 2 (1-based 3).
+            driver.Settings.CurrentProfile.LedContainers.Add(new AbsOnContainer { Color = Color.Red, Width = 2, Height = 2 });
+            driver.Settings.CurrentProfile.LedContainers.Add(new DrsOnContainer { Color = Color.Blue, Width = 1, Height = 4, StartPositionX = 3 });
+
+            Feed(absLevel: 2, drs: 0);
+            var pixels = driver.GetResult(1, 0, Rotation.Normal);
+            Assert.Equal(16, pixels.Length);
+            Assert.Equal(Color.Red.ToArgb(), Argb(pixels, 1, 1));
+            Assert.Equal(Color.Black.ToArgb(), Argb(pixels, 2, 0));
+            Assert.Equal(Color.Black.ToArgb(), Argb(pixels, 0, 2));
+
+            Feed(absLevel: 0, drs: 1);
+            pixels = driver.GetResult(1, 0, Rotation.Normal);
+            Assert.Equal(Color.Black.ToArgb(), Argb(pixels, 0, 0));
+            Assert.Equal(Color.Blue.ToArgb(), Argb(pixels, 2, 3));
+            Assert.Equal(Color.Black.ToArgb(), Argb(pixels, 3, 3));
+        }
+
+        private sealed class DrsGroup : ConditionnalGroupContainer
+        {
+            protected override bool IsActive(LedsGameData data) => data.DRSEnabled;
+        }
+
+        [Fact]
+        public void ClearingGroupBlacksOutWhatLiesBeneathWhileActive()
+        {
+            driver.Settings.CurrentProfile.LedContainers.Add(new AbsOnContainer { Color = Color.Red, Width = 2, Height = 2 });
+            var group = new DrsGroup { ClearBackgroundWhenActive = true };
+            group.LedContainers.Add(new StaticColorContainer { Color = Color.Blue, StartPositionX = 2, StartPositionY = 2 });
+            driver.Settings.CurrentProfile.LedContainers.Add(group);
+
+            Feed(absLevel: 1, drs: 0);
+            var pixels = driver.GetResult(1, 0, Rotation.Normal);
+            Assert.Equal(Color.Red.ToArgb(), Argb(pixels, 0, 0));
+            Assert.Equal(Color.Red.ToArgb(), Argb(pixels, 1, 1));
+
+            // Active, the group blacks out its area (up to its effect's far corner) before drawing.
+            Feed(absLevel: 1, drs: 1);
+            pixels = driver.GetResult(1, 0, Rotation.Normal);
+            Assert.Equal(Color.Black.ToArgb(), Argb(pixels, 0, 0));
+            Assert.Equal(Color.Blue.ToArgb(), Argb(pixels, 1, 1));
+        }
+    }
+}
