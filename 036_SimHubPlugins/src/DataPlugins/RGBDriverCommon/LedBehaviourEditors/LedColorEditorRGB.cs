@@ -1,4 +1,3 @@
-using GameReaderCommon.Gears;
 using MahApps.Metro.IconPacks;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.UI;

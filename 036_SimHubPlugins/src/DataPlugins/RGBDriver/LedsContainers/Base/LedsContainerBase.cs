@@ -76,6 +76,14 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base
         [JsonIgnore]
         public bool IsRestrictedColorSet => ParentProfile?.Settings?.IsRestrictedColorSet ?? false;
 
+        /// <summary>The colours a restricted colour set (TM1638) LED can show: off, red, green, yellow.</summary>
+        [JsonIgnore]
+        public IEnumerable<System.Drawing.Color> RestrictedColorSet => new[]
+        {
+            System.Drawing.Color.FromArgb(255, 0, 0, 0), System.Drawing.Color.FromArgb(255, 255, 0, 0),
+            System.Drawing.Color.FromArgb(255, 0, 255, 0), System.Drawing.Color.FromArgb(255, 255, 255, 0)
+        };
+
         [JsonIgnore]
         public virtual string ContainerName => GetType().GetCustomAttributes(typeof(Attributes.ContainerMetadataAttribute), false)
             .Cast<Attributes.ContainerMetadataAttribute>().FirstOrDefault()?.Name ?? GetType().Name;
@@ -153,5 +161,12 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base
         protected void OnProfilerPropertyChanged(string propertyName) => RaisePropertyChanged(propertyName);
 
         protected void OnProfileUpdated(string propertyName) => RaisePropertyChanged(propertyName);
+
+        /// <summary>Raises the change and refreshes the effect's preview.</summary>
+        protected void NotifyAndRefresh(string propertyName)
+        {
+            RaisePropertyChanged(propertyName);
+            UpdatePreview();
+        }
     }
 }

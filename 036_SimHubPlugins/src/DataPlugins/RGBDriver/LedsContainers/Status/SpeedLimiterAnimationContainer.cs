@@ -20,21 +20,21 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status
     [ContainerMetadata(0, "Speed limiter animation", "Speed limited animation", "General", false, true)]
     public class SpeedLimiterAnimationContainer : LedsContainerBase, ILed_LedCount, ILed_Multiple
     {
-        public int LedCount { get => _ledCount; set { if (_ledCount == value) return; _ledCount = value; NotifyPropertyChanged(x => x.LedCount); } }
+        public int LedCount { get => _ledCount; set { if (_ledCount == value) return; _ledCount = value; NotifyPropertyChanged(nameof(LedCount)); } }
 
-        public Color Color1Alternate { get => _color1Alternate; set { if (_color1Alternate == value) return; _color1Alternate = value; NotifyPropertyChanged(x => x.Color1Alternate); } }
+        public Color Color1Alternate { get => _color1Alternate; set { if (_color1Alternate == value) return; _color1Alternate = value; NotifyPropertyChanged(nameof(Color1Alternate)); } }
 
-        public Color Color2Alternate { get => _color2Alternate; set { if (_color2Alternate == value) return; _color2Alternate = value; NotifyPropertyChanged(x => x.Color2Alternate); } }
+        public Color Color2Alternate { get => _color2Alternate; set { if (_color2Alternate == value) return; _color2Alternate = value; NotifyPropertyChanged(nameof(Color2Alternate)); } }
 
-        public Color Color1SingleColor { get => _color1SingleColor; set { if (_color1SingleColor == value) return; _color1SingleColor = value; NotifyPropertyChanged(x => x.Color1SingleColor); } }
+        public Color Color1SingleColor { get => _color1SingleColor; set { if (_color1SingleColor == value) return; _color1SingleColor = value; NotifyPropertyChanged(nameof(Color1SingleColor)); } }
 
-        public Color Color2SingleColor { get => _color2SingleColor; set { if (_color2SingleColor == value) return; _color2SingleColor = value; NotifyPropertyChanged(x => x.Color2SingleColor); } }
+        public Color Color2SingleColor { get => _color2SingleColor; set { if (_color2SingleColor == value) return; _color2SingleColor = value; NotifyPropertyChanged(nameof(Color2SingleColor)); } }
 
-        public int AlternateDelay { get => _alternateDelay; set { if (_alternateDelay == value) return; _alternateDelay = value; NotifyPropertyChanged(x => x.AlternateDelay); } }
+        public int AlternateDelay { get => _alternateDelay; set { if (_alternateDelay == value) return; _alternateDelay = value; NotifyPropertyChanged(nameof(AlternateDelay)); } }
 
-        public bool AlternateEnabled { get => _alternateEnabled; set { if (_alternateEnabled == value) return; _alternateEnabled = value; NotifyPropertyChanged(x => x.AlternateEnabled); } }
+        public bool AlternateEnabled { get => _alternateEnabled; set { if (_alternateEnabled == value) return; _alternateEnabled = value; NotifyPropertyChanged(nameof(AlternateEnabled)); } }
 
-        public int BlinkColor1Delay { get => _blinkColor1Delay; set { if (_blinkColor1Delay == value) return; _blinkColor1Delay = value; NotifyPropertyChanged(x => x.BlinkColor1Delay); } }
+        public int BlinkColor1Delay { get => _blinkColor1Delay; set { if (_blinkColor1Delay == value) return; _blinkColor1Delay = value; NotifyPropertyChanged(nameof(BlinkColor1Delay)); } }
 
         /// <summary>
         /// Both flags are needed, so a limiter flag left over when no game is running draws
@@ -136,7 +136,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status
         /// The Use* flags are computed from this value, so their change notifications go out as
         /// well to keep bound controls in step.
         /// </summary>
-        public LimiterBehavior LimiterBehavior { get => _limiterBehavior; set { if (_limiterBehavior == value) return; _limiterBehavior = value; NotifyPropertyChanged(x => x.UseBlinkColor1); NotifyPropertyChanged(x => x.UseAlternate2); NotifyPropertyChanged(x => x.UseAlternate); NotifyPropertyChanged(x => x.LimiterBehavior); } }
+        public LimiterBehavior LimiterBehavior { get => _limiterBehavior; set { if (_limiterBehavior == value) return; _limiterBehavior = value; NotifyPropertyChanged(nameof(UseBlinkColor1)); NotifyPropertyChanged(nameof(UseAlternate2)); NotifyPropertyChanged(nameof(UseAlternate)); NotifyPropertyChanged(nameof(LimiterBehavior)); } }
 
         /// <summary>
         /// Computed from LimiterBehavior and not saved. Setting it true switches the mode. Setting
@@ -150,7 +150,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status
             {
                 if (UseBlinkColor1 == value) return;
                 if (value) LimiterBehavior = LimiterBehavior.BlinkColor1;
-                NotifyPropertyChanged(x => x.UseBlinkColor1);
+                NotifyPropertyChanged(nameof(UseBlinkColor1));
             }
         }
 
@@ -165,7 +165,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status
             {
                 if (UseAlternate2 == value) return;
                 if (value) LimiterBehavior = LimiterBehavior.Alternate2;
-                NotifyPropertyChanged(x => x.UseAlternate2);
+                NotifyPropertyChanged(nameof(UseAlternate2));
             }
         }
 
@@ -180,11 +180,11 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status
             {
                 if (UseAlternate == value) return;
                 if (value) LimiterBehavior = LimiterBehavior.Alternate;
-                NotifyPropertyChanged(x => x.UseAlternate);
+                NotifyPropertyChanged(nameof(UseAlternate));
             }
         }
 
-        public bool Alternate2BlanckBackground { get => _alternate2BlanckBackground; set { if (_alternate2BlanckBackground == value) return; _alternate2BlanckBackground = value; NotifyPropertyChanged(x => x.Alternate2BlanckBackground); } }
+        public bool Alternate2BlanckBackground { get => _alternate2BlanckBackground; set { if (_alternate2BlanckBackground == value) return; _alternate2BlanckBackground = value; NotifyPropertyChanged(nameof(Alternate2BlanckBackground)); } }
 
         protected override UserControl GetEditControl() => new SpeedLimiterAnimationEditor();
 
