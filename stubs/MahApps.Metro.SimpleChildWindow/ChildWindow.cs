@@ -6,7 +6,7 @@ namespace MahApps.Metro.SimpleChildWindow
 {
     public class ChildWindow : ContentControl
     {
-        public void Close(object closeResult)
+        public void Close(object closeResult = null)
         {
             (Parent as Panel)?.Children.Remove(this);
         }
