@@ -529,7 +529,7 @@ namespace SimHub.Plugins.Motion
                        Force enable device if the actuator is on but the plugin setting says not
                        This may happen if user closes the simhub session without deactivating the plugin
                     */
-                    if (device?.PowerSettings?.StartMode == OutputStartMode.AlwaysOn && (!device?.Output?.GetOutputConfigurationErrors()?.Any() ?? false))
+                    if (device?.PowerSettings?.StartMode == OutputStartMode.AlwaysOn && (!device?.Output?.GetOutputConfigurationErrors(false)?.Any() ?? false))
                     {
                         device.IsEnabled = true;
                     }

@@ -38,6 +38,8 @@ namespace MahApps.Metro.Controls
         /// <summary>Whether these caption buttons react; read by a style's template only.</summary>
         public bool IsCloseButtonEnabled { get; set; } = true;
 
+        public bool ShowCloseButton { get; set; } = true;
+
         public bool IsMaxRestoreButtonEnabled { get; set; } = true;
 
         /// <summary>Read by the window's users; this window does not store its placement itself.</summary>

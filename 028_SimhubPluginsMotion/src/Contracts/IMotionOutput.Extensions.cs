@@ -139,7 +139,7 @@ namespace SimHub.Plugins.Motion.Contracts
                             {
                                 if (!mappedAxis.Contains(missing))
                                 {
-                                    errors.Add($"Axis {missing.Item1}  {missing.Item2.GetDescription()} is not mapped to any active controller");
+                                    errors.Add($"Axis {missing.Item1}  {EnumLoc.GetDescription(missing.Item2)} is not mapped to any active controller");
                                 }
                             }
                         }
@@ -162,7 +162,7 @@ namespace SimHub.Plugins.Motion.Contracts
         {
             foreach (var mapping in output.GetUnmappedAxis())
             {
-                errors.Add($"Axis {mapping.Taget} {mapping.Role.GetDescription()} is not mapped to any active controller");
+                errors.Add($"Axis {mapping.Taget} {EnumLoc.GetDescription(mapping.Role)} is not mapped to any active controller");
             }
         }
 
@@ -196,7 +196,7 @@ namespace SimHub.Plugins.Motion.Contracts
                 Comments = output.Comments
             };
 
-            if (await dialog.ShowDialogWindowAsync(uiOwner, DialogOptions.Default) == System.Windows.Forms.DialogResult.OK)
+            if (await dialog.ShowDialogWindowAsync(uiOwner, DialogOptions.None) == System.Windows.Forms.DialogResult.OK)
             {
                 // A name equal to the default Name after trimming is stored as null, so the output
                 // keeps showing its default name rather than a fixed copy of it.

@@ -127,7 +127,7 @@ namespace SimHub.Plugins.Motion.Core
             /// Starts a transition if profile has changed. This is required so that profile game state are reset
             if (profile.HasSettingsChanged())
             {
-                motionStateTransition.StartTransition(motionData.TimeData, 150, applyLastValue: false);
+                motionStateTransition.StartTransition(motionData.TimeData, 150);
             }
 
             /// Soft reset-transition if the profile has changed
@@ -136,7 +136,7 @@ namespace SimHub.Plugins.Motion.Core
                 // Reinit gains so that they don't smoothen out
                 profile.ResetStates();
                 // Transition to reset many other values
-                motionStateTransition.StartTransition(motionData.TimeData, 0, 500, applyLastValue: false);
+                motionStateTransition.StartTransition(motionData.TimeData, 0, 500);
             }
 
             // The flag is set from TriggerSessionRestart and consumed here once, so a restart
@@ -147,7 +147,7 @@ namespace SimHub.Plugins.Motion.Core
                 // Reinit gains so that they don't smoothen out
                 profile.ResetStates();
                 // Transition to reset many other values
-                motionStateTransition.StartTransition(motionData.TimeData, 0, 500, applyLastValue: false);
+                motionStateTransition.StartTransition(motionData.TimeData, 0, 500);
             }
 
             /// === Safety and soft transitions on data skipping
@@ -465,7 +465,7 @@ namespace SimHub.Plugins.Motion.Core
                 }
                 skippingData = true;
                 //Smoothing
-                motionStateTransition.StartTransition(motionData.TimeData, 800, applyLastValue: false);
+                motionStateTransition.StartTransition(motionData.TimeData, 800);
             }
             else
             {
@@ -542,7 +542,7 @@ namespace SimHub.Plugins.Motion.Core
                         if (delta > CrashExitDebounceMs)
                         {
                             MotionLogging.Current.Info($"Motion : Suspicious telemetry data timing detected ({delta:0.0}ms) timing gap > 100ms, applying a soft transition");
-                            motionStateTransition.StartTransition(motionData.TimeData, (int)Math.Min(800, 300 + delta), applyLastValue: false);
+                            motionStateTransition.StartTransition(motionData.TimeData, (int)Math.Min(800, 300 + delta));
                             return;
                         }
                     }

@@ -17,6 +17,24 @@ namespace SimHub.Plugins.Motion.Core
         }
 
         /// <summary>
+        /// Moves the output toward the value by the factor (0: holds, 1: follows at once); the first
+        /// call takes the value.
+        /// </summary>
+        public double SmoothValue(double value, double currentTime)
+        {
+            if (lastUpdateTime == 0)
+            {
+                lastSmoothedValue = value;
+            }
+            else
+            {
+                lastSmoothedValue += (value - lastSmoothedValue) * System.Math.Max(0, System.Math.Min(1, smoothingFactor));
+            }
+            lastUpdateTime = currentTime;
+            return lastSmoothedValue;
+        }
+
+        /// <summary>
         /// Replaces the factor without resetting the stored output or time.
         /// </summary>
         internal void SetFactor(double smoothingFactor)

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using SimHub.Motion;
 using SimHub.Plugins.Motion.Effects.Implementations.Helpers;
 using SimHub.Plugins.Motion.Models;
+using SimHub.Plugins.Motion.Contracts;
 using SimHub.Licensing;
 using Simhub.Plugins.Motion.Settings;
 using System;
@@ -52,6 +53,28 @@ namespace SimHub.Plugins.Motion.Core
 
 
         private double lastSourceMotionInputDataTimeMs = -1;
+
+        /// <summary>
+        /// One pass of the worker: takes the time step and hands each device its own view of the
+        /// latest game state, marked as key data when the game sent a new frame since the last pass.
+        /// Without a motion licence or trial the devices get neutral default data.
+        /// </summary>
+        protected void ProcessCore()
+        {
+            LastDt = timeWatcher.GetDtMs();
+            var source = motionInputData;
+            if (source == null)
+            {
+                return;
+            }
+            var isKeyData = source.TimeData.TimeMs != lastSourceMotionInputDataTimeMs;
+            lastSourceMotionInputDataTimeMs = source.TimeData.TimeMs;
+            IMotionInputData shared = haslicence || GlobalLicenseManager.MotionTrialActive() ? source : new MotionInputData();
+            foreach (var device in motionPluginSettings.Devices)
+            {
+                device.Update(LastDt, new MotionInputDataSnapshot(shared, LastDt, source.TimeData, isKeyData));
+            }
+        }
 
         /// <summary>
         /// Each device is stopped on its own task, so one slow device does not delay the others.

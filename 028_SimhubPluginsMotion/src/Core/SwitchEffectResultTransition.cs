@@ -12,13 +12,13 @@ namespace SimHub.Plugins.Motion.Core
             // protection. Only the primary one receives allowLogging.
             primarymotionStateTransition = new MotionProtectionController(
                 allowLogging: allowLogging,
-                axisFilter: (a) => a.IncludeInTransitionProtection())
+                isProtectable: (a) => a.IncludeInTransitionProtection())
             {
                 AlwaysUseStaticSpeeds = true,
                 MinimumProtectionDurationSec = 1,
             };
             secondaryMotionStateTransition = new MotionProtectionController(
-                axisFilter: (a) => a.IncludeInTransitionProtection())
+                isProtectable: (a) => a.IncludeInTransitionProtection())
             {
                 AlwaysUseStaticSpeeds = true,
                 MinimumProtectionDurationSec = 1,

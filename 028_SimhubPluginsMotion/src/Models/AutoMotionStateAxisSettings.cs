@@ -97,6 +97,18 @@ namespace SimHub.Plugins.Motion.Models
                 }
             }
         }
+        /// <summary>
+        /// As PositiveCycle, with the direction alternating from one cycle to the next: even cycles
+        /// go up to the amplitude, odd cycles down to its negative.
+        /// </summary>
+        private void AlternativeCycle(Simhub.Plugins.Motion.Settings.MotionDevice device, MotionAxis axis, MotionState res, int currentCycle, double currentPositionPercent, AutoMotionStateAxisSettings settings)
+        {
+            PositiveCycle(device, axis, res, currentCycle, currentPositionPercent, settings);
+            if (currentCycle % 2 == 1)
+            {
+                res.SetAxis(axis, -res.GetAxis(axis));
+            }
+        }
         private void PositiveCycle(Simhub.Plugins.Motion.Settings.MotionDevice device, MotionAxis axis, MotionState res, int currentCycle, double currentPositionPercent, AutoMotionStateAxisSettings settings)
         {
             // Without a geometry for the target the amplitude is 0, so the axis is held at zero.

@@ -14,7 +14,7 @@ namespace SimHub.Plugins.Motion.Models
     {
         private object lockobj = new object();
 
-        public string RemoteId { get => remoteId; private set { if (string.Equals(remoteId, value, StringComparison.Ordinal)) return; remoteId = value; NotifyPropertyChanged(); } }
+        public string RemoteId { get => remoteId; private set { if (string.Equals(remoteId, value, StringComparison.Ordinal)) return; remoteId = value; } }
         string remoteId;
         public DateTime lastKeepalive;
 

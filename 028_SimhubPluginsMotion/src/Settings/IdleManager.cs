@@ -72,7 +72,7 @@ public sealed class IdleManager
                 RearmTimer();
             }
 
-            if (device.PowerSettings.IdleDetectionMode == IdleDetection.GameOrSimhubRunning)
+            if (device.PowerSettings.IdleDetectionMode == IdleDetection.GameConnectOrPausedAndProcess)
             {
                 if (inputData.GameProcessDetected || inputData.GameConnected || inputData.GamePaused)
                 {

@@ -1392,7 +1392,7 @@ namespace Simhub.Plugins.Motion.Settings
                 return new ProfileCreationResult<MotionEffectsProfile> { ApplyDefaultSettings = true };
             }
 
-            var picker = new MotionProfileTemplatePicker(presets, this.CurrentGameFamily, allowBlankProfiles: true, signalManufacturerTemplates: false);
+            var picker = new MotionProfileTemplatePicker(presets, this.CurrentGameFamily, allowSimHubDefaults: true, postConfiguration: false);
             if (await picker.ShowDialogWindowAsync(owner) != DialogResult.OK)
             {
                 return null;
@@ -1417,7 +1417,7 @@ namespace Simhub.Plugins.Motion.Settings
                 return;
             }
 
-            var picker = new MotionProfileTemplatePicker(presets, this.CurrentGameFamily, allowBlankProfiles: false, signalManufacturerTemplates: false);
+            var picker = new MotionProfileTemplatePicker(presets, this.CurrentGameFamily, allowSimHubDefaults: false, postConfiguration: false);
             if (await picker.ShowDialogWindowAsync(owner) != DialogResult.OK || picker.SelectedChoice?.Template == null)
             {
                 return;
@@ -1431,7 +1431,7 @@ namespace Simhub.Plugins.Motion.Settings
                 return;
             }
 
-            this.AddProfile(profile, addCurrentName: false);
+            this.AddProfile(profile);
             this.CurrentProfile = profile;
             this.RefreshManufacturerProfileSuggestion();
         }
@@ -1488,14 +1488,14 @@ namespace Simhub.Plugins.Motion.Settings
                 return;
             }
 
-            var picker = new MotionProfileTemplatePicker(eligiblePresets, this.CurrentGameFamily, allowBlankProfiles: false, signalManufacturerTemplates: true);
+            var picker = new MotionProfileTemplatePicker(eligiblePresets, this.CurrentGameFamily, allowSimHubDefaults: false, postConfiguration: true);
             if (await picker.ShowDialogWindowAsync(owner) != DialogResult.OK || picker.SelectedChoice?.Template == null)
             {
                 return;
             }
 
             var profile = this.CloneProfileTemplate(picker.SelectedChoice.Template);
-            this.AddProfile(profile, addCurrentName: false);
+            this.AddProfile(profile);
             this.CurrentProfile = profile;
         }
 
@@ -1596,7 +1596,7 @@ namespace Simhub.Plugins.Motion.Settings
                 newOutputs.Add(outputPicker.SelectedOutput);
             }
 
-            if (newOutputs.Count == 1 && newOutputs[0].ImportType == ImportType.None)
+            if (newOutputs.Count == 1 && newOutputs[0].ImportType == ImportType.Factory)
             {
                 newOutputs[0].TryLoadDefaultMapping(newGeometry.GetOutputAxis(), newGeometry);
             }
@@ -1773,15 +1773,12 @@ namespace Simhub.Plugins.Motion.Settings
                 }
             }
 
-            await new OutputSettingsDialogV2
+            await new OutputSettingsDialog
             {
-                Settings = this.MotionPluginSettings
+                MotionDevice = this
             }.ShowDialogWindowAsync(dialogOwner, new SimHub.Plugins.UI.SHDialogContentBase.WindowOptions
             {
-                DialogOptions = SimHub.Plugins.UI.DialogOptions.AutoSize
-                                | SimHub.Plugins.UI.DialogOptions.ScrollableContent
-                                | SimHub.Plugins.UI.DialogOptions.Dialog
-                                | SimHub.Plugins.UI.DialogOptions.NoHeader,
+                DialogOptions = SimHub.Plugins.UI.DialogOptions.AutoLimitHeight,
                 WindowStartWidth = 1540,
                 WindowStartHeight = 9999,
             });

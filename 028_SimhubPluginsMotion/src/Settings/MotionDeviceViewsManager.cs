@@ -71,7 +71,7 @@ namespace Simhub.Plugins.Motion.Settings
                 mcSettingsWindow.ActivateSensorPage();
             }
 
-            await mcSettingsWindow.ShowDialogAsync(owner, DialogOptions.Backdrop);
+            await mcSettingsWindow.ShowDialogAsync(owner, DialogOptions.None);
         }
 
         /// <summary>

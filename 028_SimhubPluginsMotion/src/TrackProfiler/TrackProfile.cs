@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Newtonsoft.Json;
+using System.Linq;
 using SimHub.Motion;
 using TaltaZa;
 
@@ -9,7 +10,7 @@ namespace SimHub.Plugins.Motion.TrackProfiler {
     /// Per-track elevation profile sampled every CollectionMeters metres, stored under
     /// PluginsData\MotionTrackProfiles\&lt;game&gt;\&lt;track&gt;\&lt;length&gt;.
     /// </summary>
-    public class TrackProfile {
+    public partial class TrackProfile {
         private bool invalidated;
 
         public double CollectionMeters { get; private set; } = 2;
@@ -56,7 +57,7 @@ namespace SimHub.Plugins.Motion.TrackProfiler {
                 var files = FileOP.GetFilesWithExtension(GetFilePath(GameCode, TrackId, TrackLength), "*.shmtp");
                 // Four or more saved profiles in the folder mark the track as locked, the same as
                 // an explicit track.lock file.
-                if (files.Length >= 4) {
+                if (files.Count() >= 4) {
                     IsLocked = true;
                 }
             }

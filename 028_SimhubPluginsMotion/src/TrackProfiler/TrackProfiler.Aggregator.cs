@@ -18,7 +18,7 @@ using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.Motion.TrackProfiler
 {
-    public class TrackProfileAggregate
+    public partial class TrackProfileAggregate
     {
         public TrackProfile Aggregated { get; private set; }
         public int LoadedRecords { get; private set; }
@@ -97,9 +97,9 @@ namespace SimHub.Plugins.Motion.TrackProfiler
             if (aggregateChanged)
             {
                 
-                var lastValidX = aggregate.X.Reverse().FirstOrDefault(x => x.HasValue).Value;
+                var lastValidX = Enumerable.Reverse(aggregate.X).FirstOrDefault(x => x.HasValue).Value;
                 var firstValidX = aggregate.X.FirstOrDefault(x => x.HasValue).Value;
-                var lastValidY = aggregate.Y.Reverse().FirstOrDefault(y => y.HasValue).Value;
+                var lastValidY = Enumerable.Reverse(aggregate.Y).FirstOrDefault(y => y.HasValue).Value;
                 var firstValidY = aggregate.Y.FirstOrDefault(y => y.HasValue).Value;
                 var dist = Math.Sqrt(Math.Pow(lastValidX - firstValidX, 2) 
                     + Math.Pow(lastValidY - firstValidY, 2));

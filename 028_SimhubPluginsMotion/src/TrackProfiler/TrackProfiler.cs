@@ -9,7 +9,7 @@ using System.CodeDom;
 
 namespace SimHub.Plugins.Motion.TrackProfiler
 {
-    public class TrackProfiler
+    public partial class TrackProfiler
     {
         TrackProfile currentTrackProfile;
         TrackProfileAggregator trackProfileAggregator;

@@ -202,7 +202,7 @@ namespace SimHub.Plugins.Motion.Transitions
         {
             // Continuous Yaw uses the Unbounded config, with its faster limits. The lookup throws
             // if a unit kind has no entry.
-            if (axis == MotionAxis.Yaw && IsContinousYaw)
+            if (axis == MotionAxis.YawDegrees && IsContinousYaw)
             {
                 return _configs[(axis.GetUnitKind(), MotionKind.Unbounded)];
             }
@@ -357,7 +357,7 @@ namespace SimHub.Plugins.Motion.Transitions
                 axisState.Current = nextCurrent;
                 // ── Eased handoff: blend from protected tracking back to live ──
                 double normalised = (axisState.ExitTimer / 0.5).Clamp(0.0, 1.0);
-                double blend = TransitionHelpers.EaseInOut(normalised);
+                double blend = TransitionHelpers.EaseInOut(normalised, 0, 1);
                 // ExitProtection runs before the blended value is written, so the final frame
                 // still outputs the fully blended (live) value. From the next frame the axis
                 // follows live directly.
@@ -434,7 +434,7 @@ namespace SimHub.Plugins.Motion.Transitions
                 else
                 {
                     double normalised = (s.ExitTimer / 0.5).Clamp(0.0, 1.0);
-                    double blend = TransitionHelpers.EaseInOut(normalised);
+                    double blend = TransitionHelpers.EaseInOut(normalised, 0, 1);
                     sum += blend;
                 }
             }
@@ -454,7 +454,7 @@ namespace SimHub.Plugins.Motion.Transitions
             // Continuous-axis unwrapping only applies to Yaw and only
             // when IsContinousYaw is set. Without that flag Yaw is treated
             // as a regular finite axis.
-            return axis == MotionAxis.Yaw && IsContinousYaw;
+            return axis == MotionAxis.YawDegrees && IsContinousYaw;
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace SimHub.Plugins.Motion.Transitions
         public double Current;
         public double Velocity;
 
-        public AxisProtectionPhase Phase = AxisProtectionPhase.Normal;
+        public AxisProtectionPhase Phase = AxisProtectionPhase.Unprotected;
 
         public double ProtectionTimer = 0.0;
         public double StallRemaining;
@@ -44,7 +44,7 @@ namespace SimHub.Plugins.Motion.Transitions
 
         public double Current                       { get; set; }
         public double Velocity                      { get; set; }
-        public AxisProtectionPhase Phase            { get; set; } = AxisProtectionPhase.Normal;
+        public AxisProtectionPhase Phase            { get; set; } = AxisProtectionPhase.Unprotected;
         public double ProtectionTimer               { get; set; } = 0.0;
         public double LastProtectionDuration        { get; set; } = 0.0;
         public double StallRemaining                { get; set; }

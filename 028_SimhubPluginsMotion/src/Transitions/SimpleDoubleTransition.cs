@@ -38,6 +38,32 @@ namespace SimHub.Plugins.Motion.Transitions
         }
 
         /// <summary>
+        /// Moves the last value toward the target at the raise or reduction rate (changes per second);
+        /// a reduction waits ReductionDelaySeconds after the last raise. The first call takes the target.
+        /// </summary>
+        public double GetValue(ITimeData timeData, double target)
+        {
+            if (lastValue == null)
+            {
+                lastValue = target;
+                lastRaise = timeData;
+                return target;
+            }
+            var current = lastValue.Value;
+            if (target >= current)
+            {
+                current = System.Math.Min(target, current + ChangesPerSecondRaise * timeData.ClampedDtSeconds);
+                lastRaise = timeData;
+            }
+            else if (lastRaise == null || (timeData.TimeMs - lastRaise.TimeMs) / 1000 >= ReductionDelaySeconds)
+            {
+                current = System.Math.Max(target, current - ChangesPerSecondReduction * timeData.ClampedDtSeconds);
+            }
+            lastValue = current;
+            return current;
+        }
+
+        /// <summary>
         /// The copy keeps the rates and the delay but drops lastValue and lastRaise.
         /// </summary>
         internal SimpleDoubleTransition Recreate()

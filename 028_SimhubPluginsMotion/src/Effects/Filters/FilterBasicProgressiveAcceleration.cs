@@ -47,6 +47,35 @@ namespace SimHub.Plugins.Motion.Effects.Filters
                 target = newTarget;
             }
 
+            /// <summary>
+            /// Moves the position toward the target: the speed grows by at most Acceleration per
+            /// second (and MaxSpeed), and drops in time to stop on the target without passing it.
+            /// </summary>
+            public double Update(double dt, double newTarget)
+            {
+                SetTarget(newTarget);
+                if (!positionInitialized)
+                {
+                    position = target;
+                    velocity = 0;
+                    positionInitialized = true;
+                    return position;
+                }
+                var diff = target - position;
+                direction = Math.Sign(diff);
+                var stopSpeed = Math.Sqrt(2 * Acceleration * Math.Abs(diff));
+                var desired = direction * Math.Min(MaxSpeed, stopSpeed);
+                var maxChange = Acceleration * dt;
+                velocity += Math.Max(-maxChange, Math.Min(maxChange, desired - velocity));
+                position += velocity * dt;
+                if (Math.Sign(target - position) != direction)
+                {
+                    position = target;
+                    velocity = 0;
+                }
+                return position;
+            }
+
             public double GetPosition() => position;
             public double GetVelocity() => velocity;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Models;
+using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.Motion.Effects.Filters
 {

@@ -74,7 +74,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 // The label follows the mode: in direct mode it shows the slip angle range,
                 // otherwise the velocity range, followed by the front and rear maximum travel in
                 // mm.
-                if (Settings.TractionLossMode == TractionLossMode.Direct)
+                if (Settings.TractionLossMode == TractionLossMode.TractionLoss)
                     return Settings.TractionLossRange.Input.ToString("0.0") + "° > " +
                            Settings.GetFrontMaxOutputRange().ToString("0") + "mm," +
                            Settings.GetRearMaxOutputRange().ToString("0") + "mm";

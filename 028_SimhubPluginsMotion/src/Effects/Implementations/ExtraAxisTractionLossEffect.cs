@@ -84,7 +84,7 @@ public class ExtraAxisTractionLossEffect : MotionEffectBase<ExtraAxisTractionLos
         {
             // The label follows the active mode: the acceleration range in Acceleration mode,
             // otherwise the velocity range.
-            if (Settings.TractionLossMode == TractionLossMode.Acceleration) return Settings.TractionLossRange.GetRangeLabel();
+            if (Settings.TractionLossMode == TractionLossMode.TractionLoss) return Settings.TractionLossRange.GetRangeLabel();
             return Settings.VelocityRange.GetRangeLabel();
         }
     }

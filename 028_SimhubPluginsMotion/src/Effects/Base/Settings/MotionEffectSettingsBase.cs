@@ -53,8 +53,8 @@ namespace SimHub.Plugins.Motion.Effects.Base.Settings
             // mismatched class fails the first time it is created.
             if (this is ISimpleRangeSettings && !(this is INegativePositiveRangeSettings))
             {
-                if (this.GetType().GetProperty(nameof(INegativePositiveRangeSettings.SeparatePositiveNegative)) != null ||
-                    this.GetType().GetProperty(nameof(INegativePositiveRangeSettings.MaxOutputRangeNegative)) != null)
+                if (this.GetType().GetProperty("SeparatePositiveNegative") != null ||
+                    this.GetType().GetProperty("MaxOutputRangeNegative") != null)
                 {
                     System.Diagnostics.Debugger.Break();
                     throw new InvalidOperationException($"The settings class {this.GetType().Name} implements ISimpleRangeSettings but has properties that are only valid for INegativePositiveRangeSettings. Please remove the properties or implement INegativePositiveRangeSettings.");

@@ -128,7 +128,7 @@ public partial class TractionLossEffectHelper
             return ( -data.DirectTractionLoss, settings.TractionLossRange.GetBounds(capabilities));
         }
         double angle = 0;
-        if (settings.TractionLossMode == TractionLossMode.MotionBased)
+        if (settings.TractionLossMode == TractionLossMode.TractionLoss)
         {
             double yawRateDiff = 0;
             // Runs before the speed check, so the yaw history keeps filling at low speed.

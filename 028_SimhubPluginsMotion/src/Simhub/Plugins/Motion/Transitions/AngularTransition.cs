@@ -40,7 +40,7 @@ namespace SimHub.Plugins.Motion.Transitions
                 var pitch = Math.Abs(transitionedState.PitchDegrees - lastMotionState.PitchDegrees);
                 var roll = Math.Abs(transitionedState.RollDegrees - lastMotionState.RollDegrees);
 
-                geometryLimitHitsCounter?.AddAngualLimiterHit(timeData);
+                geometryLimitHitsCounter?.AddAngularLimiterHit(timeData);
             }
 
             // A copy is stored so later edits to the returned state cannot change the reference.
