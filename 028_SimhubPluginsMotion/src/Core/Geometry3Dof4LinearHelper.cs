@@ -101,7 +101,7 @@ namespace SimHub.Plugins.Motion.Core
 
                                 return newUsage;
                             },
-                            valueToSearchFor, epsilon: 0.0001);
+                            valueToSearchFor, 0.0, 1.0, 0.0001, 20);
 
                         // If the search fails, the last scale that worked is kept, so the output
                         // holds steady instead of jumping.

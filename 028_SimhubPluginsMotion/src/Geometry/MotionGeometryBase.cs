@@ -76,7 +76,7 @@ namespace SimHub.Plugins.Motion.Geometry
                 }
 
                 this.simulatorControl = value;
-                OnPropertyChanged(nameof(this.GetSimulatorControl));
+                RaisePropertyChanged(this, nameof(this.GetSimulatorControl));
             }
         }
 
@@ -96,7 +96,7 @@ namespace SimHub.Plugins.Motion.Geometry
                 }
 
                 this.variationName = value;
-                OnPropertyChanged(nameof(this.VariationName));
+                RaisePropertyChanged(this, nameof(this.VariationName));
             }
         }
 

@@ -17,7 +17,7 @@ namespace SimHub.Plugins.Motion.Geometry
         /// <summary>
         /// Derived from Role; it changes only when Role is reassigned.
         /// </summary>
-        public string DisplayName => Role.GetDescription();
+        public string DisplayName => WelraLix.EnumLoc.GetDescription(Role);
         /// <summary>
         /// Set only for belt roles; stays 0 for other roles.
         /// </summary>

@@ -499,7 +499,12 @@ namespace SimHub.Plugins.Motion.Effects.Base
         /// effect belongs to a profile.
         /// </summary>
         protected string SwitchIcon(string normal, string flight)
-            => "/SimHub.Plugins.Motion;component/Ressources/" + (ParentProfile.TargetGameFamily == GameFamily.Flight ? flight : normal);
+            => RessourcesBasePath + (ParentProfile.TargetGameFamily == GameFamily.Flight ? flight : normal);
+
+        /// <summary>
+        /// Pack URI of the part's pictures; the icon paths are relative to it.
+        /// </summary>
+        protected const string RessourcesBasePath = "/SimHub.Plugins.Motion;component/Ressources/";
 
         #endregion
 

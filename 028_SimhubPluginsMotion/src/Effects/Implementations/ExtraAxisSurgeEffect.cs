@@ -92,7 +92,7 @@ internal class ExtraAxisSurgeEffect : MotionEffectBase<SurgeEffectSettings>, IDy
         // The raw surge is passed alongside the processed value; manual invert is disabled when
         // ForwardWhenBraking is set, since that option already decides the direction.
         yield return new MotionEffectComponent(MotionTarget, GetMotionAxis(), data.AccelerationSurge, processedValue,
-            effectBounds, axisCanFlip: true, allowManualInvert: !settings.ForwardWhenBraking);
+            effectBounds, clampOutput: true, reverseDirection: !settings.ForwardWhenBraking);
     }
 
     /// <summary>

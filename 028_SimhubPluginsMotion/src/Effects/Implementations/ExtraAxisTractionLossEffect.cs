@@ -114,7 +114,7 @@ public class ExtraAxisTractionLossEffect : MotionEffectBase<ExtraAxisTractionLos
             settings, washout, axisCapabilities);
 
         components.Add(new MotionEffectComponent(MotionTarget, OutputAxis, rawValue, processedValue,
-            effectBounds, axisCanFlip: true, allowManualInvert: false));
+            effectBounds, clampOutput: true, reverseDirection: false));
 
         return components;
     }

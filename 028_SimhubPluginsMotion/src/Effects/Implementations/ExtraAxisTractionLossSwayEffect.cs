@@ -77,7 +77,7 @@ internal class ExtraAxisTractionLossSwayEffect : SimpleRangeEffect<ExtraAxisTrac
         effectBounds = DynamicRangeCompressionHelper.Compute(settings, processedValue, data.TimeData, effectBounds);
 
         yield return new MotionEffectComponent(MotionTarget, MotionAxis.ExtraTLDegrees, data.AccelerationSway, processedValue,
-            effectBounds, axisCanFlip: true, allowManualInvert: false);
+            effectBounds, clampOutput: true, reverseDirection: false);
     }
 
     protected override bool AvailableOnCurrentPlatform(IMotionGeometry geometry)

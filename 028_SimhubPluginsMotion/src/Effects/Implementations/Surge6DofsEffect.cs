@@ -88,7 +88,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
 
             // The raw acceleration is passed alongside the processed value; the last argument
             // inverts direction unless forward-when-braking is set.
-            yield return new MotionEffectComponent(MotionTarget, MotionAxis.SurgeMm, data.AccelerationSurge, value, bounds, applySmoothing: true, !settings.ForwardWhenBraking);
+            yield return new MotionEffectComponent(MotionTarget, MotionAxis.SurgeMm, data.AccelerationSurge, value, bounds, clampOutput: true, !settings.ForwardWhenBraking);
         }
 
         public override string RangeLabel => Settings.GetRangeLabel();

@@ -97,7 +97,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
 
             // The unflipped raw acceleration is reported as input, and no extra inversion is
             // requested here since the sign was handled above.
-            yield return new MotionEffectComponent(MotionTarget, MotionAxis.SwayMm, data.AccelerationSway, value, bounds, applySmoothing: true, false);
+            yield return new MotionEffectComponent(MotionTarget, MotionAxis.SwayMm, data.AccelerationSway, value, bounds, clampOutput: true, false);
         }
 
         public override bool IsAvailableOnCurrentGame(FeedbackCapabilities feedbackCapabilities)

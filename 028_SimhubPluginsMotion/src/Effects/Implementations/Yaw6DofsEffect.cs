@@ -175,7 +175,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 bounds = DynamicRangeCompressionHelper.Compute(settings, value, data.TimeData, bounds);
 
 
-                yield return new MotionEffectComponent(MotionTarget, GetYawAxis(), -data.OrientationYawDegrees, -value, bounds, applySmoothing: true, false);
+                yield return new MotionEffectComponent(MotionTarget, GetYawAxis(), -data.OrientationYawDegrees, -value, bounds, clampOutput: true, false);
             }
 
         }

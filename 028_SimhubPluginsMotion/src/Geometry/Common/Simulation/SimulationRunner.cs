@@ -243,9 +243,9 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Simulation
                         return metricGetter();
                     },
                     target: currentScale * currentMetric,
-                    min: 0.0,
-                    max: 1.0,
-                    precision: 0.0001,
+                    lowerBound: 0.0,
+                    upperBound: 1.0,
+                    acceptablePrecision: 0.0001,
                     maxIterations: 20);
 
                 if (searchResult.Found)
