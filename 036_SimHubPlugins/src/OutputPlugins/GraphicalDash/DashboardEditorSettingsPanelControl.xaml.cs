@@ -352,6 +352,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
             public override string GetEnumValue(object enumValue)
                 => _inner.GetEnumValue(enumValue);
+
+            public override bool HasParseMethod(Type type) => _inner.HasParseMethod(type);
+
+            public override object Parse(string value, Type type) => _inner.Parse(value, type);
         }
 
 
