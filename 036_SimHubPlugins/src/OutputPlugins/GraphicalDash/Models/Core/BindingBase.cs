@@ -28,6 +28,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 
         protected void NotifyPropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
 
+        protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<System.Func<T>> property) => OnPropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+
         [JsonIgnore, Browsable(false), WebIgnore]
         public virtual Dashboard Owner { get; set; }
 
