@@ -91,7 +91,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.UI
                 // The black base is padded to the swatch count before merging. This way a result
                 // shorter than the swatch list still leaves every index readable, and the extra
                 // swatches stay black.
-                var r = new LedResult(null);
+                var r = new LedResult(TaltaZa.HSLPreference.Default);
                 r.Fill(colors.Count, System.Drawing.Color.Black);
                 r.Merge(res);
                 for (var i = 0; i < colors.Count; i++)

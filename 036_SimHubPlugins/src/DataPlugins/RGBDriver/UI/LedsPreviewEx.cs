@@ -27,7 +27,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.UI
         public static readonly DependencyProperty InstantPreviewResizeProperty = DependencyProperty.Register("InstantPreviewResize", typeof(bool), typeof(LedsPreviewEx), new PropertyMetadata(false));
         public static readonly DependencyProperty LedBorderThicknessProperty = DependencyProperty.Register("LedBorderThickness", typeof(int), typeof(LedsPreviewEx), new PropertyMetadata(2));
         public static readonly DependencyProperty LedCornerRadiusProperty = DependencyProperty.Register("LedCornerRadius", typeof(int), typeof(LedsPreviewEx), new PropertyMetadata(4));
-        public static readonly DependencyProperty LedResultProperty = DependencyProperty.Register("LedResult", typeof(LedResult), typeof(LedsPreviewEx), new PropertyMetadata(new LedResult(null), changedCallBack));
+        public static readonly DependencyProperty LedResultProperty = DependencyProperty.Register("LedResult", typeof(LedResult), typeof(LedsPreviewEx), new PropertyMetadata(new LedResult(TaltaZa.HSLPreference.Default), changedCallBack));
         public static readonly DependencyProperty LedSizeProperty = DependencyProperty.Register("LedSize", typeof(int), typeof(LedsPreviewEx), new PropertyMetadata(16));
         public static readonly DependencyProperty ModelProperty = DependencyProperty.Register("Model", typeof(LedPreviewModel), typeof(LedsPreviewEx), new PropertyMetadata(null));
         public static readonly DependencyProperty LedSplitProperty = DependencyProperty.Register("LedSplit", typeof(LedSplit), typeof(LedsPreviewEx), new PropertyMetadata(null, changedCallBack));
@@ -117,7 +117,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.UI
                 count = preview.ForcedLedcount;
                 // With a forced count, an empty result stands in for a null one so that the
                 // indexing below still works.
-                ledResult = ledResult ?? new LedResult(null);
+                ledResult = ledResult ?? new LedResult(TaltaZa.HSLPreference.Default);
             }
             else
             {
