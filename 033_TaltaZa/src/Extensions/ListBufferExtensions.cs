@@ -1,4 +1,4 @@
-// Written for 028's motion effects and settings: the double-buffer, any-of and in-place sort helpers their callers use; no TaltaZa file declared them.
+// Written for 028's motion effects and settings: the double-buffer, max-by, any-of and in-place sort helpers their callers use; no TaltaZa file declared them.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,6 +17,27 @@ namespace TaltaZa.Extensions
             target.Clear();
             target.AddRange(items);
             return target;
+        }
+
+        /// <summary>
+        /// The item with the largest key (the first of equal ones); default for an empty source.
+        /// </summary>
+        public static T MaxBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> selector) where TKey : IComparable<TKey>
+        {
+            var found = false;
+            T best = default(T);
+            TKey bestKey = default(TKey);
+            foreach (var item in source)
+            {
+                var key = selector(item);
+                if (!found || key.CompareTo(bestKey) > 0)
+                {
+                    best = item;
+                    bestKey = key;
+                    found = true;
+                }
+            }
+            return best;
         }
 
         /// <summary>

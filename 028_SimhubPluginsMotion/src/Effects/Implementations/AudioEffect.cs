@@ -197,14 +197,14 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
              }
             if (primaryHeaveChildOutput.IsActive)
             {
-                foreach (var he in primaryHeaveChildOutput.AttachedGeometry.GetHapticsFromCorners(G2Actuators.HapticPattern.LeftRight, res, 1, primaryHeaveChildOutput.OutputValue / 2, true, null).ToList())
+                foreach (var he in primaryHeaveChildOutput.AttachedGeometry.GetHapticsFromCorners(Geometry.G2Actuators.HapticPattern.LeftRight, res, 1, primaryHeaveChildOutput.OutputValue / 2, true, null).ToList())
                 {
                     yield return he;
                 }
             }
             if (secondaryHeaveChildOutput.IsActive)
             {
-                foreach (var he in secondaryHeaveChildOutput.AttachedGeometry.GetHapticsFromCorners(G2Actuators.HapticPattern.LeftRight, res, 1, secondaryHeaveChildOutput.OutputValue / 2, true, null).ToList())
+                foreach (var he in secondaryHeaveChildOutput.AttachedGeometry.GetHapticsFromCorners(Geometry.G2Actuators.HapticPattern.LeftRight, res, 1, secondaryHeaveChildOutput.OutputValue / 2, true, null).ToList())
                 {
                     yield return he;
                 }

@@ -27,7 +27,7 @@ public class ExtraAxisBeltSurgeEffect : MotionEffectBase<ExtraAxisBeltSurgeEffec
     public bool HasBrake
     {
       get => hasBrake;
-      private set => Set(ref hasBrake, value);
+      private set => hasBrake = value;
     }
     
     public override Type GetSyncParentEffectType()
@@ -86,7 +86,7 @@ public class ExtraAxisBeltSurgeEffect : MotionEffectBase<ExtraAxisBeltSurgeEffec
         
         // Brake input from 0 up to the threshold is eased from 0 to 1 and scales only positive
         // surge, so negative surge gives no belt movement in this mode.
-        surge = MathExtensions.Offset(0, brakingThreshold, data.Brake, true).EaseInOut(0, 1) * Math.Max(0, surge);
+        surge = (float)(SimHub.Plugins.Motion.Transitions.TransitionHelpers.EaseInOut(MathExtensions.Offset(0, brakingThreshold, data.Brake, true), 0, 1) * Math.Max(0, surge));
         // Braking-only output is always applied without reversal, whatever the ReverseDirection
         // setting.
         reverse = false;
@@ -122,9 +122,9 @@ public class ExtraAxisBeltSurgeEffect : MotionEffectBase<ExtraAxisBeltSurgeEffec
     {
       // True if the platform exposes any of the centre, left or right belt tensioner axes; a null
       // geometry gives false.
-      return geometry?.GetInputMotionAxis(withInput: true, withEffect: true)?.Any(i =>
-        i == MotionAxis.ExtraBeltTensionerCenterPercent) == true || geometry?.GetInputMotionAxis(withInput: true, withEffect: true)?.Any(i =>
-        i == MotionAxis.ExtraBeltTensionerLeftPercent) == true || geometry?.GetInputMotionAxis(withInput: true, withEffect: true)?.Any(i =>
+      return geometry?.GetInputMotionAxis(true, true)?.Any(i =>
+        i == MotionAxis.ExtraBeltTensionerCenterPercent) == true || geometry?.GetInputMotionAxis(true, true)?.Any(i =>
+        i == MotionAxis.ExtraBeltTensionerLeftPercent) == true || geometry?.GetInputMotionAxis(true, true)?.Any(i =>
         i == MotionAxis.ExtraBeltTensionerRightPercent) == true;
     }
 }

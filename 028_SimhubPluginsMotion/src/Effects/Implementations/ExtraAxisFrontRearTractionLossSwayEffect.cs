@@ -78,7 +78,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             var bounds = settings.GetBounds(axisCapabilities);
             // Washout is applied before compression, so the compressor sees the washed-out value
             // rather than the raw acceleration.
-            value = washout.Process(settings, value, bounds);
+            value = (float)washout.Process(settings, value, bounds);
 
             bounds = DynamicRangeCompressionHelper.Compute(settings, value, data.TimeData, bounds);
 

@@ -32,7 +32,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             Settings.ScalingRange.Input = 15;
             Settings.ScalingRange.Output = 10;
             
-            if(targetGameFamily == GameFamily.F1)
+            if(targetGameFamily == GameFamily.F1Codemasters)
             {
                 Settings.Smoothing = 70;
                 Settings.ScalingRange.Input = 20;

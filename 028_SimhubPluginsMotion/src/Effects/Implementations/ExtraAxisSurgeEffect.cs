@@ -85,7 +85,7 @@ internal class ExtraAxisSurgeEffect : MotionEffectBase<SurgeEffectSettings>, IDy
 
         // Washout runs before compression, so the compression helper sees the washed-out value
         // rather than the raw acceleration.
-        processedValue = washout.Process(settings, processedValue, effectBounds);
+        processedValue = (float)washout.Process(settings, processedValue, effectBounds);
 
         effectBounds = DynamicRangeCompressionHelper.Compute(settings, processedValue, data.TimeData, effectBounds);
 

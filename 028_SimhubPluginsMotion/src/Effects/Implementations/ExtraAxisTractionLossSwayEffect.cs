@@ -72,7 +72,7 @@ internal class ExtraAxisTractionLossSwayEffect : SimpleRangeEffect<ExtraAxisTrac
         var effectBounds = settings.GetBounds(axisCapabilities);
 
         // Washout comes first and compression second, matching the order used by the surge effect.
-        processedValue = washout.Process(settings, processedValue, effectBounds);
+        processedValue = (float)washout.Process(settings, processedValue, effectBounds);
 
         effectBounds = DynamicRangeCompressionHelper.Compute(settings, processedValue, data.TimeData, effectBounds);
 

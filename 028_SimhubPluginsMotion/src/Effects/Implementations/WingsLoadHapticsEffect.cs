@@ -36,7 +36,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         public override string AxisIcon => "/SimHub.Plugins.Motion;component/Ressources/Icons/MotionHaptics.png";
         public override string Name => "Wings load";
         public override string Description => "Simulate vibrations when changing direction";
-        public override string Icon => "/" + PluginSystemMotion.Manifest.AssemblyName + ";component/Ressources/FlightWingsLoad.png";
+        public override string Icon => RessourcesBasePath + "FlightWingsLoad.png";
         public override MotionCategory MotionCategory => MotionCategory.Haptic;
         public override Control SettingsControl => new WingsLoadHapticsEffectUI() { WingsLoadHapticsEffect = this };
         public override string RangeLabel => Settings.Sensitivity.ToString("0") + "% sensibility";
