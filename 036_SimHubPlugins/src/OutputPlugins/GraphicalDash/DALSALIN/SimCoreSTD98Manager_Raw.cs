@@ -1,4 +1,4 @@
-using SimHub.Plugins.OutputPlugins.GraphicalDash.DALSALIN.Base.DeviceManager;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.DALSALIN
 {
