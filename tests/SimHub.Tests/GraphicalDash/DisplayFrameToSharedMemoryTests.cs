@@ -14,6 +14,7 @@ using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.MMF;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.MMF;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using Xunit;
 
 namespace SimHub.Tests.GraphicalDash
@@ -42,7 +43,8 @@ namespace SimHub.Tests.GraphicalDash
             public bool IsDirty => true;
             public string LoadedUrl;
             public void Load(string url) => LoadedUrl = url;
-            public void ExecuteJavaScriptAsync(string script) { }
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Scripts = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            public void ExecuteJavaScriptAsync(string script) => Scripts.Enqueue(script);
             public Task<JavascriptResponseEx> EvaluateJavaScriptAsync(string script) => Task.FromResult(new JavascriptResponseEx { Success = true });
             public void SetStartupJavascript(string startupJavascript) { }
             public void SetTouchPoints(OfflineWebBrowserTouchPoint[] points) { }
@@ -70,6 +72,45 @@ namespace SimHub.Tests.GraphicalDash
             Directory.Delete(root, true);
         }
 
+        /// <summary>A generic shared-memory screen as the devices registry makes it, showing the dashboard Alpha.</summary>
+        private static BitmapDisplayDevice<GenericMMFSettings> NewScreen(string screenId)
+        {
+            var settings = new GenericMMFSettings { AttachToSpecificId = true, RequestedId = screenId, RefreshRateLimit = 0 };
+            // The preset's constructor subscribes through WeakEventManager`2, which Mono's WindowsBase lacks.
+            settings.BrightnessPreset = (IntBrightnessPreset)FormatterServices.GetUninitializedObject(typeof(IntBrightnessPreset));
+            var device = new BitmapDisplayDevice<GenericMMFSettings>(settings);
+            device.SetDashboard("Alpha");
+            return device;
+        }
+
+        [Fact]
+        public void ScreenActionReachesTheShownDashboardPage()
+        {
+            var browser = new FrameBrowser { Bitmap = new byte[FrameSize] };
+            COfflineWebBrowserFactory.Factory = fps => browser;
+            var device = NewScreen(Guid.NewGuid().ToString("N"));
+            device.Init(manager);
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 20000 && browser.LoadedUrl == null)
+                {
+                    var data = manager.LastData;
+                    device.StartUpdate(manager, ref data, false);
+                    Thread.Sleep(100);
+                }
+                Assert.NotNull(browser.LoadedUrl);
+
+                device.TriggerAction(DashActions.NextScreen);
+
+                Assert.Contains("window.simhub.client.actionTriggered(7, 'NextScreen');", browser.Scripts);
+            }
+            finally
+            {
+                device.End();
+            }
+        }
+
         [Fact]
         public void RenderedFramePixelsReachTheDisplayProgramsSharedMemory()
         {
@@ -80,11 +121,7 @@ namespace SimHub.Tests.GraphicalDash
             COfflineWebBrowserFactory.Factory = fps => browser;
 
             var screenId = Guid.NewGuid().ToString("N");
-            var settings = new GenericMMFSettings { AttachToSpecificId = true, RequestedId = screenId, RefreshRateLimit = 0 };
-            // The preset's constructor subscribes through WeakEventManager`2, which Mono's WindowsBase lacks.
-            settings.BrightnessPreset = (IntBrightnessPreset)FormatterServices.GetUninitializedObject(typeof(IntBrightnessPreset));
-            var device = new BitmapDisplayDevice<GenericMMFSettings>(settings);
-            device.SetDashboard("Alpha");
+            var device = NewScreen(screenId);
             // The display program's side: the shared memory it reads the frames from.
             using (var display = MemoryMappedFile.CreateNew("SimHubDashRender" + screenId, FrameSize))
             using (var view = display.CreateViewAccessor(0, FrameSize))
