@@ -97,7 +97,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         }
 
         /// <summary>
-        /// The screen's settings page (UI/BitmapDisplayControls) is shown by the devices screen.
+        /// No file holds a settings page for the bitmap screens (UI/BitmapDisplayControls is a dialog of its own); none until one is built.
         /// </summary>
         public override IEnumerable<DeviceSettingControl> GetSettingsControls()
         {
