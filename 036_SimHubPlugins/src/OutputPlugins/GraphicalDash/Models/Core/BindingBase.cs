@@ -28,6 +28,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 
         protected void NotifyPropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
 
+        protected void UpdateAppearance(string propertyName) => OnPropertyChanged(propertyName);
+
+        protected void NotifyChange<T>(System.Linq.Expressions.Expression<System.Func<T>> property) => RaisePropertyChanged(property);
+
         protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<System.Func<T>> property) => OnPropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
 
         [JsonIgnore, Browsable(false), WebIgnore]

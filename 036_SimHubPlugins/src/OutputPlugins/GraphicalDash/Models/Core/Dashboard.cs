@@ -38,6 +38,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public EditorModel Editor { get; private set; }
 
         /// <summary>
+        /// The images its URL image items download, shared by the items so one address is fetched once.
+        /// </summary>
+        [JsonIgnore]
+        internal UrlImageCache UrlImageCache { get; } = new UrlImageCache();
+
+        /// <summary>
         /// Screens locked behind a condition are all shown (debug runs).
         /// </summary>
         [JsonIgnore]
