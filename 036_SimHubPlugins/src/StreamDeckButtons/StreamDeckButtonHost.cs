@@ -71,7 +71,7 @@ namespace SimHub.Plugins.StreamDeckButtons
         {
             // When editing a template, every state's label is rendered for preview and nothing is
             // sent to the key.
-            if (IsEdit && ButtonInstance.InstanceMode == InstanceMode.Template)
+            if (IsEdit && ButtonInstance.InstanceMode == StreamDeckButtonInstanceMode.Template)
             {
                 foreach (var state in ButtonSettings.States)
                 {
@@ -168,7 +168,7 @@ namespace SimHub.Plugins.StreamDeckButtons
 
             // The state moves only after the actions have started, so the press runs the state
             // that was shown.
-            if (ButtonSettings.StateToggleMode == StateToggleMode.OnKeyDown)
+            if (ButtonSettings.StateToggleMode == StateToggleMode.Press)
             {
                 lastActiveState = ButtonSettings.States.NextCycleOrFirst(activeState);
             }

@@ -1,15 +1,15 @@
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using System;
+using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Media;
 using TaltaZa.Extensions;
+using SimHub.Plugins.StreamDeckButtons.Models;
 
 namespace SimHub.Plugins.StreamDeckButtons
 {
-    public enum LabelMode { Static, Dynamic }
-    
-    public class StreamDeckButtonSetting : INotifyPropertyChanged
+    public partial class StreamDeckButtonSetting : INotifyPropertyChanged
     {
         /// <summary>
         /// A new random Uid is made for each instance; the setter can replace it, and it only
@@ -34,7 +34,8 @@ namespace SimHub.Plugins.StreamDeckButtons
             }
         }
 
-        public StreamDeckButtonState DefaultState { get;} = new StreamDeckButtonState();
+        [Newtonsoft.Json.JsonIgnore]
+        public StreamDeckButtonState DefaultState => States.First();
 
         public ObservableCollection<StreamDeckButtonConditionalState> SecondaryStates
         {
@@ -58,7 +59,7 @@ namespace SimHub.Plugins.StreamDeckButtons
         }
     }
 
-    public class StreamDeckButtonState
+    public partial class StreamDeckButtonState
     {
         public string StaticLabel { get; set; }
         

@@ -2,16 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using GameReaderCommon;
-using SimHub.Plugins.Devices.USB.DataHandling;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.GenericMHArgbDash.Widgets.Base;
 using SimHub.Plugins.StreamDeckButtons.Models;
-using WindowsInput;
 using TaltaZa.Extensions;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 
 namespace SimHub.Plugins.StreamDeckButtons
 {
-	internal class StreamDeckPlugin
+	public class StreamDeckPlugin : IStreamDeckPlugin
 	{
 		public HashSet<StreamDeckButtonHost> Buttons { get; } = new HashSet<StreamDeckButtonHost>();
 
@@ -47,7 +45,7 @@ namespace SimHub.Plugins.StreamDeckButtons
 			lock (Buttons) //We must ensure to not have a race condition against the update method.
 			{
 				var toUnRegister = Buttons.Where(i => i.ButtonInstance.Uid == buttonInstance.Uid && i.IsEdit == edit && i.HostUniqueId == hostUniqueId).ToList();
-				Buttons.RemoveAll(toUnRegister);
+				Buttons.RemoveAll(toUnRegister.Contains);
 				// Stopped after removal so that actions held by a removed key do not keep running
 				// with no key-up to end them.
 				foreach (var button in toUnRegister)

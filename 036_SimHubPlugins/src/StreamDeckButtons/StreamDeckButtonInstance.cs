@@ -1,0 +1,27 @@
+using System;
+using Newtonsoft.Json;
+using SimHub.Plugins.StreamDeckButtons.Models;
+
+namespace SimHub.Plugins.StreamDeckButtons
+{
+    /// <summary>
+    /// One key placed on a Stream Deck: its id, its mode and its button settings, as the key's
+    /// settings message sends them.
+    /// </summary>
+    public class StreamDeckButtonInstance
+    {
+        public Guid Uid { get; set; } = Guid.NewGuid();
+
+        public StreamDeckButtonInstanceMode InstanceMode { get; set; }
+
+        public StreamDeckButtonSetting StreamDeckButtonSetting { get; set; } = new StreamDeckButtonSetting();
+
+        /// <summary>
+        /// The state that the key shows, as its host last worked it out.
+        /// </summary>
+        [JsonIgnore]
+        public StreamDeckButtonState ActiveState { get; set; }
+
+        public StreamDeckButtonSetting GetActiveSettings() => StreamDeckButtonSetting;
+    }
+}
