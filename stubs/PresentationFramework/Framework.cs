@@ -3,8 +3,8 @@
 // the message box that the UDP port check names (shows nothing; answers OK), and the FrameworkElement
 // type that the licence manager's stored delegates name (a type only, so that class loads), and the Control
 // and UserControl types of a plugin's settings screen, the TabItem of a game's configuration tabs, and the
-// Thickness that a LED module's colour manager keeps as a field (types only, so those classes load). It holds no
-// Window: the tests' WpfFact looks for that type to tell whether the real WPF is there.
+// Thickness that a LED module's colour manager keeps as a field, and the Window that the LED drivers keep their
+// editor in (types only, so those classes load).
 namespace System.ComponentModel
 {
     public static class DesignerProperties
@@ -89,6 +89,13 @@ namespace System.Windows.Controls
     }
 
     public class TabItem : HeaderedContentControl
+    {
+    }
+}
+
+namespace System.Windows
+{
+    public class Window : System.Windows.Controls.ContentControl
     {
     }
 }

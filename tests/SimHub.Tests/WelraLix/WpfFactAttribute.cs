@@ -11,9 +11,9 @@ namespace SimHub.Tests.WelraLix
     {
         public WpfFactAttribute()
         {
-            if (Type.GetType("System.Windows.Window, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null)
+            if (Type.GetType("Mono.Runtime") != null)
             {
-                Skip = "PresentationFramework is not available here";
+                Skip = "WPF does not run under Mono";
             }
         }
     }

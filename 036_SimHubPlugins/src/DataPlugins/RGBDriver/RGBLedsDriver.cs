@@ -12,6 +12,7 @@ using SimHub.Plugins.DataPlugins.RGBDriverCommon;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.UI;
 using TaltaZa;
+using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.DataPlugins.RGBDriver
 {
@@ -101,11 +102,29 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
         /// The last LED colours at the profile's brightness, blended over blendColor (black when
         /// transparent LEDs must read as off).
         /// </summary>
-        public Color[] GetResult(Color blendColor)
+        public Color[] GetResult(Color? blendColor)
         {
             var brightness = (Settings.CurrentProfile?.GlobalBrightness ?? 100) / 100d;
-            return Settings.LastResult?.ToArray(brightness, Settings.HSLPreference, blendColor) ?? new Color[0];
+            return Settings.LastResult?.ToArray(brightness, Settings.HSLPreference, blendColor ?? Color.Black) ?? new Color[0];
         }
+
+        /// <summary>
+        /// Brightness steps of one percent, kept between 4 and 100 so the LEDs never go fully off.
+        /// </summary>
+        public double IncrementBrightness() => StepBrightness(1);
+
+        public double DecrementBrightness() => StepBrightness(-1);
+
+        private double StepBrightness(int step)
+        {
+            var preset = Settings.CurrentProfile.EffectiveGlobalBrightnessPreset;
+            preset.BrightnessPercent = MathExtensions.Clamp(preset.BrightnessPercent + step, 4, 100);
+            return preset.BrightnessPercent;
+        }
+
+        public void NextProfile() => Settings.NextProfile();
+
+        public void PreviousProfile() => Settings.PreviousProfile();
 
         public void SaveSettings()
         {

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using SerialDash;
 using SimHub.Plugins.DataPlugins.RGBDriver;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings;
 
 namespace SimHub.Plugins.OutputPlugins.Dash
@@ -22,6 +23,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash
 
         private RGBLedsDriver rgbLedsDriver;
         private RGBLedsDriver tm1638LedsDriver;
+        private RGBMatrixDriver rgbMatrixDriver;
 
         // Hardware
         public bool DeviceEnabled { get; set; } = true;
@@ -96,6 +98,9 @@ namespace SimHub.Plugins.OutputPlugins.Dash
 
         [JsonIgnore]
         public RGBLedsDriver TM1638LedsDriver => tm1638LedsDriver = tm1638LedsDriver ?? new RGBLedsDriver("PluginsData\\Common\\ArduinoTM1638LedsSettings.json");
+
+        [JsonIgnore]
+        public RGBMatrixDriver RGBMatrixDriver => rgbMatrixDriver = rgbMatrixDriver ?? new RGBMatrixDriver("PluginsData\\Common\\ArduinoRGBMatrixSettings.json");
 
         private void OnDeviceEnabledChanged()
         {

@@ -8,6 +8,7 @@ using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.ProfilesCommon;
+using SimHub.Plugins.BrightnessControl;
 using TaltaZa;
 
 namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
@@ -54,7 +55,20 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
             set { if (stackLeftToRight == value) return; stackLeftToRight = value; RaisePropertyChanged(this, nameof(StackLeftToRight)); }
         }
 
-        public double GlobalBrightness { get; set; } = 100;
+        public double GlobalBrightness
+        {
+            get => globalBrightness;
+            set { globalBrightness = value; globalBrightnessPreset = null; }
+        }
+
+        /// <summary>
+        /// GlobalBrightness as a brightness preset; changing the preset's brightness writes it back.
+        /// </summary>
+        [JsonIgnore]
+        public DoubleBrightnessPreset EffectiveGlobalBrightnessPreset => globalBrightnessPreset ?? (globalBrightnessPreset = new DoubleBrightnessPreset(globalBrightness, () => globalBrightness = globalBrightnessPreset.Brightness));
+
+        private double globalBrightness = 100;
+        private DoubleBrightnessPreset globalBrightnessPreset;
 
         public bool RequireBackgroundClear() => false;
 
