@@ -37,7 +37,7 @@ namespace SimHub.Plugins.Motion.UI
         {
             return await ShowDialogWindowAsync(owner, new WindowOptions()
             {
-                DialogOptions = DialogOptions.RememberSize | DialogOptions.RememberPosition | DialogOptions.CenterScreen | DialogOptions.ResizableDialog,
+                DialogOptions = DialogOptions.CenterPrimaryScreen | DialogOptions.Resizable,
                 WindowStartWidth = 1000,
                 WindowStartHeight = 9999
             });

@@ -88,7 +88,7 @@ namespace SimHub.Plugins.Motion.UI
             if(result == DialogResult.OK)
             {
                 var profileRevision = MotionPluginSettings.CurrentDevice.CurrentProfile.ToProfileRevision();
-                profileRevision.RevisionTitle = description.txtvalue.Text;
+                profileRevision.RevisionTitle = description.Value;
                 // New revisions go to the end of the list, and the undo action relies on that
                 // order to find the most recent one.
                 MotionPluginSettings.CurrentDevice.CurrentProfile.Revisions.Add(profileRevision);
@@ -338,11 +338,11 @@ namespace SimHub.Plugins.Motion.UI
             // DisableResizeMaxWidth option. Otherwise both branches are identical.
             if (Keyboard.IsKeyDown(Key.LeftCtrl) && Keyboard.IsKeyDown(Key.LeftShift))
             {
-                await new ControlsSettingsDialog() { MotionPluginSettings = this.MotionPluginSettings }.ShowDialogWindowAsync(this, new SHDialogContentBase.WindowOptions() { DialogOptions = DialogOptions.SizeToContent | DialogOptions.DisableResize | DialogOptions.DisableResizeMaxWidth, WindowStartWidth = 1540, WindowStartHeight = 9999 });
+                await new ControlsSettingsDialog() { MotionPluginSettings = this.MotionPluginSettings }.ShowDialogWindowAsync(this, new SHDialogContentBase.WindowOptions() { DialogOptions = DialogOptions.None, WindowStartWidth = 1540, WindowStartHeight = 9999 });
             }
             else
             {
-                await new ControlsSettingsDialog() { MotionPluginSettings = this.MotionPluginSettings }.ShowDialogWindowAsync(this, new SHDialogContentBase.WindowOptions() { DialogOptions = DialogOptions.SizeToContent | DialogOptions.DisableResize, WindowStartWidth = 1540, WindowStartHeight = 9999 });
+                await new ControlsSettingsDialog() { MotionPluginSettings = this.MotionPluginSettings }.ShowDialogWindowAsync(this, new SHDialogContentBase.WindowOptions() { DialogOptions = DialogOptions.None, WindowStartWidth = 1540, WindowStartHeight = 9999 });
             }
         }
 

@@ -77,7 +77,7 @@ namespace SimHub.Plugins.Motion.UI
         {
             return await ShowDialogWindowAsync(owner, new WindowOptions()
             {
-                DialogOptions = DialogOptions.AllowClose | DialogOptions.AllowMinimize | DialogOptions.AllowMaximize | DialogOptions.ResizeBottomRight,
+                DialogOptions = DialogOptions.Resizable,
                 WindowStartWidth = 1200,
                 WindowStartHeight = 900,
             });

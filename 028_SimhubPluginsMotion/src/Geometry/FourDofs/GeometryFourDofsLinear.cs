@@ -77,11 +77,7 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
             c.SetGeometry(this);
             await c.ShowDialogWindowAsync(frameworkElement, new()
             {
-                DialogOptions = SimHub.Plugins.UI.DialogOptions.WindowTitleBar |
-                    SimHub.Plugins.UI.DialogOptions.WindowProportionalToWindow |
-                    SimHub.Plugins.UI.DialogOptions.WindowCenterToWindow |
-                    SimHub.Plugins.UI.DialogOptions.WindowCenterScreen |
-                    SimHub.Plugins.UI.DialogOptions.WindowVerticalDock,
+                DialogOptions = DialogOptions.CenterPrimaryScreen,
                 WindowStartWidth = 1400,
                 WindowStartHeight = 1100,
             });

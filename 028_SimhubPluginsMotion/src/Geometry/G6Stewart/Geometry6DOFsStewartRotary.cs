@@ -57,7 +57,7 @@ namespace SimHub.Plugins.Motion.Geometry.G6Stewart
             configurationDialog.SetGeometry(this);
             await configurationDialog.ShowDialogWindowAsync(frameworkElement, new SHDialogContentBase.WindowOptions()
             {
-                DialogOptions = DialogOptions.DialogControlsMenu,
+                DialogOptions = DialogOptions.None,
                 WindowStartWidth = 1400,
                 WindowStartHeight = 1100,
             });

@@ -186,7 +186,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             CommandEditorDialog dialog = new CommandEditorDialog();
             dialog.GenericProtocolDefinition = GenericCommand.Owner;
             dialog.Commands = new(GenericCommand.CommandParserResult.Select(i => i.ToEditorModel()));
-            var result = await dialog.ShowDialogWindowAsync(this, DialogOptions.Standard);
+            var result = await dialog.ShowDialogWindowAsync(this, DialogOptions.None);
             
             if (result == System.Windows.Forms.DialogResult.OK)
             {
@@ -207,7 +207,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
                     SettingName = settingName,
                     Owner = GenericCommand?.Owner
                 }
-            };            var result = await dialog.ShowDialogWindowAsync(this, DialogOptions.Standard);
+            };            var result = await dialog.ShowDialogWindowAsync(this, DialogOptions.None);
 
             if (result == System.Windows.Forms.DialogResult.OK)
             {
@@ -228,7 +228,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             {
                 EditorModel = new CommandParserPartPoseAxisV2EditorModel()
             };
-            var result = await dialog.ShowDialogWindowAsync(this, DialogOptions.Standard);
+            var result = await dialog.ShowDialogWindowAsync(this, DialogOptions.None);
 
             if (result == System.Windows.Forms.DialogResult.OK)
             {
@@ -248,7 +248,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
                     Owner = GenericCommand?.Owner
                 }
             };
-            var result = await dialog.ShowDialogWindowAsync(this, DialogOptions.Standard);
+            var result = await dialog.ShowDialogWindowAsync(this, DialogOptions.None);
 
             if (result == System.Windows.Forms.DialogResult.OK)
             {

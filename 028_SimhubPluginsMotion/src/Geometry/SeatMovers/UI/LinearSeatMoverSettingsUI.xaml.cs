@@ -37,7 +37,7 @@ namespace SimHub.Plugins.Motion.Geometry.SeatMovers.UI
         {
             await new LinearSeatMoverConfigurationDialog() {Geometry = Geometry}.ShowDialogWindowAsync(this, new SimHub.Plugins.UI.SHDialogContentBase.WindowOptions()
             {
-                DialogOptions = SimHub.Plugins.UI.DialogOptions.MaximizeButton | SimHub.Plugins.UI.DialogOptions.CanResize,
+                DialogOptions = SimHub.Plugins.UI.DialogOptions.Resizable,
                 WindowStartHeight = 1100,
                 WindowStartWidth = 1400
             });

@@ -50,7 +50,7 @@ namespace SimHub.Plugins.Motion.Geometry.SeatMovers.UI
 
             await dialog.ShowDialogWindowAsync(this, new SHDialogContentBase.WindowOptions()
             {
-                DialogOptions = DialogOptions.DialogControlsMenu,
+                DialogOptions = DialogOptions.None,
                 WindowStartWidth = 1400,
                 WindowStartHeight = 1100,
             });

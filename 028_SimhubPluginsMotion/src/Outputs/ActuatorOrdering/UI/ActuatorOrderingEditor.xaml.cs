@@ -42,7 +42,7 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering.UI
             // leaves ConfigurationDone unchanged.
             if (await dialog.ShowDialogWindowAsync(this, new SHDialogContentBase.WindowOptions
             {
-                DialogOptions = DialogOptions.FillWithoutTitle | DialogOptions.CaptionClose,
+                DialogOptions = DialogOptions.None,
                 WindowStartWidth = 1450
             }) == System.Windows.Forms.DialogResult.OK)
             {

@@ -78,7 +78,7 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering.UI
                 EditedActuator = clone,
                 Title = "Edit axis #" + assignement.OutputNumber,
             };
-            if (await dialog.ShowDialogWindowAsync(this, DialogOptions.StayOnParentMonitor) == System.Windows.Forms.DialogResult.OK)
+            if (await dialog.ShowDialogWindowAsync(this, DialogOptions.None) == System.Windows.Forms.DialogResult.OK)
             {
                 // Changes reach the live assignment only when the edit dialog returns OK.
                 assignement.CopyFrom(clone);

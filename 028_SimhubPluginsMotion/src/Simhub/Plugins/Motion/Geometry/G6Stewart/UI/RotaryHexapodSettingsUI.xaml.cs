@@ -44,9 +44,9 @@ namespace SimHub.Plugins.Motion.Geometry.G6Stewart.UI
             // The window opens at 1400 by 1100 and can be resized in both directions.
             await dialog.ShowDialogWindowAsync(this, new Plugins.UI.SHDialogContentBase.WindowOptions()
             {
-                DialogOptions = Plugins.UI.DialogOptions.ResizeCanvas |
-                            Plugins.UI.DialogOptions.ResizeHeight |
-                            Plugins.UI.DialogOptions.ResizeWidth,
+                DialogOptions = Plugins.UI.DialogOptions.Resizable |
+                            Plugins.UI.DialogOptions.ResizableHeight |
+                            Plugins.UI.DialogOptions.ResizableWidth,
                 WindowStartWidth = 1400,
                 WindowStartHeight = 1100
             });
