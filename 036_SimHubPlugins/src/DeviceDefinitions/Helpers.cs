@@ -213,7 +213,7 @@ namespace DeviceDefinitions {
 
             // Update timestamp and metadata
             descriptor.LastModified = DateTime.UtcNow;
-            descriptor.MinimumSimHubVersion = SimHubVersion.GetVersionAsString();
+            descriptor.MinimumSimHubVersion = SimHub.Plugins.Configuration.SimHubVersion.GetVersionAsString();
 
             // Write descriptor JSON
             descriptor.ToJsonFile(firmwareFile, false);
