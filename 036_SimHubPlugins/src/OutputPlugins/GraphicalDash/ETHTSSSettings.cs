@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.TSS;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Settings.WPF;
-using TSDisplay.Common.resources;
 
 // ReSharper disable once CheckNamespace
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash

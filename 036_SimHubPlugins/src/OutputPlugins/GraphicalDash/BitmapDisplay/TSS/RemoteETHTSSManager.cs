@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Drawing.Imaging;
 using SimHub.BitmapDisplay.EthTSS;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.TSS
@@ -21,21 +20,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.TSS
             return new Size(1024, 600);
         }
 
-        protected override void SendBitmap(Bitmap bmp, bool flipDisplay)
+        protected override void SendBitmap(byte[] bmp, int width, int height, bool flipDisplay)
         {
-            // Locking as 32bppArgb gives 4 bytes per pixel, whatever the bitmap's own format.
-            var bits = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-            try
-            {
-                // Width × height × 4 bytes must fit the 2457600 buffer size.
-                SetMMFContent(bits.Scan0,bmp.Width * bmp.Height * 4);
-                Draw();
-            }
-            finally
-            {
-                // Unlock even if copying or drawing throws, so the bitmap stays usable.
-                bmp.UnlockBits(bits);
-            }
+            // Width × height × 4 bytes must fit the 2457600 buffer size.
+            SetMMFContent(bmp, width * height * 4);
+            Draw();
         }
     }
 }
