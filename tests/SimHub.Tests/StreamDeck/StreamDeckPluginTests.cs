@@ -76,6 +76,19 @@ namespace SimHub.Tests.StreamDeck
         }
 
         [Fact]
+        public void ComputedActionIsWorkedOutAtEachPress()
+        {
+            manager.AddProperty("Target", GetType(), "StreamDeckPluginTests.Pit");
+            var key = Key("{StreamDeckButtonSetting:{States:[{StreamDeckAction:{ActionMode:'SimHubActionComputed',SimHubActionFormula:{Expression:'[StreamDeckPluginTests.Target]'}}}]}}");
+
+            key.OnKeyDown("key1");
+            manager.SetPropertyValue("Target", GetType(), "StreamDeckPluginTests.Wipers");
+            key.OnKeyDown("key1");
+
+            Assert.Equal(new[] { "StreamDeckPluginTests.Pit", "StreamDeckPluginTests.Wipers" }, runs);
+        }
+
+        [Fact]
         public void UnregisteringAHeldKeyReleasesItsInputOnce()
         {
             int ends = 0;
