@@ -1,4 +1,4 @@
-// Written for 028's motion effects and settings: the double-buffer, max-by, any-of and in-place sort helpers their callers use; no TaltaZa file declared them.
+// Written for 028's motion effects and settings: the double-buffer, max-by, find-index, any-of, enum attribute and in-place sort helpers their callers use; no TaltaZa file declared them.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -38,6 +38,27 @@ namespace TaltaZa.Extensions
                 }
             }
             return best;
+        }
+
+        /// <summary>
+        /// The index of the first item that matches, -1 when none does.
+        /// </summary>
+        public static int FindIndex<T>(this IList<T> items, Predicate<T> match)
+        {
+            for (int i = 0; i < items.Count; i++)
+            {
+                if (match(items[i])) return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The attribute of the given type on the enum value's field, null when it has none.
+        /// </summary>
+        public static TAttribute GetAttributeOfType<TAttribute>(this Enum value) where TAttribute : Attribute
+        {
+            var field = value.GetType().GetField(value.ToString());
+            return field == null ? null : (TAttribute)Attribute.GetCustomAttribute(field, typeof(TAttribute));
         }
 
         /// <summary>

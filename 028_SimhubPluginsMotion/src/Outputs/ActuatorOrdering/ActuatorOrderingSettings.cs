@@ -434,6 +434,8 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
         /// <summary>
         /// The mapping-dependent properties are computed from items in the collection, so their
         /// change notifications are raised by hand here.
@@ -561,8 +563,8 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering
             for (int i = 0; i < axis.Count; i++)
             {
                 var roleAndReverse = target.ItemAtIndexOrDefault(i, (ActuatorRole.None, false));
-                axis[i].Role = roleAndReverse.role;
-                axis[i].ReverseDirection = roleAndReverse.reverse;
+                axis[i].Role = roleAndReverse.Item1;
+                axis[i].ReverseDirection = roleAndReverse.Item2;
             }
         }
 

@@ -1,3 +1,4 @@
+using TaltaZa;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
 using System;
