@@ -5,8 +5,10 @@ using System.Windows.Controls;
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.ProfilesCommon;
+using SimHub.Plugins.BrightnessControl;
 using TaltaZa;
 
 namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
@@ -53,7 +55,20 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
             set { if (stackLeftToRight == value) return; stackLeftToRight = value; RaisePropertyChanged(this, nameof(StackLeftToRight)); }
         }
 
-        public double GlobalBrightness { get; set; } = 100;
+        public double GlobalBrightness
+        {
+            get => globalBrightness;
+            set { globalBrightness = value; globalBrightnessPreset = null; }
+        }
+
+        /// <summary>
+        /// GlobalBrightness as a brightness preset; changing the preset's brightness writes it back.
+        /// </summary>
+        [JsonIgnore]
+        public DoubleBrightnessPreset EffectiveGlobalBrightnessPreset => globalBrightnessPreset ?? (globalBrightnessPreset = new DoubleBrightnessPreset(globalBrightness, () => globalBrightness = globalBrightnessPreset.Brightness));
+
+        private double globalBrightness = 100;
+        private DoubleBrightnessPreset globalBrightnessPreset;
 
         public bool RequireBackgroundClear() => false;
 
@@ -79,6 +94,20 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
             {
                 container.ParentProfile = this;
             }
+        }
+
+        /// <summary>A new effect of the factory's type for this profile.</summary>
+        public LedsContainerBase CreateEffect(RGBContainerFactory factory, bool loadDefaultSettings)
+        {
+            var container = (LedsContainerBase)System.Activator.CreateInstance(factory.ContainerType);
+            container.ParentProfile = this;
+            if (loadDefaultSettings)
+            {
+                container.LoadDefaultSettings();
+                container.CheckRestrictedColorSetIntegrity();
+            }
+
+            return container;
         }
 
         public List<Profile> GetDependencies() => LedContainers.SelectMany(i => i.GetDependencies()).Distinct().ToList();

@@ -46,7 +46,13 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
 
         private PluginManager Manager => PluginManager ?? PluginManager.GetInstance();
 
-        private object GetProperty(string name) => Manager?.GetPropertyValue(name);
+        /// <summary>
+        /// Variables that the template sets while it runs ("context." and the lowercased name);
+        /// they are read before the manager's properties.
+        /// </summary>
+        public Dictionary<string, object> ContextVariables { get; set; }
+
+        private object GetProperty(string name) => ContextVariables != null && ContextVariables.TryGetValue(name.ToLowerInvariant(), out var value) ? value : Manager?.GetPropertyValue(name);
 
         public object ParseValue(ExpressionValue value, Func<string> contextInfo = null)
         {
@@ -88,6 +94,14 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
             }
             return expression.Evaluate();
         }
+
+        /// <summary>
+        /// The functions that formulas can call, as the function picker lists them.
+        /// </summary>
+        public static IEnumerable<WPFUI.FormulaPropertyEntry> AvailableFunctions { get; } = new List<WPFUI.FormulaPropertyEntry>
+        {
+            new WPFUI.FormulaPropertyEntry("isnull", "isnull(value, alternative)", "Returns value, or alternative when value is null"),
+        };
 
         private void EvaluateFunction(string name, FunctionArgs args)
         {
@@ -144,6 +158,8 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
         {
             return section?.Keys[key] ?? defaultValue;
         }
+
+        public void Reset() { js?.Dispose(); js = null; } // drops the JavaScript state, so the next formula starts fresh
 
         public virtual void Dispose()
         {

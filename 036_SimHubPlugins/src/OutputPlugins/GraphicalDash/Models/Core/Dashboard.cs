@@ -38,6 +38,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public EditorModel Editor { get; private set; }
 
         /// <summary>
+        /// The images its URL image items download, shared by the items so one address is fetched once.
+        /// </summary>
+        [JsonIgnore]
+        internal UrlImageCache UrlImageCache { get; } = new UrlImageCache();
+
+        /// <summary>
         /// Screens locked behind a condition are all shown (debug runs).
         /// </summary>
         [JsonIgnore]
@@ -169,6 +175,16 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public void GotoScreen(string name)
         {
             Navigate(Screens.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        /// <summary>
+        /// Goes to the screen with this id; with clearNavigationHistory, "back" cannot return past it.
+        /// </summary>
+        public void GotoScreen(Guid screenId, bool clearNavigationHistory)
+        {
+            Navigate(GetScreenById(screenId));
+            if (clearNavigationHistory)
+                navigationHistory.Clear();
         }
 
         public void BackToPreviousScreen()
