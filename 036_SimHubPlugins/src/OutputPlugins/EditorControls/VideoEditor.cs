@@ -1,4 +1,3 @@
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.RgbLeds;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using System;
 using System.Linq;
@@ -7,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Xceed.Wpf.Toolkit.PropertyGrid;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
+using BindingMode = System.Windows.Data.BindingMode;
 
 namespace SimHub.Plugins.OutputPlugins.EditorControls
 {

@@ -15,6 +15,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 	[Obsolete]
 	public class AnimatedGifItem : DrawableItem
     {
+        /// <summary>
+        /// The properties whose change needs the item drawn again (each named as the property).
+        /// </summary>
+        private enum DrawnProperties { AnimationFile, GifFullPath, GifPath, GifUrl }
+
 
         #region Drawn properties
         private string _AnimationFile;

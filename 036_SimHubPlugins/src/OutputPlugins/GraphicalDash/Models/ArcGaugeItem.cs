@@ -17,6 +17,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
     [DesignerIcon("/SimHub.Plugins;component/Resources/comp_circulargauge.png")]
 	public class ArcGaugeItem : DrawableItem, IWeb
     {
+        /// <summary>
+        /// The properties whose change needs the item drawn again (each named as the property).
+        /// </summary>
+        private enum DrawnProperties { ArcThickness, BackgroundStartAngle, BackgroundSweep, CompleteCircleColor, CompleteCircleEnabled, CompleteCircleImage, CompleteCircleImageSource, CompleteCircleSweep, SweepAngle, SweepAngleCounterClockWise, SweepBackgroundColor, SweepBackgroundImage, SweepBackgroundImageSource, SweepColor, SweepImage, SweepImageSource, SweepMaxValue, SweepMinValue, SweepRangeSteps, SweepStartAngle, UseEllipse, Value, ValueSweep }
+
 
         #region Drawn properties
 

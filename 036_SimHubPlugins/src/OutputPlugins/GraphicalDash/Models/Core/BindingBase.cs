@@ -30,6 +30,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 
         protected void UpdateAppearance(string propertyName) => OnPropertyChanged(propertyName);
 
+        protected void InvokePropertyChangedEx(string propertyName) => OnPropertyChanged(propertyName);
+
+        /// <summary>
+        /// A drawn property changed (named by the item's DrawnProperties): those who draw it are told.
+        /// </summary>
+        protected void NotifyRedrawNeeded(System.Enum property) => OnPropertyChanged(property.ToString());
+
         protected void NotifyChange<T>(System.Linq.Expressions.Expression<System.Func<T>> property) => RaisePropertyChanged(property);
 
         protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<System.Func<T>> property) => OnPropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);

@@ -31,6 +31,19 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public ObservableCollection<Screen> Screens { get; } = new ObservableCollection<Screen>();
 
+        /// <summary>
+        /// The images stored in the dashboard file, which its image items name.
+        /// </summary>
+        public List<DashboardImage> Images { get; set; } = new List<DashboardImage>();
+
+        /// <summary>
+        /// The dashboard's image of that name; null when it has none.
+        /// </summary>
+        public DashboardImage GetImage(string name)
+        {
+            return string.IsNullOrEmpty(name) ? null : Images.FirstOrDefault(i => i.Name == name);
+        }
+
         [JsonIgnore]
         public bool IsOverlay => Metadata?.IsOverlay == true;
 

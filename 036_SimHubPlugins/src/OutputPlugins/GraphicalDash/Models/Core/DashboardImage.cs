@@ -12,7 +12,26 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     {
         public string Name { get; set; }
 
+        public string Extension { get; set; }
+
         public byte[] Data { get; set; }
+
+        private ImageSource image;
+
+        /// <summary>
+        /// The decoded picture (decoded once, on first use); null without data.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public ImageSource Image => image ?? (Data == null ? null : (image = LoadImage(Data)));
+
+        /// <summary>
+        /// The picture's size; null without a picture.
+        /// </summary>
+        public System.Windows.Size? GetSize()
+        {
+            var source = Image;
+            return source == null ? (System.Windows.Size?)null : new System.Windows.Size(source.Width, source.Height);
+        }
 
         /// <summary>
         /// Decodes image bytes (png, jpg, gif...) fully at once into a frozen picture, so the stream can

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.IO;
@@ -60,6 +61,23 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public string GifsFolder => DashboardFolder == null ? null : Path.Combine(DashboardFolder, "Gifs");
 
         public string VideosFolder => DashboardFolder == null ? null : Path.Combine(DashboardFolder, "Videos");
+
+        /// <summary>
+        /// The names of the dashboard's video files (in its Videos folder) matching the pattern, e.g. "*.mp4".
+        /// </summary>
+        public List<string> GetVideosForTemplate(string pattern) => GetFileNames(VideosFolder, pattern);
+
+        /// <summary>
+        /// The names of the dashboard's animation files (in its Gifs folder) matching the pattern, e.g. "*.gif".
+        /// </summary>
+        public List<string> GetGifsForTemplate(string pattern) => GetFileNames(GifsFolder, pattern);
+
+        private static List<string> GetFileNames(string folder, string pattern)
+        {
+            if (folder == null || !Directory.Exists(folder))
+                return new List<string>();
+            return Directory.GetFiles(folder, pattern).Select(Path.GetFileName).OrderBy(i => i).ToList();
+        }
 
         public string JSExtensionsFolder => DashboardFolder == null ? null : Path.Combine(DashboardFolder, "JavascriptExtensions");
 
