@@ -1,4 +1,3 @@
-using SimHub.Plugins.OutputPlugins.Twitch.Dashboard;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -572,7 +572,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             this.CurrentModel?.Stop();
             // The reason is External for Close(), MonitorLost if the window reported it, and
             // otherwise Clean.
-            this.Closed?.Invoke(this, this.IsExternalClosing ? CloseReason.External : this.Window.MonitorLost ? CloseReason.MonitorLost : CloseReason.Clean);
+            this.Closed?.Invoke(this, this.IsExternalClosing ? CloseReason.External : this.Window.MonitorLost ? CloseReason.MonitorLoss : CloseReason.None);
             this.Window = null;
             this.OwnerWindow = null;
             this.CurrentModel = null;

@@ -1,8 +1,6 @@
 using AirspaceSolution;
 using Newtonsoft.Json;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.GaugePanels.PanelLoader.EditorMode.Options;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Native;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Windows;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Windows.Controls;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Windows.Renderers;

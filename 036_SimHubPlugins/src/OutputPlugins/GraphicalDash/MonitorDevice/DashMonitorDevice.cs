@@ -13,7 +13,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.MonitorDevice
     /// closeReason and forceOpened together decide whether the window may be reopened after it
     /// closes.
     /// </summary>
-    public class DashMonitorDevice : Devices.CompositableDeviceInstance, IBitmapDisplayDevice
+    public partial class DashMonitorDevice : Devices.CompositableDeviceInstance, IBitmapDisplayDevice
     {
         private CloseReason? closeReason;
         private NCalcEngineBase nCalcEngine = new NCalcEngineBase();
@@ -258,7 +258,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.MonitorDevice
         {
             Settings.Dashboard.Dashboard = dashboardCode;
             closeReason = null;
-            if (Settings.StartMode != StartMode.WhenGameStarts)
+            if (Settings.StartMode != DashStartMode.GameConnected)
                 forceOpened = true;
         }
 

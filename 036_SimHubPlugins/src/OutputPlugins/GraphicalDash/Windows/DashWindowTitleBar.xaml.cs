@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using TaltaZa.Extensions;
 using TaltaZa.WPF;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Resources;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Windows.Controls;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 
