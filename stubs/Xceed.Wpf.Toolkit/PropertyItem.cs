@@ -9,7 +9,15 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
     public class PropertyItem : Control
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(object), typeof(PropertyItem),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                (d, e) => ((PropertyItem)d).ValueChanged?.Invoke((PropertyItem)d, e)));
+
+        internal event System.EventHandler<DependencyPropertyChangedEventArgs> ValueChanged;
+
+        /// <summary>
+        /// The name of the edited property on Instance.
+        /// </summary>
+        public string PropertyName { get; set; }
 
         public object Value
         {

@@ -75,6 +75,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         [JsonIgnore, Browsable(false), WebIgnore]
         public virtual FrameworkElement ExtraEditControl => null;
 
+        /// <summary>
+        /// The tips the editor's item tree shows beside the item (none by default).
+        /// </summary>
+        [JsonIgnore, Browsable(false), WebIgnore]
+        public virtual System.Collections.Generic.IEnumerable<System.Windows.Controls.Control> ExtraTreeTipsControls => System.Linq.Enumerable.Empty<System.Windows.Controls.Control>();
+
         [JsonIgnore, Browsable(false)]
         public virtual bool IsExpanded { get; set; }
 
