@@ -13,8 +13,34 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
     /// </summary>
     public abstract class LeaderboardOpponentTextBase : StringTextBase, ILeaderboardItem
     {
+        /// <summary>
+        /// The names of the bound properties whose change is raised.
+        /// </summary>
+        private static class BindProp
+        {
+            public const string DesignerText = nameof(DesignerText);
+            public const string ExtraAdornerData = nameof(ExtraAdornerData);
+            public const string IsPlayer = nameof(IsPlayer);
+            public const string LeaderboardMode = nameof(LeaderboardMode);
+            public const string LeaderboardPosition = nameof(LeaderboardPosition);
+            public const string LeaderboardPositionRelativeToPlayer = nameof(LeaderboardPositionRelativeToPlayer);
+            public const string LeaderboardPositionRelativeToPlayerOnTrack = nameof(LeaderboardPositionRelativeToPlayerOnTrack);
+            public const string NameStyle = nameof(NameStyle);
+            public const string NoDataText = nameof(NoDataText);
+            public const string OpponentFontSize = nameof(OpponentFontSize);
+            public const string OpponentFontStyle = nameof(OpponentFontStyle);
+            public const string OpponentFontWeight = nameof(OpponentFontWeight);
+            public const string OpponentStyle = nameof(OpponentStyle);
+            public const string OpponentTextColor = nameof(OpponentTextColor);
+            public const string PlayerFontSize = nameof(PlayerFontSize);
+            public const string PlayerFontStyle = nameof(PlayerFontStyle);
+            public const string PlayerFontWeight = nameof(PlayerFontWeight);
+            public const string PlayerStyle = nameof(PlayerStyle);
+            public const string PlayerStyleEnabled = nameof(PlayerStyleEnabled);
+            public const string PlayerTextColor = nameof(PlayerTextColor);
+        }
 
-        private LeaderBoardMode _leaderboardMode = LeaderBoardMode.AheadAndBehind;
+        private LeaderBoardMode _leaderboardMode = LeaderBoardMode.UserPreference;
         private bool _isPlayer;
         private TextStyle _opponentStyle = new TextStyle();
         private TextStyle _playerStyle = new TextStyle();
