@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
+using BindingMode = System.Windows.Data.BindingMode;
 using Xceed.Wpf.Toolkit.PropertyGrid;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 

@@ -1,4 +1,3 @@
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.RgbLeds;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.UI;
 using System.Windows;

@@ -1,4 +1,3 @@
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.CircularGauge.Editors.ViewModels;
 
 namespace SimHub.Plugins.OutputPlugins.EditorControls
 {

@@ -72,6 +72,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// </summary>
         public List<string> GetGifsForTemplate(string pattern) => GetFileNames(GifsFolder, pattern);
 
+        /// <summary>
+        /// The names of the dashboard files beside this one (in its folder), which it can hold as widgets.
+        /// </summary>
+        public List<string> GetWidgetsForTemplate() => GetFileNames(DashboardFolder, "*.djson").Where(i => !string.Equals(i, Path.GetFileName(FileName), System.StringComparison.OrdinalIgnoreCase)).ToList();
+
         private static List<string> GetFileNames(string folder, string pattern)
         {
             if (folder == null || !Directory.Exists(folder))
