@@ -53,6 +53,12 @@ namespace HelixToolkit.Wpf
             AddCone(p1, p2, diameter / 2, diameter / 2, thetaDiv);
         }
 
+        /// <summary>The same tube, with its end at p1 and/or p2 closed only when asked.</summary>
+        public void AddCylinder(Point3D p1, Point3D p2, double diameter, int thetaDiv, bool cap1, bool cap2)
+        {
+            AddCone(p1, p2, diameter / 2, diameter / 2, thetaDiv, cap1, cap2);
+        }
+
         public void AddSphere(Point3D center, double radius, int thetaDiv = 20, int phiDiv = 10)
         {
             Func<int, int, Point3D> at = (t, p) =>
@@ -95,7 +101,7 @@ namespace HelixToolkit.Wpf
             return mesh;
         }
 
-        private void AddCone(Point3D p1, Point3D p2, double r1, double r2, int thetaDiv)
+        private void AddCone(Point3D p1, Point3D p2, double r1, double r2, int thetaDiv, bool cap1 = true, bool cap2 = true)
         {
             var axis = p2 - p1;
             axis.Normalize();
@@ -110,8 +116,8 @@ namespace HelixToolkit.Wpf
             for (int i = 0; i < thetaDiv; i++)
             {
                 AddQuad(ring(p1, r1, i), ring(p1, r1, i + 1), ring(p2, r2, i + 1), ring(p2, r2, i));
-                AddTriangle(p1, ring(p1, r1, i + 1), ring(p1, r1, i));
-                AddTriangle(p2, ring(p2, r2, i), ring(p2, r2, i + 1));
+                if (cap1) AddTriangle(p1, ring(p1, r1, i + 1), ring(p1, r1, i));
+                if (cap2) AddTriangle(p2, ring(p2, r2, i), ring(p2, r2, i + 1));
             }
         }
     }

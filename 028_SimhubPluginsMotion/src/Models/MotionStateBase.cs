@@ -73,6 +73,11 @@ namespace SimHub.Plugins.Motion.Models
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         /// <summary>
         /// Compares against another state through the shared axis accessors. A null other is never
         /// equal, so a missing previous state always counts as changed.

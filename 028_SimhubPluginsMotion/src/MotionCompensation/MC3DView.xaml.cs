@@ -232,7 +232,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation
             // The seat mesh is read from embedded OBJ bytes. It uses translucent material on both
             // faces so the axes stay visible through it.
             var readSeat = new ObjReader();
-            using (var stream = new MemoryStream(Help.RaceSeat))
+            using (var stream = new MemoryStream(Ressources.Help.RaceSeat))
             {
                 var seat = readSeat.Read(stream);
                 var mat = new DiffuseMaterial(new SolidColorBrush(Colors.LightBlue) { Opacity = 0.4 });
@@ -535,7 +535,9 @@ namespace SimHub.Plugins.Motion.MotionCompensation
                 var inverseTranslate = new TranslateTransform3D(-translation);
 
                 var inverseRotate = new Transform3DGroup();
-                inverseRotate.Children.Add(new MatrixTransform3D(rollPitchYawMatrix.Inverse()));
+                var inverseMatrix = rollPitchYawMatrix;
+                inverseMatrix.Invert();
+                inverseRotate.Children.Add(new MatrixTransform3D(inverseMatrix));
 
                 refTransform.Children.Add(inverseRotate);
                 refTransform.Children.Add(inverseTranslate);

@@ -457,9 +457,9 @@ namespace SimHub.Plugins.Motion.MotionCompensation
                                                 // and drift so those are set under the final rate
                                                 // and baud.
                                                 wit.ConfigureSession(
-                                                    rate: ReturnRate.Hz200_3,
-                                                    baud: BaudRate.Baud921600,
-                                                    bw: Bandwidth.Bandwidth42Hz);
+                                                    ReturnRate.Hz200,
+                                                    BaudRate.B921600,
+                                                    Bandwidth.Hz42);
 
 
                                                 wit.SetMountingMode(MountingMode);
@@ -565,7 +565,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation
         }
 
         [JsonIgnore]
-        public bool Top => MountingMode == WitmotionMountMode.Top;
+        public bool Top => MountingMode == WitmotionMountMode.Horizontal;
 
         private bool isFailure;
         private string connectionError;

@@ -2,13 +2,13 @@ using static TaltaZa.Extensions.MathExtensions;
 
 namespace SimHub.Plugins.Motion.Outputs
 {
-    public class BitDepthConversions
+    public static class BitDepthConversions
     {
         /// <summary>
         /// The input range is −1..1. The formula gives (0 + 0.5) × 65536 = 32768 for 0, and +1
         /// gives 65536, which clamps to 65535.
         /// </summary>
-        public static ushort ConvertTo16Bits(double displacement)
+        public static ushort ConvertTo16Bits(this double displacement)
         {
             return (ushort)((displacement / 2d + .5) * 65536).Clamp(0, 65535);
         }

@@ -387,7 +387,7 @@ namespace SimHub.Plugins.Motion.Outputs
             }
             // The transition is timed from tData, so the ramp lasts transitionDurationMs from this
             // moment and not from the earlier waits.
-            transition.StartTransition(tData, transitionDurationMs: transitionDurationMs, standbyDuration: standbyDuration, wgapControlType: 0, singbleAxisMoves: true);
+            transition.StartTransition(tData, transitionDurationMs, deferredMs: standbyDuration);
             while (true)
             {
                 tData = watcher.GetDtMs();

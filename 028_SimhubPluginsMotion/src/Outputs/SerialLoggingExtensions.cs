@@ -43,7 +43,7 @@ public static class SerialLoggingExtensions
         // gets closed.
         window.Closed += (_, __) =>
         {
-            _openWindows.TryRemove(settings, out _);
+            _openWindows.TryRemove(settings, out UI.SerialLoggingWindow _);
         };
 
         window.Show();

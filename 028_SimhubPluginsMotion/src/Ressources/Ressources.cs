@@ -20,5 +20,7 @@ namespace SimHub.Plugins.Motion.Ressources
         internal static byte[] RaceSeat => (byte[])ResourceManager.GetObject("RaceSeat", CultureInfo.CurrentUICulture);
 
         internal static byte[] Profile40x80 => (byte[])ResourceManager.GetObject("Profile40x80", CultureInfo.CurrentUICulture);
+
+        internal static byte[] MotorBody => (byte[])ResourceManager.GetObject("MotorBody", CultureInfo.CurrentUICulture);
     }
 }

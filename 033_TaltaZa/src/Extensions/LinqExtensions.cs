@@ -27,6 +27,23 @@ namespace TaltaZa.Extensions
         }
 
         /// <summary>
+        /// Enumerable.Reverse by name, for arrays, where a plain .Reverse() binds to the in-place span Reverse.
+        /// </summary>
+        public static IEnumerable<T> ReverseLegacy<T>(this IEnumerable<T> source)
+        {
+            return Enumerable.Reverse(source);
+        }
+
+        /// <summary>
+        /// True when source holds every item of items.
+        /// </summary>
+        public static bool ContainsAll<T>(this IEnumerable<T> source, IEnumerable<T> items)
+        {
+            var set = new HashSet<T>(source);
+            return items.All(set.Contains);
+        }
+
+        /// <summary>
         /// The item after current (the first one after the last); default when current is not in the list.
         /// </summary>
         public static T NextCycle<T>(this IList<T> list, T current)

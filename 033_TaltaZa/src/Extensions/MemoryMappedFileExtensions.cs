@@ -19,7 +19,7 @@ namespace TaltaZa.Extensions
         /// Returns null rather than throwing when no mapping has this name. The mapping can still
         /// vanish between the check and the open.
         /// </summary>
-        public static MemoryMappedFile TryOpenIfExists(string mapName,
+        public static MemoryMappedFile TryOpenIfExists(this string mapName,
             MemoryMappedFileRights desiredAccessRights = MemoryMappedFileRights.ReadWrite,
             HandleInheritability inheritability = HandleInheritability.None)
         {

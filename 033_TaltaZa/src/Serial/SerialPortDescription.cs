@@ -68,6 +68,14 @@ namespace TaltaZa.Serial
             }
         }
 
+        /// <summary>
+        /// CompleteName followed by the USB VID/PID when they are known (for the logs).
+        /// </summary>
+        public string CompleteNameWithPidVid
+        {
+            get { return string.IsNullOrEmpty(VID) && string.IsNullOrEmpty(PID) ? CompleteName : CompleteName + " (VID " + VID + ", PID " + PID + ")"; }
+        }
+
         public bool Matches(int vid, int pid)
         {
             return iVID == vid && iPID == pid;

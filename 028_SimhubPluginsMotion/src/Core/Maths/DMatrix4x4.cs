@@ -85,6 +85,23 @@ namespace SimHub.Plugins.Motion.Core.Maths
             };
         }
 
+        /// <summary>Equal when every element is equal.</summary>
+        public static bool operator ==(DMatrix4x4 a, DMatrix4x4 b) => a.Equals(b);
+
+        public static bool operator !=(DMatrix4x4 a, DMatrix4x4 b) => !a.Equals(b);
+
+        public override bool Equals(object obj)
+        {
+            if (!(obj is DMatrix4x4 m)) return false;
+            double[,] x = ToArray(), y = m.ToArray();
+            for (int i = 0; i < 4; i++)
+                for (int j = 0; j < 4; j++)
+                    if (x[i, j] != y[i, j]) return false;
+            return true;
+        }
+
+        public override int GetHashCode() => M11.GetHashCode() ^ M22.GetHashCode() ^ M33.GetHashCode() ^ M41.GetHashCode() ^ M42.GetHashCode() ^ M43.GetHashCode();
+
         private double[,] ToArray() => new[,]
         {
             { M11, M12, M13, M14 }, { M21, M22, M23, M24 }, { M31, M32, M33, M34 }, { M41, M42, M43, M44 }

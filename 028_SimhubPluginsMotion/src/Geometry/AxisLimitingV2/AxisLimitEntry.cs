@@ -108,11 +108,11 @@ namespace SimHub.Plugins.Motion.Geometry.AxisLimitingV2
         {
             get
             {
-                // Neutral yields an empty label, which names both directions below. Every
-                // direction other than Neutral and Positive uses the first direction label.
+                // Both yields an empty label, which names both directions below. Every
+                // direction other than Both and Positive uses the first direction label.
                 var directionLabel = LimitDirection switch
                 {
-                    LimitDirection.Neutral => "",
+                    LimitDirection.Both => "",
                     LimitDirection.Positive => MotionAxis.GetDirectionLabel2(),
                     _ => MotionAxis.GetDirectionLabel1()
                 };

@@ -203,8 +203,8 @@ namespace SimHub.Plugins.Motion.Geometry.AxisLimitingV2
 
                 if (item is { } axisLimitValue)
                 {
-                    // Neutral applies one limit to both signs.
-                    if (axisLimitValue.LimitDirection == LimitDirection.Neutral)
+                    // Both applies one limit to both signs.
+                    if (axisLimitValue.LimitDirection == LimitDirection.Both)
                     {
                         if (axisLimitValue.EffectiveEnabled)
                         {

@@ -105,6 +105,15 @@ namespace SimHub.Plugins.Motion.Geometry.AxisOffsets
             // ResetStatesBeforeStarting it reflects the recreated transition.
             return transition.GetLastValue();
         }
+
+        /// <summary>
+        /// Ready for park once the offset has reached the target it must hold in this phase (zero
+        /// around parking, unless direct).
+        /// </summary>
+        public bool IsReadyForPark(IMotionState state, MotionStateContext motionStateContext, bool direct)
+        {
+            return Math.Abs(GetValue() - GetTargetOffset(state, GetValueFunc(state), motionStateContext, direct)) < 1e-6;
+        }
     }
 
     /// <summary>

@@ -14,6 +14,15 @@ namespace SimHub.Plugins.Motion.Geometry.Common
 {
     public static class RenderingHelpers
     {
+        /// <summary>
+        /// Binds the target's property to the source's property at path (one way), so the 3D
+        /// model follows the settings.
+        /// </summary>
+        public static void Bind(this DependencyObject target, DependencyProperty property, object source, string path)
+        {
+            System.Windows.Data.BindingOperations.SetBinding(target, property, new System.Windows.Data.Binding(path) { Source = source });
+        }
+
         public static BillboardTextVisual3D CreateDimensionBillBoard(string text)
         {
             return new BillboardTextVisual3D
@@ -296,7 +305,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common
 
             return body;
         }
-        public static Model3D CreateCylinderModel(Color color, Point3D p1, Point3D p2, double radius, int thetaDiv)
+        public static Model3D CreateCylinderModel(Color color, Point3D p1, Point3D p2, double radius, int thetaDiv = 6)
         {
             var mb = new MeshBuilder();
             mb.AddCylinder(p1, p2, radius, thetaDiv);

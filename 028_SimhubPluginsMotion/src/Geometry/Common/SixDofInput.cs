@@ -95,6 +95,35 @@ namespace SimHub.Plugins.Motion.Geometry.Common
         }
 
         /// <summary>
+        /// Corner spacing (mm) over which the corner heights are read as a plane: the corners of a
+        /// square platform of this side.
+        /// </summary>
+        private const double HapticsCornerSpacingMm = 1000;
+
+        /// <summary>
+        /// The platform pose the corner heights describe (computed once, until a corner changes):
+        /// heave is their mean, pitch the front/rear tilt (front up is positive) and roll the
+        /// left/right tilt (left up is positive), in degrees.
+        /// </summary>
+        public HapticsPose GetHapticsPose()
+        {
+            if (_HapticsPose == null)
+            {
+                var front = (CornerFrontLeftMm + CornerFrontRightMm) / 2;
+                var rear = (CornerRearLeftMm + CornerRearRightMm) / 2;
+                var left = (CornerFrontLeftMm + CornerRearLeftMm) / 2;
+                var right = (CornerFrontRightMm + CornerRearRightMm) / 2;
+                _HapticsPose = new HapticsPose
+                {
+                    Heave = (front + rear) / 2,
+                    Pitch = Math.Atan2(front - rear, HapticsCornerSpacingMm) * 180 / Math.PI,
+                    Roll = Math.Atan2(left - right, HapticsCornerSpacingMm) * 180 / Math.PI
+                };
+            }
+            return _HapticsPose;
+        }
+
+        /// <summary>
         /// Goes through the setters, so change notifications fire and any changed corner clears
         /// _HapticsPose. A null argument throws NullReferenceException.
         /// </summary>

@@ -246,12 +246,11 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
         private static void AssignMotor(TSettings currentSettings, GeometryResult res, ActuatorRole target, int motorIdx)
         {
             IActuator actuator = currentSettings.GetActuator(motorIdx);
-            res.SetAxisPosition(ActuatorRole: target,
-                Range: actuator.GetActuatorRange(),
-                unit: actuator.GetActuatorMovementUnit(),
-                Value: actuator.ActuatorPositionPercent.Clamp(-1, 1),
-                TorqueNewtonMeter: actuator.GetCrankLength(),
-                Overflowable: true);
+            res.SetAxisPosition(target,
+                actuator.GetActuatorRange(),
+                actuator.GetActuatorMovementUnit(),
+                TaltaZa.Extensions.MathExtensions.Clamp(actuator.ActuatorPositionPercent, -1, 1),
+                actuator.GetCrankLength());
         }
 
         /// <summary>

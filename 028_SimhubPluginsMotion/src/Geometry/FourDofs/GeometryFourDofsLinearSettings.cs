@@ -31,7 +31,7 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
         {
             // The default Z offset is derived from the first motor's position and floor
             // projection, using the centred length as the motor length.
-            return RenderingHelpers.ComputeZOffset(firstMotor.MotorPosition, firstMotor.TopLinkConfig.FloorProjection, translatedMotorLength: ActuatorCenteredLength);
+            return RenderingHelpers.ComputeZOffset(firstMotor.MotorPosition, firstMotor.TopLinkConfig.FloorProjection, ActuatorCenteredLength);
         }
 
         protected override void  AssignActuatorsCommonValues(LinearActuatorConfig motor)
@@ -58,7 +58,7 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
                 // Positions are recomputed before notification, so listeners see the updated
                 // actuators.
                 AssignPositions();
-                AssignField(() => ActuatorCenteredLength);
+                OnPropertyChanged(nameof(ActuatorCenteredLength));
             }
         }
 
@@ -70,7 +70,7 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
                 if (actuatorTotalStroke == value) { return; }
                 actuatorTotalStroke = value; 
                 AssignPositions();
-                AssignField(() => ActuatorTotalStroke);
+                OnPropertyChanged(nameof(ActuatorTotalStroke));
             }
         }
 
@@ -82,7 +82,7 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
                 if (actuatorDiameter == value) { return; }
                 actuatorDiameter = value; 
                 AssignPositions();
-                AssignField(() => ActuatorDiameter);
+                OnPropertyChanged(nameof(ActuatorDiameter));
             }
         }
 

@@ -80,7 +80,7 @@ namespace SimHub.Plugins.Motion.Geometry.G6Stewart
                 if (_actuatorCenteredLength == value) return;
                 _actuatorCenteredLength = value;
                 AssignPositions();
-                NotifyCollectionEntryChanged(x => x.ActuatorCenteredLength); 
+                OnPropertyChanged(nameof(ActuatorCenteredLength));
             }
         }
         public double ActuatorTotalStroke
@@ -91,7 +91,7 @@ namespace SimHub.Plugins.Motion.Geometry.G6Stewart
                 if (_actuatorTotalStroke == value) return;
                 _actuatorTotalStroke = value;
                 AssignPositions();
-                NotifyCollectionEntryChanged(x => x.ActuatorTotalStroke);
+                OnPropertyChanged(nameof(ActuatorTotalStroke));
             }
         }
         public double ActuatorDiameter
@@ -102,7 +102,7 @@ namespace SimHub.Plugins.Motion.Geometry.G6Stewart
                 if (_actuatorDiameter == value) return;
                 _actuatorDiameter = value;
                 AssignPositions();
-                NotifyCollectionEntryChanged(x => x.ActuatorDiameter);
+                OnPropertyChanged(nameof(ActuatorDiameter));
             }
         }
 

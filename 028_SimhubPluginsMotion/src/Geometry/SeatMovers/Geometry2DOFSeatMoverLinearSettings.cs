@@ -47,9 +47,9 @@ namespace SimHub.Plugins.Motion.Geometry.SeatMovers
         protected override Point3D? GetDefaultMotorZOffset(LinearActuatorConfig firstMotor)
         {
             return RenderingHelpers.ComputeZOffset(
-                actuatorFloorPosition: firstMotor.MotorPosition,
-                pistonFloorProjection: firstMotor.TopLinkConfig.FloorProjection,
-                actuatorFullLength: ActuatorCenteredLength);
+                point1: firstMotor.MotorPosition,
+                point2: firstMotor.TopLinkConfig.FloorProjection,
+                distance: ActuatorCenteredLength);
         }
 
         protected override void AssignActuatorsCommonValues(LinearActuatorConfig motor)

@@ -68,9 +68,9 @@ namespace SimHub.Plugins.Motion.Geometry.SeatMovers
             // The floor point is the first crank's tip at its default rotation, and the rod length
             // serves as the full length.
             return RenderingHelpers.ComputeZOffset(
-                actuatorFloorPosition: firstMotor.GetDefaultCrankExtremity(),
-                pistonFloorProjection: firstMotor.TopLinkConfig.FloorProjection,
-                actuatorFullLength: RodLength);
+                point1: firstMotor.GetDefaultCrankExtremity(),
+                point2: firstMotor.TopLinkConfig.FloorProjection,
+                distance: RodLength);
         }
 
         protected override void AssignActuatorsCommonValues(RotaryActuatorConfig motor)

@@ -382,6 +382,11 @@ public abstract partial class FilterItem(string code, bool hasPhysicalInput, boo
 
     [JsonIgnore] public bool PlatformGainFarAway => Math.Abs(PlatformGain - 100) > 30 && EnablePlatformSensor && HasPlatformSensor && PlatformSensorAvailable;
 
+    /// <summary>
+    /// Set when scaling has side effects here and one of the gains is far from 100.
+    /// </summary>
+    [JsonIgnore] public bool ScaleWarning => ScaleSideEffects && (ExpectedGainFarAway || PhysicalGainFarAway || PlatformGainFarAway);
+
     [JsonIgnore] public bool HighSensorSmoothing => PhysicalSmoothing > 20 && EnablePhysicalSensor && HasPhysicalInput;
 
     [JsonIgnore] public bool HighPlatformSmoothing => PhysicalSmoothing > 30 && EnablePlatformSensor && HasPlatformSensor && PlatformSensorAvailable;

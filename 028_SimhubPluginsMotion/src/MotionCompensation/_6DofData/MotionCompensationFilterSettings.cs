@@ -78,6 +78,9 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
         public FilterItem DedicatedSway { get; } = new LinearFilterItem("DedicatedSway", false, false, "Dedicated Sway");
         public FilterItem DedicatedSurge { get; } = new LinearFilterItem("DedicatedSurge", false, false, "Dedicated Surge");
         public FilterItem DedicatedHeave { get; } = new LinearFilterItem("DedicatedHeave", false, false, "Dedicated Heave");
+        public FilterItem DedicatedPitch { get; } = new AngularFilterItem("DedicatedPitch", true, false, "Dedicated Pitch");
+        public FilterItem DedicatedRoll { get; } = new AngularFilterItem("DedicatedRoll", true, false, "Dedicated Roll");
+        public FilterItem DedicatedYaw { get; } = new AngularFilterItem("DedicatedYaw", false, false, "Dedicated Yaw");
 
         public FilterItem DedicatedSurgeSecondary { get; } = new LinearFilterItem("DedicatedSurgeSecondary", false, false, "Dedicated Secondary Surge");
         public FilterItem SecondaryPitch { get; } = new AngularFilterItem("SecondaryPitch", false, false, "Secondary Pitch");
@@ -111,7 +114,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
         }
         internal void UpdateVisibilties(Simhub.Plugins.Motion.Settings.MotionDevice device)
         {
-            var inputAxis = device.GeometryAggregator.GetInputMotionAxis(MotionTarget.Primary, onlyStarted:false,onlyEnabled: true).ToList();
+            var inputAxis = device.GeometryAggregator.GetInputMotionAxis(MotionTarget.Primary, false, true).ToList();
             // Yaw traction loss shows for the degree-based axis and for either front or rear dual
             // axis. The dual sway filter below needs a front or rear axis.
             TL.IsVisible = inputAxis.Contains(MotionAxis.ExtraTLDegrees) ||
@@ -129,11 +132,14 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
             DedicatedSurgeSecondary.IsVisible = inputAxis.Contains(MotionAxis.ExtraSurgeSecondaryMm);
             DedicatedHeave.IsVisible = inputAxis.Contains(MotionAxis.ExtraHeaveMm);
             DedicatedSway.IsVisible = inputAxis.Contains(MotionAxis.ExtraSwayMm);
+            DedicatedPitch.IsVisible = inputAxis.Contains(MotionAxis.ExtraPitchDegrees);
+            DedicatedRoll.IsVisible = inputAxis.Contains(MotionAxis.ExtraRollDegrees);
+            DedicatedYaw.IsVisible = inputAxis.Contains(MotionAxis.ExtraYawDegrees);
 
             // The secondary axis query may yield null, so it falls back to an empty list. Then
             // both secondary filters are hidden rather than the call throwing. The primary query
             // above has no such fallback.
-            var inputAxisSec = device.GeometryAggregator.GetInputMotionAxis(MotionTarget.Secondary, onlyStarted: false, onlyEnabled: true)?.ToList()??new List<MotionAxis>();
+            var inputAxisSec = device.GeometryAggregator.GetInputMotionAxis(MotionTarget.Secondary, false, true)?.ToList()??new List<MotionAxis>();
             SecondaryPitch.IsVisible = inputAxisSec.Contains(MotionAxis.PitchDegrees);
             SecondaryRoll.IsVisible = inputAxisSec.Contains(MotionAxis.RollDegrees);
             // Visibility counts axes that are enabled even if not started, so a filter shows
@@ -175,6 +181,9 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
                 yield return s => s.DedicatedSurgeSecondary;
                 yield return s => s.DedicatedHeave;
                 yield return s => s.DedicatedSway;
+                yield return s => s.DedicatedPitch;
+                yield return s => s.DedicatedRoll;
+                yield return s => s.DedicatedYaw;
                 yield return s => s.TL;
                 yield return s => s.DualTLSway;
                 yield return s => s.SecondaryRoll;

@@ -95,6 +95,39 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
             }
         }
         /// <summary>
+        /// One source's value through that source's gain (a percentage) and smoothing (0 passes it
+        /// through; higher values weigh the previous output more), each (axis, source) pair with
+        /// its own smoother. Yaw comes here already unwrapped, so it is smoothed like any value.
+        /// </summary>
+        double ProcessValue(AxisKind kind, double value, FilterItem factor, SensorKind source, bool unwrappedYaw)
+        {
+            double gain, smoothing;
+            switch (source)
+            {
+                case SensorKind.Sensor:
+                    gain = factor.PhysicalGain;
+                    smoothing = factor.PhysicalSmoothing;
+                    break;
+                case SensorKind.PlatformReport:
+                    gain = factor.PlatformGain;
+                    smoothing = factor.PlatformSmoothing;
+                    break;
+                default:
+                    gain = factor.ExpectedGain;
+                    smoothing = factor.ExpectedSmoothing;
+                    break;
+            }
+            var scaled = value * gain / 100;
+            if (smoothing <= 0)
+            {
+                smoothers.Remove((kind, source));
+                return scaled;
+            }
+            var alpha = Math.Max(0.01, 1 - smoothing / 100);
+            return smoothers.GetOrAdd((kind, source), () => new AccelerationSmoothing(scaled)).SmoothAcceleration(alpha, scaled);
+        }
+
+        /// <summary>
         /// Each (axis, source) pair keeps its own turn count, so geometry, sensor and platform yaw
         /// unwrap independently before being blended.
         /// </summary>

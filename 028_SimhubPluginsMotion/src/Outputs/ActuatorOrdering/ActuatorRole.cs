@@ -144,6 +144,36 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering
         HeaveAxis = 11,
 
         /// <summary>
+        /// The rotation extra axes (PitchAxis, RollAxis, YawAxis of Geometry/ExtraAxis) follow heave.
+        /// </summary>
+        [DisplayOrder(92)]
+        [AggregationGroup(ComponentGroup.Pitch)]
+        [CanBeAssigned]
+        [DirectionSensitiveRole]
+        [DefaultParkPosition(0d)]
+        [LocDescription("ActuatorRole_Pitch", "Extra axis : Pitch")]
+        [RoleShortName("Pitch")]
+        PitchAxis = 15,
+
+        [DisplayOrder(93)]
+        [AggregationGroup(ComponentGroup.Roll)]
+        [CanBeAssigned]
+        [DirectionSensitiveRole]
+        [DefaultParkPosition(0d)]
+        [LocDescription("ActuatorRole_Roll", "Extra axis : Roll")]
+        [RoleShortName("Roll")]
+        RollAxis = 16,
+
+        [DisplayOrder(94)]
+        [AggregationGroup(ComponentGroup.Yaw)]
+        [CanBeAssigned]
+        [DirectionSensitiveRole]
+        [DefaultParkPosition(0d)]
+        [LocDescription("ActuatorRole_Yaw", "Extra axis : Yaw")]
+        [RoleShortName("Yaw")]
+        YawAxis = 17,
+
+        /// <summary>
         /// The front and rear center lifts keep values 13 and 14 but display after the extra axes,
         /// at 130 and 140.
         /// </summary>
@@ -430,5 +460,15 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering
         [DisplayOrder(5080)]
         [AggregationGroup(ComponentGroup.Tests)]
         DirectAxisUnlimitedTest10 = 508,
+
+        /// <summary>
+        /// Raw slots, one per output channel (AxisUnused0 + i, Actuator0 + i): MotionOutputBase places
+        /// direct positions there (tests, park and calibration moves) and GetAxisValue reads them back.
+        /// </summary>
+        [DisplayOrder(9000)]
+        AxisUnused0 = 1000,
+
+        [DisplayOrder(9500)]
+        Actuator0 = 2000,
     }
 }

@@ -264,9 +264,9 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering
         [JsonIgnore]
         public bool IsBelt
         {
-            // This relies on the belt roles being declared contiguously from LeftBelt to
-            // BottomBelt. Any role added inside that range counts as a belt.
-            get => Role >= ActuatorRole.LeftBelt && Role <= ActuatorRole.BottomBelt;
+            // This relies on the belt roles being declared contiguously from BeltLeft to
+            // BeltCenter. Any role added inside that range counts as a belt.
+            get => Role >= ActuatorRole.BeltLeft && Role <= ActuatorRole.BeltCenter;
         }
 
         [JsonPropertyAttribute(DefaultValueHandling = DefaultValueHandling.Ignore)]

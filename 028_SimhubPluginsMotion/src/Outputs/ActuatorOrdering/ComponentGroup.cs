@@ -20,6 +20,9 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering
         Tests,
         Wind,
         FourDofs,
-        Heave
+        Heave,
+        Pitch,
+        Roll,
+        Yaw
     }
 }

@@ -120,6 +120,15 @@ namespace SimHub.Plugins.Motion.Outputs.Booster
         }
 
 
+        /// <summary>
+        /// Update for a position given as a fraction of the actuator's range: the boost works on the
+        /// distance in range units (its velocities are in those units) and the result is a fraction again.
+        /// </summary>
+        public double UpdateNormalized(double normalizedTarget, double range)
+        {
+            return Update(normalizedTarget * range) / range;
+        }
+
         public double GetHighPassedComponent(double target)
         {
             // Returns only the difference between the raw target and our smoothed state.

@@ -268,7 +268,7 @@ namespace SimHub.Plugins.Motion.Outputs.DMover
                     // Find the delta position speed
                     ushort delta = 1250;
                     // Outside the profiled mode every frame carries a fixed speed of 1250.
-                    if(currentSettings.DMoverVelocityMode == DMoverVelocityMode.VelocityProfiled) 
+                    if(currentSettings.DMoverVelocityMode == DMoverVelocityMode.Smooth) 
                     {
                         const int smoothingFactor = 10;
                         var lastPosition = lasstpositions[motorID];

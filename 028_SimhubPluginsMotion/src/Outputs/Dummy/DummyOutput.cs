@@ -37,7 +37,7 @@ namespace SimHub.Plugins.Motion.Outputs.Dummy
         {
             // Repeating the mapping on keep-alive keeps a latched safety stop reported even when
             // no motion updates arrive.
-            this.SafetyState = this.SafetyStopEngaged ? SimHub.Plugins.Motion.Contracts.SafetyState.EngagedLatching : SafetyState.Normal;
+            this.SafetyState = this.SafetyStopEngaged ? SimHub.Plugins.Motion.Contracts.SafetyState.EStopped : SafetyState.None;
         }
 
         public override void CloseChildViews()
@@ -77,7 +77,7 @@ namespace SimHub.Plugins.Motion.Outputs.Dummy
 
         protected override void StartInternal()
         {
-            this.SafetyState = this.SafetyStopEngaged ? SimHub.Plugins.Motion.Contracts.SafetyState.EngagedLatching : SafetyState.Normal;
+            this.SafetyState = this.SafetyStopEngaged ? SimHub.Plugins.Motion.Contracts.SafetyState.EStopped : SafetyState.None;
             // The window is created asynchronously on the UI dispatcher, so the connection state
             // below is set before the window exists.
             System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
@@ -123,7 +123,7 @@ namespace SimHub.Plugins.Motion.Outputs.Dummy
 
         protected override void UpdateInternal(CompositeGeometryResult geometryResult, DummyOutputSettings currentSettings)
         {
-            this.SafetyState = this.SafetyStopEngaged ? SimHub.Plugins.Motion.Contracts.SafetyState.EngagedLatching : SafetyState.Normal;
+            this.SafetyState = this.SafetyStopEngaged ? SimHub.Plugins.Motion.Contracts.SafetyState.EStopped : SafetyState.None;
             try
             {
                 var role = this.GetActuatorRole(0, currentSettings);
@@ -164,7 +164,7 @@ namespace SimHub.Plugins.Motion.Outputs.Dummy
                 var property = typeof(DummyState).GetProperty(axisRoleName);
                 var role = this.GetActuatorRole(axis, Settings);
                 var name = "Unassigned";
-                if (role != null && role.Role != ActuatorRole.Unassigned)
+                if (role != null && role.Role != ActuatorRole.None)
                 {
                     name = Settings.ActuatorOrderingSettings.AvailableRoles
                         .FirstOrDefault(i=>i.Role == role.Role && i.MotionTarget == role.MotionTarget)?.DisplayName;

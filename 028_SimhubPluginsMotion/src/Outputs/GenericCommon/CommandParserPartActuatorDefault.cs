@@ -92,8 +92,8 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon {
         }
 
         public string AsString() {
-            // The All target is written without a target field.
-            return Target == MotionTarget.All 
+            // The Primary target is written without a target field.
+            return Target == MotionTarget.Primary 
                 ? $"<Actuator,{Role}>" 
                 : $"<Actuator,{Role},{Target}>";
         }

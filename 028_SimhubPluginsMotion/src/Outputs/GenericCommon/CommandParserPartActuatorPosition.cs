@@ -223,9 +223,9 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             builder.Append("|format=").Append(PartFormat);
             if (PartFormat == PartFormat.String)
             {
-                // Hex is not written. Any other string kind is written, and on reading it is
+                // None is not written. Any other string kind is written, and on reading it is
                 // accepted only together with format=String.
-                if (StringFormat != StringFormatKind.Hex)
+                if (StringFormat != StringFormatKind.None)
                     builder.Append("|stringformat=").Append(StringFormat);
                 builder.Append("|round=").Append(RoundingDigits);
             }
@@ -318,7 +318,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
                     }
                 }
 
-                if (part.StringFormat != StringFormatKind.Hex && part.PartFormat != PartFormat.String)
+                if (part.StringFormat != StringFormatKind.None && part.PartFormat != PartFormat.String)
                     return Literal(original);
 
                 return part;

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs.GenericCommon.Parts.Enums;
 using TaltaZa.Extensions;
@@ -207,10 +208,10 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
                     // Floating-point output is little-endian on every host, so the bytes are
                     // reversed on big-endian machines. Integer formats, by contrast, are written
                     // most significant byte first.
-                    return !BitConverter.IsLittleEndian ? floatValue.Reverse() : floatValue;
+                    return !BitConverter.IsLittleEndian ? Enumerable.Reverse(floatValue) : floatValue;
                 case PartFormat.Double:
                     var doubleValue = BitConverter.GetBytes(value);
-                    return !BitConverter.IsLittleEndian ? doubleValue.Reverse() : doubleValue;
+                    return !BitConverter.IsLittleEndian ? Enumerable.Reverse(doubleValue) : doubleValue;
                 case PartFormat.Uint8:
                     // Integer formats cast the double, which drops the fractional part toward
                     // zero, so 3.9 is sent as 3 and -3.9 as -3.
@@ -296,7 +297,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             sb.Append("|format=").Append(PartFormat.ToString());
             if (PartFormat == PartFormat.String)
             {
-                if (StringFormat != StringFormatKind.Default)
+                if (StringFormat != StringFormatKind.None)
                     sb.Append("|stringformat=").Append(StringFormat.ToString());
                 sb.Append("|round=").Append(RoundingDigits);
             }
@@ -415,7 +416,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
 
                 // This is checked after all options so their order does not matter.
                 // "stringformat=...|format=String" is accepted.
-                if (part.StringFormat != StringFormatKind.Default && part.PartFormat != PartFormat.String)
+                if (part.StringFormat != StringFormatKind.None && part.PartFormat != PartFormat.String)
                     return new CommandParserPartString() { InitialString = source };
 
                 return part;

@@ -67,7 +67,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             builder.Append("|format=").Append(PartFormat);
             if (PartFormat == PartFormat.String)
             {
-                if (StringFormat != StringFormatKind.Default)
+                if (StringFormat != StringFormatKind.None)
                     builder.Append("|stringformat=").Append(StringFormat);
                 // Rounding is only written for String output, since it is only kept there.
                 builder.Append("|round=").Append(RoundingDigits);
@@ -176,7 +176,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
                 }
                 // A string format is only meaningful for String output, and byte order is
                 // meaningless for it. Either mismatch rejects the whole expression.
-                if ((result.StringFormat != StringFormatKind.Default && result.PartFormat != PartFormat.String) || (result.PartFormat == PartFormat.String && endiannessDefined))
+                if ((result.StringFormat != StringFormatKind.None && result.PartFormat != PartFormat.String) || (result.PartFormat == PartFormat.String && endiannessDefined))
                     return Literal(fullLiteral);
                 return result;
             }

@@ -389,5 +389,6 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
 
         [NotifyPropertyChangedInvocator]
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs) => this.PropertyChanged?.Invoke(this, eventArgs);
+        protected void OnPropertyChanged(string propertyName) => OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
     }
 }

@@ -176,7 +176,7 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
 
                 // E-Stop is held for 400 ms after the last positive reading, so a single clear
                 // read does not report Ok straight away.
-                SafetyState = (System.DateTime.UtcNow - lastEStop).TotalMilliseconds < 400 ? SafetyState.EStop : SafetyState.Ok;
+                SafetyState = (System.DateTime.UtcNow - lastEStop).TotalMilliseconds < 400 ? SafetyState.EStopped : SafetyState.None;
             }
         }
 
@@ -497,7 +497,7 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
             Thread.Sleep(250);
 
             UpdateEstop();
-            if (SafetyState != SafetyState.Ok)
+            if (SafetyState != SafetyState.None)
             {
                 ConnectionState = OutputConnectionState.Failure;
                 LastErrorMessage = "E-Stop is engaged";

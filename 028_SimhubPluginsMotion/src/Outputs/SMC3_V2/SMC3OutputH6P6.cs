@@ -18,7 +18,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2
     {
         public SMC3OutputH6P6()
         {
-            ReviewManager.Register(ReviewKey.Controller_Connection);
+            ReviewManager.Register(ReviewKey.Controller_Connection, ReviewDefaultBehaviour.Required);
             ReviewManager.Register(ReviewKey.Controller_Mapping, ReviewDefaultBehaviour.Optional);
 
             Comments = null;

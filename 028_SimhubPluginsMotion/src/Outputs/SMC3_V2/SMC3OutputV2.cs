@@ -140,7 +140,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2
                     {
                         // Remote ports skip the local port lookup, and the name comparison ignores
                         // case.
-                        if (port.Port.IsRemotePort() ||
+                        if (SHSerialPortBase.IsRemotePort(port.Port) ||
                             SerialPortDescriptionHelper.GetPortNames().Any(i => i.Equals(port.Port, StringComparison.InvariantCultureIgnoreCase)))
                         {
                             if (Settings is ILoggableOutputSettings loggable)

@@ -17,8 +17,8 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2
             // Clears registrations made by the base before registering, so only these two review
             // steps apply to this preset.
             ReviewManager.Clear();
-            ReviewManager.Register(ReviewKey.Controller_Connection);
-            ReviewManager.Register(ReviewKey.Controller_Mapping);
+            ReviewManager.Register(ReviewKey.Controller_Connection, ReviewDefaultBehaviour.Required);
+            ReviewManager.Register(ReviewKey.Controller_Mapping, ReviewDefaultBehaviour.Required);
 
             Comments = null;
         }

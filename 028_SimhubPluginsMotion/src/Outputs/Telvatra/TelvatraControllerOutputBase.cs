@@ -34,7 +34,7 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
         /// <summary>
         /// A new control is built on every read of this property.
         /// </summary>
-        public override Control SettingsControl => new TelvatraAMCControllerOutputSettings
+        public override Control SettingsControl => new UI.TelvatraAMCControllerOutputSettings
         {
             Output = this,
             TelvatraControllerOutputSettingsBase = Settings

@@ -6,13 +6,6 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
     using System.ComponentModel;
     using TaltaZa.Serial;
 
-    public enum AMCSpikeFilterMode
-    {
-        Disabled,
-        Buzz,
-        Block
-    }
-
     /// <summary>
     /// Shared settings for serial Telvatra controllers. DoNotNotify stops Fody weaving here, so each
     /// setter raises its own event, and only when the value really changes.

@@ -121,7 +121,7 @@ namespace SimHub.Plugins.Motion.Outputs.YawVR
                                 }
                                 else
                                 {
-                                    TaltaZa.Extensions.LinqExtensions.Replace(foundDevices, existingDevice, device);
+                                    TaltaZa.Extensions.CollectionExtensions.Replace(foundDevices, existingDevice, device);
                                 }
 
                                 // Raised for every valid reply, including replacements.

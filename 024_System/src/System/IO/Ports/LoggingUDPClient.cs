@@ -61,7 +61,7 @@ namespace System.IO.Ports
 
         public event EventHandler<string>? LogWriteStarted;
 
-        public LoggingUDPClient(IUDPClient inner, string name, string customTag)
+        public LoggingUDPClient(IUDPClient inner, string name, string customTag = null)
         {
             _inner = inner;
             _logger = new CommLogContext(false, $"UDP_{name}", customTag);

@@ -52,7 +52,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
 
             ObjReader reader = new ObjReader();
 
-            using (MemoryStream s = new MemoryStream(Help.RaceSeat))
+            using (MemoryStream s = new MemoryStream(Ressources.Help.RaceSeat))
             {
 
 

@@ -56,7 +56,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
 
             // The seat mesh is read from an embedded OBJ resource; the stream is only needed while
             // parsing.
-            using (MemoryStream s = new MemoryStream(Help.RaceSeat))
+            using (MemoryStream s = new MemoryStream(Ressources.Help.RaceSeat))
             {
 
 

@@ -768,7 +768,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.FourDofs
         /// </summary>
         public void EnsureBounds()
         {
-            if (sixDofInputLowBound != null && sixDofInputHighBound != null)
+            if (this.sixDofInputLowBound != null && this.sixDofInputHighBound != null)
                 return;
             var sixDofInputLowBound = new SixDofInput();
             var sixDofInputHighBound = new SixDofInput();

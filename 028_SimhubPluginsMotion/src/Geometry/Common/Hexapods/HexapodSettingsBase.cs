@@ -991,9 +991,9 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
 
                     setter(input, lastGoodValue);
 
-                    // ignoreScale keeps the runner from shrinking the pose, so LastScale reports
+                    // bypassScalerTime keeps the runner from smoothing the scale, so LastScale reports
                     // whether the raw pose fits.
-                    simulationRunner.RunSimulation(simulationCopy, input, ct: null, ignoreScale: true);
+                    simulationRunner.RunSimulation(simulationCopy, input, null, bypassScalerTime: true);
 
                     // The bound is written before the check, so it holds the last value tried.
                     // That is the first value whose scale fell below 1, or ±1000 when the limit is
@@ -1017,7 +1017,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
 
                     setter(input, lastGoodValue);
 
-                    simulationRunner.RunSimulation(simulationCopy, input, ct: null, ignoreScale: true);
+                    simulationRunner.RunSimulation(simulationCopy, input, null, bypassScalerTime: true);
 
                     setter(sixDofInputHighBound, lastGoodValue);
 

@@ -46,7 +46,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon.PartsEditors
             // Only roles marked CanBeAssigned are offered. Unknown comes first, then primary
             // roles, then the rest. OrderBy is stable, so the source order is kept within each
             // group.
-            AvailableRoles = ActuatorRoleMeta.GetOrderedRolesWithDescription().Where(i => HasAttribute<CanBeAssigned>(i.Key)).OrderBy(role => role.Key == ActuatorRole.Unknown ? 0 : (ActuatorOrderingSettings.GetPrimaryRoles().Contains(role.Key) ? 1 : 2)).ToList();
+            AvailableRoles = ActuatorRoleMeta.GetOrderedRolesWithDescription().Where(i => HasAttribute<CanBeAssigned>(i.Key)).OrderBy(role => role.Key == ActuatorRole.None ? 0 : (ActuatorOrderingSettings.GetPrimaryRoles().Contains(role.Key) ? 1 : 2)).ToList();
         }
 
         public static bool HasAttribute<TAttribute>(Enum value) where TAttribute : Attribute

@@ -111,7 +111,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2.Core
 
             _serial = SHSerialPort.CreatePort(portName, baudRate, log)
                                   .WithUsage("Motion Smc3Controller")
-                                  .SetConnectPriority(ConnectPriority.HighestPriority);
+                                  .SetConnectPriority(ConnectPriority.Highest);
 
             if (_serial is LoggingSerialPort d)
             {

@@ -31,7 +31,7 @@ namespace SimHub.Plugins.Motion.Outputs.YawVR.UI
         private async void AutoDetect_Click(object sender, RoutedEventArgs e)
         {
             YawDevice result = null;
-            using (var spinner = SHSpinnerWindow.CreateSpinner(Window.GetWindow(this)!.Owner, message: "Scanning ..."))
+            using (var spinner = SHSpinnerWindow.CreateSpinner(Window.GetWindow(this)!.Owner, label: "Scanning ..."))
             {
                 using (var yawVRPing = new YawVRPing())
                 {

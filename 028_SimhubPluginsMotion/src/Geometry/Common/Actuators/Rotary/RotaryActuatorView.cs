@@ -155,7 +155,7 @@ motorGroup = new Model3DGroup();
 Model3D motorRessource = RenderingHelpers.LoadBodyFromRessourceObj(new DiffuseMaterial(new SolidColorBrush(Colors.DarkGray)
 {
 Opacity = 0.8
-}), Help.MotorBody);
+}), Ressources.Help.MotorBody);
 
 // Scales the mesh by 10, turns it -90 degrees about Y and shifts it (0, -50, -50) so it sits at
 // the shaft origin.
