@@ -32,7 +32,7 @@ public class EffectAnalyzerCore
         // read data
         using (var sessionData = new CompactBinaryDeserializer<MotionInputData, SessionRecord>(record.FileName))
         {
-            sessionData.AddFields(false);
+            Factory.AddFields(sessionData, false);
             points = RunSimulation(effect, sessionData);
         }
 
@@ -142,7 +142,7 @@ public class EffectAnalyzerCore
 
             // Applied to exactly the three values stored below, so min, max and plots stay in one
             // angle range.
-            if (targetRes.MotionAxis == MotionAxis.Orientation)
+            if (targetRes.MotionAxis == MotionAxis.YawDegrees)
             {
                 targetRes.OutputValue = GeometryHelpers.NormalizeAngleTo180(targetRes.OutputValue);
                 targetRes.SourceValue = GeometryHelpers.NormalizeAngleTo180(targetRes.SourceValue);

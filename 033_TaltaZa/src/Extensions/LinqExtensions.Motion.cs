@@ -17,5 +17,23 @@ namespace TaltaZa.Extensions
             var values = source.Select(selector).ToList();
             return values.Count == 0 ? defaultValue : values.Min();
         }
+
+        /// <summary>
+        /// The item after current in the list, null when current is the last one or not in it.
+        /// </summary>
+        public static T Next<T>(this IList<T> items, T current) where T : class
+        {
+            var index = items.IndexOf(current);
+            return index >= 0 && index + 1 < items.Count ? items[index + 1] : null;
+        }
+
+        /// <summary>
+        /// The item before current in the list, null when current is the first one or not in it.
+        /// </summary>
+        public static T Previous<T>(this IList<T> items, T current) where T : class
+        {
+            var index = items.IndexOf(current);
+            return index > 0 ? items[index - 1] : null;
+        }
     }
 }

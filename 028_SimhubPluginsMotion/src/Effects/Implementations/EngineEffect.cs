@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Controls;
 
 using GameReaderCommon;
@@ -15,6 +16,7 @@ using SimHub.Plugins.Motion.Effects.Base;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Effects.Implementations.UI;
 using SimHub.Plugins.Motion.Geometry;
+using SimHub.Plugins.Motion.Geometry.G2Actuators;
 using SimHub.Plugins.Motion.Geometry.Composites;
 using SimHub.Plugins.Motion.Models;
 
@@ -32,51 +34,51 @@ namespace SimHub.Plugins.Motion.Effects.Implementations {
         public override string AxisIcon => "/SimHub.Plugins.Motion;component/Ressources/Icons/MotionHaptics.png";
 
         private readonly ChildOutput primaryHeaveChildOutput = new GenericPlatformOutput(
-          name: "Main platform heave pulse",
-          output: MotionTarget.Primary,
-          sum: 2,
-          childOutputCategory: ChildOutputCategory.Heave,
+          "Main platform heave pulse",
+          MotionTarget.Primary,
+          2,
+          ChildOutputCategory.Heave,
           UnitKind.Millimeters,
-          outputValue: 5,
-          geometryRestrictions: i => i.GetCapabilityCornerHaptic()
+          5,
+          i => i.GetCapabilityCornerHaptic()
       );
 
         private readonly ChildOutput secondaryChildOutput = new GenericPlatformOutput(
-          name: "Secondary platform heave pulse",
-          output: MotionTarget.Secondary,
-          sum: 2,
-          childOutputCategory: ChildOutputCategory.Heave,
+          "Secondary platform heave pulse",
+          MotionTarget.Secondary,
+          2,
+          ChildOutputCategory.Heave,
           UnitKind.Millimeters,
-          outputValue: 5,
-          geometryRestrictions: i => i.GetCapabilityCornerHaptic()
+          5,
+          i => i.GetCapabilityCornerHaptic()
       );
 
         private readonly ChildOutput dedicatedHeaveChildOutput = new GenericPlatformOutput(
-            name: "Dedicated heave pulse",
-            output: MotionTarget.Primary,
-            sum: 2,
-            childOutputCategory: ChildOutputCategory.DecicatedHeave,
+            "Dedicated heave pulse",
+            MotionTarget.Primary,
+            2,
+            ChildOutputCategory.DecicatedHeave,
             UnitKind.Millimeters,
-            outputValue: 5,
-            geometryRestrictions: i => i.GetCapabilityNoConversionsAxis(MotionAxis.ExtraHeaveMm)
+            5,
+            i => i.GetCapabilityNoConversionsAxis(MotionAxis.ExtraHeaveMm)
         );
 
 
         private readonly ChildOutput beltChildOutput = new GenericPlatformOutput(
-            name: "Belt pulse",
-            output: MotionTarget.Primary,
-            sum: 10,
-            childOutputCategory: ChildOutputCategory.BeltTensionner,
+            "Belt pulse",
+            MotionTarget.Primary,
+            10,
+            ChildOutputCategory.BeltTensionner,
             UnitKind.Percent,
-            outputValue: 30,
-            geometryRestrictions: i => i.GetCapabilityBeltSingleOrDual()
+            30,
+            i => i.GetCapabilityBeltSingleOrDual()
         );
 
-        private TimeBasedLFO lfo = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
-        private TimeBasedLFO lfo2 = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
-        private TimeBasedLFO lfo3 = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
-        private TimeBasedLFO lfo4 = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
-        private TimeBasedLFO lfoGain = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
+        private TimeBasedLFO lfo = new TimeBasedLFO(100, 1.0);
+        private TimeBasedLFO lfo2 = new TimeBasedLFO(100, 1.0);
+        private TimeBasedLFO lfo3 = new TimeBasedLFO(100, 1.0);
+        private TimeBasedLFO lfo4 = new TimeBasedLFO(100, 1.0);
+        private TimeBasedLFO lfoGain = new TimeBasedLFO(100, 1.0);
 
         /// <summary>
         /// Shared by the legacy and V2 paths; seeded from the clock, unlike the per-generator
@@ -114,10 +116,10 @@ namespace SimHub.Plugins.Motion.Effects.Implementations {
             private bool muteRPM = false;
             private bool muteIdle = false;
 
-            private TimeBasedLFO lfo = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
-            private TimeBasedLFO lfo2 = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
-            private TimeBasedLFO lfo3 = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
-            private TimeBasedLFO lfo4 = new TimeBasedLFO(targetFrequency: 100, startFrequency: 1.0);
+            private TimeBasedLFO lfo = new TimeBasedLFO(100, 1.0);
+            private TimeBasedLFO lfo2 = new TimeBasedLFO(100, 1.0);
+            private TimeBasedLFO lfo3 = new TimeBasedLFO(100, 1.0);
+            private TimeBasedLFO lfo4 = new TimeBasedLFO(100, 1.0);
 
             /// <summary>
             /// Seeded from a fresh Guid so that two generators created in the same tick do not
@@ -163,7 +165,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations {
                 double ampIdle = rpm.Map(maxRpm * 0.1, (maxRpm + 1) / 2.2, 0.8, 0.1, true);
 
                 // amplitude based on throttle
-                double idleOnThrottle = 1.0 + ((MathExtensions.Offset(0.0, 100.0, throttle, true, true) + (-data.AccelerationSurge).Map(-5f, 20f, 0f, 1f, true)) * 0.5).Clamp(0, 0.5);
+                double idleOnThrottle = 1.0 + ((MathExtensions.Offset(0.0, 100.0, throttle, true) + ((double)-data.AccelerationSurge).Map(-5f, 20f, 0f, 1f, true)) * 0.5).Clamp(0, 0.5);
 
                 // Jitters the RPM frequency by ±30% around freqMin, for example 40Hz becomes
                 // anywhere in 28..52Hz.
@@ -287,6 +289,93 @@ namespace SimHub.Plugins.Motion.Effects.Implementations {
                 EngineEffectShape.Version2 => GetMotionComponentsCoreV2(geometry, data, settings),
                 _ => GetMotionComponentsCoreV2(geometry, data, settings)
             };
+        }
+
+        /// <summary>
+        /// Zero while the engine is off or, with StopAtSpeed, at or above StopAtSpeedKmh. When the
+        /// RPMs rise from zero a short start pulse is queued, which GetSignal adds on top.
+        /// </summary>
+        private bool IsEngineSilent(IMotionInputData data, EngineEffectSettings settings)
+        {
+            if (data.RPMs <= 0)
+            {
+                rpmsWereZero = true;
+                return true;
+            }
+            if (rpmsWereZero)
+            {
+                rpmsWereZero = false;
+                pulseManager.AddAvent(data.TimeData, 50, 200, 300);
+            }
+            return settings.StopAtSpeed && data.GroundSpeed >= settings.StopAtSpeedKmh;
+        }
+
+        /// <summary>
+        /// The first generator: one signal for every corner. Three oscillators run at the engine
+        /// rotation frequency (RPM / 60), half of it and twice it, a fourth one adds a slow random
+        /// drift, and lfoGain makes the level breathe. The value is computed once per game time
+        /// step and held in between.
+        /// </summary>
+        private IEnumerable<MotionEffectComponent> GetMotionComponentsCoreLegacy(IMotionGeometry geometry, IMotionInputData data, EngineEffectSettings settings)
+        {
+            var time = data.TimeData.TimeMs;
+            if (lastResV1 == null || time != lastUpdate)
+            {
+                lastUpdate = time;
+                double value = 0;
+                if (!IsEngineSilent(data, settings))
+                {
+                    var baseFrequency = data.RPMs / 60.0;
+                    lfo.Frequency = baseFrequency;
+                    lfo2.Frequency = baseFrequency / 2;
+                    lfo3.Frequency = baseFrequency * 2;
+                    lfo4.Frequency = GetRandomNumber(1, 5);
+                    lfoGain.Frequency = 0.5;
+                    var amplitude = data.RPMs.Map(0, data.MaxRPMs + 1, 0.4, 1, true);
+                    var signal = (lfo.Sample() + 0.5 * lfo2.Sample() + 0.25 * lfo3.Sample() + 0.2 * lfo4.Sample()) / 1.95;
+                    value = ((signal * amplitude * (0.9 + 0.1 * lfoGain.Sample()) + 1) / 2).Clamp(0.0, 1.0)
+                        + pulseManager.GetCurrentValue(data.TimeData) * 0.5;
+                }
+                lastResV1 = value.Clamp(0.0, 1.0);
+            }
+            var res = new double[] { lastResV1.Value, lastResV1.Value, lastResV1.Value, lastResV1.Value };
+            return GetHaptics(HapticPattern.Mono, res);
+        }
+
+        /// <summary>
+        /// The second generator: a left and a right SignalGenerator, each with its own oscillators,
+        /// so the two sides of the seat drift apart.
+        /// </summary>
+        private IEnumerable<MotionEffectComponent> GetMotionComponentsCoreV2(IMotionGeometry geometry, IMotionInputData data, EngineEffectSettings settings)
+        {
+            double left = 0, right = 0;
+            if (!IsEngineSilent(data, settings))
+            {
+                left = lefts.GetSignal(data, pulseManager, settings);
+                right = rights.GetSignal(data, pulseManager, settings);
+            }
+            lastResV2 = new double[] { left, right, left, right };
+            lastUpdate = data.TimeData.TimeMs;
+            return GetHaptics(HapticPattern.LeftRight, lastResV2);
+        }
+
+        /// <summary>
+        /// Corner values (0..1) to the active child outputs; the belt and dedicated heave take the
+        /// strongest corner.
+        /// </summary>
+        private IEnumerable<MotionEffectComponent> GetHaptics(HapticPattern pattern, double[] res)
+        {
+            if (primaryHeaveChildOutput.IsActive)
+                foreach (var he in primaryHeaveChildOutput.AttachedGeometry.GetHapticsFromCorners(pattern, res, 1, primaryHeaveChildOutput.OutputValue, true, null).ToList())
+                    yield return he;
+            if (secondaryChildOutput.IsActive)
+                foreach (var he in secondaryChildOutput.AttachedGeometry.GetHapticsFromCorners(pattern, res, 1, secondaryChildOutput.OutputValue, true, null).ToList())
+                    yield return he;
+            var max = res.Max();
+            if (beltChildOutput.IsActive)
+                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, max, max * beltChildOutput.OutputValue);
+            if (dedicatedHeaveChildOutput.IsActive)
+                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, max, max * dedicatedHeaveChildOutput.OutputValue);
         }
 
         [JsonIgnore]

@@ -128,14 +128,14 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             results.Add(new MotionEffectComponent(
                 MotionTarget,
                 MotionAxis.ExtraTLFrontMm,
-                -(tlForce.leftRightForce),
-                -(tlForce.leftRightAngle), boundsFront));
+                -(tlForce.angleBeforeRange),
+                -(tlForce.angle), boundsFront));
 
             results.Add(new MotionEffectComponent(
                 MotionTarget,
                 MotionAxis.ExtraTLRearMm,
-                (tlForce.leftRightForce),
-                (tlForce.leftRightAngle), boundsRear));
+                (tlForce.angleBeforeRange),
+                (tlForce.angle), boundsRear));
 
             return results;
         }

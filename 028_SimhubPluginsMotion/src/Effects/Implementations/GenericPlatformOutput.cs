@@ -16,7 +16,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         /// </summary>
         private readonly Func<ICompositeGeometry, bool> availableOnCurrentPlatform;
 
-        public GenericPlatformOutput(string name,MotionTarget motionTarget, double defaultOutputValue, ChildOutputCategory outputCategory, UnitKind unitKind, double inputControlMaximum, Func<ICompositeGeometry, bool> availableOnCurrentPlatform) : base(name, motionTarget, outputCategory, defaultOutputValue, unitKind, inputControlMaximum)
+        public GenericPlatformOutput(string name,MotionTarget motionTarget, double defaultOutputValue, ChildOutputCategory outputCategory, UnitKind unitKind, double maxOutput, Func<ICompositeGeometry, bool> availableOnCurrentPlatform) : base(name, motionTarget, outputCategory, defaultOutputValue, unitKind, maxOutput)
         {
             this.availableOnCurrentPlatform = availableOnCurrentPlatform;
         }

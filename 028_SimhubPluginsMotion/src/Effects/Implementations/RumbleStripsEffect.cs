@@ -65,58 +65,58 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         /// </summary>
         private readonly ChildOutput primaryHeaveChildOutput = new GenericPlatformOutput
             (
-            name : "Main platform heave pulse",
-            motionTarget : MotionTarget.Primary,
-            maxOutput : 2,
-            category : ChildOutputCategory.Heave,
-            targetUnits : UnitKind.Millimeters,
-            defaultValue : 5,
-            geometryCheck: (ICompositeGeometry geometry) => geometry.GetCapabilityCornerHaptic()
+            "Main platform heave pulse",
+            MotionTarget.Primary,
+            2,
+            ChildOutputCategory.Heave,
+            UnitKind.Millimeters,
+            5,
+            (ICompositeGeometry geometry) => geometry.GetCapabilityCornerHaptic()
             );
 
         private readonly ChildOutput secondaryHeaveChildOutput = new GenericPlatformOutput
             (
-            name: "Secondary platform heave pulse",
-            motionTarget: MotionTarget.Secondary,
-            maxOutput: 2,
-            category: ChildOutputCategory.Heave,
-            targetUnits: UnitKind.Millimeters,
-            defaultValue: 5,
-            geometryCheck: (ICompositeGeometry geometry) => geometry.GetCapabilityCornerHaptic()
+            "Secondary platform heave pulse",
+            MotionTarget.Secondary,
+            2,
+            ChildOutputCategory.Heave,
+            UnitKind.Millimeters,
+            5,
+            (ICompositeGeometry geometry) => geometry.GetCapabilityCornerHaptic()
             );
 
         private readonly ChildOutput beltChildOutput = new GenericPlatformOutput
             (
-            name : "Belt pulse",
-            motionTarget: MotionTarget.Primary,
-            maxOutput : 10,
-            category: ChildOutputCategory.BeltTensionner,
-            targetUnits : UnitKind.Percent,
-            defaultValue: 30,
-            geometryCheck: (ICompositeGeometry geometry) => geometry.GetCapabilityBeltSingleOrDual()
+            "Belt pulse",
+            MotionTarget.Primary,
+            10,
+            ChildOutputCategory.BeltTensionner,
+            UnitKind.Percent,
+            30,
+            (ICompositeGeometry geometry) => geometry.GetCapabilityBeltSingleOrDual()
             );
 
     
         private readonly ChildOutput dedicatedHeaveChildOutput = new GenericPlatformOutput
             (
-            name : "Dedicated heave pulse",
-            motionTarget : MotionTarget.Primary,
-            maxOutput : 2,
-            category : ChildOutputCategory.DecicatedHeave,
-            targetUnits : UnitKind.Millimeters,
-            defaultValue : 5,
-            geometryCheck: (ICompositeGeometry geometry) => geometry.GetCapabilityNoConversionsAxis(MotionAxis.ExtraHeaveMm)
+            "Dedicated heave pulse",
+            MotionTarget.Primary,
+            2,
+            ChildOutputCategory.DecicatedHeave,
+            UnitKind.Millimeters,
+            5,
+            (ICompositeGeometry geometry) => geometry.GetCapabilityNoConversionsAxis(MotionAxis.ExtraHeaveMm)
             );
 
         private readonly ChildOutput dedicatedRollChildOutput = new GenericPlatformOutput
             (
-            name : "Dedicated roll pulse",
-            motionTarget : MotionTarget.Primary,
-            maxOutput : 50,
-            category : ChildOutputCategory.DedicatedRoll,
-            targetUnits : UnitKind.CentiDegrees,
-            defaultValue : 200,
-            geometryCheck: (ICompositeGeometry geometry) => geometry.GetCapabilityNoConversionsAxis(MotionAxis.ExtraRollDegrees)
+            "Dedicated roll pulse",
+            MotionTarget.Primary,
+            50,
+            ChildOutputCategory.DedicatedRoll,
+            UnitKind.CentiDegrees,
+            200,
+            (ICompositeGeometry geometry) => geometry.GetCapabilityNoConversionsAxis(MotionAxis.ExtraRollDegrees)
             );
 
         public override Control SettingsControl => new RumbleStripEffectUI { SimplePulseEffectSettings = new SettingAdapter<RumbleStripEffectSettings>(this) };
@@ -165,7 +165,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             {
                 // A full pulse shape plus the minimum gap, so a new pulse never starts inside the
                 // previous one.
-                double minimumDuration = settings.GetRampUpDuration() + settings.GetHighDuration() + settings.GetRampDownDuration() + settings.MinimumPulseIntervalMS;
+                double minimumDuration = settings.GetRampUpDuration() + settings.GetHighDuration() + settings.GetRampDownDuration(300) + settings.MinimumPulseIntervalMS;
                 // Pulse period in ms. Example: G 12 gives 83.3 ms, about 12 pulses per second. At
                 // zero speed this is infinite, so no pulse starts.
                 double frequencyDuration = 1000 / G;
@@ -175,7 +175,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 if (data.TimeData.TimeMs - lastPulseStart > repeatDuration)
                 {
                     lastPulseStart = data.TimeData.TimeMs;
-                    PulseManager.AddAvent(data.TimeData, settings.GetRampUpDuration(), settings.GetPulseDuration(), settings.GetRampDownDuration());
+                    PulseManager.AddAvent(data.TimeData, settings.GetRampUpDuration(), settings.GetPulseDuration(), settings.GetRampDownDuration(300));
                 }
             }
 
@@ -186,7 +186,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             {
                 var ele = GetElevation(primaryHeaveChildOutput.AttachedGeometry, data, speedFactor, isPulsing);
                 // Left/right when the geometry prefers it, otherwise front/rear.
-                var hapticPattern = geometry.GetIdealHapticPattern() == HapticPattern.LeftRight ? HapticPattern.LeftRight : HapticPattern.FrontRear;
+                var hapticPattern = geometry.GetIdealHapticPattern() == HapticPattern.LeftRight ? HapticPattern.LeftRight : HapticPattern.Corner;
 
                 var haptics = geometry.GetHapticsFromCorners(hapticPattern, ele, 1, primaryHeaveChildOutput.OutputValue).ToList();
 
@@ -196,7 +196,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             if (secondaryHeaveChildOutput.IsActive)
             {
                 var ele = GetElevation(secondaryHeaveChildOutput.AttachedGeometry, data, speedFactor, isPulsing);
-                var hapticPattern = geometry.GetIdealHapticPattern() == HapticPattern.LeftRight ? HapticPattern.LeftRight : HapticPattern.FrontRear;
+                var hapticPattern = geometry.GetIdealHapticPattern() == HapticPattern.LeftRight ? HapticPattern.LeftRight : HapticPattern.Corner;
 
                 var haptics = secondaryHeaveChildOutput.AttachedGeometry.GetHapticsFromCorners(hapticPattern, ele, 1, secondaryHeaveChildOutput.OutputValue).ToList();
 

@@ -146,8 +146,8 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 };
 
                 // Values are negated so positive game heading turns the platform the opposite way;
-                // smoothing is off because the accumulated angle is not bounded.
-                yield return new MotionEffectComponent(MotionTarget, GetYawAxis(), -data.OrientationYawDegrees, -value, bounds, applySmoothing: false, false);
+                // clamping is off because the accumulated angle is not bounded.
+                yield return new MotionEffectComponent(MotionTarget, GetYawAxis(), -data.OrientationYawDegrees, -value, bounds, clampOutput: false, false);
                 yield break;
             }
             else

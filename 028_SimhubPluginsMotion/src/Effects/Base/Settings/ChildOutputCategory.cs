@@ -8,5 +8,7 @@ public enum ChildOutputCategory
     Pitch,
     Surge,
     DedicatedSurgeSecondary,
-    DecicatedHeave
+    DecicatedHeave,
+    DedicatedPitch,
+    DedicatedRoll
 }

@@ -26,13 +26,13 @@ namespace SimHub.Plugins.Motion
             if (this.startInitialized == false)
             {
                 this.startInitialized = true;
-                record.StartTimeMs = data.TimeData.TimeMs;
+                record.StartTimeMs = (float)data.TimeData.TimeMs;
                 record.CreatedAt = DateTime.Now;
             }
 
             // Updated before the filters below, so it follows every sample, including skipped
             // ones.
-            record.LastTimeMs = data.TimeData.TimeMs;
+            record.LastTimeMs = (float)data.TimeData.TimeMs;
 
 
             // Slow samples are ignored so that near-standstill tilt is not recorded.

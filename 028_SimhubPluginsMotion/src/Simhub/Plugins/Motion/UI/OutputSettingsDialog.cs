@@ -81,7 +81,7 @@ namespace SimHub.Plugins.Motion.UI
                       "Import output settings", MessageBoxButton.YesNo, MessageBoxImage.Question) == System.Windows.Forms.DialogResult.Yes)
                     {
                         MotionDevice.Geometry = settings.Geometry;
-                        MotionDevice.Output = settings.Output;
+                        MotionDevice.Output = (ControllersAggregatorOutput)settings.Output;
                     }
                 }
             }
