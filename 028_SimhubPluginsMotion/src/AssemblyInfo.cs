@@ -37,3 +37,4 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyFileVersion("1.8.3")]
 [assembly: InternalsVisibleTo("r3eSdk")]
 [assembly: InternalsVisibleTo("SimHub.Plugins.DataPluginDemo")]
+[assembly: InternalsVisibleTo("SimHub.Tests")]
