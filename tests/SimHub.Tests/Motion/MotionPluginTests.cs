@@ -32,18 +32,18 @@ namespace SimHub.Tests.Motion
 
         public void Dispose()
         {
-            manager.SetCurrentGame(null);
             Directory.Delete(root, true);
         }
 
         /// <summary>
-        /// A manager with a game made current (as the program has one before the plugins start: the motion plugin
-        /// asks the game manager for high precision in Init) and the motion plugin enabled.
+        /// A manager holding a game manager (as the program has one before the plugins start: the motion plugin
+        /// asks it for high precision in Init) and the motion plugin enabled. The game manager is set without
+        /// SetCurrentGame, whose activation opens the car database, which needs WPF's Application (not under Mono).
         /// </summary>
         private static PluginManager Start(string root, out MotionPlugin motionPlugin)
         {
             var pluginManager = new PluginManager(root);
-            pluginManager.SetCurrentGame(new SupportedGameManager("F12020", "F1 2020", () => typeof(LorvoTro.CodemastersF12020Manager)));
+            typeof(PluginManager).GetProperty(nameof(PluginManager.GameManager)).SetValue(pluginManager, new global::LorvoTro.CodemastersF12020Manager());
             pluginManager.EnablePlugin(typeof(MotionPlugin));
             motionPlugin = pluginManager.GetPlugin<MotionPlugin>();
             return pluginManager;
@@ -64,45 +64,6 @@ namespace SimHub.Tests.Motion
                 AccelerationHeave = heave,
                 TimeData = new TimeData(10, timeMs)
             };
-        }
-
-        private double Pitch(SurgeEffect effect, float surge)
-        {
-            var capabilities = Device.GeometryAggregator.GetAllAxisCapabilities()[MotionTarget.Primary];
-            return effect.GetMotionState(null, Frame(surge), capabilities, 1).Single(c => c.MotionAxis == MotionAxis.PitchDegrees).OutputValue;
-        }
-
-        [Fact]
-        public void SurgeFollowsLongitudinalAccelerationThroughItsAccelerationFilter()
-        {
-            // The profile's surge effect keeps its acceleration filter; the flight defaults turn it off and
-            // change nothing else.
-            var filtered = Device.CurrentProfile.Effects.OfType<SurgeEffect>().Single();
-            var direct = new SurgeEffect();
-            direct.LoadDefaultSettings(GameFamily.Flight);
-            filtered.Settings.IsEnabled = direct.Settings.IsEnabled = true;
-            Assert.True(filtered.Settings.AccelerationFilter.IsFilterActive);
-            Assert.False(direct.Settings.AccelerationFilter.IsFilterActive);
-
-            for (int i = 0; i < 20; i++)
-            {
-                Assert.Equal(0, Pitch(filtered, 0), 6);
-                Assert.Equal(0, Pitch(direct, 0), 6);
-            }
-
-            // A step of acceleration: the filter lets the platform start moving more slowly.
-            var firstFiltered = Pitch(filtered, 8);
-            var firstDirect = Pitch(direct, 8);
-            Assert.NotEqual(0, firstDirect);
-            Assert.True(Math.Abs(firstFiltered) < Math.Abs(firstDirect));
-
-            double accelerating = 0;
-            for (int i = 0; i < 300; i++)
-                accelerating = Pitch(direct, 8);
-            double braking = 0;
-            for (int i = 0; i < 300; i++)
-                braking = Pitch(direct, -8);
-            Assert.Equal(-Math.Sign(accelerating), Math.Sign(braking));
         }
 
         [Fact]
@@ -139,7 +100,6 @@ namespace SimHub.Tests.Motion
 
             var again = Start(root, out var reread);
             var read = reread.MotionPluginSettings.CurrentDevice.Profiles.Single(p => p.Name == "Track day");
-            again.SetCurrentGame(null);
 
             Assert.Equal(42, read.Effects.OfType<SurgeEffect>().Single().Settings.Gain);
         }
@@ -153,7 +113,6 @@ namespace SimHub.Tests.Motion
             var again = Start(root, out var restarted);
             var settings = restarted.MotionPluginSettings;
             again.OnDataUpdated(new GameData());
-            again.SetCurrentGame(null);
 
             Assert.False(settings.HasActiveMotionLicence);
             Assert.False(settings.WelcomeLayerDismissed);

@@ -16,6 +16,7 @@ using Xunit;
 
 namespace SimHub.Tests.TaltaZa
 {
+    using SignalGenerator = global::TaltaZa.Signal.SignalGenerator; // not the loose SignalGenerator of 028, which SimHub.Tests sees
     public class TaltaZaTests
     {
         [Fact]
