@@ -14,6 +14,8 @@ public class ScreenUSBRequest : USBRequest
     private const int USBD480_IPID = 0x08A6;
     private const int USBD480NX_IVID = 0x16C0;
     private const int USBD480NX_IPID = 0x08A7;
+    private const int SyvatiaVID = 0xC873;
+    private const int SyvatiaPID = 0x1005;
 
     /// <summary>
     /// The Dalratra and USBD480 presets differ only in the hub flags; matching on VID/PID alone
@@ -76,6 +78,11 @@ public class ScreenUSBRequest : USBRequest
     public static ScreenUSBRequest BrandedUSBD480NX(int revisionId, bool hasParentHub, bool isStandaloneScreen)
     {
         return new ScreenUSBRequest(USBD480NX_IVID, USBD480NX_IPID, hasParentHub, false, isStandaloneScreen, revisionId);
+    }
+
+    public static ScreenUSBRequest BrandedSyvatia(int revisionId, bool hasParentHub, bool isStandaloneScreen)
+    {
+        return new ScreenUSBRequest(SyvatiaVID, SyvatiaPID, hasParentHub, false, isStandaloneScreen, revisionId);
     }
 
     /// <summary>

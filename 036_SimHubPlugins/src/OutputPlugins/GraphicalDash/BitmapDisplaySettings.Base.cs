@@ -50,6 +50,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// <summary>Creates the display manager that drives this kind of screen with these settings.</summary>
         public abstract BitmapDisplayBase CreateManagerInstance();
 
+        /// <summary>Drops the display manager, so that the device makes a new one (CreateManagerInstance) on its next update.</summary>
+        protected void RequireManagerRebuid()
+        {
+            var instance = BitmapDisplayInstance;
+            BitmapDisplayInstance = null;
+            instance?.Dispose();
+        }
+
         /// <summary>Ids of the screens of this kind seen so far.</summary>
         public abstract IEnumerable<string> GetIdList();
 
@@ -85,7 +93,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         [JsonIgnore] public virtual int MaxBrightness => 100;
         [JsonIgnore] public virtual int BrightnessSteps { get => MaxBrightness; set { } }
         [JsonIgnore] public virtual int LedsUpdateDivisor => 1;
-        [JsonIgnore] public virtual bool IsFixedOrientationLegacy => false;
+        [JsonIgnore] public virtual bool IsFixedOrientationLegacy { get; set; }
+
+        /// <summary>The rotation given by the device's definition is locked (the user does not change it).</summary>
+        [JsonIgnore] public bool IsFixedOrientation { get; set; }
+
+        /// <summary>Made by a device definition: its values (rotation, pixel ratio) stand over the saved ones.</summary>
+        [JsonIgnore] public bool ForceDefaults { get; set; }
 
         /// <summary>Family of the screen, one device list for each; null for the screens that have only one.</summary>
         public virtual string SubFamilyId => null;
@@ -106,7 +120,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         /// <summary>The orientation that Portrait and FlipDisplay (a 180 degree turn) give.</summary>
         [JsonIgnore]
-        public ScreenRotation ScreenRotation => Portrait ? (FlipDisplay ? ScreenRotation.PortraitReversed : ScreenRotation.Portrait) : (FlipDisplay ? ScreenRotation.LandscapeReversed : ScreenRotation.Landscape);
+        public ScreenRotation ScreenRotation
+        {
+            get => Portrait ? (FlipDisplay ? ScreenRotation.PortraitReversed : ScreenRotation.Portrait) : (FlipDisplay ? ScreenRotation.LandscapeReversed : ScreenRotation.Landscape);
+            set
+            {
+                Portrait = value == ScreenRotation.Portrait || value == ScreenRotation.PortraitReversed;
+                FlipDisplay = value == ScreenRotation.LandscapeReversed || value == ScreenRotation.PortraitReversed;
+            }
+        }
 
         /// <summary>Each device instance and render target keeps its own last shown screen of a dashboard.</summary>
         public bool SaveLastScreens { get; set; } = true;

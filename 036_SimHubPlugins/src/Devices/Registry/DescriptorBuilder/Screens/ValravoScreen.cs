@@ -40,7 +40,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
 
         internal override CompositableDeviceInstance Create(int screenLedsPassThrough) =>
             new BitmapDisplayDevice<ValravoLCDSettings>(
-                new ValravoLCDSettings(ManufacturerId, ProductId, screenLedsPassThrough, info: null)
+                new ValravoLCDSettings(ManufacturerId, ProductId, screenLedsPassThrough, null)
                 {
                     ScreenRotation = (OutputPlugins.GraphicalDash.ScreenRotation)DefaultScreenRotation,
                     IsFixedOrientation = LockRotation,

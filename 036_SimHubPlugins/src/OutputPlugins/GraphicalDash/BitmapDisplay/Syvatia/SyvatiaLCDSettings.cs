@@ -25,6 +25,15 @@ public class SyvatiaLCDSettings :  BitmapDisplaySettings<SyvatiaLCDSettings>
     {
     }
 
+    /// <summary>
+    /// Settings made by a device definition: its touch choice and the LED count passed through the screen.
+    /// </summary>
+    public SyvatiaLCDSettings(bool enableTouch, int hardwareLeds) : base(null)
+    {
+        EnableTouch = enableTouch;
+        HardwareLEDs = hardwareLeds;
+    }
+
     [JsonIgnore]
     public override bool RequireDriver => true;
 

@@ -4,9 +4,7 @@ using System.Drawing;
 using SimHub.BitmapDisplay.AX206;
 using SimHub.BitmapDisplay.USBD480NX;
 using SimHub.Plugins.Devices.UI;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.AX206;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.WpfUI;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 {

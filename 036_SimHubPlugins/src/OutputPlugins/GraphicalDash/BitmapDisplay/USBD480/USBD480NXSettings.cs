@@ -3,7 +3,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using SimHub.BitmapDisplay.AX206;
 using SimHub.BitmapDisplay.USBD480NX;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.AX206;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.TSS;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480;
 

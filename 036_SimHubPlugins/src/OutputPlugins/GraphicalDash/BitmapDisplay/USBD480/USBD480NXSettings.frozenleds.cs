@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.AX206;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.TSS;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480;
 
