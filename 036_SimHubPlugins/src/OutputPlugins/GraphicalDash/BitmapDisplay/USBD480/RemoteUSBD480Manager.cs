@@ -2,8 +2,7 @@ using System;
 using System.Drawing;
 using SimHub.BitmapDisplay.AX206;
 using SimHub.BitmapDisplay.USBD480;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.AX206;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.AX206;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.USBD480;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.TSS;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
