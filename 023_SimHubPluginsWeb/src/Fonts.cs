@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Media;
 using Microsoft.Win32;
-using SimHub.Logging;
+using SimHub;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using TaltaZa.Extensions;
 

@@ -16,7 +16,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using SimHub.Logging;
+using SimHub;
 using SimHub.Plugins.Motion;
 using SimHub.Plugins.Web.Controllers;
 

@@ -7,7 +7,7 @@ using System.Threading;
 
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
-using SimHub.Logging;
+using SimHub;
 using SimHub.Plugins.StreamDeckButtons;
 using SimHub.Plugins.StreamDeckButtons.Models;
 using TaltaZa.Extensions;

@@ -198,7 +198,7 @@ namespace SimHub.Plugins.Web.Controllers
         [Route("/api/GetLedsData")]
         public ActionResult LedsData()
         {
-            var leds = SerialDashPlugin.Instance?.Settings?.RGBLedsDriver?.GetResult()?.SelectMany(i => new[] { i.R, i.G, i.B })?.ToArray();
+            var leds = SerialDashPlugin.Instance?.Settings?.RGBLedsDriver?.GetResult(null)?.SelectMany(i => new[] { i.R, i.G, i.B })?.ToArray();
             MemoryStream stream = new MemoryStream(leds ?? new byte[0]);
             return File(stream, "application/octet-stream");
         }

@@ -5,7 +5,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using SimHub.Plugins.Motion;
 using SimHub.Plugins.Motion.Contracts;
-using SimHub.Plugins.Motion.Control;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.Outputs;

@@ -103,7 +103,7 @@ namespace Simhub.Plugins.Motion.Settings
             return false;
         }
 
-        internal void ResetOverflowHitCounters()
+        public void ResetOverflowHitCounters()
         {
             ForAll((sourcetarget, geometry) =>
             {
