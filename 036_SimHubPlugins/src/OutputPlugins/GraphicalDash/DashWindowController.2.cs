@@ -305,7 +305,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             {
                 // Only non-MonoGame windows can apply a change in place. For MonoGame, only an
                 // unhandled change reaches the window, and it does so after a full reload.
-                var detection = this.CurrentModel.CheckChanges(fileName, this.Window.RenderMode != RenderingEngine.MonoGame);
+                var detection = this.CurrentModel.CheckChanges(fileName, this.Window.RenderMode != RenderMode.MonoGame);
 
                 if (detection == ChangeDetection.Unhandled)
                 {
@@ -314,11 +314,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                     this.SetCurrentModel(this.CurrentModel.FileName, this.CurrentModel.ContextId);
                 }
 
-                if (detection != ChangeDetection.None && this.Window.RenderMode != RenderingEngine.MonoGame)
+                if (detection != ChangeDetection.None && this.Window.RenderMode != RenderMode.MonoGame)
                 {
                     this.Window.UpdateCurrentModel(this.CurrentModel);
                 }
-                else if (detection == ChangeDetection.Unhandled && this.Window.RenderMode == RenderingEngine.MonoGame)
+                else if (detection == ChangeDetection.Unhandled && this.Window.RenderMode == RenderMode.MonoGame)
                 {
                     this.Window.UpdateCurrentModel(this.CurrentModel);
                 }

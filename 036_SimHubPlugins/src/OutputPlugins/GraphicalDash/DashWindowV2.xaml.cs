@@ -79,7 +79,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// <param name="isOverlay">true if the window is an overlay</param>
         /// <param name="showTopMostButton">true to show the topmost button</param>
         /// <param name="existing">An existing renderer to reuse, if any</param>
-        public DashWindowV2(RenderMode renderMode, EditorModel model, WindowPositionSettings positionSettings, Window owner, bool isOverlay, bool showTopMostButton, IDashRenderer existing = null) : base(positionSettings, model?.Dashboard?.BaseWidth, model?.Dashboard?.BaseHeight)
+        public DashWindowV2(RenderMode renderMode, EditorModel model, WindowPositionSettings positionSettings, Window owner, bool isOverlay, bool showTopMostButton, IDashRenderer existing = null) : base(positionSettings, (int?)model?.Dashboard?.BaseWidth, (int?)model?.Dashboard?.BaseHeight)
         {
             // Named parts such as resizeControl, titleBar and RendererPanel exist only after this
             // call, and every later step uses them.

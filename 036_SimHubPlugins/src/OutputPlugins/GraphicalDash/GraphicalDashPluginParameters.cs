@@ -1,4 +1,7 @@
 using PropertyChanged;
+using System;
+using System.Collections.Generic;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 {
@@ -16,5 +19,23 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public bool SendToUSBD480 { get; set; }
 
         public bool SendToUSBD480Idle { get; set; }
+
+        public RenderMode RenderMode { get; set; }
+
+        public bool LastTransparency { get; set; }
+
+        public bool OverrideControls { get; set; }
+
+        public IntegralActionBindingParameters ActionBindingParameters { get; } = new IntegralActionBindingParameters();
+
+        public event EventHandler<DashActions> ActionTriggered
+        {
+            add { ActionBindingParameters.ActionTriggered += value; }
+            remove { ActionBindingParameters.ActionTriggered -= value; }
+        }
+
+        public RenderMode GetRenderMode() => RenderMode;
+
+        public IEnumerable<DynamicButtonAction> GetDynamicActions() => ActionBindingParameters.GetDynamicActions();
     }
 }

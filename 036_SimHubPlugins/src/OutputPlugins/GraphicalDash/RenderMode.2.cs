@@ -6,7 +6,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     public enum RenderMode
     {
         WPF,
-        HTMLWebView2
+        HTMLWebView2,
+        MonoGame
 
     }
 }

@@ -12,7 +12,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// A dashboard opened from its file, in the editor or to run: the dashboard, its file and folders,
     /// and whether it is being edited.
     /// </summary>
-    public class EditorModel : INotifyPropertyChanged
+    public partial class EditorModel : INotifyPropertyChanged
     {
         private bool modified;
 
@@ -106,7 +106,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public static EditorModel LoadFromFile(string fileName, bool editMode, string contextId)
         {
-            return LoadFromFile(fileName, null, editMode);
+            var model = LoadFromFile(fileName, null, editMode);
+            model.ContextId = contextId;
+            return model;
         }
 
         /// <summary>
