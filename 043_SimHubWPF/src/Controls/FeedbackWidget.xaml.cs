@@ -1,6 +1,6 @@
 using SimHubWPF.Models.Homepage;
 using SimHub.Plugins;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MotorsV3.Settings;
+using SimHub.Plugins.HomeWidgets;
 using SimHub.Plugins.UI;
 using System.Windows;
 using System.Windows.Controls;

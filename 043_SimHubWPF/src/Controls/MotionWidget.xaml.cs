@@ -1,7 +1,7 @@
 using SimHubWPF.Models.Homepage;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Plugins;
-using SimHub.Plugins.DataPlugins.ShakeItV3.MotorsV3.Settings;
+using SimHub.Plugins.HomeWidgets;
 using SimHub.Plugins.Motion;
 using SimHub.Plugins.UI;
 using System.Windows;
