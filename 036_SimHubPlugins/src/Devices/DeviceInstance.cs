@@ -145,6 +145,9 @@ namespace SimHub.Plugins.Devices
 
         public abstract IEnumerable<DeviceSettingControl> GetSettingsControls();
 
+        /// <summary>The editor the home page's devices widget opens for this device: its first settings control.</summary>
+        public virtual System.Windows.Controls.Control WidgetPopupControlInstance => GetSettingsControls()?.FirstOrDefault()?.Control;
+
         public virtual void DataFrameDone(PluginManager pluginManager)
         {
         }

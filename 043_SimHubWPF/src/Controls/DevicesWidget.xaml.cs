@@ -1,5 +1,6 @@
 using SimHubWPF.Models.Devices;
 using SimHubWPF.Models.Homepage;
+using SimHub.Plugins.HomeWidgets;
 using SimHub.Plugins;
 using SimHub.Plugins.Devices;
 using SimHub.Plugins.Styles;
@@ -65,7 +66,7 @@ namespace SimHubWPF.Controls
             {
                 // The dialog is 1200 by 1000 and edits the device against the shared plugin
                 // settings.
-                await new DeviceEditorDialog() { Editor = device.WidgetPopupControlInstance, Settings = DevicesPlugin.DevicesPluginSettings, DeviceInstance = device }.ShowDialogWindowAsync(this, DialogOptions.Title | DialogOptions.FooterButtons | DialogOptions.FooterSeparator, 1200, 1000);
+                await new DeviceEditorDialog() { Editor = device.WidgetPopupControlInstance, Settings = DevicesPlugin.DevicesPluginSettings, DeviceInstance = device }.ShowDialogWindowAsync(this, DialogOptions.None, 1200, 1000);
 
             }
         }
@@ -93,7 +94,7 @@ namespace SimHubWPF.Controls
             if (device != null)
             {
                 // Same editor as the click handler, but sized 1000 by 1000.
-                await new DeviceEditorDialog() { Editor = device.WidgetPopupControlInstance, Settings =DevicesPlugin.DevicesPluginSettings, DeviceInstance = device }.ShowDialogWindowAsync(this, DialogOptions.Title | DialogOptions.FooterButtons | DialogOptions.FooterSeparator, 1000, 1000);
+                await new DeviceEditorDialog() { Editor = device.WidgetPopupControlInstance, Settings =DevicesPlugin.DevicesPluginSettings, DeviceInstance = device }.ShowDialogWindowAsync(this, DialogOptions.None, 1000, 1000);
 
             }
         }
