@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;
+using SimHub.Plugins.Motion.Outputs.YawVR;
 using Xunit;
 
 namespace SimHub.Tests.Motion
@@ -73,6 +74,25 @@ namespace SimHub.Tests.Motion
                 (byte)'[', (byte)'B', 0x00, 0x00, (byte)']',
                 (byte)'[', (byte)'C', 0x01, 0xFF, (byte)']',
             }, bytes);
+        }
+
+        [Fact]
+        public void YawVrSendsItsAnglesAsTextToPort50010()
+        {
+            // YawVROutput.UpdateInternal hands pitch, -roll and -yaw to YawVRUDPProtocol.SendPosition,
+            // which sends them to the device's address on UDP port 50010.
+            var status = new YawVRStatus { YawDevice = new YawDevice { IPAddress = IPAddress.Loopback } };
+            using (var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 50010)))
+            using (var client = new UdpClient())
+            {
+                listener.Client.ReceiveTimeout = 2000;
+                YawVRUDPProtocol.SendPosition(client, -5.25, 0, 190.5, status);
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                var received = Encoding.UTF8.GetString(listener.Receive(ref from));
+
+                // yaw, pitch, roll; each folded into -180..180 and written as 000.000
+                Assert.Equal("Y[-169.500]P[-005.250]R[000.000]", received);
+            }
         }
     }
 }

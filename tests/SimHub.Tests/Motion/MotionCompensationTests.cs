@@ -1,0 +1,51 @@
+using System.IO.MemoryMappedFiles;
+using SimHub.Plugins.Motion.Geometry;
+using SimHub.Plugins.Motion.Models;
+using SimHub.Plugins.Motion.MotionCompensation._6DofData;
+using SimHub.Plugins.Motion.MotionCompensation.OpenXR;
+using Xunit;
+
+namespace SimHub.Tests.Motion
+{
+    /// <summary>
+    /// The motion device's OpenXR motion compensation publishes the rig's pose in the shared map
+    /// "Local\motionRigPose" as one SixDofData (sway, surge, heave, yaw, roll, pitch), written by
+    /// SixDofsMotionCompensation.Update once Allocate has created the map.
+    /// </summary>
+    public class MotionCompensationTests
+    {
+        [Fact]
+        public void WrittenPoseMatchesTheRigPose()
+        {
+            var compensation = new OpenXRMotionCompensation();
+            var filters = new MotionCompensationFilterSettings(new GlobalMotionCompensationFilterSettings(), false);
+            double[] Publish(MotionState state)
+            {
+                compensation.Update(new CompositeGeometryResult(new GeometryResult { MotionState = state }, new GeometryResult { MotionState = new MotionState() }),
+                    new SixDofsMotionCompensationSettings(), new SixDofsMotionCompensationSettings(),
+                    filters, new MotionCompensationOverride(), new SensorValues(), false, false);
+                using (var map = MemoryMappedFile.OpenExisting(@"Local\motionRigPose"))
+                using (var view = map.CreateViewAccessor(0, 6 * sizeof(double), MemoryMappedFileAccess.Read))
+                {
+                    var written = new double[6];
+                    view.ReadArray(0, written, 0, 6);
+                    return written;
+                }
+            }
+
+            compensation.Allocate(true);
+            try
+            {
+                var heave = Publish(new MotionState { HeaveMm = 25 });
+                var tilt = Publish(new MotionState { RollDegrees = 4, PitchDegrees = 3 });
+                Assert.Equal(new double[] { 0, 0, 25, 0, 0, 0 }, heave);
+                // Update hands the builder -pitch, so the map carries pitch with the opposite sign
+                Assert.Equal(new double[] { 0, 0, 0, 0, 4, -3 }, tilt);
+            }
+            finally
+            {
+                compensation.Allocate(false);
+            }
+        }
+    }
+}
