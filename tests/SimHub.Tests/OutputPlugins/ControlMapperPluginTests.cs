@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using SharpDX.DirectInput;
 using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.ControlRemapper;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Models;
+using SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant;
 using SimHub.Tests.WelraLix;
 using Xunit;
 
@@ -111,6 +113,21 @@ namespace SimHub.Tests.OutputPlugins
 
             Assert.True(api.StopRole("Boost"));
             WaitFor(() => !Output(1));
+        }
+
+        [WpfFact]
+        public void AssistantPickAppliedToTheControllerDrivesItsRoleOutput()
+        {
+            var model = new MapperAssitantModel(source, settings);
+            model.Mappings.First(i => i.Role == "Boost").AddButton(2, FNKey.None, Plugins.OutputPlugins.ControlRemapper.Models.PressType.During, 500);
+            Assert.True(model.IsValid());
+            model.ApplyMapping();
+            model.Dispose();
+            WaitFor(() => source.ControllerState.IsConnected);
+
+            device.State.Buttons[2] = true;
+            WaitFor(() => Output(1));
+            Assert.False(Output(0));
         }
     }
 }

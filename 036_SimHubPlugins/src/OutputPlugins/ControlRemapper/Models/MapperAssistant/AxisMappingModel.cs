@@ -222,7 +222,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
                     SourceAxisState, "PropertyChanged", SourceAxisState_PropertyChanged);
             if (SourceAxis != Axis.None)
             {
-                SourceAxisState = this.ControllerSourceMapping.ControllerState.GetAxisState(SourceAxis);
+                SourceAxisState = this.ControllerSourceMapping.ControllerState.GetAxisState(SourceAxis, 0);
                 System.Windows.WeakEventManager<AxisState, PropertyChangedEventArgs>.AddHandler(SourceAxisState,
                     "PropertyChanged", SourceAxisState_PropertyChanged);
             }

@@ -7,6 +7,8 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
     {
         Max,
         Average,
-        Sum
+        Sum,
+        /// <summary>An axis written on its own, in no combination group.</summary>
+        NoCombination
     }
 }

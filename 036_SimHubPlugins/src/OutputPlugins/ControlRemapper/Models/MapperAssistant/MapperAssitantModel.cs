@@ -370,7 +370,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
                         FNCombo = map.FNCombo,
                         FNRole = map.FNRole,
                         PressType = map.PressType,
-                        HoldDuration = map.HoldDuration
+                        HoldDuration = (int)map.HoldDuration
                     });
                 }
                 else if (map.MappingMode == MappingMode.POV)
@@ -383,7 +383,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
                         FNCombo = map.FNCombo,
                         FNRole = map.FNRole,
                         PressType = map.PressType,
-                        HoldDuration = map.HoldDuration
+                        HoldDuration = (int)map.HoldDuration
                     });
                 }
                 else if (map.MappingMode == MappingMode.Axis)
@@ -397,7 +397,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
                         FNCombo = map.FNCombo,
                         FNRole = map.FNRole,
                         PressType = map.PressType,
-                        HoldDuration = map.HoldDuration
+                        HoldDuration = (int)map.HoldDuration
                     });
                 }
             }
@@ -440,12 +440,12 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
         {
             List<FNKey> usedFnKeys = Mappings
                 .SelectMany(i => i.Mappings).Where(i => i.IsMapped).Select(i => i.FNCombo)
-                .Where(i => i != FNKey.NoFN)
+                .Where(i => i != FNKey.None)
                 .Select(i => i)
                 .ToList().OrderBy(i => i).ToList();
 
             List<FNKey> definedFnKeys = Mappings.SelectMany(i => i.Mappings).Where(i => i.IsMapped).Select(i => i.FNRole)
-                .Where(i => i != FNKey.NoFN)
+                .Where(i => i != FNKey.None)
                 .Select(i => i)
                 .ToList().OrderBy(i => i).ToList();
 
@@ -463,7 +463,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
             // Zero-based index of the highest FN row; the new row is inserted right after it and
             // gets the next FN number. At least one FN row exists from the constructor, so Max has
             // a value.
-            int maxFnMapping = Mappings.Where(i => i.FNRole != FNKey.NoFN).Max(i => (int)i.FNRole - 1);
+            int maxFnMapping = Mappings.Where(i => i.FNRole != FNKey.None).Max(i => (int)i.FNRole - 1);
             Mappings.Insert(maxFnMapping + 1, GetFnMapping(maxFnMapping + 1));
         }
     }

@@ -57,7 +57,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI.MapperAssistant
                 SelectedAxis = axisName;
                 // Captured before Close so the caller sees the axis state as it was when the
                 // movement was detected.
-                TargetAxisState = ControllerSourceMapping.ControllerState.GetAxisState(axisName);
+                TargetAxisState = ControllerSourceMapping.ControllerState.GetAxisState(axisName, 0);
                 Movement = movement;
                 // The OK result is what tells AssignAxis_Click to keep the picked axis; any other
                 // close discards it.
