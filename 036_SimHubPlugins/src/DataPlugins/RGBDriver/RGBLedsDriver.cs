@@ -87,11 +87,13 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
         public void UpdateData(ref GameReaderCommon.GameData data, PluginManager manager)
         {
             gameLedsData.Update(data, manager);
+            // While the test data editor is open, the effects show its data instead of the game's.
+            LedsGameData usedData = Settings.TestModeEnabled ? Settings.TestData : gameLedsData;
             var profile = Settings.CurrentProfile;
-            var result = profile?.GetGroupResult(gameLedsData, true, new List<Profile>());
+            var result = profile?.GetGroupResult(usedData, true, new List<Profile>());
             if (result != null)
             {
-                result.UsedData = gameLedsData;
+                result.UsedData = usedData;
             }
 
             Settings.LastResult = result;

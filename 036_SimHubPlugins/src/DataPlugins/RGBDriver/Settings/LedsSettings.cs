@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
+using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.ProfilesCommon;
 using TaltaZa;
@@ -7,7 +10,7 @@ using TaltaZa;
 namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
 {
     /// <summary>The RGB LED profiles of one device and the last colours they gave.</summary>
-    public class LedsSettings : ProfileSettingsBase<Profile, LedsSettings>
+    public class LedsSettings : ProfileSettingsBase<Profile, LedsSettings>, ITestDataProvider
     {
         [JsonIgnore]
         public LedResult LastResult;
@@ -15,7 +18,16 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
         public LedsSettings()
         {
             ProfileSwitchingMode = ProfileSwitchingMode.Last;
+            TestData = new TestLedsGameData(this);
         }
+
+        /// <summary>The game data that the effects show instead of the game's while TestModeEnabled (test data editor).</summary>
+        [JsonIgnore]
+        public TestLedsGameData TestData { get; }
+
+        /// <summary>The cars that the profiles' effects name.</summary>
+        public IEnumerable<CarChoice> GetAllCarChoices() => Profiles.SelectMany(p => p.GetAllContainers(true))
+            .OfType<ITestDataCarChoiceProvider>().SelectMany(c => c.GetAllCarChoices()).Distinct();
 
         [JsonIgnore]
         public override string FileFilter => "Leds effects profile (*.ledsprofile)|*.ledsprofile";

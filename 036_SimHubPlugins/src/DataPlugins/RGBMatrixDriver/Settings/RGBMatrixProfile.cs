@@ -97,6 +97,37 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings
             return container;
         }
 
+        /// <summary>Adds a new effect of the factory's type, with its defaults, at the end of the profile.</summary>
+        public void AddEffect(RGBContainerFactory factory, bool enabled = true)
+        {
+            var container = CreateEffect(factory, true);
+            container.IsEnabled = enabled;
+            container.EditorExpanded = true;
+            LedContainers.Add(container);
+        }
+
+        /// <summary>Adds an empty effect group at the end of the profile.</summary>
+        public void AddGroup(bool enabled = true)
+        {
+            LedContainers.Add(new GroupContainer { IsEnabled = enabled, EditorExpanded = true });
+        }
+
+        /// <summary>Adds the effect that CopyLeds put on the clipboard ("SHLeds" format).</summary>
+        public void PasteEffect()
+        {
+            var container = JsonConvert.DeserializeObject<MatrixContainerBase>(System.Windows.Clipboard.GetData("SHLeds") as string, new Utilities.LedContainerJsonConverter());
+            LedContainers.Add(container);
+        }
+
+        /// <summary>Ends every effect's forced display, so each shows again by its own condition.</summary>
+        public void ClearForceActive()
+        {
+            foreach (var container in this.GetAllContainers(true))
+            {
+                container.ForceActive = false;
+            }
+        }
+
         public List<RGBMatrixProfile> GetDependencies() => LedContainers.SelectMany(i => i.GetDependencies()).Distinct().ToList();
 
         /// <summary>Tells the previews that the last pixels changed.</summary>

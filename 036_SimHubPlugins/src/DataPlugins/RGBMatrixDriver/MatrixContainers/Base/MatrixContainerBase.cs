@@ -81,6 +81,9 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base
 
         public bool EditorExpanded { get; set; }
 
+        /// <summary>The effect's type name, by which LedContainerJsonConverter reads a pasted or saved effect back.</summary>
+        public string ContainerType => GetType().Name;
+
         [JsonIgnore]
         public bool ForceActive { get; set; }
 
@@ -157,6 +160,8 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base
         }
 
         public virtual List<RGBMatrixProfile> GetDependencies() => new List<RGBMatrixProfile>();
+
+        public void Enable() => IsEnabled = true;
 
         public MatrixContainerBase Clone()
         {
