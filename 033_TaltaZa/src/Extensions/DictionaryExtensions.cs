@@ -1,6 +1,7 @@
 // The dictionary helpers GameReaderCommon and TaltaZa call; no TaltaZa file declared them.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace TaltaZa.Extensions
 {
@@ -30,6 +31,14 @@ namespace TaltaZa.Extensions
         public static V GetValueOrDefault<K, V>(this IDictionary<K, V> dictionary, K key, V defaultValue = default)
         {
             return dictionary.TryGetValue(key, out V value) ? value : defaultValue;
+        }
+
+        /// <summary>
+        /// The value kept for key, made by factory on first use; the table drops it with the key.
+        /// </summary>
+        public static V GetOrAdd<K, V>(this ConditionalWeakTable<K, V> table, K key, Func<V> factory) where K : class where V : class
+        {
+            return table.GetValue(key, k => factory());
         }
     }
 }

@@ -91,6 +91,11 @@ namespace SimHub.Plugins.Devices
         }
 
         /// <summary>
+        /// True while frames reach the device: enabled and not held because the monitor is off.
+        /// </summary>
+        public bool ShouldBeRunning() => Enabled && !Suspended;
+
+        /// <summary>
         /// A primary sub-device carries the connection that the other sub-devices of a composite rely on.
         /// </summary>
         public virtual bool IsPrimary => false;

@@ -2,14 +2,22 @@ using Newtonsoft.Json;
 using PropertyChanged;
 using SimHub.Plugins.SettingsBuilderModule;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings
 {
     [AddINotifyPropertyChangedInterface]
     [JsonConverter(typeof(AbstractConverter<AbstractSettingsBase>))]
-    public abstract class AbstractSettingsBase : IAbstractSerialize
+    public abstract class AbstractSettingsBase : IAbstractSerialize, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         /// <summary>
         /// Runtime type name, so derived settings serialize with the name of their concrete type.
         /// </summary>

@@ -3,6 +3,7 @@ using SimHub.BitmapDisplay.AlnoNor;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.HapticDevices.UI;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Device.Simagic;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.Devices;

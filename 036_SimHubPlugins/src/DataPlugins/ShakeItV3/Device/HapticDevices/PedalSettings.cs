@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Device.Simagic;
 using SimHub.Plugins.GenericResponseFilters;
 using SimHub.Plugins.UI.Axis;
 using System;

@@ -94,6 +94,12 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency
         }
 
         /// <summary>
+        /// A tone with no gain (or a NaN gain) gives nothing to the channel and would leave its
+        /// frequency mix with no energy to weigh by.
+        /// </summary>
+        private static bool ShouldDiscardTone(GenericTone tone) => !(tone.Gain > 0);
+
+        /// <summary>
         /// Groups get no channel mapping control; one model per container is cached and shared with
         /// the title control.
         /// </summary>
