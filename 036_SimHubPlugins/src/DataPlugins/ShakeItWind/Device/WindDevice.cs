@@ -19,8 +19,11 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Device
     /// Device instance that hands data updates, status, settings and button actions to a single
     /// WindBaseDeviceAdapter.
     /// </summary>
-    public class WindDevice : DeviceInstance
+    public class WindDevice : CompositableDeviceInstance
     {
+        public override string CompositeLabel => "Wind";
+        public override string CompositeCode => "Wind";
+
         public override object GetDeviceStatus()
         {
             return WindBaseAdapter.GetDeviceStatus();
