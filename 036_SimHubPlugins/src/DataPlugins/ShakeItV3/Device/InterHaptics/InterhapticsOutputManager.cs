@@ -84,8 +84,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device.InterHaptics
                 }
 
                 _Interface = value;
-                OnPropertyChanged(nameof(IsConnected));
-                OnPropertyChanged(nameof(Interface));
+                RaisePropertyChanged(this, nameof(IsConnected));
+                RaisePropertyChanged(this, nameof(Interface));
             }
         }
 
