@@ -7,7 +7,9 @@ using GameReaderCommon.Enums;
 using GameReaderCommon.Feedback;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Device.HapticDevices;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Device.Simagic;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
@@ -80,6 +82,24 @@ namespace SimHub.Tests.ShakeIt
             Assert.True(low > 0);
             Assert.True(high > low);
             Assert.Equal(0, Run(manager, speed, 0));
+        }
+
+        private class ExternalAxisOnly : MotorsWithFrequencyChannelsSettingsProvider<SimagicHapticSettings>
+        {
+            public override bool CanBlockWithInternalAxis => false;
+        }
+
+        [Fact]
+        public void PedalBlockingIsForcedToTheOnlySourceTheDeviceHas()
+        {
+            var settings = new SimagicHapticSettings();
+            var pedal = settings.GetPedalsSettings(0);
+
+            settings.SetProvider(new MotorsWithFrequencyChannelsSettingsProvider<SimagicHapticSettings>());
+            Assert.Equal(BlockingMode.Native, pedal.BlockingMode);
+
+            settings.SetProvider(new ExternalAxisOnly());
+            Assert.Equal(BlockingMode.External, pedal.BlockingMode);
         }
     }
 }
