@@ -5,9 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.ComponentModel;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
-using static SimHub.Plugins.Devices.Registry.DescriptorBuilder.RepeatMode;
-using Xceed.Wpf.Toolkit.Primitives;
-using HardMeter;
+using static SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS.RepeatMode;
 
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
@@ -15,7 +13,7 @@ using SimHub.Plugins.SettingsBuilderModule;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480;
 using TaltaZa.Extensions;
 
-namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
+namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS
 {
     /// <summary>
     /// Led section for an 8x8 matrix; it only carries the descriptor reference from the base class.
@@ -27,6 +25,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         }
     }
 
+#if SECOND_COPY // second copy of ScreenFeature, built from Screens/ScreenFeature.cs
     /// <summary>
     /// Implemented this way to get the correct Json serialization, because only one type "ScreenDescriptorBase" was serialized
     /// instead of the selected type
@@ -95,11 +94,12 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         public bool ShouldSerializeScreenDescriptor() => IsEnabled;
     }
 
+#endif
     /// <summary>
     /// l'ordre est décroissant (cf [stored] comment dans layout), principe pour la construction en bitmapdisplay#GetWords :
     /// Ex10 ... Ex1 RPM BarLeds LeftMatrixLedItem ... BottomMatrixLedItem
     /// </summary>
-    public class LedsFeature : FeatureBase
+    public partial class LedsFeature : FeatureBase
     {
         /// <summary>
         /// Holds the logical led sections and the physical mapping that feed them; all are created
@@ -158,6 +158,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
 
     }
 
+#if SECOND_COPY // older hardware interface (lacks the abstract members of HardwareInterfaceBase; nothing names it); second copies of ScreenDescriptorBase, USBScreenDescriptorBase, NoScreen, DalratraScreen, USBD480Screen and HDMIScreen, built from Screens/
     /// <summary>
     /// Dalratra leds
     /// </summary>
@@ -338,6 +339,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         }
     }
 
+#endif
     /// <summary>
     /// Button led section; the led count is the number of buttons, and each button's id is its
     /// position in Items.
@@ -495,7 +497,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
     /// <summary>
     /// Where the dalratra hardware leds are mapped to logical leds
     /// </summary>
-    public class PhysicalMapping : INotifyPropertyChanged
+    public partial class PhysicalMapping : INotifyPropertyChanged
     {
         private PhysicalMapping _sourceRepeatMapping = null;
         private int _physicalIndex;
@@ -674,7 +676,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         }
 
         [JsonIgnore]
-        public bool HasSource => SourceRole != SourceRole.NoSource;
+        public bool HasSource => SourceRole != SourceRole.Ignore;
 
         public int RepeatCount
         {
@@ -740,6 +742,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         public event PropertyChangedEventHandler PropertyChanged;
     }
 
+#if SECOND_COPY // second copy of PhysicalMappings, built from LEDS/PhysicalMappings.cs
     /// <summary>
     /// Ordered list of physical leds; the position of each in Items is its physical index, and
     /// repeat runs are rebuilt after every change.
@@ -853,4 +856,5 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
             }
         }
     }
+#endif
 }

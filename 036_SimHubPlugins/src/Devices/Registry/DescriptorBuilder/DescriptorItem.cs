@@ -20,6 +20,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         protected void NotifyPropertyChanged(string propertyName) => RaisePropertyChanged(this, propertyName);
+        protected void Notify(string propertyName) => RaisePropertyChanged(this, propertyName);
 
         public DescriptorItem(DescriptorContent descriptor)
         {
