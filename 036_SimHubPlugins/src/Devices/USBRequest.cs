@@ -20,10 +20,10 @@ public class USBRequest
         return detection.iPID == iPID && detection.iVID == iVID;
     }
 
-    public USBRequest(int iVID, int iPID, bool ignoreForArduino = false)
+    public USBRequest(int vid, int pid, bool ignoreForArduino = false)
     {
-        this.iVID = iVID;
-        this.iPID = iPID;
+        this.iVID = vid;
+        this.iPID = pid;
         IgnoreForArduino = ignoreForArduino;
     }
 

@@ -29,11 +29,11 @@ namespace SimHub.Plugins.Devices.Regisry
                 Factory = () =>
                     new CompositeDeviceInstance(
                         new BitmapDisplayDevice<USBD480SettingsNoLedsNoTouch>(new USBD480SettingsNoLedsNoTouch { IsFixedOrientationLegacy = true }),
-                        new LedModuleDevice(new LedModuleSettings<StandardProtocolManager>("-", "CP-S Formula", 16) { PID = 32913, VID = 9045 })
+                        new LedModuleDevice(new LedModuleSettings<StandardProtocolManager>("-", "CP-S Formula", 16) { PID = 32913, VID = 9045 }
                         .SetLedSplit(
                         new LedSplit(new[] {
                             3, 10, 3
-                        }))),
+                        })))),
                 Brand = Brands.BrandCPS, //this will pickup the logo
                 DetectionDescriptor = new USBRequest(vid: 9045, pid: 32913, false)
 

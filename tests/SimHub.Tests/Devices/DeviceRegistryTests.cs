@@ -1,0 +1,58 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using LanleLio.Mapper;
+using SimHub.Plugins;
+using SimHub.Plugins.Devices;
+using SimHub.Plugins.Devices.Regisry;
+using SimHub.Plugins.Devices.Registry.DescriptorBuilder;
+using SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS;
+using Xunit;
+
+namespace SimHub.Tests.Devices
+{
+    [Collection("DevicesPluginFiles")]
+    public class DeviceRegistryTests
+    {
+        [Fact]
+        public void TheDevicesPluginFindsAMakersDeviceByItsUsbIds()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "DeviceRegistryTests" + Guid.NewGuid().ToString("N"));
+            var manager = new PluginManager(root);
+            manager.EnablePlugin(typeof(DevicesPlugin));
+            var settings = manager.GetPlugin<DevicesPlugin>().DevicesPluginSettings;
+            // PluginFinder finds no DLL on Linux (AssemblyHelper.GetDlls lowercases the paths): the registry's devices
+            // are added as GetDeviceDescriptors adds those of each registry it finds.
+            settings.DeviceDescriptors = settings.DeviceDescriptors.Concat(new CPSRegistry().GetDevices()).ToList();
+
+            // CP-S Formula of the CPS registry: VID 9045 (0x2355), PID 32913.
+            var found = settings.GetConnectedDescriptors(new[] { new USBRequest(9045, 32913) }).Single();
+
+            Assert.Equal("CP-S Formula", found.Name);
+            Assert.Empty(settings.GetConnectedDescriptors(new[] { new USBRequest(9045, 1) }));
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void ARepeatedLedTakesItsSourceFromTheFirstLedOfItsRun()
+        {
+            var leds = new DescriptorContent().LedsFeature;
+            leds.PhysicalLedsMappings.PhysicalLedCount = 3;
+            var first = leds.PhysicalLedsMappings.Items[0];
+            first.SourceIndex = 5;
+            first.RepeatMode = RepeatMode.DecrementSource;
+            first.RepeatCount = 2;
+            leds.PhysicalLedsMappings.Items[1].SourceIndex = 0;
+            leds.PhysicalLedsMappings.Items[2].SourceRole = SourceRole.Ignore;
+
+            var colors = Enumerable.Range(0, 6).Select(i => Color.FromArgb(i, 0, 0)).ToArray();
+            var state = new LedDeviceState(colors, new Color[0], new Color[0], new Color[0], new Color[0]);
+            var mapper = leds.GetPhysicalMapper();
+
+            Assert.Equal(5, mapper.GetColor(0, state).R);
+            Assert.Equal(4, mapper.GetColor(1, state).R);
+            Assert.Equal(Color.Black.ToArgb(), mapper.GetColor(2, state).ToArgb());
+        }
+    }
+}
