@@ -94,11 +94,10 @@ namespace LanleLio
                         serialPort.RtsEnable = true;
                         serialPort.ReadTimeout = 500;
 
-                        var informations = StandardDeviceInformations.GetDeviceInformations(serialPort);
-                        if (informations.InformationsState == StandardDeviceInformationsState.OK
-                            && (serialNumber == null || serialNumber == informations.SerialNumber))
+                        var driver = Open(serialPort, mapper, serialNumber);
+                        if (driver != null)
                         {
-                            return new StandardProtocolDriver(serialPort, mapper, informations);
+                            return driver;
                         }
 
                         serialPort.Dispose();
@@ -118,6 +117,19 @@ namespace LanleLio
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// A driver on an open port whose device answers the standard protocol (and reports the requested serial
+        /// number, when one is requested); null otherwise.
+        /// </summary>
+        public static StandardProtocolDriver Open(SHSerialPort port, IPhysicalMapper mapper, string serialNumber)
+        {
+            var informations = StandardDeviceInformations.GetDeviceInformations(port);
+            return informations.InformationsState == StandardDeviceInformationsState.OK
+                   && (serialNumber == null || serialNumber == informations.SerialNumber)
+                ? new StandardProtocolDriver(port, mapper, informations)
+                : null;
         }
 
         public void Clear()
