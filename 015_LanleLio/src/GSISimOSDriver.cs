@@ -45,16 +45,16 @@ namespace LanleLio
             this.mapper = mapper;
         }
 
-        public static ILedButtonsDriver GetDevice(IPhysicalMapper mapper, int pid, string requestedSerialNumber)
+        public static ILedButtonsDriver GetDevice(IPhysicalMapper mapper, int pid, string requestedSerialNumber, int vid = 0x35F9)
         {
             HidDevice device = null;
-            var devices = DeviceList.Local.GetHidDevices(vendorID: 0x35F9, productID: pid, serialNumber: null).ToList();
+            var devices = DeviceList.Local.GetHidDevices(vendorID: vid, productID: pid, serialNumber: null).ToList();
 
             foreach (var dev in devices)
             {
                 if (!string.IsNullOrEmpty(SerialNumbersStore.GetSerialNumberSafe(dev).Trim()))
                     SerialNumbersStore.AddSerialNumber(
-                        0x35F9,
+                        vid,
                         pid,
                         SerialNumbersStore.GetSerialNumberSafe(dev).Trim()
                     );

@@ -37,7 +37,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         }
 
         public string DeviceName { get; }
-        public int Ledcount { get; }
+        public int Ledcount { get; set; }
         public int ButtonsCount { get; }
         public int EncodersCount { get; }
         public int? RawLedcount { get; }
@@ -72,6 +72,21 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// Called with these settings and the connecting driver each time the driver connects.
         /// </summary>
         public Action<LedModuleSettings, object> OnDeviceConnectCallBack { get; set; }
+
+        /// <summary>
+        /// OEM modules keep their settings locked until the user unlocks them.
+        /// </summary>
+        public bool LockOEMSettings { get; set; } = true;
+
+        /// <summary>
+        /// Set while the button colours are edited, so that the device shows them.
+        /// </summary>
+        public bool ForceButtonsLighting { get; set; }
+
+        /// <summary>
+        /// Serial numbers seen for this module's device (none when its driver can't pick by serial number).
+        /// </summary>
+        public IEnumerable<string> SerialNumbers => (DeviceDriver as ISerialNumberManager)?.GetKnownSerialNumbers() ?? new string[0];
 
         /// <summary>
         /// The device manager the states are sent to; its display and connect events reach the handlers below.
@@ -116,7 +131,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// <summary>
         /// Button colours: the module's default colours until a colour preset is chosen.
         /// </summary>
-        protected virtual Color[] GetButtonsState() => DefaultButtonsColor;
+        protected virtual Color[] GetButtonsState() => ButtonsColorManager.ActivePreset?.CurrentColor ?? DefaultButtonsColor;
 
         protected virtual Color[] GetEncodersState() => DefaultEncodersColor;
 

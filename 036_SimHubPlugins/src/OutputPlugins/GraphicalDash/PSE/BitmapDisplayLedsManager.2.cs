@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Drawing;
 using GameReaderCommon;
-using GameReaderCommon.Options;
+// using GameReaderCommon.Options;
 using SimHub.Plugins;
 
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors;
@@ -14,7 +14,7 @@ using System.Windows.Threading;
 using System.Linq.Expressions;
 
 using TaltaZa;
-using LanleLio.Nextion;
+// using LanleLio.Nextion;
 using LanleLio.Mapper;
 using LanleLio.Interfaces;
 using SimHub.Plugins.Styles;

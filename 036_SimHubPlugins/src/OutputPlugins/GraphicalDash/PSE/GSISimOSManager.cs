@@ -37,7 +37,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// GetDevice unchanged.
         /// </summary>
         public override GSISimOSDriver GetDriver() => (GSISimOSDriver)GSISimOSDriver.GetDevice(
-            physicalMapper, vid, pid, RequestedSerialNumber);
+            physicalMapper, pid, RequestedSerialNumber, vid);
     }
 
     /// <summary>

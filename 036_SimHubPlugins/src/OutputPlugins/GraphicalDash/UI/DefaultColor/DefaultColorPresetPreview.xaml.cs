@@ -19,7 +19,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI.DefaultColor
         public static readonly System.Windows.DependencyProperty PresetProperty =
             DependencyProperty.Register(nameof(Preset), typeof(DefaultColorManagerPreset), typeof(DefaultColorPresetPreview), new PropertyMetadata(null, changed));
         public static readonly System.Windows.DependencyProperty IsActivePresetProperty =
-            DependencyProperty.Register(nameof(IsActivePreset), typeof(bool), typeof(DefaultColorPresetPreview), new PropertyMetadata(null));
+            DependencyProperty.Register(nameof(IsActivePreset), typeof(bool), typeof(DefaultColorPresetPreview), new PropertyMetadata(false));
         public static readonly System.Windows.DependencyProperty PreviewContentProperty =
             DependencyProperty.Register(nameof(PreviewContent), typeof(object), typeof(DefaultColorPresetPreview), new PropertyMetadata(null));
 
@@ -31,6 +31,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI.DefaultColor
         {
             get { return (DefaultColorManager)GetValue(ManagerProperty); }
             set { SetValue(ManagerProperty, value); }
+        }
+        public bool IsActivePreset
+        {
+            get { return (bool)GetValue(IsActivePresetProperty); }
+            set { SetValue(IsActivePresetProperty, value); }
         }
         public DefaultColorManagerPreset Preset
         {
