@@ -48,6 +48,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
 
         public abstract int GetBufferSize(TModel displayinfo);
 
+        /// <summary>True to resend each frame even when nothing changed, as the connected screen's model asks.</summary>
+        public virtual bool ForceRender(TModel CurrentModel) => false;
+
+        public override bool ForceRender() => ForceRender(CurrentModel);
+
         protected abstract Size GetCurrentSize(TModel CurrentModel);
 
         protected virtual string GetHardwareFamilyId() => null;
