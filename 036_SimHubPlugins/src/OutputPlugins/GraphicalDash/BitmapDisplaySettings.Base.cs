@@ -137,6 +137,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// <summary>False for the screens whose settings page hides the dithering option.</summary>
         [JsonIgnore]
         public bool ShowDithering { get; set; } = true;
+
+        /// <summary>False for the screens whose frame rate is fixed (their settings page hides the option).</summary>
+        [JsonIgnore]
+        public bool CanChangeFramerate { get; set; } = true;
         public bool EnablePartialDraws { get; set; }
         public bool EnableCompression { get; set; }
         public double RenderPixelRatio { get; set; } = 1;
