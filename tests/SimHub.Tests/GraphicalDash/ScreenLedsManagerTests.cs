@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using LanleLio.Interfaces;
+using LanleLio.Mapper;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
@@ -45,6 +47,31 @@ namespace SimHub.Tests.GraphicalDash
             Show(Color.Blue);
             Assert.Equal(2, settings.Ledcount);
             Assert.Equal(new[] { Color.Blue.ToArgb(), Color.Black.ToArgb() }, screen.Frames[1].Select(c => c.ToArgb()));
+        }
+    
+        public class Buttons : LedsGenericManager<ILedButtonsDriver>, ILedButtonsDriver
+        {
+            public LedDeviceState Sent;
+            public override ILedButtonsDriver GetDriver() => this;
+            public override double ReConnectIntervalSeconds => 0;
+            bool ILedDriverBase.IsConnected => true;
+            public bool SendLeds(LedDeviceState state, bool forceRefresh) { Sent = state; return true; }
+            public void Clear() { }
+            void System.IDisposable.Dispose() { }
+        }
+
+        [Fact]
+        public void TheChosenButtonColourPresetReachesTheDevice()
+        {
+            var settings = new LedModuleSettings<Buttons>("Buttons", 0, 2, 0, new[] { Color.White, Color.White }, null);
+            var device = (Buttons)settings.DeviceDriver;
+
+            settings.Display(true);
+            Assert.Equal(new[] { Color.White, Color.White }, device.Sent.ButtonsState);
+
+            settings.ButtonsColorManager.ActivePreset = settings.ButtonsColorManager.AvailablePresets[2];
+            settings.Display(true);
+            Assert.Equal(new[] { Color.Green, Color.Green }, device.Sent.ButtonsState);
         }
     }
 }

@@ -1,7 +1,7 @@
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
 using SimHub.BitmapDisplay.Valravo;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.MMF.Hid;
+// using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.MMF.Hid;
 using System;
 using System.Collections.Generic;
 using System.Linq;
