@@ -73,5 +73,28 @@ namespace SimHub.Tests.GraphicalDash
             settings.Display(true);
             Assert.Equal(new[] { Color.Green, Color.Green }, device.Sent.ButtonsState);
         }
+    
+        public class Extra { public int Modules { get; set; } = 2; }
+
+        private class ModuleWithExtra : LedModuleSettings<Buttons>
+        {
+            public ModuleWithExtra() : base("Extra", 0, 1, 0, new[] { Color.White }, null) { }
+            public override object GetExtraSettings() => new Extra();
+        }
+
+        [Fact]
+        public void TheModulesOwnSettingsAreSavedWithTheDeviceAndReadBack()
+        {
+            var saved = new ModuleWithExtra();
+            ((Extra)saved.ExtraSettings).Modules = 3;
+            var json = new LedModuleDevice(saved).GetSettings(false, false);
+
+            var loaded = new ModuleWithExtra();
+            new LedModuleDevice(loaded).SetSettings(json, false);
+            Assert.Equal(3, ((Extra)loaded.ExtraSettings).Modules);
+
+            new LedModuleDevice(loaded).SetSettings(null, false);
+            Assert.Equal(2, ((Extra)loaded.ExtraSettings).Modules);
+        }
     }
 }

@@ -21,6 +21,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
 
         public override string CompositeLabel => "LEDs";
 
+        public override bool Enabled
+        {
+            get => base.Enabled;
+            set { base.Enabled = value; ledModuleSettings.IsEnabled = value; }
+        }
+
         public override string CompositeCode => "Leds";
 
         public override void DataUpdate(PluginManager pluginManager, ref GameData data)

@@ -1,18 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Controls;
 using Newtonsoft.Json.Linq;
+using SimHub.Plugins.DataPlugins.RGBDriver;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
 {
     /// <summary>
     /// The settings of a LED module, as its device (LedModuleDevice) and its driver (ILedDeviceManager.LedModuleSettings)
-    /// hold them: counts, USB ids, flags, and the driver binding. The LED and button profiles, colour managers and labels
-    /// (see LedModuleSettings&lt;T&gt; and LedModuleSettings_Extensions) rest on DataPlugins/RGBDriver and join here with it.
+    /// hold them: counts, USB ids, flags, the driver binding, the telemetry LED profile (LedsDriver), colour managers and
+    /// labels (see LedModuleSettings&lt;T&gt; and LedModuleSettings_Extensions).
     /// </summary>
-    public class LedModuleSettings
+    public class LedModuleSettings : INotifyPropertyChanged
     {
         private ILedDeviceManager deviceDriver;
 
@@ -34,7 +36,54 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
             Ledcount = ledCount;
             EncodersCount = encodersCount;
             RawLedcount = rawLedcount;
+            // "-" keeps the LED profile in the device's settings; another name is the profile's own file.
+            if (!string.IsNullOrEmpty(filename) && filename != "-")
+            {
+                LedsDriver = new RGBLedsDriver(filename);
+                LedDriverInitialized();
+            }
         }
+
+        /// <summary>
+        /// The telemetry LED profile: it computes the LED colours from each game data update.
+        /// </summary>
+        public RGBLedsDriver LedsDriver { get; set; }
+
+        /// <summary>
+        /// Called once the LED profile is made.
+        /// </summary>
+        public virtual void LedDriverInitialized()
+        {
+        }
+
+        /// <summary>
+        /// False while the module's device is disabled (LedModuleDevice keeps it in step).
+        /// </summary>
+        public bool IsEnabled { get; set; } = true;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        private object extraSettings;
+
+        /// <summary>
+        /// The module's own settings (the type GetExtraSettings makes), saved with the module under "ExtraSettings".
+        /// </summary>
+        public object ExtraSettings
+        {
+            get => extraSettings ?? (extraSettings = GetExtraSettings());
+            set => extraSettings = value;
+        }
+
+        public virtual object GetExtraSettings() => null;
+
+        /// <summary>Editor of ExtraSettings, shown in the module's settings.</summary>
+        public virtual Control GetExtraSectionEditor() => null;
+
+        public virtual Control ExtraSettingsControl => ExtraSettingsControlFactory?.Invoke(this);
+
+        public virtual Control ExtraSettingsControlBottom => ExtraSettingsControlBottomFactory?.Invoke(this);
 
         public string DeviceName { get; }
         public int Ledcount { get; set; }
@@ -126,7 +175,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// <summary>
         /// Telemetry LED colours; they come from the module's LED profile (RGB driver), none without one.
         /// </summary>
-        protected virtual Color[] GetLedsState() => null;
+        protected virtual Color[] GetLedsState() => LedsDriver?.GetResult(null);
 
         /// <summary>
         /// Button colours: the module's default colours until a colour preset is chosen.
@@ -146,10 +195,20 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// <summary>
         /// Saved settings of the module, one entry per part (the profiles add theirs).
         /// </summary>
-        public virtual Dictionary<string, JToken> GetSettings(bool forTemplate) => new Dictionary<string, JToken>();
+        public virtual Dictionary<string, JToken> GetSettings(bool forTemplate)
+        {
+            var res = new Dictionary<string, JToken>();
+            if (ExtraSettings != null)
+            {
+                res["ExtraSettings"] = JToken.FromObject(ExtraSettings);
+            }
+            return res;
+        }
 
         public virtual void SetSettings(Dictionary<string, JToken> res, bool isDefault)
         {
+            var fresh = GetExtraSettings();
+            ExtraSettings = fresh != null && res.TryGetValue("ExtraSettings", out var saved) && saved != null ? saved.ToObject(fresh.GetType()) : fresh;
         }
 
         public virtual void LoadDefaults()
