@@ -76,7 +76,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// </summary>
         public override IEnumerable<DeviceSettingControl> GetSettingsControls()
         {
-            yield break;
+            yield return new DeviceSettingControl(new UI.LedbuttonsModule { Settings = ledModuleSettings, LedsEditor = ledModuleSettings.LedsDriver }, 0, "LEDs", DeviceSettingControlKind.None);
         }
 
         internal override void SerialPortCanBeScanned(object sender, SerialDashController.ScanArgs e)
