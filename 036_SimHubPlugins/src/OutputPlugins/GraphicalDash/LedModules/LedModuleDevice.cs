@@ -21,6 +21,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
 
         public override string CompositeLabel => "LEDs";
 
+        public override bool Enabled
+        {
+            get => base.Enabled;
+            set { base.Enabled = value; ledModuleSettings.IsEnabled = value; }
+        }
+
         public override string CompositeCode => "Leds";
 
         public override void DataUpdate(PluginManager pluginManager, ref GameData data)
@@ -70,7 +76,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// </summary>
         public override IEnumerable<DeviceSettingControl> GetSettingsControls()
         {
-            yield break;
+            yield return new DeviceSettingControl(new UI.LedbuttonsModule { Settings = ledModuleSettings, LedsEditor = ledModuleSettings.LedsDriver }, 0, "LEDs", DeviceSettingControlKind.None);
         }
 
         internal override void SerialPortCanBeScanned(object sender, SerialDashController.ScanArgs e)
