@@ -7,6 +7,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
 /// </summary>
 public class LastSectorTime : TimespanBehaviorBase
 {
+    public LastSectorTime() : base("Telemetry", "Last Sector Time", System.TimeSpan.FromSeconds(32.235), data => data.NewData?.LastSectorTime, TimeFormat.ShortTime)
+    {
+    }
+
     /// <summary>
     /// Returning false here makes the base treat this item as a lap-time behavior.
     /// </summary>

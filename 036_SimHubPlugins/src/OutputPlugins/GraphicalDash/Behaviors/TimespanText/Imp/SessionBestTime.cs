@@ -2,8 +2,11 @@
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
 
 /// <summary>
-/// Adds nothing to TimespanBehaviorBase; all its behaviour is inherited.
+/// Its name, designer value and value provider go to TimespanBehaviorBase, which does the rest.
 /// </summary>
 public class SessionBestTime : TimespanBehaviorBase
 {
+    public SessionBestTime() : base("Telemetry", "Session Best Time", System.TimeSpan.FromSeconds(92.345), data => data.NewData?.BestLapTime, TimeFormat.ShortTime)
+    {
+    }
 }
