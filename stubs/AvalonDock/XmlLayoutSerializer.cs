@@ -44,6 +44,18 @@ namespace AvalonDock.Layout.Serialization
             root.Save(stream);
         }
 
+        public void Serialize(string filepath)
+        {
+            using (var stream = File.Create(filepath))
+                Serialize(stream);
+        }
+
+        public void Deserialize(string filepath)
+        {
+            using (var stream = File.OpenRead(filepath))
+                Deserialize(stream);
+        }
+
         public void Deserialize(Stream stream)
         {
             var root = XElement.Load(stream);

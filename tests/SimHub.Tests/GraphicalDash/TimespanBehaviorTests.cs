@@ -62,5 +62,24 @@ namespace SimHub.Tests.GraphicalDash
             behavior.Update(new GameData());
             Assert.Equal("0:00.00", item.Text);
         }
+
+        [Fact]
+        public void LapTimeBehaviorsShowTheGamesLastAndSessionBestLaps()
+        {
+            var data = Running();
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.LastLapTime)).SetValue(data.NewData, TimeSpan.FromSeconds(92.4567));
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.BestLapTime)).SetValue(data.NewData, TimeSpan.FromSeconds(91.2));
+            Item last = new Item(), best = new Item();
+            var lastBehavior = new LastLapTime();
+            var bestBehavior = new SessionBestTime();
+            lastBehavior.Initialize(last);
+            bestBehavior.Initialize(best);
+
+            lastBehavior.Update(data);
+            bestBehavior.Update(data);
+
+            Assert.Equal("1:32.45", last.Text);
+            Assert.Equal("1:31.20", best.Text);
+        }
     }
 }

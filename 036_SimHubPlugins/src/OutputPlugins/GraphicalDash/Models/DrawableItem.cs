@@ -657,6 +657,17 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         }
 
 
+        /// <summary>
+        /// Locked in the editor: frozen itself or inside a frozen container; setting it freezes the item itself.
+        /// </summary>
+        [Browsable(false)]
+        [JsonIgnore]
+        public bool IsFreezedEx
+        {
+            get => IsFreezed || (ParentItem as DrawableItem)?.IsFreezedEx == true;
+            set => IsFreezed = value;
+        }
+
         [Browsable(false)]
         [JsonIgnore]
         public virtual bool VisibleEx

@@ -113,7 +113,16 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
             {
                 if (binding.ValueSetter == null)
                     continue;
-                var value = binding.Compute(engine, () => GetType().Name + "." + binding.TargetPropertyName);
+                object value;
+                try
+                {
+                    value = binding.Compute(engine, () => GetType().Name + "." + binding.TargetPropertyName);
+                }
+                catch (System.Exception ex)
+                {
+                    Owner.Editor?.ReportError(GetType().Name + "." + binding.TargetPropertyName + ": " + ex.Message);
+                    continue;
+                }
                 if (value != null)
                     binding.ValueSetter(value);
             }

@@ -14,7 +14,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// layers and items). At run time it shows one screen at a time and computes the items'
     /// bindings through its formula engine on each data update.
     /// </summary>
-    public class Dashboard
+    public partial class Dashboard
     {
         private Screen selectedScreen;
         private readonly Stack<Screen> navigationHistory = new Stack<Screen>();

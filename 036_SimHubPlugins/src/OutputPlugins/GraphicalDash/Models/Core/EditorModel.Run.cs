@@ -17,7 +17,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public string Code => FileName == null ? null : Path.GetFileNameWithoutExtension(FileName);
 
-        public GraphicalDashPluginParameters DashParameters => Code == null ? null : GraphicalDashPlugin.GetSettings()?.GetParameters(Code);
+        public GraphicalDashPluginParameters DashParameters => loadedParameters ?? (Code == null ? null : GraphicalDashPlugin.GetSettings()?.GetParameters(Code));
 
         public string DisplayTitle => Code;
 

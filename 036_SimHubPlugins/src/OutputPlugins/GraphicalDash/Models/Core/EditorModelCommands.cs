@@ -6,7 +6,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// <summary>
     /// The editor's changes to a dashboard, made so they can be undone.
     /// </summary>
-    public class EditorModelCommands
+    public partial class EditorModelCommands
     {
         private readonly EditorModel editor;
 
@@ -51,7 +51,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// <summary>
         /// The changes recorded until the returned object is disposed are undone in one step.
         /// </summary>
-        public IDisposable UndoGroup(bool grouped)
+        public IDisposable UndoGroup(bool grouped = false)
         {
             var start = UndoStack.Count;
             return new GroupScope(() =>

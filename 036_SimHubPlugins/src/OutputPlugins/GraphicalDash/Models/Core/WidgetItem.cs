@@ -16,6 +16,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         public string FileName { get; set; }
 
         /// <summary>
+        /// The item keeps the size of the widget's own dashboard.
+        /// </summary>
+        [NoBinding]
+        public bool AutoSize { get; set; }
+
+        /// <summary>
         /// Tells apart two copies of the same widget in one dashboard.
         /// </summary>
         [Browsable(false), NoBinding]
