@@ -233,7 +233,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
         public RenderTargetBitmap GetBitmap(FrameworkElement ticksHost)
         {
             var rtb = new RenderTargetBitmap(
-                              this.EditorModel.Dashboard.BaseWidth, this.EditorModel.Dashboard.BaseHeight,
+                              (int)this.EditorModel.Dashboard.BaseWidth, (int)this.EditorModel.Dashboard.BaseHeight,
                               96, 96,
                               PixelFormats.Pbgra32
                             );
