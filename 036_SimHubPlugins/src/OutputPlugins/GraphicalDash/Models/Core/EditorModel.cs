@@ -203,6 +203,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             finally
             {
                 Dashboard.IsSerializing = false;
+                IsSaving = false;
             }
             Modified = false;
         }

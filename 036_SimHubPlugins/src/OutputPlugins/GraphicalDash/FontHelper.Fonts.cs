@@ -9,7 +9,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// The WPF fonts the dashboards name: the bundled ones of the DashFonts folder first, then the
     /// system ones (the WPF side of DrawingFontHelper).
     /// </summary>
-    static class FontHelper
+    public static partial class FontHelper
     {
         public static readonly FontFamily DefaultFont = new FontFamily("Segoe UI");
 
