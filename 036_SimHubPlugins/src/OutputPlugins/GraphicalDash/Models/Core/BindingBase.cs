@@ -114,13 +114,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
                 if (binding.ValueSetter == null)
                     continue;
                 object value;
+                bool wasInvalid = binding.Formula?.Invalid == true;
                 try
                 {
                     value = binding.Compute(engine, () => GetType().Name + "." + binding.TargetPropertyName);
                 }
                 catch (System.Exception ex)
                 {
-                    Owner.Editor?.ReportError(GetType().Name + "." + binding.TargetPropertyName + ": " + ex.Message);
+                    if (!wasInvalid)
+                        Owner.Editor?.ReportError(GetType().Name + "." + binding.TargetPropertyName + ": " + ex.Message);
                     continue;
                 }
                 if (value != null)
