@@ -42,5 +42,14 @@ namespace MahApps.Metro
             return Tuple.Create(new AppTheme(theme == null ? "BaseLight" : Path.GetFileNameWithoutExtension(theme)),
                 accent == null ? null : new Accent(Path.GetFileNameWithoutExtension(accent)));
         }
+
+        /// <summary>
+        /// Gives one window its own theme (kept in its resources under "MahApps.AppTheme", which
+        /// DetectAppStyle of the application leaves aside).
+        /// </summary>
+        public static void ChangeAppTheme(Window window, string themeName)
+        {
+            window.Resources["MahApps.AppTheme"] = new AppTheme(themeName);
+        }
     }
 }
