@@ -18,6 +18,7 @@ namespace GongSolutions.Wpf.DragDrop
         IEnumerable SourceItems { get; }
         object Data { get; set; }
         DragDropEffects Effects { get; set; }
+        DataFormat DataFormat { get; }
     }
 
     public interface IDropInfo
@@ -82,6 +83,12 @@ namespace GongSolutions.Wpf.DragDrop
         public static void SetIsDropTarget(UIElement target, bool value) => target.SetValue(IsDropTargetProperty, value);
         public static IDropTarget GetDropHandler(UIElement target) => (IDropTarget)target.GetValue(DropHandlerProperty);
         public static void SetDropHandler(UIElement target, IDropTarget value) => target.SetValue(DropHandlerProperty, value);
+
+        public static readonly DependencyProperty DropTargetScrollViewerProperty = DependencyProperty.RegisterAttached("DropTargetScrollViewer", typeof(System.Windows.Controls.ScrollViewer), typeof(DragDrop));
+        public static readonly DependencyProperty DropScrollingModeProperty = DependencyProperty.RegisterAttached("DropScrollingMode", typeof(ScrollingMode), typeof(DragDrop), new PropertyMetadata(ScrollingMode.Both));
+
+        public static System.Windows.Controls.ScrollViewer GetDropTargetScrollViewer(UIElement target) => (System.Windows.Controls.ScrollViewer)target?.GetValue(DropTargetScrollViewerProperty);
+        public static ScrollingMode GetDropScrollingMode(UIElement target) => (ScrollingMode)target.GetValue(DropScrollingModeProperty);
     }
 }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using DragDrop = GongSolutions.Wpf.DragDrop.DragDrop;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 {
