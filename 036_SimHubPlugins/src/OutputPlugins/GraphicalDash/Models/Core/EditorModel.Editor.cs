@@ -112,11 +112,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 foreach (var item in items)
                 {
                     var it = item;
-                    Commands.ItemChangePropertyValue(x => it.Left = (double)x, it.Left, it.Left - left, true);
-                    Commands.ItemChangePropertyValue(x => it.Top = (double)x, it.Top, it.Top - top, true);
+                    Commands.ItemChangePropertyValue(x => it.Left = (double)x, it.Left, it.Left - left);
+                    Commands.ItemChangePropertyValue(x => it.Top = (double)x, it.Top, it.Top - top);
                 }
-                Commands.ItemChangePropertyValue(x => Dashboard.BaseWidth = (double)x, Dashboard.BaseWidth, Math.Ceiling(right - left), true);
-                Commands.ItemChangePropertyValue(x => Dashboard.BaseHeight = (double)x, Dashboard.BaseHeight, Math.Ceiling(bottom - top), true);
+                Commands.ItemChangePropertyValue(x => Dashboard.BaseWidth = (double)x, Dashboard.BaseWidth, Math.Ceiling(right - left));
+                Commands.ItemChangePropertyValue(x => Dashboard.BaseHeight = (double)x, Dashboard.BaseHeight, Math.Ceiling(bottom - top));
             }
         }
 
