@@ -20,6 +20,21 @@ namespace SimHub.Tests.GraphicalDash
             return (model, screen);
         }
 
+        [Fact]
+        public void GroupedChangeInAnUndoGroupIsUndoneWithThatGroupOnly()
+        {
+            var commands = new EditorModel().Commands;
+            int a = 0, b = 0;
+            commands.ItemChangePropertyValue(x => a = (int)x, 0, 1);
+            using (commands.UndoGroup())
+                commands.ItemChangePropertyValue(x => b = (int)x, 0, 1, true);
+
+            commands.Undo();
+            Assert.Equal((1, 0), (a, b));
+            commands.Undo();
+            Assert.Equal((0, 0), (a, b));
+        }
+
         // Dashboard items are WPF models: the Mono test host can't load them.
         [WpfFact]
         public void CutThenPasteGivesACopyAndEachUndoesInOneStep()

@@ -17,16 +17,20 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public Stack<UndoItem> UndoStack { get; } = new Stack<UndoItem>();
 
+        // The undo stack's size when each open undo group began (innermost on top).
+        private readonly Stack<int> groupStarts = new Stack<int>();
+
         /// <summary>
         /// Sets a property through setter and records how to put the old value back. With
-        /// grouped, the change is undone together with the one recorded before it.
+        /// grouped, the change is undone together with the one recorded before it (inside an open
+        /// undo group, only one recorded in that group).
         /// </summary>
         public void ItemChangePropertyValue(Action<object> setter, object oldValue, object newValue, bool grouped = false)
         {
             setter(newValue);
             if (Equals(oldValue, newValue))
                 return;
-            if (grouped && UndoStack.Count > 0 && UndoStack.Peek() is UndoActionItem previous)
+            if (grouped && UndoStack.Count > (groupStarts.Count > 0 ? groupStarts.Peek() : 0) && UndoStack.Peek() is UndoActionItem previous)
             {
                 var before = previous.UndoAction;
                 previous.UndoAction = () => { setter(oldValue); before(); };
@@ -54,8 +58,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public IDisposable UndoGroup(bool grouped = false)
         {
             var start = UndoStack.Count;
+            groupStarts.Push(start);
             return new GroupScope(() =>
             {
+                groupStarts.Pop();
                 var actions = new List<UndoItem>();
                 while (UndoStack.Count > start)
                     actions.Add(UndoStack.Pop());
