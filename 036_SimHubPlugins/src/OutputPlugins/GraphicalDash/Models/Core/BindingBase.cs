@@ -113,7 +113,18 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
             {
                 if (binding.ValueSetter == null)
                     continue;
-                var value = binding.Compute(engine, () => GetType().Name + "." + binding.TargetPropertyName);
+                object value;
+                bool wasInvalid = binding.Formula?.Invalid == true;
+                try
+                {
+                    value = binding.Compute(engine, () => GetType().Name + "." + binding.TargetPropertyName);
+                }
+                catch (System.Exception ex)
+                {
+                    if (!wasInvalid)
+                        Owner.Editor?.ReportError(GetType().Name + "." + binding.TargetPropertyName + ": " + ex.Message);
+                    continue;
+                }
                 if (value != null)
                     binding.ValueSetter(value);
             }
