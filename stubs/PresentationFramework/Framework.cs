@@ -26,7 +26,7 @@ namespace System.Windows
     {
     }
 
-    public class FrameworkElement
+    public class FrameworkElement : UIElement
     {
     }
 

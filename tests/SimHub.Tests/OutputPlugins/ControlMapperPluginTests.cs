@@ -6,7 +6,6 @@ using SharpDX.DirectInput;
 using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.ControlRemapper;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Models;
-using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.OutputPlugins
@@ -15,7 +14,6 @@ namespace SimHub.Tests.OutputPlugins
     /// The control mapper as the manager holds it: a game controller plugged in (the DirectInput
     /// stand-in's attached device), its inputs mapped to roles, the roles driving the virtual
     /// controller's outputs.
-    /// Run where WPF is: the plugin's settings hold the overlay window (a WPF Window) in a field.
     /// </summary>
     public class ControlMapperPluginTests : IDisposable
     {
@@ -62,7 +60,7 @@ namespace SimHub.Tests.OutputPlugins
 
         private bool Output(int button) => settings.OutputMapping.ControllerMapping.Buttons[button].IsPressed;
 
-        [WpfFact]
+        [Fact]
         public void ButtonMappedToRolePressesItsOutputAndRaisesTheRoleInput()
         {
             source.ControllerMapping.Buttons.Add(new ButtonMap { ButtonId = 0, TargetRole = "Fire" });
@@ -79,7 +77,7 @@ namespace SimHub.Tests.OutputPlugins
             WaitFor(() => !Output(0));
         }
 
-        [WpfFact]
+        [Fact]
         public void HeldFnKeyRoutesTheButtonToItsFnRoleOnly()
         {
             source.ControllerMapping.Buttons.Add(new ButtonMap { ButtonId = 5, TargetRole = "Fn", FNRole = FNKey.FN1 });
@@ -97,7 +95,7 @@ namespace SimHub.Tests.OutputPlugins
             Assert.False(Output(1));
         }
 
-        [WpfFact]
+        [Fact]
         public void RoleStartedByAnOwnerRunsUntilThatOwnerStopsIt()
         {
             var api = new ControlMapperInterface();

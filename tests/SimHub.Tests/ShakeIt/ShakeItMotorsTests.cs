@@ -23,8 +23,20 @@ namespace SimHub.Tests.ShakeIt
     /// The motors side: the effects a profile computes from the game data go through a motor
     /// device's channel maps to its vibration output, which sets each motor's level.
     /// </summary>
-    public class ShakeItMotorsTests
+    public class ShakeItMotorsTests : IDisposable
     {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "ShakeItMotorsTests" + Guid.NewGuid().ToString("N"));
+
+        public ShakeItMotorsTests()
+        {
+            ShakeItV3EffectsTests.StartManager(root);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
+
         private class CarFrame : StatusDataBase
         {
             public CarFrame() : base(true, new GameUnitSettings())
@@ -71,7 +83,7 @@ namespace SimHub.Tests.ShakeIt
         private static VibrationChannelSettings Motors(int minimumForce = 0) =>
             new StandardVibrationChannelSettings("3DRap", 2, DeviceType.ThreeDRap, 0, minimumForce);
 
-        [WpfFact]
+        [Fact]
         public void EffectOutputFollowsTheSpeedAndReachesTheMotorsLevel()
         {
             var device = Motors();
@@ -81,7 +93,7 @@ namespace SimHub.Tests.ShakeIt
             Assert.Equal(new[] { 75d, 75d }, Run(device, Frame(150), speed));
         }
 
-        [WpfFact]
+        [Fact]
         public void MinimumForceLiftsOnlyRunningMotors()
         {
             var device = Motors(minimumForce: 20);
@@ -91,7 +103,7 @@ namespace SimHub.Tests.ShakeIt
             Assert.Equal(0, Run(device, Frame(0), speed)[0], 6);
         }
 
-        [WpfFact]
+        [Fact]
         public void GroupEffectsOnOneMotorTakeTheStrongestScaledByTheGroupGain()
         {
             var device = Motors();
@@ -125,6 +137,7 @@ namespace SimHub.Tests.ShakeIt
             return manager.GetPlugin<ShakeITBSV3Plugin>();
         }
 
+        // A ShakeIt profile makes its timer through WPF's Application.Current.Dispatcher: runs where WPF is.
         [WpfFact]
         public void ProfileSavedForOneCarIsReadBackForThatCarOnly()
         {

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
+using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
@@ -13,8 +16,31 @@ namespace SimHub.Tests.ShakeIt
     /// The effects as a profile runs them each frame: a container computes its effects from the game
     /// data, then the outputs collect them.
     /// </summary>
-    public class ShakeItV3EffectsTests
+    public class ShakeItV3EffectsTests : IDisposable
     {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "ShakeItV3EffectsTests" + Guid.NewGuid().ToString("N"));
+
+        public ShakeItV3EffectsTests()
+        {
+            StartManager(root);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
+
+        /// <summary>
+        /// The running manager, with a game manager, that the program has when containers join a group: the group
+        /// gives its new children the game's feedback capabilities from PluginManager.Instance.
+        /// </summary>
+        internal static PluginManager StartManager(string root)
+        {
+            var manager = new PluginManager(root);
+            typeof(PluginManager).GetProperty(nameof(PluginManager.GameManager)).SetValue(manager, new global::LorvoTro.CodemastersF12020Manager());
+            return manager;
+        }
+
         private class CarFrame : StatusDataBase
         {
             public CarFrame() : base(true, new GameUnitSettings())

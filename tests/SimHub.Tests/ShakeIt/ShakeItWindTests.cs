@@ -6,7 +6,6 @@ using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.ShakeItWind;
 using SimHub.Plugins.DataPlugins.ShakeItWind.Settings;
 using SimHub.Plugins.ProfilesCommon;
-using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.ShakeIt
@@ -38,7 +37,7 @@ namespace SimHub.Tests.ShakeIt
     }
 
     /// <summary>
-    /// The speed wind curve on its own (the plugin's profiles name WPF types and load only where WPF is).
+    /// The speed wind curve on its own.
     /// </summary>
     public class DynamicWindCurveTests
     {
@@ -88,7 +87,7 @@ namespace SimHub.Tests.ShakeIt
             return (double)manager.GetPropertyValue("ShakeItWindPlugin.OutputCenter");
         }
 
-        [WpfFact]
+        [Fact]
         public void FanLevelFollowsSpeedAlongTheTopSpeedScale()
         {
             Assert.Equal(50, CenterAt(100), 6);
@@ -96,14 +95,14 @@ namespace SimHub.Tests.ShakeIt
             Assert.Equal(25, CenterAt(50), 6);
         }
 
-        [WpfFact]
+        [Fact]
         public void BelowTwoKmhTheFansStayOff()
         {
             CenterAt(100);
             Assert.Equal(0, CenterAt(1.5), 6);
         }
 
-        [WpfFact]
+        [Fact]
         public void LearnedTopSpeedRisesByTwoKmhPerFrame()
         {
             var dynamicWind = plugin.Settings.CurrentProfile.DynamicWindSettings;
@@ -114,7 +113,7 @@ namespace SimHub.Tests.ShakeIt
             Assert.Equal(4, dynamicWind.CurrentCarMaxSpeed);
         }
 
-        [WpfFact]
+        [Fact]
         public void ProfileSavedForOneCarIsReadBackForThatCarOnly()
         {
             var profile = new WindProfile { Name = "Car A", GameCode = "AssettoCorsa" };

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GameReaderCommon;
 using SimHub.Plugins;
 using SimHubWPF;
@@ -39,9 +40,26 @@ namespace SimHub.Tests.SimHubWPF
             Directory.Delete(root, true);
         }
 
+        /// <summary>
+        /// Under Mono, profile settings that earlier tests made stay hooked to the plugin events through the
+        /// WeakEventManager run-time stand-in until they are collected, and their handlers need WPF's Application:
+        /// a program starts with none of them, so they are taken off before this start raises the events.
+        /// </summary>
+        private static void DropEarlierTestsWeakHooks()
+        {
+            if (Type.GetType("Mono.Runtime") == null) return;
+            foreach (var field in typeof(PluginManagerEvents).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                if (!(field.GetValue(PluginManagerEvents.Instance) is Delegate handlers)) continue;
+                var kept = handlers.GetInvocationList().Where(h => h.Target?.GetType().DeclaringType?.Name != "WeakEventManager`2");
+                field.SetValue(PluginManagerEvents.Instance, Delegate.Combine(kept.ToArray()));
+            }
+        }
+
         private ProgramStart Start(bool allowNonCertified)
         {
             var start = new ProgramStart(null, root);
+            DropEarlierTestsWeakHooks();
             start.Settings.AllowNonCertifiedPlugins = allowNonCertified;
             start.LoadGames();
             start.LoadPlugins();

@@ -11,7 +11,6 @@ using Microsoft.Extensions.DependencyInjection;
 using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.ControlRemapper;
 using SimHub.Plugins.Web.Controllers;
-using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.Web
@@ -67,7 +66,7 @@ namespace SimHub.Tests.Web
             }
         }
 
-        [WpfFact]
+        [Fact]
         public void StartAndStopRoleCallsPressAndReleaseTheRoleInput()
         {
             var inputs = new List<string>();

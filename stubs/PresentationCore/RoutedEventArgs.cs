@@ -1,0 +1,18 @@
+// Run-time stand-in for PresentationCore's RoutedEventArgs and DragDropEffects: only the types, so that classes whose
+// methods take a click's arguments (the profile handlers) or name drop effects (the ShakeIt containers' drag-drop
+// interfaces) load under Mono in the tests.
+namespace System.Windows
+{
+    public class RoutedEventArgs : EventArgs
+    {
+    }
+
+    [Flags]
+    public enum DragDropEffects
+    {
+        None = 0,
+        Copy = 1,
+        Move = 2,
+        Link = 4,
+    }
+}
