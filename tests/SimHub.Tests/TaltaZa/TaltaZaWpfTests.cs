@@ -9,6 +9,7 @@ namespace SimHub.Tests.TaltaZa
 {
     public class TaltaZaWpfTests
     {
+        // SolidColorBrush.Freeze is WindowsBase's Freezable.Freeze, which Mono's WindowsBase does not implement: runs where WPF is.
         [WpfFact]
         public void TextBrushContrastsWithTheBackground()
         {
@@ -18,7 +19,7 @@ namespace SimHub.Tests.TaltaZa
             Assert.Equal(Colors.White, ((SolidColorBrush)converter.Convert(null, typeof(Brush), null, CultureInfo.InvariantCulture)).Color);
         }
 
-        [WpfFact]
+        [Fact]
         public void NumberConvertersRoundAndThreshold()
         {
             Assert.Equal(2.35, new DoubleRounding2DP().Convert(2.3456, typeof(double), null, CultureInfo.InvariantCulture));
