@@ -8,7 +8,6 @@ using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.ControlRemapper;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Models;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant;
-using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.OutputPlugins
@@ -17,7 +16,6 @@ namespace SimHub.Tests.OutputPlugins
     /// The control mapper as the manager holds it: a game controller plugged in (the DirectInput
     /// stand-in's attached device), its inputs mapped to roles, the roles driving the virtual
     /// controller's outputs.
-    /// Run where WPF is: the plugin's settings hold the overlay window (a WPF Window) in a field.
     /// </summary>
     public class ControlMapperPluginTests : IDisposable
     {
@@ -64,7 +62,7 @@ namespace SimHub.Tests.OutputPlugins
 
         private bool Output(int button) => settings.OutputMapping.ControllerMapping.Buttons[button].IsPressed;
 
-        [WpfFact]
+        [Fact]
         public void ButtonMappedToRolePressesItsOutputAndRaisesTheRoleInput()
         {
             source.ControllerMapping.Buttons.Add(new ButtonMap { ButtonId = 0, TargetRole = "Fire" });
@@ -81,7 +79,7 @@ namespace SimHub.Tests.OutputPlugins
             WaitFor(() => !Output(0));
         }
 
-        [WpfFact]
+        [Fact]
         public void HeldFnKeyRoutesTheButtonToItsFnRoleOnly()
         {
             source.ControllerMapping.Buttons.Add(new ButtonMap { ButtonId = 5, TargetRole = "Fn", FNRole = FNKey.FN1 });
@@ -99,7 +97,7 @@ namespace SimHub.Tests.OutputPlugins
             Assert.False(Output(1));
         }
 
-        [WpfFact]
+        [Fact]
         public void RoleStartedByAnOwnerRunsUntilThatOwnerStopsIt()
         {
             var api = new ControlMapperInterface();
@@ -115,7 +113,7 @@ namespace SimHub.Tests.OutputPlugins
             WaitFor(() => !Output(1));
         }
 
-        [WpfFact]
+        [Fact]
         public void AssistantPickAppliedToTheControllerDrivesItsRoleOutput()
         {
             var model = new MapperAssitantModel(source, settings);
