@@ -57,7 +57,7 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Same(a, Assert.Single(screen.Items));
         }
 
-        [WpfFact]
+        [Fact]
         public void LayerFromSelectionTakesThePlaceOfItsFirstItemAndUndoPutsThemBack()
         {
             var (model, screen) = NewDashboard("A", "X", "B");

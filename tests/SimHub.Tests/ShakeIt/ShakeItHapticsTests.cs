@@ -69,7 +69,7 @@ namespace SimHub.Tests.ShakeIt
             return sent.GetValueOrDefault(0)?.Gain ?? 0;
         }
 
-        [WpfFact]
+        [Fact]
         public void EffectLevelFollowsTheSpeedOnEveryChannel()
         {
             var manager = new MotorsWithFrequencyOutputManager { ShakeItChannelsInfoProvider = new TwoMotors() };
