@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 
 using SimHub.Plugins.OutputPlugins.EditorControls;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -62,11 +63,11 @@ public class RegisteredComponents {
             return;
         }
 
-        if (propName == nameof(GraphicalDashItem.TextColor)) {
+        if (propName == nameof(TextItem.TextColor)) {
             this.SetTextColor[objectId] = value;
             return;
         }
-        if (propName == nameof(GraphicalDashItem.BackgroundColor)) {
+        if (propName == nameof(DrawableItem.BackgroundColor)) {
 
             this.SetBackgroundColor[objectId] = value;
             return;

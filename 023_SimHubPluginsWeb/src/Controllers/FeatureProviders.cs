@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Http;
 using System.Text;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
-using SimHub.Plugins.Web.FileProvider;
 using System.Security.Cryptography;
 using System.IO.Compression;
 using Newtonsoft.Json;

@@ -40,6 +40,14 @@ namespace TaltaZa.Extensions
         }
 
         /// <summary>
+        /// The text's UTF-8 bytes in Base64.
+        /// </summary>
+        public static string ToBase64String(this string input)
+        {
+            return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(input));
+        }
+
+        /// <summary>
         /// Whether value occurs in source, compared with the invariant culture, ignoring case.
         /// </summary>
         public static bool ContainsInvariantIgnoreCase(this string source, string value)

@@ -8,7 +8,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// An image a dashboard shows (from its images, a file or a URL): its name and bytes, and the
     /// decoding of such bytes into a picture.
     /// </summary>
-    public class DashboardImage
+    public partial class DashboardImage
     {
         public string Name { get; set; }
 

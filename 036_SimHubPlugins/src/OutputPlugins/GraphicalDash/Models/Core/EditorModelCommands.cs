@@ -6,7 +6,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// <summary>
     /// The editor's changes to a dashboard, made so they can be undone.
     /// </summary>
-    public class EditorModelCommands
+    public partial class EditorModelCommands
     {
         private readonly EditorModel editor;
 

@@ -12,7 +12,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// One screen of a dashboard: the items (and layers) drawn together; the dashboard shows one
     /// screen at a time.
     /// </summary>
-    public class Screen : ContainerItemBase
+    public partial class Screen : ContainerItemBase
     {
         [Browsable(false)]
         public override string ComponentTypeName => "Screen";
@@ -51,14 +51,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// Updates the screen's items from the current data: visibility first, then the bindings of
         /// the visible items, then blinking.
         /// </summary>
-        public void UpdateItems(GameReaderCommon.GameData data)
+        public void UpdateItems(GameReaderCommon.GameData data, Action<IBindable> postAction = null)
         {
             foreach (var item in GetAllChildItemsAndSelf().ToList())
             {
                 item.UpdateVisibilityData(data);
                 if (item is DrawableItem drawable && !drawable.Visible)
                     continue;
-                item.UpdateData(data, null);
+                item.UpdateData(data, postAction);
                 item.UpdateBlinkingData(data);
             }
         }
