@@ -4,7 +4,8 @@
 // type that the licence manager's stored delegates name (a type only, so that class loads), and the Control
 // and UserControl types of a plugin's settings screen, the TabItem of a game's configuration tabs, and the
 // Thickness that a LED module's colour manager keeps as a field, and the Window that the LED drivers keep their
-// editor in (types only, so those classes load).
+// editor in (types only, so those classes load); the Application that the web server's start names for its
+// error message (none runs here: Current is null).
 namespace System.ComponentModel
 {
     public static class DesignerProperties
@@ -67,6 +68,11 @@ namespace System.Windows
         {
             return MessageBoxResult.OK;
         }
+
+        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
+        {
+            return MessageBoxResult.OK;
+        }
     }
 }
 
@@ -97,5 +103,14 @@ namespace System.Windows
 {
     public class Window : System.Windows.Controls.ContentControl
     {
+    }
+
+    public class Application
+    {
+        public static Application Current => null;
+
+        public System.Windows.Threading.Dispatcher Dispatcher { get; }
+
+        public Window MainWindow { get; set; }
     }
 }

@@ -8,6 +8,7 @@ using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.DeviceDashWeb.ApiControllers;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.DeviceDashWeb;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

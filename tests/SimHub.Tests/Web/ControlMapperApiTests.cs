@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.Extensions.DependencyInjection;
 using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.ControlRemapper;
 using SimHub.Plugins.Web.Controllers;
@@ -17,9 +13,8 @@ using Xunit;
 namespace SimHub.Tests.Web
 {
     /// <summary>
-    /// The control mapper's web API: its routes served by Kestrel on a free port of 127.0.0.1 (the program's own
-    /// startup, KestrelStartup, is left out with Motion, so the test host maps the controllers the same way), and
-    /// its role calls reaching PluginManager's inputs.
+    /// The control mapper's web API: its routes served by the program's web server on 127.0.0.1, and its role
+    /// calls reaching PluginManager's inputs.
     /// </summary>
     public class ControlMapperApiTests : IDisposable
     {
@@ -37,34 +32,14 @@ namespace SimHub.Tests.Web
             try { Directory.Delete(root, true); } catch { }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void StopButtonRoleIsServedOnItsOwnRoute()
         {
-            var port = FreePort();
-            using (var host = new WebHostBuilder()
-                .UseKestrel(o => o.Listen(IPAddress.Loopback, port))
-                .ConfigureServices(s => s.AddMvcCore().AddJsonFormatters().AddApplicationPart(typeof(ControlMapperController).Assembly))
-                .Configure(app => app.UseMvc())
-                .Build())
-            using (var client = new HttpClient())
-            {
-                host.Start();
-                var url = "http://127.0.0.1:" + port + "/api/ControlMapper/StopButtonRole?roleName=Fire&ownerId=web";
-                var response = client.PostAsync(url, new StringContent("")).Result;
+            var response = ProgramWebServer.Send(HttpMethod.Post, "/api/ControlMapper/StopButtonRole?roleName=Fire&ownerId=web");
 
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                // No control mapper is loaded in this manager: the action's own refusal.
-                Assert.Equal("\"KO\"", response.Content.ReadAsStringAsync().Result);
-            }
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            // No control mapper is loaded in this manager: the action's own refusal.
+            Assert.Equal("\"KO\"", response.Content.ReadAsStringAsync().Result);
         }
 
         [WpfFact]

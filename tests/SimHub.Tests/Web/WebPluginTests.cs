@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using SimHub.Plugins;
+using SimHub.Plugins.OutputPlugins.GraphicalDash;
+using SimHub.Plugins.Web;
+using Xunit;
+
+namespace SimHub.Tests.Web
+{
+    /// <summary>
+    /// The program's web server as a PluginManager starts it: WebPlugin runs Kestrel on the port that the dashboard
+    /// settings give. Started once for the run (WebPlugin never stops it, and a second Kestrel host in the
+    /// process upsets the first under Mono); each request answers from the state of the current PluginManager.
+    /// </summary>
+    internal static class ProgramWebServer
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "ProgramWebServer" + Guid.NewGuid().ToString("N"));
+
+        private static readonly Lazy<PluginManager> Manager = new Lazy<PluginManager>(() =>
+        {
+            GraphicalDashPlugin.WebPort = FreePort();
+            do
+                GraphicalDashPlugin.HttpsWebPort = FreePort();
+            while (GraphicalDashPlugin.HttpsWebPort == GraphicalDashPlugin.WebPort);
+            // The program's folder holds the help pages that the server serves.
+            Directory.CreateDirectory("Help");
+            var manager = new PluginManager(Root);
+            manager.EnablePlugin(typeof(WebPlugin));
+            return manager;
+        });
+
+        /// <summary>The manager that started the server.</summary>
+        public static PluginManager Start() => Manager.Value;
+
+        /// <summary>A free port below the ephemeral range, which the tests' own sockets take.</summary>
+        private static int FreePort()
+        {
+            var random = new Random();
+            while (true)
+            {
+                var port = random.Next(20000, 30000);
+                try
+                {
+                    var listener = new TcpListener(IPAddress.Any, port);
+                    listener.Start();
+                    listener.Stop();
+                    return port;
+                }
+                catch (SocketException)
+                {
+                }
+            }
+        }
+
+        /// <summary>A request to the server on this machine, retried while the server is still starting.</summary>
+        public static HttpResponseMessage Send(HttpMethod method, string pathAndQuery)
+        {
+            Start();
+            var end = DateTime.UtcNow.AddSeconds(30);
+            using (var client = new HttpClient())
+            {
+                while (true)
+                {
+                    try
+                    {
+                        return client.SendAsync(new HttpRequestMessage(method, "http://127.0.0.1:" + GraphicalDashPlugin.WebPort + pathAndQuery) { Content = method == HttpMethod.Post ? new StringContent("") : null }).Result;
+                    }
+                    catch (AggregateException) when (DateTime.UtcNow < end)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+            }
+        }
+    }
+
+    public class WebPluginTests
+    {
+        [Fact]
+        public void PluginManagerStartsWebPluginWhoseServerListsTheDashboards()
+        {
+            var manager = ProgramWebServer.Start();
+            Assert.Same(manager.GetPlugin<WebPlugin>(), WebPlugin.Instance);
+
+            var settings = GraphicalDashPlugin.GetSettings();
+            settings.DashboardsFolder = Path.Combine(ProgramWebServer.Root, "DashTemplates");
+            foreach (var name in new[] { "Race", "Overlay" })
+            {
+                Directory.CreateDirectory(Path.Combine(settings.DashboardsFolder, name));
+                File.WriteAllText(Path.Combine(settings.DashboardsFolder, name, name + ".djson"), "{\"Metadata\":{\"IsOverlay\":" + (name == "Overlay" ? "true" : "false") + "}}");
+            }
+            settings.Refresh();
+
+            var response = ProgramWebServer.Send(HttpMethod.Get, "/api/Dashboards/GetDashboards");
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            var dashboards = JArray.Parse(response.Content.ReadAsStringAsync().Result);
+            Assert.Equal("Race", (string)Assert.Single(dashboards)["id"]);
+        }
+    }
+}
