@@ -101,5 +101,17 @@ namespace SimHub.Tests.Web
             var dashboards = JArray.Parse(response.Content.ReadAsStringAsync().Result);
             Assert.Equal("Race", (string)Assert.Single(dashboards)["id"]);
         }
+
+        [Fact]
+        public void HelpPagesAreTheirMarkdownRenderedIntoTheHelpTemplate()
+        {
+            ProgramWebServer.Start();
+            File.WriteAllText(Path.Combine("Help", "WebTest.md"), "Press **Next screen**.");
+            File.WriteAllText(@"help\_help_template.htm", "<body>{{Content}}</body>");
+
+            var page = ProgramWebServer.Send(HttpMethod.Get, "/Help/?filename=WebTest.md").Content.ReadAsStringAsync().Result;
+            Assert.Equal("<body><p>Press <strong>Next screen</strong>.</p>\n</body>", page);
+            Assert.Equal(HttpStatusCode.NotFound, ProgramWebServer.Send(HttpMethod.Get, "/Help/?filename=..%2FWebTest.md").StatusCode);
+        }
     }
 }
