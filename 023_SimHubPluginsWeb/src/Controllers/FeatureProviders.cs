@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Http;
 using System.Text;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
+// using SimHub.Plugins.Web.FileProvider; -- no file declares this namespace, and nothing of it is used here
 using System.Security.Cryptography;
 using System.IO.Compression;
 using Newtonsoft.Json;
