@@ -113,5 +113,17 @@ namespace SimHub.Tests.Web
             Assert.Equal("<body><p>Press <strong>Next screen</strong>.</p>\n</body>", page);
             Assert.Equal(HttpStatusCode.NotFound, ProgramWebServer.Send(HttpMethod.Get, "/Help/?filename=..%2FWebTest.md").StatusCode);
         }
+
+        [Fact]
+        public void DashboardImagesAreServedByTheirNameAndExtension()
+        {
+            var file = Path.Combine(ProgramWebServer.Root, "Images.djson");
+            Directory.CreateDirectory(ProgramWebServer.Root);
+            File.WriteAllText(file, "{\"Images\":[{\"Name\":\"logo\",\"Extension\":\".png\",\"Data\":\"AQID\"}]}");
+            Func<string, string> b64 = text => Uri.EscapeDataString(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)));
+
+            var response = ProgramWebServer.Send(HttpMethod.Get, "/dashressource?sourceDash=" + b64(file) + "&ressourceName=" + b64("logo.png"));
+            Assert.Equal(new byte[] { 1, 2, 3 }, response.Content.ReadAsByteArrayAsync().Result);
+        }
     }
 }
