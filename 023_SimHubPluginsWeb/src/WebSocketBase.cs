@@ -83,6 +83,7 @@ namespace SimHub.Plugins.Web
             }
             catch (WebSocketException)
             {
+                // The connection dropped: the client is gone.
             }
             finally
             {
