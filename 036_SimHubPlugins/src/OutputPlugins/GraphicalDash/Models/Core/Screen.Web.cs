@@ -31,6 +31,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             set => BackgroundLayerId = value?.ScreenId;
         }
 
+        /// <summary>The screen drawn behind this one, as the editor's preview redraws with it.</summary>
+        [JsonIgnore, Browsable(false), WebIgnore]
+        public Screen EffectiveBackgroundScreen => BackgroundLayer;
+
         private Screen GetLayer(Guid? id)
         {
             return id.HasValue && id != ScreenId ? Owner?.GetScreenById(id.Value) : null;
