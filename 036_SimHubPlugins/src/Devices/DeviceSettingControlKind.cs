@@ -9,6 +9,8 @@ namespace SimHub.Plugins.Devices
 
         Controls,
 
-        Extension
+        Extension,
+
+        Connection
     }
 }

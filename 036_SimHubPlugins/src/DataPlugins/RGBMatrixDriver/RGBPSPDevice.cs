@@ -88,7 +88,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver
         }
         public override IEnumerable<DeviceSettingControl> GetSettingsControls()
         {
-            yield return new DeviceSettingControl(this.ledsDriver.SettingsControl, 0, "LEDs");
+            yield return new DeviceSettingControl(this.ledsDriver.SettingsControl, 0, "LEDs", DeviceSettingControlKind.None);
         }
         public override void LoadDefaultSettings()
         {

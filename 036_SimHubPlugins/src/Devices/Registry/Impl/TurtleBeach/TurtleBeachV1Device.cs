@@ -6,7 +6,6 @@ using SerialDash;
 using SimHub.Plugins.Devices.Registry.Impl.TurtleBeach.Packets;
 using SimHub.Plugins.Devices.Registry.Impl.TurtleBeach.UI;
 using SimHub.Plugins.OutputPlugins.CommonDevices.Devices;
-using SimHub.Plugins.OutputPlugins.CommonDevices.Devices.BaseDeviceImpl;
 using System;
 using System.Collections.Generic;
 
