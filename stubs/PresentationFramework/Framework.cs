@@ -4,7 +4,8 @@
 // type that the licence manager's stored delegates name (a type only, so that class loads), and the Control
 // and UserControl types of a plugin's settings screen, the TabItem of a game's configuration tabs, and the
 // Thickness that a LED module's colour manager keeps as a field, and the Window that the LED drivers keep their
-// editor in (types only, so those classes load).
+// editor in (types only, so those classes load; a content control holds its content, and a window closes as a
+// no-op, none being shown here).
 namespace System.ComponentModel
 {
     public static class DesignerProperties
@@ -78,6 +79,7 @@ namespace System.Windows.Controls
 
     public class ContentControl : Control
     {
+        public object Content { get; set; }
     }
 
     public class UserControl : ContentControl
@@ -97,5 +99,8 @@ namespace System.Windows
 {
     public class Window : System.Windows.Controls.ContentControl
     {
+        public void Close()
+        {
+        }
     }
 }

@@ -51,12 +51,14 @@ namespace SimHub.Tests.DataPlugins
             group.LedContainers.Add(new TCOnContainer { Color = Color.Blue, LedCount = 1, StartPosition = 3 });
             driver.Settings.CurrentProfile.LedContainers.Add(group);
 
+            // Read as a device reads its LEDs (GetResult(null): blended over black, an unlit LED is off); over
+            // Color.Transparent, as SimuLight layers it, an unlit LED stays transparent.
             Feed("3", 0);
-            var leds = driver.GetResult(Color.Transparent);
+            var leds = driver.GetResult(null);
             Assert.Equal(new[] { Color.Green.ToArgb(), Color.Green.ToArgb(), Color.Black.ToArgb() }, Array.ConvertAll(leds, c => c.ToArgb()));
 
             Feed("4", 2);
-            leds = driver.GetResult(Color.Transparent);
+            leds = driver.GetResult(null);
             Assert.Equal(new[] { Color.Black.ToArgb(), Color.Black.ToArgb(), Color.Blue.ToArgb() }, Array.ConvertAll(leds, c => c.ToArgb()));
         }
     }

@@ -35,7 +35,10 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Equal((0, 0), (a, b));
         }
 
-        // Dashboard items are WPF models: the Mono test host can't load them.
+        // Dashboard items are WPF models. Under Mono, Json.NET's reflection over them (Copy) crashes the runtime (SIGSEGV in
+        // RuntimeMethodInfo.get_IsGenericMethod: DrawableItem.RenderTransform names WPF's Transform); and Paste finds the
+        // item types by PluginFinder's DLL scan, which finds no DLL on Linux (lowercased paths) and, given one, stops on
+        // the WPF types (e.g. Controls.Image) of the scanned assembly.
         [WpfFact]
         public void CutThenPasteGivesACopyAndEachUndoesInOneStep()
         {

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GameReaderCommon;
 using SimHub.Licensing;
 using SimHub.Plugins;
@@ -10,6 +12,7 @@ using SimHub.Plugins.Motion.Effects.Implementations;
 using SimHub.Plugins.Motion.Geometry.Composites;
 using SimHub.Plugins.Motion.Models;
 using Simhub.Plugins.Motion.Settings;
+using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.Motion
@@ -24,6 +27,7 @@ namespace SimHub.Tests.Motion
         private readonly PluginManager manager;
         private readonly MotionPlugin plugin;
         private double timeMs;
+        private readonly List<PluginManager> started = new List<PluginManager>();
 
         public MotionPluginTests()
         {
@@ -32,6 +36,11 @@ namespace SimHub.Tests.Motion
 
         public void Dispose()
         {
+            // Each motion plugin's worker thread (a foreground thread) is disposed, as the plugin's finalizing does on
+            // exit, else the test host never exits; the finalizing itself closes the device's windows through WPF's
+            // Application.Current (none under Mono).
+            foreach (var m in started)
+                ((IDisposable)typeof(MotionPlugin).GetField("motionWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m.GetPlugin<MotionPlugin>()))?.Dispose();
             Directory.Delete(root, true);
         }
 
@@ -40,9 +49,10 @@ namespace SimHub.Tests.Motion
         /// asks it for high precision in Init) and the motion plugin enabled. The game manager is set without
         /// SetCurrentGame, whose activation opens the car database, which needs WPF's Application (not under Mono).
         /// </summary>
-        private static PluginManager Start(string root, out MotionPlugin motionPlugin)
+        private PluginManager Start(string root, out MotionPlugin motionPlugin)
         {
             var pluginManager = new PluginManager(root);
+            started.Add(pluginManager);
             typeof(PluginManager).GetProperty(nameof(PluginManager.GameManager)).SetValue(pluginManager, new global::LorvoTro.CodemastersF12020Manager());
             pluginManager.EnablePlugin(typeof(MotionPlugin));
             motionPlugin = pluginManager.GetPlugin<MotionPlugin>();
@@ -90,7 +100,10 @@ namespace SimHub.Tests.Motion
             Assert.Equal(0, state.PrimaryState.HeaveMm);
         }
 
-        [Fact]
+        // Saves the motion settings: under Mono, Json.NET's reflection over them crashes the runtime (SIGSEGV in
+        // RuntimeMethodInfo.get_IsGenericMethod on methods whose signatures name WPF types the stand-ins lack), and with
+        // those types the wind adapter's DispatcherTimer reaches Mono's unimplemented Dispatcher.Hooks.
+        [WpfFact]
         public void ASavedMotionProfileIsReadBack()
         {
             var profile = Device.CurrentProfile;
@@ -104,7 +117,10 @@ namespace SimHub.Tests.Motion
             Assert.Equal(42, read.Effects.OfType<SurgeEffect>().Single().Settings.Gain);
         }
 
-        [Fact]
+        // Saves the motion settings: under Mono, Json.NET's reflection over them crashes the runtime (SIGSEGV in
+        // RuntimeMethodInfo.get_IsGenericMethod on methods whose signatures name WPF types the stand-ins lack), and with
+        // those types the wind adapter's DispatcherTimer reaches Mono's unimplemented Dispatcher.Hooks.
+        [WpfFact]
         public void WithoutMotionLicenceOrTrialTheWelcomeLayerComesBackAndNoTrialStarts()
         {
             plugin.MotionPluginSettings.WelcomeLayerDismissed = true;

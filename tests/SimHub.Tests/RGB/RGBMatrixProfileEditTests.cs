@@ -6,21 +6,22 @@ using GameReaderCommon;
 using Newtonsoft.Json;
 using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.PersistantTracker;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Status;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Utilities;
 using SimHub.Tests.DataPlugins;
-using SimHub.Tests.WelraLix;
 using TaltaZa;
 using Xunit;
 
 namespace SimHub.Tests.RGB
 {
     /// <summary>
-    /// The matrix profile editor's actions (LedListMain) on the profile a driver computes. WPF-bound (MatrixSettings and
-    /// the effects carry WPF members Mono cannot load, as for DataPlugins/RGBMatrixDriverTests): skipped under Mono.
+    /// The matrix profile editor's actions (LedListMain) on the profile a driver computes. The driver's effect list and
+    /// the converter's type map come from PluginFinder's DLL scan, which finds no DLL on Linux (AssemblyHelper.GetDlls
+    /// lowercases the paths): the tests hand in the effect type as the scan gives it on Windows.
     /// </summary>
     public class RGBMatrixProfileEditTests : IDisposable
     {
@@ -49,11 +50,11 @@ namespace SimHub.Tests.RGB
             return driver.GetResult(1, 0, Rotation.Normal);
         }
 
-        [WpfFact]
+        [Fact]
         public void AnAddedEffectShowsWhileForcedUntilForcingIsCleared()
         {
             var profile = driver.Settings.CurrentProfile;
-            profile.AddEffect(driver.Settings.ContainerFactories.First(f => f.ContainerType == typeof(AbsOnContainer)));
+            profile.AddEffect(new RGBContainerFactory { ContainerType = typeof(AbsOnContainer) });
             var abs = (AbsOnContainer)profile.LedContainers.Single();
             abs.Color = Color.Red;
             abs.BlinkEnabled = false;
@@ -65,10 +66,11 @@ namespace SimHub.Tests.RGB
             Assert.Equal(Color.Black.ToArgb(), Feed()[0].ToArgb());
         }
 
-        [WpfFact]
+        [Fact]
         public void ACopiedEffectIsReadBackAsItsOwnType()
         {
             // CopyLeds puts this JSON on the clipboard; PasteEffect reads it through the converter.
+            LedContainerJsonConverter.ActionTypes[nameof(DrsOnContainer)] = new ActionDescriptor { ActionType = typeof(DrsOnContainer) };
             var json = new DrsOnContainer { Color = Color.Blue, Width = 3 }.ToJson(false);
             var pasted = Assert.IsType<DrsOnContainer>(JsonConvert.DeserializeObject<MatrixContainerBase>(json, new LedContainerJsonConverter()));
             Assert.Equal(Color.Blue.ToArgb(), pasted.Color.ToArgb());

@@ -10,14 +10,12 @@ using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Groups;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status;
 using SimHub.Plugins.DataPlugins.RGBDriver.Settings;
 using SimHub.Tests.DataPlugins;
-using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.RGB
 {
     /// <summary>
-    /// The LED test data editor's data, as the driver of a LED profile uses it while test mode is on. WPF-bound
-    /// (LedsSettings carries WPF members Mono cannot load, as for DataPlugins/RGBDriverTests): skipped under Mono.
+    /// The LED test data editor's data, as the driver of a LED profile uses it while test mode is on.
     /// </summary>
     public class RGBTestDataTests : IDisposable
     {
@@ -46,26 +44,27 @@ namespace SimHub.Tests.RGB
             manager.OnDataUpdated(data);
         }
 
-        [WpfFact]
+        [Fact]
         public void InTestModeTheEffectsShowTheTestDataInsteadOfTheGame()
         {
             driver.Settings.CurrentProfile.LedContainers.Add(new GearContainer { Gear = "3", Color = Color.Green, LedCount = 1 });
             driver.Settings.TestData.GameRunning = true;
             driver.Settings.TestData.GearEx = 3;
 
+            // Read as a device reads its LEDs: blended over black, so an unlit LED is off.
             FeedGear("4");
-            Assert.Equal(Color.Black.ToArgb(), driver.GetResult(Color.Transparent)[0].ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), driver.GetResult(null)[0].ToArgb());
 
             driver.Settings.TestModeEnabled = true;
             FeedGear("4");
-            Assert.Equal(Color.Green.ToArgb(), driver.GetResult(Color.Transparent)[0].ToArgb());
+            Assert.Equal(Color.Green.ToArgb(), driver.GetResult(null)[0].ToArgb());
 
             driver.Settings.TestModeEnabled = false;
             FeedGear("4");
-            Assert.Equal(Color.Black.ToArgb(), driver.GetResult(Color.Transparent)[0].ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), driver.GetResult(null)[0].ToArgb());
         }
 
-        [WpfFact]
+        [Fact]
         public void TestCarChoicesAreTheCarsNamedByEveryProfilesEffects()
         {
             var other = new Profile { Name = "Other" };

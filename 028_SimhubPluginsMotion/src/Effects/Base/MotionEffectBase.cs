@@ -1369,6 +1369,12 @@ namespace SimHub.Plugins.Motion.Effects.Base
                                 case ChildOutputCategory.DecicatedHeave:
                                     childOutput.FriendlyCollection = ParentProfile.ExtraAxisHeaveEffects;
                                     break;
+                                case ChildOutputCategory.DedicatedPitch:
+                                    childOutput.FriendlyCollection = ParentProfile.ExtraAxisPitchEffects;
+                                    break;
+                                case ChildOutputCategory.DedicatedRoll:
+                                    childOutput.FriendlyCollection = ParentProfile.ExtraAxisRollEffects;
+                                    break;
                                 default:
                                     throw new NotImplementedException("Unknown Child Output Category");
                             }
