@@ -4,8 +4,9 @@
 // type that the licence manager's stored delegates name (a type only, so that class loads), and the Control
 // and UserControl types of a plugin's settings screen, the TabItem of a game's configuration tabs, and the
 // Thickness that a LED module's colour manager keeps as a field, and the Window that the LED drivers keep their
-// editor in (types only, so those classes load); the Application that the web server's start names for its
-// error message (none runs here: Current is null).
+// editor in (types only, so those classes load; a content control holds its content, and a window closes as a
+// no-op, none being shown here); the Application that the web server's start names for its error message
+// (none runs here: Current is null).
 namespace System.ComponentModel
 {
     public static class DesignerProperties
@@ -84,6 +85,7 @@ namespace System.Windows.Controls
 
     public class ContentControl : Control
     {
+        public object Content { get; set; }
     }
 
     public class UserControl : ContentControl
@@ -103,6 +105,9 @@ namespace System.Windows
 {
     public class Window : System.Windows.Controls.ContentControl
     {
+        public void Close()
+        {
+        }
     }
 
     public class Application
