@@ -58,7 +58,7 @@ namespace SimHub.Plugins
 
         public string ActionName { get; }
 
-        public Action<PluginManager, string> ActionStart { get; }
+        public Action<PluginManager, string> ActionStart { get; private set; }
 
         public Action<PluginManager, string> ActionEnd { get; }
 

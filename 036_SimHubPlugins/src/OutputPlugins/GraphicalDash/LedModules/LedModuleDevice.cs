@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using GameReaderCommon;
 using Newtonsoft.Json.Linq;
 using SerialDash;
@@ -45,6 +46,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
                 return DeviceState.Disabled;
             return ledModuleSettings.DeviceDriver?.IsConnected() == true ? DeviceState.Connected : DeviceState.Scanning;
         }
+
+        public DeviceState CurrentDeviceState => GetDeviceState();
+
+        /// <summary>The serial number the module's driver knows, when it reports serial numbers.</summary>
+        public string GetSerialNumber() => ledModuleSettings.SerialNumbers.FirstOrDefault();
 
         public override USBRequest GetDetectionDescriptor()
         {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
@@ -34,6 +36,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// <summary>The screen drawn behind this one, as the editor's preview redraws with it.</summary>
         [JsonIgnore, Browsable(false), WebIgnore]
         public Screen EffectiveBackgroundScreen => BackgroundLayer;
+
+        /// <summary>The screens the layer editors offer: the other screens of the dashboard.</summary>
+        [JsonIgnore, Browsable(false), WebIgnore]
+        public IEnumerable<Screen> AvailableForegroundLayers => Owner?.Screens.Where(s => s != this);
+
+        [JsonIgnore, Browsable(false), WebIgnore]
+        public IEnumerable<Screen> AvailableBackgroundLayers => AvailableForegroundLayers;
 
         private Screen GetLayer(Guid? id)
         {
