@@ -13,6 +13,7 @@ using SimHub.Plugins.Motion.Geometry.Composites;
 using SimHub.Plugins.Motion.Models;
 using Simhub.Plugins.Motion.Settings;
 using SimHub.Tests.WelraLix;
+using TaltaZa;
 using Xunit;
 
 namespace SimHub.Tests.Motion
@@ -100,31 +101,39 @@ namespace SimHub.Tests.Motion
             Assert.Equal(0, state.PrimaryState.HeaveMm);
         }
 
-        // Saves the motion settings: under Mono, Json.NET's reflection over them crashes the runtime (SIGSEGV in
-        // RuntimeMethodInfo.get_IsGenericMethod on methods whose signatures name WPF types the stand-ins lack), and with
-        // those types the wind adapter's DispatcherTimer reaches Mono's unimplemented Dispatcher.Hooks.
-        [WpfFact]
+        /// <summary>
+        /// A profile saved as the profiles manager exports it (the profile alone to its file, which Mono's Json.NET
+        /// writes) and imported into a new start's device as the manager imports it (read from the file, added to the
+        /// device, made current): the plugin's smoothing property gives the saved profile's global smoothing. Its
+        /// effects are not compared: they are read back as the types PluginFinder's scan of the program's DLLs finds,
+        /// and under Mono that scan stops on the motion DLL's screens (types naming WPF controls the stand-ins lack).
+        /// </summary>
+        [Fact]
         public void ASavedMotionProfileIsReadBack()
         {
             var profile = Device.CurrentProfile;
             profile.Name = "Track day";
-            profile.Effects.OfType<SurgeEffect>().Single().Settings.Gain = 42;
-            plugin.SaveSettings();
+            profile.ProfileSettings.GlobalSmoothing = 37;
+            var file = Path.Combine(root, "Track day" + Device.FileExtension);
+            profile.ToJsonFile(file);
 
-            var again = Start(root, out var reread);
-            var read = reread.MotionPluginSettings.CurrentDevice.Profiles.Single(p => p.Name == "Track day");
+            var other = Start(Path.Combine(root, "other"), out var otherPlugin);
+            var device = otherPlugin.MotionPluginSettings.CurrentDevice;
+            device.AddProfile(file.FromJsonFile<MotionEffectsProfile>());
+            device.CurrentProfile = device.AvailableProfiles.Single(p => p.Name == "Track day");
 
-            Assert.Equal(42, read.Effects.OfType<SurgeEffect>().Single().Settings.Gain);
+            Assert.Equal(37d, other.GetPropertyValue("MotionPlugin.Global.GlobalMotionSmoothing"));
         }
 
-        // Saves the motion settings: under Mono, Json.NET's reflection over them crashes the runtime (SIGSEGV in
-        // RuntimeMethodInfo.get_IsGenericMethod on methods whose signatures name WPF types the stand-ins lack), and with
-        // those types the wind adapter's DispatcherTimer reaches Mono's unimplemented Dispatcher.Hooks.
-        [WpfFact]
+        /// <summary>
+        /// A stored motion settings file in which the welcome layer was dismissed (written here: saving the whole
+        /// settings crashes Mono, whose Json.NET reflection stops on methods naming WPF types the stand-ins lack)
+        /// is read by a new start with no motion licence.
+        /// </summary>
+        [Fact]
         public void WithoutMotionLicenceOrTrialTheWelcomeLayerComesBackAndNoTrialStarts()
         {
-            plugin.MotionPluginSettings.WelcomeLayerDismissed = true;
-            plugin.SaveSettings();
+            File.WriteAllText(manager.GetCommonStoragePath("MotionPlugin.GeneralSettingsV2.json"), "{\"WelcomeLayerDismissed\":true}");
 
             var again = Start(root, out var restarted);
             var settings = restarted.MotionPluginSettings;
