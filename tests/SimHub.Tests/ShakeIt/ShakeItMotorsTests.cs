@@ -137,7 +137,8 @@ namespace SimHub.Tests.ShakeIt
             return manager.GetPlugin<ShakeITBSV3Plugin>();
         }
 
-        // A ShakeIt profile makes its timer through WPF's Application.Current.Dispatcher: runs where WPF is.
+        // A ShakeIt profile makes its timer through WPF's Application.Current.Dispatcher.Invoke(Action), an overload
+        // that Mono's WindowsBase lacks (and no Application runs here): runs where WPF is.
         [WpfFact]
         public void ProfileSavedForOneCarIsReadBackForThatCarOnly()
         {
