@@ -1,7 +1,7 @@
 using LanleLio.Mapper;
 using System.Collections.Generic;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.CustomScreen;
+// using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.CustomScreen;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
@@ -36,7 +36,7 @@ namespace SimHub.Plugins.Devices.Regisry
                 MaximumInstances = 99,
                 Name = "Simutec SDU-3",
                 Factory = () => new CompositeDeviceInstance(new BitmapDisplayDevice<DALRATRASettings>(new DALRATRASettings(null) { IsFixedOrientationLegacy = true }),
-                    new LedModuleDevice(new LedModuleSettings<StandardProtocolManager>("Simutec SDU-3",22,6, protocolManager: new StandardProtocolManager(GetSDU3Mapping()))
+                    new LedModuleDevice(new LedModuleSettings<StandardProtocolManager>("Simutec SDU-3",22,6, -1, null, null, new StandardProtocolManager(GetSDU3Mapping()))
                     {
                         // 0x9539 is 38201 and 0x1139 is 4409, so these match the USBRequest used
                         // for detection.
