@@ -12,6 +12,7 @@ using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status;
 using SimHub.Plugins.SimuLight;
 using SimHub.Plugins.SimuLight.Models;
 using SimHub.Tests.DataPlugins;
+using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.SimuLight
@@ -92,7 +93,9 @@ namespace SimHub.Tests.SimuLight
             return false;
         }
 
-        [Fact]
+        // Windows only: a device moved onto its area raises the change through Application.Current.Dispatcher.InvokeAsync,
+        // which Mono's WindowsBase leaves unimplemented (and no Application runs there).
+        [WpfFact]
         public void TheHueLightTakesTheEffectColourThatTheGameDataLights()
         {
             manager.EnablePlugin(typeof(SimuLightPlugin));
