@@ -7,7 +7,6 @@ using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
-using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.GraphicalDash
@@ -25,7 +24,7 @@ namespace SimHub.Tests.GraphicalDash
     { ""Name"": ""Main"", ""ScreenId"": ""8f0c1c6e-4f39-4a43-9d2e-1b6a8a3c0a11"",
       ""Childrens"": [
         { ""$Type"": ""SimHub.Plugins.OutputPlugins.GraphicalDash.Models.TextItem"", ""Name"": ""Speed"", ""Text"": ""0"",
-          ""Bindings"": { ""Text"": { ""Mode"": ""Formula"", ""Formula"": { ""Expression"": ""format([TelemetryPlugin.Speed] * 2, '0')"" } } } },
+          ""Bindings"": { ""Text"": { ""Mode"": ""Formula"", ""Formula"": { ""Expression"": ""[TelemetryPlugin.Speed] * 2"" } } } },
         { ""$Type"": ""SimHub.Plugins.OutputPlugins.GraphicalDash.Models.Layer"", ""Name"": ""Overlay"",
           ""Childrens"": [
             { ""$Type"": ""SimHub.Plugins.OutputPlugins.GraphicalDash.Models.TextItem"", ""Name"": ""Game"",
@@ -61,8 +60,7 @@ namespace SimHub.Tests.GraphicalDash
             return file;
         }
 
-        // The dashboard items are WPF models (Color, Rect, fonts...): loading them crashes the Mono test host.
-        [WpfFact]
+        [Fact]
         public void DashboardFileLoadsWithItsScreensAndItems()
         {
             var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
@@ -78,8 +76,7 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Same(main, game.Screen);
         }
 
-        // The dashboard items are WPF models (Color, Rect, fonts...): loading them crashes the Mono test host.
-        [WpfFact]
+        [Fact]
         public void ItemBindingsComputeFromGameDataAndPropertiesOnEachUpdate()
         {
             var dashboard = EditorModel.LoadFromFile(WriteDashboard("Test")).Dashboard;
@@ -98,8 +95,7 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Equal("20", items["Speed"].Text);
         }
 
-        // The dashboard items are WPF models (Color, Rect, fonts...): loading them crashes the Mono test host.
-        [WpfFact]
+        [Fact]
         public void RunningDashboardComputesOnThePluginManagersDataUpdatesUntilStopped()
         {
             var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
@@ -115,8 +111,7 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Equal("122", speed.Text);
         }
 
-        // The dashboard items are WPF models (Color, Rect, fonts...): loading them crashes the Mono test host.
-        [WpfFact]
+        [Fact]
         public void SavedDashboardReadsBackWithItsBindings()
         {
             var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
@@ -125,7 +120,7 @@ namespace SimHub.Tests.GraphicalDash
 
             var copy = EditorModel.LoadFromFile(model.FileName).Dashboard;
             var speed = copy.SelectedScreen.GetAllChildItemsAndSelf().OfType<TextItem>().Single(i => i.Name == "Speed");
-            Assert.Equal("format([TelemetryPlugin.Speed] * 2, '0')", speed.GetBinding("Text").Formula.Expression);
+            Assert.Equal("[TelemetryPlugin.Speed] * 2", speed.GetBinding("Text").Formula.Expression);
             Assert.IsType<Layer>(copy.SelectedScreen.Childrens[1]);
         }
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
-using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.GraphicalDash
@@ -35,11 +34,7 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Equal((0, 0), (a, b));
         }
 
-        // Dashboard items are WPF models. Under Mono, Json.NET's reflection over them (Copy) crashes the runtime (SIGSEGV in
-        // RuntimeMethodInfo.get_IsGenericMethod: DrawableItem.RenderTransform names WPF's Transform); and Paste finds the
-        // item types by PluginFinder's DLL scan, which finds no DLL on Linux (lowercased paths) and, given one, stops on
-        // the WPF types (e.g. Controls.Image) of the scanned assembly.
-        [WpfFact]
+        [Fact]
         public void CutThenPasteGivesACopyAndEachUndoesInOneStep()
         {
             var (model, screen) = NewDashboard("A");
