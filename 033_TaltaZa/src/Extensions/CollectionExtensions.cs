@@ -96,5 +96,17 @@ namespace TaltaZa.Extensions
             collection.Add(created);
             return created;
         }
+
+        /// <summary>
+        /// The item next to the given one, to select before removing it (AnimationEditor): the following item,
+        /// else the preceding one; default when the item is alone or not in the list.
+        /// </summary>
+        public static T Closest<T>(this IList<T> list, T item)
+        {
+            var index = list.IndexOf(item);
+            if (index < 0) return default(T);
+            if (index + 1 < list.Count) return list[index + 1];
+            return index > 0 ? list[index - 1] : default(T);
+        }
     }
 }

@@ -1,4 +1,4 @@
-using SimHub.Plugins.DataPlugins.RGBDriver.ViewModel;
+// using SimHub.Plugins.DataPlugins.RGBDriver.ViewModel; -- no file declares this namespace, and nothing of it is used here
 using SimHub.Plugins.UI;
 using System;
 

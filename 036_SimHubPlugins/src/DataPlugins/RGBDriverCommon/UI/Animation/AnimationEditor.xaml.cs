@@ -1,7 +1,7 @@
 using Microsoft.Win32;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.LedBehaviourEditors;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
-using SimHub.Plugins.DataPlugins.RGBDriverCommon.UI.ModeExplorer;
+// using SimHub.Plugins.DataPlugins.RGBDriverCommon.UI.ModeExplorer; -- no file declares this namespace, and nothing of it is used here
 using SimHub.Plugins.OutputPlugins.GraphicalDash.UI;
 using System;
 using System.Collections.Generic;
