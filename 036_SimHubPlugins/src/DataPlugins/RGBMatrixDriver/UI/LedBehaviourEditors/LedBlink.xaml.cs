@@ -13,7 +13,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.LedBehaviourEditors
         /// <summary>
         /// The label reads "Enable blinking" until a caller sets Label.
         /// </summary>
-        public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(nameof(Label), typeof(string), typeof(LedCount), new PropertyMetadata("Enable blinking"));
+        public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(nameof(Label), typeof(string), typeof(LedBlink), new PropertyMetadata("Enable blinking"));
 
 
         public string Label
