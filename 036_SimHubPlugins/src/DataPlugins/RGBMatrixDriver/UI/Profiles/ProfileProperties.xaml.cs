@@ -14,7 +14,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Profiles
     {
         public static readonly DependencyProperty IsCreateModeProperty = DependencyProperty.Register(nameof(IsCreateMode), typeof(bool), typeof(ProfileProperties), new PropertyMetadata(false));
 
-        Profile Profile;
+        RGBMatrixProfile Profile;
 
         public Action OK;
         public ProfileProperties()
@@ -23,7 +23,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Profiles
             this.Scale();
         }
 
-        public ProfileProperties(Profile profile, MatrixSettings settings)
+        public ProfileProperties(RGBMatrixProfile profile, MatrixSettings settings)
         {
             InitializeComponent();
             Profile = profile;

@@ -96,7 +96,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Profiles
         {
             Close(null);
 
-            var profile = new Settings.Profile()
+            var profile = new Settings.RGBMatrixProfile()
             {
                 Name = "New profile",
             };
@@ -251,7 +251,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Profiles
                 {
                     foreach (var file in openFileDialog.FileNames)
                     {
-                        var importedProfile = file.FromJsonFile<Settings.Profile>();
+                        var importedProfile = file.FromJsonFile<Settings.RGBMatrixProfile>();
 
                         if (Settings.Profiles.Any(i => i.ProfileId == importedProfile.ProfileId))
                         {

@@ -61,7 +61,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Profiles
     /// </summary>
     public class ProfileGroup : INotifyPropertyChanged
     {
-        public Profile Profile
+        public RGBMatrixProfile Profile
         {
             get => _Profile;
             internal set
@@ -73,7 +73,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Profiles
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Profile)));
             }
         }
-        private Profile _Profile;
+        private RGBMatrixProfile _Profile;
 
         public GroupInfo GroupInfo
         {
