@@ -18,6 +18,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         public LedModuleDevice(LedModuleSettings ledSettings)
         {
             ledModuleSettings = ledSettings;
+            ledSettings.ParentDevice = this;
         }
 
         public override string CompositeLabel => "LEDs";

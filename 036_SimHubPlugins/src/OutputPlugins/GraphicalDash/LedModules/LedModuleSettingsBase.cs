@@ -61,6 +61,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// </summary>
         public bool IsEnabled { get; set; } = true;
 
+        /// <summary>The device that holds these settings (set by LedModuleDevice), null outside the devices plugin.</summary>
+        public Devices.DeviceInstance ParentDevice { get; set; }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
