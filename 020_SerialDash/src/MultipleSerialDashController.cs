@@ -217,8 +217,15 @@ namespace SerialDash
                         c.SetLedColor(m, l, color);
         }
 
+        /// <summary>
+        /// Last colour set for each of the first 32 RGB leds (by index across all dashes), for the RGB emulator window.
+        /// </summary>
+        public Color[] RGBLedsState { get; } = new Color[32];
+
         public void SetRGBLedColor(int index, Color color)
         {
+            if (index >= 0 && index < RGBLedsState.Length)
+                RGBLedsState[index] = color;
             Locate(index, d => d.RGBLedsCount, s => s.RgbLeds, (c, i) => c.SetRGBLedColor(i, color));
         }
 
@@ -227,6 +234,8 @@ namespace SerialDash
         /// </summary>
         public void SetRGBLedColor(Color color)
         {
+            for (int l = 0; l < RGBLedsState.Length; l++)
+                RGBLedsState[l] = color;
             foreach (var c in controllers.Where(i => i?.ConnectedDevice != null))
                 for (int l = 0; l < c.ConnectedDevice.RGBLedsCount; l++)
                     c.SetRGBLedColor(l, color);
