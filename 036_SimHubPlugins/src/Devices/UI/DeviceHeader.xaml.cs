@@ -6,8 +6,10 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+#if BLUETOOTH_DEVICES // namespaces that no file declares; nothing in this file uses them
 using SimHub.Plugins.Devices.Bluetooth;
 using SimHub.Plugins.Devices.Bluetooth.SerialOverBluetooth;
+#endif
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
 using TaltaZa;
@@ -232,7 +234,7 @@ nameof(Settings), typeof(DevicesPluginSettings), typeof(DeviceHeader), new Prope
         private static void AddJsonToZip(ZipArchive archive, object content, string fileName)
         {
             using (var entryStream = archive.CreateEntry(fileName).Open())
-            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(content.ToJsonString(false))))
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(content.ToJson(false))))
             {
                 stream.CopyTo(entryStream);
             }

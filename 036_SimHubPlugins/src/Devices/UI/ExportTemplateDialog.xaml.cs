@@ -1,4 +1,4 @@
-using SimHub.Plugins.DataPlugins.DataCore.Constants;
+using SimHub.Plugins.DataPlugins.DataCore;
 using SimHub.Plugins.UI;
 using System.ComponentModel;
 using System.Windows;
