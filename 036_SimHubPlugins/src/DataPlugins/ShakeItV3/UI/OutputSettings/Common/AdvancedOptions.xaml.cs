@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
 using SimHub.Plugins.UI;
 
@@ -16,6 +17,14 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Common
         {
             this.InitializeComponent();
             this.ShowOk = true;
+        }
+
+        /// <summary>
+        /// The dialog shows the options of the given output manager.
+        /// </summary>
+        public AdvancedOptions(IOutputManager outputManager) : this()
+        {
+            this.DataContext = outputManager;
         }
     }
 }
