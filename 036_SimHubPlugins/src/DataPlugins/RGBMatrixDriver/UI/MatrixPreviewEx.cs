@@ -1,4 +1,4 @@
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Abstract;
+// using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Abstract; (a namespace no file declares; nothing of it is used)
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
 using System;
 using System.Collections.Generic;
