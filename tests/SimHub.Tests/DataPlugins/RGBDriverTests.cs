@@ -1,12 +1,14 @@
-using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System;
 using GameReaderCommon;
-using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.PersistantTracker;
-using SimHub.Plugins.DataPlugins.RGBDriver;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Groups;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status;
+using SimHub.Plugins.DataPlugins.RGBDriver.Settings;
+using SimHub.Plugins.DataPlugins.RGBDriver;
+using SimHub.Plugins;
 using Xunit;
 
 namespace SimHub.Tests.DataPlugins
@@ -60,6 +62,42 @@ namespace SimHub.Tests.DataPlugins
             Feed("4", 2);
             leds = driver.GetResult(null);
             Assert.Equal(new[] { Color.Black.ToArgb(), Color.Black.ToArgb(), Color.Blue.ToArgb() }, Array.ConvertAll(leds, c => c.ToArgb()));
+        }
+
+        // The LED test data editor's data, as the driver uses it while test mode is on.
+        [Fact]
+        public void InTestModeTheEffectsShowTheTestDataInsteadOfTheGame()
+        {
+            driver.Settings.CurrentProfile.LedContainers.Add(new GearContainer { Gear = "3", Color = Color.Green, LedCount = 1 });
+            driver.Settings.TestData.GameRunning = true;
+            driver.Settings.TestData.GearEx = 3;
+
+            // Read as a device reads its LEDs: blended over black, so an unlit LED is off.
+            Feed("4", 0);
+            Assert.Equal(Color.Black.ToArgb(), driver.GetResult(null)[0].ToArgb());
+
+            driver.Settings.TestModeEnabled = true;
+            Feed("4", 0);
+            Assert.Equal(Color.Green.ToArgb(), driver.GetResult(null)[0].ToArgb());
+
+            driver.Settings.TestModeEnabled = false;
+            Feed("4", 0);
+            Assert.Equal(Color.Black.ToArgb(), driver.GetResult(null)[0].ToArgb());
+        }
+
+        [Fact]
+        public void TestCarChoicesAreTheCarsNamedByEveryProfilesEffects()
+        {
+            var other = new Profile { Name = "Other" };
+            driver.Settings.AddProfile(other, false);
+            var group = new GameRunningGroupContainer();
+            group.LedContainers.Add(new GameCarModelGroupContainer { CarModel = "Car A" });
+            driver.Settings.CurrentProfile.LedContainers.Add(group);
+            other.LedContainers.Add(new GameCarModelGroupContainer { CarModel = "Car B" });
+            other.LedContainers.Add(new GameCarModelGroupContainer());
+
+            var cars = driver.Settings.TestData.Provider.GetAllCarChoices().Select(c => c.CarModel).OrderBy(c => c).ToArray();
+            Assert.Equal(new[] { "Car A", "Car B" }, cars);
         }
     }
 }

@@ -1,15 +1,20 @@
-using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System;
 using GameReaderCommon;
-using SimHub.Plugins;
+using Newtonsoft.Json;
 using SimHub.Plugins.DataPlugins.PersistantTracker;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.LedsContainers;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Status;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Utilities;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver;
+using SimHub.Plugins;
+using TaltaZa;
 using Xunit;
 
 namespace SimHub.Tests.DataPlugins
@@ -92,6 +97,42 @@ namespace SimHub.Tests.DataPlugins
             pixels = driver.GetResult(1, 0, Rotation.Normal);
             Assert.Equal(Color.Black.ToArgb(), Argb(pixels, 0, 0));
             Assert.Equal(Color.Blue.ToArgb(), Argb(pixels, 1, 1));
+        }
+
+        // The matrix profile editor's actions (LedListMain). The effect list and the converter's type map come from
+        // PluginFinder's DLL scan, which finds no DLL on Linux (AssemblyHelper.GetDlls lowercases the paths): the
+        // tests hand in the effect type as the scan gives it on Windows.
+        private Color[] Pixels()
+        {
+            Feed(absLevel: 0, drs: 0);
+            return driver.GetResult(1, 0, Rotation.Normal);
+        }
+
+        [Fact]
+        public void AnAddedEffectShowsWhileForcedUntilForcingIsCleared()
+        {
+            var profile = driver.Settings.CurrentProfile;
+            profile.AddEffect(new RGBContainerFactory { ContainerType = typeof(AbsOnContainer) });
+            var abs = (AbsOnContainer)profile.LedContainers.Single();
+            abs.Color = Color.Red;
+            abs.BlinkEnabled = false;
+
+            Assert.Equal(Color.Black.ToArgb(), Pixels()[0].ToArgb());
+            abs.ForceActive = true;
+            Assert.Equal(Color.Red.ToArgb(), Pixels()[0].ToArgb());
+            profile.ClearForceActive();
+            Assert.Equal(Color.Black.ToArgb(), Pixels()[0].ToArgb());
+        }
+
+        [Fact]
+        public void ACopiedEffectIsReadBackAsItsOwnType()
+        {
+            // CopyLeds puts this JSON on the clipboard; PasteEffect reads it through the converter.
+            LedContainerJsonConverter.ActionTypes[nameof(DrsOnContainer)] = new ActionDescriptor { ActionType = typeof(DrsOnContainer) };
+            var json = new DrsOnContainer { Color = Color.Blue, Width = 3 }.ToJson(false);
+            var pasted = Assert.IsType<DrsOnContainer>(JsonConvert.DeserializeObject<MatrixContainerBase>(json, new LedContainerJsonConverter()));
+            Assert.Equal(Color.Blue.ToArgb(), pasted.Color.ToArgb());
+            Assert.Equal(3, pasted.Width);
         }
     }
 }
