@@ -1,14 +1,14 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System;
 using GameReaderCommon;
+using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.PersistantTracker;
+using SimHub.Plugins.DataPlugins.RGBDriver;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Groups;
 using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status;
 using SimHub.Plugins.DataPlugins.RGBDriver.Settings;
-using SimHub.Plugins.DataPlugins.RGBDriver;
-using SimHub.Plugins;
 using Xunit;
 
 namespace SimHub.Tests.DataPlugins

@@ -1,19 +1,19 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System;
 using GameReaderCommon;
 using Newtonsoft.Json;
+using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.PersistantTracker;
-using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon;
+using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.LedsContainers;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Status;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Utilities;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver;
-using SimHub.Plugins;
 using TaltaZa;
 using Xunit;
 
