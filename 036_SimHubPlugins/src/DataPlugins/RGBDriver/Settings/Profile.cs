@@ -30,6 +30,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
                 foreach (var container in LedContainers)
                 {
                     container.ParentProfile = this;
+                    container.Parent = this;
                 }
             };
         }

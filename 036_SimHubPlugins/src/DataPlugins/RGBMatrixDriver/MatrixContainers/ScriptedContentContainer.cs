@@ -6,16 +6,16 @@ using System.Xaml;
 
 using SimHub.Plugins.DataPlugins.RGBDriverCommon;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Base;
-using SimHub.Plugins.DataPlugins.RGBDriverCommon.Colors;
-using SimHub.Plugins.DataPlugins.RGBDriverCommon.FontAwesome;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.DataContainers;
+// using SimHub.Plugins.DataPlugins.RGBDriverCommon.Colors;
+// using SimHub.Plugins.DataPlugins.RGBDriverCommon.FontAwesome;
+// using SimHub.Plugins.DataPlugins.RGBMatrixDriver.DataContainers;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Attributes;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Renderers;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Quirks;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings.IO;
+// using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Renderers;
+// using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Quirks;
+// using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings.IO;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Help;
+// using SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Help;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 
 using TaltaZa;
@@ -48,7 +48,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers
                 if (Equals(_contentFormula, value))
                     return;
                 _contentFormula = value;
-                NotifyChanged(p => p.ContentFormula);
+                Notify(() => ContentFormula);
             }
         }
 
@@ -65,7 +65,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers
                 if (_rows == value)
                     return;
                 _rows = value;
-                NotifyChanged(p => p.Rows);
+                Notify(() => Rows);
             }
         }
 
@@ -77,7 +77,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers
                 if (_columns == value)
                     return;
                 _columns = value;
-                NotifyChanged(p => p.Columns);
+                Notify(() => Columns);
             }
         }
 

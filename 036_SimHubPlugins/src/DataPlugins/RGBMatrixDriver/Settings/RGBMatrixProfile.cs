@@ -56,6 +56,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings
             foreach (var container in LedContainers)
             {
                 container.ParentProfile = this;
+                container.Parent = this;
                 container.SetDeviceKind(DeviceKind);
             }
         }

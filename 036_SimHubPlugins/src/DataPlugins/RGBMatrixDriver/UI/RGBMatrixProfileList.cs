@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Serialization;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixRandomizers;
+// using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixRandomizers;
 using SimHub.Plugins.ProfilesCommon;
 
 namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI {

@@ -51,6 +51,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base
                 foreach (var child in LedContainers)
                 {
                     child.ParentProfile = ParentProfile;
+                    child.Parent = this;
                 }
             };
             ParentChanged += (s, e) =>

@@ -48,6 +48,26 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base
 
         public bool EditorExpanded { get; set; }
 
+        /// <summary>The group (or profile) whose LedContainers holds the effect.</summary>
+        [JsonIgnore]
+        public IContainerGroup Parent { get; internal set; }
+
+        private bool isSelected;
+
+        /// <summary>Whether the effect is selected in the editor list (for the bulk actions).</summary>
+        [JsonIgnore]
+        public bool IsSelected
+        {
+            get => isSelected;
+            set { if (isSelected == value) return; isSelected = value; RaisePropertyChanged(nameof(IsSelected)); }
+        }
+
+        /// <summary>Shows where the effect's LEDs start.</summary>
+        public void ShowPosition()
+        {
+            _ = SimHub.Plugins.Styles.SHMessageBox.Show($"This effect starts at LED {StartPosition}.", Description ?? ContainerName, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+        }
+
         [JsonIgnore]
         public bool ForceActive { get; set; }
 

@@ -15,6 +15,17 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base
     {
         public Guid SelectedProfileId;
 
+        public void Expand()
+        {
+            EditorExpanded = true;
+            SelectedProfile?.LedContainers.ToList().ForEach(i => i.EditorExpanded = true);
+        }
+
+        public void Collapse()
+        {
+            SelectedProfile?.LedContainers.ToList().ForEach(i => i.EditorExpanded = false);
+        }
+
         [JsonIgnore]
         public RGBMatrixProfile SelectedProfile
         {

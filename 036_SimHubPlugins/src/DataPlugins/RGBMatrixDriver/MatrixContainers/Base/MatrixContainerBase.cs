@@ -20,6 +20,8 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base
     /// <summary>A matrix effect that shows the content of something else (an included profile).</summary>
     public interface IContainerChilds
     {
+        void Expand();
+        void Collapse();
     }
 
     /// <summary>A matrix group that enables its content on a condition.</summary>
@@ -80,6 +82,26 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base
         }
 
         public bool EditorExpanded { get; set; }
+
+        /// <summary>The group (or profile) whose LedContainers holds the effect.</summary>
+        [JsonIgnore]
+        public IMatrixContainerGroup Parent { get; internal set; }
+
+        private bool isSelected;
+
+        /// <summary>Whether the effect is selected in the editor list (for the bulk actions).</summary>
+        [JsonIgnore]
+        public bool IsSelected
+        {
+            get => isSelected;
+            set { if (isSelected == value) return; isSelected = value; OnPropertyChanged(nameof(IsSelected)); }
+        }
+
+        /// <summary>Shows where the effect's pixels start.</summary>
+        public void ShowPosition()
+        {
+            _ = SimHub.Plugins.Styles.SHMessageBox.Show($"This effect starts on matrix {StartPositionMatrix}, column {StartPositionX}, row {StartPositionY}.", Description ?? ContainerType, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+        }
 
         /// <summary>The effect's type name, by which LedContainerJsonConverter reads a pasted or saved effect back.</summary>
         public string ContainerType => GetType().Name;
@@ -193,6 +215,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base
             foreach (var child in LedContainers)
             {
                 child.ParentProfile = ParentProfile;
+                child.Parent = this;
                 child.SetDeviceKind(DeviceKind);
             }
         }

@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Groups;
+// using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Groups;
 
 
 namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Group {
