@@ -10,6 +10,7 @@ using SimHub.Plugins.DataPlugins.RGBDriverCommon;
 using SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.LedsContainers;
+using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Status;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings;
@@ -122,6 +123,33 @@ namespace SimHub.Tests.DataPlugins
             Assert.Equal(Color.Red.ToArgb(), Pixels()[0].ToArgb());
             profile.ClearForceActive();
             Assert.Equal(Color.Black.ToArgb(), Pixels()[0].ToArgb());
+        }
+
+        [Fact]
+        public void ScriptedContentPaintsTheColoursItsScriptReturnsRowByRow()
+        {
+            var scripted = new ScriptedContentContainer { Columns = 2, Rows = 2 };
+            scripted.ContentFormula.Expression = "return ['#FFFF0000', '#FF00FF00', '#FF0000FF'];";
+            driver.Settings.CurrentProfile.LedContainers.Add(scripted);
+
+            var pixels = Pixels();
+            Assert.Equal(Color.Red.ToArgb(), Argb(pixels, 0, 0));
+            Assert.Equal(Color.Lime.ToArgb(), Argb(pixels, 1, 0));
+            Assert.Equal(Color.Blue.ToArgb(), Argb(pixels, 0, 1));
+            // Past the end of the script's list, the cell is black.
+            Assert.Equal(Color.Black.ToArgb(), Argb(pixels, 1, 1));
+        }
+
+        [Fact]
+        public void AnEffectsParentIsTheGroupHoldingIt()
+        {
+            // The effect header's bulk actions (select all, delete selection) act on Parent.LedContainers.
+            var group = new GroupContainer();
+            var child = new StaticColorContainer();
+            group.LedContainers.Add(child);
+            driver.Settings.CurrentProfile.LedContainers.Add(group);
+            Assert.Same(group, child.Parent);
+            Assert.Same(driver.Settings.CurrentProfile, group.Parent);
         }
 
         [Fact]
