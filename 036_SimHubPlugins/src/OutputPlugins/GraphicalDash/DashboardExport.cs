@@ -62,7 +62,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                     CompressionLevel.Optimal,
                     includeBaseDirectory: true,
                     entryNameEncoding: Encoding.UTF8,
-                    cancelIfPredicateReturnTrue: s => !s.ToLower().Contains("_backups\\"));
+                    filter: s => !s.ToLower().Contains("_backups\\"));
                 // The predicate receives entry paths; only paths containing "_backups\" are meant
                 // to be left out. It relies on a backslash separator and a lowercase comparison.
                 return;
@@ -88,7 +88,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                     CompressionLevel.Optimal,
                     includeBaseDirectory: true,
                     entryNameEncoding: Encoding.UTF8,
-                    cancelIfPredicateReturnTrue: s => !s.ToLower().Contains("_backups\\"));
+                    filter: s => !s.ToLower().Contains("_backups\\"));
             }
             finally
             {
