@@ -15,7 +15,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// dashboards' global options.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class GraphicalDashPluginListModel
+    public partial class GraphicalDashPluginListModel
     {
         /// <summary>
         /// The settings of the running plugin.
