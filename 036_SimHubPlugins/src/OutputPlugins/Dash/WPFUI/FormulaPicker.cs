@@ -118,7 +118,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.WPFUI
             DashboardBindingData data = new DashboardBindingData()
             {
                 Formula = TaltaZa.JsonExtensions.JsonClone<SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating.ExpressionValue>(this.Expression),
-                Mode = (string.IsNullOrWhiteSpace(this.Expression.Expression) ? BindingMode.Default : BindingMode.Formula),
+                Mode = (string.IsNullOrWhiteSpace(this.Expression.Expression) ? BindingMode.None : BindingMode.Formula),
                 TargetPropertyName = this.EditPropertyName,
                 TargetType = typeof(double),
                 AllowColorArray = IsColorArray,
