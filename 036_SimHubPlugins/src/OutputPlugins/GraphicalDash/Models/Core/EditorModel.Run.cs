@@ -37,17 +37,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             return string.Equals(Path.GetFullPath(fileName), Path.GetFullPath(FileName), StringComparison.OrdinalIgnoreCase) ? ChangeDetection.Unhandled : ChangeDetection.None;
         }
 
-        public GraphicalDashItem GetNextDash() => GetDashAt(1);
+        public GraphicalDashItem GetNextDash() => GraphicalDashPlugin.GetSettings()?.GetNextDash(Code);
 
-        public GraphicalDashItem GetPreviousDash() => GetDashAt(-1);
-
-        private GraphicalDashItem GetDashAt(int offset)
-        {
-            var items = GraphicalDashPlugin.GetSettings()?.ShownItemsNoGroup;
-            if (items == null || items.Count == 0)
-                return null;
-            int index = items.FindIndex(i => string.Equals(i.Code, Code, StringComparison.OrdinalIgnoreCase));
-            return items[((index < 0 ? 0 : index + offset) % items.Count + items.Count) % items.Count];
-        }
+        public GraphicalDashItem GetPreviousDash() => GraphicalDashPlugin.GetSettings()?.GetPreviousDash(Code);
     }
 }
