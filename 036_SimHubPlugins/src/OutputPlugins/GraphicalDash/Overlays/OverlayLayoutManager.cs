@@ -115,7 +115,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Overlays
                 TopMost = true
             });
             controller.StopLayoutEditionClicked += c => FinishEdit();
-            controller.Closed += (c, reason) => controllers.Remove(part);
+            controller.Closed += (c, reason) =>
+            {
+                controllers.Remove(part);
+                // The last overlay closed: nothing is left to place.
+                if (controllers.Count == 0)
+                    FinishEdit();
+            };
             controllers[part] = controller;
             controller.Show();
             controller.OverlayPlacementMode = IsEditing;
@@ -160,11 +166,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Overlays
 
         /// <summary>
         /// Shows every overlay with its placement layer until one of them ends the edition (or the layout
-        /// stops); their window positions are then kept in the parts.
+        /// stops); their window positions are then kept in the parts. With no overlay shown there is nothing to place.
         /// </summary>
         public async Task EditLayout(OverlayLayoutControlWindow window)
         {
-            if (IsEditing)
+            if (IsEditing || controllers.Count == 0)
                 return;
             editCompletion = new TaskCompletionSource<bool>();
             UpdateVisibility();
