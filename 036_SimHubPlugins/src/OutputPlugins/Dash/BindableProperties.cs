@@ -15,6 +15,9 @@ namespace ACSerialDash.Internals
         public static readonly PropertyChangedEventArgs MinValue = new PropertyChangedEventArgs("MinValue");
         public static readonly PropertyChangedEventArgs MinValueOutput = new PropertyChangedEventArgs("MinValueOutput");
         public static readonly PropertyChangedEventArgs Number = new PropertyChangedEventArgs("Number");
+        public static readonly PropertyChangedEventArgs SerialPorts = new PropertyChangedEventArgs("SerialPorts");
+        public static readonly PropertyChangedEventArgs SerialPortsConnected = new PropertyChangedEventArgs("SerialPortsConnected");
+        public static readonly PropertyChangedEventArgs SerialPortsDisconnected = new PropertyChangedEventArgs("SerialPortsDisconnected");
         public static readonly PropertyChangedEventArgs Reverse = new PropertyChangedEventArgs("Reverse");
         public static readonly PropertyChangedEventArgs TestMode = new PropertyChangedEventArgs("TestMode");
         public static readonly PropertyChangedEventArgs TestPercent = new PropertyChangedEventArgs("TestPercent");

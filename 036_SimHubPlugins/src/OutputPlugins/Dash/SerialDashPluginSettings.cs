@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using Newtonsoft.Json;
 using SerialDash;
 using SimHub.Plugins.DataPlugins.RGBDriver;
@@ -33,6 +34,37 @@ namespace SimHub.Plugins.OutputPlugins.Dash
         public SerialScanMode ScanMode { get; set; }
         public List<string> BlackList { get; set; } = new List<string>();
         public List<string> WhiteList { get; set; } = new List<string>();
+
+        private SerialPortWrapperCollection whiteListCollection;
+
+        /// <summary>
+        /// The white-listed ports, split by whether the port is present now. Built from WhiteList on
+        /// first read; setting null makes the next read build it again.
+        /// </summary>
+        [JsonIgnore]
+        public SerialPortWrapperCollection WhiteListCollection
+        {
+            get
+            {
+                if (whiteListCollection == null)
+                {
+                    var present = new HashSet<string>(System.IO.Ports.SerialPort.GetPortNames(), StringComparer.InvariantCultureIgnoreCase);
+                    var ports = WhiteList.Select(i => new ACSerialDash.Core.SerialPortWrapper(i)).ToList();
+                    whiteListCollection = new SerialPortWrapperCollection
+                    {
+                        SerialPorts = ports,
+                        SerialPortsConnected = ports.Where(i => present.Contains(i.Name)).ToList(),
+                        SerialPortsDisconnected = ports.Where(i => !present.Contains(i.Name)).ToList(),
+                    };
+                }
+                return whiteListCollection;
+            }
+            set
+            {
+                whiteListCollection = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(WhiteListCollection)));
+            }
+        }
         public int MaximumFailures { get; set; } = 3;
 
         // Older single-device settings, read once into SingleArduinoSettings

@@ -54,7 +54,7 @@ namespace SimHub.Plugins.OutputPlugins.EditorControls
                 Source = propertyItem
             };
 
-            binding.Mode = propertyItem.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay;
+            binding.Mode = propertyItem.IsReadOnly ? System.Windows.Data.BindingMode.OneWay : System.Windows.Data.BindingMode.TwoWay;
             BindingOperations.SetBinding(this, WidgetEditor.ValueProperty, binding);
 
             return this;

@@ -102,7 +102,7 @@ namespace SimHub.Plugins.OutputPlugins.RenvenexRacing
                 () =>
                 {
                     return Array.Empty<Color>();
-                },
+                }, null,
                 false,
                 () =>
                 {

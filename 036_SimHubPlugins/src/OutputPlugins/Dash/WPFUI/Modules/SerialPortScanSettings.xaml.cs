@@ -1,3 +1,4 @@
+using ACSerialDash.Core;
 using SerialDash;
 using System;
 using System.Windows;

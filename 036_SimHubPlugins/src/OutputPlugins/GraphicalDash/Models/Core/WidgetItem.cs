@@ -7,7 +7,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
     /// <summary>
     /// A dashboard file (FileName, beside the dashboard) placed inside another dashboard as one item.
     /// </summary>
-    public class WidgetItem : ContainerItemBase
+    public class WidgetItem : ContainerItemBase, IVariablesContainer
     {
         [Browsable(false)]
         public override string ComponentTypeName => "Widget";
@@ -26,6 +26,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         /// </summary>
         [Browsable(false), NoBinding]
         public string UniqueId { get; set; } = Guid.NewGuid().ToString("N");
+
+        /// <summary>
+        /// The variables this widget defines, edited by the widget variables editor.
+        /// </summary>
+        [Browsable(false), NoBinding]
+        public VariablesContainer Variables { get; set; } = new VariablesContainer();
 
         public void RenewUniqueId()
         {
