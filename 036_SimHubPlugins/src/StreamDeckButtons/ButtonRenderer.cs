@@ -18,6 +18,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.GenericMHArgbDash.Widgets.B
 
         public string CurrentText { get; set; }
 
+        /// <summary>
+        /// The key face's style, copied and pasted between states by the button editors.
+        /// </summary>
+        public SimHub.Plugins.StreamDeckButtons.Models.IconStyle IconStyle { get; set; } = new SimHub.Plugins.StreamDeckButtons.Models.IconStyle();
+
         public ButtonAnimation GetAnimation()
         {
             if (animation.Frame == null || renderedText != CurrentText)

@@ -17,6 +17,11 @@ namespace SimHub.Plugins.StreamDeckButtons
         public StreamDeckButtonSetting StreamDeckButtonSetting { get; set; } = new StreamDeckButtonSetting();
 
         /// <summary>
+        /// The id of the template (ModelsProvider) a Template instance follows.
+        /// </summary>
+        public string ModelId { get; set; }
+
+        /// <summary>
         /// The state that the key shows, as its host last worked it out.
         /// </summary>
         [JsonIgnore]
