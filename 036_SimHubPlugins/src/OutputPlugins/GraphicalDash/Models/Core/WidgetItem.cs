@@ -30,7 +30,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         /// <summary>
         /// The variables this widget defines, edited by the widget variables editor.
         /// </summary>
-        [Browsable(false), NoBinding]
+        [NoBinding]
+        [Editor(typeof(SimHub.Plugins.OutputPlugins.EditorControls.WidgetVariablesEditor), typeof(SimHub.Plugins.OutputPlugins.EditorControls.WidgetVariablesEditor))]
         public VariablesContainer Variables { get; set; } = new VariablesContainer();
 
         public void RenewUniqueId()
