@@ -10,13 +10,12 @@ namespace SimHub.Plugins.OutputPlugins.RenvenexRacing
     {
         /// <summary>
         /// The wheel's colours go in the buttons slot (see RenvenexRacingWheelDevice.DataUpdate), one per
-        /// default colour; found on the wireless (0x1050) or USB (0x1051) port.
+        /// default colour; found on the serial port of the wireless receiver (0x1050: the registry gives the USB
+        /// wheel, 0x1051, to the HID RenvenexRacingArturaManager).
         /// </summary>
         public override OEMProtocolDriver GetDriver()
         {
-            return OEMProtocolDriver.GetDevice(0, 14, null, null, true,
-                new SerialPortRequest(0x35EE, 0x1050),
-                new SerialPortRequest(0x35EE, 0x1051)) as OEMProtocolDriver;
+            return OEMProtocolDriver.GetDevice(0, 14, null, null, true, new SerialPortRequest(0x35EE, 0x1050)) as OEMProtocolDriver;
         }
     }
 }
