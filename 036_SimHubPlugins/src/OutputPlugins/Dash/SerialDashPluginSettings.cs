@@ -48,7 +48,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash
             {
                 if (whiteListCollection == null)
                 {
-                    var present = new HashSet<string>(System.IO.Ports.SerialPort.GetPortNames(), StringComparer.InvariantCultureIgnoreCase);
+                    var present = new HashSet<string>(TaltaZa.Serial.SerialPortDescriptionHelper.GetPortNames(), StringComparer.InvariantCultureIgnoreCase);
                     var ports = WhiteList.Select(i => new ACSerialDash.Core.SerialPortWrapper(i)).ToList();
                     whiteListCollection = new SerialPortWrapperCollection
                     {
