@@ -23,7 +23,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using TaltaZa;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.ScreenPickerLegacy;
+// using SimHub.Plugins.OutputPlugins.GraphicalDash.ScreenPickerLegacy;
 
 namespace SimHub.Plugins.Devices.Descriptors
 {

@@ -1,13 +1,13 @@
-using SimHub.License;
-using SimHub.NextionDisplays;
+// using SimHub.License;
+// using SimHub.NextionDisplays;
 using SimHub.Plugins.Devices.Regisry;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.UI;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.DALRATRA;
-using SimHub.Plugins.Resources.BitmapDisplays.Panels.RX480;
+// using SimHub.Plugins.OutputPlugins.GraphicalDash.DALRATRA;
+// using SimHub.Plugins.Resources.BitmapDisplays.Panels.RX480;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;

@@ -1,5 +1,5 @@
 using LanleLio.Mapper;
-using ProSwitchPanel.PSE;
+// using ProSwitchPanel.PSE;
 using SimHub.Plugins.Devices;
 using SimHub.Plugins.Devices.Regisry;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;

@@ -6,9 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
-using SimHub.Plugins.Configuration;
+// using SimHub.Plugins.Configuration;
 using SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens;
-using SimHub.Plugins.Devices.Registry.DescriptorBuilder.Template;
+// using SimHub.Plugins.Devices.Registry.DescriptorBuilder.Template;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
 

@@ -57,6 +57,10 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS
             }
         }
 
+        /// <summary>The LED model and default colours the run-time buttons editor pairs with this button (not saved).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public RunTimeContext RunTimeContext { get; set; }
+
         private void Notify(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

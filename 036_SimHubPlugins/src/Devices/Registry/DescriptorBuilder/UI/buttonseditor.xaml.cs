@@ -16,7 +16,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.UI
         public static readonly DependencyProperty DescriptorContentProperty =
             DependencyProperty.Register("DescriptorContent", typeof(DescriptorContent), typeof(ButtonsEditorRunTime));
 
-        private Descriptors.DeviceDescriptor descriptor;
+        private IDescriptorBasedDevice descriptor;
 
         #endregion
 
@@ -25,7 +25,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.UI
         /// The descriptor content is taken once at construction; later changes to the descriptor's
         /// content object are not picked up here.
         /// </summary>
-        internal ButtonsEditorRunTime(Descriptors.DeviceDescriptor descriptor)
+        internal ButtonsEditorRunTime(IDescriptorBasedDevice descriptor)
         {
             InitializeComponent();
             DescriptorContent = descriptor.GetDescriptorContent();
