@@ -6,11 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
-// using SimHub.Plugins.Configuration;
+using static SimHub.Plugins.Configuration;
 using SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens;
 // using SimHub.Plugins.Devices.Registry.DescriptorBuilder.Template;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
+using DescriptorManager = DeviceDefinitions.Helpers;
 
 namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
 {

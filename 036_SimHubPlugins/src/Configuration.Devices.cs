@@ -1,0 +1,9 @@
+// Written for the device descriptor builder (issue 18): the program's toast notifications, which its windows name through Configuration.
+namespace SimHub.Plugins
+{
+    public static partial class Configuration
+    {
+        /// <summary>The running PluginManager's toast notifications (null before the program starts one).</summary>
+        public static IToastManager ToastManager => PluginManager.GetInstance()?.ToastManager;
+    }
+}
