@@ -37,6 +37,14 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.Settings
         [JsonIgnore]
         public bool IsRestrictedColorSet { get; internal set; }
 
+        /// <summary>The colours the device's LEDs show, when the driver was given them (IsRestrictedColorSet).</summary>
+        [JsonIgnore]
+        public System.Drawing.Color[] AvailableColors { get; internal set; }
+
+        /// <summary>The LED count the device module fixes (-1: none).</summary>
+        [JsonIgnore]
+        public int ForcedLedCount { get; set; } = -1;
+
         /// <summary>The effects that the profiles can create (given by the driver).</summary>
         [JsonIgnore]
         public List<RGBContainerFactory> ContainerFactories { get; internal set; } = new List<RGBContainerFactory>();

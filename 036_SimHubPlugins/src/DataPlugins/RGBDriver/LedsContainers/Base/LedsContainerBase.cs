@@ -76,9 +76,9 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base
         [JsonIgnore]
         public bool IsRestrictedColorSet => ParentProfile?.Settings?.IsRestrictedColorSet ?? false;
 
-        /// <summary>The colours a restricted colour set (TM1638) LED can show: off, red, green, yellow.</summary>
+        /// <summary>The colours a restricted colour set LED can show: the device's own (Settings.AvailableColors), else (TM1638) off, red, green, yellow.</summary>
         [JsonIgnore]
-        public IEnumerable<System.Drawing.Color> RestrictedColorSet => new[]
+        public IEnumerable<System.Drawing.Color> RestrictedColorSet => ParentProfile?.Settings?.AvailableColors ?? new[]
         {
             System.Drawing.Color.FromArgb(255, 0, 0, 0), System.Drawing.Color.FromArgb(255, 255, 0, 0),
             System.Drawing.Color.FromArgb(255, 0, 255, 0), System.Drawing.Color.FromArgb(255, 255, 255, 0)
