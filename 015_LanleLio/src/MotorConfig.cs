@@ -5,7 +5,7 @@ namespace LanleLio
     /// </summary>
     public class MotorConfig
     {
-        public SimnetHapticType SimnetHapticType;
-        public SimnetHapticIntensity SimnetHapticIntensity;
+        public SimNetHapticsType SimnetHapticType;
+        public SimNetHapticsIntensityType SimnetHapticIntensity;
     }
 }

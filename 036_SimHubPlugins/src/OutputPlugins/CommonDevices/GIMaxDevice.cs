@@ -93,7 +93,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices
                 new GIMaxSettingsUI()
                 {
                     DataContext = GIMAXSettings
-                }, 0, "Gear indicator");
+                }, 0, "Gear indicator", DeviceSettingControlKind.None);
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices
             {
                 // LedsDriver is only set by SetSettings or LoadDefaultSettings, so one of them
                 // must run before the first update.
-                SymProjectsIFlagManager.Display(LedsDriver.GetResult());
+                SymProjectsIFlagManager.Display(LedsDriver.GetResult(0, Rotation.Normal));
 
                 return;
             }
@@ -79,7 +79,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices
 
         public override JToken GetSettings(bool forTemplate, bool forDefaultSettings) => JToken.FromObject(new DriverSettings()
         {
-            RGBMatrixDriverSettings = LedsDriver.GetSettingsJToken(false)
+            RGBMatrixDriverSettings = LedsDriver.GetSettingsJToken()
         });
 
         public override IEnumerable<DeviceSettingControl> GetSettingsControls()
@@ -88,7 +88,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices
                 new SymProjectsIFlagUI()
                 {
                     DataContext = LedsDriver
-                }, 0, "Matrix");
+                }, 0, "Matrix", DeviceSettingControlKind.None);
         }
 
         public override void SetSettings(JToken settings, bool isDefault)

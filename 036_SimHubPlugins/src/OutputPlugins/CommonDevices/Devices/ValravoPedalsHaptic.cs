@@ -9,10 +9,10 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices.Devices
     using LanleLio.Base;
     using LanleLio.USBDevice;
 
-    using TaltaZa.USB.Interfaces;
+    // using TaltaZa.USB.Interfaces;
     using TaltaZa.Serial;
     using TaltaZa.Extensions;
-    using TaltaZa.Identifier;
+    // using TaltaZa.Identifier;
 
     /// <summary>
     /// Wraps ValravoActivePedal. Index 0 is clutch, 1 is brake and 2 is throttle, both in

@@ -71,7 +71,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
 
         public override AlnoNorUniversalHID GetDriver()
         {
-            return AlnoNorUniversalHID.GetDevice(pid: 0xE547, serialNumber: RequestedSerialNumber, physicalMapper: new PhysicalMapper(
+            return (AlnoNorUniversalHID)AlnoNorUniversalHID.GetDevice(pid: 0xE547, requestedSerialNumber: RequestedSerialNumber, controllerPID: null, mapper: new PhysicalMapper(
                   new LedRangeMap(0, 20), // AlnoNor DDU5: 20 leds, no offsets
                   new EncodersRangeMap(0, 18) // AlnoNor DDU5: 18 rotaries
               ));

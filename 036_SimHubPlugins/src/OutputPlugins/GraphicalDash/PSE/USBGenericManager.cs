@@ -16,6 +16,16 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         private bool hasLast;
         private TData last;
 
+        /// <summary>
+        /// Raised with the driver when GetDriver has just opened it.
+        /// </summary>
+        public event EventHandler<TDriver> OnConnect;
+
+        /// <summary>
+        /// Raised with the driver before each send, so that what it sends can be set on it first.
+        /// </summary>
+        public event EventHandler<TDriver> OnUpdate;
+
         public abstract TDriver GetDriver();
 
         protected abstract bool DisplayCore(TDriver device, TData data, bool force);
@@ -62,6 +72,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
             if (driver == null) return;
             try
             {
+                if (isNew) OnConnect?.Invoke(this, driver);
+                OnUpdate?.Invoke(this, driver);
                 DisplayCore(driver, data, force || isNew);
             }
             catch (Exception)

@@ -266,6 +266,11 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device.HapticDevices
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>
+        /// Raises PropertyChanged for the member the expression names (() => Member).
+        /// </summary>
+        protected void NotifyChange<T>(System.Linq.Expressions.Expression<Func<T>> property) => OnPropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+
         private bool blockEffectsWhenNotPressed;
         private BlockingMode blockingMode;
         private ChannelInformation channelInformation;

@@ -3,7 +3,7 @@ namespace LanleLio
     /// <summary>
     /// Kind of haptic actuator fitted to a pedal; a rumble motor has no frequency or intensity setting.
     /// </summary>
-    public enum SimnetHapticType
+    public enum SimNetHapticsType
     {
         RumbleMotor,
     }
@@ -11,7 +11,7 @@ namespace LanleLio
     /// <summary>
     /// Intensity setting of a pedal's haptic actuator.
     /// </summary>
-    public enum SimnetHapticIntensity
+    public enum SimNetHapticsIntensityType
     {
     }
 }
