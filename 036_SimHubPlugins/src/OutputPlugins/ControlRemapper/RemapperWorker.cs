@@ -2,7 +2,7 @@
 // their inputs into roles and drives the outputs; no file declared it. Built from its callers
 // (ControllerSourceMapping, RemapperSettingsUI, the overlay window, ControlMapperPlugin) and the
 // helpers it joins: SharpHelper (acquiring), MappingHelper (FN keys and press types), AxisHelper,
-// VariantHelper, RemapperVJoyOutput and KeyboardOutput.
+// VariantHelper, RemapperVJoyOutput, SimHubControllerRemapperBridgeOutput and KeyboardOutput.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,6 +30,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
         private readonly VariantHelper variants;
         private DirectInput directInput = new DirectInput();
         private RemapperVJoyOutput vJoyOutput;
+        private SimHubControllerRemapperBridgeOutput bridgeOutput;
         private KeyboardOutput keyboardOutput = new KeyboardOutput();
         private HashSet<string> lastRoles = new HashSet<string>();
         private volatile bool controllerListChanged = true;
@@ -373,6 +374,17 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
                 vJoyOutput = null;
             }
 
+            if (settings.OutputMode == OutputMode.Bridge)
+            {
+                bridgeOutput = bridgeOutput ?? new SimHubControllerRemapperBridgeOutput();
+                bridgeOutput.UpdateInputs(settings.SimHubControllerRemapperBridgeMapping, target);
+            }
+            else if (bridgeOutput != null)
+            {
+                bridgeOutput.Dispose();
+                bridgeOutput = null;
+            }
+
             if (settings.IsEnabled)
                 keyboardOutput.UpdateInputs(target);
         }
@@ -388,6 +400,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
                 mapping.ControllerState.Device = null;
             }
             vJoyOutput?.Dispose();
+            bridgeOutput?.Dispose();
             keyboardOutput.Dispose();
             directInput.Dispose();
         }

@@ -16,7 +16,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         /// Three LED ranges cover indices 0-8, 9-24 and 25-33 (9+16+9 = 34 LEDs); the outer ranges
         /// use fixed full brightness and the middle one a single brightness source.
         /// </summary>
-        public override ApexSimRacingHIDDriver GetDriver() => ApexSimRacingHIDDriver.GetDevice(new PhysicalMapper(
+        public override ApexSimRacingHIDDriver GetDriver() => (ApexSimRacingHIDDriver)ApexSimRacingHIDDriver.GetDevice(new PhysicalMapper(
                     new LedRangeMap(0, 9, BrightnessSource.Fixed100),
 
                     new LedRangeMap(9, 16, BrightnessSource.Single),
