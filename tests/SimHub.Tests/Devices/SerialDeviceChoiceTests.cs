@@ -51,6 +51,22 @@ namespace SimHub.Tests.Devices
         }
 
         [Fact]
+        public void ConnectIsToldOncePerOpenedDeviceAndUpdateBeforeEachFrame()
+        {
+            var manager = new Manager();
+            var events = new List<string>();
+            manager.OnConnect += (s, d) => events.Add("connect " + d.SerialNumber);
+            manager.OnUpdate += (s, d) => events.Add("update " + manager.Shown.Count);
+
+            manager.Display(1);
+            manager.Display(2);
+            manager.SetSerialNumber("B");
+            manager.Display(3);
+
+            Assert.Equal(new[] { "connect ", "update 0", "update 1", "connect B", "update 2" }, events);
+        }
+
+        [Fact]
         public void AValravoDeviceMatchesOnlyGivenIdsIgnoringCaseAndSpacesAndNeedsLeds()
         {
             var device = new ValravoDeviceInfo { ManufacturerId = "Acme", ProductId = "SC2", LedCount = 4 };
