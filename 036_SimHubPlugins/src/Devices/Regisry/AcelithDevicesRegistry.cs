@@ -1,7 +1,7 @@
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.UI;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.SimHubScreen;
+// using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.SimHubScreen;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;

@@ -6,6 +6,7 @@ using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.UI;
 using System.Collections.Generic;
 using System.Linq;
+using LedModules = SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 
 namespace SimHub.Plugins.Devices.Regisry
 {

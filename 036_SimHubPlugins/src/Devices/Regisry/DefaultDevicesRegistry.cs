@@ -1,12 +1,12 @@
 using System.Collections.Generic;
-using LanleLio.Drivers;
-using LanleLio.Model;
-using LanleLio.Model.Connections;
-using LanleLio.Reports.Led;
-using LanleLio.Reports.Monitoring;
+// using LanleLio.Drivers;
+// using LanleLio.Model;
+// using LanleLio.Model.Connections;
+// using LanleLio.Reports.Led;
+// using LanleLio.Reports.Monitoring;
 using GameReaderCommon;
-using Microsoft.WindowsAPICodePack.Shell;
-using ProSwitchPanel.Utils;
+// using Microsoft.WindowsAPICodePack.Shell;
+// using ProSwitchPanel.Utils;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Device.InterHaptics;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
@@ -19,7 +19,7 @@ using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.MMF;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.MonitorDevice;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.TSS;
+// using SimHub.Plugins.OutputPlugins.GraphicalDash.TSS;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.TurnDDU;
 
 namespace SimHub.Plugins.Devices.Regisry

@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Generic;
+// using SimHub.Plugins.OutputPlugins.GraphicalDash.Generic;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.MonitorDevice;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;

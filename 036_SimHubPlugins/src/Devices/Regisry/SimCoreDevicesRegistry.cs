@@ -1,9 +1,9 @@
-using SimHub.Plugins.Devices.Factories;
+// using SimHub.Plugins.Devices.Factories;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
-using SimHub.Plugins.OutputPlugins.GraphicalDash.Screens;
+// using SimHub.Plugins.OutputPlugins.GraphicalDash.Screens;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.UI;
 using System.Collections.Generic;
 using System.Drawing;
