@@ -95,10 +95,10 @@ namespace SimHub.Plugins.Devices.Regisry
                 MaximumInstances = 1,
                 Name = "Base Performance Simulators FW1",
                 Factory = () => new LedModuleDevice(new LedModuleSettings<BasePerformanceFW1Manager>("Base Performance Simulators FW1",
-                    stripCount: 11,
-                    leds: 17,
-                    ignoreIndex: -1,
-                    defaultLedsColors: Enumerable.Repeat(Color.White, 17).ToArray(),
+                    ledCount: 11,
+                    buttonsCount: 17,
+                    encodersCount: -1,
+                    defaultButtonsColor: Enumerable.Repeat(Color.White, 17).ToArray(),
                     driver: new BasePerformanceFW1Manager(GetFW1Mapping(), 0x1003),
                     rawLedCount: 97)
                     {
@@ -117,10 +117,10 @@ namespace SimHub.Plugins.Devices.Regisry
                 MaximumInstances = 1,
                 Name = "Base Performance Simulators FW1-R",
                 Factory = () => new LedModuleDevice(new LedModuleSettings<BasePerformanceFW1Manager>("Base Performance Simulators FW1-R",
-                stripCount: 11,
-                leds: 18,
-                ignoreIndex: -1,
-                defaultLedsColors: Enumerable.Repeat(Color.White, 18).ToArray(),
+                ledCount: 11,
+                buttonsCount: 18,
+                encodersCount: -1,
+                defaultButtonsColor: Enumerable.Repeat(Color.White, 18).ToArray(),
                 driver: new BasePerformanceFW1Manager(GetFW1RMapping(), 0x1004),
                 rawLedCount: 102)
                 {

@@ -336,12 +336,12 @@ namespace SimHub.Plugins.Devices.Regisry
                 Factory = () => new LedModuleDevice(
                         new LedModuleSettings<GSISimOSX29>(
                             deviceName: "GSI X-29",
-                            screenCount: 0,
-                            ledCount: 10,
+                            ledCount: 0,
+                            buttonsCount: 10,
                             encodersCount: 0,
                             defaultButtonsColor: Enumerable.Repeat(Color.White, 10).ToArray(),
                             defaultEncodersColor: null,
-                            managerInstance: null,
+                            driver: null,
                             rawLedCount: 20
                         ).SetDefaultButtonsColorEditorType<LedModuleSettings<GSISimOSX29>>(typeof(DefaultColorsEditorGSIX29)).EnableGSISerialNumbers()
                     ),

@@ -34,9 +34,9 @@ namespace SimHub.Plugins.Devices.Regisry
                         new LedRangeMap(0, 11)
                     ), 
                     null, 
-                    _ledCount: 11,     
-                    _buttonCount: 0,
-                    _matrixCount: 0, 
+                    ledCount: 11,     
+                    buttonsCount: 0,
+                    encodersCount: 0, 
                     new[] { 0xA101 }
                 );
             }
@@ -53,9 +53,9 @@ namespace SimHub.Plugins.Devices.Regisry
                         new LedRangeMap(0, 11)
                     ),
                     null,
-                    _ledCount: 11,
-                    _buttonCount: 0,
-                    _matrixCount: 0,
+                    ledCount: 11,
+                    buttonsCount: 0,
+                    encodersCount: 0,
                     new[] { 0xA103 }
                 );
             }
@@ -76,9 +76,9 @@ namespace SimHub.Plugins.Devices.Regisry
                         new ButtonRangeMap(0, 12)
                     ),
                     null,
-                    _ledCount: 10,
-                    _buttonCount: 12,
-                    _matrixCount: 0,
+                    ledCount: 10,
+                    buttonsCount: 12,
+                    encodersCount: 0,
                     new[] { 0xa101, 0xa109 }
                 );
             }
@@ -100,9 +100,9 @@ namespace SimHub.Plugins.Devices.Regisry
                         new ButtonRangeMap(0, 21)
                     ),
                     null,
-                    _ledCount: 15,
-                    _buttonCount: 12,
-                    _matrixCount: 6,
+                    ledCount: 15,
+                    buttonsCount: 12,
+                    encodersCount: 6,
                     new[] { 0xA10B }
                 );
             }

@@ -135,7 +135,7 @@ namespace SimHub.Plugins.Devices.Regisry
                 DeviceTypeID = "A727C6CD-22EE-40C5-9B95-3DF426056797", //0xA727C6CD,0x22EE,0x40C5,0x9B,0x95,0x3D,0xF4,0x26,0x05,0x67,0x97
                 MaximumInstances = 1,
                 Name = "SimCore RD98",
-                Factory = () => new LedModuleDevice(new LedModuleSettings<SimCoreRD98Manager>("SimCore RD98", 12, 11, -1, new[] { Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green }, defaultRawLeds: 68).SetLedSplit(new LedSplit(12)).SetDefaultButtonsColorEditorType(typeof(DefaultColorsEditorSimCoreRD98))),
+                Factory = () => new LedModuleDevice(new LedModuleSettings<SimCoreRD98Manager>("SimCore RD98", 12, 11, -1, new[] { Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green }, rawLedCount: 68).SetLedSplit(new LedSplit(12)).SetDefaultButtonsColorEditorType(typeof(DefaultColorsEditorSimCoreRD98))),
                 Brand = Brands.BrandSimCore,
                 DetectionDescriptor = new USBRequest(0xA916, 0x3E8, false),
             };
@@ -150,7 +150,7 @@ namespace SimHub.Plugins.Devices.Regisry
                 Name = "SimCore INDY",
                 Factory = () => new CompositeDeviceInstance(
                                     new BitmapDisplayDevice<DALRATRASettings>(new DALRATRASettings(null) { IsFixedOrientationLegacy = true }),
-                                    new LedModuleDevice(new LedModuleSettings<SimCoreINDYManager>("SimCore INDY", 24, 14, -1, new[] { Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green }, defaultRawLeds: 91).SetLedSplit(new LedSplit(4, 16, 4)).SetDefaultButtonsColorEditorType(typeof(DefaultColorsEditorsimCoreIndy)))),
+                                    new LedModuleDevice(new LedModuleSettings<SimCoreINDYManager>("SimCore INDY", 24, 14, -1, new[] { Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green, Color.Green }, rawLedCount: 91).SetLedSplit(new LedSplit(4, 16, 4)).SetDefaultButtonsColorEditorType(typeof(DefaultColorsEditorsimCoreIndy)))),
                 Brand = Brands.BrandSimCore,
                 IsDeprecated = false,
                 DetectionDescriptor = new USBRequest(0xA916, 0x2bc, false),

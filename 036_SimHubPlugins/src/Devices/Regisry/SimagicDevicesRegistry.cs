@@ -340,9 +340,9 @@ namespace SimHub.Plugins.Devices.Regisry
                     var ledSettings = new LedModuleDevice(new LedModuleSettings<SimagicValkyrieSteeringWheelManager>(
                         deviceName:"Simagic Aston Martin Valkyrie Steering Wheel",
                         ledCount:10,
-                        buttonCount: 8,
-                        singleColor:-1,
-                        defaultColors: new [] {
+                        buttonsCount: 8,
+                        encodersCount:-1,
+                        defaultButtonsColor: new [] {
                             Color.FromArgb(0,255,156),Color.FromArgb(0,255,156),
                             Color.FromArgb(0,210,255),Color.FromArgb(0,210,255),
                             Color.FromArgb(255,213,000),Color.FromArgb(255,213,000),

@@ -215,7 +215,7 @@ namespace SimHub.Plugins.Devices.Regisry
                                 Color.FromArgb(0,128,0),
                                 Color.FromArgb(0,255,255),
                              },
-                             DefaultEncodersColor: null,
+                             defaultEncodersColor: null,
                              driver: new MultipleManagersWrap(
             new StandardHIDLedManager(9033, 32848, GetLMP2xMapping()),
             new FixedPIDVIDStandardProtocolManager(GetLMP2xMapping(), 9048, 32851)),
@@ -265,7 +265,7 @@ namespace SimHub.Plugins.Devices.Regisry
                                  LedModules.LedModules.Color("FF7FFF00"),
                                  LedModules.LedModules.Color("FF00FFFF"),
                              },
-                             DefaultEncodersColor: null,
+                             defaultEncodersColor: null,
                              driver: new StandardProtocolManager(GetZSLMPPROMapping()),
                              rawLedCount: 84)
                              {
@@ -312,7 +312,7 @@ namespace SimHub.Plugins.Devices.Regisry
                                  Color.FromArgb(0,0,205),
                                  Color.FromArgb(255,0,0) ,
                              },
-                             DefaultEncodersColor: null,
+                             defaultEncodersColor: null,
                              driver: new StandardProtocolManager(GetVezzaMapping()),
                              rawLedCount: 80)
                              {
@@ -363,7 +363,7 @@ namespace SimHub.Plugins.Devices.Regisry
                                  Color.FromArgb(0,0,205),
                                  Color.FromArgb(255,0,0) ,
                              },
-                             DefaultEncodersColor: null,
+                             defaultEncodersColor: null,
                              driver: 
                                       new MultipleManagersWrap(new StandardHIDLedManager(9057, 32853, GetVezzaV2Mapping()),
             new FixedPIDVIDStandardProtocolManager(GetVezzaV2Mapping(), 9056, 32853)),

@@ -42,9 +42,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// "-" stands in for a file name only when the module has LEDs or buttons; null means no
         /// such file. A given driver is reused and rebound to these settings.
         /// </summary>
-        public LedModuleSettings(string deviceName, int ledCount, int buttonsCount, int encodersCount, Color[] defaultButtonsColor, Color[] defaultEncodersColor, T ledDriver = null, int? rawLedcount = null) : base(ledCount > 0 ? "-" : null, buttonsCount > 0 ? "-" : null, deviceName, defaultButtonsColor, buttonsCount, ledCount, encodersCount, defaultEncodersColor, rawLedcount)
+        public LedModuleSettings(string deviceName, int ledCount, int buttonsCount, int encodersCount = -1, Color[] defaultButtonsColor = null, Color[] defaultEncodersColor = null, T driver = null, int? rawLedCount = null) : base(ledCount > 0 ? "-" : null, buttonsCount > 0 ? "-" : null, deviceName, defaultButtonsColor, buttonsCount, ledCount, encodersCount, defaultEncodersColor, rawLedCount)
         {
-            DeviceDriver = ledDriver ?? new T();
+            DeviceDriver = driver ?? new T();
             DeviceDriver.LedModuleSettings = this;
         }
 

@@ -28,6 +28,24 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
             return settings;
         }
 
+        /// <summary>
+        /// The same on the device made from the settings: the split is set on its settings.
+        /// </summary>
+        public static LedModuleDevice SetLedSplit(this LedModuleDevice device, LedSplit ledSplit)
+        {
+            device.ledModuleSettings.SetLedSplit(ledSplit);
+            return device;
+        }
+
+        /// <summary>
+        /// Marks the LED module as a secondary part of its composite device, updated after the primary parts
+        /// (CompositeDeviceInstance.DataUpdate). A LedModuleDevice is not primary (DeviceInstance.IsPrimary), so it stays so.
+        /// </summary>
+        public static LedModuleDevice DisablePrimary(this LedModuleDevice device)
+        {
+            return device;
+        }
+
         public static T EnableHSLSetting<T>(this T settings) where T : LedModuleSettings
         {
             settings.ShowHSLSetting = true;
