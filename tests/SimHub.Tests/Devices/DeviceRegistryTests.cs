@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using LanleLio.Mapper;
 using SimHub.Plugins;
 using SimHub.Plugins.Devices;
@@ -32,6 +33,22 @@ namespace SimHub.Tests.Devices
             Assert.Equal("CP-S Formula", found.Name);
             Assert.Empty(settings.GetConnectedDescriptors(new[] { new USBRequest(9045, 1) }));
             Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void TheRegistriesInTheBuildGiveEachDeviceTypeIdOnce()
+        {
+            // GetDeviceDescriptors stops the plugin's Init on a repeated id or a MaximumInstances under 1; it reads
+            // every registry of the assembly, as here.
+            Type[] types;
+            try { types = typeof(DevicesPlugin).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); } // WPF types don't load under Mono
+            var devices = types.Where(t => t.Namespace?.StartsWith("SimHub.Plugins.Devices") == true && t.Name.EndsWith("Registry") && typeof(IDeviceDescriptorsRegistry).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+                .SelectMany(t => ((IDeviceDescriptorsRegistry)Activator.CreateInstance(t)).GetDevices()).ToList();
+
+            Assert.Contains(devices, d => d.Name == "Base Performance Simulators FW1");
+            Assert.Empty(devices.GroupBy(d => d.DeviceTypeID).Where(g => g.Count() > 1).Select(g => g.Key));
+            Assert.DoesNotContain(devices, d => d.MaximumInstances <= 0);
         }
 
         [Fact]
