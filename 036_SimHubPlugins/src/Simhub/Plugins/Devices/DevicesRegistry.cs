@@ -6,7 +6,7 @@ using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.MMF;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
-using SimHub.Plugins.OutputPlugins.CommonDevices;
+using SimHub.Plugins.OutputPlugins.SymProjects;
 using System.Collections.Generic;
 
 namespace SimHub.Plugins.Devices
