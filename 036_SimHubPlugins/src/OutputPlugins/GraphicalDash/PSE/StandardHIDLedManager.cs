@@ -69,6 +69,14 @@ public StandardHIDLedManager(int vid,
             this.vid = vid;
         }
 
+        /// <summary>
+        /// No ids: finds no device. LedModuleSettings&lt;StandardHIDLedManager&gt; needs it; its registries give
+        /// the manager in LedModuleOptions.LedDriver.
+        /// </summary>
+        public StandardHIDLedManager() : this(0, 0)
+        {
+        }
+
         public string RequestedSerialNumber { get; private set; }
 
         /// <summary>
