@@ -102,6 +102,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         public bool IsOEM { get; set; }
         public bool AllowRemap { get; set; }
         public bool ShowHSLSetting { get; set; }
+        public bool ShowEncodersBrightness { get; set; }
+        /// <summary>
+        /// The module's global brightness: that of its LED profile (none without a LED driver).
+        /// </summary>
+        public BrightnessControl.DoubleBrightnessPreset GlobalBrightnessPreset => LedsDriver?.Settings?.CurrentProfile?.EffectiveGlobalBrightnessPreset;
         public string TopInformationMessage { get; set; }
         public LedSplit LedSplit { get; set; }
         public bool RGBMatrix { get; }
