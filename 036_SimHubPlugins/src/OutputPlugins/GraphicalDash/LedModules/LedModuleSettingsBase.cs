@@ -57,6 +57,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         }
 
         /// <summary>
+        /// Points the LED settings' built-in profiles at the folder of that name under DefaultSettingsRootDirectory
+        /// (none while the module has no such directory).
+        /// </summary>
+        protected void SetBuiltInProfilePath(DataPlugins.RGBDriver.Settings.LedsSettings settings, string name, bool makeBuiltInAllowed)
+        {
+            settings.SetBuiltInProfilesPath(DefaultSettingsRootDirectory == null ? null : System.IO.Path.Combine(DefaultSettingsRootDirectory, name), makeBuiltInAllowed);
+        }
+
+        /// <summary>
         /// False while the module's device is disabled (LedModuleDevice keeps it in step).
         /// </summary>
         public bool IsEnabled { get; set; } = true;
