@@ -9,26 +9,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
     public class DefaultColorsEditorBasePerformanceSimulatorsFW1 : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorBasePerformanceSimulatorsFW1R : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorBasePerformanceSimulatorsKDU1S : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorCubeControlsAMG : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorCubeControlsAstra : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorFennovikEngineeringGTBPro : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorFennovikEngineeringMCPEncoderBox : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorFennovikEngineeringMCPIgnitionBox : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorFennovikEngineeringRally : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorFennovikF499 : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorFennovikFGT : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorFennovikGTEPROV3 : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorGSIFormulaProEliteV2 : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorGSIGXLV2 : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorGSIInterlock : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorGridByAlnonorPorsche911RSR : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorMelnoVioAlpha : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorMelnoVioControlCenter : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorMelnoVioOmegaPROV2 : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorPXNWCSR2 : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorPXNWGTL : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorRenvenexRacingMcLarenArturaGT4 : DefaultColorsEditorPlain { }
-    public class DefaultColorsEditorRenvenexRacingMcLarenArturaPro : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorSimCoreRD98 : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorSimProGTNeo : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorSimProMark300 : DefaultColorsEditorPlain { }
