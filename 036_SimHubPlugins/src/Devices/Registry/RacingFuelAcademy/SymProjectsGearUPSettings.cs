@@ -152,7 +152,7 @@ namespace SimHub.Plugins.Devices.Registry.RacingFuelAcademy
             LedsDriver = new DataPlugins.RGBDriver.RGBLedsDriver(new DataPlugins.RGBDriver.Settings.LedsSettings()
                 , true
                 , new System.Drawing.Color[] { System.Drawing.Color.Transparent, System.Drawing.Color.Red, System.Drawing.Color.Yellow, System.Drawing.Color.Green }
-                , false, false, false);
+                );
             InitLedsDriver();
         }
 
@@ -166,7 +166,7 @@ namespace SimHub.Plugins.Devices.Registry.RacingFuelAcademy
                 LedsDriver = new DataPlugins.RGBDriver.RGBLedsDriver(res["leds"].ToObject(typeof(DataPlugins.RGBDriver.Settings.LedsSettings)) as DataPlugins.RGBDriver.Settings.LedsSettings
                 , true
                 , new System.Drawing.Color[] { System.Drawing.Color.Transparent, System.Drawing.Color.Red, System.Drawing.Color.Yellow, System.Drawing.Color.Green }
-                , false, false, false);
+                );
                 InitLedsDriver();
             }
         }
