@@ -30,7 +30,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         }
 
         /// <summary>The model the connected service reported; default until a screen is connected.</summary>
-        protected TModel CurrentModel { get; private set; }
+        public TModel CurrentModel { get; private set; }
 
         /// <summary>Name of the shared memory that holds the frame, as given to the service in each DrawRequest.</summary>
         protected string MMFName { get; private set; }

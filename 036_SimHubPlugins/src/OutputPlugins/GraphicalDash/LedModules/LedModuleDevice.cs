@@ -53,6 +53,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         /// <summary>The serial number the module's driver knows, when it reports serial numbers.</summary>
         public string GetSerialNumber() => ledModuleSettings.SerialNumbers.FirstOrDefault();
 
+        public void ResetDetection() => ledModuleSettings.DeviceDriver?.ResetDetection();
+
         public override USBRequest GetDetectionDescriptor()
         {
             return ledModuleSettings.VID.HasValue && ledModuleSettings.PID.HasValue ? new USBRequest(ledModuleSettings.VID.Value, ledModuleSettings.PID.Value) : null;
