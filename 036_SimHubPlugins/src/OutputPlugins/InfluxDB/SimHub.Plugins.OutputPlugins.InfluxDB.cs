@@ -1,6 +1,7 @@
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
 using InfluxDB.Collector;
+using SimHub.Plugins.DataPlugins.ShakeItV3;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using System;
 using System.Collections.Generic;
@@ -9,7 +10,7 @@ using System.Reflection;
 
 namespace SimHub.Plugins.OutputPlugins.InfluxDB
 {
-    public class InfluxDBPlugin
+    public class InfluxDBPlugin : IDataPlugin
     {
         /// <summary>
         /// Runs once per AppDomain, so every instance shares one collector. It buffers points and
@@ -36,7 +37,7 @@ namespace SimHub.Plugins.OutputPlugins.InfluxDB
             .GetProperties()
             .Where(i => i.GetCustomAttributes(typeof(LogToInfluxAttribute), true).Count() > 0).ToArray();
 
-        private CalibrationDataProvider calibrationSettings;
+        private CalibrationSettingsManager calibrationSettings;
 
         public void DataUpdate(PluginManager pluginManager, ref GameData data)
         {
@@ -54,7 +55,7 @@ namespace SimHub.Plugins.OutputPlugins.InfluxDB
                         fields.Add(p.Name, p.GetValue(data.NewData.FeedbackData));
                     }
 
-                    var calibration = this.calibrationSettings.GetCalibratedFeedback(pluginManager.GameManager.GetFeedbackCapabilities(), data);
+                    var calibration = this.calibrationSettings.GetSettings(pluginManager.GameName).GetCalibratedFeedback(pluginManager.GameManager.GetFeedbackCapabilities(), data);
 
                     // Guards the divisions below against zero speed. At standstill the ratio
                     // fields are simply left out.
@@ -99,6 +100,7 @@ namespace SimHub.Plugins.OutputPlugins.InfluxDB
 
         public void Init(PluginManager pluginManager)
         {
+            calibrationSettings = new CalibrationSettingsManager("InfluxDB");
         }
     }
 }
