@@ -1,6 +1,6 @@
 // Stand-in for Xceed.Wpf.Toolkit's PropertyGrid.PropertyItem and Editors.ITypeEditor (outside library, not
-// served): a property grid row (the object it edits, its value, read-only or not) and the custom editor
-// contract that the parts' editors implement (the control bound to the row's Value).
+// served): a property grid row (the object it edits, the property and its shown name, its value, read-only
+// or not) and the custom editor contract that the parts' editors implement (the control bound to the row's Value).
 using System.Windows;
 using System.Windows.Controls;
 
@@ -31,6 +31,13 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         public object Instance { get; set; }
 
         public bool IsReadOnly { get; set; }
+
+        /// <summary>
+        /// The edited property of Instance, and the name the row shows for it.
+        /// </summary>
+        public System.ComponentModel.PropertyDescriptor PropertyDescriptor { get; set; }
+
+        public string DisplayName { get; set; }
     }
 }
 

@@ -94,10 +94,25 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             (target.ParentItem as Models.ContainerItemBase)?.UpdateBoundingBox();
         }
 
+        /// <summary>
+        /// True while Undo puts a recorded change back.
+        /// </summary>
+        public bool IsUndoing { get; private set; }
+
         public void Undo()
         {
             if (UndoStack.Count > 0)
-                UndoStack.Pop().Rollback();
+            {
+                IsUndoing = true;
+                try
+                {
+                    UndoStack.Pop().Rollback();
+                }
+                finally
+                {
+                    IsUndoing = false;
+                }
+            }
         }
     }
 }
