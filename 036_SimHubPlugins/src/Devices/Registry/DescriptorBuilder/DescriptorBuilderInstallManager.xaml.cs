@@ -8,9 +8,12 @@ using Microsoft.Win32;
 using SimHub.Plugins.Devices.UI;
 using SimHub.Plugins.OutputPlugins.EditorControls;
 using SimHub.Plugins.UI;
+using TaltaZa.Extensions;
 
 namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
 {
+    using DescriptorBuilder = DeviceDefinitions.Helpers;
+
     /// <summary>
     /// Interaction logic for DescriptorBuilderInstallManager.xaml
     /// </summary>
