@@ -4,7 +4,7 @@ using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.OutputPlugins.Dash.WPFUI;
 using SimHub.Plugins.Styles;
 using SimHub.Plugins.UI;
-using SimhubWPF.Controls;
+using SimHubWPF.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
