@@ -1,4 +1,4 @@
-using TaltaZa.MVVM;
+// using TaltaZa.MVVM;
 
 namespace SimHub.Plugins.Motion.Core.Models
 {
