@@ -5,6 +5,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
     public class DefaultColorsEditorDeltaEVO : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorDeltaEVONS : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorDeltaEVOXN : DefaultColorsEditorPlain { }
+    public class DefaultColorsEditorEsportsimGTWIllumina : DefaultColorsEditorPlain { }
+    public class DefaultColorsEditorEsportsimGTWNeat : DefaultColorsEditorPlain { }
+    public class DefaultColorsEditorEsportsimGTWUltra : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorMuricoRaidenX : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorP1SIMP1EauRougeEVORGB : DefaultColorsEditorPlain { }
     public class DefaultColorsEditorSimRepP9XX : DefaultColorsEditorPlain { }
