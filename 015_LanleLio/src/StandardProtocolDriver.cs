@@ -16,7 +16,7 @@ namespace LanleLio
     /// protocol answer (StandardDeviceInformations), and each frame is the "sleds" command, 3 bytes per physical LED,
     /// then the FF FE FD footer.
     /// </summary>
-    public class StandardProtocolDriver : DriverBase, IDisposable, ILedButtonsDriver, IPhysicalMapperDriver, IHardwareIdProvider
+    public partial class StandardProtocolDriver : DriverBase, IDisposable, ILedButtonsDriver, IPhysicalMapperDriver, IHardwareIdProvider
     {
         private static readonly byte[] headerbytes = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x73, 0x6C, 0x65, 0x64, 0x73 };
         private static readonly byte[] footerbytes = new byte[] { 0xFF, 0xFE, 0xFD };
