@@ -27,7 +27,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices.Devices
         }
         public override StandardProtocolDriver GetDriver()
         {
-            return StandardProtocolDriver.GetDevice(new NeutralLedsMapper(), requestedSerialNumber, new[] { new SerialPortRequest(vid, pid) });
+            return StandardProtocolDriver.GetDevice(new NeutralLedsMapper(), requestedSerialNumber, new[] { new SerialPortRequest(vid, pid) }) as StandardProtocolDriver;
         }
         protected override bool DisplayCore(StandardProtocolDriver device, MotorStates data, bool force)
         {

@@ -32,7 +32,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Outputs.Devices
         public override StandardProtocolDriver GetDriver()
         {
             var pm = new NeutralLedsMapper(null);
-            return StandardProtocolDriver.GetDevice(pm, RequestedSerialNumber, new[] { new SerialPortRequest(Vid, Pid) });
+            return StandardProtocolDriver.GetDevice(pm, RequestedSerialNumber, new[] { new SerialPortRequest(Vid, Pid) }) as StandardProtocolDriver;
         }
 
         public IEnumerable<string> GetSerialNumbers()
