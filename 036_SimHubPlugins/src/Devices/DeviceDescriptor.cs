@@ -512,6 +512,8 @@ namespace SimHub.Plugins.Devices
 			}
 		}
 
+		public ValravoDetectionRequest ValravoDetectionDescriptor { get; set; }
+
 		[JsonIgnore]
 		public DeviceDescriptor ParentVariantDescriptor
 		{

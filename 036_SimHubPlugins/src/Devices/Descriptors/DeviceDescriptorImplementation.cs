@@ -23,6 +23,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using TaltaZa;
+using ScreenRotation = SimHub.Plugins.OutputPlugins.GraphicalDash.ScreenRotation;
 // using SimHub.Plugins.OutputPlugins.GraphicalDash.ScreenPickerLegacy;
 
 namespace SimHub.Plugins.Devices.Descriptors

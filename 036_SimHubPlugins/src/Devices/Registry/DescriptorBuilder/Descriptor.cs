@@ -433,6 +433,11 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS
 
         [JsonIgnore]
         public override int LedCount => Items.Count;
+
+        /// <summary>
+        /// The button descriptions hold no colour, so each button's default colour is off (black).
+        /// </summary>
+        public System.Drawing.Color[] GetDefaultColors() => Items.Select(i => System.Drawing.Color.Black).ToArray();
         public PictureWrapper EditorPicture { get; }
 
         private ButtonDescription ItemAtIndex(int i)
@@ -455,6 +460,11 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS
         public LedSection(DescriptorContent descriptor) : base(descriptor)
         {
         }
+
+        /// <summary>
+        /// How the section's leds are grouped (none when null).
+        /// </summary>
+        public SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules.LedSplit LedSplit { get; set; }
 
         /// <summary>
         /// Change title found in translations, when null or whitespace, translation is used

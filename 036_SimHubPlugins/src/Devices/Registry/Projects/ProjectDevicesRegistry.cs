@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DeviceProjects = DeviceDefinitions.Helpers;
 
 namespace SimHub.Plugins.Devices.Registry.Projects
 {

@@ -29,12 +29,12 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices.Devices
         /// </summary>
         private string lastRequestedSerialNumber;
         public StandardProtocolConnectionSettings Settings { get; } = new StandardProtocolConnectionSettings();
-        public StandardProtocolConnectionDevice(ILedDeviceManager manager, int vid, int pid, bool enableSerialNumbers, bool connectWithoutDisplayOwner)
+        public StandardProtocolConnectionDevice(ILedDeviceManager manager, int vid, int pid, bool enableSerialNumbers, bool generateDeviceForOtherFeatures = false)
         {
             Manager = manager;
             this.vid = vid;
             this.pid = pid;
-            this.connectWithoutDisplayOwner = connectWithoutDisplayOwner;
+            this.connectWithoutDisplayOwner = generateDeviceForOtherFeatures;
             Settings.EnableSerialNumbers = enableSerialNumbers;
             // Configured here so the manager has its VID/PID and serial before the first
             // DataUpdate.

@@ -38,7 +38,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
 
         public override void End()
         {
-            ledModuleSettings.DeviceDriver?.Close();
+            if (!sharedConnection) ledModuleSettings.DeviceDriver?.Close();
         }
 
         public override DeviceState GetDeviceState()
@@ -47,6 +47,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
                 return DeviceState.Disabled;
             return ledModuleSettings.DeviceDriver?.IsConnected() == true ? DeviceState.Connected : DeviceState.Scanning;
         }
+
+        private bool sharedConnection;
+
+        /// <summary>
+        /// The port is shared with the composite's connection device, which closes it when it ends (after the other parts).
+        /// </summary>
+        public void UseSharedConnection() => sharedConnection = true;
 
         public DeviceState CurrentDeviceState => GetDeviceState();
 

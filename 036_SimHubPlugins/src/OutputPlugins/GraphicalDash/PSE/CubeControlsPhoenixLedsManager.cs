@@ -8,6 +8,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
     /// </summary>
     public class CubeControlsPhoenixLedsManager : LedsGenericManager<CubeControlsLedsDriverV2>
     {
+        public CubeControlsPhoenixLedsManager() { }
 
         public CubeControlsPhoenixLedsManager(int vid, int pid, IPhysicalMapper mapper) : base(vid, pid)
         {

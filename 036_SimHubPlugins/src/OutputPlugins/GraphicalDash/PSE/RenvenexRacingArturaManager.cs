@@ -25,6 +25,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
             this.mapper = mapper;
         }
 
+        public RenvenexRacingArturaManager(int vid, int pid, IPhysicalMapper mapper) : base(vid, pid)
+        {
+            this.pid = pid;
+            this.mapper = mapper;
+        }
+
         public override RenvenexRacingArturaDriver GetDriver()
         {
             return (RenvenexRacingArturaDriver)RenvenexRacingArturaDriver.GetDevice(this.mapper, this.pid);
