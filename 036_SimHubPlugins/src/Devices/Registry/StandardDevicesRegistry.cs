@@ -4,12 +4,12 @@ using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;
-using SimHub.Plugins.Resources.BitmapDisplays.Panels.RX480;
-using SimHub.NextionDisplays;
+// using SimHub.Plugins.Resources.BitmapDisplays.Panels.RX480;
+// using SimHub.NextionDisplays;
 using SimHub.Plugins.DataPlugins.ShakeItWind.Device;
 using SimHub.Plugins.DataPlugins.ShakeItWind.Outputs.Devices;
-using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.DeviceConnectorsList;
-using SimHub.License;
+// using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.DeviceConnectorsList;
+// using SimHub.License;
 
 namespace SimHub.Plugins.Devices.Registry;
 
