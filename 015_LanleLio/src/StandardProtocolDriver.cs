@@ -82,10 +82,17 @@ namespace LanleLio
         /// </summary>
         public static ILedButtonsDriver GetDevice(IPhysicalMapper mapper, string serialNumber, params SerialPortRequest[] requests)
         {
-            IEnumerable<SerialPortDescription> ports = requests == null || requests.Length == 0
+            return GetDevice(mapper, serialNumber, requests == null || requests.Length == 0
                 ? SerialPortDescriptionHelper.GetSerialPorts()
-                : SerialPortDescriptionHelper.GetSerialPorts(requests);
+                : SerialPortDescriptionHelper.GetSerialPorts(requests));
+        }
 
+        /// <summary>
+        /// Opens the first of these ports whose device answers the standard protocol (and reports the requested
+        /// serial number, when one is requested).
+        /// </summary>
+        public static ILedButtonsDriver GetDevice(IPhysicalMapper mapper, string serialNumber, IEnumerable<SerialPortDescription> ports)
+        {
             foreach (var portdescription in ports)
             {
                 SHSerialPort serialPort = null;

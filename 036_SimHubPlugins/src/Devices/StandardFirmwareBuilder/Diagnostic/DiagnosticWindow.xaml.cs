@@ -219,7 +219,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder.Diagnostic
                 try
                 {
                     var info = StandardDeviceInformations.GetDeviceInformations(Model.SelectedSerialPort);
-                    if(info.InformationsState == StandardDeviceInformationsState.Success)
+                    if(info.InformationsState == StandardDeviceInformationsState.OK)
                     {
                         // Details are stored only on Success, so a failed read leaves the previous
                         // value, or null after a port change.
