@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace SimHub.Plugins
 {
@@ -58,10 +59,13 @@ namespace SimHub.Plugins
 
         public string ActionName { get; }
 
+        [JsonIgnore]
         public Action<PluginManager, string> ActionStart { get; private set; }
 
+        [JsonIgnore]
         public Action<PluginManager, string> ActionEnd { get; }
 
+        [JsonIgnore]
         public Action<PluginManager, string> PressFallback { get; }
 
         public ObservableCollection<DynamicButtonActionTrigger> Triggers { get; set; } = new ObservableCollection<DynamicButtonActionTrigger>();
