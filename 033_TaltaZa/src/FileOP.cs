@@ -7,10 +7,11 @@ namespace TaltaZa
     public static partial class FileOP
     {
         /// <summary>
-        /// Files of the folder (not its subfolders) whose extension is the one given, ".json" say.
+        /// Files of the folder (not its subfolders) whose extension is the one given, ".json" or "*.json" say.
         /// </summary>
         public static IEnumerable<string> GetFilesWithExtension(this string path, string extension)
         {
+            extension = extension.TrimStart('*');
             return Directory.GetFiles(path, "*" + extension).Where(i => string.Equals(Path.GetExtension(i), extension, System.StringComparison.OrdinalIgnoreCase));
         }
 

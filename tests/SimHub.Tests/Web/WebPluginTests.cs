@@ -27,8 +27,6 @@ namespace SimHub.Tests.Web
             do
                 GraphicalDashPlugin.HttpsWebPort = FreePort();
             while (GraphicalDashPlugin.HttpsWebPort == GraphicalDashPlugin.WebPort);
-            // The program's folder holds the help pages that the server serves.
-            Directory.CreateDirectory("Help");
             var manager = new PluginManager(Root);
             manager.EnablePlugin(typeof(WebPlugin));
             return manager;
@@ -107,10 +105,12 @@ namespace SimHub.Tests.Web
         {
             ProgramWebServer.Start();
             File.WriteAllText(Path.Combine("Help", "WebTest.md"), "Press **Next screen**.");
-            File.WriteAllText(@"help\_help_template.htm", "<body>{{Content}}</body>");
+            // Windows reads help\_help_template.htm from the Help folder; elsewhere that name is a file of its own.
+            if (Path.DirectorySeparatorChar == '/')
+                File.Copy(Path.Combine("Help", "_help_template.htm"), @"help\_help_template.htm", true);
 
             var page = ProgramWebServer.Send(HttpMethod.Get, "/Help/?filename=WebTest.md").Content.ReadAsStringAsync().Result;
-            Assert.Equal("<body><p>Press <strong>Next screen</strong>.</p>\n</body>", page);
+            Assert.Equal(File.ReadAllText(Path.Combine("Help", "_help_template.htm")).Replace("{{Content}}", "<p>Press <strong>Next screen</strong>.</p>\n"), page);
             Assert.Equal(HttpStatusCode.NotFound, ProgramWebServer.Send(HttpMethod.Get, "/Help/?filename=..%2FWebTest.md").StatusCode);
         }
 
