@@ -61,8 +61,8 @@ namespace SimHub.Plugins.Motion.Core
 
         public bool IsContinuousExtraYaw
         {
-            get => primarymotionStateTransition.IsContinousYaw;
-            set => primarymotionStateTransition.IsContinousYaw = value;
+            get => primarymotionStateTransition.IsContinousExtraYaw;
+            set => primarymotionStateTransition.IsContinousExtraYaw = value;
         }
 
         public bool InTransition => primarymotionStateTransition.Active || secondaryMotionStateTransition.Active;

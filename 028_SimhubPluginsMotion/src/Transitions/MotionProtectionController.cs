@@ -64,6 +64,7 @@ namespace SimHub.Plugins.Motion.Transitions
         public Func<MotionAxis, bool> IsProtectable { get; }
 
         public bool IsContinousYaw { get; set; } = false;
+        public bool IsContinousExtraYaw { get; set; } = false;
         public MotionProtectionController(bool allowLogging = false,
             double velocityTimeConstant = 0.1, Func<MotionAxis, bool> isProtectable = null)
         {

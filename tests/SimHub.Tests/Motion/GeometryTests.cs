@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry.AxisLimiting;
+using SimHub.Plugins.Motion.Geometry.FourDofs;
 using SimHub.Plugins.Motion.Models;
+using SimHub.Tests.WelraLix;
 using Xunit;
 
 namespace SimHub.Tests.Motion
@@ -64,6 +66,21 @@ namespace SimHub.Tests.Motion
             var off = new AxisLimitingSettings();
             off.RollLimit.Limit = 10;
             Assert.Equal(30, off.Limit(new MotionState { RollDegrees = 30 }, new TimeWatcher().GetDtMs()).RollDegrees, 6);
+        }
+
+        /// <summary>
+        /// A 4-DOF platform's update hands its actuators to the output with the boost flag by which the output's
+        /// fine motion booster, when it is on, boosts them. Its settings name WPF's 3D types (not under Mono).
+        /// </summary>
+        [WpfFact]
+        public void FourDofActuatorsAreHandedToTheFineMotionBooster()
+        {
+            var geometry = new GeometryFourDofsLinear();
+
+            var result = geometry.Update(new TimeData(10, 10), new MotionState { HeaveMm = 10 }, geometry.Settings, null, null);
+
+            Assert.Equal(4, result.Axis.Count);
+            Assert.All(result.Axis.Values, actuator => Assert.True(actuator.CanBeBoosted));
         }
     }
 }

@@ -250,7 +250,7 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
                 actuator.GetActuatorRange(),
                 actuator.GetActuatorMovementUnit(),
                 TaltaZa.Extensions.MathExtensions.Clamp(actuator.ActuatorPositionPercent, -1, 1),
-                actuator.GetCrankLength());
+                actuator.GetCrankLength(), true);
         }
 
         /// <summary>
