@@ -107,5 +107,11 @@ namespace FMOD.Studio
         public RESULT setPitch(float pitch) => h.Call();
 
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => h.Call();
+
+        public RESULT getChannelGroup(out FMOD.ChannelGroup group)
+        {
+            group = new FMOD.ChannelGroup();
+            return h.Call();
+        }
     }
 }

@@ -15,6 +15,7 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations;
 using SimHub.Plugins.ProfilesCommon;
 using SimHub.Tests.WelraLix;
+using TaltaZa;
 using Xunit;
 
 namespace SimHub.Tests.ShakeIt
@@ -115,6 +116,30 @@ namespace SimHub.Tests.ShakeIt
 
             // At 80 km/h the two effects give 20 and 80: the motor takes 80, halved by the group.
             Assert.Equal(new[] { 40d, 40d }, Run(device, Frame(80), group));
+        }
+
+        /// <summary>
+        /// The 12 motors of the Arduino board: an effect's own map (as the custom map screen edits it) sends it to
+        /// motor 5 alone, and the motors settings saved and read as the plugin does keep that map.
+        /// </summary>
+        [Fact]
+        public void AnEffectMappedToMotorFiveDrivesItAndKeepsItsMapWhenSavedAndRead()
+        {
+            var settings = new ShakeItSettings<VibrationOutputManager>();
+            var speed = SpeedEffect(200);
+            Run(settings.OutputManager.ArduinoSettings, Frame(100), speed);
+            foreach (var motor in settings.OutputManager.ArduinoSettings.EffectToChannelsMapStore.Values.Single().Maps)
+                motor.Value.IsEnabled = motor.Key == 5;
+
+            var expected = new double[12];
+            expected[4] = 50;
+            Assert.Equal(expected, Run(settings.OutputManager.ArduinoSettings, Frame(100), speed));
+
+            var file = Path.Combine(root, "ShakeITMotorsSettings.json");
+            Directory.CreateDirectory(root);
+            settings.ToJsonFileWithVersionning(file);
+            var read = file.FromJsonFileWithVersionning<ShakeItSettings<VibrationOutputManager>>();
+            Assert.Equal(expected, Run(read.OutputManager.ArduinoSettings, Frame(100), speed));
         }
     }
 

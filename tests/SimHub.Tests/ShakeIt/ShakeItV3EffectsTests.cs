@@ -4,6 +4,8 @@ using System.IO;
 using System.Reflection;
 using GameReaderCommon;
 using GameReaderCommon.Feedback;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Calibration;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
@@ -112,6 +114,25 @@ namespace SimHub.Tests.ShakeIt
             inner.IsEnabled = false;
             Assert.True(speed.GetEffectiveIsMuted());
             Assert.False(speed.GetEffectiveIsEnabled());
+        }
+
+        /// <summary>
+        /// Saved effects holding a container type that this build lacks: the list is read with its other effects.
+        /// A group's list is read here, the same way as a profile's (a profile needs WPF's dispatcher).
+        /// </summary>
+        [Fact]
+        public void SavedEffectsWithAnUnknownEffectTypeLoadWithTheirOtherEffects()
+        {
+            var group = new GroupContainer { IsEnabled = true };
+            group.EffectsContainers.Add(SpeedEffect());
+            group.EffectsContainers.Add(SpeedEffect());
+            var saved = JObject.FromObject(group);
+            saved["EffectsContainers"][0]["ContainerType"] = "EffectOfAnotherBuild";
+
+            var read = (GroupContainer)JsonConvert.DeserializeObject<EffectsContainerBase>(saved.ToString());
+
+            var speed = Assert.IsType<SpeedContainer>(Assert.Single(read.EffectsContainers));
+            Assert.Equal(group.EffectsContainers[1].ContainerId, speed.ContainerId);
         }
     }
 }

@@ -35,6 +35,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
         private DefaultDropHandler dropHandler = new DefaultDropHandler();
         private DefaultDragHandler dragHandler = new DefaultDragHandler();
 
+        [JsonConverter(typeof(Utilities.EffectsContainersListJsonConverter))]
         public ObservableCollection<EffectsContainerBase> EffectsContainers { get; } = new ObservableCollection<EffectsContainerBase>();
 
         /// <summary>

@@ -34,6 +34,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings
                 RaisePropertyChanged(PropertyNames.Engine);
             } }
         private NCalcEngineBase _Engine = new NCalcEngineBase();
+        [JsonConverter(typeof(EffectsContainersListJsonConverter))]
         public ObservableCollection<EffectsContainerBase> EffectsContainers { get; } = new ObservableCollection<EffectsContainerBase>();
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -69,6 +70,30 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Utilities
     public class EffectsContainerJsonConverter : TypeNamedJsonConverter<EffectsContainerBase>
     {
         protected override string TypeField => nameof(EffectsContainerBase.ContainerType);
+    }
+
+    /// <summary>
+    /// A list of effect containers (a profile's or a group's) is filled with its saved containers,
+    /// leaving out those whose container type this build lacks.
+    /// </summary>
+    public class EffectsContainersListJsonConverter : JsonConverter
+    {
+        public override bool CanWrite => false;
+
+        public override bool CanConvert(Type objectType) => typeof(ICollection<EffectsContainerBase>).IsAssignableFrom(objectType);
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            var list = (ICollection<EffectsContainerBase>)existingValue;
+            foreach (var container in serializer.Deserialize<List<EffectsContainerBase>>(reader))
+            {
+                if (container != null)
+                    list.Add(container);
+            }
+            return list;
+        }
     }
 
     /// <summary>

@@ -106,6 +106,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Vibrations
             this.MinimumForce = minimumForce;
             this.MaxChannels = maxChannels;
             this.OutputId = outputId;
+            // Each effect has its own motors map (the custom map screen), saved with the settings.
+            this.Mode = ChannelsMode.Custom;
             // Exactly 12 status slots always exist, matching the 12 computed outputs. MaxChannels
             // must not exceed 12.
             for (int i = 0; i < 12; i++)

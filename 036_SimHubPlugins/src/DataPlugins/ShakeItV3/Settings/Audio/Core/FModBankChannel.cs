@@ -7,12 +7,11 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
 {
     /// <summary>
     /// One effect played as a sound bank event on an FMOD output: the event's parameters, pitch and
-    /// volume follow the renderer; the volume is scaled by the highest gain the effect's map enables.
+    /// volume follow the renderer, mixed into the channels its map enables.
     /// </summary>
     class FModBankChannel : FModChannelBase<IBankRenderer>
     {
         private FMOD.Studio.EventInstance instance;
-        private float mapGain;
 
         public FModBankChannel(IBankRenderer renderer, FModOutput fModOutput, EffectOutput effectOutput, EffectToChannelsMap effectToChannelsMap)
             : base(renderer, fModOutput, effectOutput, effectToChannelsMap)
@@ -22,14 +21,23 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
         protected override void InitEffects()
         {
             instance = FModOutput.CreateEventInstance(Renderer.GetBankName());
-            SetMixLevels();
             Check(instance.setVolume(0));
             Check(instance.start());
+            // The event's channel group exists once the started event is created.
+            FModOutput.FlushCommands();
+            SetMixLevels();
         }
 
+        /// <summary>
+        /// The event's sound goes to each channel its map enables, at the map's gain.
+        /// </summary>
         protected override void SetMixLevels()
         {
-            mapGain = (float)(EffectToChannelsMap.Maps.Where(m => m.Value.IsEnabled).Select(m => m.Value.Gain).DefaultIfEmpty(0).Max() / 100d);
+            var matrix = new float[8];
+            foreach (var m in EffectToChannelsMap.Maps.Where(m => m.Key <= 8))
+                matrix[m.Key - 1] = m.Value.IsEnabled ? (float)(m.Value.Gain / 100d) : 0;
+            Check(instance.getChannelGroup(out var group));
+            Check(group.setMixMatrix(matrix, 8, 1, 0));
         }
 
         public override void Update(bool hasPrehemptiveChannel)
@@ -37,7 +45,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
             foreach (var p in Renderer.GetParameters())
                 Check(instance.setParameterByName(p.Key, p.Value));
             Check(instance.setPitch(Renderer.GetPitch()));
-            Check(instance.setVolume(hasPrehemptiveChannel && !IsPreemptive ? 0 : Renderer.GetCurrentGain() * mapGain));
+            Check(instance.setVolume(hasPrehemptiveChannel && !IsPreemptive ? 0 : Renderer.GetCurrentGain()));
         }
 
         public override bool RequireRebuild() => false;

@@ -28,16 +28,25 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
             map.MapChanged += Map_MapChanged;
         }
 
+        /// <summary>
+        /// A test asked for while the owner had no output starts here.
+        /// </summary>
         public void InitOutput(FModOutput fModOutput, FMOD.System system)
         {
             this.fModOutput = fModOutput;
             this.system = system;
+            Map_MapChanged(this, EventArgs.Empty);
         }
 
         private void Map_MapChanged(object sender, EventArgs e)
         {
             if (fModOutput == null)
+            {
+                // A released output is woken so that the owner gives the tester an output again.
+                if (map.Maps.Any(m => m.Value.TestChannel))
+                    Owner.Restore();
                 return;
+            }
             try
             {
                 var matrix = new float[8];

@@ -7,11 +7,13 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
 {
     /// <summary>
     /// An open output: it receives the effects routed to it, reports its last error and whether it
-    /// must be recreated.
+    /// must be recreated, and can be woken from idling.
     /// </summary>
     public interface IOutput : IDisposable
     {
         bool RequireRebuild();
+
+        void Restore();
 
         DateTime? LastErrorDate { get; }
 
