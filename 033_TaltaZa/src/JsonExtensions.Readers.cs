@@ -8,13 +8,13 @@ namespace TaltaZa
     public static partial class JsonExtensions
     {
         /// <summary>
-        /// A deep copy made by writing value to JSON and reading it back as T.
+        /// A deep copy made by writing value to JSON and reading it back as value's own type.
         /// </summary>
         public static T JsonClone<T>(this T value)
         {
             if (value == null)
                 return default(T);
-            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
+            return (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(value), value.GetType());
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 // Run-time stand-in (tests under Mono) for PresentationFramework's CollectionViewSource: the filtered
-// views that the control remapper's mappings build over their collections. The view lists the source
+// views that the control remapper's mappings build over their collections, and the default view over a
+// collection (GetDefaultView, a new one at each call; the mapping picker's triggers). The view lists the source
 // items that pass its Filter, read afresh at each enumeration; it keeps no current item and no sorting.
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -21,6 +22,8 @@ namespace System.Windows.Data
         }
 
         public ICollectionView View => view;
+
+        public static ICollectionView GetDefaultView(object source) => new FilteredView { Source = source as IEnumerable };
 
         public bool IsLiveFilteringRequested { get; set; }
 

@@ -15,6 +15,7 @@ using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Status;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Settings;
 using SimHub.Plugins.DataPlugins.RGBMatrixDriver.Utilities;
+using SimHub.Tests.WelraLix;
 using TaltaZa;
 using Xunit;
 
@@ -161,6 +162,20 @@ namespace SimHub.Tests.DataPlugins
             var pasted = Assert.IsType<DrsOnContainer>(JsonConvert.DeserializeObject<MatrixContainerBase>(json, new LedContainerJsonConverter()));
             Assert.Equal(Color.Blue.ToArgb(), pasted.Color.ToArgb());
             Assert.Equal(3, pasted.Width);
+        }
+
+        [WpfFact]
+        public void IncludeProfileEffectGivesItsEditorBoundToIt()
+        {
+            var include = new IncludeProfileGroupContainer();
+            driver.Settings.CurrentProfile.LedContainers.Add(include);
+            object editor = null, boundTo = null;
+            var thread = new System.Threading.Thread(() => { var control = include.MainLedsEditor; editor = control; boundTo = control?.DataContext; });
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            Assert.IsType<SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.LedIncludeProfileEditor>(editor);
+            Assert.Same(include, boundTo);
         }
     }
 }

@@ -75,6 +75,8 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.MatrixContainers.Base
 
         protected override UserControl GetEditControl() => null;
 
+        public override UserControl MainLedsEditor => new UI.LedIncludeProfileEditor { DataContext = this };
+
         protected override bool IsActive(LedsGameData data) => true;
     }
 }

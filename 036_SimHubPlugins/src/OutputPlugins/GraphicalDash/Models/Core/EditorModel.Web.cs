@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Windows;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.UI;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 {
@@ -36,10 +38,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         /// <summary>
         /// Writes the dashboard to its file, first naming the images that have none (see
-        /// DashboardImage.HasInternalData). A silent save is the program's own (web loading, new
-        /// widgets): it leaves the editor's Modified flag as it was.
+        /// DashboardImage.HasInternalData). A light save (Ctrl+S) marks lastSaveIsLight, so closing
+        /// the file runs a full one; a full save also writes the dashboard's preview beside it
+        /// (its first screen, "&lt;file&gt;.png", which the web part shows) and clears the mark.
         /// </summary>
-        public void Save(bool silent)
+        public void Save(bool savethumbnails)
         {
             foreach (var image in Dashboard.Images.Where(i => i.HasInternalData()))
             {
@@ -48,10 +51,28 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 if (string.IsNullOrEmpty(image.Extension))
                     image.Extension = ".png";
             }
-            var modified = Modified;
             Save();
-            if (silent)
-                Modified = modified;
+            lastSaveIsLight = !savethumbnails;
+            if (savethumbnails && Dashboard.Screens.Count > 0)
+            {
+                // Rendered as ScreensOverview exports a screen, on the UI thread when there is one
+                // (the web part saves from its own threads).
+                var render = new Action(() =>
+                {
+                    var screen = Dashboard.Screens[0];
+                    var size = new Size(Dashboard.BaseWidth, Dashboard.BaseHeight);
+                    var rendering = new DashHostRendering { DataContext = this, Width = size.Width, Height = size.Height, ShownScreen = screen };
+                    rendering.Measure(size);
+                    rendering.Arrange(new Rect(size));
+                    rendering.UpdateLayout();
+                    ImageCapturer.SaveToPng(rendering, FileName + ".png");
+                });
+                var dispatcher = Application.Current?.Dispatcher;
+                if (dispatcher == null || dispatcher.CheckAccess())
+                    render();
+                else
+                    dispatcher.Invoke(render);
+            }
         }
 
         /// <summary>
