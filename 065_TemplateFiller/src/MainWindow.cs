@@ -54,11 +54,12 @@ namespace TemplateFiller
         }
 
         /// <summary>
-        /// Keeps the preset being uploaded, newest first, as an automatic backup profile.
+        /// Keeps the preset being uploaded, newest first, as an automatic backup profile: a copy,
+        /// so that it keeps the values of this upload.
         /// </summary>
         private void UpdateUploadHistory()
         {
-            Settings.RecentUploads.Insert(0, CurrentSettingsToPreset());
+            Settings.RecentUploads.Insert(0, CurrentSettingsToPreset().JsonClone());
             SaveSettings();
         }
 

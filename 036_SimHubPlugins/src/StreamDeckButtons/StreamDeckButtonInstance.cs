@@ -27,6 +27,12 @@ namespace SimHub.Plugins.StreamDeckButtons
         [JsonIgnore]
         public StreamDeckButtonState ActiveState { get; set; }
 
-        public StreamDeckButtonSetting GetActiveSettings() => StreamDeckButtonSetting;
+        /// <summary>
+        /// The settings the key shows: a Template instance follows its template's (as last saved),
+        /// its own while no template has its ModelId.
+        /// </summary>
+        public StreamDeckButtonSetting GetActiveSettings() => InstanceMode == StreamDeckButtonInstanceMode.Template && ModelId != null
+            ? ModelsProvider.Instance.GetModelSettings(ModelId) ?? StreamDeckButtonSetting
+            : StreamDeckButtonSetting;
     }
 }

@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.GenericMHArgbDash.Widgets.Base;
@@ -11,6 +14,8 @@ namespace SimHub.Plugins.StreamDeckButtons
     /// <summary>
     /// The states of a button: the first is the default state; each state owns its action and its
     /// face renderer, and the settings own the formula engine that labels and computed actions use.
+    /// In JSON, States holds the default state and SecondaryStates the others, typed as the
+    /// conditional states they are (plain JSON keeps no type), so a computed key keeps its conditions.
     /// </summary>
     public partial class StreamDeckButtonSetting
     {
@@ -21,7 +26,7 @@ namespace SimHub.Plugins.StreamDeckButtons
             States = new ObservableCollection<StreamDeckButtonState> { new StreamDeckButtonState() };
         }
 
-        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        [JsonIgnore]
         public ObservableCollection<StreamDeckButtonState> States
         {
             get => states;
@@ -38,6 +43,29 @@ namespace SimHub.Plugins.StreamDeckButtons
                     state.Owner = this;
                 }
                 OnPropertyChanged(nameof(States));
+            }
+        }
+
+        [JsonProperty(nameof(States), ObjectCreationHandling = ObjectCreationHandling.Replace)]
+        private List<StreamDeckButtonState> StoredStates
+        {
+            get => States.Take(1).ToList();
+            set => States = new ObservableCollection<StreamDeckButtonState>(value);
+        }
+
+        [OnSerializing]
+        private void OnSerializing(StreamingContext context)
+        {
+            SecondaryStates = new ObservableCollection<StreamDeckButtonConditionalState>(States.Skip(1).Select(state =>
+                state as StreamDeckButtonConditionalState ?? JsonConvert.DeserializeObject<StreamDeckButtonConditionalState>(JsonConvert.SerializeObject(state))));
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            foreach (var state in SecondaryStates ?? Enumerable.Empty<StreamDeckButtonConditionalState>())
+            {
+                States.Add(state);
             }
         }
 

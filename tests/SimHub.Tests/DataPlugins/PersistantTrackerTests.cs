@@ -127,5 +127,28 @@ namespace SimHub.Tests.DataPlugins
 
             Assert.Equal(1, seen);
         }
+
+        [Fact]
+        public void ACompletedLapIsStoredWithItsSectorTimes()
+        {
+            var manager = StartManager();
+            Feed(manager, 0, 500, TimeSpan.FromSeconds(40), TimeSpan.Zero);
+
+            // The frame that completes the lap, as the game manager fills it: the last lap's sector times.
+            var data = new GameData { OldData = new GameFrame(), NewData = new GameFrame(), GameName = "TestGame" };
+            GameFrame.Set(data, nameof(GameData.GameRunning), true);
+            GameFrame.Set(data, nameof(GameData.SessionId), Session);
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.TrackId), "monza");
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.CarId), "gt3");
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.CompletedLaps), 1);
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.LastLapTime), TimeSpan.FromSeconds(70));
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.Sector1LastLapTime), TimeSpan.FromSeconds(20));
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.Sector2LastLapTime), TimeSpan.FromSeconds(25));
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.Sector3LastLapTime), TimeSpan.FromSeconds(25));
+            manager.OnDataUpdated(data);
+
+            var lap = manager.GetPlugin<PersistantTrackerPlugin>().DBManager.GetLaps(Session).Single();
+            Assert.Equal(new TimeSpan?[] { TimeSpan.FromSeconds(20), TimeSpan.FromSeconds(25), TimeSpan.FromSeconds(25) }, new[] { lap.S1Time, lap.S2Time, lap.S3Time });
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimHub.Plugins;
 using SimHub.Plugins.StreamDeckButtons;
@@ -118,6 +119,24 @@ namespace SimHub.Tests.StreamDeck
 
             Assert.Equal(2, face.Images.Count);
             Assert.Equal(0x89, face.Images[0][0]);
+        }
+
+        [Fact]
+        public void ComputedStateSurvivesSaveAndLoadAndIsChosenByItsCondition()
+        {
+            manager.AddProperty("Wet", GetType(), 0);
+            var setting = new StreamDeckButtonSetting { StateToggleMode = StateToggleMode.Computed };
+            setting.AddNewState();
+            ((StreamDeckButtonConditionalState)setting.SelectedState).IsEnabledExpression = "[StreamDeckPluginTests.Wet]";
+            setting.SelectedState.StaticLabel = "WET";
+            var key = Key(JsonConvert.SerializeObject(new StreamDeckButtonInstance { StreamDeckButtonSetting = setting }));
+            var data = new global::GameReaderCommon.GameData();
+
+            ((IDataPlugin)plugin).DataUpdate(manager, ref data);
+            Assert.Same(key.ButtonSettings.DefaultState, key.ButtonInstance.ActiveState);
+            manager.SetPropertyValue("Wet", GetType(), 1);
+            ((IDataPlugin)plugin).DataUpdate(manager, ref data);
+            Assert.Equal("WET", key.ButtonInstance.ActiveState.StaticLabel);
         }
     }
 }

@@ -28,5 +28,27 @@ namespace SimHub.Tests.StreamDeck
                 File.Delete(Path.Combine("StreamDeckButtonsTemplates", "pit key.json"));
             }
         }
+
+        [Fact]
+        public void TemplateModeKeyShowsItsTemplateAfterTheTemplateChanges()
+        {
+            var template = new StreamDeckButtonInstance();
+            template.StreamDeckButtonSetting.DefaultState.StaticLabel = "Pit";
+            try
+            {
+                ModelsProvider.Instance.SaveModel("Box Key", template);
+                var key = new StreamDeckButtonHost(new StreamDeckButtonInstance { InstanceMode = StreamDeckButtonInstanceMode.Template, ModelId = "box key" }, new DummySource(), "key1", false);
+                Assert.Equal("Pit", key.ButtonSettings.DefaultState.StaticLabel);
+
+                // The template editor's Save.
+                template.StreamDeckButtonSetting.DefaultState.StaticLabel = "Box";
+                ModelsProvider.Instance.SaveModel(ModelsProvider.Instance.GetModel("box key"), template);
+                Assert.Equal("Box", key.ButtonSettings.DefaultState.StaticLabel);
+            }
+            finally
+            {
+                File.Delete(Path.Combine("StreamDeckButtonsTemplates", "box key.json"));
+            }
+        }
     }
 }

@@ -84,5 +84,38 @@ namespace SimHub.Tests.TemplateFiller
                 Directory.Delete(dir, true);
             }
         }
+
+        [WpfFact]
+        public void UploadHistoryEntryKeepsTheValuesItHad()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "TemplateFiller-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(dir, "GroupPictures"));
+            File.WriteAllText(Path.Combine(dir, "DisplayClientV2.ino"),
+                "#define LED_COUNT 0 //{\"Group\":\"LEDs\",\"Name\":\"LED_COUNT\",\"DefaultValue\":\"0\",\"Type\":\"int\"}");
+            var settingsPath = SettingsHelpers.GetSettingsPath();
+            var settingsBefore = File.Exists(settingsPath) ? File.ReadAllText(settingsPath) : null;
+            var cwd = Environment.CurrentDirectory;
+            try
+            {
+                OnSta(() =>
+                {
+                    Environment.CurrentDirectory = dir;
+                    var window = new MainWindow();
+                    var ledCount = window.TemplateContentDict["LED_COUNT"].entry;
+                    ledCount.Value = "30";
+                    typeof(MainWindow).GetMethod("UpdateUploadHistory", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, null);
+                    ledCount.Value = "40";
+
+                    Assert.Equal("30", window.Settings.RecentUploads[0].Content.Single(e => e.Name == "LED_COUNT").Value);
+                });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+                Directory.Delete(dir, true);
+                if (settingsBefore != null) File.WriteAllText(settingsPath, settingsBefore);
+                else File.Delete(settingsPath);
+            }
+        }
     }
 }

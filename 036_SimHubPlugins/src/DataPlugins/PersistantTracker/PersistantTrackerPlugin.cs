@@ -146,15 +146,19 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
         }
 
         /// <summary>
-        /// Keeps the finished lap (the game's last lap time) in the database, and as a best lap when
-        /// it was driven from its start and beats the stored best; updates the map and the
-        /// previous laps.
+        /// Keeps the finished lap (the game's last lap time and its sector times) in the database,
+        /// and as a best lap when it was driven from its start and beats the stored best; updates
+        /// the map and the previous laps.
         /// </summary>
         private void CompleteLap(PluginManager pluginManager, GameData data)
         {
             var d = data.NewData;
             current.LapTime = d.LastLapTime;
             current.RecordDate = DateTime.Now;
+            current.S1Time = d.Sector1LastLapTime;
+            current.S2Time = d.Sector2LastLapTime;
+            current.S3Time = d.Sector3LastLapTime;
+            current.SectorDetails = d.SessionLapHistory?.LastOrDefault()?.SectorDetails.ToList();
             if (current.LapTime <= TimeSpan.Zero)
             {
                 return;

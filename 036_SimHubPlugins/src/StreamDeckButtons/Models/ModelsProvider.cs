@@ -1,5 +1,6 @@
 // Written for SimHub.Plugins (issue 20): the button templates ("models") the button editors save and open, one JSON file
 // each in the StreamDeckButtonsTemplates folder the plugin creates; no file declared them.
+using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using TaltaZa;
@@ -26,6 +27,8 @@ namespace SimHub.Plugins.StreamDeckButtons.Models
 
         private static string GetFileName(string id) => Path.Combine(Folder, id + ".json");
 
+        private readonly Dictionary<string, StreamDeckButtonSetting> keysSettings = new Dictionary<string, StreamDeckButtonSetting>();
+
         public void SaveModel(string name, StreamDeckButtonInstance buttonInstance)
         {
             SaveModel(new ButtonModel { Id = name.ToLower(), Name = name }, buttonInstance);
@@ -39,6 +42,8 @@ namespace SimHub.Plugins.StreamDeckButtons.Models
             model.ButtonInstance = buttonInstance.JsonCloneSimple();
             Directory.CreateDirectory(Folder);
             File.WriteAllText(GetFileName(model.Id), JsonConvert.SerializeObject(model, Formatting.Indented));
+            lock (keysSettings)
+                keysSettings[model.Id] = model.ButtonInstance.StreamDeckButtonSetting;
         }
 
         /// <summary>
@@ -54,5 +59,20 @@ namespace SimHub.Plugins.StreamDeckButtons.Models
         /// A new copy of the template's button, for editing it.
         /// </summary>
         public StreamDeckButtonInstance GetModelInstance(string id) => GetModel(id)?.ButtonInstance;
+
+        /// <summary>
+        /// The settings the keys following the template show: read once, then replaced by a new
+        /// object at each save of the template, so that each key's host starts over with it.
+        /// Null when no template has this id.
+        /// </summary>
+        public StreamDeckButtonSetting GetModelSettings(string id)
+        {
+            lock (keysSettings)
+            {
+                if (!keysSettings.TryGetValue(id, out var settings))
+                    keysSettings[id] = settings = GetModelInstance(id)?.StreamDeckButtonSetting;
+                return settings;
+            }
+        }
     }
 }
