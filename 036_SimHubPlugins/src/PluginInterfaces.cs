@@ -97,8 +97,12 @@ namespace SimHub.Plugins
         int Priority { get; }
     }
 
+    /// <summary>
+    /// A plugin that keeps settings of its own; the manager has it write them when the program ends.
+    /// </summary>
     public interface ISettingPlugin : IPlugin
     {
+        void SaveSettings();
     }
 
     /// <summary>

@@ -251,13 +251,24 @@ namespace SimHub.Plugins
         }
 
         /// <summary>
-        /// Ends every plugin (last started first) and saves the settings.
+        /// Has each plugin with settings write them, ends every plugin (last started first) and saves the settings.
         /// </summary>
         public void End()
         {
             IsApplicationExiting = true;
             PreApplicationExit?.Invoke(this, EventArgs.Empty);
             GameManager?.Stop();
+            foreach (var plugin in GetPlugins<ISettingPlugin>())
+            {
+                try
+                {
+                    plugin.SaveSettings();
+                }
+                catch (Exception e)
+                {
+                    Logging.Current.Error("Plugin " + plugin.GetType().FullName + " failed to save its settings", e);
+                }
+            }
             foreach (var plugin in plugins.AsEnumerable().Reverse().ToList())
             {
                 try

@@ -49,7 +49,7 @@ namespace SimHubWPF
 
             BuildMenu(start);
             homePage.Update(PluginManager);
-            ChangeGame(start.GetStartGame());
+            ChangeGame(PluginManager.GameDescription, false);
             menu.SelectedItem = MenuEntries.FirstOrDefault(i => i.Key == start.Settings.LastTabShown) ?? MenuEntries.First();
         }
 
@@ -93,16 +93,17 @@ namespace SimHubWPF
 
         /// <summary>
         /// Makes a game current: the ChangeGame overlay shows the game while PluginManager stops the previous
-        /// game's reader and starts this one's; the banner then shows its setup status.
+        /// game's reader and starts this one's (unless activate is false: the start made it current already);
+        /// the banner then shows its setup status.
         /// </summary>
-        public void ChangeGame(SupportedGameManager game)
+        public void ChangeGame(SupportedGameManager game, bool activate = true)
         {
             if (game == null) return;
             changeGame.SetGame(game);
             changeGame.Visibility = Visibility.Visible;
             changeGame.SetStatus("Loading " + game.Name);
             Model.ReplayMode = ReplayModes.Live;
-            Model.Start.SetGame(game);
+            if (activate) Model.Start.SetGame(game);
             Model.CurrentGame = game;
             carSettings.DataContext = (PluginManager.GameManager as ICarManager)?.CarManager;
             homePage.gameList.UpdateGameStatus(game, PluginManager.GameManager);

@@ -10,8 +10,8 @@ namespace SimHubWPF
 {
     /// <summary>
     /// The program's start without its window: creates the one PluginManager, fills the game list through
-    /// GameRegistry, keeps the plugin activations, lets the manager find and start the plugins, makes the
-    /// game of the settings current, and at exit ends the plugins and saves the settings.
+    /// GameRegistry, keeps the plugin activations, makes the game of the settings current, lets the manager
+    /// find and start the plugins, and at exit ends the plugins and saves the settings.
     /// </summary>
     public class ProgramStart
     {
@@ -49,11 +49,13 @@ namespace SimHubWPF
         }
 
         /// <summary>
-        /// Builds an activation for each plugin type PluginFinder finds (a new one is enabled unless marked
-        /// NoAutoEnablePlugin), then has the manager start those enabled and allowed.
+        /// Makes the start game current (the plugins read it in Init), builds an activation for each plugin
+        /// type PluginFinder finds (a new one is enabled unless marked NoAutoEnablePlugin), then has the manager
+        /// start those enabled and allowed.
         /// </summary>
         public void LoadPlugins()
         {
+            SetGame(GetStartGame());
             var types = PluginFinder.GetCorePlugins().Concat(PluginFinder.GetMainMenuPlugins()).Concat(PluginFinder.GetUserPlugins()).Distinct();
             foreach (var type in types)
             {

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using GameReaderCommon;
 using SimHub.Plugins;
+using SimHub.Plugins.DataPlugins.ShakeItWind;
+using SimHub.Plugins.DataPlugins.ShakeItWind.Settings;
 using SimHubWPF;
 using TaltaZa;
 using Xunit;
@@ -28,6 +30,36 @@ namespace SimHub.Tests.SimHubWPF
         public void DataUpdate(PluginManager pluginManager, ref GameData data)
         {
             Updates.Add(data);
+        }
+    }
+
+    /// <summary>A plugin that asks the current game's manager for high precision in Init, as the motion plugin does.</summary>
+    public class StartGameReadingPlugin : IPlugin
+    {
+        public PluginManager PluginManager { get; set; }
+
+        public void Init(PluginManager pluginManager)
+        {
+            pluginManager.GameManager.SetHighPrecision();
+        }
+
+        public void End(PluginManager pluginManager)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A registered game that runs under Mono: a real game's manager loads its car settings through WPF's
+    /// dispatcher when it is named (not under Mono), so this one's manager skips that and reads nothing.
+    /// </summary>
+    public class StartTestGameManager : global::GRallyReader.GRallyManager, IGameManager
+    {
+        public new void SetGameName(string gameName)
+        {
+        }
+
+        public override void Start()
+        {
         }
     }
 
@@ -62,6 +94,9 @@ namespace SimHub.Tests.SimHubWPF
             DropEarlierTestsWeakHooks();
             start.Settings.AllowNonCertifiedPlugins = allowNonCertified;
             start.LoadGames();
+            if (!Configuration.Games.Any(i => i.Code == "StartTestGame"))
+                Configuration.Games.Add(new SupportedGameManager("StartTestGame", "Start test game", () => typeof(StartTestGameManager)));
+            start.Settings.LastGame = "StartTestGame";
             start.LoadPlugins();
             return start;
         }
@@ -118,6 +153,29 @@ namespace SimHub.Tests.SimHubWPF
             start.Settings.LastGame = "PCars2";
 
             Assert.Equal("PCars2", start.GetStartGame().Code);
+        }
+
+        [Fact]
+        public void StartGameIsCurrentWhenThePluginsStart()
+        {
+            var start = Start(true);
+
+            Assert.Equal("StartTestGame", start.PluginManager.GameDescription.Code);
+            start.PluginManager.EnablePlugin(typeof(StartGameReadingPlugin));
+            Assert.NotNull(start.PluginManager.GetPlugin<StartGameReadingPlugin>());
+        }
+
+        [Fact]
+        public void PluginSettingsAreSavedAtExit()
+        {
+            var start = Start(true);
+            start.PluginManager.EnablePlugin(typeof(ShakeItWindPlugin));
+            start.PluginManager.GetPlugin<ShakeItWindPlugin>().Settings.AddProfile(new WindProfile { Name = "Kept at exit" });
+            start.End();
+
+            start = Start(true);
+            start.PluginManager.EnablePlugin(typeof(ShakeItWindPlugin));
+            Assert.Contains(start.PluginManager.GetPlugin<ShakeItWindPlugin>().Settings.Profiles, p => p.Name == "Kept at exit");
         }
     }
 }
