@@ -2,7 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using Microsoft.Win32;
+using SimHub.Licensing;
 using SimHub.Plugins;
+using SimHub.Plugins.Styles;
+using SimHubWPF.Controls;
 using SimHubWPF.Properties;
 using TaltaZa;
 
@@ -10,8 +16,9 @@ namespace SimHubWPF
 {
     /// <summary>
     /// The program's start without its window: creates the one PluginManager, fills the game list through
-    /// GameRegistry, keeps the plugin activations, makes the game of the settings current, lets the manager
-    /// find and start the plugins, and at exit ends the plugins and saves the settings.
+    /// GameRegistry, keeps the plugin activations, makes the game of the settings current, hands the licence
+    /// manager its store and dialogs, lets the manager find and start the plugins, and at exit ends the plugins
+    /// and saves the settings.
     /// </summary>
     public class ProgramStart
     {
@@ -38,6 +45,9 @@ namespace SimHubWPF
 
         private string ActivationsPath => PluginManager.GetCommonStoragePath("PluginActivations.json");
 
+        /// <summary>The licence keys the user installed, as a JSON list.</summary>
+        private string LicencesPath => PluginManager.GetCommonStoragePath("Licences.json");
+
         /// <summary>Registers the supported games once (GameRegistry adds every game again on a second call).</summary>
         public void LoadGames()
         {
@@ -49,13 +59,19 @@ namespace SimHubWPF
         }
 
         /// <summary>
-        /// Makes the start game current (the plugins read it in Init), builds an activation for each plugin
-        /// type PluginFinder finds (a new one is enabled unless marked NoAutoEnablePlugin), then has the manager
-        /// start those enabled and allowed.
+        /// Makes the start game current and hands the licence manager its store and dialogs (the plugins read
+        /// the game and their licences in Init), builds an activation for each plugin type PluginFinder finds
+        /// (a new one is enabled unless marked NoAutoEnablePlugin), then has the manager start those enabled
+        /// and allowed.
         /// </summary>
         public void LoadPlugins()
         {
             SetGame(GetStartGame());
+            GlobalLicenseManager.SetStorage(
+                () => (LicencesPath.FromJsonFileOrDefault<List<string>>() ?? new List<string>()).Select(i => new Licence(i)).ToList(),
+                licences => licences.Select(i => i.GrantedLicenseKey()).ToList().ToJsonFile(LicencesPath),
+                AddLicenceFromFile,
+                owner => new LicenceInfoListDialog().ShowDialogWindowAsync(owner));
             var types = PluginFinder.GetCorePlugins().Concat(PluginFinder.GetMainMenuPlugins()).Concat(PluginFinder.GetUserPlugins()).Distinct();
             foreach (var type in types)
             {
@@ -81,6 +97,31 @@ namespace SimHubWPF
                 activation.AllowNonCertified = Settings.AllowNonCertifiedPlugins;
             }
             PluginManager.LoadPlugins();
+        }
+
+        /// <summary>
+        /// Reads a picked licence file and shows what it holds; confirmed, the licence is added. A refused
+        /// licence is shown with the licensing part's message and nothing is added.
+        /// </summary>
+        private static async Task AddLicenceFromFile(FrameworkElement owner)
+        {
+            var dialog = new SHOpenFileDialog("AddLicence");
+            if (dialog.ShowDialog() != true) return;
+            var key = File.ReadAllText(dialog.FileName);
+            LicenceInfo info;
+            try
+            {
+                info = GlobalLicenseManager.GetLicenceInfos(key);
+            }
+            catch (Exception e)
+            {
+                await SHMessageBox.Show(owner, e.Message);
+                return;
+            }
+            if (info != null && await new LicenceInfosDialog { LicenceInfo = info }.ShowDialogWindowAsync(owner) == System.Windows.Forms.DialogResult.OK)
+            {
+                GlobalLicenseManager.AddLicence(key);
+            }
         }
 
         private bool IsPluginEnabled(Type type)

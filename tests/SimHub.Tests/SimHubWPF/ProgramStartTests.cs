@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using GameReaderCommon;
+using SimHub.Licensing;
 using SimHub.Plugins;
 using SimHub.Plugins.DataPlugins.ShakeItWind;
 using SimHub.Plugins.DataPlugins.ShakeItWind.Settings;
@@ -176,6 +177,23 @@ namespace SimHub.Tests.SimHubWPF
             start = Start(true);
             start.PluginManager.EnablePlugin(typeof(ShakeItWindPlugin));
             Assert.Contains(start.PluginManager.GetPlugin<ShakeItWindPlugin>().Settings.Profiles, p => p.Name == "Kept at exit");
+        }
+
+        [Fact]
+        public void StoredLicencesAreCheckedAtStartAndWrittenBack()
+        {
+            // A made-up key: no licence verifies here, so it is refused and the start goes on.
+            var store = Path.Combine(root, "Common", "Licences.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(store));
+            new List<string> { "<response><licence id=\"0f8fad5b-d9cb-469f-a165-70867728950e\" name=\"Tester\" keyVersion=\"2\" features=\"Base,Motion\" /></response>" }.ToJsonFile(store);
+
+            var start = Start(true);
+
+            Assert.False(GlobalLicenseManager.HasBaseLicense);
+            Assert.Empty(GlobalLicenseManager.GetLicenceInfos());
+            Assert.NotNull(start.PluginManager.GameManager);
+            GlobalLicenseManager.RemoveLicence("none");
+            Assert.Empty(store.FromJsonFile<List<string>>());
         }
     }
 }
