@@ -1,3 +1,5 @@
+using System;
+using System.Windows;
 using System.Windows.Controls;
 using SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers;
 
@@ -21,5 +23,20 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI
             get => DataContext as EffectsContainerBase;
             set => DataContext = value;
         }
+
+        /// <summary>
+        /// Raised with the shown container as sender; the effects list hands it to its group.
+        /// </summary>
+        public event EventHandler DuplicateClicked;
+
+        public event EventHandler ResetClicked;
+
+        public event EventHandler CopyClicked;
+
+        private void Duplicate_Click(object sender, RoutedEventArgs e) => DuplicateClicked?.Invoke(EffectsContainerBase, EventArgs.Empty);
+
+        private void Reset_Click(object sender, RoutedEventArgs e) => ResetClicked?.Invoke(EffectsContainerBase, EventArgs.Empty);
+
+        private void Copy_Click(object sender, RoutedEventArgs e) => CopyClicked?.Invoke(EffectsContainerBase, EventArgs.Empty);
     }
 }
