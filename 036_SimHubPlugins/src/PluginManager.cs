@@ -86,6 +86,11 @@ namespace SimHub.Plugins
         public event EventHandler GameStartRequested;
 
         /// <summary>
+        /// Raised when EnablePlugin has started a plugin, so that the program marks it enabled for the next starts.
+        /// </summary>
+        public event EventHandler<Type> PluginEnabled;
+
+        /// <summary>
         /// When set, sees each input first: an input it returns true for runs no mapping.
         /// </summary>
         public InputTriggeredHandler InputFilter { get; set; }
@@ -230,7 +235,10 @@ namespace SimHub.Plugins
 
         public void EnablePlugin(Type pluginType)
         {
-            StartPlugin(pluginType);
+            if (StartPlugin(pluginType) != null)
+            {
+                PluginEnabled?.Invoke(this, pluginType);
+            }
         }
 
         /// <summary>
@@ -289,10 +297,17 @@ namespace SimHub.Plugins
 
         /// <summary>
         /// Makes a game current: the previous game's manager stops, and the chosen game's manager
-        /// starts; its updates then reach the data plugins.
+        /// starts; its updates then reach the data plugins. A game whose reader can't be made
+        /// (its type isn't here) isn't made current: the current game stays.
         /// </summary>
         public void SetCurrentGame(SupportedGameManager game)
         {
+            var manager = game?.Activate();
+            if (game != null && manager == null)
+            {
+                return;
+            }
+
             if (GameManager != null)
             {
                 GameManager.DataUpdated -= GameManager_DataUpdated;
@@ -301,10 +316,13 @@ namespace SimHub.Plugins
                 GameManager.CarChanged -= GameManager_CarChanged;
                 GameManager.TrackChanged -= GameManager_TrackChanged;
             }
-            GameDescription?.Deactivate();
+            if (GameDescription != game)
+            {
+                GameDescription?.Deactivate();
+            }
 
             GameDescription = game;
-            GameManager = game?.Activate();
+            GameManager = manager;
             LastData = null;
             LastCarId = null;
 

@@ -281,22 +281,28 @@ namespace SimHub.Plugins
         public string SteamArguments => AdditionalUdpStartArgs?.Replace("{udpport}", (CurrentReader?.CurrentUdpPort ?? 0).ToString());
 
         /// <summary>
-        /// The plain game manager of the reader's type; subclasses give their own.
+        /// The plain game manager of the reader's type; subclasses give their own. Null when the
+        /// reader's type isn't here (looked up by name in a DLL that is missing).
         /// </summary>
         public virtual IGameManager CreateReader(SupportedGameManagerGameReader reader)
         {
-            return (IGameManager)Activator.CreateInstance(reader.Type);
+            var type = reader.Type;
+            return type == null ? null : (IGameManager)Activator.CreateInstance(type);
         }
 
         /// <summary>
         /// Creates the game manager of the current reader as Instance, named after this game and set
-        /// to the reader's ports, forward targets and target IP.
+        /// to the reader's ports, forward targets and target IP; null when the reader can't be made.
         /// </summary>
         public IGameManager Activate()
         {
             Deactivate();
             var reader = CurrentReader;
             var manager = CreateReader(reader);
+            if (manager == null)
+            {
+                return null;
+            }
             manager.SetGameName(Code);
             if (reader.ForceSubcode || (!reader.IgnoreSubCode && !string.Equals(reader.SubCode, Code, StringComparison.InvariantCultureIgnoreCase)))
             {

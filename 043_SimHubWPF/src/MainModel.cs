@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -77,15 +78,30 @@ namespace SimHubWPF
             RefreshShownGames();
         }
 
-        /// <summary>Locks the window behind the kiosk overlay; only a defined kiosk password can lock it.</summary>
+        /// <summary>
+        /// The started plugins with a settings screen that the main menu shows, by priority then position:
+        /// those the user keeps shown (ShowInMainMenu, by default when it can be toggled).
+        /// </summary>
+        public List<IWPFSettings> GetMenuPlugins()
+        {
+            return PluginManager.GetPlugins<IWPFSettings>()
+                .Select(p => new { Plugin = p, Activation = Start.PluginActivations.FirstOrDefault(a => a.ClassName == p.GetType().FullName) })
+                .Where(i => i.Activation == null || (i.Activation.ShowInMainMenu ?? i.Activation.CanToggleMainMenu))
+                .OrderBy(i => (i.Plugin as IMainMenu)?.Priority ?? int.MaxValue)
+                .ThenBy(i => i.Activation?.ShowInMainMenuPosition ?? 0)
+                .Select(i => i.Plugin)
+                .ToList();
+        }
+
+        /// <summary>Locks the window behind the kiosk overlay; with no kiosk password set, the overlay's unlock leaves it without one.</summary>
         public void LockKiosk()
         {
-            IsKioskLockActive = !string.IsNullOrEmpty(Start.Settings.KioskPassword);
+            IsKioskLockActive = true;
         }
 
         public bool UnlockKiosk(string password)
         {
-            if (IsKioskLockActive && password == Start.Settings.KioskPassword)
+            if (IsKioskLockActive && password == (Start.Settings.KioskPassword ?? ""))
             {
                 IsKioskLockActive = false;
                 return true;

@@ -32,6 +32,10 @@ namespace SimHubWPF
 
         private readonly CarSettings carSettings = new CarSettings();
 
+        private readonly SettingsPanelModel settingsPanel;
+
+        private MainMenuEntry settingsEntry;
+
         public MainWindow(ProgramStart start)
         {
             PluginManager = start.PluginManager;
@@ -47,39 +51,56 @@ namespace SimHubWPF
             homePage.ChangeGame += (s, game) => ChangeGame(game);
             homePage.ApplyGameSettings += (s, game) => ChangeGame(game);
 
-            BuildMenu(start);
+            settingsPanel = new SettingsPanelModel(start);
+            settingsPanel.MenuChanged += (s, e) => AddPluginScreens();
+            BuildMenu();
             homePage.Update(PluginManager);
             ChangeGame(start.GetStartGame());
             menu.SelectedItem = MenuEntries.FirstOrDefault(i => i.Key == start.Settings.LastTabShown) ?? MenuEntries.First();
         }
 
-        /// <summary>Home first, then each started plugin with a settings screen shown in the main menu (by position), car settings and logging.</summary>
-        private void BuildMenu(ProgramStart start)
+        /// <summary>
+        /// Home first, then each started plugin with a settings screen shown in the main menu (by position), the
+        /// settings panel, car settings and logging. Each entry's screen is made here: some plugins (the UDP relay)
+        /// start their work and save through the screen they made.
+        /// </summary>
+        private void BuildMenu()
         {
-            MenuEntries.Add(new MainMenuEntry("Home", "Home", () => homePage));
-            var plugins = PluginManager.GetPlugins<IWPFSettings>()
-                .Select(p => new { Plugin = p, Activation = start.PluginActivations.FirstOrDefault(a => a.ClassName == p.GetType().FullName) })
-                .Where(i => i.Activation == null || (i.Activation.ShowInMainMenu ?? i.Activation.ShowInMainMenuDefault) || i.Plugin is IMainMenu)
-                .OrderBy(i => (i.Plugin as IMainMenu)?.Priority ?? int.MaxValue)
-                .ThenBy(i => i.Activation?.ShowInMainMenuPosition ?? 0);
-            foreach (var i in plugins)
+            MenuEntries.Add(new MainMenuEntry("Home", "Home", homePage));
+            settingsEntry = new MainMenuEntry("Settings", "Settings", new SettingsPanel { DataContext = settingsPanel });
+            MenuEntries.Add(settingsEntry);
+            MenuEntries.Add(new MainMenuEntry("CarSettings", "Car settings", carSettings));
+            MenuEntries.Add(new MainMenuEntry("InputMapping", "Controls", new InputMappingList { DataContext = PluginManager.Settings.InputActionMapping }));
+            MenuEntries.Add(new MainMenuEntry("EventMapping", "Events", new EventMappingList { DataContext = PluginManager.Settings.EventActionMapping }));
+            MenuEntries.Add(new MainMenuEntry("Logging", "Logging", new Logging()));
+            MenuEntries.Add(new MainMenuEntry("DeviceLogging", "Device logs", new LoggingListControl()));
+            AddPluginScreens();
+        }
+
+        /// <summary>
+        /// Places the screen of each started plugin that has none yet: a menu entry before the settings panel when
+        /// the main menu shows the plugin, else, for a grouped settings plugin, a group of the settings panel.
+        /// </summary>
+        private void AddPluginScreens()
+        {
+            var placed = MenuEntries.Select(i => (IPlugin)i.Plugin).Concat(settingsPanel.GroupedSettings.Select(i => i.Plugin)).ToList();
+            var menuPlugins = Model.GetMenuPlugins();
+            foreach (var plugin in menuPlugins.Where(i => !placed.Contains(i)))
             {
-                var plugin = i.Plugin;
                 var title = (plugin as IWPFSettingsV2)?.LeftMenuTitle ?? PluginFinder.GetName(plugin);
-                MenuEntries.Add(new MainMenuEntry(plugin.GetType().FullName, title, () => plugin.GetWPFSettingsControl(PluginManager), plugin));
+                MenuEntries.Insert(MenuEntries.IndexOf(settingsEntry), new MainMenuEntry(plugin.GetType().FullName, title, plugin.GetWPFSettingsControl(PluginManager), plugin));
             }
-            MenuEntries.Add(new MainMenuEntry("CarSettings", "Car settings", () => carSettings));
-            MenuEntries.Add(new MainMenuEntry("InputMapping", "Controls", () => new InputMappingList { DataContext = PluginManager.Settings.InputActionMapping }));
-            MenuEntries.Add(new MainMenuEntry("EventMapping", "Events", () => new EventMappingList { DataContext = PluginManager.Settings.EventActionMapping }));
-            MenuEntries.Add(new MainMenuEntry("Logging", "Logging", () => new Logging()));
-            MenuEntries.Add(new MainMenuEntry("DeviceLogging", "Device logs", () => new LoggingListControl()));
+            foreach (var plugin in PluginManager.GetPlugins<IWPFGroupedSettings>().Where(i => !placed.Contains(i) && !menuPlugins.Contains(i)))
+            {
+                settingsPanel.GroupedSettings.Add(new GroupedSettingsModel { Title = PluginFinder.GetTranslatableName(plugin), Control = plugin.GetWPFSettingsControl(PluginManager), Plugin = plugin });
+            }
         }
 
         private void menu_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (menu.SelectedItem is MainMenuEntry entry)
             {
-                content.Content = entry.GetScreen();
+                content.Content = entry.Screen;
                 Model.Start.Settings.LastTabShown = entry.Key;
             }
         }
@@ -93,7 +114,8 @@ namespace SimHubWPF
 
         /// <summary>
         /// Makes a game current: the ChangeGame overlay shows the game while PluginManager stops the previous
-        /// game's reader and starts this one's; the banner then shows its setup status.
+        /// game's reader and starts this one's; the banner then shows its setup status. A game whose reader
+        /// isn't here is not made current: the current game stays.
         /// </summary>
         public void ChangeGame(SupportedGameManager game)
         {
@@ -103,9 +125,12 @@ namespace SimHubWPF
             changeGame.SetStatus("Loading " + game.Name);
             Model.ReplayMode = ReplayModes.Live;
             Model.Start.SetGame(game);
-            Model.CurrentGame = game;
-            carSettings.DataContext = (PluginManager.GameManager as ICarManager)?.CarManager;
-            homePage.gameList.UpdateGameStatus(game, PluginManager.GameManager);
+            if (PluginManager.GameDescription == game)
+            {
+                Model.CurrentGame = game;
+                carSettings.DataContext = (PluginManager.GameManager as ICarManager)?.CarManager;
+                homePage.gameList.UpdateGameStatus(game, PluginManager.GameManager);
+            }
             changeGame.Visibility = Visibility.Collapsed;
         }
 
@@ -134,6 +159,8 @@ namespace SimHubWPF
             replays.OK += (s, file) =>
             {
                 PluginManager.GameManager.RequestedReplay = file;
+                // Going live first closes an open replay, so that the chosen one loads.
+                Model.ReplayMode = ReplayModes.Live;
                 Model.ReplayMode = ReplayModes.Replay;
                 new ReplayControls { DataContext = PluginManager.GameManager.GetReplayStatus(), Owner = this }.Show();
             };
@@ -225,17 +252,14 @@ namespace SimHubWPF
         }
     }
 
-    /// <summary>An entry of the main window's left menu; its screen is created the first time it is shown.</summary>
+    /// <summary>An entry of the main window's left menu with its screen, made when the menu is built.</summary>
     public class MainMenuEntry
     {
-        private readonly Func<Control> screenFactory;
-        private Control screen;
-
-        public MainMenuEntry(string key, string title, Func<Control> screenFactory, IWPFSettings plugin = null)
+        public MainMenuEntry(string key, string title, Control screen, IWPFSettings plugin = null)
         {
             Key = key;
             Title = title;
-            this.screenFactory = screenFactory;
+            Screen = screen;
             Plugin = plugin;
         }
 
@@ -245,6 +269,6 @@ namespace SimHubWPF
 
         public IWPFSettings Plugin { get; }
 
-        public Control GetScreen() => screen ?? (screen = screenFactory());
+        public Control Screen { get; }
     }
 }

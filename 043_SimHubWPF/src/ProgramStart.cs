@@ -25,6 +25,11 @@ namespace SimHubWPF
             Settings = ContextSettingsPath.FromJsonFileOrDefault<ContextSettings>() ?? new ContextSettings();
             PluginActivations = ActivationsPath.FromJsonFileOrDefault<List<PluginActivation>>() ?? new List<PluginActivation>();
             PluginManager.IsPluginEnabled = IsPluginEnabled;
+            PluginManager.PluginEnabled += (s, type) =>
+            {
+                var activation = PluginActivations.FirstOrDefault(i => i.ClassName == type.FullName);
+                if (activation != null) activation.IsEnabled = true;
+            };
         }
 
         public PluginManager PluginManager { get; }
@@ -75,7 +80,7 @@ namespace SimHubWPF
                 activation.IsAddon = PluginFinder.IsAddon(type);
                 activation.IsBeta = PluginFinder.IsBeta(type);
                 activation.AddOnInfoUrl = PluginFinder.GetAddonInfoUrl(type);
-                activation.ShowInMainMenuDefault = typeof(IMainMenu).IsAssignableFrom(type);
+                activation.ShowInMainMenuDefault = activation.CanToggleMainMenu;
                 activation.AllowNonCertified = Settings.AllowNonCertifiedPlugins;
             }
             PluginManager.LoadPlugins();
@@ -95,11 +100,11 @@ namespace SimHubWPF
                 ?? Configuration.Games.FirstOrDefault();
         }
 
-        /// <summary>Makes the game current in the manager (its reader starts) and keeps it as the game of the settings.</summary>
+        /// <summary>Makes the game current in the manager (its reader starts) and keeps the current game as the game of the settings.</summary>
         public void SetGame(SupportedGameManager game)
         {
             PluginManager.SetCurrentGame(game);
-            Settings.LastGame = game?.Code ?? "";
+            Settings.LastGame = PluginManager.GameDescription?.Code ?? "";
             SaveSettings();
         }
 
@@ -110,11 +115,15 @@ namespace SimHubWPF
             PluginActivations.ForEach(i => i.CleanDirty());
         }
 
-        /// <summary>At exit: the manager ends the plugins and saves its settings, then the program's settings are saved.</summary>
+        /// <summary>At exit: the manager ends the plugins and saves its settings, then the program's and each game's settings are saved.</summary>
         public void End()
         {
             PluginManager.End();
             SaveSettings();
+            foreach (var game in Configuration.Games)
+            {
+                game.SaveSettings();
+            }
         }
     }
 }

@@ -18,7 +18,7 @@ namespace SimHubWPF.Properties
         /// <summary>The user's choice to run plugins that are not certified.</summary>
         public bool AllowNonCertifiedPlugins { get; set; }
 
-        /// <summary>The password that unlocks the kiosk lock; none, the window cannot be locked.</summary>
+        /// <summary>The password that unlocks the kiosk lock; none, the lock is left without one.</summary>
         public string KioskPassword { get; set; }
 
         /// <summary>The home page's widgets.</summary>

@@ -31,6 +31,22 @@ namespace SimHub.Tests.SimHubWPF
         }
     }
 
+    /// <summary>A user plugin with a settings screen (none is built here).</summary>
+    public class StartSettingsPlugin : IWPFSettings
+    {
+        public PluginManager PluginManager { get; set; }
+
+        public void Init(PluginManager pluginManager)
+        {
+        }
+
+        public void End(PluginManager pluginManager)
+        {
+        }
+
+        public System.Windows.Controls.Control GetWPFSettingsControl(PluginManager pluginManager) => null;
+    }
+
     public class ProgramStartTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "ProgramStartTests" + Guid.NewGuid().ToString("N"));
@@ -64,6 +80,102 @@ namespace SimHub.Tests.SimHubWPF
             start.LoadGames();
             start.LoadPlugins();
             return start;
+        }
+
+        /// <summary>
+        /// A start with the saved activation of a plugin that is off; PluginFinder finds no DLL on Linux, so the
+        /// activation is given its type and the non-certified choice as LoadPlugins gives each found type.
+        /// </summary>
+        private ProgramStart StartWithActivationOff(Type type)
+        {
+            Directory.CreateDirectory(Path.Combine(root, "Common"));
+            new List<PluginActivation> { new PluginActivation { ClassName = type.FullName } }.ToJsonFile(Path.Combine(root, "Common", "PluginActivations.json"));
+            var start = Start(true);
+            start.PluginActivations[0].Type = type;
+            start.PluginActivations[0].AllowNonCertified = true;
+            return start;
+        }
+
+        [Fact]
+        public void APluginSwitchedOnInTheSettingsPanelStartsAndStaysOn()
+        {
+            var start = StartWithActivationOff(typeof(StartRecordingPlugin));
+            var panel = new global::SimHubWPF.Controls.SettingsPanelModel(start);
+
+            start.PluginActivations[0].IsEnabled = true;
+
+            Assert.NotNull(start.PluginManager.GetPlugin<StartRecordingPlugin>());
+            Assert.True(Start(true).PluginActivations.Single().IsEnabled);
+        }
+
+        [Fact]
+        public void APluginEnabledThroughTheManagerStaysOn()
+        {
+            var start = StartWithActivationOff(typeof(StartRecordingPlugin));
+
+            start.PluginManager.EnablePlugin(typeof(StartRecordingPlugin));
+            start.End();
+
+            Assert.True(Start(true).PluginActivations.Single().IsEnabled);
+        }
+
+        [Fact]
+        public void APluginWithASettingsScreenIsInTheMenuUnlessHidden()
+        {
+            var start = StartWithActivationOff(typeof(StartSettingsPlugin));
+            start.PluginManager.EnablePlugin(typeof(StartSettingsPlugin));
+            var plugin = start.PluginManager.GetPlugin<StartSettingsPlugin>();
+            var model = new MainModel(start);
+
+            Assert.Contains(plugin, model.GetMenuPlugins());
+            start.PluginActivations[0].ShowInMainMenu = false;
+            Assert.DoesNotContain(plugin, model.GetMenuPlugins());
+        }
+
+        [Fact]
+        public void TheKioskLocksAndUnlocksWithNoPasswordSet()
+        {
+            var model = new MainModel(Start(true));
+
+            model.LockKiosk();
+            Assert.True(model.IsKioskLockActive);
+            Assert.False(model.UnlockKiosk("guess"));
+            Assert.True(model.UnlockKiosk(""));
+            Assert.False(model.IsKioskLockActive);
+        }
+
+        [Fact]
+        public void AGamesShownFlagSurvivesARestart()
+        {
+            var file = @"PluginsData\PCars2\SupportedGameSettings.json";
+            try
+            {
+                var start = Start(true);
+                Configuration.Games.First(i => i.Code == "PCars2").IsShown = false;
+                start.End();
+                Configuration.Games.Clear();
+                Start(true);
+
+                Assert.False(Configuration.Games.First(i => i.Code == "PCars2").IsShown);
+            }
+            finally
+            {
+                Configuration.Games.First(i => i.Code == "PCars2").IsShown = true;
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void ChoosingAGameWhoseReaderIsMissingLeavesTheCurrentGame()
+        {
+            var start = Start(true);
+            var current = new SupportedGameManager { Code = "AssettoCorsa" };
+            typeof(PluginManager).GetProperty(nameof(PluginManager.GameDescription)).SetValue(start.PluginManager, current);
+
+            start.SetGame(Configuration.Games.First(i => i.Code == "eXpanSIM"));
+
+            Assert.Same(current, start.PluginManager.GameDescription);
+            Assert.Equal("AssettoCorsa", start.Settings.LastGame);
         }
 
         [Fact]

@@ -20,6 +20,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
     [PluginDescription("Remaps game controllers to a virtual controller, keys and SimHub controls through named roles.")]
     [PluginAuthor("SimHub")]
     [PluginName("Controls mapper")]
+    [CertifiedPlugin]
     public partial class ControlMapperPlugin : IPlugin
     {
         /// <summary>

@@ -13,6 +13,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// </summary>
     [PluginName("Dashboards")]
     [PluginAuthor("SimHub")]
+    [CertifiedPlugin]
     public class GraphicalDashPlugin : IPlugin, IDataPlugin, IWPFSettings
     {
         private const string SettingsFile = "GraphicalDash.json";
