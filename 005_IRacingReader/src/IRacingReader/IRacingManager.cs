@@ -17,8 +17,21 @@ using GameReaderCommon.Feedback;
 
 namespace IRacingReader
 {
-    public class IRacingManager : GameManagerBase<DataSampleEx, IDisposable, DataSampleStorage>
+    public class IRacingManager : GameManagerBase<DataSampleEx, IDisposable, DataSampleStorage>, IGameSettings
     {
+        #region IGameSettings
+        // The game's settings screen (session string encoding) writes iRacing's own app.ini: nothing to load or save here.
+        public void LoadGameSettings()
+        {
+        }
+
+        public void SaveGameSettings()
+        {
+        }
+
+        public System.Windows.Controls.Control SettingsEditControl => new IRacingGameSettingsUI();
+        #endregion
+
         private const int irsdk_LROff = 0;
         private const int irsdk_LRClear = 1;
         private const int irsdk_LRCarLeft = 2;
