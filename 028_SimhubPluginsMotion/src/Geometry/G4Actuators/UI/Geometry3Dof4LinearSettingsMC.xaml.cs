@@ -13,8 +13,8 @@ namespace SimHub.Plugins.Motion.Geometry.G4Actuators.UI
         #region DependencyProperties
 
         /// <summary>
-        /// Defaults to null with no change callback; the XAML content is an empty Grid with no
-        /// binding to it.
+        /// Defaults to null with no change callback; the XAML binds the seat height editor to its
+        /// motion compensation settings.
         /// </summary>
         public static readonly DependencyProperty GeometryProperty =
             DependencyProperty.Register(
