@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Overlays;
 using Xunit;
@@ -42,6 +43,18 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Equal(layout.FileName, read.FileName);
             Assert.Equal("Overlay1", read.Parts.Single().DashboardCode);
             Assert.Equal(new Rect(10, 20, 300, 200), read.Parts.Single().WindowPositionSettings.Position);
+        }
+
+        [Fact]
+        public void SavedLayoutIsListedWhenTheDashboardsPluginStarts()
+        {
+            var layout = OverlayLayout.Create();
+            layout.Save();
+            var manager = new PluginManager(Path.Combine(folder, "PluginsData"));
+
+            manager.EnablePlugin(typeof(GraphicalDashPlugin));
+
+            Assert.Equal(layout.FileName, Assert.Single(manager.GetPlugin<GraphicalDashPlugin>().Settings.OverlayLayouts).FileName);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Controls;
 using GameReaderCommon;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Overlays;
 using TaltaZa;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
@@ -52,8 +53,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             Settings = pluginManager.GetCommonStoragePath(SettingsFile).FromJsonFile<GraphicalDashPluginListModel>() ?? new GraphicalDashPluginListModel();
             Instance = this;
             Settings.Refresh();
+            Settings.RefreshOverlayLayouts();
             pluginManager.TriggerDashboardListUpdated();
             pluginManager.MessageChanged += PluginManager_MessageChanged;
+            if (Directory.Exists(Settings.DashboardsFolder))
+                new ChangeNotifier(Settings.DashboardsFolder).Changed += (s, e) => System.Windows.Application.Current?.Dispatcher.InvokeAsync(() => DashWindowController.CheckChanges(e.FullPath));
 
             foreach (DashActions action in Enum.GetValues(typeof(DashActions)))
             {
@@ -62,6 +66,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 var a = action;
                 pluginManager.AddAction(action.ToString(), GetType(), (p, s) => SendCommand(a));
             }
+            pluginManager.AddAction("CycleNextDash", GetType(), (p, s) => DashWindowController.CycleNextDash());
+            pluginManager.AddAction("CyclePreviousDash", GetType(), (p, s) => DashWindowController.CyclePreviousDash());
+            if (Settings.AutoStartLayout != null)
+                StartLayout(Settings.AutoStartLayout);
+        }
+
+        private static void StartLayout(OverlayLayout layout)
+        {
+            System.Windows.Application.Current.Dispatcher.InvokeAsync(() => OverlayLayoutHelper.LoadOverlayLayout(layout, false, true, true));
         }
 
         public Control GetWPFSettingsControl(PluginManager pluginManager)
@@ -93,13 +106,17 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public void SendCommand(DashActions action, string dashboardId = null)
         {
             if (dashboardId == null)
+            {
+                DashWindowController.TriggerAction(action);
                 CommandReceived?.Invoke(action);
+            }
             else
                 SpecificCommandReceived?.Invoke(action, dashboardId);
         }
 
         private void PluginManager_MessageChanged(object sender, PluginMessageEventArgs e)
         {
+            DashWindowController.MessageChanged(e);
             MessageChanged?.Invoke(this, e);
         }
     }

@@ -69,9 +69,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.MonitorDevice
             switch (Settings.TargetLocationMode)
             {
                 case TargetLocationMode.SpecificCoordinates:
-                    return Settings.TargetWindowPositionSettings;
+                    return Settings.TargetWindowPositionSettings ?? new WindowPositionSettings { TopMost = Settings.StartAlwaysOnTop };
                 case TargetLocationMode.LastCoordinates:
-                    return Settings.LastWindowPositionSettings;
+                    return Settings.LastWindowPositionSettings ?? new WindowPositionSettings { TopMost = Settings.StartAlwaysOnTop };
                 default:
                     var bounds = Settings.TargetMonitor.Monitor.Bounds;
                     return new WindowPositionSettings
