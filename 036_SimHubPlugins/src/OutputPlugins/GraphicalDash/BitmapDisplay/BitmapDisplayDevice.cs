@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimHub.Plugins.Devices;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist.UI;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using SimHub.Plugins.SettingsBuilderModule;
 
@@ -97,11 +98,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         }
 
         /// <summary>
-        /// No file holds a settings page for the bitmap screens (UI/BitmapDisplayControls is a dialog of its own); none until one is built.
+        /// The playlist of the screen's dashboards (UI/BitmapDisplayControls is a dialog of its own).
         /// </summary>
         public override IEnumerable<DeviceSettingControl> GetSettingsControls()
         {
-            yield break;
+            yield return new DeviceSettingControl(new PlaylistSettingsControl { DashPlaylistManager = Settings.DashPlaylistManager }, 0, "Playlist", DeviceSettingControlKind.None);
         }
 
         public string GetSettingsPath() => Path.Combine(@"PluginsData\Common\Devices", RootInstance.InstanceId.ToString());
