@@ -5,6 +5,7 @@ using System.Linq;
 using GameReaderCommon;
 using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using Xunit;
@@ -174,6 +175,73 @@ namespace SimHub.Tests.GraphicalDash
             // Cycling outside a car playlist goes through all (non-overlay) dashboards.
             Assert.Equal(beta, playlistManager.GetNextDash(alpha));
             Assert.Equal(alpha, playlistManager.GetNextDash(beta));
+        }
+
+        [Fact]
+        public void DesktopRunComputesTheDashboardsVariablesAndGoesBackToEachGameModesScreen()
+        {
+            var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
+            var variable = new DashboardFormulaVariable { VariableName = "double", ValueExpression = "[TelemetryPlugin.Speed] * 2", EvaluateBeforeScreenRoles = true };
+            model.Dashboard.Variables.DashboardVariables.Add(variable);
+            model.Start();
+            try
+            {
+                manager.OnDataUpdated(new GameData());
+                Assert.Equal(122.0, Convert.ToDouble(variable.CurrentValue));
+
+                manager.OnDataUpdated(Running("car1"));
+                model.Instance_CommandReceived(DashActions.NextScreen);
+                manager.OnDataUpdated(new GameData());
+                Assert.Equal("Main", model.Dashboard.SelectedScreen.Name);
+                manager.OnDataUpdated(Running("car1"));
+                Assert.Equal("Second", model.Dashboard.SelectedScreen.Name);
+            }
+            finally
+            {
+                model.Stop();
+            }
+        }
+
+        [Fact]
+        public void TextItemsBehaviourIsSavedWithItAndSetsItsTextOnEachUpdate()
+        {
+            var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
+            model.Dashboard.SelectedScreen.GetAllChildItemsAndSelf().OfType<TextItem>().Single(i => i.Name == "Speed").Behavior = new LastLapTime();
+            model.Save();
+
+            var copy = EditorModel.LoadFromFile(model.FileName).Dashboard;
+            var speed = copy.SelectedScreen.GetAllChildItemsAndSelf().OfType<TextItem>().Single(i => i.Name == "Speed");
+            Assert.IsType<LastLapTime>(speed.Behavior);
+            var data = Running("car1");
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.LastLapTime)).SetValue(data.NewData, TimeSpan.FromSeconds(92.4567));
+            copy.UpdateData(data);
+            Assert.Equal("1:32.45", speed.Text);
+        }
+
+        [Fact]
+        public void CategoryPlaylistCyclesOnlyTheDashboardsOfItsCategory()
+        {
+            WriteDashboard("Alpha");
+            WriteDashboard("Beta");
+            WriteDashboard("Gamma");
+            manager.EnablePlugin(typeof(GraphicalDashPlugin));
+            var plugin = manager.GetPlugin<GraphicalDashPlugin>();
+            plugin.Settings.DashboardsFolder = Path.Combine(root, "DashTemplates");
+            plugin.RefreshDashboards();
+            plugin.Settings.GetParameters("Alpha").Category = "GT";
+            plugin.Settings.GetParameters("Beta").Category = "F1";
+            plugin.Settings.GetParameters("Gamma").Category = "gt";
+            var alpha = plugin.Settings.Items.Single(i => i.Code == "Alpha");
+            var gamma = plugin.Settings.Items.Single(i => i.Code == "Gamma");
+
+            var settings = new DashPlaylistSettings();
+            settings.DefaultPlaylist.PlayListMode = PlayListMode.DashboardsCategory;
+            settings.DefaultPlaylist.PlaylistCategory = "GT";
+            var playlistManager = new DashPlaylistManager(settings, "AssettoCorsa");
+
+            Assert.Equal(gamma, playlistManager.GetNextDash(alpha));
+            Assert.Equal(alpha, playlistManager.GetNextDash(gamma));
+            Assert.Equal(gamma, playlistManager.GetPreviousDash(alpha));
         }
 
         private static GameData Running(string carId)

@@ -14,7 +14,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
     /// layers and items). At run time it shows one screen at a time and computes the items'
     /// bindings through its formula engine on each data update.
     /// </summary>
-    public partial class Dashboard
+    public partial class Dashboard : IVariablesContainer
     {
         private Screen selectedScreen;
         private readonly Stack<Screen> navigationHistory = new Stack<Screen>();
@@ -30,6 +30,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public bool EnableOnDashboardMessaging { get; set; } = true;
 
         public ObservableCollection<Screen> Screens { get; } = new ObservableCollection<Screen>();
+
+        /// <summary>
+        /// The formula variables defined at dashboard level.
+        /// </summary>
+        public VariablesContainer Variables { get; set; } = new VariablesContainer();
 
         /// <summary>
         /// The images stored in the dashboard file, which its image items name.

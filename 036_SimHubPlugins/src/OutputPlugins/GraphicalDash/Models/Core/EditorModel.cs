@@ -160,9 +160,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             PluginManager.SDataUpdated -= PluginManager_DataUpdated;
         }
 
+        /// <summary>
+        /// The web part's step for a remote dashboard: the dashboard's variables due before the screen
+        /// roles, the game mode's screen, then the shown screen's items.
+        /// </summary>
         private void PluginManager_DataUpdated(ref GameReaderCommon.GameData data, PluginManager manager)
         {
             Dashboard.FormulaEngine.PluginManager = manager;
+            UpdateVariables(Dashboard, Dashboard.Variables, null, true);
+            CheckGameModeScreen(data);
             Dashboard.UpdateData(data);
         }
 

@@ -6,7 +6,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 {
     /// <summary>
     /// Writes each dashboard item with its "$Type" (the full type name AbstractIGDashItemConverter
-    /// reads back).
+    /// reads back); a property that asks for type names (an item's behaviour) is written with them.
     /// </summary>
     public class ItemTypeWriter : JsonConverter
     {
@@ -44,7 +44,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
                     && Equals(v, p.DefaultValue ?? (p.PropertyType.IsValueType ? Activator.CreateInstance(p.PropertyType) : null)))
                     continue;
                 writer.WritePropertyName(p.PropertyName);
-                serializer.Serialize(writer, v);
+                if (p.TypeNameHandling.HasValue)
+                    writer.WriteRawValue(JsonConvert.SerializeObject(v, p.PropertyType, new JsonSerializerSettings { TypeNameHandling = p.TypeNameHandling.Value }));
+                else
+                    serializer.Serialize(writer, v);
             }
             writer.WriteEndObject();
         }

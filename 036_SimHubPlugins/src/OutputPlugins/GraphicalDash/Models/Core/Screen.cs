@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
@@ -59,6 +60,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 if (item is DrawableItem drawable && !drawable.Visible)
                     continue;
                 item.UpdateData(data, postAction);
+                (item as IDashControl)?.Behavior?.Update(data);
                 item.UpdateBlinkingData(data);
             }
         }

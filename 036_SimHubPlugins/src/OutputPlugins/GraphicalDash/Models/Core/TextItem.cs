@@ -1,13 +1,18 @@
+using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using Newtonsoft.Json;
+using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 {
     /// <summary>
-    /// A text of the dashboard: its text (usually bound to a formula), font, colour, alignment and shadow.
+    /// A text of the dashboard: its text (usually bound to a formula), font, colour, alignment and shadow; a
+    /// behaviour (042) can drive its text and colours instead.
     /// </summary>
-    public class TextItem : DrawableItem
+    public class TextItem : DrawableItem, ITextItem
     {
         [Browsable(false)]
         public override string ComponentTypeName => "Text";
@@ -239,5 +244,45 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
                 OnPropertyChanged(nameof(ShadowOpacity));
             }
         }
+
+        private DashControlBehaviorBase _behavior;
+        private string originalName;
+
+        /// <summary>
+        /// Picked in Dash studio's behaviour editor; saved with its type, and bound to this item when set.
+        /// </summary>
+        [Browsable(false), JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
+        public DashControlBehaviorBase Behavior
+        {
+            get => _behavior;
+            set
+            {
+                _behavior = value;
+                _behavior?.Initialize(this);
+                NotifyDashControlBehaviorDefinitionChanged();
+            }
+        }
+
+        public event EventHandler BehaviorDefinitionChanged;
+
+        public bool GetIsBehaviorControlled(string propertyName) => Behavior?.GetControlledProperties().Contains(propertyName) ?? false;
+
+        public void NotifyDashControlBehaviorDefinitionChanged() => BehaviorDefinitionChanged?.Invoke(this, EventArgs.Empty);
+
+        public void SetName(string name)
+        {
+            originalName = originalName ?? Name;
+            Name = name;
+        }
+
+        public void RestoreOriginalName()
+        {
+            Name = originalName ?? Name;
+            originalName = null;
+        }
+
+        public void SetText(string value) => Text = value;
+
+        public void SetTextColor(Color color) => TextColor = color;
     }
 }
