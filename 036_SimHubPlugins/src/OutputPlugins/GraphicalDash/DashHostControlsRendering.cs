@@ -1,3 +1,6 @@
+// Stand-in for the dashboard item renderer, which is not in the repo: no file holds the item templates that draw
+// each item (text, gauges, images ...), so the shown screen's items are only laid on a canvas, each with no look
+// of its own. The renderer is not rebuilt.
 using System.Windows;
 using System.Windows.Controls;
 
