@@ -245,6 +245,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
             }
         }
 
+        [JsonIgnore, Browsable(false), WebIgnore]
+        public override FrameworkElement ExtraEditControl => new UI.Extra.TextItemExtraEditControl { TextItem = this };
+
         private DashControlBehaviorBase _behavior;
         private string originalName;
 

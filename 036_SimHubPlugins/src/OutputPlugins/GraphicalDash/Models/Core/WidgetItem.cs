@@ -34,6 +34,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         [Editor(typeof(SimHub.Plugins.OutputPlugins.EditorControls.WidgetVariablesEditor), typeof(SimHub.Plugins.OutputPlugins.EditorControls.WidgetVariablesEditor))]
         public VariablesContainer Variables { get; set; } = new VariablesContainer();
 
+        [JsonIgnore, Browsable(false), WebIgnore]
+        public override System.Windows.FrameworkElement ExtraEditControl => new UI.Extra.WidgetExtraEditControl { WidgetItem = this };
+
         public void RenewUniqueId()
         {
             UniqueId = Guid.NewGuid().ToString("N");
