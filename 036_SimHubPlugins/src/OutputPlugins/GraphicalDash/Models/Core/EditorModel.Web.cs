@@ -86,11 +86,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// <summary>
         /// Computes the variables of a container that are due in this step (before or after the
         /// screen roles); those evaluated only once keep their first value, and a variable of the
-        /// parent container with the same name takes over where the variable allows it.
+        /// parent container with the same name takes over where the variable allows it. With no
+        /// container given (the web step), the dashboard's own variables are computed.
         /// </summary>
         public void UpdateVariables(Dashboard dashboard, VariablesContainer variables, VariablesContainer parentVariables, bool beforeScreenRoles)
         {
-            foreach (var variable in variables?.DashboardVariables.ToList() ?? new System.Collections.Generic.List<DashboardFormulaVariable>())
+            foreach (var variable in (variables ?? dashboard.Variables)?.DashboardVariables.ToList() ?? new System.Collections.Generic.List<DashboardFormulaVariable>())
             {
                 if (variable.EvaluateBeforeScreenRoles != beforeScreenRoles || (variable.EvaluateOnlyOnce && variable.Evaluated))
                     continue;
