@@ -3,6 +3,10 @@ using System.Drawing;
 using GameReaderCommon;
 using LanleLio.Interfaces;
 using LanleLio.Mapper;
+using SimHub.Plugins;
+using SimHub.Tests.DataPlugins;
+using SimHub.Plugins.DataPlugins.PersistantTracker;
+using SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Status;
 using SimHub.Plugins.Devices;
 using SimHub.Plugins.Devices.DeviceExtensions;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules;
@@ -108,6 +112,30 @@ namespace SimHub.Tests.Devices
             device.End();
             Assert.Single(manager.Driver.Sent);
             Assert.True(manager.Driver.Cleared);
+        }
+
+        [Fact]
+        public void AModuleKeepingItsLedProfileInItsSettingsLightsItsLedsAndGetsTheProfileBack()
+        {
+            var root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LedModuleDeviceTests" + System.Guid.NewGuid().ToString("N"));
+            var pluginManager = new PluginManager(root);
+            pluginManager.EnablePlugin(typeof(PersistantTrackerPlugin));
+            var manager = new Manager();
+            var device = new LedModuleDevice(new LedModuleSettings<Manager>("Wheel", 2, 0, driver: manager));
+            device.LoadDefaultSettings();
+            device.ledModuleSettings.LedsDriver.Settings.CurrentProfile.LedContainers.Add(new GearContainer { Gear = "3", Color = Color.Green, LedCount = 2 });
+
+            var data = new GameData { OldData = new GameFrame(), NewData = new GameFrame(), GameName = "TestGame" };
+            GameFrame.Set(data, nameof(GameData.GameRunning), true);
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.Gear), "3");
+            pluginManager.OnDataUpdated(data);
+            device.StartUpdate(null, ref data, monitorIsOff: false);
+            Assert.Equal(new[] { Color.Green.ToArgb(), Color.Green.ToArgb() }, System.Array.ConvertAll(Assert.Single(manager.Driver.Sent).LedsState, c => c.ToArgb()));
+
+            var loaded = new LedModuleDevice(new LedModuleSettings<Manager>("Wheel", 2, 0));
+            loaded.SetSettings(device.GetSettings(false, false), false);
+            Assert.Equal("3", Assert.IsType<GearContainer>(Assert.Single(loaded.ledModuleSettings.LedsDriver.Settings.CurrentProfile.LedContainers)).Gear);
+            System.IO.Directory.Delete(root, true);
         }
     }
 }

@@ -36,13 +36,18 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
             Ledcount = ledCount;
             EncodersCount = encodersCount;
             RawLedcount = rawLedcount;
-            // "-" keeps the LED profile in the device's settings; another name is the profile's own file.
+            ledsInSettings = filename == "-";
+            buttonsInSettings = buttonsFileName == "-";
+            // "-" keeps the LED profile in the device's settings (made by LoadDefaults or SetSettings); another name is the profile's own file.
             if (!string.IsNullOrEmpty(filename) && filename != "-")
             {
                 LedsDriver = new RGBLedsDriver(filename);
                 LedDriverInitialized();
             }
         }
+
+        private readonly bool ledsInSettings;
+        private readonly bool buttonsInSettings;
 
         /// <summary>
         /// The telemetry LED profile: it computes the LED colours from each game data update.
@@ -219,6 +224,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
             {
                 res["ExtraSettings"] = JToken.FromObject(ExtraSettings);
             }
+            if (ledsInSettings && LedsDriver != null)
+            {
+                res["leds"] = LedsDriver.GetSettingsJToken();
+            }
+            if (buttonsInSettings)
+            {
+                res["buttons"] = JToken.FromObject(ButtonsColorManager);
+            }
             return res;
         }
 
@@ -226,10 +239,34 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.LedModules
         {
             var fresh = GetExtraSettings();
             ExtraSettings = fresh != null && res.TryGetValue("ExtraSettings", out var saved) && saved != null ? saved.ToObject(fresh.GetType()) : fresh;
+            if (ledsInSettings)
+            {
+                SetLedsSettings(res.TryGetValue("leds", out var leds) ? leds?.ToObject<DataPlugins.RGBDriver.Settings.LedsSettings>() : null);
+            }
+            if (buttonsInSettings && res.TryGetValue("buttons", out var buttons) && buttons != null)
+            {
+                ButtonsColorManager.ClearPresets();
+                Newtonsoft.Json.JsonConvert.PopulateObject(buttons.ToString(), ButtonsColorManager);
+            }
         }
 
         public virtual void LoadDefaults()
         {
+            if (ledsInSettings)
+            {
+                SetLedsSettings(null);
+            }
+        }
+
+        /// <summary>
+        /// Makes the LED profile kept in the device's settings (defaults when none), computed while the module is enabled.
+        /// </summary>
+        private void SetLedsSettings(DataPlugins.RGBDriver.Settings.LedsSettings settings)
+        {
+            LedsDriver?.Dispose();
+            LedsDriver = new RGBLedsDriver(settings, true, null);
+            LedsDriver.SetEnabledCallback(() => IsEnabled);
+            LedDriverInitialized();
         }
     }
 }
