@@ -150,8 +150,27 @@ namespace SimHub.Plugins.Devices
 
         public abstract IEnumerable<DeviceSettingControl> GetSettingsControls();
 
-        /// <summary>The editor the home page's devices widget opens for this device: its first settings control.</summary>
-        public virtual System.Windows.Controls.Control WidgetPopupControlInstance => GetSettingsControls()?.FirstOrDefault()?.Control;
+        /// <summary>The editor the home page's devices widget opens for this device: its header and all its settings controls.</summary>
+        public virtual System.Windows.Controls.Control WidgetPopupControlInstance => GetEditor(PluginManager.Instance?.GetPlugin<DevicesPlugin>()?.DevicesPluginSettings);
+
+        /// <summary>
+        /// The device's header (rename, delete, export, power and default settings, over the given plugin settings), then each
+        /// settings control under its title (one a part for a composite device) and each extension's under its tab title.
+        /// </summary>
+        internal System.Windows.Controls.Control GetEditor(DevicesPluginSettings settings)
+        {
+            var panel = new System.Windows.Controls.StackPanel();
+            panel.Children.Add(new UI.DeviceHeader { DeviceInstance = this, Settings = settings });
+            foreach (var control in GetSettingsControls())
+            {
+                panel.Children.Add(new System.Windows.Controls.GroupBox { Header = control.Title, Content = control.Control });
+            }
+            foreach (var extension in DeviceExtensions.Where(i => i != null))
+            {
+                panel.Children.Add(new System.Windows.Controls.GroupBox { Header = extension.ExtentionTabTitle, Content = extension.CreateSettingControl() });
+            }
+            return new System.Windows.Controls.UserControl { Content = panel };
+        }
 
         public virtual void DataFrameDone(PluginManager pluginManager)
         {

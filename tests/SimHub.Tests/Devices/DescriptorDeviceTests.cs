@@ -10,8 +10,7 @@ namespace SimHub.Tests.Devices
 {
     public class DescriptorDeviceTests
     {
-        [Fact]
-        public void ADescriptorMadeSerialDeviceIsBuiltWithItsLedModuleAndItsSerialMessagesPart()
+        internal static DeviceDescriptorImplementation SerialLedDescriptor()
         {
             var content = new DescriptorContent { Directory = System.IO.Path.GetTempPath() };
             content.LedsFeature.IsEnabled = true;
@@ -21,7 +20,13 @@ namespace SimHub.Tests.Devices
             serial.DeviceDetection.Vid = 0x2341;
             serial.DeviceDetection.Pid = 0x8036;
 
-            var descriptor = new DeviceDescriptorImplementation(content, false);
+            return new DeviceDescriptorImplementation(content, false);
+        }
+
+        [Fact]
+        public void ADescriptorMadeSerialDeviceIsBuiltWithItsLedModuleAndItsSerialMessagesPart()
+        {
+            var descriptor = SerialLedDescriptor();
             var device = (CompositeDeviceInstance)descriptor.BuildDevice();
 
             Assert.Equal(new[] { typeof(LedModuleDevice), typeof(LedSerialDeviceExtension) }, device.Devices.Select(d => d.GetType()));
