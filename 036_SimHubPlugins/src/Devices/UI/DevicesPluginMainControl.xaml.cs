@@ -14,8 +14,9 @@ using TaltaZa;
 namespace SimHub.Plugins.Devices.UI
 {
     /// <summary>
-    /// The devices plugin's main screen: the connected devices that are not added yet, the added devices, and adding
-    /// (from the known devices or from an exported .shdevice file).
+    /// The devices plugin's main screen: the connected devices that are not added yet, the added devices, the selected
+    /// device's header and settings, adding (from the known devices or from an exported .shdevice file) and the installed
+    /// device descriptions.
     /// </summary>
     public partial class DevicesPluginMainControl : UserControl
     {
@@ -34,6 +35,7 @@ namespace SimHub.Plugins.Devices.UI
             set
             {
                 devicesPluginSettings = value;
+                manageDescriptions.DataContext = value;
                 devicesList.ItemsSource = value?.Devices;
                 devicesList.SelectedItem = value?.SelectedDeviceInstance;
                 RefreshConnectedDevices();
@@ -122,10 +124,13 @@ namespace SimHub.Plugins.Devices.UI
                 await AddDevice(this, descriptor, requestName: false, autoName: false, onChange: false);
         }
 
+        private void manageDescriptions_Click(object sender, RoutedEventArgs e) => new Registry.DescriptorBuilder.DescriptorBuilderInstallManager().ShowDialogWindow(this);
+
         private void devicesList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (DevicesPluginSettings != null && devicesList.SelectedItem is DeviceInstance device)
                 DevicesPluginSettings.SelectedDeviceInstance = device;
+            selectedDevice.Content = (devicesList.SelectedItem as DeviceInstance)?.GetEditor(DevicesPluginSettings);
         }
     }
 }
