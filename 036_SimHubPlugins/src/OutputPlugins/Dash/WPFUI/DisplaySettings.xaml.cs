@@ -96,10 +96,19 @@ namespace SimHub.Plugins.OutputPlugins.Dash.WPFUI
             Model = new HardwareSettingsModel
             {
                 Settings = e.NewValue as SerialDashPluginSettings,
+                MultipleUsbSettings = (e.NewValue as SerialDashPluginSettings)?.MultipleArduinoSettings,
             };
 
 
             sv.DataContext = Model;
+        }
+
+        /// <summary>
+        /// The port lists' Apply: the dash restarts its scan with them.
+        /// </summary>
+        private void scanSettings_ApplyClicked(object sender, RoutedEventArgs e)
+        {
+            SerialDashPlugin.Instance?.ResetDash();
         }
 
         /// <summary>
