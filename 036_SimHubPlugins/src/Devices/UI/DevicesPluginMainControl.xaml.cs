@@ -130,7 +130,7 @@ namespace SimHub.Plugins.Devices.UI
         {
             if (DevicesPluginSettings != null && devicesList.SelectedItem is DeviceInstance device)
                 DevicesPluginSettings.SelectedDeviceInstance = device;
-            selectedDevice.Content = (devicesList.SelectedItem as DeviceInstance)?.GetEditor(DevicesPluginSettings);
+            selectedDevice.Content = (object)(devicesList.SelectedItem as DeviceInstance)?.GetEditor(DevicesPluginSettings) ?? noDevices;
         }
     }
 }
