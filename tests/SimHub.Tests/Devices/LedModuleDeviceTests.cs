@@ -122,20 +122,29 @@ namespace SimHub.Tests.Devices
             pluginManager.EnablePlugin(typeof(PersistantTrackerPlugin));
             var manager = new Manager();
             var device = new LedModuleDevice(new LedModuleSettings<Manager>("Wheel", 2, 0, driver: manager));
-            device.LoadDefaultSettings();
-            device.ledModuleSettings.LedsDriver.Settings.CurrentProfile.LedContainers.Add(new GearContainer { Gear = "3", Color = Color.Green, LedCount = 2 });
-
-            var data = new GameData { OldData = new GameFrame(), NewData = new GameFrame(), GameName = "TestGame" };
-            GameFrame.Set(data, nameof(GameData.GameRunning), true);
-            GameFrame.Set(data.NewData, nameof(StatusDataBase.Gear), "3");
-            pluginManager.OnDataUpdated(data);
-            device.StartUpdate(null, ref data, monitorIsOff: false);
-            Assert.Equal(new[] { Color.Green.ToArgb(), Color.Green.ToArgb() }, System.Array.ConvertAll(Assert.Single(manager.Driver.Sent).LedsState, c => c.ToArgb()));
-
             var loaded = new LedModuleDevice(new LedModuleSettings<Manager>("Wheel", 2, 0));
-            loaded.SetSettings(device.GetSettings(false, false), false);
-            Assert.Equal("3", Assert.IsType<GearContainer>(Assert.Single(loaded.ledModuleSettings.LedsDriver.Settings.CurrentProfile.LedContainers)).Gear);
-            System.IO.Directory.Delete(root, true);
+            try
+            {
+                device.LoadDefaultSettings();
+                device.ledModuleSettings.LedsDriver.Settings.CurrentProfile.LedContainers.Add(new GearContainer { Gear = "3", Color = Color.Green, LedCount = 2 });
+
+                var data = new GameData { OldData = new GameFrame(), NewData = new GameFrame(), GameName = "TestGame" };
+                GameFrame.Set(data, nameof(GameData.GameRunning), true);
+                GameFrame.Set(data.NewData, nameof(StatusDataBase.Gear), "3");
+                pluginManager.OnDataUpdated(data);
+                device.StartUpdate(null, ref data, monitorIsOff: false);
+                Assert.Equal(new[] { Color.Green.ToArgb(), Color.Green.ToArgb() }, System.Array.ConvertAll(Assert.Single(manager.Driver.Sent).LedsState, c => c.ToArgb()));
+
+                loaded.SetSettings(device.GetSettings(false, false), false);
+                Assert.Equal("3", Assert.IsType<GearContainer>(Assert.Single(loaded.ledModuleSettings.LedsDriver.Settings.CurrentProfile.LedContainers)).Gear);
+            }
+            finally
+            {
+                // The profiles follow every data update of the manager until disposed.
+                device.ledModuleSettings.LedsDriver?.Dispose();
+                loaded.ledModuleSettings.LedsDriver?.Dispose();
+                System.IO.Directory.Delete(root, true);
+            }
         }
     }
 }
