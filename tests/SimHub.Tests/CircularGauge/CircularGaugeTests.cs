@@ -12,26 +12,10 @@ namespace SimHub.Tests.CircularGauge
 {
     public class CircularGaugeTests
     {
-        static void OnStaThread(Action action)
-        {
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                try { action(); } catch (Exception e) { error = e; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (error != null)
-            {
-                throw new Exception(error.Message, error);
-            }
-        }
-
         [WpfFact]
         public void TheScaleSetsTheNeedleAngleAndColoursLabelsByRangeAndAlternateStyle()
         {
-            OnStaThread(() =>
+            StaThread.Run(() =>
             {
                 var gauge = new CircularGaugeControl
                 {

@@ -170,10 +170,7 @@ namespace SimHub.Tests.DataPlugins
             var include = new IncludeProfileGroupContainer();
             driver.Settings.CurrentProfile.LedContainers.Add(include);
             object editor = null, boundTo = null;
-            var thread = new System.Threading.Thread(() => { var control = include.MainLedsEditor; editor = control; boundTo = control?.DataContext; });
-            thread.SetApartmentState(System.Threading.ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            StaThread.Run(() => { var control = include.MainLedsEditor; editor = control; boundTo = control?.DataContext; });
             Assert.IsType<SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.LedIncludeProfileEditor>(editor);
             Assert.Same(include, boundTo);
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Windows.Controls;
 using SimHub.Plugins.Devices.UI;
 using SimHub.Plugins.OutputPlugins.SerialComm;
@@ -18,23 +17,14 @@ namespace SimHub.Tests.Devices
         [WpfFact]
         public void TheHomePagePopupOfACompositeDeviceHoldsItsHeaderAndEachPartsControl()
         {
-            Exception error = null;
-            var thread = new Thread(() =>
+            StaThread.Run(() =>
             {
-                try
-                {
-                    var device = DescriptorDeviceTests.SerialLedDescriptor().BuildDevice();
-                    var shown = ((Panel)((UserControl)device.WidgetPopupControlInstance).Content).Children;
+                var device = DescriptorDeviceTests.SerialLedDescriptor().BuildDevice();
+                var shown = ((Panel)((UserControl)device.WidgetPopupControlInstance).Content).Children;
 
-                    Assert.IsType<DeviceHeader>(shown[0]);
-                    Assert.Equal(new[] { typeof(SimHub.Plugins.OutputPlugins.GraphicalDash.UI.LedbuttonsModule), typeof(CustomSerialProtocolEditor) }, shown.OfType<GroupBox>().Select(g => g.Content.GetType()));
-                }
-                catch (Exception e) { error = e; }
+                Assert.IsType<DeviceHeader>(shown[0]);
+                Assert.Equal(new[] { typeof(SimHub.Plugins.OutputPlugins.GraphicalDash.UI.LedbuttonsModule), typeof(CustomSerialProtocolEditor) }, shown.OfType<GroupBox>().Select(g => g.Content.GetType()));
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (error != null) throw new Exception("Failed on the STA thread", error);
         }
     }
 }

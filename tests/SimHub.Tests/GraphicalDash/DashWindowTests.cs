@@ -40,24 +40,10 @@ namespace SimHub.Tests.GraphicalDash
             Directory.Delete(root, true);
         }
 
-        private static void OnStaThread(Action action)
-        {
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                try { action(); } catch (Exception e) { error = e; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (error != null)
-                throw new Exception(error.Message, error);
-        }
-
         [WpfFact]
         public void NextScreenActionOfThePluginMovesARunningDashboardsScreen()
         {
-            OnStaThread(() =>
+            StaThread.Run(() =>
             {
                 var model = EditorModel.LoadFromFile(Path.Combine(root, "DashTemplates", "Test", "Test.djson"), false, null);
                 var controller = EditorModel.CreateDashboardWindow(model, new DashboardRunParameters());
@@ -77,7 +63,7 @@ namespace SimHub.Tests.GraphicalDash
         [WpfFact]
         public void MonitorDashboardAtCoordinatesNotYetSavedOpensItsWindow()
         {
-            OnStaThread(() =>
+            StaThread.Run(() =>
             {
                 if (Application.Current == null)
                     new Application();

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Dock;
 using SimHub.Tests.WelraLix;
@@ -26,25 +25,16 @@ namespace SimHub.Tests.GraphicalDash
         {
             Directory.CreateDirectory(folder);
             var file = Path.Combine(folder, "MyDash.djson");
-            Exception error = null;
-            var thread = new Thread(() =>
+            StaThread.Run(() =>
             {
-                try
-                {
-                    var model = EditorModel.GetEmptyModel(file, true);
-                    model.Save(false);
-                    Assert.True(File.Exists(file));
-                    Assert.False(File.Exists(file + ".png"));
+                var model = EditorModel.GetEmptyModel(file, true);
+                model.Save(false);
+                Assert.True(File.Exists(file));
+                Assert.False(File.Exists(file + ".png"));
 
-                    Assert.True(Workspace.This.Close(Workspace.This.Open(model), null));
-                    Assert.True(File.Exists(file + ".png"));
-                }
-                catch (Exception e) { error = e; }
+                Assert.True(Workspace.This.Close(Workspace.This.Open(model), null));
+                Assert.True(File.Exists(file + ".png"));
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            Assert.Null(error);
         }
     }
 }

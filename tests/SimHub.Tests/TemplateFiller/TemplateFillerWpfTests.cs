@@ -16,20 +16,10 @@ namespace SimHub.Tests.TemplateFiller
     /// </summary>
     public class TemplateFillerWpfTests
     {
-        private static void OnSta(Action action)
-        {
-            Exception error = null;
-            var thread = new Thread(() => { try { action(); } catch (Exception e) { error = e; } });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (error != null) throw new Exception("Failed on the STA thread", error);
-        }
-
         [WpfFact]
         public void BoardPinsAreThoseOfItsPreviewAndTakeTheEntriesPins()
         {
-            OnSta(() =>
+            StaThread.Run(() =>
             {
                 var nano = ArduinoBoards.GetBoards().Single(b => b.Id == "nano");
                 Assert.Equal(Enumerable.Range(0, 22).Select(i => i.ToString()), nano.PreviewControl.PinsControls.Keys.OrderBy(int.Parse));
@@ -62,7 +52,7 @@ namespace SimHub.Tests.TemplateFiller
             var cwd = Environment.CurrentDirectory;
             try
             {
-                OnSta(() =>
+                StaThread.Run(() =>
                 {
                     Environment.CurrentDirectory = dir;
                     var window = new MainWindow();
@@ -97,7 +87,7 @@ namespace SimHub.Tests.TemplateFiller
             var cwd = Environment.CurrentDirectory;
             try
             {
-                OnSta(() =>
+                StaThread.Run(() =>
                 {
                     Environment.CurrentDirectory = dir;
                     var window = new MainWindow();

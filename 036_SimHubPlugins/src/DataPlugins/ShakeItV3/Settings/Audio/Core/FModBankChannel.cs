@@ -33,11 +33,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
         /// </summary>
         protected override void SetMixLevels()
         {
-            var matrix = new float[8];
-            foreach (var m in EffectToChannelsMap.Maps.Where(m => m.Key <= 8))
-                matrix[m.Key - 1] = m.Value.IsEnabled ? (float)(m.Value.Gain / 100d) : 0;
             Check(instance.getChannelGroup(out var group));
-            Check(group.setMixMatrix(matrix, 8, 1, 0));
+            Check(group.setMixMatrix(GetMixMatrix(), 8, 1, 0));
         }
 
         public override void Update(bool hasPrehemptiveChannel)

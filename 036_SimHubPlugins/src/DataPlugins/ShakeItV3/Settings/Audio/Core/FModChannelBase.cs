@@ -3,6 +3,7 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Outputs.Audio.Renderers;
 using SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Common;
 using System;
+using System.Linq;
 
 namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
 {
@@ -27,6 +28,17 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Settings.Audio.Core
         }
 
         protected abstract void SetMixLevels();
+
+        /// <summary>
+        /// The mono sound's levels on the output's 8 channels: each channel the map enables, at the map's gain.
+        /// </summary>
+        protected float[] GetMixMatrix()
+        {
+            var matrix = new float[8];
+            foreach (var m in EffectToChannelsMap.Maps.Where(m => m.Key <= 8))
+                matrix[m.Key - 1] = m.Value.IsEnabled ? (float)(m.Value.Gain / 100d) : 0;
+            return matrix;
+        }
 
         protected FModOutput FModOutput { get; }
         protected EffectOutput EffectOutput { get; }
