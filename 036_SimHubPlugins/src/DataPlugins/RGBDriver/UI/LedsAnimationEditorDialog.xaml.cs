@@ -11,7 +11,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.UI
     public partial class LedsAnimationEditorDialog : SHDialogContentBase
     {
         /// <summary>
-        /// Shows only the OK button; content is supplied elsewhere.
+        /// Shows only the OK button; its content is the animation editor over the DataContext the caller gives it.
         /// </summary>
         public LedsAnimationEditorDialog()
         {
