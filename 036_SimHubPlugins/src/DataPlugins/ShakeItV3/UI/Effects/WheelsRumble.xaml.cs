@@ -13,8 +13,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects {
     /// </summary>
     public partial class WheelsRumble : UserControl {
         /// <summary>
-        /// The XAML declares no content, so this only loads the empty control; the x:Name "me"
-        /// gives bindings an element name to use.
+        /// The XAML edits the container's ramp down settings through IWheelsRumbleContainer; the
+        /// x:Name "me" gives bindings an element name to use.
         /// </summary>
         public WheelsRumble() {
             InitializeComponent();

@@ -18,7 +18,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device.MotorsWithFrequency.UI
         public static readonly DependencyProperty EffectsContainerBaseProperty = DependencyProperty.Register(nameof(EffectsContainerBase), typeof(EffectsContainerBase), typeof(MotorsEffectsToChannelsUI), new UIPropertyMetadata(default(EffectsContainerBase)));
 
         /// <summary>
-        /// The XAML declares no children, so the control only carries its bound values.
+        /// The XAML lists each placement of Model.Data with one check box per output channel.
         /// </summary>
         public MotorsEffectsToChannelsUI()
         {
