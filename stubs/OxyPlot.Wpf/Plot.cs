@@ -1,5 +1,5 @@
 // Stand-in for OxyPlot.Wpf's Plot and its axis elements (outside library, not served): a plain control holding
-// the axes declared in XAML; it draws nothing (the renderer is not stood in).
+// the axes and series declared in XAML; it draws nothing (the renderer is not stood in).
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -9,6 +9,8 @@ namespace OxyPlot.Wpf
     public class Plot : Control
     {
         public ObservableCollection<Axis> Axes { get; } = new ObservableCollection<Axis>();
+
+        public ObservableCollection<Series> Series { get; } = new ObservableCollection<Series>();
     }
 
     public abstract class Axis : FrameworkElement
