@@ -63,6 +63,13 @@ namespace SimHub.Plugins.OutputPlugins.Dash.WPFUI
                 DispatcherTimer.IsEnabled = true;
                 DispatcherTimer.Tick += DispatcherTimer_Tick;
             }
+
+            // Each port the scanner tries is added to the scan list while the screen is loaded.
+            if (SerialDashPlugin.Instance != null)
+            {
+                SerialDashPlugin.Instance.ScanStarted -= SerialDashPlugin_ScanStarted;
+                SerialDashPlugin.Instance.ScanStarted += SerialDashPlugin_ScanStarted;
+            }
         }
 
 
@@ -78,6 +85,19 @@ namespace SimHub.Plugins.OutputPlugins.Dash.WPFUI
                 DispatcherTimer.Tick -= DispatcherTimer_Tick;
                 DispatcherTimer = null;
             }
+
+            if (SerialDashPlugin.Instance != null)
+            {
+                SerialDashPlugin.Instance.ScanStarted -= SerialDashPlugin_ScanStarted;
+            }
+        }
+
+        /// <summary>
+        /// Raised by the scanning task, off the UI thread, so the list is filled on the dispatcher.
+        /// </summary>
+        private void SerialDashPlugin_ScanStarted(object sender, ScanStatus e)
+        {
+            Dispatcher.BeginInvoke(new System.Action(() => Model?.DevicesScan.Add(e)));
         }
 
         private void DispatcherTimer_Tick(object sender, System.EventArgs e)
