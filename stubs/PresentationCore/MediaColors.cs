@@ -74,6 +74,8 @@ namespace System.Windows.Media
         public static Color White { get { return Color.FromRgb(0xFF, 0xFF, 0xFF); } }
         public static Color Transparent { get { return Color.FromArgb(0x00, 0xFF, 0xFF, 0xFF); } }
         public static Color Red { get { return Color.FromRgb(0xFF, 0x00, 0x00); } }
+        public static Color DarkGray { get { return Color.FromRgb(0xA9, 0xA9, 0xA9); } }
+        public static Color LightBlue { get { return Color.FromRgb(0xAD, 0xD8, 0xE6); } }
 
         internal static readonly Dictionary<string, Color> Named = new Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase)
         {

@@ -29,7 +29,7 @@ namespace SimHub.Tests.GraphicalDash
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void Seed()
         {
-            var itemTypes = new[] { typeof(TextItem), typeof(Layer) };
+            var itemTypes = new[] { typeof(TextItem), typeof(Layer), typeof(ArcGaugeItem) };
             var cache = new ResolveCache
             {
                 Hash = string.Join("|", AssemblyHelper.GetDlls().Select(i => i + ";" + File.GetLastWriteTime(i))).GetMd5Hash(),

@@ -5,6 +5,7 @@ using System.Linq;
 using GameReaderCommon;
 using SimHub.Plugins;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.Gauges;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.TimespanText.Imp;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
@@ -216,6 +217,22 @@ namespace SimHub.Tests.GraphicalDash
             typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.LastLapTime)).SetValue(data.NewData, TimeSpan.FromSeconds(92.4567));
             copy.UpdateData(data);
             Assert.Equal("1:32.45", speed.Text);
+        }
+
+        [Fact]
+        public void ArcGaugesRpmBehaviourIsSavedWithItAndShowsTheDisplayedRpmPercentOnEachUpdate()
+        {
+            var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
+            model.Dashboard.SelectedScreen.Childrens.Add(new ArcGaugeItem { Name = "Revs", SweepMinValue = 1000, SweepMaxValue = 8000, Value = 4000, Behavior = new RPM() });
+            model.Save();
+
+            var copy = EditorModel.LoadFromFile(model.FileName).Dashboard;
+            var gauge = copy.SelectedScreen.GetAllChildItemsAndSelf().OfType<ArcGaugeItem>().Single();
+            Assert.IsType<RPM>(gauge.Behavior);
+            var data = Running("car1");
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.CarSettings_CurrentDisplayedRPMPercent)).SetValue(data.NewData, 73.5);
+            copy.UpdateData(data);
+            Assert.Equal((0d, 100d, 73.5), (gauge.SweepMinValue, gauge.SweepMaxValue, gauge.Value));
         }
 
         [Fact]

@@ -1,9 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
+using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
 using SimHub.Plugins.OutputPlugins.EditorControls;
 using TaltaZa.Extensions;
 
@@ -12,10 +14,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
     /// <summary>
     /// An arc gauge that maps Value between SweepMinValue and SweepMaxValue onto an arc of
     /// SweepAngle degrees starting at SweepStartAngle. The rest of the sweep is drawn as
-    /// background, and optionally the rest of the full circle is drawn as well.
+    /// background, and optionally the rest of the full circle is drawn as well. A behaviour (042)
+    /// can drive its range and value instead.
     /// </summary>
     [DesignerIcon("/SimHub.Plugins;component/Resources/comp_circulargauge.png")]
-	public class ArcGaugeItem : DrawableItem, IWeb
+	public class ArcGaugeItem : DrawableItem, IWeb, IGaugeItem
     {
         /// <summary>
         /// The properties whose change needs the item drawn again (each named as the property).
@@ -479,6 +482,47 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 
         #endregion
 
+        private DashControlBehaviorBase _behavior;
+        private string originalName;
+
+        /// <summary>
+        /// Picked in Dash studio's behaviour editor; saved with its type, and bound to this item when set.
+        /// </summary>
+        [Browsable(false), JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
+        public DashControlBehaviorBase Behavior
+        {
+            get => _behavior;
+            set
+            {
+                _behavior = value;
+                _behavior?.Initialize(this);
+                NotifyDashControlBehaviorDefinitionChanged();
+            }
+        }
+
+        public event EventHandler BehaviorDefinitionChanged;
+
+        public bool GetIsBehaviorControlled(string propertyName) => Behavior?.GetControlledProperties().Contains(propertyName) ?? false;
+
+        public void NotifyDashControlBehaviorDefinitionChanged() => BehaviorDefinitionChanged?.Invoke(this, EventArgs.Empty);
+
+        public void SetName(string name)
+        {
+            originalName = originalName ?? Name;
+            Name = name;
+        }
+
+        public void RestoreOriginalName()
+        {
+            Name = originalName ?? Name;
+            originalName = null;
+        }
+
+        public void SetMaximum(double maximum) => SweepMaxValue = maximum;
+
+        public void SetMinimum(double minimum) => SweepMinValue = minimum;
+
+        public void SetValue(double value) => Value = value;
     }
 
     public static class DashImageHelpers
