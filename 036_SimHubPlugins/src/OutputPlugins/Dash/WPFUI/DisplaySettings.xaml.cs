@@ -93,11 +93,17 @@ namespace SimHub.Plugins.OutputPlugins.Dash.WPFUI
         }
 
         /// <summary>
-        /// Raised by the scanning task, off the UI thread, so the list is filled on the dispatcher.
+        /// Raised by the scanning task, off the UI thread, so the list is filled on the dispatcher. The scanner
+        /// tries the ports again on each pass, so a port's earlier entry gives way to its latest one.
         /// </summary>
         private void SerialDashPlugin_ScanStarted(object sender, ScanStatus e)
         {
-            Dispatcher.BeginInvoke(new System.Action(() => Model?.DevicesScan.Add(e)));
+            Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                var scan = Model?.DevicesScan;
+                scan?.Where(i => i.PortName == e.PortName).ToList().ForEach(i => scan.Remove(i));
+                scan?.Add(e);
+            }));
         }
 
         private void DispatcherTimer_Tick(object sender, System.EventArgs e)

@@ -26,7 +26,7 @@ public partial class HeusinkveldOneExtraSettingsControl : UserControl
     /// </summary>
     private void SHToggleCheckbox_Toggling(object sender, CheckboxTogglingEventArgs e)
     {
-        System.Windows.Controls.Primitives.ToggleButton cb = sender as System.Windows.Controls.Primitives.ToggleButton;
+        SHToggleCheckbox cb = sender as SHToggleCheckbox;
         if (e.NewValue)
         {
             e.Cancel = true; // Cancel the default toggle action
