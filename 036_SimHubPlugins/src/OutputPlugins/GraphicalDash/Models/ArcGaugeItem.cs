@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
@@ -481,42 +480,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         }
 
         #endregion
-
-        private DashControlBehaviorBase _behavior;
-        private string originalName;
-
-        /// <summary>
-        /// Picked in Dash studio's behaviour editor; saved with its type, and bound to this item when set.
-        /// </summary>
-        [Browsable(false), JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
-        public DashControlBehaviorBase Behavior
-        {
-            get => _behavior;
-            set
-            {
-                _behavior = value;
-                _behavior?.Initialize(this);
-                NotifyDashControlBehaviorDefinitionChanged();
-            }
-        }
-
-        public event EventHandler BehaviorDefinitionChanged;
-
-        public bool GetIsBehaviorControlled(string propertyName) => Behavior?.GetControlledProperties().Contains(propertyName) ?? false;
-
-        public void NotifyDashControlBehaviorDefinitionChanged() => BehaviorDefinitionChanged?.Invoke(this, EventArgs.Empty);
-
-        public void SetName(string name)
-        {
-            originalName = originalName ?? Name;
-            Name = name;
-        }
-
-        public void RestoreOriginalName()
-        {
-            Name = originalName ?? Name;
-            originalName = null;
-        }
 
         public void SetMaximum(double maximum) => SweepMaxValue = maximum;
 

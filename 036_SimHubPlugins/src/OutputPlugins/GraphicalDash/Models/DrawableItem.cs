@@ -17,6 +17,7 @@ using SimHub.Plugins.OutputPlugins.EditorControls;
 using System.Linq.Expressions;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using log4net;
+using SimHub.Plugins.Dashstudio.Behaviors.Core.Interfaces;
 using static SimHub.Plugins.OutputPlugins.GraphicalDash.Models.DrawableItem;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
@@ -824,6 +825,43 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
                 BackgroundColor = OriginalBackgroundColor.Value;
                 OriginalBackgroundColor = null;
             }
+        }
+
+        private DashControlBehaviorBase _behavior;
+        private string originalName;
+
+        /// <summary>
+        /// Picked in Dash studio's behaviour editor for an item that is an IDashControl (a text, an arc gauge);
+        /// saved with its type, and bound to this item when set.
+        /// </summary>
+        [Browsable(false), JsonProperty(TypeNameHandling = TypeNameHandling.Auto, NullValueHandling = NullValueHandling.Ignore)]
+        public DashControlBehaviorBase Behavior
+        {
+            get => _behavior;
+            set
+            {
+                _behavior = value;
+                _behavior?.Initialize(this as IDashControl);
+                NotifyDashControlBehaviorDefinitionChanged();
+            }
+        }
+
+        public event EventHandler BehaviorDefinitionChanged;
+
+        public bool GetIsBehaviorControlled(string propertyName) => Behavior?.GetControlledProperties().Contains(propertyName) ?? false;
+
+        public void NotifyDashControlBehaviorDefinitionChanged() => BehaviorDefinitionChanged?.Invoke(this, EventArgs.Empty);
+
+        public void SetName(string name)
+        {
+            originalName = originalName ?? Name;
+            Name = name;
+        }
+
+        public void RestoreOriginalName()
+        {
+            Name = originalName ?? Name;
+            originalName = null;
         }
     }
 }

@@ -1,6 +1,4 @@
-using System;
 using System.ComponentModel;
-using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using Newtonsoft.Json;
@@ -247,42 +245,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 
         [JsonIgnore, Browsable(false), WebIgnore]
         public override FrameworkElement ExtraEditControl => new UI.Extra.TextItemExtraEditControl { TextItem = this };
-
-        private DashControlBehaviorBase _behavior;
-        private string originalName;
-
-        /// <summary>
-        /// Picked in Dash studio's behaviour editor; saved with its type, and bound to this item when set.
-        /// </summary>
-        [Browsable(false), JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
-        public DashControlBehaviorBase Behavior
-        {
-            get => _behavior;
-            set
-            {
-                _behavior = value;
-                _behavior?.Initialize(this);
-                NotifyDashControlBehaviorDefinitionChanged();
-            }
-        }
-
-        public event EventHandler BehaviorDefinitionChanged;
-
-        public bool GetIsBehaviorControlled(string propertyName) => Behavior?.GetControlledProperties().Contains(propertyName) ?? false;
-
-        public void NotifyDashControlBehaviorDefinitionChanged() => BehaviorDefinitionChanged?.Invoke(this, EventArgs.Empty);
-
-        public void SetName(string name)
-        {
-            originalName = originalName ?? Name;
-            Name = name;
-        }
-
-        public void RestoreOriginalName()
-        {
-            Name = originalName ?? Name;
-            originalName = null;
-        }
 
         public void SetText(string value) => Text = value;
 
