@@ -98,7 +98,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         }
 
         /// <summary>
-        /// The playlist of the screen's dashboards (UI/BitmapDisplayControls is a dialog of its own).
+        /// The playlist of the screen's dashboards.
         /// </summary>
         public override IEnumerable<DeviceSettingControl> GetSettingsControls()
         {
