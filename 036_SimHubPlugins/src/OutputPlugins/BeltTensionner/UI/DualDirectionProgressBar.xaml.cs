@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace SimHub.Plugins.OutputPlugins.BeltTensionner.UI
 {
@@ -11,20 +13,20 @@ namespace SimHub.Plugins.OutputPlugins.BeltTensionner.UI
         /// When false, the default, the bar is laid out horizontally.
         /// </summary>
         public static readonly DependencyProperty VerticalProperty = DependencyProperty.Register(
-            nameof(Vertical), typeof(bool), typeof(DualDirectionProgressBar), new PropertyMetadata(false));
+            nameof(Vertical), typeof(bool), typeof(DualDirectionProgressBar), new PropertyMetadata(false, Redraw));
 
         /// <summary>
         /// Maximum defaults to 100, and Value sits on the same scale on either side of zero.
         /// </summary>
         public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
-            nameof(Maximum), typeof(double), typeof(DualDirectionProgressBar), new PropertyMetadata(100d));
+            nameof(Maximum), typeof(double), typeof(DualDirectionProgressBar), new PropertyMetadata(100d, Redraw));
 
 
         /// <summary>
         /// Value defaults to 0, which draws nothing on either side.
         /// </summary>
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
-            nameof(Value), typeof(double), typeof(DualDirectionProgressBar), new PropertyMetadata(0d));
+            nameof(Value), typeof(double), typeof(DualDirectionProgressBar), new PropertyMetadata(0d, Redraw));
 
         public bool Vertical
         {
@@ -48,6 +50,39 @@ namespace SimHub.Plugins.OutputPlugins.BeltTensionner.UI
         public DualDirectionProgressBar()
         {
             InitializeComponent();
+            Draw();
+        }
+
+        private static void Redraw(DependencyObject d, DependencyPropertyChangedEventArgs e) => ((DualDirectionProgressBar)d).Draw();
+
+        /// <summary>
+        /// Splits container2 in four cells, two a half: gd0 fills the part of the negative half next
+        /// to the middle, gd1 that of the positive half, each as the fraction |Value| / Maximum (at
+        /// most 1) on its side. Horizontal: negative on the left; vertical: positive on top.
+        /// </summary>
+        private void Draw()
+        {
+            double fraction = Maximum > 0 ? Math.Abs(Value) / Maximum : 0;
+            fraction = fraction > 0 ? Math.Min(fraction, 1) : 0; // NaN draws nothing
+            double negative = Value < 0 ? fraction : 0;
+            double positive = Value > 0 ? fraction : 0;
+            double[] cells = Vertical ? new[] { 1 - positive, positive, negative, 1 - negative } : new[] { 1 - negative, negative, positive, 1 - positive };
+
+            container2.ColumnDefinitions.Clear();
+            container2.RowDefinitions.Clear();
+            foreach (double cell in cells)
+            {
+                GridLength length = new GridLength(cell, GridUnitType.Star);
+                if (Vertical)
+                    container2.RowDefinitions.Add(new RowDefinition { Height = length });
+                else
+                    container2.ColumnDefinitions.Add(new ColumnDefinition { Width = length });
+            }
+
+            Grid.SetColumn(gd0, Vertical ? 0 : 1);
+            Grid.SetRow(gd0, Vertical ? 2 : 0);
+            Grid.SetColumn(gd1, Vertical ? 0 : 2);
+            Grid.SetRow(gd1, Vertical ? 1 : 0);
         }
     }
 }

@@ -64,6 +64,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device.HapticDevices
         {
             // Without an owner or provider, the stored choice is returned unchanged.
             get => this.Owner?.MotorsWithFrequencyChannelsSettingsProvider?.GetForcedBlockingMode(this._blockingMode) ?? this._blockingMode;
+            // The settings screen's choice is stored; a device with one blocking source still forces its own.
+            set => this._blockingMode = value;
         }
 
         [JsonIgnore]
