@@ -8,23 +8,8 @@ using Xunit;
 namespace SimHub.Tests.Devices
 {
     [Collection("DevicesPluginFiles")]
-    public class DeviceTemplatesRegistryTests : IDisposable
+    public class DeviceTemplatesRegistryTests : WorkingFolderTests
     {
-        private readonly string root = Path.Combine(Path.GetTempPath(), "DeviceTemplates" + Guid.NewGuid().ToString("N"));
-        private readonly string previousFolder = Environment.CurrentDirectory;
-
-        public DeviceTemplatesRegistryTests()
-        {
-            Directory.CreateDirectory(root);
-            Environment.CurrentDirectory = root;
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = previousFolder;
-            Directory.Delete(root, true);
-        }
-
         private static void Install(string id, int version)
         {
             Directory.CreateDirectory(StandardDevicesRegistryThirdParty.UserTemplatesDir);

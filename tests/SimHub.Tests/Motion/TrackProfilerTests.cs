@@ -12,23 +12,8 @@ namespace SimHub.Tests.Motion
     /// The motion track profiler as the motion plugin uses it: the lap recordings saved in a track's folder are
     /// counted by a new profile of that track and averaged by the aggregator that gives the track's pitch.
     /// </summary>
-    public class TrackProfilerTests : IDisposable
+    public class TrackProfilerTests : WorkingFolderTests
     {
-        private readonly string root = Path.Combine(Path.GetTempPath(), "TrackProfilerTests" + Guid.NewGuid().ToString("N"));
-        private readonly string previousFolder = Environment.CurrentDirectory;
-
-        public TrackProfilerTests()
-        {
-            Directory.CreateDirectory(root);
-            Environment.CurrentDirectory = root;
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = previousFolder;
-            Directory.Delete(root, true);
-        }
-
         [Fact]
         public void RecordingsOfATrackAreCountedAndAggregated()
         {

@@ -12,23 +12,9 @@ namespace SimHub.Tests.ShakeIt
     /// The auto-calibration the road effects scale by: learned from live frames per car, and mixed
     /// with a game's preset once it is ready. The game presets are files under the working folder.
     /// </summary>
-    public class ShakeItV3CalibrationTests : IDisposable
+    public class ShakeItV3CalibrationTests : WorkingFolderTests
     {
-        private readonly string root = Path.Combine(Path.GetTempPath(), "ShakeItV3Calibration" + Guid.NewGuid().ToString("N"));
-        private readonly string previousFolder = Environment.CurrentDirectory;
         private readonly FeedbackCapabilities caps = new FeedbackCapabilities { SuspensionVelocity = true };
-
-        public ShakeItV3CalibrationTests()
-        {
-            Directory.CreateDirectory(root);
-            Environment.CurrentDirectory = root;
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = previousFolder;
-            Directory.Delete(root, true);
-        }
 
         private class CarFrame : StatusDataBase
         {
