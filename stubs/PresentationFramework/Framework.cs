@@ -6,7 +6,8 @@
 // Thickness that a LED module's colour manager keeps as a field, and the Window that the LED drivers keep their
 // editor in (types only, so those classes load; a content control holds its content, and a window closes as a
 // no-op, none being shown here); the Application that the web server's start names for its error message
-// (none runs here: Current is null).
+// (none runs here: Current is null); the ThemeInfo attribute that an assembly with its own default styles
+// carries (so reading that assembly's attributes, as the JSON serializer does, finds the type).
 namespace System.ComponentModel
 {
     public static class DesignerProperties
@@ -108,6 +109,27 @@ namespace System.Windows
         public void Close()
         {
         }
+    }
+
+    public enum ResourceDictionaryLocation
+    {
+        None = 0,
+        SourceAssembly = 1,
+        ExternalAssembly = 2,
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ThemeInfoAttribute : Attribute
+    {
+        public ThemeInfoAttribute(ResourceDictionaryLocation themeDictionaryLocation, ResourceDictionaryLocation genericDictionaryLocation)
+        {
+            ThemeDictionaryLocation = themeDictionaryLocation;
+            GenericDictionaryLocation = genericDictionaryLocation;
+        }
+
+        public ResourceDictionaryLocation ThemeDictionaryLocation { get; }
+
+        public ResourceDictionaryLocation GenericDictionaryLocation { get; }
     }
 
     public class Application
