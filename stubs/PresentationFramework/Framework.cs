@@ -123,13 +123,7 @@ namespace System.Windows
     {
         public ThemeInfoAttribute(ResourceDictionaryLocation themeDictionaryLocation, ResourceDictionaryLocation genericDictionaryLocation)
         {
-            ThemeDictionaryLocation = themeDictionaryLocation;
-            GenericDictionaryLocation = genericDictionaryLocation;
         }
-
-        public ResourceDictionaryLocation ThemeDictionaryLocation { get; }
-
-        public ResourceDictionaryLocation GenericDictionaryLocation { get; }
     }
 
     public class Application
