@@ -1,5 +1,6 @@
 // Stand-in for GongSolutions.Wpf.DragDrop's drag-source side (outside library, not served): the drag-source
-// contract, a default handler that offers the dragged items for copy or move, and the list helpers the parts call.
+// contract, the drag info a drag of an items control's item carries, a default handler that offers the dragged
+// items for copy or move, and the list helpers the parts call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,6 +18,18 @@ namespace GongSolutions.Wpf.DragDrop
         void DragDropOperationFinished(DragDropEffects operationResult, IDragInfo dragInfo);
         void DragCancelled();
         bool TryCatchOccurredException(Exception exception);
+    }
+
+    /// <summary>The item dragged out of an items control, its index and its control's ItemsSource.</summary>
+    public class DragInfo : IDragInfo
+    {
+        public object SourceItem { get; set; }
+        public IEnumerable SourceCollection { get; set; }
+        public int SourceIndex { get; set; }
+        public IEnumerable SourceItems { get; set; }
+        public object Data { get; set; }
+        public DragDropEffects Effects { get; set; }
+        public DataFormat DataFormat { get; } = DataFormats.GetDataFormat("GongSolutions.Wpf.DragDrop");
     }
 
     public class DefaultDragHandler : IDragSource

@@ -52,6 +52,21 @@ namespace GongSolutions.Wpf.DragDrop
             Data = dragInfo?.DataFormat != null && e.Data.GetDataPresent(dragInfo.DataFormat.Name) ? e.Data.GetData(dragInfo.DataFormat.Name) : e.Data;
             VisualTarget = sender as UIElement;
             DropPosition = VisualTarget != null ? e.GetPosition(VisualTarget) : default(Point);
+            // In an items control the drop lands before the nearest item, or after it past its middle; with no item, at the end.
+            if (VisualTarget is ItemsControl itemsControl)
+            {
+                VisualTargetOrientation = itemsControl.GetItemsPanelOrientation();
+                TargetCollection = itemsControl.ItemsSource ?? itemsControl.Items;
+                VisualTargetItem = itemsControl.GetItemContainerAt(DropPosition, VisualTargetOrientation);
+                InsertIndex = itemsControl.Items.Count;
+                if (VisualTargetItem != null)
+                {
+                    var p = e.GetPosition(VisualTargetItem);
+                    var after = VisualTargetOrientation == Orientation.Vertical ? p.Y > VisualTargetItem.RenderSize.Height / 2 : p.X > VisualTargetItem.RenderSize.Width / 2;
+                    TargetItem = itemsControl.ItemContainerGenerator.ItemFromContainer(VisualTargetItem);
+                    InsertIndex = itemsControl.ItemContainerGenerator.IndexFromContainer(VisualTargetItem) + (after ? 1 : 0);
+                }
+            }
         }
 
         public EventType EventType { get; }

@@ -1,8 +1,11 @@
 // Stand-in for GongSolutions.Wpf.DragDrop's drop-target side (outside library, not served): the attached
-// properties the XAML sets (IsDragSource, IsDropTarget, DropHandler), the drop-target/drop-info contracts,
-// a default handler that reorders an item inside its own list, and the visual-tree helper the parts call.
+// properties the XAML sets (IsDragSource, IsDropTarget, DropHandler), which start a drag of an items control's
+// item and hand drops to the drop handler, the drop-target/drop-info contracts, a default handler that reorders
+// an item inside its own list, and the visual-tree helper the parts call.
 using System.Collections;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -73,8 +76,8 @@ namespace GongSolutions.Wpf.DragDrop
 
     public static class DragDrop
     {
-        public static readonly DependencyProperty IsDragSourceProperty = DependencyProperty.RegisterAttached("IsDragSource", typeof(bool), typeof(DragDrop), new PropertyMetadata(false));
-        public static readonly DependencyProperty IsDropTargetProperty = DependencyProperty.RegisterAttached("IsDropTarget", typeof(bool), typeof(DragDrop), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsDragSourceProperty = DependencyProperty.RegisterAttached("IsDragSource", typeof(bool), typeof(DragDrop), new PropertyMetadata(false, OnIsDragSourceChanged));
+        public static readonly DependencyProperty IsDropTargetProperty = DependencyProperty.RegisterAttached("IsDropTarget", typeof(bool), typeof(DragDrop), new PropertyMetadata(false, OnIsDropTargetChanged));
         public static readonly DependencyProperty DropHandlerProperty = DependencyProperty.RegisterAttached("DropHandler", typeof(IDropTarget), typeof(DragDrop));
 
         public static bool GetIsDragSource(UIElement target) => (bool)target.GetValue(IsDragSourceProperty);
@@ -89,6 +92,83 @@ namespace GongSolutions.Wpf.DragDrop
 
         public static System.Windows.Controls.ScrollViewer GetDropTargetScrollViewer(UIElement target) => (System.Windows.Controls.ScrollViewer)target?.GetValue(DropTargetScrollViewerProperty);
         public static ScrollingMode GetDropScrollingMode(UIElement target) => (ScrollingMode)target.GetValue(DropScrollingModeProperty);
+
+        // The item pressed in a drag source (until released or dragged), where, and the drag running now.
+        static DragInfo pressed;
+        static Point pressedAt;
+        static IDragInfo dragged;
+
+        static void OnIsDragSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var element = (UIElement)d;
+            element.PreviewMouseLeftButtonDown -= DragSource_PreviewMouseLeftButtonDown;
+            element.PreviewMouseMove -= DragSource_PreviewMouseMove;
+            element.PreviewMouseLeftButtonUp -= DragSource_PreviewMouseLeftButtonUp;
+            if ((bool)e.NewValue && d is ItemsControl)
+            {
+                element.PreviewMouseLeftButtonDown += DragSource_PreviewMouseLeftButtonDown;
+                element.PreviewMouseMove += DragSource_PreviewMouseMove;
+                element.PreviewMouseLeftButtonUp += DragSource_PreviewMouseLeftButtonUp;
+            }
+        }
+
+        static void DragSource_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var itemsControl = (ItemsControl)sender;
+            var container = itemsControl.ContainerFromElement((DependencyObject)e.OriginalSource);
+            var item = container == null ? null : itemsControl.ItemContainerGenerator.ItemFromContainer(container);
+            pressed = item == null ? null : new DragInfo { SourceItem = item, SourceIndex = itemsControl.ItemContainerGenerator.IndexFromContainer(container), SourceItems = new[] { item }, SourceCollection = itemsControl.ItemsSource };
+            pressedAt = e.GetPosition(itemsControl);
+        }
+
+        static void DragSource_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e) => pressed = null;
+
+        /// <summary>Past the system's minimum drag distance the pressed item is dragged, carried under the drag info's format.</summary>
+        static void DragSource_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            var moved = e.GetPosition((IInputElement)sender) - pressedAt;
+            if (pressed == null || e.LeftButton != MouseButtonState.Pressed || (System.Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance && System.Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance))
+                return;
+            dragged = pressed;
+            pressed = null;
+            new DefaultDragHandler().StartDrag(dragged);
+            System.Windows.DragDrop.DoDragDrop((DependencyObject)sender, new DataObject(dragged.DataFormat.Name, dragged.Data), dragged.Effects);
+            dragged = null;
+        }
+
+        static void OnIsDropTargetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var element = (UIElement)d;
+            element.AllowDrop = (bool)e.NewValue;
+            element.DragEnter -= DropTarget_DragEvent;
+            element.DragOver -= DropTarget_DragEvent;
+            element.DragLeave -= DropTarget_DragEvent;
+            element.Drop -= DropTarget_DragEvent;
+            if ((bool)e.NewValue)
+            {
+                element.DragEnter += DropTarget_DragEvent;
+                element.DragOver += DropTarget_DragEvent;
+                element.DragLeave += DropTarget_DragEvent;
+                element.Drop += DropTarget_DragEvent;
+            }
+        }
+
+        /// <summary>Hands the drag event, as a drop info, to the element's drop handler (the default one when none is set).</summary>
+        static void DropTarget_DragEvent(object sender, DragEventArgs e)
+        {
+            var dropInfo = new DropInfo(sender, e, dragged, EventType.Bubbled);
+            var handler = GetDropHandler((UIElement)sender) ?? new DefaultDropHandler();
+            if (e.RoutedEvent == UIElement.DragEnterEvent)
+                handler.DragEnter(dropInfo);
+            else if (e.RoutedEvent == UIElement.DragOverEvent)
+                handler.DragOver(dropInfo);
+            else if (e.RoutedEvent == UIElement.DragLeaveEvent)
+                handler.DragLeave(dropInfo);
+            else
+                handler.Drop(dropInfo);
+            e.Effects = dropInfo.Effects;
+            e.Handled = true;
+        }
     }
 }
 
