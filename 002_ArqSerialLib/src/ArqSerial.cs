@@ -726,10 +726,13 @@ namespace ArqSerialLib
         private void SendDatagram(DataGram datagram, bool isRetry = false)
         {
             var data = datagram.GetData().ToArray();
-            // Queued before writing so an ack arriving right after the write finds it.
-            if (!isRetry)
-                this.SentDatagrams.Enqueue(datagram);
-            SerialWrite(data);
+            lock (lockObj)
+            {
+                // Queued before writing so an ack arriving right after the write finds it.
+                if (!isRetry)
+                    this.SentDatagrams.Enqueue(datagram);
+                SerialWrite(data);
+            }
         }
 
         // Write data to the serial port and flush the base stream.
