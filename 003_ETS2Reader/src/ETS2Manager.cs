@@ -97,11 +97,11 @@ namespace ETS2Reader
 				{
 					// The null check is on the new sample only; the old sample's deflection array
 					// is indexed without a check.
-					if (data.GameNewData.Raw?.TruckWheels?.SuspensionDeflection != null )
+					if (data.GameNewData.Raw?.TruckWheels?.SuspensionDeflection != null && data.NewData.PacketTime != data.OldData.PacketTime)
 					{
 						// The change in deflection is divided by the time between packets; a 0.02
 						// change over 0.2 s gives 0.1 per second. If both samples share a packet
-						// time, the divisor is zero.
+						// time, the value is left at its default.
 						ret.SuspensionVelocity[i] = (data.GameNewData.Raw.TruckWheels.SuspensionDeflection[i] - data.GameOldData.Raw.TruckWheels.SuspensionDeflection[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
 					}
 				}
