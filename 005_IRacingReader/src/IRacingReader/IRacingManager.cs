@@ -12,6 +12,7 @@ using TaltaZa.Extensions;
 using static SimHub.Logging;
 using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
+using System.Globalization;
 using ICarsReader;
 using GameReaderCommon.Feedback;
 
@@ -70,9 +71,9 @@ namespace IRacingReader
             // The pit limit string is expected as "<number> kph" or "<number> mph", and mph is
             // converted to km/h. Any other format returns null.
             var limit = NewData?.Raw?.SessionData?.WeekendInfo?.TrackPitSpeedLimit ?? "";
-            if (limit.EndsWith(" kph", StringComparison.InvariantCultureIgnoreCase) && double.TryParse(limit.Replace(" kph", ""), out double kph))
+            if (limit.EndsWith(" kph", StringComparison.InvariantCultureIgnoreCase) && double.TryParse(limit.Replace(" kph", ""), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double kph))
                 return kph;
-            if (limit.EndsWith(" mph", StringComparison.InvariantCultureIgnoreCase) && double.TryParse(limit.Replace(" mph", ""), out double mph))
+            if (limit.EndsWith(" mph", StringComparison.InvariantCultureIgnoreCase) && double.TryParse(limit.Replace(" mph", ""), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double mph))
                 return mph * 1.60934;
             return null;
         }
@@ -131,7 +132,7 @@ namespace IRacingReader
             if (length.EndsWith(" km"))
             {
                 double km = 0;
-                if (double.TryParse(length.Replace(" km", ""), out km))
+                if (double.TryParse(length.Replace(" km", ""), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out km))
                     return km * 1000;
             }
             return 0;
@@ -223,7 +224,7 @@ namespace IRacingReader
             var tel = new Telemetry(this.sampletelemetry.Count);
             foreach (var item in this.sampletelemetry)
             {
-                if (item.Value.GetType().IsArray)
+                if (item.Value?.GetType().IsArray == true)
                 {
                     tel.Add(item.Key, item.Value);
                 }
