@@ -29,6 +29,7 @@ namespace SimHub.Bluetooth
 
         private BluetoothLEDevice bluetoothLEDevice = null;
         private BluetoothLEAdvertisementWatcher watcher;
+        private readonly object deviceLock = new object();
 
         // Can have many services and characteristics
         private HashSet<GattDeviceService> usedServices=new HashSet<GattDeviceService>(); 
@@ -82,6 +83,8 @@ namespace SimHub.Bluetooth
         /// </summary>
         internal ServiceCharacteristicTuple GetCharacteristic(Guid serviceuuid, Guid characteristicuuid)
         {
+            lock (deviceLock)
+            {
             if (bluetoothLEDevice == null)
                 return null;
 
@@ -112,6 +115,7 @@ namespace SimHub.Bluetooth
                 }
             }
             return null;
+            }
         }
 
         /// <summary>
@@ -121,17 +125,20 @@ namespace SimHub.Bluetooth
         /// </summary>
         protected virtual void ResetDevice()
         {
-            bluetoothLEDevice?.Dispose();
-            bluetoothLEDevice = null;
-            foreach (var service in usedServices.ToList())
+            lock (deviceLock)
             {
-                service.Dispose();
-                service.Session?.Dispose();
-                usedServices.Remove(service);
-            };
-            foreach(var list in usedCharacteristics.ToList())
-            {
-                usedCharacteristics.Remove(list);
+                bluetoothLEDevice?.Dispose();
+                bluetoothLEDevice = null;
+                foreach (var service in usedServices.ToList())
+                {
+                    service.Dispose();
+                    service.Session?.Dispose();
+                    usedServices.Remove(service);
+                };
+                foreach(var list in usedCharacteristics.ToList())
+                {
+                    usedCharacteristics.Remove(list);
+                }
             }
         }
 
@@ -186,11 +193,14 @@ namespace SimHub.Bluetooth
         /// </summary>
         private void OnAdvertisementReceived(BluetoothLEAdvertisementWatcher sender, BluetoothLEAdvertisementReceivedEventArgs args)
         {
-            if (bluetoothLEDevice==null || bluetoothLEDevice.ConnectionStatus == Windows.Devices.Bluetooth.BluetoothConnectionStatus.Disconnected)
+            lock (deviceLock)
             {
-                if (args.BluetoothAddress == Address)
+                if (bluetoothLEDevice==null || bluetoothLEDevice.ConnectionStatus == Windows.Devices.Bluetooth.BluetoothConnectionStatus.Disconnected)
                 {
-                    ConnectToDevice();
+                    if (args.BluetoothAddress == Address)
+                    {
+                        ConnectToDevice();
+                    }
                 }
             }
         }
