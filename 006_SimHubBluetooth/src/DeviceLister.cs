@@ -116,14 +116,16 @@ namespace SimHub.Bluetooth
                     return null;
                 }
 
-                // A retried device reuses its earlier entry, so newly read services are appended
-                // to the same list.
+                // A retried device reuses its earlier entry; its service list is emptied and read
+                // again into the same list.
                 var lightDevice = DiscoveredDevices.FirstOrDefault(i => i.Id == deviceId) ?? new BTDevice
                 {
                     Name = device.Name,
                     Id = device.DeviceId,
                     BluetoothAdress = device.BluetoothAddress
                 };
+
+                lightDevice.Services.Clear();
 
                 // With UseHardScan set, services are read from the device itself instead of the
                 // system cache.
