@@ -118,6 +118,8 @@ namespace SimHub.Bluetooth
         {
             bluetoothLEDevice?.Dispose();
             bluetoothLEDevice = null;
+            hrCharacteristic = null;
+            hrService = null;
             foreach (var list in usedServices.ToList())
             {
                 list.Dispose();
@@ -171,14 +173,21 @@ namespace SimHub.Bluetooth
                     if (this.hrCharacteristic != null)
                     {
                         this.hrCharacteristic.ValueChanged += Characteristic_ValueChanged;
-                        // If enabling notifications fails the recorded services are closed, yet
-                        // the device is still stored below.
+                        // If enabling notifications fails the recorded services and the device
+                        // are closed, so a later attempt can retry.
                         if (this.hrCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.Notify).GetAwaiter().GetResult() != GattCommunicationStatus.Success)
+                        {
                             CloseDevice();
-                        bluetoothLEDevice = device;
+                            device.Dispose();
+                        }
+                        else
+                            bluetoothLEDevice = device;
                     }
                     else
+                    {
                         CloseDevice();
+                        device.Dispose();
+                    }
                 }
 
                 // A Dispose during the connect attempt releases whatever was opened.
