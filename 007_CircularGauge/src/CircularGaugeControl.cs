@@ -1054,7 +1054,7 @@ namespace CircularGauge
             var _startValue = Math.Min(OptimalRangeStartValue, OptimalRangeEndValue);
             var _endValue = Math.Min(OptimalRangeEndValue, _maxValue);
             _startValue = Math.Max(_startValue, _minValue);
-            if (_startValue < 0) { _startPadding = Math.Abs(Math.Abs(_startValue) * _anglePerUnit); } else { _startPadding = (_startValue - _minValue) * _anglePerUnit; }
+            if (_startValue < 0) { _startPadding = Math.Abs((_startValue - _minValue) * _anglePerUnit); } else { _startPadding = (_startValue - _minValue) * _anglePerUnit; }
             if (_endValue < 0) { _endPadding = Math.Abs((_endValue - _minValue) * _anglePerUnit); } else { _endPadding = (_endValue - _minValue) * _anglePerUnit; }
             var _endAngle = ScaleStartAngle + ScaleSweepAngle;
             var _startArcAngle = ScaleStartAngle + _startPadding;
