@@ -133,8 +133,8 @@ namespace GameReaderCommon
             double dt = arr[i1].t - arr[i0].t;
             if (dt <= 0) return (YawRate, PitchRate, RollRate);
 
-            // Clamp dt to avoid spikes after pause
-            dt = Math.Min(dt, MaxDtClampSeconds);
+            // Clamp the smoothing step to avoid spikes after pause; the rate uses the real window dt
+            dtCall = Math.Min(dtCall, MaxDtClampSeconds);
 
             // Every step inside the window is checked, not just its two ends, so a jump and a jump
             // back still count as a discontinuity.
