@@ -210,8 +210,7 @@ namespace GameReaderCommon {
                     //determine what portion of the distance between the two is
                     var valuea = CarCoordinates[idx];
                     var valueb = CarCoordinates[idx + 1];
-                    // The ratio is meant to be the fraction of the segment covered from valuea
-                    // toward valueb.
+                    // The ratio runs from 0 at valueb to 1 at valuea, the order offset takes.
                     var ratio = MathExtensions.Offset(valueb.TrackPositionPercent, valuea.TrackPositionPercent, LapPercent, true);
                     //return the offset between them with the offset ratio added
                     return new double[] { offset(valuea.Value, valueb.Value, ratio, 0), offset(valuea.Value, valueb.Value, ratio, 1), offset(valuea.Value, valueb.Value, ratio, 2) };
@@ -460,9 +459,11 @@ namespace GameReaderCommon {
                     var distY = lastPos.Value[1] - lastPos2.Value[1];
                     var distZ = lastPos.Value[2] - lastPos2.Value[2];
                     var timeFromEnd = 1 - lastPos.TrackPositionPercent;
-                    // Example: last=0.98 and prev=0.97 give 0.01*0.02=0.0002 of the last step, so
-                    // the point is barely moved along.
-                    var distDiff = (lastPos.TrackPositionPercent - lastPos2.TrackPositionPercent) * timeFromEnd;
+                    // Example: last=0.98 and prev=0.97 give 0.02/0.01=2 of the last step, so
+                    // the point is moved along to the end of the lap. A step with no progress
+                    // (a repeated sample) moves it nowhere.
+                    var step = lastPos.TrackPositionPercent - lastPos2.TrackPositionPercent;
+                    var distDiff = step > 0 ? timeFromEnd / step : 0;
 
                     @record.CarCoordinates.Add(new PositionItem() {
                         Key = lastPos.Key.Add(TimeSpan.FromMilliseconds(1)),
@@ -491,8 +492,9 @@ namespace GameReaderCommon {
                     var distX = firstPos.Value[0] - firstPos2.Value[0];
                     var distY = firstPos.Value[1] - firstPos2.Value[1];
                     var distZ = firstPos.Value[2] - firstPos2.Value[2];
-                    var timeFromEnd = 1 - firstPos.TrackPositionPercent;
-                    var distDiff = (firstPos.TrackPositionPercent - firstPos2.TrackPositionPercent) * timeFromEnd;
+                    var timeFromEnd = firstPos.TrackPositionPercent;
+                    var step = firstPos2.TrackPositionPercent - firstPos.TrackPositionPercent;
+                    var distDiff = step > 0 ? timeFromEnd / step : 0;
 
                     // Key goes 1 ms back so the Key order stays incremental.
                     @record.CarCoordinates.Insert(0, new PositionItem() {
