@@ -138,9 +138,9 @@ namespace GameReaderCommon
 
         public IGameInstallManager CreateInstance()
         {
-            // IsAssignableFrom(null) is false, so when no manager type is given the else branch
-            // runs, and WarningMessage and PackageName are not applied.
-            if (typeof(GamePakInstallManager).IsAssignableFrom(PakManagerType))
+            // When no manager type is given, a GamePakInstallManager is created and
+            // WarningMessage and PackageName are applied.
+            if (PakManagerType == null || typeof(GamePakInstallManager).IsAssignableFrom(PakManagerType))
             {
                 var instance = PakManagerType == null ? new GamePakInstallManager(PakPath) : (GamePakInstallManager)Activator.CreateInstance(PakManagerType, PakPath);
                 instance.WarningMessage = WarningMessage;
@@ -149,14 +149,7 @@ namespace GameReaderCommon
             }
             else
             {
-                if (PakManagerType == null)
-                {
-                    return new GamePakInstallManager(PakPath);
-                }
-                else
-                {
-                    return (IGameInstallManager)Activator.CreateInstance(PakManagerType, PakPath);
-                }
+                return (IGameInstallManager)Activator.CreateInstance(PakManagerType, PakPath);
             }
         }
     }
