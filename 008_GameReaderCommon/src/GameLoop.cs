@@ -111,7 +111,7 @@ namespace GameReaderCommon {
                     lock (this) {
                         interval = value;
                         // Example: a value of 10 ms gives 100 fps, which is clamped to 60.
-                        this.TargetFramerate = (int)System.Math.Round(System.Math.Min(1000.0 / value, 60.0), 0); //60 frames per second is the target, no more
+                        this.TargetFramerate = System.Math.Max(1, (int)System.Math.Round(System.Math.Min(1000.0 / value, 60.0), 0)); //60 frames per second is the target, no more
                         // id restarts at 1 and the stopwatch restarts, so the schedule begins
                         // again from now at the new rate.
                         id = 1;
@@ -129,6 +129,11 @@ namespace GameReaderCommon {
                 // Setting this to false while stopped briefly starts a thread that exits on the
                 // next check.
                 if (Exit) {
+                    if (loopThread == Thread.CurrentThread) {
+                        Exit = !value;
+                        return;
+                    }
+                    loopThread?.Join();
                     Exit = false;
                     StartThread();
                 }
