@@ -1744,7 +1744,7 @@ namespace GameReaderCommon
             }
             if (data.NewData != null && data.NewData.MaxFuel > 0)
             {
-                data.NewData.FuelPercent = data.NewData.FuelRaw / data.NewData.MaxFuel * 100;
+                data.NewData.FuelPercent = (GD_EmulateFuel() ? data.NewData.FuelRaw : data.NewData.Fuel) / data.NewData.MaxFuel * 100;
             }
 
             // The stint distance starts again at zero while in the pit or pit lane.
