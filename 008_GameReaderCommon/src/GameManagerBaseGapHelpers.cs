@@ -25,7 +25,7 @@ namespace GameReaderCommon
                 {
                     // CurrentLapHighPrecision is laps plus fraction, so multiplying by track
                     // length gives total distance covered in the session.
-                    var timeaccurate = leader.DeltaStore?.GetTimeAt(i.CurrentLapHighPrecision.Value * trackLength);
+                    var timeaccurate = i.CurrentLapHighPrecision == null ? null : leader.DeltaStore?.GetTimeAt(i.CurrentLapHighPrecision.Value * trackLength);
 
                     if (timeaccurate != null)
                     {
