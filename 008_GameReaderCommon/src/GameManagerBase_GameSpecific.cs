@@ -40,8 +40,8 @@ namespace GameReaderCommon
                 {
                     targets = cached.UDPForwardTargets;
                 }
-                // A debugger break occurs when a port is changed after a reader existed.
-                if (_UDPPort != 0 && this.datareader != null)
+                // A debugger break occurs, when a debugger is attached, when a port is changed after a reader existed.
+                if (_UDPPort != 0 && this.datareader != null && System.Diagnostics.Debugger.IsAttached)
                 {
                     System.Diagnostics.Debugger.Break();
                 }
