@@ -46,7 +46,7 @@ namespace GameReaderCommon.GameSettings.Car
         {
             var settings = LastCarSettings;
             // Per-gear mode is only toggled for a real car, never for the shared placeholder.
-            if (settings != defaultSettings)
+            if (settings != null && settings != defaultSettings)
             {
                 settings.EnablePerGearRedline = !settings.EnablePerGearRedline;
                 PerGearRedlineModeChanged?.Invoke(this, settings.CarModel, settings.EnablePerGearRedline);
@@ -62,7 +62,7 @@ namespace GameReaderCommon.GameSettings.Car
         {
             var carSetting = LastCarSettings;
             //<= 100
-            if (carSetting == defaultSettings)
+            if (carSetting == null || carSetting == defaultSettings)
             {
                 // Percentage mode wraps: e.g. at 95 with step 10, 105 exceeds 100, so it returns
                 // to 60.
@@ -138,7 +138,7 @@ namespace GameReaderCommon.GameSettings.Car
         {
             //<=100
             var carSetting = LastCarSettings;
-            if (carSetting == defaultSettings)
+            if (carSetting == null || carSetting == defaultSettings)
             {
                 // Percentage mode wraps downward: going below 60 jumps back to 100.
                 if (GameSettings.RedLinePercent - GameSettings.RedlineChangeStepPercent < redlineMini)
@@ -250,7 +250,7 @@ namespace GameReaderCommon.GameSettings.Car
         private void RebuildCarIndex()
         {
             // Keyed by lower-cased car id; for duplicate ids only the first entry is kept.
-            carIndex = GameSettings.CarSettings.GroupBy(i => i.CarId).ToDictionary(i => i.Key.ToLower(), i => i.First());
+            carIndex = GameSettings.CarSettings.GroupBy(i => i.CarId.ToLower()).ToDictionary(i => i.Key, i => i.First());
         }
 
         [JsonIgnore]
