@@ -132,8 +132,8 @@ namespace GameReaderCommon
 
         internal TimeSpan GetLastSectorTime()
         {
-            // Orders by ascending SectorIndex, so the lowest-index stored sector is the one taken.
-            var lastSectorTime = SectorTimes.Data.Select(i => i.Value).OrderBy(i => i.SectorIndex).FirstOrDefault()?.SectorTime;
+            // Orders by descending SectorIndex, so the highest-index stored sector is the one taken.
+            var lastSectorTime = SectorTimes.Data.Select(i => i.Value).OrderByDescending(i => i.SectorIndex).FirstOrDefault()?.SectorTime;
             return lastSectorTime ?? TimeSpan.Zero;
         }
 
