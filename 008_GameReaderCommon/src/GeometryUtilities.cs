@@ -49,8 +49,8 @@ namespace GameReaderCommon
 
         public static EulerAngle ToEulerAngle(double X, double Y, double Z, double W, bool asRadians = false)
         {
-            // asRadians is not passed on, so this overload always gives degrees.
-            return ToEulerAngle(new Quaternion { W = W, X = X, Y = Y, Z = Z }, false);
+            // asRadians is passed on to the quaternion overload.
+            return ToEulerAngle(new Quaternion { W = W, X = X, Y = Y, Z = Z }, asRadians);
         }
         public static EulerAngle ToEulerAngle(Quaternion q, bool asRadians = false)
         {
@@ -86,13 +86,19 @@ namespace GameReaderCommon
             angles.Roll = (float)Math.Atan2(2 * q.X * q.W - 2 * q.Y * q.Z, -sqx + sqy - sqz + sqw);
 
             EulerAngle result = new EulerAngle();
-            // In this path Pitch and Roll come out swapped, and with asRadians true the result
-            // stays all zero. Callers may depend on both.
+            // In this path Pitch and Roll come out swapped, in degrees or radians alike. Callers
+            // may depend on it.
             if (!asRadians)
             {
                 result.Yaw = RadianToDegree(angles.Yaw);
                 result.Pitch = RadianToDegree(angles.Roll);
                 result.Roll = RadianToDegree(angles.Pitch);
+            }
+            else
+            {
+                result.Yaw = angles.Yaw;
+                result.Pitch = angles.Roll;
+                result.Roll = angles.Pitch;
             }
 
 
