@@ -21,7 +21,7 @@ namespace GameReaderCommon
             // A null result from the file read leaves an empty store.
             MaxStore = SettingsPath.FromJsonFile<Dictionary<string, double>>() ?? new Dictionary<string, double>();
 
-            if (MaxStore.Keys.Any(i => !string.IsNullOrEmpty(i) || !(i ?? "").StartsWith("UNKNOW")))
+            if (MaxStore.Keys.Any(i => string.IsNullOrEmpty(i) || (i ?? "").StartsWith("UNKNOW")))
                 MaxStore.Clear();
         }
 
