@@ -181,7 +181,8 @@ namespace GameReaderCommon
         private bool TryResolve(bool fromBaseAddress, ulong[] chain, out ulong finalAddress)
         {
             // With a base, e.g. {0x100, 0x20, 0x8}: read at base+0x100 to get p1, read at p1+0x20
-            // to get p2, result p2+0x8. Pointers are always read as 8 bytes.
+            // to get p2, result p2+0x8. Pointers are read as 8 bytes for a 64-bit target and 4
+            // bytes for a 32-bit one.
             finalAddress = 0;
 
             if (chain == null || chain.Length == 0)
@@ -212,11 +213,11 @@ namespace GameReaderCommon
                 {
                     ulong ptr = current + chain[i];
                     byte[] bytes;
-                    if (!TryRead(ptr, 8, out bytes))
+                    if (!TryRead(ptr, _targetIs64Bit ? 8UL : 4UL, out bytes))
                     {
                         return false;
                     }
-                    current = BitConverter.ToUInt64(bytes, 0);
+                    current = _targetIs64Bit ? BitConverter.ToUInt64(bytes, 0) : BitConverter.ToUInt32(bytes, 0);
                     // A null pointer ends the walk as a failure instead of reading near zero.
                     if (current == 0)
                     {
@@ -245,12 +246,12 @@ namespace GameReaderCommon
                     ulong ptr = current + chain[i];
                     byte[] bytes;
 
-                    if (!TryRead(ptr, 8, out bytes))
+                    if (!TryRead(ptr, _targetIs64Bit ? 8UL : 4UL, out bytes))
                     {
                         return false;
                     }
 
-                    current = BitConverter.ToUInt64(bytes, 0);
+                    current = _targetIs64Bit ? BitConverter.ToUInt64(bytes, 0) : BitConverter.ToUInt32(bytes, 0);
 
                     if (current == 0)
                     {
@@ -488,9 +489,9 @@ namespace GameReaderCommon
                 else
                 {
                     int bytesRead;
-                    // The checked cast throws for addresses above long.MaxValue; the catch below
+                    // The checked cast throws for addresses above uint.MaxValue; the catch below
                     // turns that into false.
-                    IntPtr ptr = new IntPtr(checked((long)address));
+                    IntPtr ptr = new IntPtr(unchecked((int)checked((uint)address)));
 
                     if (ReadProcessMemory(_hProcess, ptr, buffer, (int)size, out bytesRead))
                     {
