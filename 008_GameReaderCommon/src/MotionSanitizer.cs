@@ -37,10 +37,12 @@ namespace GameReaderCommon
             if (!_stopwatch.IsRunning) _stopwatch.Start();
             var now = _stopwatch.Elapsed.TotalSeconds;
             // dt is wall-clock time between calls, not game time. A zero or negative gap is raised
-            // to 1 ms so MaxAccel * dt always allows some movement.
+            // to 1 ms so MaxAccel * dt always allows some movement. A long gap is capped at
+            // 1 / SettleFactor so a single step cannot carry roll far past its target.
             double dt = now - _lastTimestamp;
             _lastTimestamp = now;
             if (dt <= 0) dt = 0.001;
+            dt = Math.Min(dt, 1.0 / SettleFactor);
 
             // The first sample after construction or Reset seeds the accumulators and comes back
             // unfiltered. Otherwise the first delta would be measured from 0.
