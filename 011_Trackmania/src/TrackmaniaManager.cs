@@ -851,7 +851,7 @@ namespace Trackmania
                     az = (newVz - oldVz) / (float)oldDt_ms;
                 }
             }
-            else
+            else if (NewData.Raw.Race.State != MMF.ERaceState.ERaceState_Running)
             {
                 // Clearing this makes the next running sample start fresh and skip one difference.
                 newDt = null;
