@@ -148,7 +148,7 @@ namespace GSIReader.CSGO
         // clock. At 12.5 s after plant it reads 27.5, and it goes negative after 40 s.
         if (this.NewData.Raw.Round.Bomb == BombState.Planted)
         {
-          if (this.OldData.Raw.Round?.Bomb != BombState.Planted)
+          if (this.OldData?.Raw?.Round?.Bomb != BombState.Planted)
           {
             lastBombStart = DateTime.Now;
           }
