@@ -97,6 +97,7 @@ namespace GSIReader.EliteDangerous
             {
                 Directory.CreateDirectory(LocalDir);
                 Directory.CreateDirectory(Path.Combine(LocalDir, "Override"));
+                Directory.CreateDirectory(Path.Combine(LocalDir, "Offsets"));
                 // An update failure is logged and loading carries on with whatever is already on
                 // disk.
                 await EnsureLatestOffsetsByCommitAsync().ConfigureAwait(false);
