@@ -36,6 +36,8 @@ namespace GSIReader.Fernbus.Models
 
         private object lockObj = new object();
 
+        private bool running;
+
         public FernbusReader()
         {
             PollTimer = new Timer(5000);
@@ -44,13 +46,31 @@ namespace GSIReader.Fernbus.Models
 
         public void Dispose()
         {
-            PollTimer.Stop();
-            PollTimer.Dispose();
+            lock (lockObj)
+            {
+                running = false;
+                PollTimer.Stop();
+                PollTimer.Dispose();
+            }
         }
 
-        public void Start() => PollTimer.Enabled = true;
+        public void Start()
+        {
+            lock (lockObj)
+            {
+                running = true;
+                PollTimer.Enabled = true;
+            }
+        }
 
-        public void Stop() => PollTimer.Enabled = false;
+        public void Stop()
+        {
+            lock (lockObj)
+            {
+                running = false;
+                PollTimer.Enabled = false;
+            }
+        }
 
         private void PollTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -82,7 +102,11 @@ namespace GSIReader.Fernbus.Models
                 }
             }
 
-            PollTimer.Start();
+            lock (lockObj)
+            {
+                if (running)
+                    PollTimer.Start();
+            }
         }
 
         /// <summary>
