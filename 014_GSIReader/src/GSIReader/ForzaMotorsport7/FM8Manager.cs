@@ -193,10 +193,10 @@ namespace GSIReader.ForzaMotorsport7
                 output.WheelsOnKerbs[FeedbackData.REAR_LEFT_WHEEL] = data.GameNewData.Raw.WheelOnRumbleStripRearLeft > 0;
                 output.WheelsOnKerbs[FeedbackData.REAR_RIGHT_WHEEL] = data.GameNewData.Raw.WheelOnRumbleStripRearRight > 0;
 
-                output.WheelRPS[FeedbackData.FRONT_LEFT_WHEEL] = data.GameNewData.Raw.WheelRotationSpeedFrontLeft / 2.0f * Math.PI;
-                output.WheelRPS[FeedbackData.FRONT_RIGHT_WHEEL] = data.GameNewData.Raw.WheelRotationSpeedFrontRight / 2.0f * Math.PI;
-                output.WheelRPS[FeedbackData.REAR_LEFT_WHEEL] = data.GameNewData.Raw.WheelRotationSpeedRearLeft / 2.0f * Math.PI;
-                output.WheelRPS[FeedbackData.REAR_RIGHT_WHEEL] = data.GameNewData.Raw.WheelRotationSpeedRearRight / 2.0f * Math.PI;
+                output.WheelRPS[FeedbackData.FRONT_LEFT_WHEEL] = data.GameNewData.Raw.WheelRotationSpeedFrontLeft / (2.0f * Math.PI);
+                output.WheelRPS[FeedbackData.FRONT_RIGHT_WHEEL] = data.GameNewData.Raw.WheelRotationSpeedFrontRight / (2.0f * Math.PI);
+                output.WheelRPS[FeedbackData.REAR_LEFT_WHEEL] = data.GameNewData.Raw.WheelRotationSpeedRearLeft / (2.0f * Math.PI);
+                output.WheelRPS[FeedbackData.REAR_RIGHT_WHEEL] = data.GameNewData.Raw.WheelRotationSpeedRearRight / (2.0f * Math.PI);
 
                 // The arguments are given in the order Z, X, Y, so the game's Z axis is supplied
                 // first to LocalVelocity.
