@@ -172,10 +172,10 @@ namespace GSIReader.ForzaMotorsport7
                 output.WheelsOnKerbs[FeedbackData.REAR_LEFT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelOnRumbleStripRearLeft > 0;
                 output.WheelsOnKerbs[FeedbackData.REAR_RIGHT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelOnRumbleStripRearRight > 0;
 
-                output.WheelRPS[FeedbackData.FRONT_LEFT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelRotationSpeedFrontLeft / 2.0f * Math.PI;
-                output.WheelRPS[FeedbackData.FRONT_RIGHT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelRotationSpeedFrontRight / 2.0f * Math.PI;
-                output.WheelRPS[FeedbackData.REAR_LEFT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelRotationSpeedRearLeft / 2.0f * Math.PI;
-                output.WheelRPS[FeedbackData.REAR_RIGHT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelRotationSpeedRearRight / 2.0f * Math.PI;
+                output.WheelRPS[FeedbackData.FRONT_LEFT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelRotationSpeedFrontLeft / (2.0f * Math.PI);
+                output.WheelRPS[FeedbackData.FRONT_RIGHT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelRotationSpeedFrontRight / (2.0f * Math.PI);
+                output.WheelRPS[FeedbackData.REAR_LEFT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelRotationSpeedRearLeft / (2.0f * Math.PI);
+                output.WheelRPS[FeedbackData.REAR_RIGHT_WHEEL] = data.GameNewData.Raw.GetCommon().WheelRotationSpeedRearRight / (2.0f * Math.PI);
 
                 // Arguments are given in Z, X, Y order, with game Z supplied first.
                 output.LocalVelocity = new LocalVelocity(data.GameNewData.Raw.GetCommon().VelocityZ, data.GameNewData.Raw.GetCommon().VelocityX, data.GameNewData.Raw.GetCommon().VelocityY);
