@@ -85,11 +85,12 @@ namespace GSIReader.Furidashi
             if (data.GameRunning && data.GameOldData != null)
             {
                 // Absolute travel change divided by the time between packets; 0.01 over 0.02 s
-                // gives 0.5 per second. Equal packet times divide by zero.
-                result.FrontLeftSuspensionVelocity = data.GameOldData != null ? Math.Abs(data.GameNewData.Raw.suspension_FL - data.GameOldData.Raw.suspension_FL) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds : 0;
-                result.FrontRightSuspensionVelocity = data.GameOldData != null ? Math.Abs(data.GameNewData.Raw.suspension_FR - data.GameOldData.Raw.suspension_FR) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds : 0;
-                result.RearLeftSuspensionVelocity = data.GameOldData != null ? Math.Abs(data.GameNewData.Raw.suspension_RL - data.GameOldData.Raw.suspension_RL) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds : 0;
-                result.RearRightSuspensionVelocity = data.GameOldData != null ? Math.Abs(data.GameNewData.Raw.suspension_RR - data.GameOldData.Raw.suspension_RR) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds : 0;
+                // gives 0.5 per second. Equal packet times give 0.
+                double dt = (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                result.FrontLeftSuspensionVelocity = data.GameOldData != null && dt != 0 ? Math.Abs(data.GameNewData.Raw.suspension_FL - data.GameOldData.Raw.suspension_FL) / dt : 0;
+                result.FrontRightSuspensionVelocity = data.GameOldData != null && dt != 0 ? Math.Abs(data.GameNewData.Raw.suspension_FR - data.GameOldData.Raw.suspension_FR) / dt : 0;
+                result.RearLeftSuspensionVelocity = data.GameOldData != null && dt != 0 ? Math.Abs(data.GameNewData.Raw.suspension_RL - data.GameOldData.Raw.suspension_RL) / dt : 0;
+                result.RearRightSuspensionVelocity = data.GameOldData != null && dt != 0 ? Math.Abs(data.GameNewData.Raw.suspension_RR - data.GameOldData.Raw.suspension_RR) / dt : 0;
                 // The game sends one traction-loss value, so all four wheels share it.
                 result.WheelSlip[0] = result.WheelSlip[1] = result.WheelSlip[2] = result.WheelSlip[3] = data.GameNewData.Raw.traction_loss;
             }
