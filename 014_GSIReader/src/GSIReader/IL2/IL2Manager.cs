@@ -61,7 +61,7 @@ namespace GSIReader.IL2
 
         protected override double? GD_AccelerationSway()
         {
-            return NewData.Raw.MotionOutput.Acc_y;
+            return NewData.Raw.MotionOutput.Acc_z;
         }
 
         protected override double? GD_AccelerationHeave()
@@ -248,6 +248,7 @@ namespace GSIReader.IL2
                     }
 
                 }
+                lastContactscount = res.FlightGroundContactsCount;
                 // Keeps the signed value with the largest magnitude, and an empty side gives 0.
                 // Example: left values -3 and 2 yield -3, so the Ms slot gets -0.3. Slots 2 and 3
                 // repeat the left and right values.
