@@ -300,7 +300,8 @@ namespace GSIReader.IL2
                                                 // Stops in an attached debugger when an indicator ID
                                                 // is not recognised. The indicator is still recorded
                                                 // below.
-                                                System.Diagnostics.Debugger.Break();
+                                                if (System.Diagnostics.Debugger.IsAttached)
+                                                    System.Diagnostics.Debugger.Break();
                                                 break;
 
                                         }
@@ -313,10 +314,11 @@ namespace GSIReader.IL2
                                     for (int evtIdx = 0; evtIdx < telemetry.numOfEvents && reader.BaseStream.Position != reader.BaseStream.Length; evtIdx++)
                                     {
                                         var evtID = reader.ReadUInt16().ToEventID();
-                                        // evtSize is only recorded. Each case's own reads decide
-                                        // how many bytes it consumes, so every case must read
-                                        // exactly its payload for the next event to line up.
+                                        // evtSize is the payload length. After each case the
+                                        // stream is moved to the end of the payload, so the next
+                                        // event lines up whatever the case itself read.
                                         var evtSize = reader.ReadByte();
+                                        var evtStart = reader.BaseStream.Position;
                                         switch (evtID)
                                         {                                       
                                             case EventID.SET_FOCUS:
@@ -662,6 +664,7 @@ namespace GSIReader.IL2
                                                 }
                                                 break;
                                         }
+                                        reader.BaseStream.Position = evtStart + evtSize;
                                     }
 
                                     // Commit only after the whole packet decoded, so a failure
@@ -692,7 +695,7 @@ namespace GSIReader.IL2
 
         private void ResetMotorsOverflow(SIndicator ind)
         {
-            for (int i = ind.values.Length + 1; i < LatestData.Engines.Length; i++)
+            for (int i = ind.values.Length; i < LatestData.Engines.Length; i++)
             {
                 LatestData.Engines[i].IsInstalled = false;
             }
@@ -700,7 +703,7 @@ namespace GSIReader.IL2
 
         private void ResetLandingGearsOverflow(SIndicator ind)
         {
-            for (int i = ind.values.Length + 1; i < LatestData.LandingGears.Length; i++)
+            for (int i = ind.values.Length; i < LatestData.LandingGears.Length; i++)
             {
                 LatestData.LandingGears[i].IsInstalled = false;
             }
