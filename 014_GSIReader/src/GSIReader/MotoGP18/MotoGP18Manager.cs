@@ -223,7 +223,7 @@ namespace GSIReader.MotoGP18
 			//"start" of the race
             return laptime;
 
-			if (laptime < (OldData?.LastLapTime ?? TimeSpan.Zero))
+			if (laptime < (OldData?.BestLapTime ?? TimeSpan.Zero))
 				return laptime;
 			return OldData?.BestLapTime ?? TimeSpan.Zero;
         }
