@@ -124,12 +124,12 @@ namespace GSIReader.NascarHeat {
         }
 
         protected override double GD_TyreWearRearLeft() {
-            // Both rear wheels reuse the front tyre indices 0 and 1.
-            return NewData.Raw.CarComponentStatus.TireStatus[0].Wear * 100;
+            // The rear wheels use tyre indices 2 and 3.
+            return NewData.Raw.CarComponentStatus.TireStatus[2].Wear * 100;
         }
 
         protected override double GD_TyreWearRearRight() {
-            return NewData.Raw.CarComponentStatus.TireStatus[1].Wear * 100;
+            return NewData.Raw.CarComponentStatus.TireStatus[3].Wear * 100;
         }
 
         protected override double GD_Rpms() {
