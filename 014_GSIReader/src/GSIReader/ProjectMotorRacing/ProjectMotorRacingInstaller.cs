@@ -15,6 +15,7 @@ namespace GSIReader.ProjectMotorRacing
         public Task<bool> ConfigureGame()
         {
             var paths = GetConfigfilePath().ToList();
+            bool configured = false;
             foreach (var configFilePath in paths)
             {
                 if (File.Exists(configFilePath))
@@ -36,12 +37,11 @@ namespace GSIReader.ProjectMotorRacing
 
                     SafeSave(configDoc, configFilePath);
 
-                    // Only the first existing settings file is rewritten; later savegame folders
-                    // are left unchanged.
-                    return Task.FromResult(true);
+                    // Every existing settings file is rewritten, one per savegame folder.
+                    configured = true;
                 }
             }
-            return Task.FromResult(false);
+            return Task.FromResult(configured);
         }
 
         public static XDocument SafeLoadUnlocked(string path)
