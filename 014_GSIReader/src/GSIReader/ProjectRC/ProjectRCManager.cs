@@ -25,19 +25,18 @@ namespace GSIReader.ProjectRC
 
         protected override double? GD_AccelerationSway()
         {
-            // The acceleration fields are passed through a radian-to-degree conversion before
-            // being returned.
-            return GeometryUtilities.RadianToDegree(NewData.Raw.AccelerationLateralMs);
+            // The acceleration fields are returned as reported, in metres per second squared.
+            return NewData.Raw.AccelerationLateralMs;
         }
 
         protected override double? GD_AccelerationSurge()
         {
-            return GeometryUtilities.RadianToDegree(NewData.Raw.AccelerationForwardMs);
+            return NewData.Raw.AccelerationForwardMs;
         }
 
         protected override double? GD_AccelerationHeave()
         {
-            return GeometryUtilities.RadianToDegree(NewData.Raw.AccelerationUpwardMs);
+            return NewData.Raw.AccelerationUpwardMs;
         }
 
         protected override double[] GD_CarCoordinates()
