@@ -39,6 +39,7 @@ namespace GSIReader.TrainSimulator
                 foreach (var p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(TelemetryEnablerPath)))
                 {
                     p.Kill();
+                    p.WaitForExit();
                 }
             }
             catch (Exception ex)
