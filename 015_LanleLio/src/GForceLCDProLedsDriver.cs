@@ -150,6 +150,25 @@ namespace LanleLio
 
         public void Dispose()
         {
+            if (device != null)
+            {
+                try
+                {
+                    device.ReleaseInterface(0);
+                }
+                catch (Exception)
+                {
+                }
+                try
+                {
+                    device.Close();
+                }
+                catch (Exception)
+                {
+                }
+                device = null;
+            }
+            IsConnected = false;
         }
         public void Clear()
         {

@@ -63,5 +63,7 @@ namespace LibUsbDotNet.LibUsb
         public abstract bool SetConfiguration(byte config);
 
         public abstract bool ClaimInterface(int interfaceID);
+
+        public abstract bool ReleaseInterface(int interfaceID);
     }
 }
