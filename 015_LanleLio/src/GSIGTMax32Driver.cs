@@ -93,7 +93,7 @@ namespace LanleLio
                                     // The buffer is reused across chunks and is not cleared
                                     // between them.
                                     int offset = i * bufferSize;
-                                    int ledCount = Math.Min(bufferSize, totalLeds - offset - 1);
+                                    int ledCount = Math.Min(bufferSize, totalLeds - offset);
                                     int bufferIndex = 1; // Buffer index 1 is the start of the actual payload. Buffer index 0 is the report id.
                                     buffer[bufferIndex++] = 0xA1;
                                     buffer[bufferIndex++] = (byte)(i == numLoops - 1 ? 0x10 : 0x08); //0x08 LED_DATA_CONTINUING, 0x10 LED_DATA_FINAL
