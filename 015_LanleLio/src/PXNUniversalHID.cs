@@ -167,6 +167,13 @@ namespace LanleLio
 
         private PXNUniversalHID(HidDevice device, IPhysicalMapper mapper, int ledsCount, int buttonsCount, bool isBase, int wheelpid, int encodersCount)
         {
+            this.mapper = mapper;
+            this.ledsCount = ledsCount;
+            this.buttonsCount = buttonsCount;
+            this.encodersCount = encodersCount;
+            IsBase = isBase;
+            Wheelpid = wheelpid;
+            currentPid = wheelpid;
             if (!device.TryOpenWrapper(out this.hidStream))
             {
                 IsConnected = false;
@@ -197,12 +204,6 @@ namespace LanleLio
             {
                 IsConnected = false;
             }
-            this.mapper = mapper;
-            this.ledsCount = ledsCount;
-            this.buttonsCount = buttonsCount;
-            IsBase = isBase;
-            Wheelpid = wheelpid;
-            currentPid = wheelpid;
             // Only when connected through a base: a background reader watches for wheel-change
             // notices until IsConnected goes false. An exception breaks out of the inner loop, and
             // reading resumes after 100 ms.
@@ -234,8 +235,6 @@ namespace LanleLio
                     Thread.Sleep(100);
                 }
             });
-            // Assigned only after the reader task has been started.
-            this.encodersCount = encodersCount;
         }
 
         /// <summary>
