@@ -81,7 +81,7 @@ namespace LanleLio
                                         lastButtonsBrightnessChanged = false;
                                     }
 
-                                    if (stateChanged)
+                                    if (stateChanged || forceRefresh)
                                     {
                                         var ledCount = 9;
                                         var i = 0;
