@@ -97,10 +97,12 @@ namespace LanleLio
                 if (!stateComparer.HasChanged(state) && !forceRefresh)
                     return false;
 
+                var started = false;
                 if (refreshTask == null || refreshTask.Status == TaskStatus.RanToCompletion || refreshTask.Status == TaskStatus.Faulted)
                 {
                     if (IsConnected)
                     {
+                        started = true;
                         refreshTask = Task.Run(() =>
                         {
                             try
@@ -122,9 +124,10 @@ namespace LanleLio
                     }
                 }
 
-                // Returns true and records the state even when the send was skipped because one
-                // was still running. That frame is not resent unless the state changes or is
-                // forced.
+                // When the send was skipped because one was still running, the state is not
+                // recorded, so the next call sends it again.
+                if (!started)
+                    return false;
                 stateComparer.SetLastState(state);
                 return true;
             }
