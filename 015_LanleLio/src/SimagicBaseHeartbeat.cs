@@ -22,7 +22,7 @@ namespace LanleLio
         {
             heartbeat = null;
             // Shorter buffers are rejected. The fields read here end at byte 25.
-            if (data == null || data.Length < 38)
+            if (data == null || data.Length < 26)
                 return false;
 
             if (data[0] != 0x02 || data[1] != 0x1f || data[2] != 0x88 || data[3] != 0x00 ||
