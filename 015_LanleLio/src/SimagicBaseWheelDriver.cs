@@ -372,9 +372,10 @@ namespace LanleLio
                 }
                 // A running refresh is never overlapped, because every write goes through the
                 // shared reportBuffer.
-                if (this.refreshTask == null
-                    || this.refreshTask.Status == TaskStatus.RanToCompletion
-                    || this.refreshTask.Status == TaskStatus.Faulted)
+                var runningRefresh = this.refreshTask;
+                if (runningRefresh == null
+                    || runningRefresh.Status == TaskStatus.RanToCompletion
+                    || runningRefresh.Status == TaskStatus.Faulted)
                 {
                     if (this.IsConnected)
                     {
@@ -402,6 +403,10 @@ namespace LanleLio
                             }
                         });
                     }
+                }
+                else
+                {
+                    return false;
                 }
 
                 this.stateComparer.SetLastState(state);
