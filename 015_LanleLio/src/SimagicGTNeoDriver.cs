@@ -216,9 +216,9 @@ namespace LanleLio
                 raw[0] = 0xF1;
                 stream.GetFeature(raw);
 
-                // The first three bytes, including the report id, are reversed into a 3-part
+                // The three bytes after the report id are reversed into a 3-part
                 // version compared below.
-                return raw.Skip(0).Take(3).Reverse().ToArray();
+                return raw.Skip(1).Take(3).Reverse().ToArray();
             }
         }
 
@@ -257,7 +257,8 @@ namespace LanleLio
                 while (this.IsConnected)
                 {
 
-                    bytes = this.hidStream.Read();
+                    try { bytes = this.hidStream.Read(); }
+                    catch (TimeoutException) { continue; }
 
                     // Only input report 1 is decoded, and only when it differs from the last one.
                     if (bytes[0] == 1 && !bytes.SequenceEqual(olddata))
