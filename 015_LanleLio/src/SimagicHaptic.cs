@@ -180,7 +180,7 @@ namespace LanleLio
 
         /// <summary>
         /// Reads feature report 0xF1, so the report ID must be in the first byte before GetFeature.
-        /// Returns the first three bytes reversed, so version[0] is buffer[2].
+        /// Returns the three bytes after the report ID reversed, so version[0] is buffer[3].
         /// </summary>
         private static byte[] GetVersion(HidDevice device)
         {
@@ -190,7 +190,7 @@ namespace LanleLio
                 var buffer = new byte[bufferSize];
                 buffer[0] = 0XF1;
                 s.GetFeature(buffer);
-                return buffer.Skip(0).Take(3).Reverse().ToArray();
+                return buffer.Skip(1).Take(3).Reverse().ToArray();
             }
 
             
@@ -416,7 +416,8 @@ namespace LanleLio
 
         /// <summary>
         /// Only input reports with ID 1 are parsed, one axis per motor, so rims fill only
-        /// AxisStates[0]. Any read error ends the thread quietly without touching IsConnected.
+        /// AxisStates[0]. A read timeout is retried; any other read error ends the thread and marks
+        /// the device disconnected.
         /// </summary>
         private void PollData()
         {
@@ -426,7 +427,14 @@ namespace LanleLio
                 byte[] bytes = new byte[21];
                 while (IsConnected)
                 {
-                    bytes = stream.Read();
+                    try
+                    {
+                        bytes = stream.Read();
+                    }
+                    catch (TimeoutException)
+                    {
+                        continue;
+                    }
                     if (bytes[0] == 1)
                     {
                         for (int i = 0; i < motorcount; i++)
@@ -438,7 +446,7 @@ namespace LanleLio
             }
             catch (Exception)
             {
-                // ignored
+                IsConnected = false;
             }
         }
     }
