@@ -29,7 +29,7 @@ namespace LanleLio
         private SyvatiaHaptic(HidDevice device, HidDevice controllerDevice)
         {
             stream = device.Open();
-            controllerStream = controllerDevice.Open();
+            controllerStream = controllerDevice?.Open();
             IsConnected = true;
 
             // The poll thread starts as soon as both streams are open and runs until IsConnected
@@ -228,9 +228,16 @@ namespace LanleLio
                 // Replaced by each Read; the initial size is not used.
                 var report = new byte[21];
 
-                while (IsConnected)
+                while (IsConnected && controllerStream != null)
                 {
-                    report = controllerStream.Read();
+                    try
+                    {
+                        report = controllerStream.Read();
+                    }
+                    catch (TimeoutException)
+                    {
+                        continue;
+                    }
 
                     // Only reports with id 0x01 carry axis data; others are ignored.
                     if (report[0] == 0x01)
@@ -243,12 +250,15 @@ namespace LanleLio
                         }
                     }
                 }
-                // Reached only after IsConnected turns false. An exception exits the loop silently
-                // and skips this dispose.
+                // Reached only after IsConnected turns false. A read timeout is retried; any other
+                // exception is logged, disposes the stream and marks the device disconnected.
                 controllerStream?.Dispose();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Current.Error(e);
+                controllerStream?.Dispose();
+                IsConnected = false;
             }
         }
         #endregion
