@@ -107,12 +107,13 @@ namespace SimHub.BitmapDisplay.Dalratra
 			uint simplifiedVersion = version & 0xFFFF;
 
 			// Lookup order: exact version and code, then the low 16 bits of the version with the
-			// same code, then the exact version with a null code, then the Generic entry (version
-			// 0). For example, 0x00010304 falls back to 0x0304. The first match in list order
-			// wins.
+			// same code, then the exact version with a null code, then the low 16 bits with a null
+			// code, then the Generic entry (version 0). For example, 0x00010304 falls back to
+			// 0x0304. The first match in list order wins.
 			DALRATRAModel model = KnownModels.FirstOrDefault(i => i.Version == version && i.Code == simplifiedcode) ??
 								KnownModels.FirstOrDefault(i => i.Version == simplifiedVersion && i.Code == simplifiedcode) ??
 								KnownModels.FirstOrDefault(i => i.Version == version && i.Code == null) ??
+								KnownModels.FirstOrDefault(i => i.Version == simplifiedVersion && i.Code == null) ??
 								KnownModels.FirstOrDefault(i => i.Version == 0x0000);
 
 			BoardModel boardModel = model.BoardModel ?? GetBoardModel(boardVer);
@@ -371,12 +372,11 @@ namespace SimHub.BitmapDisplay.Dalratra
 				}
 			}
 			{
-				var buff = new byte[18];
+				var buff = Enumerable.Repeat((byte)0xFF, 18).ToArray();
 				fixed (byte* p2 = buff)
 				{
-					// 18 bytes exceed the default limit of 16, so this write is sent only after
-					// SetLedPack has chosen 59.
-					v2s_i2c_write_reg8(deviceHandle, I2C_IS31BL, 0x00, p2, (byte)buff.Length);
+					// 18 bytes may exceed the pack limit, so the write is split into chunks.
+					v2s_i2c_write_reg8s(deviceHandle, I2C_IS31BL, 0x00, p2, (byte)buff.Length);
 				}
 			}
 		}
