@@ -268,12 +268,12 @@ namespace SimHub.BitmapDisplay.Syvatia
                             }
                         }
 
-                        // The state comes from the previous read: Down only when the id was
-                        // already active, otherwise Up.
+                        // Every reported point is a finger still touching, so its state is Down,
+                        // whether the id is new or was already active.
                         var points = matches.OrderBy(point => point.Key).Select(point => new BitmapTouchPoint(
                             point.Key,
                             point.Value,
-                            activeTouches[point.Key].HasValue ? BitmapTouchPointState.Down : BitmapTouchPointState.Up,
+                            BitmapTouchPointState.Down,
                             1)).ToArray();
 
                         // Raise even with no points when something was active before, so listeners
