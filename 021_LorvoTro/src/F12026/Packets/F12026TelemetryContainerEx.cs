@@ -115,7 +115,7 @@ namespace LorvoTro.F12026.Packets
 
             if (PlayerTyreSetData.m_tyreSetData != null)
             {
-                PlayerFittedTyreSetData = PlayerTyreSetData.m_tyreSetData[PlayerTyreSetData.m_fittedIdx];
+                PlayerFittedTyreSetData = PlayerTyreSetData.m_tyreSetData.ItemAtIndexOrDefault(PlayerTyreSetData.m_fittedIdx);
             }
 
             // Time trial and lap position data are optional and fall back to their defaults.
