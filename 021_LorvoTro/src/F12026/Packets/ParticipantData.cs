@@ -11,9 +11,9 @@ namespace LorvoTro.F12026.Packets
     public struct ParticipantData
     {
         public byte m_aiControlled;            // Whether the vehicle is AI (1) or Human (0) controlled
-        public ushort m_driverId;                    // Driver id - see appendix, 255 if network human
-        public ushort m_networkId;                   // Network id – unique identifier for network players
-        public ushort m_teamId;                      // Team id - see appendix
+        public byte m_driverId;                    // Driver id - see appendix, 255 if network human
+        public byte m_networkId;                   // Network id – unique identifier for network players
+        public byte m_teamId;                      // Team id - see appendix
         public byte m_myTeam;                  // My team flag – 1 = My Team, 0 = otherwise
         public byte m_raceNumber;              // Race number of the car
         public byte m_nationality;             // Nationality of the driver
