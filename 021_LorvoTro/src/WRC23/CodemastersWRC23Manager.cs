@@ -891,14 +891,14 @@ namespace LorvoTro.WRC23
         protected override bool IsGamePaused()
         {
             // Treated as paused when either the session state or the reader reports a pause.
-            return datareader.LatestData.LastSessionState == SessionState.Paused || datareader.IsPaused;
+            return datareader.LatestData?.LastSessionState == SessionState.Paused || datareader.IsPaused;
         }
 
         protected override bool IsGameRunning()
         {
             // Running means the session has gone past Idle and the reader also reports that it is
             // running.
-            return datareader.LatestData.LastSessionState > SessionState.Idle && datareader.IsRunning;
+            return datareader.LatestData?.LastSessionState > SessionState.Idle && datareader.IsRunning;
         }
 
         protected override void PreParseData() { }
