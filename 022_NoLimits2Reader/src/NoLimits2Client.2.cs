@@ -68,6 +68,7 @@ namespace NoLimits2Reader
                         if (client?.Connected ?? false)
                         {
                             Connected = true;
+                            bool newConnection = true;
                             // Requests and reads run back to back with no delay until Exit is set
                             // or an exception is thrown.
                             while (!Exit)
@@ -79,7 +80,14 @@ namespace NoLimits2Reader
 
                                 // 86 bytes is the packed size of GetTelemetryPacketInternal.
                                 byte[] _rawData = new byte[86];
-                                networkStream.Read(_rawData, 0, 86);
+                                int _read = 0;
+                                while (_read < 86)
+                                {
+                                    int n = networkStream.Read(_rawData, _read, 86 - _read);
+                                    if (n <= 0)
+                                        throw new SocketException();
+                                    _read += n;
+                                }
 
                                 var data = Decode(_rawData);
 
@@ -88,13 +96,14 @@ namespace NoLimits2Reader
                                     continue;
 
                                 // to avoid race conditions we use a frame counter to verify this is a newer game data
-                                if (data.CurrentRenderedFrameNumber <= LastData.CurrentRenderedFrameNumber && data.CurrentRenderedFrameNumber != 0)
+                                if (!newConnection && data.CurrentRenderedFrameNumber <= LastData.CurrentRenderedFrameNumber && data.CurrentRenderedFrameNumber != 0)
                                     continue;
 
 
                                 // ReceivedAt is stamped here, so it records arrival time, not when
                                 // the frame was rendered.
                                 LastData = ToPacket(data);
+                                newConnection = false;
                             }
                         }
                     }
