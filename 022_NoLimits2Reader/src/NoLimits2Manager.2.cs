@@ -254,7 +254,7 @@ namespace NoLimits2Reader
 
             public double toPitchFromYUp()
             {
-                double test1 = 2.0 * ((x * y) + (w * y));
+                double test1 = 2.0 * ((x * z) + (w * y));
                 double test2 = 2.0 * (w * x - y * z);
                 double test3 = 1 - (2.0 * ((x * x) + (y * y)));
                 
@@ -265,7 +265,7 @@ namespace NoLimits2Reader
 
             public double toYawFromYUp()
             {
-                return Math.Atan2(2.0 * ((x * y) + (w * y)), 1.0 - (2.0 * ((x * x) + (y * y))));
+                return Math.Atan2(2.0 * ((x * z) + (w * y)), 1.0 - (2.0 * ((x * x) + (y * y))));
             }
 
             public double toRollFromYUp()
