@@ -31,8 +31,7 @@ namespace SimHub.Plugins.Web
                     _connections.Add(key, connections);
                 }
 
-                // The inner lock guards the set itself, since GetConnections hands that same set
-                // out to callers.
+                // The inner lock guards the set itself, which GetConnections copies under it.
                 lock (connections)
                 {
                     connections.Add(connectionId);
@@ -41,15 +40,21 @@ namespace SimHub.Plugins.Web
         }
 
         /// <summary>
-        /// Returns the live set, not a copy, and reads the dictionary without taking the lock; an
+        /// Returns a copy of the set taken under the lock; an
         /// unknown key yields an empty sequence.
         /// </summary>
         public IEnumerable<string> GetConnections(T key)
         {
-            HashSet<string> connections;
-            if (_connections.TryGetValue(key, out connections))
+            lock (_connections)
             {
-                return connections;
+                HashSet<string> connections;
+                if (_connections.TryGetValue(key, out connections))
+                {
+                    lock (connections)
+                    {
+                        return connections.ToList();
+                    }
+                }
             }
 
             return Enumerable.Empty<string>();
