@@ -122,7 +122,15 @@ namespace SimHub.Plugins.Web.Controllers
 
                 jpegEncoderParameters.Param[0] = jpegEncoderParameter;
 
-                msg.Save(ms, jpgEncoder, jpegEncoderParameters);
+                try
+                {
+                    msg.Save(ms, jpgEncoder, jpegEncoderParameters);
+                }
+                catch (Exception)
+                {
+                    isprocessing = false;
+                    return;
+                }
                 long len = ms.Position;
 
 
@@ -141,6 +149,11 @@ namespace SimHub.Plugins.Web.Controllers
                     return;
                 }
                 catch (ObjectDisposedException)
+                {
+                    internalTokenSource.Cancel();
+                    return;
+                }
+                catch (Exception)
                 {
                     internalTokenSource.Cancel();
                     return;
