@@ -77,6 +77,8 @@ namespace SimHub.Plugins.Web.Controllers
                         File.Delete(Target + ".bak");
                     }
 
+                    Completed?.Invoke();
+
 
                 }
                 catch(Exception e) {
