@@ -17,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.WebSockets;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using TaltaZa.Extensions;
@@ -71,13 +72,27 @@ namespace SimHub.Plugins.Web.Controllers
 
             Simhub.Plugins.Motion.Settings.MotionDevice currentDevice = plugin.MotionPluginSettings.CurrentDevice;
 
+            var writeLock = new SemaphoreSlim(1, 1);
+
             async Task Send(string eventtype)
             {
                 if (HttpContext.RequestAborted.IsCancellationRequested)
                     return;
 
-                await Response.WriteAsync($"data: {{\"type\":\"{eventtype}\"}}\n\n");
-                await Response.Body.FlushAsync();
+                await writeLock.WaitAsync();
+                try
+                {
+                    await Response.WriteAsync($"data: {{\"type\":\"{eventtype}\"}}\n\n");
+                    await Response.Body.FlushAsync();
+                }
+                catch (Exception)
+                {
+                    // ignore
+                }
+                finally
+                {
+                    writeLock.Release();
+                }
             }
 
             async void OnStatusChanged(object sender, EventArgs e) => await Send("status-changed");
@@ -120,8 +135,16 @@ namespace SimHub.Plugins.Web.Controllers
                 while (!HttpContext.RequestAborted.IsCancellationRequested)
                 {
                     await Task.Delay(TimeSpan.FromSeconds(30), HttpContext.RequestAborted);
-                    await Response.WriteAsync(":heartbeat\n\n");
-                    await Response.Body.FlushAsync();
+                    await writeLock.WaitAsync();
+                    try
+                    {
+                        await Response.WriteAsync(":heartbeat\n\n");
+                        await Response.Body.FlushAsync();
+                    }
+                    finally
+                    {
+                        writeLock.Release();
+                    }
                 }
             }
             catch (TaskCanceledException)
