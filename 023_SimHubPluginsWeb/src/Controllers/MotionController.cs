@@ -74,16 +74,29 @@ namespace SimHub.Plugins.Web.Controllers
             Response.Headers.Add("Cache-Control", "no-cache");
 
             Settings.MotionDevice? currentDevice = plugin.MotionPluginSettings.CurrentDevice;
+            var writeLock = new System.Threading.SemaphoreSlim(1, 1);
 
             WeakEventManager<Settings.MotionPluginSettings, EventArgs>.AddHandler(plugin.MotionPluginSettings, nameof(Settings.MotionPluginSettings.CurrentDeviceChanged), OnCurrentDeviceChanged);
             ReAttachChangeEventsToCurrentDevice();
 
             async Task SendEventAsync(string eventtype)
             {
-                if (!HttpContext.RequestAborted.IsCancellationRequested)
+                await writeLock.WaitAsync();
+                try
                 {
-                    await Response.WriteAsync($"data: {{\"type\":\"{eventtype}\"}}\n\n");
-                    await Response.Body.FlushAsync();
+                    if (!HttpContext.RequestAborted.IsCancellationRequested)
+                    {
+                        await Response.WriteAsync($"data: {{\"type\":\"{eventtype}\"}}\n\n");
+                        await Response.Body.FlushAsync();
+                    }
+                }
+                catch (Exception)
+                {
+                    // connection closed or response no longer writable
+                }
+                finally
+                {
+                    writeLock.Release();
                 }
             }
 
@@ -135,8 +148,16 @@ namespace SimHub.Plugins.Web.Controllers
                     // Heartbeat - from time to time send an empty comment lines as heartbeats
                     // this is needed to keep connection alive when CloudFlare and other reverse proxies are used
                     await Task.Delay(TimeSpan.FromSeconds(30), HttpContext.RequestAborted);
-                    await Response.WriteAsync(":heartbeat\n\n");
-                    await Response.Body.FlushAsync();
+                    await writeLock.WaitAsync();
+                    try
+                    {
+                        await Response.WriteAsync(":heartbeat\n\n");
+                        await Response.Body.FlushAsync();
+                    }
+                    finally
+                    {
+                        writeLock.Release();
+                    }
                 }
             }
             catch (TaskCanceledException)
