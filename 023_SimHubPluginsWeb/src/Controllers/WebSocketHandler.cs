@@ -28,6 +28,7 @@ namespace SimHub.Plugins.Web.Controllers
         /// started manual positioning can stop or drive it.
         /// </summary>
         private string connId = Guid.NewGuid().ToString();
+        private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
         public WebSocketHandler(IServiceProvider services)
         {
             _services = services;
@@ -41,7 +42,15 @@ namespace SimHub.Plugins.Web.Controllers
         {
             var json = JsonConvert.SerializeObject(payload);
             var bytes = Encoding.UTF8.GetBytes(json);
-            await socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
+            await _sendLock.WaitAsync();
+            try
+            {
+                await socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+            finally
+            {
+                _sendLock.Release();
+            }
         }
 
         public async Task HandleAsync(WebSocket socket)
@@ -90,7 +99,13 @@ namespace SimHub.Plugins.Web.Controllers
                 // async void handler.
                 if (socket.State != WebSocketState.Open) return;
                 var msg = new { type = eventType, data = payload };
-                await SendJson(socket, msg);
+                try
+                {
+                    await SendJson(socket, msg);
+                }
+                catch (Exception ex) when (ex is WebSocketException || ex is ObjectDisposedException)
+                {
+                }
             }
 
             // async void because it is an event handler; an exception thrown here is not observed
@@ -386,7 +401,15 @@ namespace SimHub.Plugins.Web.Controllers
             var responseText = serializer.SerializeToString(respObj);
             var responseBytes = Encoding.UTF8.GetBytes(responseText);
 
-            await socket.SendAsync(new ArraySegment<byte>(responseBytes), WebSocketMessageType.Text, true, CancellationToken.None);
+            await _sendLock.WaitAsync();
+            try
+            {
+                await socket.SendAsync(new ArraySegment<byte>(responseBytes), WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+            finally
+            {
+                _sendLock.Release();
+            }
         }
     }
 
