@@ -53,10 +53,10 @@ public class RegisteredComponents {
                         // Add does not check for duplicates, so repeated shows of one id leave
                         // several entries.
                         this.ToShow.Add(objectId);
-                        this.ToHide.Remove(objectId);
+                        this.ToHide.RemoveAll(id => id == objectId);
                     } else {
                         this.ToHide.Add(objectId);
-                        this.ToShow.Remove(objectId);
+                        this.ToShow.RemoveAll(id => id == objectId);
                     }
                 }
             }
