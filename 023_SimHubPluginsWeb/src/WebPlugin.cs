@@ -309,8 +309,11 @@ namespace SimHub.Plugins.Web
                             return null;
                         }
 
-                        lastGameDataWebSocketMapLayoutId = null;
-                        lastGameDataWebSocketMapLayoutMessage = null;
+                        if (onlyIfChanged)
+                        {
+                            lastGameDataWebSocketMapLayoutId = null;
+                            lastGameDataWebSocketMapLayoutMessage = null;
+                        }
                         return JsonConvert.SerializeObject(new
                         {
                             type = "mapLayout",
@@ -333,14 +336,18 @@ namespace SimHub.Plugins.Web
                         return null;
                     }
 
-                    lastGameDataWebSocketMapLayoutId = instanceId;
-                    lastGameDataWebSocketMapLayoutMessage = JsonConvert.SerializeObject(new
+                    var message = JsonConvert.SerializeObject(new
                     {
                         type = "mapLayout",
                         mapLayoutId = instanceId,
                         data = Convert.ToBase64String(bytes)
                     });
-                    return lastGameDataWebSocketMapLayoutMessage;
+                    if (onlyIfChanged)
+                    {
+                        lastGameDataWebSocketMapLayoutId = instanceId;
+                        lastGameDataWebSocketMapLayoutMessage = message;
+                    }
+                    return message;
                 }
                 catch (Exception ex)
                 {
@@ -707,6 +714,7 @@ namespace SimHub.Plugins.Web
             {
                 Logging.Current.Error("pluginManager instance missing");
             }
+            pluginManager.MessageChanged -= PluginManager_MessageChanged;
             pluginManager.MessageChanged += PluginManager_MessageChanged;
             allowDelete = false;
             // The address is resolved once per Init. ServerBaseUrl returns that captured value
