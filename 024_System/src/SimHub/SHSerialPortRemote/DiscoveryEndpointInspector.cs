@@ -30,7 +30,12 @@ namespace SimHub.SHSerialPortRemote
             if (index < 0)
                 return;
 
-            var epAddress = reply.Headers.GetHeader<EndpointAddress>(index);
+            var epAddress = EndpointAddress.ReadFrom(
+                AddressingVersion.WSAddressing10,
+                reply.Headers.GetReaderAtHeader(index),
+                "EndpointReference",
+                "http://www.w3.org/2005/08/addressing"
+            );
             if (epAddress?.Uri != null)
             {
                 // announce discovery
