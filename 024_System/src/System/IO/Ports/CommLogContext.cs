@@ -18,9 +18,9 @@ namespace System.IO.Ports
 
         public bool IsEnabled { get; set; }
         /// <summary>
-        /// Returns a fresh Guid on every read, so two reads never compare equal.
+        /// Assigned once per instance, so every read returns the same Guid.
         /// </summary>
-        public Guid ContextId => Guid.NewGuid();
+        public Guid ContextId { get; } = Guid.NewGuid();
         private readonly string _deviceName;
         private readonly string _customTag;
         private AsyncSerialLogger _logger;
@@ -47,9 +47,8 @@ namespace System.IO.Ports
                 // once instead of retrying the disk on each logged byte.
                 if (allocationFailed) return false;
 
-                // Turning IsEnabled off disposes the logger but leaves _started true, so
-                // re-enabling returns true at the next check with no logger, and the ?. calls then
-                // drop the output.
+                // Turning IsEnabled off disposes the logger and clears _started, so re-enabling
+                // starts a new session.
                 if (!IsEnabled)
                 {
                     if (_logger != null)
@@ -58,6 +57,9 @@ namespace System.IO.Ports
                         {
                             _logger?.Dispose();
                             _logger = null;
+                            if (_started)
+                                CommLogContextRegistry.Unregister(this);
+                            _started = false;
                         }
                     }
                     return false;
