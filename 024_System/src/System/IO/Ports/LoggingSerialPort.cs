@@ -116,11 +116,19 @@ namespace System.IO.Ports
 
         public void Dispose()
         {
-            _logger.LogAndRethrow("dispose", () =>
+            try
             {
-                _logger?.LogEvent("DISPOSE", "Serial port has been disposed");
-                _inner.Dispose();
-            });
+                _logger.LogAndRethrow("dispose", () =>
+                {
+                    _logger?.LogEvent("DISPOSE", "Serial port has been disposed");
+                    _inner.Dispose();
+                });
+            }
+            finally
+            {
+                TerminateLoggingSession();
+                GC.SuppressFinalize(this);
+            }
         }
 
         public void Write(byte[] buffer, int offset, int count)
