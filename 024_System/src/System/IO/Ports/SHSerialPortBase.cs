@@ -225,7 +225,10 @@ namespace System.IO.Ports
                 lock (TrackedOpenedPorts)
                 {
                     if (Tracked)
+                    {
                         TrackedOpenedPorts.Remove(PortName?.ToUpperInvariant() ?? "");
+                        Tracked = false;
+                    }
                 }
                 
                 lock (OpenedPorts)
