@@ -13,26 +13,28 @@ namespace System.IO.Ports
         /// </summary>
         public static void WriteWithTimeoutAndRetrySync(this ISerialPort stream, byte[] buffer, int offset, int count, int writeTimeoutMs, int maxAttempts = 1, Action<string> log = null)
         {
+            Task pending = null;
             for (int attempt = 1; attempt <= maxAttempts; attempt++)
             {
                 // The token only stops the task from starting; once Write is running it is not
                 // interrupted, and a timed-out write keeps running in the background while the
-                // next attempt starts.
+                // next attempt waits on it again instead of starting another write.
                 using (var cts = new CancellationTokenSource(writeTimeoutMs + 500))
                 {
                     try
                     {
-                        var task = Task.Run(() =>
+                        var task = pending != null && !pending.IsCanceled ? pending : Task.Run(() =>
                         { 
                             stream.Write(buffer, offset, count);
                         }, cts.Token);
 
-                        // Wait returns false on timeout, so this attempt is abandoned and the loop
-                        // moves on. With maxAttempts 3 and 200 ms, the caller can block for about
+                        // WaitAny returns -1 on timeout, so the loop moves on and waits on the same
+                        // write again. With maxAttempts 3 and 200 ms, the caller can block for about
                         // 600 ms.
-                        if (!task.Wait(writeTimeoutMs))
+                        if (Task.WaitAny(new Task[] { task }, writeTimeoutMs) == -1)
                         {
                             log?.Invoke($"Attempt {attempt} timed out after {writeTimeoutMs} ms.");
+                            pending = task;
                             continue;
                         }
 
@@ -75,6 +77,7 @@ namespace System.IO.Ports
                                                 int maxAttempts = 1,
                                                 Action<string> log = null)
         {
+            Task pending = null;
             for (int attempt = 1; attempt <= maxAttempts; attempt++)
             {
                 int extraWait = 5; // ms
@@ -84,11 +87,12 @@ namespace System.IO.Ports
                 {
                     try
                     {
-                        var task = stream.WriteAsync(buffer, offset, count, cts.Token);
+                        var task = pending != null && !pending.IsFaulted && !pending.IsCanceled ? pending : stream.WriteAsync(buffer, offset, count, cts.Token);
 
-                        if (!task.Wait(writeTimeoutMs))
+                        if (Task.WaitAny(new Task[] { task }, writeTimeoutMs) == -1)
                         {
                             log?.Invoke($"Attempt {attempt} timed out after {writeTimeoutMs} ms.");
+                            pending = task;
                             continue;
                         }
 
