@@ -15,6 +15,8 @@ namespace GSIReader.Fernbus.Models
         private Timer PollTimer;
         public FernbusWrap LatestData = new FernbusWrap();
         private object lockObj = new object();
+        private readonly object runLock = new object();
+        private bool running;
 
         public FernbusReader()
         {
@@ -32,12 +34,20 @@ namespace GSIReader.Fernbus.Models
 
         public void Start()
         {
-            PollTimer.Enabled = true;
+            lock (runLock)
+            {
+                running = true;
+                PollTimer.Enabled = true;
+            }
         }
 
         public void Stop()
         {
-            PollTimer.Enabled = false;
+            lock (runLock)
+            {
+                running = false;
+                PollTimer.Enabled = false;
+            }
         }
 
         private void PollTimer_Elapsed(object sender, ElapsedEventArgs e)
@@ -69,7 +79,11 @@ namespace GSIReader.Fernbus.Models
                 }
 
             }
-            PollTimer.Start();
+            lock (runLock)
+            {
+                if (running)
+                    PollTimer.Start();
+            }
         }
 
         /// <summary>
