@@ -101,11 +101,11 @@ namespace GSIReader.ForzaMotorsport7
                 results.WheelRumble[2] = Math.Max((float)current.WheelOnRumbleStripRearLeft, current.WheelInPuddleDepthRearLeft);
                 results.WheelRumble[3] = Math.Max((float)current.WheelOnRumbleStripRearRight, current.WheelInPuddleDepthRearRight);
 
-                // Evaluated left to right as (speed / 2) * pi, so 10 rad/s gives about 15.7.
-                results.WheelRPS[0] = current.WheelRotationSpeedFrontLeft / 2f * Math.PI;
-                results.WheelRPS[1] = current.WheelRotationSpeedFrontRight / 2f * Math.PI;
-                results.WheelRPS[2] = current.WheelRotationSpeedRearLeft / 2f * Math.PI;
-                results.WheelRPS[3] = current.WheelRotationSpeedRearRight / 2f * Math.PI;
+                // Evaluated as speed / (2 * pi), so 10 rad/s gives about 1.59.
+                results.WheelRPS[0] = current.WheelRotationSpeedFrontLeft / (2f * Math.PI);
+                results.WheelRPS[1] = current.WheelRotationSpeedFrontRight / (2f * Math.PI);
+                results.WheelRPS[2] = current.WheelRotationSpeedRearLeft / (2f * Math.PI);
+                results.WheelRPS[3] = current.WheelRotationSpeedRearRight / (2f * Math.PI);
             }
 
             return results;
