@@ -44,7 +44,7 @@ namespace GSIReader.KartCraft.KartKraft
         {
             // Wheel rumble is only computed while moving above 1 km/h with a previous sample, so a
             // stopped kart yields all zeros.
-            bool test = data.GameRunning && data.NewData.SpeedKmh > 1 && data.GameOldData != null;
+            bool test = data.GameRunning && data.NewData.SpeedKmh > 1 && data.GameOldData != null && NewData.Raw.Motion != null;
             Feedback.FeedbackData results = new Feedback.FeedbackData()
             {
                 DefaultMaxSpeed = 30
