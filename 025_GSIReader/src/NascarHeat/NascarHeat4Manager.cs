@@ -65,6 +65,7 @@ namespace GSIReader.NascarHeat
                 foreach (var process in Process.GetProcessesByName($"{Path.GetFileNameWithoutExtension(TelemetryEnablerPath)}"))
                 {
                     process.Kill();
+                    process.WaitForExit();
                 }
             }
             catch (Exception e) {
