@@ -82,12 +82,12 @@ namespace GSIReader.WRC
             var fd=new Feedback.FeedbackData { DefaultMaxSpeed=100 };
             // Suspension velocity needs two samples and a time step, so nothing is computed when
             // standing still or when no previous frame exists.
-            if (data.NewData.SpeedKmh>0 && data.NewData!=null && data.OldData!=null)
+            if (data.NewData!=null && data.OldData!=null && data.NewData.SpeedKmh>0 && (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds != 0)
             {
                 for (int i = 0; i < 4; i++)
                 {
                     // Change in suspension position divided by the packet interval in seconds;
-                    // equal packet times divide by zero.
+                    // equal packet times are skipped above.
                     fd.SuspensionVelocity[i] = (NewData.Raw.suspension_position[i] - OldData.Raw.suspension_position[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                     fd.WheelRPS[i] = (NewData.Raw.unknown[i]);
                 }
