@@ -158,8 +158,8 @@ namespace PibosoReader.Models.GPBikes
         /// </summary>
         protected override TimeSpan GD_BestLapTime()
         {
-            // Zero means nothing stored yet, so the first lap time read is taken as is.
-            if (bestLaptime == 0 || bestLaptime > NewData.Raw.m_sLap.m_iLapTime)
+            // Zero means nothing stored yet, so the first non-zero lap time read is taken as is.
+            if (NewData.Raw.m_sLap.m_iLapTime > 0 && (bestLaptime == 0 || bestLaptime > NewData.Raw.m_sLap.m_iLapTime))
             {
                 bestLaptime = NewData.Raw.m_sLap.m_iLapTime;
             }
