@@ -236,7 +236,7 @@ namespace PibosoReader.Models.MXBikes
             // X is passed through unchanged, while Y and Z are negated to flip the game's axes
             // into the host's convention. Example: a raw position of (10, 2, -5) becomes (10, -2,
             // 5).
-            return new[]
+            return new double[]
             {
                 NewData.Raw.m_sData.m_fPosX,
                 -NewData.Raw.m_sData.m_fPosY,
