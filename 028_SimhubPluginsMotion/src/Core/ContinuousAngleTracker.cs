@@ -54,15 +54,15 @@ namespace SimHub.Plugins.Motion.Core
             // Save angle for next call
             previousAngle = normalizedAngle;
             // The follower eases toward the revolution count at limited speed. Their difference
-            // times 360 is an offset that shrinks to zero, so the output drifts back to the raw
-            // angle. Example: going from 170 to -170 sets the count to 1; with the follower near 0
-            // the output is 190, which is continuous with 170. As the follower reaches 1, the
-            // output returns to -170.
+            // times 360 is an offset that shrinks to zero, so the output drifts back to the
+            // normalised angle. Example: going from 170 to -170 sets the count to 1; with the
+            // follower near 0 the output is 190, which is continuous with 170. As the follower
+            // reaches 1, the output returns to -170.
             SmoothFollow.Update(fullRevolutions, (float)deltaT);
 
             // Calculate virtual position
             float reactiveRevolutions = SmoothFollow.GetPosition();
-            double virtualPosition = (fullRevolutions - reactiveRevolutions) * 360.0f + currentAngle;
+            double virtualPosition = (fullRevolutions - reactiveRevolutions) * 360.0f + normalizedAngle;
             // The excess, in revolutions, is added to the follower, so the recomputed position
             // lands exactly on maxAngle. Example: maxAngle 180 and virtual 190 add 10/360.
             // Velocity is reset as well.
@@ -77,7 +77,7 @@ namespace SimHub.Plugins.Motion.Core
                 SmoothFollow.SetPosition(SmoothFollow.GetPosition() + newPosition);
             }
             reactiveRevolutions = SmoothFollow.GetPosition();
-            virtualPosition = (fullRevolutions - reactiveRevolutions) * 360.0f + currentAngle;
+            virtualPosition = (fullRevolutions - reactiveRevolutions) * 360.0f + normalizedAngle;
 
             return virtualPosition;
         }
