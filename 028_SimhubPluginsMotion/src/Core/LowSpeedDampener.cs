@@ -31,7 +31,7 @@ namespace SimHub.Plugins.Motion.Core
 			// dampening is off. When dampening is on it gets a second, raw sample each frame.
 			SurgeLimiterAverage.Enqueue(motionData.TimeData.TimeMs, smoothAcceleration);
 
-			if (profileSettings.LowSpeedAccelerationsDampening || profileSettings.PitSpeedLimiterDampening)
+			if (profileSettings.LowSpeedAccelerationsDampening || profileSettings.PitSpeedLimiterDampening || profileSettings.FlightOnGroundDampening)
 			{
 				// All four averages share one window so that surge, sway, heave and pitch smooth
 				// in step.
