@@ -21,11 +21,6 @@ namespace SimHub.Plugins.Motion.Effects.Base
 		{
 			value = value.Clamp(0.0, 1.0);
 
-			// These overwrite the properties on every call, so values set from outside have no
-			// effect once Update runs.
-			DecayRatePerSecond = 1.0; // ← fixed 1.0 per second
-			HoldTime = 0.3;
-
 			if (value > Peak)
 			{
 				Peak = value;
