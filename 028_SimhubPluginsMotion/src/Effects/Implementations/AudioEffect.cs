@@ -159,6 +159,15 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                     catch (Exception e)
                     {
                         MotionLogging.Current.Info("Audio analyzer creation failed " + e.ToString());
+                        lock (allocationLock)
+                        {
+                            try
+                            {
+                                waveIn?.Dispose();
+                            }
+                            catch (Exception) { }
+                            waveIn = null;
+                        }
                     }
                 }
             double[] res = new double[4] { 0, 0, 0, 0 };
@@ -169,7 +178,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             // the left sample of the 480th frame. Once the index runs past the buffer's end,
             // ItemAtIndexOrDefault yields the default, so output drops to zero until fresh audio
             // arrives.
-            var pd = (DateTime.UtcNow - lastReceived).TotalMilliseconds * samplesPerMs * 2;
+            var pd = Math.Floor((DateTime.UtcNow - lastReceived).TotalMilliseconds * samplesPerMs) * 2;
             if (lastSamples != null)
             {   
                 // Even indexes hold the left channel and odd indexes the right. Slots 0 and 2 take
@@ -551,9 +560,9 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             maxInputRangeNegative = Math.Max(previousMaxInputRangeNegative, successiveNegativeRange);
 
             // The widening factor is the larger of the two growth ratios. For example, a range of
-            // 2 with a target of 3 gives 1.5. A previous range of 0 makes the ratio infinite or
-            // NaN.
-            var rangeFactor = Math.Max(maxInputRangePositive / previousMaxInputRangePositive, maxInputRangeNegative / previousMaxInputRangeNegative);
+            // 2 with a target of 3 gives 1.5. A previous range of 0 makes the ratio infinite, and
+            // a side whose range stays 0 counts as 1.
+            var rangeFactor = Math.Max(maxInputRangePositive == 0 ? 1 : maxInputRangePositive / previousMaxInputRangePositive, maxInputRangeNegative == 0 ? 1 : maxInputRangeNegative / previousMaxInputRangeNegative);
             // The follower ramps the factor at up to 4 per second, so the range widens smoothly
             // instead of jumping.
             factorFollower.Acceleration = 2;
