@@ -95,10 +95,10 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             // Washout runs before range compression, so the compression helper works on the
             // washed-out value it will constrain.
             filtredMotion = base.washout.Process(settings,filtredMotion, bounds);
-            DynamicRangeCompressionHelper.Compute(settings, filtredMotion, data.TimeData, bounds);
+            bounds = DynamicRangeCompressionHelper.Compute(settings, filtredMotion, data.TimeData, bounds);
 
-            // The raw game roll and the processed roll are both passed on, with the same bounds
-            // that washout and compression used.
+            // The raw game roll and the processed roll are both passed on, with the bounds
+            // produced by range compression.
             yield return new MotionEffectComponent(
                     MotionTarget,
                     MotionAxis.RollDegrees,
