@@ -64,8 +64,8 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
 
             value = washout.Process(settings, value, bounds);
 
-            // The bounds passed on below are the ones from GetBounds.
-            DynamicRangeCompressionHelper.Compute(settings, value, data.TimeData, bounds);
+            // The bounds passed on below are the ones after dynamic range compression.
+            bounds = DynamicRangeCompressionHelper.Compute(settings, value, data.TimeData, bounds);
 
             // Both the raw roll and the processed value are passed on.
             yield return new MotionEffectComponent(this.MotionTarget, GetRollAxis(), data.OrientationRollDegrees, value, bounds, true);
