@@ -174,14 +174,13 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
 
             if (beltChildOutput.IsActive)
             {
-                // Belt and dedicated heave follow the left component only. A slide to the right
-                // leaves them at zero.
-                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, left, left * beltChildOutput.OutputValue * boost);
+                // Belt and dedicated heave follow the slide intensity, whichever side is sliding.
+                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, intensity, intensity * beltChildOutput.OutputValue * boost);
             }
 
             if (dedicatedHeaveChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, left, left * dedicatedHeaveChildOutput.OutputValue * boost);
+                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, intensity, intensity * dedicatedHeaveChildOutput.OutputValue * boost);
             }
         }
 
