@@ -128,7 +128,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 // so the platform continues from where it stands instead of jumping.
                 if (!wasUnlimited)
                 {
-                    ContinuousYawTracker.SetCurrent(data.OrientationYawDegrees, lastYaw.NormalizeAngleTo180());
+                    ContinuousYawTracker.SetCurrent(data.OrientationYawDegrees, -lastYaw.NormalizeAngleTo180());
                     ResetSmoothing(MotionTarget, GetYawAxis(), data.OrientationYawDegrees);
                 }
                 ContinuousYawTracker.Update(data.OrientationYawDegrees);
@@ -156,7 +156,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 // reason, avoiding a jump on the switch.
                 if (wasUnlimited)
                 {
-                    ContinuousYawTracker.SetCurrent(data.OrientationYawDegrees, lastYaw.NormalizeAngleTo180());
+                    ContinuousYawTracker.SetCurrent(data.OrientationYawDegrees, -lastYaw.NormalizeAngleTo180());
                     ResetSmoothing(MotionTarget, GetYawAxis(), data.OrientationYawDegrees);
                 }
 
