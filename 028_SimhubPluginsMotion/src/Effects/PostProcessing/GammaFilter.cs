@@ -149,11 +149,11 @@ namespace SimHub.Plugins.Motion.Effects.PostProcessing
             }
 
             var average = outputs.Average();
-            if (Threshold > 0 && average > 0)
+            if (Threshold > 0 && average != 0)
             {
-                // Lifts any positive result into [MinimumValue, 1]; minimum 10 maps 0.5 to 0.55.
-                // An exact zero stays zero.
-                return average * (1 - (MinimumValue / 100.0)) + (MinimumValue / 100.0);
+                // Lifts the magnitude of any non-zero result into [MinimumValue, 1], keeping its sign;
+                // minimum 10 maps 0.5 to 0.55. An exact zero stays zero.
+                return average * (1 - (MinimumValue / 100.0)) + Math.Sign(average) * (MinimumValue / 100.0);
             }
 
             return average;
