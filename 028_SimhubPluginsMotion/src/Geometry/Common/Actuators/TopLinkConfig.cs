@@ -56,6 +56,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
 
                 currentPosition = value;
                 OnPropertyChanged(nameof(CurrentPosition));
+                CurrentPositionChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
