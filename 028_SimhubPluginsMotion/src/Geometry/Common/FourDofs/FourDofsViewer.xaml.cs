@@ -441,7 +441,11 @@ namespace SimHub.Plugins.Motion.Geometry.Common.FourDofs
 
         private void SHLinkButton_Click(object sender, RoutedEventArgs e)
         {
-            Viewport3DHelper.SaveBitmap(helixViewportMotorView.Viewport, @"c:\test\vp.png");
+            var dialog = new Microsoft.Win32.SaveFileDialog { FileName = "vp.png", DefaultExt = ".png", Filter = "PNG image|*.png" };
+            if (dialog.ShowDialog() == true)
+            {
+                Viewport3DHelper.SaveBitmap(helixViewportMotorView.Viewport, dialog.FileName);
+            }
         }
     }
 }
