@@ -333,7 +333,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.FourDofs
             // platform axis rather than world Z. Only haptic pitch and roll are applied as
             // rotations.
             DMatrix4x4 preHapticHeave =
-                DMatrix4x4.CreateTranslation(DVector3.Transform(new DVector3(0, 0, haptic.Heave),rotationMatrix));
+                DMatrix4x4.CreateTranslation(DVector3.TransformNormal(new DVector3(0, 0, haptic.Heave),rotationMatrix));
             DMatrix4x4 rotationMatrixXPitch =
                 DMatrix4x4.CreateRotationX(GeometryUtilities.DegreeToRadian(-haptic.Pitch));
             DMatrix4x4 rotationMatrixYRoll =
