@@ -166,7 +166,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
                 }
                 // SingularityLimit is measured against the absolute singularity angle, which
                 // EvaluateSingularities gives in degrees.
-                double current = (actuator.InitialSingularityAngle - 0.1).Offset(this.SingularityLimit,
+                double current = (Math.Abs(actuator.InitialSingularityAngle) - 0.1).Offset(this.SingularityLimit,
                     Math.Abs(actuator.SingularityAngle),false);
                 if (current > result)
                 {
