@@ -132,6 +132,11 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
 
             rotaryMotorViews.Clear();
 
+            if (L1linesVisual3D != null)
+            {
+                RemoveDimensions();
+            }
+
             view.Children.Clear();
             // Billboards are inserted straight into the viewport, not into view, so clearing view
             // does not remove them; any BillboardTextVisual3D added by the actuator views is
