@@ -254,7 +254,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common
             var brush = new SolidColorBrush(color) { Opacity = opacity };
             brush.Freeze();
             var material = new MaterialGroup();
-            material.Children.Add(new DiffuseMaterial(new SolidColorBrush(color)));
+            material.Children.Add(new DiffuseMaterial(brush));
             material.Children.Add(new SpecularMaterial(Brushes.White, 80));
             // Setting BackMaterial keeps the plane visible when seen from below.
             return new GeometryModel3D(mesh.ToMesh(), material) { BackMaterial = material };
@@ -334,7 +334,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common
         public static GeometryModel3D CreateBallModel(Color color, Point3D center, double diameter, int thetaDiv)
         {
             var mb = new MeshBuilder();
-            mb.AddSphere(center, diameter, thetaDiv, 32);
+            mb.AddSphere(center, diameter / 2, thetaDiv, 32);
             var material = HelixToolkit.Wpf.MaterialHelper.CreateMaterial(color);
             return new GeometryModel3D
             {
