@@ -502,7 +502,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.SeatMovers
             var yM = MotorsAreInFront ? 1 : -1;
             // Same X/Y rule as the motor base, using TopLinkSpacing. Z is always 0, which
             // AssignPositions relies on.
-            motor.TopLinkConfig.FloorProjection = new Point3D(-TopLinkSpacing / 2.0 * pX, yM * PivotToMotorYOffset, 0);
+            motor.TopLinkConfig.FloorProjection = new Point3D(-TopLinkSpacing / 2.0 * pX, yM * PivotToLinkYOffset, 0);
         }
 
 
