@@ -155,7 +155,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Simulation {
 
                 if (searchResult.Found) {
                     updatedInputScale = searchResult.ResultValue;
-                    input = input.ScalePrimary(updatedInputScale.Value);
+                    input = input.ScalePrimaryAndOffest(updatedInputScale.Value, 0.3);
                 } else {
                     // Here the input passes through unscaled by this pass, while Scale still
                     // carries the requested value.
