@@ -125,9 +125,9 @@ namespace SimHub.Plugins.Motion.Geometry.Common.ThreeDofsRotarys
             rotaryMotorViews.Clear();
             view.Children.Clear();
 
-            // Dimension billboards are added straight to the viewport rather than to the view
+            // Dimension billboards and lines are added straight to the viewport rather than to the view
             // group, so they have to be cleared here or they would pile up on each rebuild.
-            helixViewportMotorView.Children.RemoveAll(i => i is BillboardTextVisual3D); //Removing only BillBora
+            helixViewportMotorView.Children.RemoveAll(i => i is BillboardTextVisual3D || i == L1linesVisual3D || i == L2linesVisual3D || i == L4linesVisual3D || i == L5linesVisual3D); //Removing BillBoards and dimension lines
 
 
             //Direction Arrown
