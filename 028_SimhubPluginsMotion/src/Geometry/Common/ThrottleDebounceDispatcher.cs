@@ -63,6 +63,16 @@ namespace SimHub.Plugins.Motion.Geometry.Common
                 }
             }
             catch (TaskCanceledException) { }
+            catch (Exception ex)
+            {
+                SimHub.Motion.MotionLogging.Current.Error(ex.ToString());
+                lock (_lock)
+                {
+                    // Clearing the source lets the next request start a new loop.
+                    if (_cts != null && _cts.Token == token)
+                        _cts = null;
+                }
+            }
         }
 
         public void Cancel()
