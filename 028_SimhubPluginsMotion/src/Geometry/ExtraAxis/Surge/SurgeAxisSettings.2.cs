@@ -114,7 +114,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.Surge
         /// Left out of the JSON while false, so an absent field reads back as false rather than the
         /// field's initial true.
         /// </summary>
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         [DefaultValue(false)]
         public bool ReverseMigrated
         {
