@@ -9,7 +9,7 @@ namespace SimHub.Plugins.Motion.Geometry.G4Actuators.UI
     /// <summary>
     /// Logique d'interaction pour G3Dof4LinearSimulator.xaml
     /// </summary>
-    public partial class G3Dof4LinearSimulator : UserControl
+    public partial class G3Dof4LinearSimulator
     {
         /// <summary>
         /// Registered without metadata, so the value starts null. Get3DView sets it right after
