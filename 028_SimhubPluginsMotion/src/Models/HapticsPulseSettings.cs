@@ -44,8 +44,8 @@ namespace SimHub.Plugins.Motion.Models
             {
                 return 0;
             }
-            // Durations here are in milliseconds: the defaults give (20 + 1000) * 3 = 3060.
-            return (PulseDuration + PulseSpacing) * PulseRepetitions;
+            // Settings are in milliseconds, the result is in seconds: the defaults give (20 + 1000) * 3 / 1000 = 3.06.
+            return (PulseDuration + PulseSpacing) * PulseRepetitions / 1000;
         }
 
         public void SetState(double time, MotionState res, Simhub.Plugins.Motion.Settings.MotionDevice device)
