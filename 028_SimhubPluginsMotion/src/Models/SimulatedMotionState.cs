@@ -433,9 +433,10 @@ namespace SimHub.Plugins.Motion.Models
 
                 if (autoMotionActive)
                 {
-                    // The follower is skipped, so auto motion is never smoothed and the follower
-                    // keeps its state from before.
+                    // Auto motion is never smoothed; the follower is snapped to it so that leaving
+                    // auto motion eases from the current position.
                     this.AutoMotionStateSettings.SetState(state, this.cumulatedTime, device);
+                    this.follower.Reset(state);
 
                     LastRequestedState = state;
                     LastState = state;
