@@ -50,9 +50,10 @@ public static class UnitConversion
 
 	private static void AddLinear(UnitKind from, UnitKind to, Func<double, double> forward)
 	{
-		// Registers both directions, but only the forward direction returns a value.
+		// Registers both directions; the reverse divides by the forward factor.
 		_converters[(from, to)] = forward;
-		_converters[(to, from)] = v => { forward(v); throw new InvalidOperationException("Should not reach this"); };
+		var factor = forward(1.0);
+		_converters[(to, from)] = v => v / factor;
 	}
 
 	public static IReadOnlyList<UnitKind> GetUnitsForFamily(UnitFamily family)
