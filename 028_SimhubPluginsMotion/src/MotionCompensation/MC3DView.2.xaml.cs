@@ -60,6 +60,8 @@ namespace SimHub.Plugins.Motion.MotionCompensation
         Model3DGroup seatModelGroup;
 
         GeometryModel3D prevPlan;
+
+        ModelVisual3D sceneVisual;
         
 
         public MC3DView()
@@ -86,8 +88,8 @@ namespace SimHub.Plugins.Motion.MotionCompensation
 
         private static void deviceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // Each non-null Device rebuilds the camera and the scene. Note that Create3DScene adds
-            // another visual to the viewport on each call.
+            // Each non-null Device rebuilds the camera and the scene. Note that Create3DScene replaces
+            // the previous visual in the viewport on each call.
             if ((d as MC3DView).Device != null)
             {
                 (d as MC3DView).ConfigureCamera();
@@ -241,7 +243,12 @@ namespace SimHub.Plugins.Motion.MotionCompensation
             modelGroup.Children.Add(compensatedModelGroup);
             modelGroup.Children.Add(originModelGroup);
             ModelVisual3D visual = new ModelVisual3D { Content = modelGroup };
+            if (sceneVisual != null)
+            {
+                helixViewport.Children.Remove(sceneVisual);
+            }
             helixViewport.Children.Add(visual);
+            sceneVisual = visual;
 
 
             var reader = new ObjReader();
