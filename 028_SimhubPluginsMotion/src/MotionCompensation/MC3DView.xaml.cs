@@ -99,6 +99,8 @@ namespace SimHub.Plugins.Motion.MotionCompensation
 
         GeometryModel3D prevPlan;
 
+        ModelVisual3D sceneVisual;
+
 
         public MC3DView()
         {
@@ -227,6 +229,9 @@ namespace SimHub.Plugins.Motion.MotionCompensation
             {
                 Content = a
             };
+            if (sceneVisual != null)
+                helixViewport.Children.Remove(sceneVisual);
+            sceneVisual = m1Visual;
             helixViewport.Children.Add(m1Visual);
 
             // The seat mesh is read from embedded OBJ bytes. It uses translucent material on both
