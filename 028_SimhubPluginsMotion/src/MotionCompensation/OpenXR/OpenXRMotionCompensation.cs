@@ -157,6 +157,8 @@ namespace SimHub.Plugins.Motion.MotionCompensation.OpenXR
                     {
                         // Clear the pointer before disposing the view so no writer uses a freed
                         // address.
+                        if (tpointer != null)
+                            taccessor.SafeMemoryMappedViewHandle.ReleasePointer();
                         tpointer = null;
                         taccessor?.Dispose();
                         tmmf?.Dispose();
@@ -187,7 +189,16 @@ namespace SimHub.Plugins.Motion.MotionCompensation.OpenXR
                         }
                     }
                 }
-                catch { }
+                catch
+                {
+                    if (tpointer != null)
+                        taccessor.SafeMemoryMappedViewHandle.ReleasePointer();
+                    tpointer = null;
+                    taccessor?.Dispose();
+                    tmmf?.Dispose();
+                    taccessor = null;
+                    tmmf = null;
+                }
             }
             else
             {
@@ -202,6 +213,8 @@ namespace SimHub.Plugins.Motion.MotionCompensation.OpenXR
                     tData->Connected = false;
                 }
 
+                if (tpointer != null)
+                    taccessor.SafeMemoryMappedViewHandle.ReleasePointer();
                 tpointer = null;
                 taccessor?.Dispose();
                 tmmf?.Dispose();
