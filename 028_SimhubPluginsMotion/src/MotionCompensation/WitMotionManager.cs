@@ -447,10 +447,11 @@ namespace SimHub.Plugins.Motion.MotionCompensation
                                             return;
                                         }
 
+                                        WitmotionImuReader wit = null;
                                         try
                                         {
                                             IsConnecting = true;
-                                            var wit = new WitmotionImuReader(SerialPort);
+                                            wit = new WitmotionImuReader(SerialPort);
                                             if (wit.ConnectAndInitialize())
                                             {
                                                 // Session settings are applied before mount, zero
@@ -502,6 +503,11 @@ namespace SimHub.Plugins.Motion.MotionCompensation
                                                 // never see a half-initialized reader.
                                                 witmotionImuReader = wit;
                                             }
+                                        }
+                                        catch
+                                        {
+                                            wit?.Dispose();
+                                            throw;
                                         }
                                         finally
                                         {
