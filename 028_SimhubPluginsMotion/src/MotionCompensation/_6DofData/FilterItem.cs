@@ -310,7 +310,7 @@ public abstract partial class FilterItem(string code, bool hasPhysicalInput, boo
             if (_physicalSmoothing != value)
             {
                 _physicalSmoothing = value;
-                // HighPlatformSmoothing reads PhysicalSmoothing, so it is raised from this setter.
+                // HighPlatformSmoothing is also raised from this setter.
                 OnPropertyChanged(nameof(HighSensorSmoothing));
                 OnPropertyChanged(nameof(HighPlatformSmoothing));
                 OnPropertyChanged(nameof(HasSensorSmoothing));
@@ -346,6 +346,7 @@ public abstract partial class FilterItem(string code, bool hasPhysicalInput, boo
             if (_platformSmoothing != value)
             {
                 _platformSmoothing = value;
+                OnPropertyChanged(nameof(HighPlatformSmoothing));
                 OnPropertyChanged(nameof(PlatformSmoothing));
             }
         }
@@ -389,7 +390,7 @@ public abstract partial class FilterItem(string code, bool hasPhysicalInput, boo
 
     [JsonIgnore] public bool HighSensorSmoothing => PhysicalSmoothing > 20 && EnablePhysicalSensor && HasPhysicalInput;
 
-    [JsonIgnore] public bool HighPlatformSmoothing => PhysicalSmoothing > 30 && EnablePlatformSensor && HasPlatformSensor && PlatformSensorAvailable;
+    [JsonIgnore] public bool HighPlatformSmoothing => PlatformSmoothing > 30 && EnablePlatformSensor && HasPlatformSensor && PlatformSensorAvailable;
 
     /// <summary>
     /// True for any smoothing above zero, so it is a weaker condition than HighSensorSmoothing,
