@@ -107,7 +107,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
         // 2) axis + sensor-only overload (no external)
         private double Smooth(AxisKind kind, double estimated, double? sensorValue, FilterItem factor)
             // forwards to the full one
-            => Smooth(kind, estimated, null, null,  factor);
+            => Smooth(kind, estimated, sensorValue, null,  factor);
       
         private static double Normalize180(double angle)
         {
