@@ -383,7 +383,14 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
                         }
                     }
                 }
-                catch { }
+                catch
+                {
+                    pointer = null;
+                    accessor?.Dispose();
+                    mmf?.Dispose();
+                    accessor = null;
+                    mmf = null;
+                }
             }
             else
             {
