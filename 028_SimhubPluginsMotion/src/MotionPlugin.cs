@@ -1031,15 +1031,15 @@ namespace SimHub.Plugins.Motion
 
             this.AddAction<MotionPlugin>(name + ".IncrementGain", (p, e) =>
             {
-                // There is no null check here, unlike GetGainValue. With no profile settings
-                // GetGain returns null, and this call throws.
-                GetGain(category, motionTarget).Increment(MotionPluginSettings.GainSteps);
+                // With no profile settings or no gain entry, GetGain returns null and the step is
+                // skipped.
+                GetGain(category, motionTarget)?.Increment(MotionPluginSettings.GainSteps);
                 message.Trigger(GetGainValue(category, motionTarget).ToString("0"), GetGainValue(category, motionTarget), 0, 100);
             });
 
             this.AddAction<MotionPlugin>(name + ".DecrementGain", (p, e) =>
             {
-                GetGain(category, motionTarget).Decrement(MotionPluginSettings.GainSteps);
+                GetGain(category, motionTarget)?.Decrement(MotionPluginSettings.GainSteps);
                 message.Trigger(GetGainValue(category, motionTarget).ToString("0"), GetGainValue(category, motionTarget), 0, 100);
             });
         }
