@@ -309,10 +309,8 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             if (this.TargetUnit != null)
                 value = UnitConversion.Convert(value, SimHub.Plugins.Motion.Models.MotionAxisExtensions.GetUnitKind(this.Axis), this.TargetUnit.Value);
 
-            // Only MapSrcMin gates the remap, but the other three bounds are read with .Value; if
-            // any of them is null this throws InvalidOperationException and the whole command
-            // emission fails.
-            if (this.MapSrcMin != null)
+            // The remap runs only when all four bounds are set, matching what AsString writes.
+            if (this.MapSrcMin != null && this.MapSrcMax != null && this.MapDstMin != null && this.MapDstMax != null)
                 value = value.Map(this.MapSrcMin.Value, this.MapSrcMax.Value, this.MapDstMin.Value, this.MapDstMax.Value);
 
             // Clamping comes after remapping, so ClampMin and ClampMax are in the destination
