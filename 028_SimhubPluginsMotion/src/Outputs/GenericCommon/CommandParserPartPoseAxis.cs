@@ -259,7 +259,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
         {
             // Keeps only the low bytes of the two's-complement value. With bytes = 2 the mask is
             // 0xFFFF, so -2 becomes 0xFFFE and is sent as 0xFF, 0xFE.
-            int mask = (1 << (bytes * 8)) - 1;
+            long mask = (1L << (bytes * 8)) - 1;
             uint encoded = (uint)(value & mask);
             for (int i = bytes - 1; i >= 0; i--)
                 yield return (byte)((encoded >> (8 * i)) & 0xFF);
