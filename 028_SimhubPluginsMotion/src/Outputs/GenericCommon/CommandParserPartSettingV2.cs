@@ -246,11 +246,11 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             sb.Append(settingName);
 
             if (ClampMin.HasValue && ClampMax.HasValue)
-                sb.Append("|clamp=").Append(ClampMin.Value).Append(",").Append(ClampMax.Value);
+                sb.Append("|clamp=").Append(ClampMin.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(ClampMax.Value.ToString(CultureInfo.InvariantCulture));
 
             if (MapSrcMin.HasValue && MapSrcMax.HasValue && MapDstMin.HasValue && MapDstMax.HasValue)
-                sb.Append("|map=").Append(MapSrcMin.Value).Append(",").Append(MapSrcMax.Value).Append(",")
-                    .Append(MapDstMin.Value).Append(",").Append(MapDstMax.Value);
+                sb.Append("|map=").Append(MapSrcMin.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(MapSrcMax.Value.ToString(CultureInfo.InvariantCulture)).Append(",")
+                    .Append(MapDstMin.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(MapDstMax.Value.ToString(CultureInfo.InvariantCulture));
 
             sb.Append("|format=").Append(PartFormat.ToString());
 
@@ -331,8 +331,8 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
                         {
                             var clampParts = featureValue.Split(',');
                             if (clampParts.Length != 2
-                                || !double.TryParse(clampParts[0], out var clampMin)
-                                || !double.TryParse(clampParts[1], out var clampMax)
+                                || !double.TryParse(clampParts[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var clampMin)
+                                || !double.TryParse(clampParts[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var clampMax)
                                 )
                                 return new CommandParserPartString(){InitialString = raw};
                             part.ClampMin = clampMin;
@@ -343,10 +343,10 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
                         {
                             var mapParts = featureValue.Split(',');
                             if (mapParts.Length != 4
-                                || !double.TryParse(mapParts[0], out var srcMin)
-                                || !double.TryParse(mapParts[1], out var srcMax)
-                                || !double.TryParse(mapParts[2], out var dstMin)
-                                || !double.TryParse(mapParts[3], out var dstMax)
+                                || !double.TryParse(mapParts[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var srcMin)
+                                || !double.TryParse(mapParts[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var srcMax)
+                                || !double.TryParse(mapParts[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var dstMin)
+                                || !double.TryParse(mapParts[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var dstMax)
                                )
                                 return new CommandParserPartString(){InitialString = raw};
                             part.MapSrcMin = srcMin;
