@@ -59,8 +59,8 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
         public IEnumerable<byte> GetBytes(IGenericProtocolDefinition definition, ProtcolContext protcolContext)
         {
             // Each char keeps only its low 8 bits, so '€' (U+20AC) is sent as 0xAC. A null
-            // InitialString throws here rather than yielding an empty array.
-            return InitialString.Select(i => (byte)i).ToArray();
+            // InitialString yields an empty array.
+            return AsString().Select(i => (byte)i).ToArray();
         }
 
         public ICommandEditorModel ToEditorModel()
