@@ -128,7 +128,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
                 {
                     AddMenuItem(setItem, s.Key.TrimStart("Settings.", StringComparison.Ordinal) ?? "", () =>
                     {
-                        InsertText(txtFormula, $"<Settings,{s.Key.TrimStart("Setting.", StringComparison.Ordinal)},0>");
+                        InsertText(txtFormula, $"<Settings,{s.Key.TrimStart("Settings.", StringComparison.Ordinal)},0>");
                     });
                 }
 
