@@ -181,6 +181,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2
                             LastErrorMessage = "Controller " + CompleteName + "(" + port.Name + ")  serial port not found";
                             MotionLogging.Current.Error(LastErrorMessage);
                             ConnectionState = OutputConnectionState.NotFound;
+                            controllers.ForEach(i => i.Dispose());
                             return null;
                         }
                     }
