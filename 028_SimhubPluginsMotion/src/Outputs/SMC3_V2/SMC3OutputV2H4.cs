@@ -38,6 +38,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2
         public override void ResetSetupWarnings()
         {
             base.ResetSetupWarnings();
+            Settings.ActuatorOrderingSettings.ConfigurationDone = true;
         }
 
         /// <summary>
