@@ -492,7 +492,14 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
                 {
                     // Any failed read or parse drops the buffered input and ends this pass. A
                     // partial line is discarded rather than parsed later.
-                    SerialPort.ReadExisting();
+                    try
+                    {
+                        if (port.IsOpen)
+                            port.ReadExisting();
+                    }
+                    catch
+                    {
+                    }
                     break;
                 }
             }
