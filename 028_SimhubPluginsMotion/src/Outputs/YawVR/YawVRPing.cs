@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using TaltaZa.Extensions;
 using SimHub.Plugins;
@@ -17,6 +18,10 @@ namespace SimHub.Plugins.Motion.Outputs.YawVR
     internal class YawVRPing : IDisposable
     {
         public event EventHandler<YawVRPingResult> DeviceFound;
+
+        // A receive that outlived its wait is kept per client and reused by the next wait.
+        private static readonly ConditionalWeakTable<UdpClient, Task<UdpReceiveResult>> PendingReceives =
+            new ConditionalWeakTable<UdpClient, Task<UdpReceiveResult>>();
 
         public YawVRPing()
         {
@@ -227,13 +232,14 @@ namespace SimHub.Plugins.Motion.Outputs.YawVR
         /// </summary>
         private static async Task<UdpReceiveResult?> ReceiveWithTimeout(UdpClient client, int timeoutMs)
         {
-            var receiveTask = client.ReceiveAsync();
+            var receiveTask = PendingReceives.GetValue(client, c => c.ReceiveAsync());
             var delayTask = Task.Delay(timeoutMs);
 
             var completedTask = await Task.WhenAny(receiveTask, delayTask).ConfigureAwait(false);
             if (completedTask == receiveTask)
             {
                 // receiveTask has already completed here, so Result does not block.
+                PendingReceives.Remove(client);
                 return receiveTask.Result;
             }
 
