@@ -212,9 +212,13 @@ namespace SimHub.Plugins.Motion.Outputs.YawVR
                 {
                     try
                     {
-                        // Blocks until data comes; a read returning 0 bytes still goes to
-                        // ProcessTCPMessage with stale buffer contents.
+                        // Blocks until data comes; a read returning 0 bytes means the peer
+                        // closed the connection, so the loop ends.
                         int bytes = TcpStream.Read(tcpBuffer, 0, tcpBuffer.Length);
+                        if (bytes == 0)
+                        {
+                            break;
+                        }
 
                         ProcessTCPMessage(tcpBuffer, bytes, status);
                     }
