@@ -160,7 +160,7 @@ namespace Simhub.Plugins.Motion.Settings
             SimulatedMotionStateAggregator.SecondarySimulatedMotionState.AutoMotionStateSettings = SecondaryAutoMotionStateSettings;
 
             // Motion compensation instances are updated in this array order on every frame.
-            MotionCompensations = new IMotionCompensation[] { OpenXRMC, OpenXRMC };
+            MotionCompensations = new IMotionCompensation[] { OpenXRMC, OpenVRMC };
         }
 
         #endregion Construtor
