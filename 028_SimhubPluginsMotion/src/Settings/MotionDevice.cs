@@ -311,7 +311,7 @@ namespace Simhub.Plugins.Motion.Settings
             this.SimulatedMotionStateAggregator.PrimarySimulatedMotionState.AutoMotionStateSettings = this.AutoMotionStateSettings;
             this.SimulatedMotionStateAggregator.SecondarySimulatedMotionState.AutoMotionStateSettings = this.SecondaryAutoMotionStateSettings;
 
-            MotionCompensations = [OpenXRMC, OpenXRMC];
+            MotionCompensations = [OpenXRMC, OpenVRMC];
         }
 
         public ICompositeGeometry GetGeometry(MotionTarget motionTarget)
@@ -2120,8 +2120,8 @@ namespace Simhub.Plugins.Motion.Settings
                 profile?.UpdateCurrentPlatform(this);
 
 
-                CurrentProfile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Primary).Geometry = GetGeometry(MotionTarget.Primary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
-                CurrentProfile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Secondary).Geometry = GetGeometry(MotionTarget.Secondary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
+                profile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Primary).Geometry = GetGeometry(MotionTarget.Primary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
+                profile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Secondary).Geometry = GetGeometry(MotionTarget.Secondary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
             }
         }
 
