@@ -235,7 +235,7 @@ namespace Simhub.Plugins.Motion.Settings
         }
 
         public MotionEffectFilteredCollection(MotionEffectsProfile model, bool assignCollection, bool currentGameOnly)
-            : this(model, currentGameOnly, assignCollection, null, Array.Empty<MotionCategory>())
+            : this(model, currentGameOnly, assignCollection, null, (MotionCategory[])null)
         {
         }
 
