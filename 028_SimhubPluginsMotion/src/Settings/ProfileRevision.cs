@@ -51,7 +51,7 @@ namespace Simhub.Plugins.Motion.Settings
 
                 // The merged key order follows this revision's order, with keys that exist only in
                 // the other revision placed near their neighbours.
-                var final = MergeOrderedLists(new_.Select(i => i.Key).ToList(), old.Select(i => i.Key).ToList());
+                var final = MergeOrderedLists(new_.Select(i => i.Key).Distinct().ToList(), old.Select(i => i.Key).ToList());
                 foreach (var item in final)
                 {
                     var oldV = new__.GetValueOrDefault(item);
