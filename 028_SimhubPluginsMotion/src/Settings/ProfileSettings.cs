@@ -19,12 +19,13 @@ namespace Simhub.Plugins.Motion.Settings
         private int _version = 2;
 
         /// <summary>
-        /// Only the primary gains carry JsonProperty here. SecondaryCategoryGains is an internal
-        /// property with no attribute, so Json.NET, using its default member rules, neither saves
-        /// nor restores it. After a load it holds only what InitGains puts there.
+        /// Both the primary and secondary gains carry JsonProperty here, so Json.NET saves and
+        /// restores them even though they are internal. After a load, InitGains fills in any
+        /// entries the file did not provide.
         /// </summary>
         [JsonProperty]
         internal Dictionary<MotionCategory, CategoryGain> CategoryGains { get; } = new ();
+        [JsonProperty]
         internal Dictionary<MotionCategory, CategoryGain> SecondaryCategoryGains { get; } = new();
 
         public ContinuousAngleSettings ContinuousAngleSettings
