@@ -51,6 +51,10 @@ namespace SimHub.Plugins.Motion.Core
         private static void changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             MotionSetupStep self = d as MotionSetupStep;
+            if (self == null)
+            {
+                return;
+            }
             // With no step selected (-1) every panel shows; otherwise only the matching one.
             self.Visibility = self.CurrentSetupStep is -1 || self.StepOrder == self.CurrentSetupStep ? Visibility.Visible : Visibility.Collapsed;
         }
