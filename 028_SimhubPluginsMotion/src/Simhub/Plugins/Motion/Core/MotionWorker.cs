@@ -81,9 +81,9 @@ namespace SimHub.Plugins.Motion.Core
                             catch (Exception ex)
                             {
                                 MotionLogging.Current.Error(ex.ToString() +" currentmotionInputData : "+tmpMotionInputData.ToJson(false));
-                                // Rethrowing ends the pass over the devices for this cycle; the
-                                // outer catch logs it and the loop continues.
-                                throw;
+                                // The failure is logged and the pass moves on to the next device
+                                // for this cycle.
+                                continue;
                             }
 
                          
