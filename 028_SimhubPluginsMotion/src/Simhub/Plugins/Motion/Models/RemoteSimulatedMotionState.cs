@@ -66,8 +66,11 @@ namespace SimHub.Plugins.Motion.Models
                     }
                 }
 
-                // remote always sends data, set keepalive timestamp
-                lastKeepalive = DateTime.UtcNow;
+                // remote always sends data, set keepalive timestamp for the owning remote
+                if (RemoteId == id)
+                {
+                    lastKeepalive = DateTime.UtcNow;
+                }
             }
         }
 
