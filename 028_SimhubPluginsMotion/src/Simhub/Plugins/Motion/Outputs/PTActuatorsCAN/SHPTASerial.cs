@@ -433,9 +433,9 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
         }
 
         /// <summary>
-        /// Tracks one entry per node id, so ids from 15 upward go past the end of the array.
+        /// Tracks one entry per node id byte, so every id that reaches the wire has an entry.
         /// </summary>
-        private int[] lastMode = Enumerable.Repeat(-1, 15).ToArray();
+        private int[] lastMode = Enumerable.Repeat(-1, 256).ToArray();
 
         public override int PP_Abs_move(int id, int pos_target)
         {
@@ -455,7 +455,7 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
 
             // The start control word is sent only while the stored entry is not 0xA. Afterwards
             // the entry is set to 0, so it is sent again on every call.
-            if (lastMode[id] != 0xa)
+            if (lastMode[(byte)id] != 0xa)
             {
                 input_s[1] = (byte)id;
                 input_s[2] = 0x2B;
@@ -466,7 +466,7 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
                 input_s[7] = 0x00;
                 input_s[8] = 0;
                 statu = U_Transmit(input_s, oneAtAtime: true);
-                lastMode[id] = 0;
+                lastMode[(byte)id] = 0;
             }
 
             return statu;
