@@ -297,6 +297,7 @@ namespace SimHub.Plugins.Motion.Transitions
                             double liveWrappedSeed = GeometryHelpers.NormalizeAngleTo180(liveValue);
                             axisState.LastLiveWrapped = liveWrappedSeed;
                             axisState.LiveAccumulator = UnwrapToReference(liveWrappedSeed, axisState.Current);
+                            liveValue = axisState.LiveAccumulator;
                         }
                         exiting = true;
                     }
@@ -334,10 +335,10 @@ namespace SimHub.Plugins.Motion.Transitions
                 }
                 else
                 {
-                    // Inside the braking distance, target speed scales with the fraction of it
-                    // still left. The 1e-6 floor keeps the division finite when velocity is zero.
-                    double achievable = Math.Abs(dist) / Math.Max(brakeDist, 1e-6);
-                    desiredSpeed = maxSpeed * achievable;
+                    // Inside the braking distance, target the speed from which the axis can still
+                    // stop within the distance left, sqrt(2ad), capped at the max speed.
+                    double achievable = Math.Sqrt(2.0 * maxAccel * Math.Abs(dist));
+                    desiredSpeed = Math.Min(maxSpeed, achievable);
                 }
                 double desiredVel = signDist * desiredSpeed;
                 // Bleed the target velocity toward zero as we approach
