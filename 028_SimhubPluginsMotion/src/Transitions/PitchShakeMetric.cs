@@ -32,10 +32,6 @@ namespace SimHub.Plugins.Motion.Transitions
 
         public void Update(double pitch, double dt)
         {
-            // This overwrites the constructor argument, so the window is 0.8 s from the first
-            // update on.
-            _windowSeconds = 0.8;
-
             // The first sample only stores the pitch, since a velocity needs a previous value. dt
             // must be positive after that.
             if (!_initialized)
