@@ -19,6 +19,11 @@ namespace SimHub.Plugins.Motion.UI.CompactView
         public static readonly DependencyProperty MotionDeviceProperty = DependencyProperty.Register(nameof(MotionDevice),
     typeof(Simhub.Plugins.Motion.Settings.MotionDevice), typeof(PositionStatus), new PropertyMetadata(null, (s, e) =>
     {
+        var oldDevice = e.OldValue as Simhub.Plugins.Motion.Settings.MotionDevice;
+        if (oldDevice != null)
+        {
+            oldDevice.OnGeometryChanged -= (s as PositionStatus).MotionDevice_OnGeometryChanged;
+        }
         (s as PositionStatus).MotionDeviceChanged();
     }));
 
@@ -30,6 +35,13 @@ typeof(PositionStatusModel), typeof(PositionStatus), new PropertyMetadata(null))
         {
             InitializeComponent();
             MouseDown += PositionStatus_MouseDown;
+            Closed += (sender, args) =>
+            {
+                if (MotionDevice != null)
+                {
+                    MotionDevice.OnGeometryChanged -= MotionDevice_OnGeometryChanged;
+                }
+            };
             // Created before any device is set so that bindings always have an object to read. All
             // flags stay false until a device is assigned.
             PositionStatusModel = new PositionStatusModel();
@@ -53,6 +65,11 @@ typeof(PositionStatusModel), typeof(PositionStatus), new PropertyMetadata(null))
 
         private void MotionDeviceChanged()
         {
+            if (MotionDevice == null)
+            {
+                PositionStatusModel = new PositionStatusModel();
+                return;
+            }
             MotionDevice.OnGeometryChanged += MotionDevice_OnGeometryChanged;
             UpdateModel();
         }
