@@ -19,6 +19,7 @@ namespace SimHub.Plugins.Motion.UI
         {
             InitializeComponent();
             Loaded += EffectChart_Loaded;
+            Closed += EffectChart_Closed;
         }
 
         /// <summary>
@@ -42,6 +43,14 @@ namespace SimHub.Plugins.Motion.UI
             MotionEffect.ParentProfile.Settings.CurrentProfileChanged -= Settings_CurrentProfileChanged;
             MotionEffect.ParentProfile.Settings.MotionPluginSettings.CurrentDeviceChanged -= Settings_CurrentProfileChanged;
             this.Close();
+        }
+
+        private void EffectChart_Closed(object sender, EventArgs e)
+        {
+            var settings = MotionEffect?.ParentProfile?.Settings;
+            if (settings == null) return;
+            settings.CurrentProfileChanged -= Settings_CurrentProfileChanged;
+            settings.MotionPluginSettings.CurrentDeviceChanged -= Settings_CurrentProfileChanged;
         }
 
         public IMotionEffect MotionEffect
