@@ -246,7 +246,7 @@ namespace SimHub.Plugins.Motion.UI
         }
 
         public static readonly DependencyProperty HasNextProperty =
-            DependencyProperty.Register("HasNext", typeof(bool), typeof(EffectWindow), new PropertyMetadata(null));
+            DependencyProperty.Register("HasNext", typeof(bool), typeof(EffectWindow), new PropertyMetadata(false));
 
         public bool HasPrevious
         {
@@ -255,7 +255,7 @@ namespace SimHub.Plugins.Motion.UI
         }
 
         public static readonly DependencyProperty HasPreviousProperty =
-            DependencyProperty.Register("HasPrevious", typeof(bool), typeof(EffectWindow), new PropertyMetadata(null));
+            DependencyProperty.Register("HasPrevious", typeof(bool), typeof(EffectWindow), new PropertyMetadata(false));
 
         private void Previous_Click(object sender, RoutedEventArgs e)
         {
