@@ -59,10 +59,14 @@ namespace SimHub.Plugins.Motion.UI
         /// </summary>
         private void Slider_Loaded(object sender, RoutedEventArgs e)
         {
-            (sender as System.Windows.Controls.Slider).PreviewMouseWheel += (sender2, e2) => 
-            {
-                (sender2 as System.Windows.Controls.Slider).Value = ((sender2 as System.Windows.Controls.Slider).Value + ((sender as System.Windows.Controls.Slider).SmallChange * e2.Delta / 120.0)).Clamp(0, 100);
-            };
+            (sender as System.Windows.Controls.Slider).PreviewMouseWheel -= Slider_PreviewMouseWheel;
+            (sender as System.Windows.Controls.Slider).PreviewMouseWheel += Slider_PreviewMouseWheel;
+        }
+
+        private void Slider_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            var slider = sender as System.Windows.Controls.Slider;
+            slider.Value = (slider.Value + (slider.SmallChange * e.Delta / 120.0)).Clamp(0, 100);
         }
 
         
@@ -221,10 +225,9 @@ namespace SimHub.Plugins.Motion.UI
             {
                 newItem.Name = dn.Value.Trim();
                 this.MotionPluginSettings.Devices.Add(newItem);
-                // CurrentDevice is dereferenced here, so a current device must already exist. The
-                // new setup is activated and configured only when switching is allowed, otherwise
-                // it is just listed.
-                if (this.MotionPluginSettings.CurrentDevice.CanSwitch)
+                // When no device is current, or switching is allowed, the new setup is activated
+                // and configured, otherwise it is just listed.
+                if (this.MotionPluginSettings.CurrentDevice == null || this.MotionPluginSettings.CurrentDevice.CanSwitch)
                 {
                     MotionPluginSettings.CurrentDevice = newItem;
                     await MotionPluginSettings.CurrentDevice.ConfigurePlatform(this);
