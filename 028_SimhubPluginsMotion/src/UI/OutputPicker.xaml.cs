@@ -168,10 +168,9 @@ namespace SimHub.Plugins.Motion.UI
 
             Presets = new ObservableCollection<IMotionOutput>();
 
-            // The relative path resolves against the process working directory. GetFiles throws if
-            // the folder is missing, and that call is outside the per-file try, so the constructor
-            // fails.
-            var presetPaths = Directory.GetFiles("Motion\\Presets", "*.shmotioncontroller", SearchOption.AllDirectories);
+            // The relative path resolves against the process working directory. A missing folder
+            // yields no presets.
+            var presetPaths = Directory.Exists("Motion\\Presets") ? Directory.GetFiles("Motion\\Presets", "*.shmotioncontroller", SearchOption.AllDirectories) : new string[0];
             foreach (string file in presetPaths)
             {
                 // Each preset is parsed inside its own try. A broken or null-output file is logged
@@ -216,6 +215,7 @@ namespace SimHub.Plugins.Motion.UI
             LegacyOutputs = new ObservableCollection<IMotionOutput>(legacyOutputs.OrderBy(i => i.Name));
 
             // In multiple mode, OK tracks the item count, so every add or remove rechecks it.
+            SelectedOutputs = new ObservableCollection<IMotionOutput>();
             SelectedOutputs.CollectionChanged += SelectedOutputs_CollectionChanged;
         }
 
@@ -337,10 +337,18 @@ namespace SimHub.Plugins.Motion.UI
             dialog.Filter = "Motion Output Setting (*.shmotioncontroller)|*.shmotioncontroller";
             if (dialog.ShowDialog() == true)
             {
-                Simhub.Plugins.Motion.Settings.MotionControllerSettings controllerSettings = dialog.FileName.FromJsonFile<Simhub.Plugins.Motion.Settings.MotionControllerSettings>();
+                Simhub.Plugins.Motion.Settings.MotionControllerSettings controllerSettings = null;
+                try
+                {
+                    controllerSettings = dialog.FileName.FromJsonFile<Simhub.Plugins.Motion.Settings.MotionControllerSettings>();
+                }
+                catch (Exception ex)
+                {
+                    Logging.Current.Error("Error while importing controller " + dialog.FileName + " :" + ex.Message);
+                }
 
-                // A file without an output is ignored and the picker stays open.
-                if (controllerSettings.Output != null)
+                // An unreadable file or a file without an output is ignored and the picker stays open.
+                if (controllerSettings?.Output != null)
                 {
                     controllerSettings.Output.ImportType = ImportType.Imported;
                     SelectedOutput = controllerSettings.Output;
