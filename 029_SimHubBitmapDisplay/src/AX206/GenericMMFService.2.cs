@@ -96,7 +96,9 @@ namespace SimHub.BitmapDisplay.AX206
             pointer = null;
             accessor?.SafeMemoryMappedViewHandle.ReleasePointer();
             accessor?.Dispose();
+            accessor = null;
             mmf?.Dispose();
+            mmf = null;
         }
 
         public unsafe override bool CloseDisplay()
