@@ -260,13 +260,14 @@ namespace SimHub.BitmapDisplay.MMF
                             if (request.targetMatchingID == device->GetDeviceID())
                             {
                                 //Support single device
-                                OpenMMF(request, device);
-
-                                result = new ConnectionResult();
-                                result.Connected = true;
-                                result.DisplayId = device->GetDeviceID();
-                                result.ExtraInfos = "";
-                                result.ModelName = device->GetDeviceInfo();
+                                if (OpenMMF(request, device))
+                                {
+                                    result = new ConnectionResult();
+                                    result.Connected = true;
+                                    result.DisplayId = device->GetDeviceID();
+                                    result.ExtraInfos = "";
+                                    result.ModelName = device->GetDeviceInfo();
+                                }
                             }
                         }
                     });
