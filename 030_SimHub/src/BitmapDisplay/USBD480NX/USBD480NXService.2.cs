@@ -124,7 +124,7 @@ namespace SimHub.BitmapDisplay.USBD480NX
         }
 
 
-        private byte[] ledsBuffer;
+        private byte[] ledsBuffer = new byte[0];
         public bool SendLeds(Color[] colors)
         {
             var bufferSize = this.CurrentLedsInfo.BufferSize;
