@@ -28,7 +28,7 @@ namespace SimHub.BitmapDisplay.EthTSS
 
         public bool ClearScreen() { return true; }
 
-        public bool CloseDisplay() { return true ; }
+        public bool CloseDisplay() { lcdDev?.Close(); lcdDev = null; return true ; }
 
         /// <summary>
         /// Gets the screen into a known state before frames are sent: full brightness, socket
