@@ -21,8 +21,8 @@ namespace SimHub.BitmapDisplay.EthTSS
         private static bool IsConnectionSuccessful = false;
         private static Exception socketexception;
         /// <summary>
-        /// Created unsignalled and never reset, so after the first connect callback sets it, later
-        /// WaitOne calls return at once and only IsConnectionSuccessful decides the result.
+        /// Created unsignalled and reset before each connect attempt, so WaitOne waits for that
+        /// attempt's callback before IsConnectionSuccessful decides the result.
         /// </summary>
         private static ManualResetEvent TimeoutObject = new ManualResetEvent(false);
         private Socket ClientSocket;
@@ -262,6 +262,7 @@ namespace SimHub.BitmapDisplay.EthTSS
                 ClientSocket.SendTimeout = 3000;
                 ClientSocket.NoDelay = true;
                 Console.WriteLine(ClientSocket.Handle);
+                TimeoutObject.Reset();
                 ClientSocket.BeginConnect(EPhost, new AsyncCallback(CallBackMethod), ClientSocket);
                 // Short pause so the callback has a chance to set the event before WaitOne is
                 // entered.
@@ -305,8 +306,8 @@ namespace SimHub.BitmapDisplay.EthTSS
             return "";
         }
         /// <summary>
-        /// Runs until the screen sends "offsocket" or a socket error other than 10060 (timeout)
-        /// happens; a timeout just keeps looping.
+        /// Runs until the screen sends "offsocket", the connection is closed by the remote side,
+        /// or a socket error other than 10060 (timeout) happens; a timeout just keeps looping.
         /// </summary>
         private void SocketRec()
         {
@@ -330,6 +331,11 @@ namespace SimHub.BitmapDisplay.EthTSS
                                 Console.WriteLine("rev thread exit");
                                 break;
                             }
+                        }
+                        else
+                        {
+                            SocketRecStatu = false;
+                            break;
                         }
                     }
                     catch (SocketException safe)
