@@ -103,13 +103,14 @@ namespace TaltaZa.DeviceInformations
                 // 인스턴스 ID가 비어 있는 장치는 색인 대상이 아닙니다.
                 _byInstanceId = _devices
                     .Where(device => !string.IsNullOrEmpty(device.InstanceId))
-                    .ToDictionary(device => device.InstanceId, StringComparer.OrdinalIgnoreCase);
+                    .GroupBy(device => device.InstanceId, StringComparer.OrdinalIgnoreCase)
+                    .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
                 // 인터페이스 경로는 먼저 등장한 장치를 유지합니다.
                 _byInterfacePath = new Dictionary<string, DeviceInformation>(StringComparer.OrdinalIgnoreCase);
-                // Unlike instance IDs, duplicate paths are tolerated here rather than passed to
-                // ToDictionary, which would throw ArgumentException on a duplicate key. Two
-                // devices whose instance IDs differ only in case make the first lookup throw.
+                // Like instance IDs, duplicate paths are tolerated here rather than passed to
+                // ToDictionary, which would throw ArgumentException on a duplicate key. The
+                // first device in list order is kept for each key.
                 foreach (DeviceInformation device in _devices)
                 {
                     var paths = device.InterfacePaths;
