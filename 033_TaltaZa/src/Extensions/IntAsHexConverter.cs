@@ -17,10 +17,12 @@ namespace TaltaZa.Extensions
             else if (hexValue.Length % 2 != 0)
                 hexValue = hexValue.PadLeft(hexValue.Length + 1, '0');
 
+            hexValue = "0x" + hexValue;
+
             if (value < 0)
                 hexValue = "-" + hexValue;
 
-            writer.WriteValue("0x" + hexValue);
+            writer.WriteValue(hexValue);
         }
 
         public override int ReadJson(JsonReader reader, Type objectType, int existingValue, bool hasExistingValue, JsonSerializer serializer)
