@@ -411,13 +411,13 @@ namespace TaltaZa
         /// </summary>
         private static void AddToNameIndex(ProcessResult process)
         {
-            // The process's raw image name is the key here. Lookups normalise their input by
-            // removing the extension, so a name like "app.exe" is stored as "app.exe" but searched
-            // for as "app".
-            if (!processesByName.TryGetValue(process.ProcessName, out List<ProcessResult> processes))
+            // The image name is normalised the same way lookups normalise their input, so a name
+            // like "app.exe" is stored as "app" and searched for as "app".
+            string key = NormalizeProcessName(process.ProcessName);
+            if (!processesByName.TryGetValue(key, out List<ProcessResult> processes))
             {
                 processes = new List<ProcessResult>();
-                processesByName[process.ProcessName] = processes;
+                processesByName[key] = processes;
             }
             processes.Add(process);
         }
@@ -427,7 +427,8 @@ namespace TaltaZa
         /// </summary>
         private static void RemoveFromNameIndex(ProcessResult process)
         {
-            if (processesByName.TryGetValue(process.ProcessName, out List<ProcessResult> processes))
+            string key = NormalizeProcessName(process.ProcessName);
+            if (processesByName.TryGetValue(key, out List<ProcessResult> processes))
             {
                 // Iterating backwards keeps indexes valid while entries are removed, and it
                 // removes every entry with this PID.
@@ -442,7 +443,7 @@ namespace TaltaZa
                 // Empty lists are dropped, so the index never holds a name with no processes.
                 if (processes.Count == 0)
                 {
-                    processesByName.Remove(process.ProcessName);
+                    processesByName.Remove(key);
                 }
             }
         }
