@@ -415,11 +415,11 @@ namespace TaltaZa.MonitorExtendedInfos
 
         private void CheckChanges()
         {
-            // Serialises overlapping timer callbacks. This assumes AttachedMonitors was read at
-            // least once before, because otherwise attachedMonitors is null here.
+            // Serialises overlapping timer callbacks. If AttachedMonitors was never read before,
+            // the list is enumerated here first and taken as the baseline.
             lock (this)
             {
-                var existingMonitors = attachedMonitors.ToList();
+                var existingMonitors = AttachedMonitorsInternal.ToList();
 
                 var newMonitors = GetMonitors();
 
