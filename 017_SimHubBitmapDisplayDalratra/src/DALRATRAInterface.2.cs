@@ -294,13 +294,14 @@ namespace SimHub.BitmapDisplay.Dalratra
             uint simplifiedVersion = screen & 0xFFFF;
 
             // Lookup order matters: exact screen and code first, then the low 16 bits of the
-            // screen value with the code, then screen with a code-less entry, and finally the
-            // Version 0 "Generic" entry, so model is never null as long as that last entry stays
-            // in KnownModels.
+            // screen value with the code, then screen with a code-less entry, then the low 16 bits
+            // with a code-less entry, and finally the Version 0 "Generic" entry, so model is never
+            // null as long as that last entry stays in KnownModels.
             var model =
                 KnownModels.FirstOrDefault(i => i.Version == screen && i.Code == simplifiedcode ) ??
                 KnownModels.FirstOrDefault(i => i.Version == simplifiedVersion && i.Code == simplifiedcode ) ??
                 KnownModels.FirstOrDefault(i => i.Version == screen && !i.Code.HasValue ) ??
+                KnownModels.FirstOrDefault(i => i.Version == simplifiedVersion && !i.Code.HasValue ) ??
                 KnownModels.FirstOrDefault(i => i.Version == 0x0);
 
             // A BoardModel set on the model entry overrides the one inferred from the version
@@ -678,12 +679,12 @@ namespace SimHub.BitmapDisplay.Dalratra
 
             // just sends 18 bytes from 0x00-0x12
             {
-                byte[] Data = new byte[18]; // necessary to zero each write
+                byte[] Data = Enumerable.Repeat((byte)0xFF, 18).ToArray(); // LED control: every LED on
                 unsafe
                 {
                     fixed (byte* ptr = Data)
                     {
-                        v2s_i2c_write_reg8(deviceHandle, I2C_IS31BL, (byte)(0x00 + 0x00), ref ptr[0], (byte)Data.Length);
+                        v2s_i2c_write_reg8s(deviceHandle, I2C_IS31BL, (byte)(0x00 + 0x00), ref ptr[0], (byte)Data.Length);
                     }
 
                 }
