@@ -5,6 +5,7 @@ using GameReaderCommon.Feedback;
 using iRacingSDK;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -116,7 +117,7 @@ namespace IRacingReader
             if (length.EndsWith(" km"))
             {
                 double km = 0.0;
-                if (double.TryParse(length.Replace(" km", ""), out km))
+                if (double.TryParse(length.Replace(" km", ""), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out km))
                 {
                     return km * 1000;
                 }
