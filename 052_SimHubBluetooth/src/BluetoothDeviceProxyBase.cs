@@ -18,6 +18,7 @@ namespace SimHub.Bluetooth
 	{
 		BluetoothLEDevice bluetoothLEDevice = null;
 		BluetoothLEAdvertisementWatcher watcher = null;
+		readonly object deviceLock = new object();
 
 		/// <summary>
 		/// The constructor blocks until the first connection attempt finishes, which may leave no
@@ -74,6 +75,8 @@ namespace SimHub.Bluetooth
 		/// </summary>
 		internal ServiceCharacteristicTuple GetCharacteristic(Guid serviceuuid, Guid characteristicuuid)
 		{
+			lock (deviceLock)
+			{
 			if(bluetoothLEDevice == null)
 				return null;
 
@@ -99,12 +102,16 @@ namespace SimHub.Bluetooth
 				}
 			}
 			return null;
+			}
 		}
 
 		protected virtual void ResetDevice()
 		{
-			bluetoothLEDevice?.Dispose();
-			bluetoothLEDevice = null;
+			lock (deviceLock)
+			{
+				bluetoothLEDevice?.Dispose();
+				bluetoothLEDevice = null;
+			}
 		}
 
 		/// <summary>
@@ -152,11 +159,14 @@ namespace SimHub.Bluetooth
 
 			// Runs on the watcher thread for every advertisement, so it only reconnects when no
 			// live connection exists and the address matches.
-			if ((bluetoothLEDevice == null) || (bluetoothLEDevice.ConnectionStatus == BluetoothConnectionStatus.Disconnected))
+			lock (deviceLock)
 			{
-				if (args.BluetoothAddress == Address)
+				if ((bluetoothLEDevice == null) || (bluetoothLEDevice.ConnectionStatus == BluetoothConnectionStatus.Disconnected))
 				{
-					ConnectToDevice();
+					if (args.BluetoothAddress == Address)
+					{
+						ConnectToDevice();
+					}
 				}
 			}
 		}
