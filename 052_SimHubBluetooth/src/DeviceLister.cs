@@ -129,7 +129,7 @@ namespace SimHub.Bluetooth
 
 		public bool UseHardScan { get; set; }
 		/// <summary>
-		/// Reuses an existing entry for the id, so a retry appends services again to the same list.
+		/// Reuses an existing entry for the id; a retry empties its services and reads them again.
 		/// </summary>
 		private BTDevice ReadDeviceSignature(string deviceId)
 		{
@@ -149,6 +149,7 @@ namespace SimHub.Bluetooth
 
 					}
 					result = deviceSignature;
+					deviceSignature.Services.Clear();
 
 					// Cached mode is fast but may miss services; hard scan forces a live read.
 					var usedCacheMode = UseHardScan ? BluetoothCacheMode.Uncached : BluetoothCacheMode.Cached;
