@@ -59,6 +59,14 @@ namespace SimHub.Tests.TaltaZa
         }
 
         [Fact]
+        public void IntAsHexConverterReadsBackTheNegativeValueItWrites()
+        {
+            var json = JsonConvert.SerializeObject(new HexHolder { Value = -16 });
+            Assert.Equal("{\"Value\":\"-0x10\"}", json);
+            Assert.Equal(-16, JsonConvert.DeserializeObject<HexHolder>(json).Value);
+        }
+
+        [Fact]
         public void SignalGeneratorShapes()
         {
             var generator = new SignalGenerator(SignalType.Triangle) { Amplitude = 2, Offset = 1 };
