@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.IO.MemoryMappedFiles;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using SimHub.BitmapDisplay.Core;
@@ -26,6 +27,7 @@ namespace SimHub.Tests.BitmapDisplayDalratra
         private byte selectedRegister;
         public readonly ConcurrentQueue<byte[]> Bulk = new ConcurrentQueue<byte[]>();
         public readonly ConcurrentQueue<byte[]> Touches = new ConcurrentQueue<byte[]>();
+        public readonly ConcurrentQueue<byte[]> I2CWrites = new ConcurrentQueue<byte[]>();
         public volatile bool Closed;
 
         public FakeScreenUsb(ushort vendorId, ushort productId)
@@ -63,7 +65,10 @@ namespace SimHub.Tests.BitmapDisplayDalratra
         public Result libusb_control_transfer(IntPtr handle, byte requestType, byte request, ushort value, ushort index, byte[] data, ushort length, uint timeout)
         {
         if (request == 0xB5)
+        {
             selectedRegister = data[4];
+            I2CWrites.Enqueue(data.Take(length).ToArray());
+        }
         if (request == 0xB7)
         {
             if (selectedRegister == 0xFC)
@@ -150,6 +155,37 @@ namespace SimHub.Tests.BitmapDisplayDalratra
                         proxy.Dispose();
                     }
                 }
+            }
+            finally
+            {
+                LibUsbLibrary.Api = previous;
+            }
+        }
+
+        [Fact]
+        public void InitLedsTurnsOnTheLedControlRegisters()
+        {
+            var usb = new FakeScreenUsb(0xc872, 0x1004);
+            var previous = LibUsbLibrary.Api;
+            LibUsbLibrary.Api = usb;
+            try
+            {
+                var dalratra = new DALRATRAInterface();
+                dalratra.SetLedPack(BoardModel.V7B);
+                dalratra.InitLeds((IntPtr)0x99);
+
+                // Writes to the LED driver (0x74) replayed on frame page 0, chosen through register 0xFD.
+                var page0 = new byte[256];
+                var page = -1;
+                foreach (var write in usb.I2CWrites.Where(w => w[0] == 0x74))
+                {
+                    if (write[3] == 0xFD)
+                        page = write[4];
+                    else if (page == 0)
+                        Array.Copy(write, 4, page0, write[3], write.Length - 4);
+                }
+                // Registers 0x00-0x11 switch the 144 LEDs on.
+                Assert.Equal(Enumerable.Repeat((byte)0xFF, 18), page0.Take(18));
             }
             finally
             {
