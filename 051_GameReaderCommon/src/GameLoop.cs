@@ -138,7 +138,7 @@ namespace GameReaderCommon
                         // The rate is capped at 60 per second and rounded, so the frame length is
                         // 1000/rate, not the interval itself; for example 30 ms gives 33 per
                         // second, about 30.3 ms per frame.
-                        TargetFramerate = (int)Math.Round(Math.Min((1000.0 / value), 60), 0);
+                        TargetFramerate = Math.Max(1, (int)Math.Round(Math.Min((1000.0 / value), 60), 0));
                         // Restarting the frame counter and stopwatch together restarts the
                         // schedule, so frame 1 falls one frame length after the change.
                         id = 1;
@@ -149,7 +149,10 @@ namespace GameReaderCommon
         }
         public bool Enabled { get => !Exit; set
             {
-                if (Exit) { Exit = false; StartThread();
+                if (Exit) {
+                    if (loopThread == Thread.CurrentThread) { Exit = !value; return; }
+                    loopThread?.Join();
+                    Exit = false; StartThread();
                 }
                 Exit = !value;
             }
