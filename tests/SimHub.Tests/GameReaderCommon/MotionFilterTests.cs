@@ -22,5 +22,18 @@ namespace SimHub.Tests.GameReaderCommon
 
             Assert.InRange(yawRate, 0, 10.5);
         }
+
+        [Fact]
+        public void RollPulledLevelAfterAPauseDoesNotSwingPastLevel()
+        {
+            var sanitizer = new MotionSanitizer();
+            sanitizer.Process(0, 20, 0);
+            Thread.Sleep(1000);
+
+            // A steep pitch pulls roll toward 0.
+            var result = sanitizer.Process(50, 20, 0);
+
+            Assert.InRange(result.R, 0, 20);
+        }
     }
 }
