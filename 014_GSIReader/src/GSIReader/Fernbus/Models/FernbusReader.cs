@@ -12,6 +12,8 @@ namespace GSIReader.Fernbus.Models
         System.Timers.Timer PollTimer;
         public void Dispose()
         {
+            lock (runLock)
+                running = false;
             PollTimer.Stop();
             PollTimer.Dispose();
         }
@@ -24,10 +26,12 @@ namespace GSIReader.Fernbus.Models
         public FernbusWrap LatestData = new FernbusWrap();
 
         object lockObj = new object();
+        readonly object runLock = new object();
+        bool running;
         private void PollTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Stopped during a poll so slow requests never overlap; it is restarted after the lock
-            // is released.
+            // is released, unless Stop or Dispose ran meanwhile.
             PollTimer.Stop();
 
             lock (lockObj)
@@ -52,17 +56,29 @@ namespace GSIReader.Fernbus.Models
                     LatestData = null;
                 }
             }
-            PollTimer.Start();
+            lock (runLock)
+            {
+                if (running)
+                    PollTimer.Start();
+            }
         }
 
         public void Start()
         {
-            PollTimer.Enabled = true;
+            lock (runLock)
+            {
+                running = true;
+                PollTimer.Enabled = true;
+            }
         }
 
         public void Stop()
         {
-            PollTimer.Enabled = false;
+            lock (runLock)
+            {
+                running = false;
+                PollTimer.Enabled = false;
+            }
         }
 
         public static double Distance(Location a, Location b)
