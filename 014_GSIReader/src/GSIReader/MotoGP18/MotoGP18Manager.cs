@@ -138,12 +138,13 @@ namespace GSIReader.MotoGP18
 			};
             if (data.GameRunning && data.GameOldData != null)
             {
-				retval.FrontLeftSuspensionVelocity = retval.FrontRightSuspensionVelocity = data.GameOldData != null ? Math.Abs(data.GameNewData.Raw.SuspensionPositionF - data.GameOldData.Raw.SuspensionPositionF) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds : 0;
+				double dt = (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+				retval.FrontLeftSuspensionVelocity = retval.FrontRightSuspensionVelocity = data.GameOldData != null && dt != 0 ? Math.Abs(data.GameNewData.Raw.SuspensionPositionF - data.GameOldData.Raw.SuspensionPositionF) / dt : 0;
 
-				retval.RearLeftSuspensionVelocity = retval.RearRightSuspensionVelocity = data.GameOldData != null ? Math.Abs(data.GameNewData.Raw.SuspensionPositionR - data.GameOldData.Raw.SuspensionPositionR) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds : 0;
-				retval.FrontLeftSuspensionVelocityMs = retval.FrontRightSuspensionVelocityMs = data.GameOldData != null ? (data.GameNewData.Raw.SuspensionPositionF - data.GameOldData.Raw.SuspensionPositionF) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds : 0;
+				retval.RearLeftSuspensionVelocity = retval.RearRightSuspensionVelocity = data.GameOldData != null && dt != 0 ? Math.Abs(data.GameNewData.Raw.SuspensionPositionR - data.GameOldData.Raw.SuspensionPositionR) / dt : 0;
+				retval.FrontLeftSuspensionVelocityMs = retval.FrontRightSuspensionVelocityMs = data.GameOldData != null && dt != 0 ? (data.GameNewData.Raw.SuspensionPositionF - data.GameOldData.Raw.SuspensionPositionF) / dt : 0;
 
-				retval.RearLeftSuspensionVelocityMs = retval.RearRightSuspensionVelocityMs = data.GameOldData != null ? (data.GameNewData.Raw.SuspensionPositionR - data.GameOldData.Raw.SuspensionPositionR) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds : 0;
+				retval.RearLeftSuspensionVelocityMs = retval.RearRightSuspensionVelocityMs = data.GameOldData != null && dt != 0 ? (data.GameNewData.Raw.SuspensionPositionR - data.GameOldData.Raw.SuspensionPositionR) / dt : 0;
                 retval.SuspensionVelocityMsMotionRatio = 0.01;
 
 				retval.WheelSlip[0]=retval.WheelSlip[1]= data.GameNewData.Raw.WheelSlipF;
