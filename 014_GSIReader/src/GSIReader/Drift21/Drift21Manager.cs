@@ -89,15 +89,16 @@ namespace GSIReader.Drift21
                 fd.WheelSlip[(int)Feedback.CarWheel.RearRight] = (float)data.GameNewData.Raw.RaceTelemetry.TireSlipRatio_BackRight;
 
                 // Travel change divided by the seconds between packets; for example 0.01 over 0.02
-                // s gives 0.5 per second.
-                fd.SuspensionVelocity[(int)Feedback.CarWheel.FrontLeft] = (float)((data.GameNewData.Raw.RaceTelemetry.SuspensionTravel_FrontLeft - data.GameOldData.Raw.RaceTelemetry.SuspensionTravel_FrontLeft) /
-                    (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds);
-                fd.SuspensionVelocity[(int)Feedback.CarWheel.FrontRight] = (float)((data.GameNewData.Raw.RaceTelemetry.SuspensionTravel_FrontRight - data.GameOldData.Raw.RaceTelemetry.SuspensionTravel_FrontRight) /
-                    (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds);
-                fd.SuspensionVelocity[(int)Feedback.CarWheel.RearLeft] = (float)((data.GameNewData.Raw.RaceTelemetry.SuspensionTravel_BackLeft - data.GameOldData.Raw.RaceTelemetry.SuspensionTravel_BackLeft) /
-                    (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds);
-                fd.SuspensionVelocity[(int)Feedback.CarWheel.RearRight] = (float)((data.GameNewData.Raw.RaceTelemetry.SuspensionTravel_BackRight - data.GameOldData.Raw.RaceTelemetry.SuspensionTravel_BackRight) /
-                    (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds);
+                // s gives 0.5 per second. Equal packet times give 0.
+                var dt = (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds;
+                fd.SuspensionVelocity[(int)Feedback.CarWheel.FrontLeft] = dt != 0 ? (float)((data.GameNewData.Raw.RaceTelemetry.SuspensionTravel_FrontLeft - data.GameOldData.Raw.RaceTelemetry.SuspensionTravel_FrontLeft) /
+                    dt) : 0;
+                fd.SuspensionVelocity[(int)Feedback.CarWheel.FrontRight] = dt != 0 ? (float)((data.GameNewData.Raw.RaceTelemetry.SuspensionTravel_FrontRight - data.GameOldData.Raw.RaceTelemetry.SuspensionTravel_FrontRight) /
+                    dt) : 0;
+                fd.SuspensionVelocity[(int)Feedback.CarWheel.RearLeft] = dt != 0 ? (float)((data.GameNewData.Raw.RaceTelemetry.SuspensionTravel_BackLeft - data.GameOldData.Raw.RaceTelemetry.SuspensionTravel_BackLeft) /
+                    dt) : 0;
+                fd.SuspensionVelocity[(int)Feedback.CarWheel.RearRight] = dt != 0 ? (float)((data.GameNewData.Raw.RaceTelemetry.SuspensionTravel_BackRight - data.GameOldData.Raw.RaceTelemetry.SuspensionTravel_BackRight) /
+                    dt) : 0;
             }
             return fd;
         }
