@@ -106,11 +106,12 @@ namespace GSIReader.WRC
             // Needs two samples; on the first frame the velocities keep their defaults.
             if (NewData != null && OldData != null)
             {
+                var dt = (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                 for (var i = 0; i < 4; i++)
                 {
                     // Change in position over the time between samples; for example a 0.01 change
-                    // over 0.02 s gives 0.5 per second.
-                    res.SuspensionVelocity[i] = (NewData.Raw.suspension_position[i] - OldData.Raw.suspension_position[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    // over 0.02 s gives 0.5 per second. Equal packet times give 0.
+                    res.SuspensionVelocity[i] = dt != 0 ? (NewData.Raw.suspension_position[i] - OldData.Raw.suspension_position[i]) / dt : 0;
                     res.SuspensionVelocityMs[i] = res.SuspensionVelocity[i];
                     res.WheelRPS[i] = NewData.Raw.unknown[i];
                 }
