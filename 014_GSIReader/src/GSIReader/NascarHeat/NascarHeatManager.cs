@@ -50,11 +50,11 @@ namespace GSIReader.NascarHeat {
 
                 var wheels = data.GameNewData.Raw.LCarPacket.GetWheels();
                 var wheelsOld = data.GameOldData.Raw.LCarPacket.GetWheels();
+                var dt = (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds;
                 for (int i = 0; i < 4; i++) {
                     // Suspension velocity is the change in wheel_vert_pressure divided by the time
-                    // between packets. Two packets with the same PacketTime divide by zero and
-                    // give infinity or NaN.
-                    result.SuspensionVelocity[i] = (wheels[i].wheel_vert_pressure - wheelsOld[i].wheel_vert_pressure) / (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds;
+                    // between packets. Two packets with the same PacketTime give 0.
+                    result.SuspensionVelocity[i] = dt != 0 ? (wheels[i].wheel_vert_pressure - wheelsOld[i].wheel_vert_pressure) / dt : 0;
                 }
                 for (int i = 0; i < 4; i++) {
                     result.WheelSlip[i] = wheels[i].wheel_slip;
