@@ -83,6 +83,7 @@ namespace GSIReader.Fernbus
                 var vehicle = NewData.Raw.Vehicle;
                 if (vehicle.Wheels != null && vehicle.Wheels.Length == 4)
                 {
+                    var dt = (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                     for (int i = 0; i < 4; i++)
                     {
                         // Raw delta per frame as reported by the game, e.g. 0.12 current and 0.10
@@ -90,11 +91,9 @@ namespace GSIReader.Fernbus
                         feedbackData.SuspensionVelocity[i] =
                             vehicle.Wheels[i].CurrentSuspension - vehicle.Wheels[i].PreviousSuspension;
                         // Same delta per second of packet time, e.g. 0.02 over 0.015 s gives about
-                        // 1.33; equal packet times divide by zero and give infinity or NaN.
-                        feedbackData.SuspensionVelocityMs[i] = (vehicle.Wheels[i].CurrentSuspension -
-                                                               vehicle.Wheels[i].PreviousSuspension) /
-                                                               (data.NewData.PacketTime -
-                                                                data.OldData.PacketTime).TotalSeconds;
+                        // 1.33; equal packet times give 0.
+                        feedbackData.SuspensionVelocityMs[i] = dt != 0 ? (vehicle.Wheels[i].CurrentSuspension -
+                                                               vehicle.Wheels[i].PreviousSuspension) / dt : 0;
                     }
                 }
             }
