@@ -117,7 +117,7 @@ namespace GSIReader.ForzaMotorsport7
                 // SUSPENSION
                 var delta = ((float)(data.GameNewData.Raw.GetCommon().TimestampMS - data.GameOldData.Raw.GetCommon().TimestampMS)) / 1000;
                 // SHOULD NOT BE 0
-                if (delta > 0)
+                if (delta > 0 && data.NewData.PacketTime != data.OldData.PacketTime)
                 {
                     // The unitless travel rate per second is scaled by 1000. A change of 0.1 over
                     // 0.016 s gives 6250.
@@ -150,7 +150,8 @@ namespace GSIReader.ForzaMotorsport7
                 }
                 else
                 {
-                    // Without a positive game-time gap, the previous frame's velocities are kept.
+                    // Without a positive game-time gap, or with equal packet times, the previous
+                    // frame's velocities are kept.
                     output.SuspensionVelocity = base.OldData.FeedbackData.SuspensionVelocity;
                     output.SuspensionVelocityMs = base.OldData.FeedbackData.SuspensionVelocityMs;
                 }
