@@ -40,5 +40,17 @@ namespace SimHub.Tests.GSIReader
                 Assert.True(GameLink.WaitFor(() => GameLink.Send(port, packet), () => reader.LatestCommitedData.GunInfos[0].FireCounter > 0));
             }
         }
+
+        [Fact]
+        public void AnEngineNoLongerReportedIsNoLongerInstalled()
+        {
+            var port = GameLink.FreeUdpPort();
+            using (var reader = new IL2Reader(port))
+            {
+                Assert.True(GameLink.WaitFor(() => GameLink.Send(port, Telemetry(new[] { 2000f, 2100f })), () => reader.LatestCommitedData.Engines[1].IsInstalled));
+                Assert.True(GameLink.WaitFor(() => GameLink.Send(port, Telemetry(new[] { 1900f })), () => !reader.LatestCommitedData.Engines[1].IsInstalled));
+                Assert.True(reader.LatestCommitedData.Engines[0].IsInstalled);
+            }
+        }
     }
 }
