@@ -98,7 +98,8 @@ namespace LanleLio
                     return false;
 
                 var started = false;
-                if (refreshTask == null || refreshTask.Status == TaskStatus.RanToCompletion || refreshTask.Status == TaskStatus.Faulted)
+                var runningRefresh = refreshTask;
+                if (runningRefresh == null || runningRefresh.Status == TaskStatus.RanToCompletion || runningRefresh.Status == TaskStatus.Faulted)
                 {
                     if (IsConnected)
                     {
