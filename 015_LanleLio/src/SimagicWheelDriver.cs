@@ -374,9 +374,11 @@ namespace LanleLio
                             });
                         }
                     }
-                    // The state is recorded even when a running refresh meant nothing was
-                    // scheduled. An unchanged state is then resent only through forceRefresh or
-                    // SettingsChanged.
+                    else
+                    {
+                        // Not recorded while a refresh runs, so the next call sends this state.
+                        return false;
+                    }
                     stateComparer.SetLastState(state);
                     return true;
                 }
