@@ -156,9 +156,12 @@ namespace LanleLio
                             });
                         }
                     }
+                    else
+                    {
+                        // As in the AlnoNor driver, not recorded while the previous send is busy.
+                        return false;
+                    }
 
-                    // Unlike the AlnoNor driver, this is recorded even when the send was skipped
-                    // because the previous one was busy.
                     this.stateComparer.SetLastState(state);
                     return true;
                 }
