@@ -69,7 +69,7 @@ namespace LanleLio
                                         lastGearBrightnessChanged = false;
                                     }
 
-                                    if (stateChanged)
+                                    if (stateChanged || forceRefresh)
                                     {
                                         var ledCount = 8;
                                         var i = 0;
