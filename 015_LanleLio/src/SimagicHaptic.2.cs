@@ -154,9 +154,9 @@ namespace LanleLio
                 featureBuffer[0] = 241;  // Always set first byte to keep consistency.
                 stream.GetFeature(featureBuffer);
 
-                // The first three bytes are reversed, so the most significant version part comes
-                // first, as IsVersionAboveOrEqual expects.
-                return featureBuffer.Skip(0).Take(3).Reverse().ToArray();
+                // The three bytes after the report id are reversed, so the most significant version
+                // part comes first, as IsVersionAboveOrEqual expects.
+                return featureBuffer.Skip(1).Take(3).Reverse().ToArray();
 
             }
         }
@@ -417,8 +417,8 @@ namespace LanleLio
         }
 
         /// <summary>
-        /// Runs until IsConnected is false or a read throws. Only reports with id 0x01 update the
-        /// axes.
+        /// Runs until IsConnected is false. A read timeout is retried; any other read error ends the
+        /// thread and marks the device disconnected. Only reports with id 0x01 update the axes.
         /// </summary>
         void PollData()
         {
@@ -429,7 +429,14 @@ namespace LanleLio
                 byte[] sfr = new byte[21];
                 while (this.IsConnected)
                 {
-                    sfr = this.stream.Read();
+                    try
+                    {
+                        sfr = this.stream.Read();
+                    }
+                    catch (TimeoutException)
+                    {
+                        continue;
+                    }
 
                     if (sfr[0] == 0x01)
                     {
@@ -444,7 +451,7 @@ namespace LanleLio
             }
             catch (Exception)
             {
-
+                this.IsConnected = false;
             }
         }
 
