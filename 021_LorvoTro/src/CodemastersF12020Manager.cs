@@ -304,7 +304,7 @@ namespace LorvoTro
             // of the race rather than the whole distance. With 10 completed laps at half distance
             // on the lap it subtracts 10.5; a total of 99 laps skips this correction. Max(1, ...)
             // keeps a zero track length from dividing by zero.
-            return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + ((GD_TotalLaps() == 99) ? 0 : -(GD_CompletedLaps() - Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1d, NewData.Raw.PacketSessionData.m_trackLength)));
+            return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + ((GD_TotalLaps() == 99) ? 0 : -(GD_CompletedLaps() + Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1d, NewData.Raw.PacketSessionData.m_trackLength)));
         }
 
         protected override TimeSpan? GD_Sector1Time()
