@@ -321,10 +321,10 @@ namespace LorvoTro
         {
             // Outside a 99-lap total, subtracts the laps already driven, including the fraction of
             // the current lap. Example: 10 fuel laps, 4 completed, 2500 m into a 5000 m track
-            // gives 10 - (4 - 0.5) = 6.5. The Max calls keep a negative lap distance or a zero
+            // gives 10 - (4 + 0.5) = 5.5. The Max calls keep a negative lap distance or a zero
             // track length from skewing or dividing by zero.
             return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 :
-                -(GD_CompletedLaps()-
+                -(GD_CompletedLaps()+
                 Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance)/ Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength)));
         }
 
