@@ -249,11 +249,11 @@ namespace LorvoTro
         protected override double? GD_EstimatedFuelRemaingLaps()
         {
             // Fuel laps are shifted by the distance driven since lap one, measured in laps. For
-            // example, 5 fuel laps, 3 completed laps, 2500 of 5000 m driven gives 5 - (3 - 0.5) =
-            // 2.5. A negative lap distance is clamped to 0, and a track length below 1 is clamped
+            // example, 5 fuel laps, 3 completed laps, 2500 of 5000 m driven gives 5 - (3 + 0.5) =
+            // 1.5. A negative lap distance is clamped to 0, and a track length below 1 is clamped
             // to 1 so the division cannot hit zero. When the total lap count is 99, the game value
             // passes through unchanged.
-            return  NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() - Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / (Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength))));
+            return  NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() + Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / (Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength))));
         }
 
         protected override TimeSpan? GD_Sector1Time()
