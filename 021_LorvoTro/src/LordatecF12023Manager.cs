@@ -299,10 +299,10 @@ namespace LorvoTro
         {
             // Without the 99 total-laps case, the estimate is shifted down by race progress so
             // far, completed laps plus the fraction of the current lap. Example: 10 laps of fuel,
-            // 3 laps done and lapDistance 2500 of 5000 gives 10 - (3 - 0.5) = 7.5. Max(1, ...)
+            // 3 laps done and lapDistance 2500 of 5000 gives 10 - (3 + 0.5) = 6.5. Max(1, ...)
             // keeps a zero track length from dividing by zero, and Max(0, ...) stops a negative
             // lap distance from adding laps.
-            return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() - (Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength))));
+            return NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps + (GD_TotalLaps() == 99 ? 0 : -(GD_CompletedLaps() + (Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength))));
         }
 
         protected override TimeSpan? GD_Sector1Time()
