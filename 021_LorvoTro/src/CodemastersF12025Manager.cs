@@ -234,14 +234,14 @@ namespace LorvoTro
         /// <summary>
         /// Outside sessions with 99 total laps, the progress already made through the race is
         /// subtracted from the game's fuel-laps figure. For example, with 5 laps of fuel, 3
-        /// completed laps and 2500 m into a 5000 m lap, the result is 5 - (3 - 0.5) = 2.5. Negative
+        /// completed laps and 2500 m into a 5000 m lap, the result is 5 - (3 + 0.5) = 1.5. Negative
         /// lap distance before the line is clamped to 0, and the track length is clamped to at
         /// least 1 to avoid dividing by zero.
         /// </summary>
         protected override double? GD_EstimatedFuelRemaingLaps() => NewData.Raw.PlayerCarStatusData.m_fuelRemainingLaps +
             (GD_TotalLaps() == 99
             ? 0
-            : -(GD_CompletedLaps() - Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength)));
+            : -(GD_CompletedLaps() + Math.Max(0, NewData.Raw.PlayerLapData.m_lapDistance) / Math.Max(1, (int)NewData.Raw.PacketSessionData.m_trackLength)));
 
         protected override TimeSpan? GD_Sector1Time() => TimeSpan.FromSeconds(NewData.Raw.PlayerLapData.m_sector1TimeInMS() / 1000.0);
 
