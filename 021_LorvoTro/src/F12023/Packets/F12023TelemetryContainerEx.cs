@@ -207,7 +207,7 @@ public class F12023TelemetryContainerEx : CMPacket
         if (PlayerTyreSetData.m_tyreSetData != null)
         {
             // m_fittedIdx selects the currently fitted set out of the car's list of tyre sets.
-            PlayerFittedTyreSetData = PlayerTyreSetData.m_tyreSetData[PlayerTyreSetData.m_fittedIdx];
+            PlayerFittedTyreSetData = PlayerTyreSetData.m_tyreSetData.ItemAtIndexOrDefault(PlayerTyreSetData.m_fittedIdx);
         }
 
         // Stays default when no session-history packet has been received for the followed car.
