@@ -84,7 +84,7 @@ public class F12024TelemetryContainerEx : CMPacket
         PlayerTyreSetData = PacketTyreSetsData.GetValueOrDefault(playerIndex);
         if (PlayerTyreSetData.m_tyreSetData != null)
         {
-            PlayerFittedTyreSetData = PlayerTyreSetData.m_tyreSetData[PlayerTyreSetData.m_fittedIdx];
+            PlayerFittedTyreSetData = PlayerTyreSetData.m_tyreSetData.ItemAtIndexOrDefault(PlayerTyreSetData.m_fittedIdx);
         }
         PacketTimeTrialData = source.PacketTimeTrialData ?? default!;
         // Same rule for lap history: returns default when the car has no entry.
