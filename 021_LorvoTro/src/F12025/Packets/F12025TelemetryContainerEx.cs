@@ -108,7 +108,7 @@ namespace LorvoTro.F12025.Packets
 
             if (PlayerTyreSetData.m_tyreSetData != null)
             {
-                PlayerFittedTyreSetData = PlayerTyreSetData.m_tyreSetData[PlayerTyreSetData.m_fittedIdx];
+                PlayerFittedTyreSetData = PlayerTyreSetData.m_tyreSetData.ItemAtIndexOrDefault(PlayerTyreSetData.m_fittedIdx);
             }
 
             // Time trial and lap position data are optional and fall back to their defaults.
