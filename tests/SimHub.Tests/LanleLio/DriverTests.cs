@@ -109,6 +109,29 @@ namespace SimHub.Tests.LanleLio
             }
         }
 
+        [Fact]
+        public void SyvatiaHapticKeepsReadingPedalAxesAfterAReadTimeout()
+        {
+            var device = new TestHidDevice();
+            var controller = new TestHidDevice(inputLength: 21);
+            var driver = Open<SyvatiaHaptic>(device, controller);
+            try
+            {
+                // Pedals at rest send nothing for longer than the stream's 3 s read timeout.
+                Thread.Sleep(3500);
+                lock (controller.InputReports)
+                {
+                    controller.InputReports.Enqueue(new byte[] { 1, 0xFF, 0x0F, 0, 0, 0, 0 });
+                }
+                Assert.True(WaitFor(() => driver.AxisStates[2] > 0));
+                Assert.True(driver.IsConnected);
+            }
+            finally
+            {
+                driver.Dispose();
+            }
+        }
+
         private class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>
         {
             public bool Equals(double x, double y) => Math.Abs(x - y) < 1e-3;
