@@ -74,5 +74,46 @@ namespace SimHub.Tests.NoLimits2Reader
             }
             listener.Stop();
         }
+
+        [Fact]
+        public void AReplySplitIntoTwoSegmentsIsDecodedWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            int answered = 0;
+            var done = new ManualResetEventSlim();
+            var simulator = Task.Run(() =>
+            {
+                using (var socket = listener.AcceptTcpClient())
+                {
+                    socket.NoDelay = true;
+                    var stream = socket.GetStream();
+                    var request = new byte[10];
+                    for (uint n = 1; n <= 5; n++)
+                    {
+                        int read = 0;
+                        while (read < 10) { int r = stream.Read(request, read, 10 - read); if (r == 0) return; read += r; }
+                        // Each reply goes out in two writes, 40 bytes and then the other 46.
+                        var reply = Reply(6, n, 20f, 1);
+                        stream.Write(reply, 0, 40);
+                        Thread.Sleep(50);
+                        stream.Write(reply, 40, 46);
+                        answered++;
+                    }
+                    done.Wait(5000);
+                }
+            });
+
+            using (var client = new NoLimits2Client(port))
+            {
+                for (int i = 0; i < 300 && answered < 5; i++) Thread.Sleep(20);
+                Thread.Sleep(50);
+                Assert.Equal(20f, client.LastData.Speed);
+                Assert.Equal((byte)'L', client.LastData.End);
+                done.Set();
+            }
+            listener.Stop();
+        }
     }
 }
