@@ -133,6 +133,28 @@ namespace SimHub.Tests.LorvoTro
         }
 
         [Fact]
+        public void ParticipantsAreReadAtTheirPlacesInTheGamesPacket()
+        {
+            using (var reader = new Reader())
+            {
+                // As the game lays it out: the 29-byte header, the count of active cars, then 57 bytes
+                // a car: AI flag, driver, network and team ids, my-team flag, race number, nationality,
+                // name.
+                var bytes = Bytes(Packet<PacketParticipantsData>(PacketType.Participants));
+                var car = 30 + 57 * Player;
+                bytes[car + 3] = 1;
+                bytes[car + 5] = 44;
+                Encoding.ASCII.GetBytes("HAM").CopyTo(bytes, car + 7);
+                reader.Feed(bytes);
+
+                var participant = reader.LatestData.PacketParticipantsData.Value.m_participants[Player];
+                Assert.Equal(1, participant.m_teamId);
+                Assert.Equal(44, participant.m_raceNumber);
+                Assert.Equal("HAM", Encoding.ASCII.GetString(participant.m_name, 0, 3));
+            }
+        }
+
+        [Fact]
         public void ASessionPacketWithoutTrackKeepsTheLastValidOne()
         {
             using (var reader = new Reader())
