@@ -155,6 +155,23 @@ namespace SimHub.Tests.LorvoTro
         }
 
         [Fact]
+        public void ACarWithNoTyreSetFittedStillGivesASnapshot()
+        {
+            using (var reader = new Reader())
+            {
+                foreach (var p in CorePackets()) reader.Feed(p);
+                var tyres = Packet<PacketTyreSetsData>(PacketType.TyreSets);
+                tyres.m_carIdx = Player;
+                tyres.m_fittedIdx = 255;
+                reader.Feed(Bytes(tyres));
+
+                var snapshot = new F12026TelemetryContainerEx(reader.LatestData);
+                Assert.Equal(255, snapshot.PlayerTyreSetData.m_fittedIdx);
+                Assert.Equal(212, snapshot.PlayerCarTelemetryData.m_speed);
+            }
+        }
+
+        [Fact]
         public void ASessionPacketWithoutTrackKeepsTheLastValidOne()
         {
             using (var reader = new Reader())
