@@ -30,11 +30,19 @@ namespace System.IO.Ports
                 
         public void Dispose()
         {
-            _logger.LogAndRethrow("dispose", () =>
+            try
             {
-                _logger?.LogEvent("DISPOSE", "UDP Client has been disposed");
-                _inner.Dispose();
-            });
+                _logger.LogAndRethrow("dispose", () =>
+                {
+                    _logger?.LogEvent("DISPOSE", "UDP Client has been disposed");
+                    _inner.Dispose();
+                });
+            }
+            finally
+            {
+                TerminateLoggingSession();
+                GC.SuppressFinalize(this);
+            }
         }
 
         public int Send(byte[] buffer, int count)
