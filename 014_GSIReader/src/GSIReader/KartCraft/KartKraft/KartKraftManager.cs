@@ -43,7 +43,8 @@ namespace GSIReader.KartCraft.KartKraft
         protected override double? GD_GroundSpeedKmH()
         {
             // Velocity is in metres per second; its length times 3.6 gives km/h, so (3, 4, 0)
-            // gives 5 m/s, which is 18 km/h.
+            // gives 5 m/s, which is 18 km/h. A frame with no motion section gives 0.
+            if (NewData.Raw.Motion == null) return 0;
             return new Vector3(NewData.Raw.Motion.VelocityX, NewData.Raw.Motion.VelocityY, NewData.Raw.Motion.VelocityZ).Length() * 3.6;
         }
 
@@ -51,16 +52,16 @@ namespace GSIReader.KartCraft.KartKraft
         {
             // Wheel rumble needs a previous sample as well as a running game, so the first frame
             // after start reports no rumble.
-            bool raceRunning = data.GameRunning && data.GameOldData != null;
+            bool raceRunning = data.GameRunning && data.GameOldData != null && NewData.Raw.Motion != null;
 
             FeedbackData S = new FeedbackData()
             {
                 DefaultMaxSpeed = 30
             };
 
-            // Unlike the getters below, this reads Motion without a null check, so a frame with no
-            // motion section fails here.
-            S.LocalVelocity = new LocalVelocity(NewData.Raw.Motion.VelocityX, NewData.Raw.Motion.VelocityY, NewData.Raw.Motion.VelocityZ);
+            // A frame with no motion section keeps the zero velocity, as the getters below give 0.
+            if (NewData.Raw.Motion != null)
+                S.LocalVelocity = new LocalVelocity(NewData.Raw.Motion.VelocityX, NewData.Raw.Motion.VelocityY, NewData.Raw.Motion.VelocityZ);
 
             if (raceRunning)
             {
