@@ -44,6 +44,7 @@ namespace GSIReader.TrainSimulator
                 foreach (var process in Process.GetProcessesByName($"{Path.GetFileNameWithoutExtension(TelemetryEnablerPath)}"))
                 {
                     process.Kill();
+                    process.WaitForExit();
                 }
             }
             catch (Exception e)
