@@ -103,8 +103,9 @@ namespace GSIReader.WRC
             {
                 DefaultMaxSpeed = 100
             };
-            // Needs two samples; on the first frame the velocities keep their defaults.
-            if (NewData != null && OldData != null)
+            // Needs two samples with different packet times; otherwise the velocities keep their
+            // defaults.
+            if (NewData != null && OldData != null && (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds != 0)
             {
                 var dt = (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                 for (var i = 0; i < 4; i++)
