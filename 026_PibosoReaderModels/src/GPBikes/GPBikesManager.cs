@@ -179,7 +179,7 @@ namespace PibosoReader.Models.GPBikes
         {
             // Zero means no best yet. A later, faster last lap replaces the stored value, e.g.
             // best 92000 ms and last 91500 ms gives 91500 ms.
-            if(this.bestLaptime == 0 || this.bestLaptime > this.NewData.Raw.m_sLap.m_iLapTime)
+            if(this.NewData.Raw.m_sLap.m_iLapTime > 0 && (this.bestLaptime == 0 || this.bestLaptime > this.NewData.Raw.m_sLap.m_iLapTime))
                 this.bestLaptime = this.NewData.Raw.m_sLap.m_iLapTime;
 
             return this.TimeSpanFromMilliseconds(this.bestLaptime);
