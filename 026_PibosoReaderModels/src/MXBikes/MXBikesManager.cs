@@ -125,7 +125,7 @@ namespace PibosoReader.Models.MXBikes
             // Keeps the smallest lap time seen, in milliseconds, with 0 meaning none yet. Laps of
             // 95000 and then 93500 leave 93500. This only updates when the method is called, and
             // it is cleared on session restart.
-            if (bestLaptime == 0 || bestLaptime > base.NewData.Raw.m_sLap.m_iLapTime)
+            if (base.NewData.Raw.m_sLap.m_iLapTime > 0 && (bestLaptime == 0 || bestLaptime > base.NewData.Raw.m_sLap.m_iLapTime))
             {
                 bestLaptime = base.NewData.Raw.m_sLap.m_iLapTime;
             }
