@@ -161,14 +161,13 @@ namespace PibosoReader.Models.MXBikes
 
         /// <summary>
         /// Keeps the lowest m_iLapTime seen since the last session restart, and 0 means none yet.
-        /// This is sampled on every read, so a value of 0 from the game resets the tracked best to
-        /// 0.
+        /// This is sampled on every read; a value of 0 from the game (no lap yet) is skipped.
         /// </summary>
         protected override TimeSpan GD_BestLapTime()
         {
             // Example: with a best of 65000 and a last lap of 63000, the best becomes 63000. A
             // later 70000 leaves it at 63000.
-            if (bestLaptime == 0 || bestLaptime > NewData.Raw.m_sLap.m_iLapTime)
+            if (NewData.Raw.m_sLap.m_iLapTime > 0 && (bestLaptime == 0 || bestLaptime > NewData.Raw.m_sLap.m_iLapTime))
                 bestLaptime = NewData.Raw.m_sLap.m_iLapTime;
             return TimeSpanFromMilliseconds(bestLaptime);
         }
