@@ -186,7 +186,7 @@ namespace PibosoReader.Models.MXBikes
             // down. The check runs on every read, so the best time depends on this method being
             // polled while each lap time is current. Example: with a stored 95000 and a reported
             // 93500, the best becomes 93500 ms.
-            if (bestLaptime == 0 || bestLaptime > NewData.Raw.m_sLap.m_iLapTime)
+            if (NewData.Raw.m_sLap.m_iLapTime > 0 && (bestLaptime == 0 || bestLaptime > NewData.Raw.m_sLap.m_iLapTime))
             {
                 bestLaptime = NewData.Raw.m_sLap.m_iLapTime;
             }
