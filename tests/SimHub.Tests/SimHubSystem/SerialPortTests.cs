@@ -43,6 +43,24 @@ namespace SimHub.Tests.SimHubSystem
         }
 
         [Fact]
+        public void DisposingTheLoggingPortEndsItsLogSession()
+        {
+            var port = new LoggingSerialPort(new DevicePort(), "test");
+            port.Open();
+            port.Dispose();
+            var folder = Path.GetDirectoryName(port.LogFilePath);
+            try
+            {
+                var log = string.Concat(Directory.GetFiles(folder, "*.log").OrderBy(f => f).Select(File.ReadAllText));
+                Assert.Contains("[LOG SESSION] Session terminated", log);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void FaultRetryRewritesAfterAnIOErrorOnlyWhenEnabled()
         {
             var device = new DevicePort();
