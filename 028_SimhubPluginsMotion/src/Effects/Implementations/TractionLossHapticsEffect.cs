@@ -174,14 +174,14 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
 
             if (beltChildOutput.IsActive)
             {
-                // The belt, dedicated heave and dedicated roll outputs follow only the positive
-                // side, so slides with positive lateral velocity never drive them.
-                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, positive, positive * beltChildOutput.OutputValue * speedBoost);
+                // The belt and dedicated heave outputs follow the slip on either side; the
+                // dedicated roll output follows only the positive side.
+                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, alpha, alpha * beltChildOutput.OutputValue * speedBoost);
             }
 
             if (dedicatedHeaveChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, positive, positive * dedicatedHeaveChildOutput.OutputValue * speedBoost);
+                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, alpha, alpha * dedicatedHeaveChildOutput.OutputValue * speedBoost);
             }
 
             if (dedicatedRollChildOutput.IsActive)
