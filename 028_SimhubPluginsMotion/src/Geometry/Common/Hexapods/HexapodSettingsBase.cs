@@ -127,7 +127,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
                 {
                     // The absolute angle is used so that tilting past the plane on either side
                     // counts the same.
-                    var lastScore = TaltaZa.Extensions.MathExtensions.Offset(actuator.InitialSingularityAngle - 0.1, SingularityLimit, Math.Abs(actuator.SingularityAngle), false);
+                    var lastScore = TaltaZa.Extensions.MathExtensions.Offset(Math.Abs(actuator.InitialSingularityAngle) - 0.1, SingularityLimit, Math.Abs(actuator.SingularityAngle), false);
 
                     if (lastScore > score)
                         score = lastScore;
