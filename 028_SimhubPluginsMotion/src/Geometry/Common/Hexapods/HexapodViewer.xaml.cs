@@ -394,7 +394,11 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
 
         private void SHLinkButton_Click(object sender, RoutedEventArgs e)
         {
-            helixViewportMotorView.Viewport.SaveBitmap(@"c:\test\vp.png");
+            var dialog = new Microsoft.Win32.SaveFileDialog { FileName = "vp.png", DefaultExt = ".png", Filter = "PNG image|*.png" };
+            if (dialog.ShowDialog() == true)
+            {
+                helixViewportMotorView.Viewport.SaveBitmap(dialog.FileName);
+            }
         }
     }
 }
