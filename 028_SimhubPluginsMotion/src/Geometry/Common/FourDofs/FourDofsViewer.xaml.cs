@@ -105,6 +105,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.FourDofs
             }
 
             rotaryMotorViews.Clear();
+            if (B1linesVisual3D != null)
+            {
+                RemoveDimensions();
+            }
             view.Children.Clear();
             // Removes every billboard in the viewport, whatever added it, so labels from the
             // previous geometry do not stay behind when the view is rebuilt.
