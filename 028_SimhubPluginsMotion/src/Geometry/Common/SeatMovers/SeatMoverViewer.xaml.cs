@@ -92,6 +92,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.SeatMovers
 
       rotaryMotorViews.Clear();
 
+      if (L1linesVisual3D != null)
+      {
+        RemoveDimensions();
+      }
 
       view.Children.Clear();
       // Labels live in the viewport, not in the model group, so clearing the group leaves them
