@@ -276,7 +276,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation
             sb.Freeze();
             MaterialHelper.CreateMaterial(sb);
             var transparentMat = new MaterialGroup();
-            transparentMat.Children.Add(new DiffuseMaterial(new SolidColorBrush(color)));
+            transparentMat.Children.Add(new DiffuseMaterial(sb));
             transparentMat.Children.Add(new SpecularMaterial(Brushes.White, 80));
             return new GeometryModel3D
             {
@@ -297,7 +297,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation
         private Model3D CreateBallModel(Color color, Point3D center, double diameter, int thetaDiv)
         {
             var meshBuilder = new MeshBuilder();
-            meshBuilder.AddSphere(center, diameter, thetaDiv);
+            meshBuilder.AddSphere(center, diameter / 2, thetaDiv);
             var material = MaterialHelper.CreateMaterial(color);
             return new GeometryModel3D { Geometry = meshBuilder.ToMesh(false), Material = material };
         }
