@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameReaderCommon;
+using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Effects.Implementations;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
+using Simhub.Plugins.Motion.Settings;
 using Xunit;
 
 namespace SimHub.Tests.Motion
@@ -62,6 +64,17 @@ namespace SimHub.Tests.Motion
                 braking = Pitch(direct, -8);
             Assert.NotEqual(0, accelerating);
             Assert.Equal(-Math.Sign(accelerating), Math.Sign(braking));
+        }
+
+        [Fact]
+        public void RollGivenFrom0To360KeepsItsSide()
+        {
+            // A roll of 350 is a roll of -10; its continuous angle stays there instead of a turn away.
+            var tracker = new ContinuousAngleTracker();
+            var profile = new ProfileSettings();
+
+            Assert.Equal(-10, tracker.GetContinuousAngle(0.01, 350, 180, profile), 3);
+            Assert.Equal(10, tracker.GetContinuousAngle(0.01, 10, 180, profile), 3);
         }
     }
 }
