@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GameReaderCommon;
 using SimHub.Plugins.Motion.Core;
+using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Effects.Implementations;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
@@ -75,6 +76,18 @@ namespace SimHub.Tests.Motion
 
             Assert.Equal(-10, tracker.GetContinuousAngle(0.01, 350, 180, profile), 3);
             Assert.Equal(10, tracker.GetContinuousAngle(0.01, 10, 180, profile), 3);
+        }
+
+        [Fact]
+        public void RangeCompressionKeepsAOneSidedRange()
+        {
+            // Bounds with no negative range: frame after frame the range stays a number and the effect keeps running.
+            var helper = new DynamicRangeCompressionHelper();
+            var settings = new RollEffectSettings { EnableDynamicRangeCompression = true };
+            var bounds = new EffectBounds { MaxInputRangePositive = 10, MaxOutputRangePositive = 10 };
+
+            for (int i = 0; i < 5; i++, timeMs += 10)
+                Assert.Equal(10, helper.Compute(settings, 5, new TimeData(10, timeMs), bounds).MaxInputRangePositive, 6);
         }
     }
 }
