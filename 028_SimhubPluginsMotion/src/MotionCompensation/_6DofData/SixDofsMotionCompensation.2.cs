@@ -403,6 +403,11 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
                 }
                 catch
                 {
+                    pointer = null;
+                    accessor?.Dispose();
+                    mmf?.Dispose();
+                    accessor = null;
+                    mmf = null;
                 }
             }
             else
