@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;
+using SimHub.Plugins.Motion.Outputs.GenericCommon.Parts.Enums;
 using SimHub.Plugins.Motion.Outputs.YawVR;
 using Xunit;
 
@@ -74,6 +75,15 @@ namespace SimHub.Tests.Motion
                 (byte)'[', (byte)'B', 0x00, 0x00, (byte)']',
                 (byte)'[', (byte)'C', 0x01, 0xFF, (byte)']',
             }, bytes);
+        }
+
+        [Fact]
+        public void PoseAxisInt32PartSendsTheFourBytesOfItsValue()
+        {
+            var part = new CommandParserPartPoseAxis { PartFormat = PartFormat.Int32 };
+
+            // 1000 is 0x000003E8, high byte first
+            Assert.Equal(new byte[] { 0x00, 0x00, 0x03, 0xE8 }, part.GetBytesFromValue(1000).ToArray());
         }
 
         [Fact]
