@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Ports;
 using System.Linq;
 using System.Net;
@@ -84,6 +86,27 @@ namespace SimHub.Tests.Motion
 
             // 1000 is 0x000003E8, high byte first
             Assert.Equal(new byte[] { 0x00, 0x00, 0x03, 0xE8 }, part.GetBytesFromValue(1000).ToArray());
+        }
+
+        [Fact]
+        public void SettingPartClampReadsTheSameOnACommaDecimalSystem()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var definition = new GenericProtocolDefinitionV2(true);
+                var update = definition.AddCommand(definition.UpdateCommands);
+                update.Command = "<Setting:Gain|clamp=0.5,1.5|format=String|round=1>";
+                var settings = new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("Settings.Gain", 0.0) };
+
+                // 0 clamped to 0.5..1.5
+                Assert.Equal("0.5", Encoding.ASCII.GetString(update.GetBytes(new ProtcolContext(settings: settings))));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
