@@ -72,7 +72,15 @@ namespace SimHub.Plugins.Motion.Core
             IMotionInputData shared = haslicence || GlobalLicenseManager.MotionTrialActive() ? source : new MotionInputData();
             foreach (var device in motionPluginSettings.Devices)
             {
-                device.Update(LastDt, new MotionInputDataSnapshot(shared, LastDt, source.TimeData, isKeyData));
+                // A failing device is logged and the pass moves on to the next device.
+                try
+                {
+                    device.Update(LastDt, new MotionInputDataSnapshot(shared, LastDt, source.TimeData, isKeyData));
+                }
+                catch (Exception ex)
+                {
+                    MotionLogging.Current.Error(ex.ToString());
+                }
             }
         }
 
