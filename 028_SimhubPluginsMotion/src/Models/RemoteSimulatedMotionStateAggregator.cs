@@ -57,9 +57,11 @@ namespace SimHub.Plugins.Motion.Models
                         base.Enable();
                     }
                 }
-                // Every Enable call counts as a keepalive, including one from an id that was not
-                // granted control.
-                lastKeepalive = DateTime.UtcNow;
+                // An Enable call counts as a keepalive only for the owning remote.
+                if (RemoteId == id)
+                {
+                    lastKeepalive = DateTime.UtcNow;
+                }
             }
         }
 
