@@ -1433,9 +1433,9 @@ namespace Simhub.Plugins.Motion.Settings
 
                 profile?.UpdateCurrentPlatform(this);
 
-                CurrentProfile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Primary).Geometry =
+                profile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Primary).Geometry =
                     this.GetGeometry(MotionTarget.Primary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
-                CurrentProfile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Secondary).Geometry =
+                profile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Secondary).Geometry =
                     this.GetGeometry(MotionTarget.Secondary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
             }
         }
