@@ -9,10 +9,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 	/// </summary>
 	public class AdvancedChartSeries : FrameworkElement
 	{
-		/// <summary>
-		/// The default of null does not match the int type of the property.
-		/// </summary>
-		public static readonly DependencyProperty CrossHairPositionProperty = DependencyProperty.Register("CrossHairPosition", typeof(int), typeof(AdvancedChartSeries), new PropertyMetadata(null));
+		public static readonly DependencyProperty CrossHairPositionProperty = DependencyProperty.Register("CrossHairPosition", typeof(int), typeof(AdvancedChartSeries), new PropertyMetadata(0));
 
 		public static readonly DependencyProperty DataPointsProperty = DependencyProperty.Register("DataPoints", typeof(SimpleStreamChartPointsCollection), typeof(AdvancedChartSeries), new PropertyMetadata(null, DataChanged));
 
