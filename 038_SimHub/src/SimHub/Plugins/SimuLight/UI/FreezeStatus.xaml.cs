@@ -13,7 +13,7 @@ namespace SimHub.Plugins.SimuLight.UI
     public partial class FreezeStatus : UserControl
     {
         public static readonly DependencyProperty RemainingSecondsProperty = DependencyProperty.Register(nameof(RemainingSeconds), typeof(double), typeof(FreezeStatus), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty TimerInProgressProperty = DependencyProperty.Register(nameof(TimerInProgress), typeof(bool), typeof(FreezeStatus), new PropertyMetadata(null));
+        public static readonly DependencyProperty TimerInProgressProperty = DependencyProperty.Register(nameof(TimerInProgress), typeof(bool), typeof(FreezeStatus), new PropertyMetadata(false));
         public static readonly DependencyProperty SimuLightSettingsProperty = DependencyProperty.Register(nameof(SimuLightSettings), typeof(SimuLightSettings), typeof(FreezeStatus), new PropertyMetadata(null));
 
         public FreezeStatus()
