@@ -14,7 +14,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI.MapperAssistant
             nameof(Movement), typeof(Movement), typeof(AxisPickerDialog), new PropertyMetadata(Movement.None));
 
         public static readonly DependencyProperty SelectedAxisProperty = DependencyProperty.Register(
-            nameof(SelectedAxis), typeof(Axis), typeof(AxisPickerDialog), new PropertyMetadata(null));
+            nameof(SelectedAxis), typeof(Axis), typeof(AxisPickerDialog), new PropertyMetadata(Axis.None));
 
         /// <summary>
         /// Registered under the literal name "TargetAxisStae" rather than nameof, so the CLR
