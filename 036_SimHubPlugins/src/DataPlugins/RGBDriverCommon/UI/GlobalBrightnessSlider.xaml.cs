@@ -23,10 +23,13 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.UI
         /// </summary>
         private void Slider_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            (sender as Slider).PreviewMouseWheel += new MouseWheelEventHandler((sender2, e2) =>
-            {
-                (sender2 as Slider).Value = ((sender2 as Slider).Value + (sender as Slider).SmallChange * e2.Delta / 120d).Clamp(0, 100); ;
-            });
+            (sender as Slider).PreviewMouseWheel -= Slider_PreviewMouseWheel;
+            (sender as Slider).PreviewMouseWheel += Slider_PreviewMouseWheel;
+        }
+
+        private void Slider_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            (sender as Slider).Value = ((sender as Slider).Value + (sender as Slider).SmallChange * e.Delta / 120d).Clamp(0, 100); ;
         }
     }
 }
