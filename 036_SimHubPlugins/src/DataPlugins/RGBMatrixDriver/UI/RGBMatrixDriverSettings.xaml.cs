@@ -54,11 +54,14 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI
         /// </summary>
         private void Slider_Loaded(object sender, RoutedEventArgs e)
         {
-            (sender as Slider).PreviewMouseWheel += (sender2, e2) =>
-            {
-                (sender2 as Slider).Value = MathExtensions.Clamp(
-                    (sender2 as Slider).Value + (sender as Slider).SmallChange * e2.Delta / 120, 0, 100);
-            };
+            (sender as Slider).PreviewMouseWheel -= Slider_PreviewMouseWheel;
+            (sender as Slider).PreviewMouseWheel += Slider_PreviewMouseWheel;
+        }
+
+        private void Slider_PreviewMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
+        {
+            (sender as Slider).Value = MathExtensions.Clamp(
+                (sender as Slider).Value + (sender as Slider).SmallChange * e.Delta / 120, 0, 100);
         }
 
         private void ProfileList_Loaded(object sender, RoutedEventArgs e)
