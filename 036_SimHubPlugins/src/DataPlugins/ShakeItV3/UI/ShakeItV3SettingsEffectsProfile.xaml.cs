@@ -23,10 +23,13 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI
         /// </summary>
         private void Slider_Loaded(object sender, RoutedEventArgs e)
         {
-            (sender as Slider).PreviewMouseWheel += new MouseWheelEventHandler(delegate (object sender2, MouseWheelEventArgs e2)
-            {
-                (sender2 as Slider).Value = ((sender2 as Slider).Value + (sender as Slider).SmallChange * e2.Delta / 120.0).Clamp(0.0, 100.0);
-            });
+            (sender as Slider).PreviewMouseWheel -= Slider_PreviewMouseWheel;
+            (sender as Slider).PreviewMouseWheel += Slider_PreviewMouseWheel;
+        }
+
+        private void Slider_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            (sender as Slider).Value = ((sender as Slider).Value + (sender as Slider).SmallChange * e.Delta / 120.0).Clamp(0.0, 100.0);
         }
 
         /// <summary>
