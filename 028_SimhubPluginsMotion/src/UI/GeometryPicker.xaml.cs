@@ -98,7 +98,7 @@ namespace SimHub.Plugins.Motion.UI
             {
                 // A file that yields no geometry leaves the dialog open and GeometryImportResult
                 // unchanged, with no message.
-                var result = dialog.FileName.FromJsonFile<Simhub.Plugins.Motion.Settings.MotionGeometrySettings>();
+                var result = dialog.FileName.FromJsonFileOrDefault<Simhub.Plugins.Motion.Settings.MotionGeometrySettings>();
 
                 if (result?.Geometry != null)
                 {
