@@ -70,7 +70,7 @@ namespace SimHub.Plugins.Motion.UI
             };
             if (dlg.ShowDialog() == true)
             {
-                var settings = JsonExtensions.FromJsonFile<MotionOutputSettings>(dlg.FileName);
+                var settings = JsonExtensions.FromJsonFileOrDefault<MotionOutputSettings>(dlg.FileName);
                 // A file missing either part is ignored silently. Geometry and output are replaced
                 // together or not at all, and the user is asked only after the file has passed
                 // this check.
@@ -141,7 +141,7 @@ namespace SimHub.Plugins.Motion.UI
             };
             if (dlg.ShowDialog() == true)
             {
-                var settings = JsonExtensions.FromJsonFile<MotionGeometrySettings>(dlg.FileName);
+                var settings = JsonExtensions.FromJsonFileOrDefault<MotionGeometrySettings>(dlg.FileName);
                 if (settings != null && settings.Geometry != null)
                 {
                     if (await SHMessageBox.Show("Do you want to replace your existing geometry settings ? (motion effects profiles won't be changed)",
