@@ -3077,7 +3077,10 @@ namespace Simhub.Plugins.Motion.Settings
             openDialog.Filter = "Motion Output Setting (*.shmotioncontroller)|*.shmotioncontroller";
             if (openDialog.ShowDialog() == true)
             {
-                var settings = openDialog.FileName.FromJsonFile<MotionControllerSettings>();
+                var settings = openDialog.FileName.FromJsonFileOrDefault<MotionControllerSettings>();
+                // An unreadable file or a file without a controller is ignored.
+                if (settings?.Output == null)
+                    return;
                 var outputs = GetAllOutputs(settings.Output);
                 var dialog = new OutputsImportDialog() { Outputs = outputs };
                 if (await dialog.ShowDialogWindowAsync(owner) == DialogResult.OK)
