@@ -2505,7 +2505,10 @@ namespace Simhub.Plugins.Motion.Settings
             if (fileDialog.ShowDialog() == true)
             {
                 MotionControllerSettings settings = null;
-                settings = JsonExtensions.FromJsonFile<MotionControllerSettings>(fileDialog.FileName);
+                settings = JsonExtensions.FromJsonFileOrDefault<MotionControllerSettings>(fileDialog.FileName);
+                // An unreadable file or a file without a controller is ignored.
+                if (settings?.Output == null)
+                    return;
 
                 var outputs = GetAllOutputs(settings.Output);
 
