@@ -8,6 +8,7 @@ using SimHub.Licensing;
 using SimHub.Plugins;
 using SimHub.Plugins.Motion;
 using SimHub.Plugins.Motion.Core;
+using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Effects.Implementations;
 using SimHub.Plugins.Motion.Geometry.Composites;
 using SimHub.Plugins.Motion.Models;
@@ -123,6 +124,23 @@ namespace SimHub.Tests.Motion
             device.CurrentProfile = device.AvailableProfiles.Single(p => p.Name == "Track day");
 
             Assert.Equal(37d, other.GetPropertyValue("MotionPlugin.Global.GlobalMotionSmoothing"));
+        }
+
+        /// <summary>
+        /// A profile saved as the profiles manager exports it keeps the gain set for the secondary platform: read
+        /// back, the profile gives that gain, not the default.
+        /// </summary>
+        [Fact]
+        public void ASavedMotionProfileKeepsItsSecondaryGain()
+        {
+            var profile = Device.CurrentProfile;
+            profile.ProfileSettings.GetGain(MotionCategory.MotionPrimaryPlatform, MotionTarget.Secondary).Gain = 40;
+            var file = Path.Combine(root, "Secondary" + Device.FileExtension);
+            profile.ToJsonFile(file);
+
+            var read = file.FromJsonFile<MotionEffectsProfile>();
+
+            Assert.Equal(40, read.ProfileSettings.GetGain(MotionCategory.MotionPrimaryPlatform, MotionTarget.Secondary).Gain);
         }
 
         /// <summary>
