@@ -960,8 +960,8 @@ namespace RenbeLia.GTR2IW{
                     // gravel below.
                     data.WheelRumble[i] = ((double)NewData.Raw.CurrentPlayerTelemetry.mWheel[i].mSurfaceType).Between(2, 5) ? 1 : 0; //Dirt
                     // Velocity is the change in deflection divided by the time between packets. If
-                    // two packets share a timestamp, this divides by zero.
-                    data.SuspensionVelocity[i] = (NewData.Raw.CurrentPlayerTelemetry.mWheel[i].mSuspensionDeflection - OldData.Raw.CurrentPlayerTelemetry.mWheel[i].mSuspensionDeflection) / (this.data.NewData.PacketTime - this.data.OldData.PacketTime).TotalSeconds;
+                    // two packets share a timestamp, it is left at its default.
+                    data.SuspensionVelocity[i] = this.data.NewData.PacketTime == this.data.OldData.PacketTime ? 0 : (NewData.Raw.CurrentPlayerTelemetry.mWheel[i].mSuspensionDeflection - OldData.Raw.CurrentPlayerTelemetry.mWheel[i].mSuspensionDeflection) / (this.data.NewData.PacketTime - this.data.OldData.PacketTime).TotalSeconds;
                     data.WheelInGrassOrGravel[i] = ((int)NewData.Raw.CurrentPlayerTelemetry.mWheel[i].mSurfaceType).In(2, 4);
                 }
             }
