@@ -112,7 +112,7 @@ namespace Trackmania
                 for (int i = 0; i < 4; i++)
                 {
                     // Suspension Velocity
-                    output.SuspensionVelocity[i] = -(
+                    output.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : -(
                         NewData.Raw.Vehicle.WheelsDamperLen[i] - OldData.Raw.Vehicle.WheelsDamperLen[i]) /
                         (double)(data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                 }
