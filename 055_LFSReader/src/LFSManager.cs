@@ -847,10 +847,9 @@ namespace LFSReader
                     // (i + 2) % 4 maps wheel slots 0,1,2,3 to OutSim wheels 2,3,0,1, swapping
                     // front and rear pairs relative to the OutSim wheel order.
                     SpeedData.WheelSlip[i] = NewData.Raw.OutSim2.OSWheels[(i + 2) % 4].SlipRatio;
-                    // Two samples with the same PacketTime divide by zero and give infinity or
-                    // NaN.
-                    SpeedData.SuspensionVelocity[i] = (NewData.Raw.OutSim2.OSWheels[(i + 2) % 4].SuspDeflect - OldData.Raw.OutSim2.OSWheels[(i + 2) % 4].SuspDeflect) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-                    SpeedData.SuspensionVelocityMs[i] = (NewData.Raw.OutSim2.OSWheels[(i + 2) % 4].SuspDeflect - OldData.Raw.OutSim2.OSWheels[(i + 2) % 4].SuspDeflect) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    // Two samples with the same PacketTime leave it at its default.
+                    SpeedData.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.OutSim2.OSWheels[(i + 2) % 4].SuspDeflect - OldData.Raw.OutSim2.OSWheels[(i + 2) % 4].SuspDeflect) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    SpeedData.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.OutSim2.OSWheels[(i + 2) % 4].SuspDeflect - OldData.Raw.OutSim2.OSWheels[(i + 2) % 4].SuspDeflect) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                 }
             }
             return SpeedData;
