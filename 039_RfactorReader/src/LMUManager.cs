@@ -1303,8 +1303,8 @@ namespace RfactorReader
                     // m/s into km/h.
                     value.WheelSpeed[i] = CalculateSpeed(value.WheelRPS[i], NewData.Raw.PlayerNativeTelemetry.mWheel[i].mStaticUndeflectedRadius / 100) * 3.6;
                     value.WheelRumble[i] = ((double)NewData.Raw.PlayerNativeTelemetry.mWheel[i].mSurfaceType).Between(2, 5) ? 1 : 0;
-                    value.SuspensionVelocity[i] = (NewData.Raw.PlayerNativeTelemetry.mWheel[i].mSuspensionDeflection - OldData.Raw.PlayerNativeTelemetry.mWheel[i].mSuspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-                    value.SuspensionVelocityMs[i] = (NewData.Raw.PlayerNativeTelemetry.mWheel[i].mSuspensionDeflection - OldData.Raw.PlayerNativeTelemetry.mWheel[i].mSuspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    value.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.PlayerNativeTelemetry.mWheel[i].mSuspensionDeflection - OldData.Raw.PlayerNativeTelemetry.mWheel[i].mSuspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    value.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.PlayerNativeTelemetry.mWheel[i].mSuspensionDeflection - OldData.Raw.PlayerNativeTelemetry.mWheel[i].mSuspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                     value.WheelInGrassOrGravel[i] = ((int)NewData.Raw.PlayerNativeTelemetry.mWheel[i].mSurfaceType).In(2, 4);
                     value.WheelsOnKerbs[i] = NewData.Raw.PlayerNativeTelemetry.mWheel[i].mSurfaceType == 5;
                 }
