@@ -1041,9 +1041,9 @@ namespace RfactorReader
                     // Any surface enum value between Grass and Kerb, inclusive, counts as rumble.
                     result.WheelRumble[i] = NewData.Raw.CurrentPlayerTelemetry.mWheels[i].mSurfaceType.Between((byte)rF2SurfaceType.Grass, (byte)rF2SurfaceType.Kerb) ? 1 : 0;
                     // Deflection change divided by the packet time gap. Identical packet times
-                    // divide by zero.
-                    result.SuspensionVelocity[i] = (NewData.Raw.CurrentPlayerTelemetry.mWheels[i].mSuspensionDeflection - OldData.Raw.CurrentPlayerTelemetry.mWheels[i].mSuspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-                    result.SuspensionVelocityMs[i] = (NewData.Raw.CurrentPlayerTelemetry.mWheels[i].mSuspensionDeflection - OldData.Raw.CurrentPlayerTelemetry.mWheels[i].mSuspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    // leave it at its default.
+                    result.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.CurrentPlayerTelemetry.mWheels[i].mSuspensionDeflection - OldData.Raw.CurrentPlayerTelemetry.mWheels[i].mSuspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    result.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.CurrentPlayerTelemetry.mWheels[i].mSuspensionDeflection - OldData.Raw.CurrentPlayerTelemetry.mWheels[i].mSuspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                     result.WheelInGrassOrGravel[i] = ((int)NewData.Raw.CurrentPlayerTelemetry.mWheels[i].mSurfaceType).In((int)rF2SurfaceType.Grass, (int)rF2SurfaceType.Gravel);
                     result.WheelsOnKerbs[i] = NewData.Raw.CurrentPlayerTelemetry.mWheels[i].mSurfaceType == (byte)rF2SurfaceType.Kerb;
                 }
