@@ -812,9 +812,9 @@ namespace RfactorReader
                     // revolutions, and the sign is flipped so forward rolling is positive.
                     ret.WheelRPS[i] = -NewData.Raw.Data.wheel[i].rotation * 57.29 / 360;
                     // Velocity is the deflection change divided by the time between packets. Two
-                    // packets with equal PacketTime divide by zero.
-                    ret.SuspensionVelocity[i] = ((NewData.Raw.Data.wheel[i].suspensionDeflection - OldData.Raw.Data.wheel[i].suspensionDeflection) / (this.data.NewData.PacketTime - this.data.OldData.PacketTime).TotalSeconds);
-                    ret.SuspensionVelocityMs[i] = ((NewData.Raw.Data.wheel[i].suspensionDeflection - OldData.Raw.Data.wheel[i].suspensionDeflection) / (this.data.NewData.PacketTime - this.data.OldData.PacketTime).TotalSeconds);
+                    // packets with equal PacketTime leave it at its default.
+                    ret.SuspensionVelocity[i] = this.data.NewData.PacketTime == this.data.OldData.PacketTime ? 0 : ((NewData.Raw.Data.wheel[i].suspensionDeflection - OldData.Raw.Data.wheel[i].suspensionDeflection) / (this.data.NewData.PacketTime - this.data.OldData.PacketTime).TotalSeconds);
+                    ret.SuspensionVelocityMs[i] = this.data.NewData.PacketTime == this.data.OldData.PacketTime ? 0 : ((NewData.Raw.Data.wheel[i].suspensionDeflection - OldData.Raw.Data.wheel[i].suspensionDeflection) / (this.data.NewData.PacketTime - this.data.OldData.PacketTime).TotalSeconds);
                     // Surface types 2 to 5 count as rumble, types 2 and 4 as grass or gravel, and
                     // type 5 as a kerb.
                     ret.WheelRumble[i] = ((double)NewData.Raw.Data.wheel[i].surfaceType).Between(2, 5) ? 1 : 0;
