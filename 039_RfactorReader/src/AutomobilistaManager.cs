@@ -781,9 +781,9 @@ namespace RfactorReader
                     rtn.WheelRPS[i] = ((-NewData.Raw.Data.wheel[i].rotation) * 57.29) / 360;
                     rtn.WheelRumble[i] = ((double)NewData.Raw.Data.wheel[i].surfaceType).Between(2, 5) ? 1 : 0;
                     // Suspension velocity is deflection change over the time between packets;
-                    // identical packet times would divide by zero.
-                    rtn.SuspensionVelocity[i] = (NewData.Raw.Data.wheel[i].suspensionDeflection - OldData.Raw.Data.wheel[i].suspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-                    rtn.SuspensionVelocityMs[i] = (NewData.Raw.Data.wheel[i].suspensionDeflection - OldData.Raw.Data.wheel[i].suspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    // identical packet times leave it at its default.
+                    rtn.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.Data.wheel[i].suspensionDeflection - OldData.Raw.Data.wheel[i].suspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    rtn.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.Data.wheel[i].suspensionDeflection - OldData.Raw.Data.wheel[i].suspensionDeflection) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                     rtn.WheelInGrassOrGravel[i] = ((int)NewData.Raw.Data.wheel[i].surfaceType).In((int)GameReaderCommon.Feedback.SurfaceType.grass, (int)GameReaderCommon.Feedback.SurfaceType.sand);
                     rtn.WheelsOnKerbs[i] = NewData.Raw.Data.wheel[i].surfaceType == (int)GameReaderCommon.Feedback.SurfaceType.kerb;
                 }
