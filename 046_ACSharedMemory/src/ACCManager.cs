@@ -353,8 +353,8 @@ namespace ACSharedMemory
                         }
 
                     }
-                    d.SuspensionVelocity[i] = (data.GameNewData.Raw.Physics.SuspensionTravel[i] - data.GameOldData.Raw.Physics.SuspensionTravel[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-                    d.SuspensionVelocityMs[i] = (data.GameNewData.Raw.Physics.SuspensionTravel[i] - data.GameOldData.Raw.Physics.SuspensionTravel[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    d.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (data.GameNewData.Raw.Physics.SuspensionTravel[i] - data.GameOldData.Raw.Physics.SuspensionTravel[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    d.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (data.GameNewData.Raw.Physics.SuspensionTravel[i] - data.GameOldData.Raw.Physics.SuspensionTravel[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                 }
                 for (int i = 0; i < 4; i++)
                 {
