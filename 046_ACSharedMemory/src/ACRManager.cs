@@ -171,8 +171,8 @@ namespace ACSharedMemory
                     }
                     // Suspension velocity is travel change over packet time. For example, 0.050 →
                     // 0.052 over 0.01 s gives 0.2 per second.
-                    feedback.SuspensionVelocity[i] = ((data.GameNewData.Raw.Physics.SuspensionTravel[i] - data.GameOldData.Raw.Physics.SuspensionTravel[i])) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-                    feedback.SuspensionVelocityMs[i] = ((data.GameNewData.Raw.Physics.SuspensionTravel[i] - data.GameOldData.Raw.Physics.SuspensionTravel[i])) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    feedback.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : ((data.GameNewData.Raw.Physics.SuspensionTravel[i] - data.GameOldData.Raw.Physics.SuspensionTravel[i])) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    feedback.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : ((data.GameNewData.Raw.Physics.SuspensionTravel[i] - data.GameOldData.Raw.Physics.SuspensionTravel[i])) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                 }
 
                 for (var i = 0; i < 4; i++)
