@@ -186,7 +186,7 @@ namespace ACSharedMemory
                         feedbackData.SuspensionVelocity[i] = this.data.GameOldData.FeedbackData.SuspensionVelocity[i];
                         feedbackData.SuspensionVelocityMs[i] = this.data.GameOldData.FeedbackData.SuspensionVelocityMs[i];
                     }
-                    else
+                    else if (this.data.GameNewData.PacketTime != this.data.GameOldData.PacketTime)
                     {
                         // This is the change in suspension travel divided by the time between
                         // packets, scaled by 5 for the feedback output. For example, 0.002 of
