@@ -75,8 +75,8 @@ namespace GTReader
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    myfdata.SuspensionVelocity[i] = (NewData.Raw.Tire_SusHeight[i] - OldData.Raw.Tire_SusHeight[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-                    myfdata.SuspensionVelocityMs[i] = (NewData.Raw.Tire_SusHeight[i] - OldData.Raw.Tire_SusHeight[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    myfdata.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.Tire_SusHeight[i] - OldData.Raw.Tire_SusHeight[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    myfdata.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.Tire_SusHeight[i] - OldData.Raw.Tire_SusHeight[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                     myfdata.WheelRPS[i] = NewData.Raw.Wheel_RevPerSecond[i];
                     myfdata.WheelSpeed[i] = NewData.Raw.Wheel_Speed[i];
                     if (NewData.Raw.HasPacketC() && NewData.Raw.surfaceType != null)
