@@ -76,8 +76,8 @@ namespace GTReader
                 {
                     // Height change over the time between packet timestamps. A change of 0.002
                     // over 0.0167 s gives about 0.12.
-                    myfdata.SuspensionVelocity[i] = (NewData.Raw.Tire_SusHeight[i] - OldData.Raw.Tire_SusHeight[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-                    myfdata.SuspensionVelocityMs[i] = (NewData.Raw.Tire_SusHeight[i] - OldData.Raw.Tire_SusHeight[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    myfdata.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.Tire_SusHeight[i] - OldData.Raw.Tire_SusHeight[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    myfdata.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (NewData.Raw.Tire_SusHeight[i] - OldData.Raw.Tire_SusHeight[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                     myfdata.WheelRPS[i] = NewData.Raw.Wheel_RevPerSecond[i];
                     //FFB
                     myfdata.WheelSpeed[i] = NewData.Raw.Wheel_Speed[i];
