@@ -861,10 +861,9 @@ namespace PCarsSharedMemory {
         for (int i = 0; i < 4; i++) {
           // Suspension velocity is the change in tyre height between the two samples divided by
           // the time between them, e.g. 0.004 moving over 0.02 s gives 0.2 per second. If the two
-          // packet times are equal the divisor is zero and the double division yields infinity or
-          // NaN rather than an exception.
-          fd.SuspensionVelocity[i] = (data.GameNewData.Raw.mTyreY[i] - data.GameOldData.Raw.mTyreY[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
-          fd.SuspensionVelocityMs[i] = (data.GameNewData.Raw.mTyreY[i] - data.GameOldData.Raw.mTyreY[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+          // packet times are equal it is left at its default.
+          fd.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (data.GameNewData.Raw.mTyreY[i] - data.GameOldData.Raw.mTyreY[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+          fd.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (data.GameNewData.Raw.mTyreY[i] - data.GameOldData.Raw.mTyreY[i]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
         }
 
         for (int i = 0; i < 4; i++) {
