@@ -335,9 +335,9 @@ namespace PCarsSharedMemory.AMS2
                     // Suspension velocity is the change in tyre height divided by the time between
                     // packets. The first value is scaled by 1000 and the second stays per second;
                     // for example 0.002 over 0.01 s gives 200 and 0.2.
-                    result.SuspensionVelocity[i] = (data.GameNewData.Raw.mTyreY[i] - data.GameOldData.Raw.mTyreY[i]) /
+                    result.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (data.GameNewData.Raw.mTyreY[i] - data.GameOldData.Raw.mTyreY[i]) /
                         (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds * 1000.0;
-                    result.SuspensionVelocityMs[i] = (data.GameNewData.Raw.mTyreY[i] - data.GameOldData.Raw.mTyreY[i]) /
+                    result.SuspensionVelocityMs[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (data.GameNewData.Raw.mTyreY[i] - data.GameOldData.Raw.mTyreY[i]) /
                         (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;                    
                 }
 
