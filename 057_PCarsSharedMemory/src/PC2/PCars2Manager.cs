@@ -220,11 +220,10 @@ namespace PCarsSharedMemory.PC2
                 {
                     
                     // Velocity is the change in tyre height divided by the time between packets.
-                    // If both packets carry the same time the divisor is zero, and the double
-                    // division yields infinity or NaN instead of throwing. Multiplying by 1000
-                    // gives mm/s, for example 0.002 m over 0.01 s gives 200 mm/s.
-                    feedback.SuspensionVelocity[index] = (data.GameNewData.Raw.mTyreY[index] - data.GameOldData.Raw.mTyreY[index]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds * 1000.0;
-                    feedback.SuspensionVelocityMs[index] = (data.GameNewData.Raw.mTyreY[index] - data.GameOldData.Raw.mTyreY[index]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
+                    // If both packets carry the same time it is left at its default. Multiplying
+                    // by 1000 gives mm/s, for example 0.002 m over 0.01 s gives 200 mm/s.
+                    feedback.SuspensionVelocity[index] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (data.GameNewData.Raw.mTyreY[index] - data.GameOldData.Raw.mTyreY[index]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds * 1000.0;
+                    feedback.SuspensionVelocityMs[index] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : (data.GameNewData.Raw.mTyreY[index] - data.GameOldData.Raw.mTyreY[index]) / (data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
 
                 }
                 for (int index = 0; index < 4; index++)
