@@ -2072,11 +2072,11 @@ namespace GameReaderCommon
                 var queueItem = queue.Peek();
                 if (extractvalue == null)
                 {
-                    yawDegreesPerSecond = (double)(d - queueItem.Value) / (data.NewData.PacketTime - queueItem.Key).TotalSeconds;
+                    yawDegreesPerSecond = queueItem.Key == data.NewData.PacketTime ? 0 : (double)(d - queueItem.Value) / (data.NewData.PacketTime - queueItem.Key).TotalSeconds;
                 }
                 else
                 {
-                    yawDegreesPerSecond = (double)(extractvalue.Invoke(d, queueItem.Value)) / (data.NewData.PacketTime - queueItem.Key).TotalSeconds;
+                    yawDegreesPerSecond = queueItem.Key == data.NewData.PacketTime ? 0 : (double)(extractvalue.Invoke(d, queueItem.Value)) / (data.NewData.PacketTime - queueItem.Key).TotalSeconds;
                 }
             }
             return yawDegreesPerSecond;
