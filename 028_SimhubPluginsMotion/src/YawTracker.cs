@@ -33,11 +33,11 @@ namespace SimHub.Plugins.Motion {
                 {
                     // With samples 200 ms apart and a change of 4, the result is 4 / 0.2 = 20 per
                     // second.
-                    changePerSecond = (d - q.Value) / (packetTime - q.Key).TotalSeconds;
+                    changePerSecond = q.Key == packetTime ? 0 : (d - q.Value) / (packetTime - q.Key).TotalSeconds;
                 }
                 else
                 {
-                    changePerSecond = extractvalue(d, q.Value) / (packetTime - q.Key).TotalSeconds;
+                    changePerSecond = q.Key == packetTime ? 0 : extractvalue(d, q.Value) / (packetTime - q.Key).TotalSeconds;
                 }
             }
             return changePerSecond;
