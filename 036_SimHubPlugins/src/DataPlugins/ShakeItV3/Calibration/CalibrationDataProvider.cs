@@ -154,7 +154,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Calibration
             {
 
                 // ROLL DELTA
-                if (data.NewData != null)
+                if (data.NewData != null && data.NewData.PacketTime != data.OldData.PacketTime)
                 {
                     // The rolling window is filled on every packet, even below the speed gate
                     // further down, so it is already warm when roll learning starts.
