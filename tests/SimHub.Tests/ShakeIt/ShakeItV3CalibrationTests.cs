@@ -92,5 +92,15 @@ namespace SimHub.Tests.ShakeIt
             Assert.True(mixed.IsPreset());
             Assert.Equal(2.0 * 0.75 + 1.0 * 0.25, mixed.GetBound(100, 99), 6);
         }
+
+        [Fact]
+        public void FramesWithTheSamePacketTimeAddNoNaNRollSample()
+        {
+            var provider = new CalibrationDataProvider("ShakeItTestGame");
+            // Frame leaves both packet times at their default, so they are equal.
+            for (int i = 0; i < 7; i++) provider.Update(new FeedbackCapabilities { Roll = true }, Frame("CarA", 0));
+
+            Assert.DoesNotContain(provider.RollDeltaQueue, sample => double.IsNaN(sample.Value));
+        }
     }
 }
