@@ -1744,7 +1744,7 @@ namespace GameReaderCommon
             }
             if (data.NewData != null && data.NewData.MaxFuel > 0)
             {
-                data.NewData.FuelPercent = data.NewData.FuelRaw / data.NewData.MaxFuel * 100;
+                data.NewData.FuelPercent = (GD_EmulateFuel() ? data.NewData.FuelRaw : data.NewData.Fuel) / data.NewData.MaxFuel * 100;
             }
 
             // The stint distance starts again at zero while in the pit or pit lane.
@@ -2072,11 +2072,11 @@ namespace GameReaderCommon
                 var queueItem = queue.Peek();
                 if (extractvalue == null)
                 {
-                    yawDegreesPerSecond = (double)(d - queueItem.Value) / (data.NewData.PacketTime - queueItem.Key).TotalSeconds;
+                    yawDegreesPerSecond = queueItem.Key == data.NewData.PacketTime ? 0 : (double)(d - queueItem.Value) / (data.NewData.PacketTime - queueItem.Key).TotalSeconds;
                 }
                 else
                 {
-                    yawDegreesPerSecond = (double)(extractvalue.Invoke(d, queueItem.Value)) / (data.NewData.PacketTime - queueItem.Key).TotalSeconds;
+                    yawDegreesPerSecond = queueItem.Key == data.NewData.PacketTime ? 0 : (double)(extractvalue.Invoke(d, queueItem.Value)) / (data.NewData.PacketTime - queueItem.Key).TotalSeconds;
                 }
             }
             return yawDegreesPerSecond;

@@ -112,7 +112,7 @@ namespace Trackmania
                 for (int i = 0; i < 4; i++)
                 {
                     // Suspension Velocity
-                    output.SuspensionVelocity[i] = -(
+                    output.SuspensionVelocity[i] = data.NewData.PacketTime == data.OldData.PacketTime ? 0 : -(
                         NewData.Raw.Vehicle.WheelsDamperLen[i] - OldData.Raw.Vehicle.WheelsDamperLen[i]) /
                         (double)(data.NewData.PacketTime - data.OldData.PacketTime).TotalSeconds;
                 }
@@ -851,7 +851,7 @@ namespace Trackmania
                     az = (newVz - oldVz) / (float)oldDt_ms;
                 }
             }
-            else
+            else if (NewData.Raw.Race.State != MMF.ERaceState.ERaceState_Running)
             {
                 // Clearing this makes the next running sample start fresh and skip one difference.
                 newDt = null;

@@ -97,10 +97,13 @@ namespace LanleLio
                 if (!stateComparer.HasChanged(state) && !forceRefresh)
                     return false;
 
-                if (refreshTask == null || refreshTask.Status == TaskStatus.RanToCompletion || refreshTask.Status == TaskStatus.Faulted)
+                var started = false;
+                var runningRefresh = refreshTask;
+                if (runningRefresh == null || runningRefresh.Status == TaskStatus.RanToCompletion || runningRefresh.Status == TaskStatus.Faulted)
                 {
                     if (IsConnected)
                     {
+                        started = true;
                         refreshTask = Task.Run(() =>
                         {
                             try
@@ -122,9 +125,10 @@ namespace LanleLio
                     }
                 }
 
-                // Returns true and records the state even when the send was skipped because one
-                // was still running. That frame is not resent unless the state changes or is
-                // forced.
+                // When the send was skipped because one was still running, the state is not
+                // recorded, so the next call sends it again.
+                if (!started)
+                    return false;
                 stateComparer.SetLastState(state);
                 return true;
             }

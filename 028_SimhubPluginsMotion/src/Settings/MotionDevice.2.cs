@@ -160,7 +160,7 @@ namespace Simhub.Plugins.Motion.Settings
             SimulatedMotionStateAggregator.SecondarySimulatedMotionState.AutoMotionStateSettings = SecondaryAutoMotionStateSettings;
 
             // Motion compensation instances are updated in this array order on every frame.
-            MotionCompensations = new IMotionCompensation[] { OpenXRMC, OpenXRMC };
+            MotionCompensations = new IMotionCompensation[] { OpenXRMC, OpenVRMC };
         }
 
         #endregion Construtor
@@ -1433,9 +1433,9 @@ namespace Simhub.Plugins.Motion.Settings
 
                 profile?.UpdateCurrentPlatform(this);
 
-                CurrentProfile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Primary).Geometry =
+                profile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Primary).Geometry =
                     this.GetGeometry(MotionTarget.Primary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
-                CurrentProfile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Secondary).Geometry =
+                profile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Secondary).Geometry =
                     this.GetGeometry(MotionTarget.Secondary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
             }
         }
@@ -2505,7 +2505,10 @@ namespace Simhub.Plugins.Motion.Settings
             if (fileDialog.ShowDialog() == true)
             {
                 MotionControllerSettings settings = null;
-                settings = JsonExtensions.FromJsonFile<MotionControllerSettings>(fileDialog.FileName);
+                settings = JsonExtensions.FromJsonFileOrDefault<MotionControllerSettings>(fileDialog.FileName);
+                // An unreadable file or a file without a controller is ignored.
+                if (settings?.Output == null)
+                    return;
 
                 var outputs = GetAllOutputs(settings.Output);
 

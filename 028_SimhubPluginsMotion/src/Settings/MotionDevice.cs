@@ -311,7 +311,7 @@ namespace Simhub.Plugins.Motion.Settings
             this.SimulatedMotionStateAggregator.PrimarySimulatedMotionState.AutoMotionStateSettings = this.AutoMotionStateSettings;
             this.SimulatedMotionStateAggregator.SecondarySimulatedMotionState.AutoMotionStateSettings = this.SecondaryAutoMotionStateSettings;
 
-            MotionCompensations = [OpenXRMC, OpenXRMC];
+            MotionCompensations = [OpenXRMC, OpenVRMC];
         }
 
         public ICompositeGeometry GetGeometry(MotionTarget motionTarget)
@@ -2120,8 +2120,8 @@ namespace Simhub.Plugins.Motion.Settings
                 profile?.UpdateCurrentPlatform(this);
 
 
-                CurrentProfile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Primary).Geometry = GetGeometry(MotionTarget.Primary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
-                CurrentProfile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Secondary).Geometry = GetGeometry(MotionTarget.Secondary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
+                profile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Primary).Geometry = GetGeometry(MotionTarget.Primary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
+                profile.ProfileSettings.GetActuatorStrokeLimitAndOffsetOverride(MotionTarget.Secondary).Geometry = GetGeometry(MotionTarget.Secondary)?.BaseGeometry?.SettingsBase as IActuatorStroke;
             }
         }
 
@@ -3077,7 +3077,10 @@ namespace Simhub.Plugins.Motion.Settings
             openDialog.Filter = "Motion Output Setting (*.shmotioncontroller)|*.shmotioncontroller";
             if (openDialog.ShowDialog() == true)
             {
-                var settings = openDialog.FileName.FromJsonFile<MotionControllerSettings>();
+                var settings = openDialog.FileName.FromJsonFileOrDefault<MotionControllerSettings>();
+                // An unreadable file or a file without a controller is ignored.
+                if (settings?.Output == null)
+                    return;
                 var outputs = GetAllOutputs(settings.Output);
                 var dialog = new OutputsImportDialog() { Outputs = outputs };
                 if (await dialog.ShowDialogWindowAsync(owner) == DialogResult.OK)

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameReaderCommon;
+using SimHub.Plugins.Motion.Core;
+using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Effects.Implementations;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
+using Simhub.Plugins.Motion.Settings;
 using Xunit;
 
 namespace SimHub.Tests.Motion
@@ -62,6 +65,29 @@ namespace SimHub.Tests.Motion
                 braking = Pitch(direct, -8);
             Assert.NotEqual(0, accelerating);
             Assert.Equal(-Math.Sign(accelerating), Math.Sign(braking));
+        }
+
+        [Fact]
+        public void RollGivenFrom0To360KeepsItsSide()
+        {
+            // A roll of 350 is a roll of -10; its continuous angle stays there instead of a turn away.
+            var tracker = new ContinuousAngleTracker();
+            var profile = new ProfileSettings();
+
+            Assert.Equal(-10, tracker.GetContinuousAngle(0.01, 350, 180, profile), 3);
+            Assert.Equal(10, tracker.GetContinuousAngle(0.01, 10, 180, profile), 3);
+        }
+
+        [Fact]
+        public void RangeCompressionKeepsAOneSidedRange()
+        {
+            // Bounds with no negative range: frame after frame the range stays a number and the effect keeps running.
+            var helper = new DynamicRangeCompressionHelper();
+            var settings = new RollEffectSettings { EnableDynamicRangeCompression = true };
+            var bounds = new EffectBounds { MaxInputRangePositive = 10, MaxOutputRangePositive = 10 };
+
+            for (int i = 0; i < 5; i++, timeMs += 10)
+                Assert.Equal(10, helper.Compute(settings, 5, new TimeData(10, timeMs), bounds).MaxInputRangePositive, 6);
         }
     }
 }

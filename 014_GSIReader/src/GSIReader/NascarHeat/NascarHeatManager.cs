@@ -50,11 +50,11 @@ namespace GSIReader.NascarHeat {
 
                 var wheels = data.GameNewData.Raw.LCarPacket.GetWheels();
                 var wheelsOld = data.GameOldData.Raw.LCarPacket.GetWheels();
+                var dt = (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds;
                 for (int i = 0; i < 4; i++) {
                     // Suspension velocity is the change in wheel_vert_pressure divided by the time
-                    // between packets. Two packets with the same PacketTime divide by zero and
-                    // give infinity or NaN.
-                    result.SuspensionVelocity[i] = (wheels[i].wheel_vert_pressure - wheelsOld[i].wheel_vert_pressure) / (data.GameNewData.PacketTime - data.GameOldData.PacketTime).TotalSeconds;
+                    // between packets. Two packets with the same PacketTime give 0.
+                    result.SuspensionVelocity[i] = dt != 0 ? (wheels[i].wheel_vert_pressure - wheelsOld[i].wheel_vert_pressure) / dt : 0;
                 }
                 for (int i = 0; i < 4; i++) {
                     result.WheelSlip[i] = wheels[i].wheel_slip;
@@ -124,12 +124,12 @@ namespace GSIReader.NascarHeat {
         }
 
         protected override double GD_TyreWearRearLeft() {
-            // Both rear wheels reuse the front tyre indices 0 and 1.
-            return NewData.Raw.CarComponentStatus.TireStatus[0].Wear * 100;
+            // The rear wheels use tyre indices 2 and 3.
+            return NewData.Raw.CarComponentStatus.TireStatus[2].Wear * 100;
         }
 
         protected override double GD_TyreWearRearRight() {
-            return NewData.Raw.CarComponentStatus.TireStatus[1].Wear * 100;
+            return NewData.Raw.CarComponentStatus.TireStatus[3].Wear * 100;
         }
 
         protected override double GD_Rpms() {

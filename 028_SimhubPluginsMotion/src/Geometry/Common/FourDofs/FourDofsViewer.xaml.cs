@@ -105,6 +105,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.FourDofs
             }
 
             rotaryMotorViews.Clear();
+            if (B1linesVisual3D != null)
+            {
+                RemoveDimensions();
+            }
             view.Children.Clear();
             // Removes every billboard in the viewport, whatever added it, so labels from the
             // previous geometry do not stay behind when the view is rebuilt.
@@ -441,7 +445,11 @@ namespace SimHub.Plugins.Motion.Geometry.Common.FourDofs
 
         private void SHLinkButton_Click(object sender, RoutedEventArgs e)
         {
-            Viewport3DHelper.SaveBitmap(helixViewportMotorView.Viewport, @"c:\test\vp.png");
+            var dialog = new Microsoft.Win32.SaveFileDialog { FileName = "vp.png", DefaultExt = ".png", Filter = "PNG image|*.png" };
+            if (dialog.ShowDialog() == true)
+            {
+                Viewport3DHelper.SaveBitmap(helixViewportMotorView.Viewport, dialog.FileName);
+            }
         }
     }
 }

@@ -132,6 +132,11 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
 
             rotaryMotorViews.Clear();
 
+            if (L1linesVisual3D != null)
+            {
+                RemoveDimensions();
+            }
+
             view.Children.Clear();
             // Billboards are inserted straight into the viewport, not into view, so clearing view
             // does not remove them; any BillboardTextVisual3D added by the actuator views is
@@ -389,7 +394,11 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
 
         private void SHLinkButton_Click(object sender, RoutedEventArgs e)
         {
-            helixViewportMotorView.Viewport.SaveBitmap(@"c:\test\vp.png");
+            var dialog = new Microsoft.Win32.SaveFileDialog { FileName = "vp.png", DefaultExt = ".png", Filter = "PNG image|*.png" };
+            if (dialog.ShowDialog() == true)
+            {
+                helixViewportMotorView.Viewport.SaveBitmap(dialog.FileName);
+            }
         }
     }
 }

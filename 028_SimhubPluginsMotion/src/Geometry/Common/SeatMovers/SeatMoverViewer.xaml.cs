@@ -92,6 +92,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.SeatMovers
 
       rotaryMotorViews.Clear();
 
+      if (L1linesVisual3D != null)
+      {
+        RemoveDimensions();
+      }
 
       view.Children.Clear();
       // Labels live in the viewport, not in the model group, so clearing the group leaves them
@@ -276,7 +280,11 @@ namespace SimHub.Plugins.Motion.Geometry.Common.SeatMovers
 
     private void SHLinkButton_Click(object sender, RoutedEventArgs e)
     {
-      helixViewportMotorView.Viewport.SaveBitmap("c:\\test\\vp.png");
+      var dialog = new Microsoft.Win32.SaveFileDialog { FileName = "vp.png", DefaultExt = ".png", Filter = "PNG image|*.png" };
+      if (dialog.ShowDialog() == true)
+      {
+        helixViewportMotorView.Viewport.SaveBitmap(dialog.FileName);
+      }
     }
   }
 }
