@@ -117,8 +117,8 @@ public enum SystemMetric
     SlowMachine,
     MideastLanguageSupport,
     MousePresent = 19,
-    VirtualScreenTop = 76,
-    VirtualScreenLeft,
+    VirtualScreenLeft = 76,
+    VirtualScreenTop,
     VirtualScreenWidth,
     VirtualScreenHeight,
     MonitorCount,
@@ -130,9 +130,9 @@ public enum SystemMetric
     MediaCenterPC,
 
     /// <summary>
-    /// Aliases of VirtualScreenTop (76) and FocusRectangleWidth (83), not distinct metrics.
+    /// Aliases of VirtualScreenLeft (76) and FocusRectangleWidth (83), not distinct metrics.
     /// </summary>
-    MetricsOther = VirtualScreenTop,
+    MetricsOther = VirtualScreenLeft,
     Metrics2000 = FocusRectangleWidth,
     MetricsNT = 88,
 
