@@ -160,13 +160,17 @@ namespace TaltaZa.Serial
                             var testingports = SerialPort.GetPortNames();
                             nextJoinString = string.Join(":", testingports.OrderBy(d => d));
                             LastCheck = null;
-                            // The background task writes LastPortsList and LastJoinString without
-                            // taking the lock, so a concurrent synchronous rebuild may finish
-                            // either before or after it.
+                            // The background task builds the list outside the lock and stores
+                            // LastPortsList and LastJoinString together under it, so a concurrent
+                            // synchronous rebuild may finish either before or after it.
                             Task.Run(() =>
                             {
-                                LastPortsList = _GetSerialPorts(testingports);
-                                LastJoinString = nextJoinString;
+                                var builtList = _GetSerialPorts(testingports);
+                                lock (_lock)
+                                {
+                                    LastPortsList = builtList;
+                                    LastJoinString = nextJoinString;
+                                }
                             });
                         }
 
