@@ -25,11 +25,8 @@ namespace TaltaZa.WPF.Behaviors
 
         private static void OnSelectedItemsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            NotifyCollectionChangedEventHandler notifyCollectionChangedEventHandler = delegate (object sender, NotifyCollectionChangedEventArgs args)
-            {
-                // d is the owning behavior, so the handler can reach its ListBox.
-                MultiSelectBehavior_CollectionChanged(d, args);
-            };
+            // d is the owning behavior, so the handler can reach its ListBox.
+            NotifyCollectionChangedEventHandler notifyCollectionChangedEventHandler = ((MultiSelectBehavior)d).SelectedItems_CollectionChanged;
 
             if (e.OldValue is ObservableCollection<object>)
             {
@@ -41,9 +38,14 @@ namespace TaltaZa.WPF.Behaviors
             }
         }
 
+        private void SelectedItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
+        {
+            MultiSelectBehavior_CollectionChanged(this, args);
+        }
+
         private static void MultiSelectBehavior_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (sender is MultiSelectBehavior)
+            if (sender is MultiSelectBehavior && (sender as MultiSelectBehavior).AssociatedObject != null)
             {
                 IList selectedItems = (sender as MultiSelectBehavior).AssociatedObject.SelectedItems;
                 if (e.OldItems != null)
