@@ -121,7 +121,7 @@ namespace TaltaZa.WPF.MaximizerFix
 		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
 		{
 			// If the message is WM_SYSCOMMAND & the command is SC_MAXIMIZE
-			if (msg == wmSysCommand && scMaximize == wParam.ToInt32())
+			if (msg == wmSysCommand && scMaximize == (wParam.ToInt32() & 0xFFF0))
 			{
 				Monitor currentMonitor = MonitorHelper.FromWindow(Window);
 				if (currentMonitor.IsNvidiaSurround)
