@@ -12,8 +12,8 @@ namespace SimHub.WitMotion
         private readonly int _capacity;
         private readonly Queue<float> _samples = new Queue<float>();
 
-        private float _sum = 0f;
-        private float _sumSq = 0f;
+        private double _sum = 0d;
+        private double _sumSq = 0d;
 
         public SlidingStatistics(int capacity)
         {
@@ -27,12 +27,12 @@ namespace SimHub.WitMotion
             {
                 var old = _samples.Dequeue();
                 _sum -= old;
-                _sumSq -= old * old;
+                _sumSq -= (double)old * old;
             }
 
             _samples.Enqueue(value);
             _sum += value;
-            _sumSq += value * value;
+            _sumSq += (double)value * value;
         }
 
         public int Count => _samples.Count;
@@ -46,17 +46,17 @@ namespace SimHub.WitMotion
                     return 0f;
                 }
 
-                float mean = _sum / _samples.Count;
-                // Population variance as E[x²] - mean²; float rounding can make it slightly
+                double mean = _sum / _samples.Count;
+                // Population variance as E[x²] - mean²; rounding can make it slightly
                 // negative, so it is clamped at zero before the square root.
-                return (float)Math.Sqrt(Math.Max(_sumSq / _samples.Count - mean * mean, 0f));
+                return (float)Math.Sqrt(Math.Max(_sumSq / _samples.Count - mean * mean, 0d));
             }
         }
 
         public void Clear()
         {
             _samples.Clear();
-            _sum = _sumSq = 0f;
+            _sum = _sumSq = 0d;
         }
     }
 }
