@@ -157,6 +157,7 @@ namespace SimHub.WitMotion
                             SetReturnRate(ReturnRate.Hz100);
 
                             // Polling loop: check for updates up to maxWaitMs
+                            _latestQuaternion = null;
                             int waitTime = 0;
                             // Polls for up to 300 ms in 30 ms steps, about 10 checks per rate.
                             while (waitTime < maxWaitMs && !_latestQuaternion.HasValue)
