@@ -80,6 +80,8 @@ namespace SimHub.Plugins.ChartingWindow
 
 		private void DashboardEditorDock_Closed(object sender, EventArgs e)
 		{
+			this.timer.Stop();
+			this.timer.Tick -= new EventHandler(this.Timer_Tick);
 			base.DataContext = null;
 		}
 
