@@ -180,8 +180,13 @@ namespace SimHub.Plugins.ChartingWindow {
 				Filter = "Graph Workspace (*.shgraphws)|*.shgraphws"
 			};
 			if (openFileDialog.ShowDialog() == true) {
-				LoadWorkspace(openFileDialog.FileName);
-				FileName = openFileDialog.FileName;
+				try {
+					LoadWorkspace(openFileDialog.FileName);
+					FileName = openFileDialog.FileName;
+				}
+				catch (Exception e) {
+					MessageBox.Show(e.ToString());
+				}
 			}
 		}
 
