@@ -19,7 +19,8 @@ public partial class GameInputToTelemetrySettingsDialog
     {
         // Clears the editing flag set by the manager constructor. With the parameterless
         // constructor the manager may be null here.
-        CustomSupportedGameManager.IsEditing = false;
+        if (CustomSupportedGameManager != null)
+            CustomSupportedGameManager.IsEditing = false;
         base.Closed();
     }
 
@@ -43,7 +44,7 @@ public partial class GameInputToTelemetrySettingsDialog
     /// </summary>
     private void GameInputToTelemetrySettings_Unloaded(object sender, RoutedEventArgs e)
     {
-        if (CustomSupportedGameManager.Instance is ControllerGameManager cgm)
+        if (CustomSupportedGameManager?.Instance is ControllerGameManager cgm)
             cgm.ActivateTest = false;
     }
 
