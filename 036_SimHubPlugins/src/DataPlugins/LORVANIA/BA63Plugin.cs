@@ -69,7 +69,7 @@ namespace SimHub.Plugins.DataPlugins.LORVANIA
             }
 
 
-            SerialDashPlugin serialDashPlugin = this.PluginManager.GetPlugins<SerialDashPlugin>().First();
+            SerialDashPlugin serialDashPlugin = this.PluginManager.GetPlugins<SerialDashPlugin>().FirstOrDefault();
             if (serialDashPlugin == null)
             {
                 return;
