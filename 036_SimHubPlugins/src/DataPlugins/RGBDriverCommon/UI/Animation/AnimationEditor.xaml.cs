@@ -197,7 +197,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.UI.Animation
             }
         }
         /// <summary>
-        /// Export failures are swallowed, so a failed write gives the user no message.
+        /// Export failures are reported to the user in a message box.
         /// </summary>
         private void export_Click(object sender, RoutedEventArgs e)
         {
@@ -210,7 +210,11 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.UI.Animation
                 {
                     this.GetDataContext<Settings.Animation>().Export(dialog.FileName);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Could not export the animation", MessageBoxButton.OK,
+                    MessageBoxImage.Hand);
+                }
             }
         }
 
