@@ -142,7 +142,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI
 
                     // Comparing ARGB integers skips LEDs whose colour is unchanged. OriginalColor
                     // keeps the System.Drawing value for this comparison.
-                    if (!wcolor.Equals(preview.Model.Leds[x + (y * width)].OriginalColor.ToArgb()))
+                    if (x + (y * width) < preview.Model.Leds.Count && !wcolor.Equals(preview.Model.Leds[x + (y * width)].OriginalColor.ToArgb()))
                     {
 
                         preview.Model.Leds[x + (y * width)].OriginalColor = color;
