@@ -318,7 +318,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Profiles
         private void editProfile_Click(object sender, RoutedEventArgs e)
         {
 #pragma warning disable CS8604 // Existence possible de l'argument de référence null.
-            var settings = DataContext as MatrixSettings;
+            var settings = Settings;
 #pragma warning restore CS8604 // Existence possible de l'argument de référence null.
 
 #pragma warning disable CS8600 // Conversion d'un littéral ayant une valeur null ou d'une éventuelle valeur null en type non-nullable.
