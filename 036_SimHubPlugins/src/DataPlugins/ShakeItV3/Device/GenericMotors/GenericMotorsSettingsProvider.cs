@@ -164,11 +164,11 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device.GenericMotors
             for (int i = 0; i < channels.Count; i++)
             {
                 var cSettings = PedalsSettings.GetPedalsSettings(i);
-                // Internal mode reads the device's own axis, external mode reads the assigned
+                // Native mode reads the device's own axis, external mode reads the assigned
                 // axis. A missing reading counts as 1 (fully pressed), so effects are not blocked
                 // for lack of data.
                 var axisState =
-                    cSettings.BlockingMode == BlockingMode.Internal ? manager?.AxisStates()?.ElementAtOrDefault(i) ?? 1 :
+                    cSettings.BlockingMode == BlockingMode.Native ? manager?.AxisStates()?.ElementAtOrDefault(i) ?? 1 :
                     cSettings.ExternalAxis.GetValue() ?? 1;
                 // The displayed value falls back to 0 rather than 1.
                 cSettings.CurrentNativeValue = manager?.AxisStates()?.ElementAtOrDefault(i) ?? 0;
