@@ -90,8 +90,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
                 if (effectsList.Any(i => i.Placement == FFBPlacement.Rear))
                 {
                     effectAggregators.Add("Front/Rear", availableEffects.ToList());
-                    // If the input also holds Left and Right effects, the Left/Right branch adds
-                    // "Mono" again and Add throws on the duplicate key.
+                    // If the input also holds Left and Right effects, the Left/Right branch sets
+                    // "Mono" again with the same content.
                     effectAggregators.Add("Mono", new List<EffectBase>() { new EffectAggregator(effectsList, FFBPlacement.All) });
                 }
             }
@@ -100,7 +100,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
                 if (effectsList.Any(i => i.Placement == FFBPlacement.Right))
                 {
                     effectAggregators.Add("Left/Right", availableEffects.ToList());
-                    effectAggregators.Add("Mono", new List<EffectBase>() { new EffectAggregator(effectsList, FFBPlacement.All) });
+                    effectAggregators["Mono"] = new List<EffectBase>() { new EffectAggregator(effectsList, FFBPlacement.All) };
                 }
             }
             if (effectsList.Any(i => i.Placement == FFBPlacement.FrontLeft))
