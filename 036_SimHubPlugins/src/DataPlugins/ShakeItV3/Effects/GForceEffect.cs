@@ -39,7 +39,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 		{
 			// Below 1 km/h, or when paused or in a menu, the output is 0, so a car standing still
 			// makes no vibration.
-			if (data.GameRunning && !data.GamePaused && !data.GameInMenu && Math.Abs(data.NewData.SpeedKmh) > 1.0)
+			if (data.GameRunning && !data.GamePaused && !data.GameInMenu && data.NewData != null && Math.Abs(data.NewData.SpeedKmh) > 1.0)
 			{
 				double value = data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1));
 				// The auto maximum rises by at most 0.1 g per call. For example, going from 0 to a
