@@ -123,8 +123,14 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
             var targetItem = dropInfo.TargetItem;
 
             // Walks up the parent chain (ending with a null entry) and refuses the drop when the
-            // dragged group is this group or one of its ancestors, which would create a cycle.
+            // dragged groups are this group or one of its ancestors, which would create a cycle.
+            var draggedGroups = (sourceItem as System.Collections.IEnumerable)?.OfType<GroupContainer>().ToList()
+                ?? new List<GroupContainer>();
+            if (sourceItem is GroupContainer dataGroup)
+                draggedGroups.Add(dataGroup);
             if (dropInfo.DragInfo.SourceItem is GroupContainer sourceIContainerGroup)
+                draggedGroups.Add(sourceIContainerGroup);
+            if (draggedGroups.Count > 0)
             {
                 var path = new List<GroupContainer>();
                 path.Add(this);
@@ -132,7 +138,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
                     path.Add((path.Last().Parent as GroupContainer));
 
                 // If we try to drag ourself into ourself, just ignore the request
-                if (path.Contains(sourceIContainerGroup))
+                if (draggedGroups.Any(path.Contains))
                     return;
             }
 
