@@ -110,6 +110,11 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Filters {
                 return 0;
             }
 
+            // No interpolator yet (fewer than two points ever loaded) also gives 0.
+            if (scaler == null) {
+                return 0;
+            }
+
             return scaler.Interpolate(input * 100.0);
         }
 
