@@ -427,15 +427,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3
             {
                 this.settings.ResetCalibration();
             }, null);
-            // When unmuted this reads the current profile's gain without a null check.
+            // When unmuted this reads the current profile's gain, or the global gain when no
+            // profile is current.
             Action sendMuteMessage = () =>
             {
                 if (settings.IsMuted)
                     mutemessage.Trigger("Muted");
                 else
                     message.Trigger(
-                        $"{Math.Round(settings.CurrentProfile.EffectiveGlobalGain, 0)}%",
-                        Math.Round(settings.CurrentProfile.EffectiveGlobalGain, 0),
+                        $"{Math.Round(settings.CurrentProfile?.EffectiveGlobalGain ?? settings.GlobalGain, 0)}%",
+                        Math.Round(settings.CurrentProfile?.EffectiveGlobalGain ?? settings.GlobalGain, 0),
                         0,
                         100);
             };
