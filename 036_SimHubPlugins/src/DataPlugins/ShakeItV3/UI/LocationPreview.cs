@@ -250,8 +250,13 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI
 
         private void LocationPreview_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Only providers are handled; the handler is never removed from the previous
-            // DataContext, so an older provider can still push its placements into this control.
+            // Only providers are handled; the handler is removed from the previous DataContext,
+            // so only the current provider pushes its placements into this control.
+            if (e.OldValue is IPlacementProvider oldEcb)
+            {
+                oldEcb.PlacementChanged -= this.Ecb_PlacementChanged;
+            }
+
             if (e.NewValue is IPlacementProvider ecb)
             {
                 ecb.PlacementChanged += this.Ecb_PlacementChanged;
