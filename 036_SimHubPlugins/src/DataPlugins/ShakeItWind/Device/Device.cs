@@ -72,9 +72,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Device
             Func<IWindSettings> staticWindSettings = () => Adapter.Settings.CurrentProfile.StaticWindSettings;
             // Mute toggles take separate handlers: disable, enable, and toggle activation.
             StaticWindMuteToggle = new DynamicButtonAction(nameof(StaticWindMuteToggle), (p, s) => staticWindSettings().Disable(), (p, s) => staticWindSettings().Enable(), (p, s) => staticWindSettings().ToggleActivation());
-            // These two increase and decrease buttons reuse the StaticWindMuteToggle name.
-            StaticWindIncreaseGain = new DynamicButtonAction(nameof(StaticWindMuteToggle), null, null, (p, s) => staticWindSettings().IncreaseGain());
-            StaticWindDecreaseGain = new DynamicButtonAction(nameof(StaticWindMuteToggle), null, null, (p, s) => staticWindSettings().DecreaseGain());
+            // These two increase and decrease buttons each use their own name.
+            StaticWindIncreaseGain = new DynamicButtonAction(nameof(StaticWindIncreaseGain), null, null, (p, s) => staticWindSettings().IncreaseGain());
+            StaticWindDecreaseGain = new DynamicButtonAction(nameof(StaticWindDecreaseGain), null, null, (p, s) => staticWindSettings().DecreaseGain());
 
             Func<IWindSettings> dynamicWindSettings = () => Adapter.Settings.CurrentProfile.DynamicWindSettings;
             DynamicWindMuteToggle = new DynamicButtonAction(nameof(DynamicWindMuteToggle), (p, s) => dynamicWindSettings().Disable(), (p, s) => dynamicWindSettings().Enable(), (p, s) => dynamicWindSettings().ToggleActivation());
