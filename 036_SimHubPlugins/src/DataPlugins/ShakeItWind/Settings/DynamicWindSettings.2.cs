@@ -290,9 +290,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
                 // Yaw rate is negated for the right fan so turning one way raises one side and
                 // lowers the other.
                 OutputStatus.Right = GetPoitionnalValue(relativePoweroutput,
-                    data.NewData.FeedbackData.OrientationYawChangePerSecond * -1);
+                    (data.NewData.FeedbackData?.OrientationYawChangePerSecond ?? 0) * -1);
                 OutputStatus.Left = GetPoitionnalValue(relativePoweroutput,
-                    data.NewData.FeedbackData.OrientationYawChangePerSecond * 1);                
+                    (data.NewData.FeedbackData?.OrientationYawChangePerSecond ?? 0) * 1);                
             }
             else
             {
