@@ -339,7 +339,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
                     os.Center = delta;
 
                     //present the result
-                    if (UseCurving)
+                    if (UseCurving && data.NewData.FeedbackData != null)
                     {
                         // Yaw is negated for the right side so a turn lowers one side and raises
                         // the other.
