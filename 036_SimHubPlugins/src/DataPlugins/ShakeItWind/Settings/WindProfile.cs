@@ -69,12 +69,15 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
 
         /// <summary>
         /// JSON copies leave out the ignored Profile and StaticWindSettings links, so the clones
-        /// carry no back references to this profile or to the static settings.
+        /// are linked to this profile, and the dynamic one to the static clone, after copying.
         /// </summary>
         public override void CopyProfilePropertiesFrom(WindProfile p)
         {
             StaticWindSettings = p.StaticWindSettings.JsonClone<StaticWindSettings>();
+            StaticWindSettings.Profile = this;
             DynamicWindSettings = p.DynamicWindSettings.JsonClone<DynamicWindSettings>();
+            DynamicWindSettings.Profile = this;
+            DynamicWindSettings.StaticWindSettings = StaticWindSettings;
             GlobalGain = p.GlobalGain;
         }
     }
