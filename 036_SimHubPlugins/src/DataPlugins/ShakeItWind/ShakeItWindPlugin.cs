@@ -162,19 +162,18 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind
 
 		/// <summary>
 		/// Publishes the gain, the enabled flag as 1 or 0, and the three output levels of one mode,
-		/// with every property name starting with the prefix.
+		/// with every property name starting with the prefix. The settings are fetched through a
+		/// delegate at run time so that a profile switch is followed.
 		/// </summary>
 		private void AttachModeDelegates(
 			PluginManager pluginManager, string prefix,
-			Settings.IWindSettings settings)
+			System.Func<Settings.IWindSettings> settings)
 		{
-			// The captured settings instance is fixed here, so these properties keep reading the
-			// profile that was current at Init, even after a profile switch.
-			pluginManager.AttachDelegate<double>($"{prefix}Gain", typeof(ShakeItWindPlugin), () => settings.GetGain());
-			pluginManager.AttachDelegate<int>($"{prefix}IsEnabled", typeof(ShakeItWindPlugin), () => settings.IsEnabled ? 1 : 0);
-			pluginManager.AttachDelegate<double>($"{prefix}OutputLeft", typeof(ShakeItWindPlugin), () => settings.OutputStatus.Left);
-			pluginManager.AttachDelegate<double>($"{prefix}OutputCenter", typeof(ShakeItWindPlugin), () => settings.OutputStatus.Center);
-			pluginManager.AttachDelegate<double>($"{prefix}OutputRight", typeof(ShakeItWindPlugin), () => settings.OutputStatus.Right);
+			pluginManager.AttachDelegate<double>($"{prefix}Gain", typeof(ShakeItWindPlugin), () => settings().GetGain());
+			pluginManager.AttachDelegate<int>($"{prefix}IsEnabled", typeof(ShakeItWindPlugin), () => settings().IsEnabled ? 1 : 0);
+			pluginManager.AttachDelegate<double>($"{prefix}OutputLeft", typeof(ShakeItWindPlugin), () => settings().OutputStatus.Left);
+			pluginManager.AttachDelegate<double>($"{prefix}OutputCenter", typeof(ShakeItWindPlugin), () => settings().OutputStatus.Center);
+			pluginManager.AttachDelegate<double>($"{prefix}OutputRight", typeof(ShakeItWindPlugin), () => settings().OutputStatus.Right);
 		}
 		protected override void CloseDevices()
 		{
@@ -219,8 +218,8 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind
 		/// <param name="pluginManager">The plugin manager.</param>
 		private void CreateProperties(PluginManager pluginManager)
 		{
-			this.AttachModeDelegates(pluginManager, "Static", this.Settings.CurrentProfile.StaticWindSettings);
-			this.AttachModeDelegates(pluginManager, "Dynamic", this.Settings.CurrentProfile.DynamicWindSettings);
+			this.AttachModeDelegates(pluginManager, "Static", () => this.Settings.CurrentProfile.StaticWindSettings);
+			this.AttachModeDelegates(pluginManager, "Dynamic", () => this.Settings.CurrentProfile.DynamicWindSettings);
 
 			pluginManager.AttachDelegate<bool>("IsEnabled", typeof(ShakeItWindPlugin), () => this.Settings.IsEnabled);
 			// Reports "Dynamic" for any setting whose type is not exactly StaticWindSettings.
