@@ -127,8 +127,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind
         }
         private void UpdateDisplayStatus()
         {
-            Settings.CurrentProfile.StaticWindSettings.OutputStatus.UpdateDisplay();
-            Settings.CurrentProfile.DynamicWindSettings.OutputStatus.UpdateDisplay();
+            var profile = Settings.CurrentProfile;
+            profile?.StaticWindSettings.OutputStatus.UpdateDisplay();
+            profile?.DynamicWindSettings.OutputStatus.UpdateDisplay();
             Settings.OutputStatus.UpdateDisplay();
         }
 
