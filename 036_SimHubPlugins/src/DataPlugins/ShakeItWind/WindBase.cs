@@ -188,9 +188,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind
 			else
 			{
 				this.lastMode = false;
-				// Throws when currentProfile is null, because this branch is also reached in that
-				// case.
-				ResetAllOutputs(currentProfile);
+				// This branch is also reached when currentProfile is null; only the global output
+				// is reset in that case.
+				if (currentProfile != null)
+				{
+					ResetAllOutputs(currentProfile);
+				}
+				else
+				{
+					this.Settings.OutputStatus.Reset();
+				}
 
 				this.CloseDevices();
 				if (StatusUpdateTimer.IsEnabled)
