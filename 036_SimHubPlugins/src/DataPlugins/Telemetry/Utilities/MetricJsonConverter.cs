@@ -43,7 +43,11 @@ namespace SimHub.Plugins.DataPlugins.Telemetry.Utilities
             var jObject = JObject.Load(reader);
             // A concrete subtype is deserialized directly without reading TypeName.
             if (objectType != typeof(Metric))
-                return JsonConvert.DeserializeObject(jObject.ToString(), objectType) as Metric;
+            {
+                var concrete = Activator.CreateInstance(objectType);
+                serializer.Populate(jObject.CreateReader(), concrete);
+                return concrete;
+            }
             // Throws if TypeName is missing or names no registered class.
             var obj = Activator.CreateInstance(ActionTypes[jObject["TypeName"].Value<string>()].ActionType);
             serializer.Populate(jObject.CreateReader(), obj);
