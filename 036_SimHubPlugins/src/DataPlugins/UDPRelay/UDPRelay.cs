@@ -96,6 +96,18 @@ namespace SimHub.Plugins.DataPlugins.UDPRelay
             catch (Exception e)
             {
                 Logging.Current.Error(e.ToString());
+                try
+                {
+                    UdpClient client = result.AsyncState as UdpClient;
+                    client.BeginReceive(OnUdpData, client);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+                catch (Exception e2)
+                {
+                    Logging.Current.Error(e2.ToString());
+                }
             }
         }
 
