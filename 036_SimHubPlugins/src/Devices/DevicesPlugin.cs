@@ -245,8 +245,9 @@ namespace SimHub.Plugins.Devices
             Directory.CreateDirectory("DevicesDefaults");
             Directory.CreateDirectory("DevicesDefaults\\Overrides");
             // Init may run more than once, as the plugin is rebuilt on game change, and each call
-            // adds this handler and the event handlers below again. The settings and descriptors
+            // removes this handler and the event handlers below before adding them again. The settings and descriptors
             // are built only on the first call; device Init runs on every call.
+            SerialDash.ComportScanner.Instance.CanBeScanned -= SerialPortCanBeScanned;
             SerialDash.ComportScanner.Instance.CanBeScanned += SerialPortCanBeScanned;
 
 
@@ -269,7 +270,9 @@ namespace SimHub.Plugins.Devices
             }
 
 
+            pluginManager.DataUpdated -= PluginManager_DataUpdated;
             pluginManager.DataUpdated += PluginManager_DataUpdated;
+            pluginManager.ApplicationExit -= PluginManager_ApplicationExit;
             pluginManager.ApplicationExit += PluginManager_ApplicationExit;
         }
 
@@ -287,7 +290,7 @@ namespace SimHub.Plugins.Devices
         {
             if (!manager.IsApplicationExiting)
             {
-                foreach (var device in DevicesPluginSettings.Devices)
+                foreach (var device in DevicesPluginSettings.Devices.ToList())
                 {
                     device.DataFrameDone(manager);
                 }
