@@ -49,11 +49,19 @@ namespace SimHub.Plugins.Devices
             // Readers are keyed by device path without regard to case. A later bridge on the same
             // path reuses the existing reader and keeps that reader's usage page and usage, even
             // if it asked for different ones.
-            _reader = LazyHidReaderRegistry.GetOrCreate(device.DevicePath, device.VendorID, device.ProductID, usagePage, usage);
-            // The reader holds bridges only through weak references. Once every bridge is
-            // collected, it stops after a grace delay. The first bridge added also starts the read
-            // thread.
-            _reader.AddBridge(this);
+            // A reader that stopped before the bridge was added has already left the registry, so
+            // the bridge then moves to the reader now registered for the path.
+            LazyHidReader reader;
+            do
+            {
+                reader = LazyHidReaderRegistry.GetOrCreate(device.DevicePath, device.VendorID, device.ProductID, usagePage, usage);
+                // The reader holds bridges only through weak references. Once every bridge is
+                // collected, it stops after a grace delay. The first bridge added also starts the read
+                // thread.
+                reader.AddBridge(this);
+            }
+            while (!ReferenceEquals(reader, LazyHidReaderRegistry.GetOrCreate(device.DevicePath, device.VendorID, device.ProductID, usagePage, usage)));
+            _reader = reader;
         }
 
         public string DevicePath => _reader.DevicePath;
@@ -288,13 +296,21 @@ namespace SimHub.Plugins.Devices
                 // stopping.
                 if (!HasAliveBridges() && !WaitForBridgeDuringGraceDelay())
                 {
-                    // Disposes before removal. Remove only drops this exact instance, so a newer
+                    // Checks once more for a bridge, then marks itself disposed and leaves the
+                    // registry under the lock. Remove only drops this exact instance, so a newer
                     // reader registered under the same path is kept.
-                    Dispose();
-                    LazyHidReaderRegistry.Remove(this);
+                    lock (_lock)
+                    {
+                        if (HasAliveBridges()) continue;
+                        _disposed = true;
+                        LazyHidReaderRegistry.Remove(this);
+                    }
+
+                    CloseStream();
                     return;
                 }
 
+                HidStream stream = null;
                 try
                 {
                     // An open failure stops the reader instead of retrying. The next bridge
@@ -308,7 +324,8 @@ namespace SimHub.Plugins.Devices
                     }
 
                     // Blocks until a report arrives, because ReadTimeout is infinite.
-                    var message = _stream.Read();
+                    stream = _stream;
+                    var message = stream.Read();
                     if (message != null && message.Length > 0)
                     {
                         LogFirstReport(message);
@@ -317,7 +334,10 @@ namespace SimHub.Plugins.Devices
                 }
                 catch (Exception ex)
                 {
-                    // Any read error counts as device loss, and the reader does not retry.
+                    // A stream closed by a failed write is reopened instead of stopping the reader.
+                    if (stream != null && !ReferenceEquals(stream, _stream) && !IsDisposed()) continue;
+
+                    // Any other read error counts as device loss, and the reader does not retry.
                     Logging.Current.Info(string.Format("Lazy HID : device instance lost, stopping reader. DevicePath='{0}' (VID=0x{1:X4}, PID=0x{2:X4}, UsagePage={3}, Usage={4}) : {5}", DevicePath, VendorId, ProductId, FormatNullableHex(UsagePage), FormatNullableHex(Usage), ex.Message));
                     Dispose();
                     LazyHidReaderRegistry.Remove(this);
