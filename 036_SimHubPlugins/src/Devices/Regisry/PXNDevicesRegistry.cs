@@ -91,13 +91,13 @@ namespace SimHub.Plugins.Devices.Regisry
             // Not need to change PXN UniversalHID driver
             public override PXNUniversalHID GetDriver()
             {
-                // The mapper declares 21 button LEDs while the count passed is 12 buttons plus 6
+                // The mapper declares 18 button LEDs, matching the count passed of 12 buttons plus 6
                 // matrix; the descriptor below shows 18 buttons, and 15 + 18 = 33 matches its
                 // RawLedCount.
                 return (PXNUniversalHID)PXNUniversalHID.GetDevice(
                     new PhysicalMapper(
                         new LedRangeMap(0, 15),
-                        new ButtonRangeMap(0, 21)
+                        new ButtonRangeMap(0, 18)
                     ),
                     null,
                     ledCount: 15,
