@@ -80,14 +80,13 @@ namespace SimHub.Plugins.Devices.Regisry
 
                     // The LEDs are driven through the display, because BitmapDisplayLedsManager
                     // wraps it. For that reason the display has to be built first. The split 5 +
-                    // 16 + 5 adds up to 26 while LedCount is 21, so the split and the count differ
-                    // here.
+                    // 16 + 5 adds up to 26, which matches LedCount.
                     var ledsmodulebehind = new LedModuleDevice(
                            new GenericScreenThroughLedModuleSettings(
                            new LedModuleOptions
                            {
                                DeviceName = "Renvenex Racing 8\" Dashboard",
-                               LedCount = 21,
+                               LedCount = 26,
                                LedDriver = new BitmapDisplayLedsManager(display),
                                LedSplit = new LedSplit(new[] {
                                         5, 16, 5
