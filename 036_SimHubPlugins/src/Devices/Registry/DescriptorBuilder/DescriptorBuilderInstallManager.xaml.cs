@@ -280,18 +280,29 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
                 if (confirm != MessageBoxResult.Yes)
                     return;
 
-                // Only the template file is recycled, not its folder; errors here are not caught
-                // and escape the async handler.
-                Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(
-                    descriptor.Filename,
-                    Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs,
-                    Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+                // Only the template file is recycled, not its folder; errors here are reported
+                // to the user.
+                try
+                {
+                    Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(
+                        descriptor.Filename,
+                        Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs,
+                        Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
 
-                MessageBox.Show(
-                     "Definition moved to the Recycle Bin.",
-                     "Delete definition",
-                     MessageBoxButton.OK,
-                     MessageBoxImage.Information);
+                    MessageBox.Show(
+                         "Definition moved to the Recycle Bin.",
+                         "Delete definition",
+                         MessageBoxButton.OK,
+                         MessageBoxImage.Information);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(
+                        "Failed to delete definition:\n" + ex.Message,
+                        "Delete definition",
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Error);
+                }
             }
             // The null-conditional skips the refresh when the devices plugin is not available.
             PluginManager.Instance.GetPlugin<DevicesPlugin>()?.RefreshDescriptors();
