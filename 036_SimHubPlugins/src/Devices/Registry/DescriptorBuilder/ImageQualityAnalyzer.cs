@@ -54,7 +54,9 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
                 // below the threshold; both leave the crop fields at zero.
                 var content = ComputeNonTransparentBoundingBox(bmp, alphaThreshold);
                 result.ContentBounds = content;
-                result.HasTransparency = content.HasValue;
+                result.HasTransparency = content.HasValue
+                    ? content.Value != new Rectangle(0, 0, bmp.Width, bmp.Height)
+                    : ((bmp.PixelFormat & PixelFormat.Alpha) != 0 || bmp.PixelFormat == PixelFormat.Format32bppArgb);
                 if (!content.HasValue)
                     return result;
                 var r = content.Value;
@@ -74,6 +76,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
                 // over 3 and so not properly cropped.
                 result.IsProperlyCropped = result.MinCropMarginPercent <= 3.0;
                 result.HasInnerTransparency = DetectInnerTransparency(bmp, r, alphaThreshold);
+                result.HasTransparency = result.HasTransparency || result.HasInnerTransparency;
                 if (autoCrop && !result.IsProperlyCropped)
                 {
                     // The clone keeps the source pixel format, so the saved copy keeps its alpha
