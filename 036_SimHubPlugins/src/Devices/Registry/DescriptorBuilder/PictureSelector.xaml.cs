@@ -112,7 +112,14 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         {
             var files = e.Data.GetData(DataFormats.FileDrop) as string[];
 
-            PictureWrapper.SetPicture(files[0]);
+            try
+            {
+                PictureWrapper.SetPicture(files[0]);
+            }
+            catch (Exception ex)
+            {
+                Logging.Current.Error(ex.ToString());
+            }
         }
 
         /// <summary>
