@@ -23,7 +23,11 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         public string ManufacturerId
         {
             get => manufacturerId;
-            set => SetProperty(ref manufacturerId, value, nameof(ManufacturerId), nameof(DetectedDevices));
+            set
+            {
+                detectedDevices = null;
+                SetProperty(ref manufacturerId, value, nameof(ManufacturerId), nameof(DetectedDevices));
+            }
         }
 
         /// <summary>
@@ -32,7 +36,11 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder
         public string ProductId
         {
             get => productId;
-            set => SetProperty(ref productId, value, nameof(ProductId), nameof(DetectedDevices));
+            set
+            {
+                detectedDevices = null;
+                SetProperty(ref productId, value, nameof(ProductId), nameof(DetectedDevices));
+            }
         }
 
         [JsonIgnore]
