@@ -75,7 +75,7 @@ public class HeusinkveldOneLedModuleSettings : LedModuleSettings<HeusinkveldOneM
     public override void SetSettings(Dictionary<string, JToken> res, bool isDefault)
     {
         // With no "leds" entry the current driver and its settings stay as they are.
-        if (res["leds"] != null)
+        if (res.TryGetValue("leds", out var leds) && leds != null)
         {
             LedsDriver = new DataPlugins.RGBDriver.RGBLedsDriver(
                 res["leds"].ToObject<DataPlugins.RGBDriver.Settings.LedsSettings>(),
