@@ -223,7 +223,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder
 
                 // Since presence of <defaultcolor> tag indicate ledmode = 1 (commands), we need to notify of changes for this boolean
                 OnPropertyChanged(nameof(ShouldSerializeDefaultColor));
-                OnPropertyChanged(nameof(IsDefaultColor));
+                OnPropertyChanged(nameof(DefaultColor));
             }
         }
 
