@@ -242,6 +242,8 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder.Diagnostic
         /// </summary>
         private async void FansTest_Click(object sender, RoutedEventArgs e)
         {
+            if (Model.SelectedSerialPort == null)
+                return;
             var fanstest = new FansTester();
             fanstest.LoadDevice(Model.SelectedSerialPort);
             await fanstest.ShowDialogWindowAsync(this);
