@@ -147,12 +147,16 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder
         }
 
         private StreamWriter buildLog;
+        private readonly object buildLogLock = new object();
         private void BuildProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
             // Null marks the end of a stream, and blank lines are left out of the log.
             if (e.Data != null && !string.IsNullOrWhiteSpace(e.Data))
             {
-                buildLog?.WriteLine(e.Data);
+                lock (buildLogLock)
+                {
+                    buildLog?.WriteLine(e.Data);
+                }
             }
         }
     }
