@@ -484,7 +484,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder
 
 
             int i = 1;
-            var strips = LedStrips.ToList();
+            var strips = LedStrips.Take(LedStripCount).ToList();
             // The header always defines four STRIPn blocks. Missing strips get default-constructed
             // definitions, so the firmware sees every symbol.
             strips.SetSize(4, i => new LedStripDefinition());
