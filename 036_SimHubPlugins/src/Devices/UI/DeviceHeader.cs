@@ -205,8 +205,10 @@ public partial class DeviceHeader : UserControl
             {
                 JsonExtensions.ToJsonFile(ConverterExtensions.ToDeviceSaveSettings(device, false, false, null), saveFileDialog.FileName, false);
             }
-            catch
+            catch (Exception ex)
             {
+                Logging.Current.Error(ex);
+                MessageBox.Show("Could not export the device settings.");
             }
         }
     }
