@@ -188,8 +188,10 @@ nameof(Settings), typeof(DevicesPluginSettings), typeof(DeviceHeader), new Prope
                     inst.ToDeviceSaveSettings(false, false)
                         .ToJsonFile(dlg.FileName, false);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Logging.Current.Error(ex);
+                    System.Windows.MessageBox.Show("Could not export device settings.");
                 }
             }
         }
@@ -382,12 +384,12 @@ nameof(Settings), typeof(DevicesPluginSettings), typeof(DeviceHeader), new Prope
                                 .ToJsonFile("..\\..\\SimHubWPF\\DevicesDefaults\\" + device.DeviceDescriptor.DeviceTypeID + ".shdevice", false);
                         }
                     }
-                }
-                finally
-                {
-                    // The confirmation is shown from finally, so it also appears when saving
-                    // threw.
                     await Styles.SHMessageBox.Show("Default settings saved.");
+                }
+                catch (Exception ex)
+                {
+                    Logging.Current.Error(ex);
+                    await Styles.SHMessageBox.Show("Could not save default settings.");
                 }
             }
         }
