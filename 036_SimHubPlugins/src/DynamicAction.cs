@@ -189,7 +189,7 @@ namespace SimHub.Plugins
         /// Splits at the first dot: "Plugin.Action" gives "Plugin", "A.B.C" gives "A".
         /// </summary>
         [JsonIgnore]
-        public string TriggerPlugin => Trigger?.Substring(0, Trigger.IndexOf('.'));
+        public string TriggerPlugin => Trigger?.Substring(0, Math.Max(0, Trigger.IndexOf('.')));
 
         /// <summary>
         /// Everything after the first dot: "A.B.C" gives "B.C".
