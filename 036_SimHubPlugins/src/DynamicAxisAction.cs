@@ -100,11 +100,11 @@ namespace SimHub.Plugins
     public Action AfterTrigger { get; }
 
     /// <summary>
-    /// A trigger with no dot makes IndexOf return -1 and Substring throw; "Plugin.Axis" gives
+    /// A trigger with no dot gives an empty string; "Plugin.Axis" gives
     /// "Plugin".
     /// </summary>
     [JsonIgnore]
-    public string TriggerPlugin => this.Trigger?.Substring(0, this.Trigger.IndexOf('.'));
+    public string TriggerPlugin => this.Trigger?.Substring(0, Math.Max(0, this.Trigger.IndexOf('.')));
 
     /// <summary>
     /// With no dot this returns the whole string; "Plugin.Axis" gives "Axis".
