@@ -33,7 +33,7 @@ namespace SimHub.Plugins
     }
 
     [JsonIgnore]
-    public string TriggerPlugin => this.Trigger?.Substring(0, this.Trigger.IndexOf('.'));
+    public string TriggerPlugin => this.Trigger == null ? null : this.Trigger.Substring(0, Math.Max(0, this.Trigger.IndexOf('.')));
 
     [JsonIgnore]
     public string TriggerAction => this.Trigger?.Substring(this.Trigger.IndexOf('.') + 1);
