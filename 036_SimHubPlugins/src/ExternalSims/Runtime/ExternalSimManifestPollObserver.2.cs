@@ -140,7 +140,8 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 try { RefreshOnce(); }
                 catch {  }
 
-                _wake.WaitOne(PollInterval);
+                try { _wake.WaitOne(PollInterval); }
+                catch (ObjectDisposedException) { break; }
             }
         }
 
@@ -249,6 +250,13 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 {
                     if (!newLinksById.ContainsKey(oldId))
                         removedAll.Add(oldId);
+                }
+
+                foreach (var kv in oldDefsByFile)
+                {
+                    var oldDefId = kv.Value.UniqueId;
+                    if (!newDefsByFile.ContainsKey(kv.Key) && oldDefId != Guid.Empty && !finalById.ContainsKey(oldDefId))
+                        removedAll.Add(oldDefId);
                 }
 
                 _linksByFile = newLinksByFile;
