@@ -516,7 +516,8 @@ namespace SimHub.Plugins.ExternalSims.Runtime
 
                 // The AutoResetEvent collapses several TriggerRefreshSoon calls into one early
                 // wake.
-                _wake.WaitOne(PollInterval);
+                try { _wake.WaitOne(PollInterval); }
+                catch (ObjectDisposedException) { break; }
             }
         }
 
@@ -623,12 +624,13 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                     newDefsByFile[defFile] = defRef;
 
                     //- Re-evaluate definition and capture changes/removals.
+                    var previousId = defRef.UniqueId;
                     if (defRef.TryUpdate(out var changed, out var removed))
                     {
                         if (changed != null)
                             changedManifests.Add(changed);
-                        else if (removed && defRef.UniqueId != Guid.Empty)
-                            removedIds.Add(defRef.UniqueId);
+                        else if (removed && previousId != Guid.Empty)
+                            removedIds.Add(previousId);
                     }
                 }
 
@@ -679,6 +681,15 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 {
                     if (!newLinksById.ContainsKey(oldId))
                         removedIds.Add(oldId);
+                }
+
+                //- Record removed ids whose drop-in definition file disappeared
+                foreach (var kv in oldDefs)
+                {
+                    var oldMan = kv.Value.Manifest;
+                    if (oldMan != null && !newDefsByFile.ContainsKey(kv.Key) &&
+                        !finalById.ContainsKey(oldMan.UniqueId) && !removedIds.Contains(oldMan.UniqueId))
+                        removedIds.Add(oldMan.UniqueId);
                 }
 
                 //- Save rebuilt working indexes for next refresh iteration
@@ -755,7 +766,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 if (!System.IO.Directory.Exists(folder))
                     return Enumerable.Empty<string>();
 
-                return System.IO.Directory.EnumerateFiles(folder, pattern, option);
+                return System.IO.Directory.EnumerateFiles(folder, pattern, option).ToList();
             }
             catch
             {
