@@ -78,7 +78,7 @@ namespace SimHub.Plugins.ExternalSims
                     f.PropertyChanged += F_PropertyChanged;
                 }
             }
-            if (e.OldItems is not null)
+            if (e.OldItems is not null && e.Action != NotifyCollectionChangedAction.Move)
             {
                 foreach (TelemetryField f in e.OldItems)
                 {
