@@ -94,9 +94,8 @@ namespace SimHub.Plugins
         public string TriggerPlugin
         {
             // Text before the first '.', e.g. "Foo.Bar.Baz" gives "Foo". Returns null for a null
-            // Trigger. A Trigger without '.' makes Substring(0, -1) throw
-            // ArgumentOutOfRangeException.
-            get { return Trigger?.Substring(0, Trigger.IndexOf('.')); }
+            // Trigger. A Trigger without '.' gives an empty string.
+            get { return Trigger?.Substring(0, System.Math.Max(0, Trigger.IndexOf('.'))); }
         }
 
         /// <summary>
