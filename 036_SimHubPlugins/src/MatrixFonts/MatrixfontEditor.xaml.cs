@@ -231,8 +231,9 @@ namespace SimHub.Plugins.MatrixFonts
                     this.Title = Path.GetFileName(sfd.FileName);
                     return;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageBox.Show(this, "The font could not be saved: " + ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
             }
@@ -261,9 +262,9 @@ namespace SimHub.Plugins.MatrixFonts
 
                         return;
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        MessageBox.Show(this, "The font could not be saved: " + ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
                 }
