@@ -83,7 +83,7 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices.Devices
             EnsureManagerConnected();
             // Without a display owner, this device sends an empty frame itself each update: six
             // empty color arrays and all scale factors at 1.
-            if (connectWithoutDisplayOwner)
+            if (connectWithoutDisplayOwner && Manager is IConnectableLedDeviceManager)
             {
                 Manager.Display(() => new Color[0], () => new Color[0], () => new Color[0], () => new Color[0], () => new Color[0], () => new Color[0], false, null, 1d, 1d, 1d, 1d);
             }
@@ -97,13 +97,13 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices.Devices
         private void EnsureManagerConnected()
         {
             // Managers that can connect on their own are asked to do so. Other managers get an
-            // empty frame here unless DataUpdate already sends one, so it is never sent twice.
+            // empty frame here only when there is no display owner, so it is never sent twice.
             if (Manager is IConnectableLedDeviceManager connectable)
             {
                 connectable.EnsureConnected();
                 return;
             }
-            if (!connectWithoutDisplayOwner)
+            if (connectWithoutDisplayOwner)
             {
                 Manager.Display(() => new Color[0], () => new Color[0], () => new Color[0], () => new Color[0], () => new Color[0], () => new Color[0], false, null, 1d, 1d, 1d, 1d);
             }
