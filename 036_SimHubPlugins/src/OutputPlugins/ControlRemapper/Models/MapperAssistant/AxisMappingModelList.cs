@@ -51,9 +51,12 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
             newModel.Movement = source?.Direction ?? Movement.None;
             newModel.MinValue = source?.MinValue ?? 00.0D;
             newModel.MaxValue = source?.MaxValue ?? 100.0D;
-            // Unlike the lines above, these read source without a null check.
-            newModel.UseSplineFilter = source.UseSplineFilter;
-            newModel.SplineFilter = source.SplineFilter.JsonClone();
+            // Like the lines above, these read source only when it is present; otherwise the model keeps its defaults.
+            if (source != null)
+            {
+                newModel.UseSplineFilter = source.UseSplineFilter;
+                newModel.SplineFilter = source.SplineFilter.JsonClone();
+            }
             // Combination mode and weight are copied only from grouped sources. Other sources keep
             // the model's defaults.
             if(source is GroupedAxisMap groupedAxisMap)
