@@ -165,7 +165,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 					//Reset vauew from previous run.
 					vJoy.ResetAll();
 					//Reset state so we can read it, otherwise our state does not match the real value.
-					lastButtonsState = new bool[128];
+					lastButtonsState = new bool[32 * 12];
 					vmapping.ConfiguredButtons = vJoy.GetVJDButtonNumber(jid);
 				}
 
