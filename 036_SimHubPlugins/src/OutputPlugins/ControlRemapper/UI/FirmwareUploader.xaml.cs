@@ -68,8 +68,8 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI
         public override string Title => "SimHub remapper controller firmware flash";
 
         /// <summary>
-        /// Returns true when the port cannot be opened, after showing a message, and false when the
-        /// action throws.
+        /// Returns false, after showing a message, when the port cannot be opened or the action
+        /// throws; otherwise the action's result.
         /// </summary>
         private bool WithSerialPort(string portName, Func<System.IO.Ports.SHSerialPort, bool> a)
         {
@@ -87,7 +87,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI
             {
                 serialPort?.Close();
                 MessageBox.Show($"Could not open serial port, please close any application using it and retry, {ex.Message}");
-                return true;
+                return false;
             }
 
             try
@@ -109,13 +109,15 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI
 
         private async void Upload_Click(object sender, RoutedEventArgs e)
         {
-            // Every early return below leaves the dialog disabled; only the end of the method
-            // enables it again.
             Dialog.IsEnabled = false;
 
-            // Opens and closes the port once as an availability check before the upload.
+            // Opens and closes the port once as an availability check before the upload; when it
+            // fails, the dialog is enabled again so the port can be freed or another one picked.
             if (!WithSerialPort(Model.SelectedSerialPort, port => true))
+            {
+                Dialog.IsEnabled = true;
                 return;
+            }
 
             var firmwareData = FirmwareHelper.GetFirmwareData(TripeFirmware);
             var logger = new UploadLogger(statusLabel);
