@@ -225,9 +225,9 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI
                     mapping.ControllerMapping.AxisCombinations.Clear();
                     mapping.ControllerMapping.AxisCombinations.AddAll(importedMapping.AxisCombinations);
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show("Controller mapping import failed: " + ex.Message, "Import error");
                 }
             }
         }
@@ -280,9 +280,9 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI
                     Settings.OutputMapping.ControllerMapping.VirtualButtons.Clear();
                     Settings.OutputMapping.ControllerMapping.VirtualButtons.AddAll(importedMapping.ControllerMapping.VirtualButtons);
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show("Output mapping import failed: " + ex.Message, "Import error");
                 }
             }
         }
