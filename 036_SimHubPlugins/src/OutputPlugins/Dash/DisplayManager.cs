@@ -277,6 +277,10 @@ public abstract class DisplayManager<T> where T : DisplayBase
 
             result = staticscreen;
         }
+        else
+        {
+            this.LastStaticScreen = default;
+        }
 
         return result;
     }
