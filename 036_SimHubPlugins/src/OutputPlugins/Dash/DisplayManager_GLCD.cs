@@ -1,3 +1,4 @@
+using System.Linq;
 using SerialDash;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 
@@ -46,7 +47,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash
                     // A null template on the current screen falls back to the template at the same
                     // position on the first screen; if that one is also null, the slot keeps its
                     // previous data.
-                    var firstmodule = firstscreen.Templates[index];
+                    var firstmodule = firstscreen.Templates.ElementAtOrDefault(index);
                     if (firstmodule != null)
                     {
                         var firstData = new LcdData();
