@@ -205,6 +205,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
             {
                 if (interpreter == value)
                     return;
+                Reset();
                 interpreter = value;
                 RaisePropertyChanged(nameof(UseJavascript));
                 RaisePropertyChanged(nameof(SyntaxHighlight));
