@@ -38,6 +38,8 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
 
         DateTime LastCheck;
 
+        private GLCDTemplateParser Parent;
+
         /// <summary>
         /// Renders one frame. Earlier output is cleared first, and drawing starts with an empty
         /// offset.
@@ -186,6 +188,19 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
             mapItem.BuildMap(lcd, offset, this, PluginManager);
         }
 
+        private bool IncludesAncestor(string path)
+        {
+            var full = System.IO.Path.GetFullPath(path);
+            for (var p = this; p != null; p = p.Parent)
+            {
+                if (string.Equals(System.IO.Path.GetFullPath(p.FileName), full, StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         /// <summary>
         /// Returns the cached items, and rereads the file only when its last write time moves
         /// forward. Disk checks are throttled to at most one per second.
@@ -311,8 +326,11 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
                             continue;
                         }
                         // A new child parser is created on every reparse, so its own file cache
-                        // starts empty. A file that includes itself would recurse without end.
-                        templateitem = new GLCDTemplateParser(filename, PluginManager);
+                        // starts empty. An include that leads back to a file already in the chain is skipped.
+                        if (IncludesAncestor(filename)) {
+                            continue;
+                        }
+                        templateitem = new GLCDTemplateParser(filename, PluginManager) { Parent = this };
                         break;
                     case "variable":
                         templateitem = new UpdateVariableItem()
