@@ -48,6 +48,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
 				fileSystemWatcher = new System.IO.FileSystemWatcher();
 				// Subfolder changes also clear the cache, although only top-level files are
 				// loaded.
+				Directory.CreateDirectory(WatchDirectory);
 				fileSystemWatcher.Path = new DirectoryInfo(WatchDirectory).FullName;
 				fileSystemWatcher.Filter = "*.js";
 				fileSystemWatcher.IncludeSubdirectories = true;
