@@ -19,6 +19,10 @@ internal class ScopedJSEngineProvider
         {
             lock (this)
             {
+                if (engineInstance != null)
+                {
+                    return engineInstance.current;
+                }
                 var slot = new EngineInstance();
                 var engineToCreate = JsEngine.CreateInstance();
                 lock (engineToCreate)
