@@ -110,6 +110,10 @@ namespace SimHub.Plugins.OutputPlugins.Dash.WPFUI
         /// </summary>
         private async void ButtonEdit_Click(object sender, RoutedEventArgs e)
         {
+            if (this.Expression == null)
+            {
+                return;
+            }
             BindingEditor f = new BindingEditor(this.NCalcEngine);
             f.VariablesContainer = this.VariablesContainer;
             f.ExtraJavascriptsExtensionsDirectory = this.ExtraJavascriptsExtensionsDirectory;
