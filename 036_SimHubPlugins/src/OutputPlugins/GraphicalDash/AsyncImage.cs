@@ -25,6 +25,12 @@ public class AsyncImage : Image
 
 	private async Task LoadImageAsync(string imagePath)
 	{
+		if (!File.Exists(imagePath))
+		{
+			Source = null;
+			return;
+		}
+
 		BitmapImage imageSource = await Task.Run(() =>
 		{
 			using FileStream stream = File.OpenRead(imagePath);
