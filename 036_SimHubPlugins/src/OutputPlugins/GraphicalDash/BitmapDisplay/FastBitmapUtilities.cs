@@ -7,9 +7,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
     class FastBitmapUtilities
     {
         /// <summary>
-        /// Copies a 32bpp source into a 16bpp RGB565 bitmap through short pointers, so each source
-        /// pixel is read as its low 16 bits and no colour conversion is done here. The source and
-        /// target sizes must fit the chosen angle; any other angle writes nothing.
+        /// Copies a source into a 16bpp RGB565 bitmap through short pointers. The source is locked
+        /// as RGB565, so the lock converts its colours and each source pixel is one short. The
+        /// source and target sizes must fit the chosen angle; any other angle writes nothing.
         /// </summary>
         public static void InternalRotateImageFormat16bppRgb565(int rotationAngle, Bitmap originalBitmap, Bitmap rotatedBitmap, Action<IntPtr> postAction)
         {
@@ -21,7 +21,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
             var rotatedBitmapWidthM1 = rotatedBitmapWidth - 1;
             var rotatedBitmapHeigthM1 = rotatedBitmapHeigth - 1;
 
-            var originalBitmapData = originalBitmap.LockBits(new Rectangle(0, 0, originalBitmapWidth, originalBitmapHeight), ImageLockMode.ReadOnly, PixelFormat.Format32bppPArgb);
+            var originalBitmapData = originalBitmap.LockBits(new Rectangle(0, 0, originalBitmapWidth, originalBitmapHeight), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb565);
             var rotatedBitmapData = rotatedBitmap.LockBits(new Rectangle(0, 0, rotatedBitmap.Width, rotatedBitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
 
             unsafe
