@@ -27,6 +27,7 @@ public class ConnectionNotifier
                     ConnectionRequested?.Invoke(this, EventArgs.Empty);
                 }
             }));
+            runner.IsBackground = true;
             runner.Start();
         }
         catch(Exception) { }
