@@ -114,6 +114,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.MMF
                 }));
                 // If creating the handle throws, no thread starts and ConnectionRequested is never
                 // raised.
+                t.IsBackground = true;
                 t.Start();
             }
             catch(Exception)
