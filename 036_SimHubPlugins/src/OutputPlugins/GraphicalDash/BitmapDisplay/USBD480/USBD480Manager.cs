@@ -139,7 +139,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
                             {
                                 Logging.Current.Error("USBD480 was not responding");
                                 lastError = DateTime.Now;
-                                retries = 0;
+                                retries = 1;
                             }
                         }
                         else
@@ -174,6 +174,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
                     return;
                 }
+            }
+
+            // A frame task that is still running keeps the screen and browser until it ends.
+            if (USBDTask != null)
+            {
+                return;
             }
 
             // Reached when the output is disabled or within 2 s of a stall error. The screen is
