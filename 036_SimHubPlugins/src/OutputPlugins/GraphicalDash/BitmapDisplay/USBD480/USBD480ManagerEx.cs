@@ -61,6 +61,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
             if (DisplayInfo != null)
             {
                 var localDisplayInfo = DisplayInfo.Value;
+                Wrapper.USBD480_Close(ref localDisplayInfo);
                 DisplayInfo = null;
             }
             GForceLCDProLedsManager?.Close();
