@@ -212,6 +212,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 			if (lastLoadedAddress != wantedAdress)
 			{
 				lastContrast = -1;
+				lastVirtualBrightness = -1;
 				Logging.Current.InfoFormat(Source.DisplayTypeName + " : Loading {0}", wantedAdress);
 
 				string jsOffsets = GetOffsetsAsJs(OffsetSettings);
