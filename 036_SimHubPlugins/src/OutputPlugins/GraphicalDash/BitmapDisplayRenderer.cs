@@ -2,6 +2,7 @@ using SimHub.Plugins.DataPlugins.ShakeItV3.Settings;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -212,11 +213,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                         // 0.943.
                         if(Source.Settings.ScreenRotation == ScreenRotation.Portrait || Source.Settings.ScreenRotation == ScreenRotation.PortraitReversed)
                         {
-                            additionalParameters += $"document.renderPixelRatio = {1 / Source.PixelRatio()};";
+                            additionalParameters += $"document.renderPixelRatio = {Convert.ToString(1 / Source.PixelRatio(), CultureInfo.InvariantCulture)};";
                         }
                         else
                         {
-                            additionalParameters += $"document.renderPixelRatio = {Source.PixelRatio()};";
+                            additionalParameters += $"document.renderPixelRatio = {Convert.ToString(Source.PixelRatio(), CultureInfo.InvariantCulture)};";
                         }
                     }
 
@@ -293,7 +294,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                                 {
                                     if (webBrowser != null)
                                     {
-                                        var result = await webBrowser.EvaluateJavaScriptAsync($"window.simhub.client.setContrast({contrast});").ConfigureAwait(false);
+                                        var result = await webBrowser.EvaluateJavaScriptAsync($"window.simhub.client.setContrast({contrast.ToString(CultureInfo.InvariantCulture)});").ConfigureAwait(false);
 
                                         if (result.Success)
                                         {
@@ -418,7 +419,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                                 {
                                     if (webBrowser != null)
                                     {
-                                        var result = await webBrowser.EvaluateJavaScriptAsync($"window.simhub.client.setBrightness({brightness});").ConfigureAwait(false);
+                                        var result = await webBrowser.EvaluateJavaScriptAsync($"window.simhub.client.setBrightness({brightness.ToString(CultureInfo.InvariantCulture)});").ConfigureAwait(false);
 
                                         if (result.Success)
                                         {
