@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using SkiaSharp;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
@@ -74,6 +75,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         private SKCanvas _canvas;
         private SKImageInfo _imageInfo;
         private bool _skiaInitialized = false;
+        private GCHandle _compositePin;
 
         // ---- ctor / dispose ------------------------------------------------
 
@@ -105,6 +107,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
             _surface?.Dispose();
             _surface = null;
+            if (_compositePin.IsAllocated) _compositePin.Free();
             _canvas = null;
             _skiaInitialized = false;
         }
@@ -285,9 +288,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         }
 
         /// <summary>
-        /// Wraps the managed buffer in a Skia surface without copying. The pointer is taken inside
-        /// a fixed block that ends right away, so the surface relies on the buffer's address
-        /// staying valid afterwards.
+        /// Wraps the managed buffer in a Skia surface without copying. The buffer is pinned with a
+        /// handle that is held until the surface is rebuilt or disposed.
         /// </summary>
         private unsafe void EnsureSkiaSurface()
         {
@@ -299,10 +301,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             _imageInfo = new SKImageInfo(_renderWidth, _renderHeight, SKColorType.Rgba8888, SKAlphaType.Premul);
 
             _surface?.Dispose();
-            fixed (byte* p = _compositeBuffer)
-            {
-                _surface = SKSurface.Create(_imageInfo, (IntPtr)p, _renderWidth * BytesPerPixel);
-            }
+            if (_compositePin.IsAllocated) _compositePin.Free();
+            _compositePin = GCHandle.Alloc(_compositeBuffer, GCHandleType.Pinned);
+            _surface = SKSurface.Create(_imageInfo, _compositePin.AddrOfPinnedObject(), _renderWidth * BytesPerPixel);
             _canvas = _surface.Canvas;
             _skiaInitialized = true;
         }
@@ -504,7 +505,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             }
 
             // Rects hold margins but not the LeftRightShift/TopBottomShift translation, so
-            // hit-testing uses the layout before the shift.
+            // the point is shifted back before hit-testing.
+            p = new Point(p.X - (OffsetSettings?.LeftRightShift ?? 0), p.Y - (OffsetSettings?.TopBottomShift ?? 0));
             if (_primaryRect.Contains(p))
             {
                 action(_primary, ToLocal(p, _primaryRect));
