@@ -537,6 +537,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 return;
             }
 
+            // Panes are drawn shifted by the offsets, so the touches are moved back before hit-testing.
+            var shift = new Rectangle(OffsetSettings?.LeftRightShift ?? 0, OffsetSettings?.TopBottomShift ?? 0, 0, 0);
+            points = points.Select(p => ToLocal(p, shift)).ToArray();
             // Points outside both panes are dropped here, unlike single touches, which RouteTouch
             // sends to the nearer pane.
             _primary?.SetTouchPoints(points
@@ -557,6 +560,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 action(_primary, p);
                 return;
             }
+
+            // Panes are drawn shifted by the offsets, so the touch is moved back before hit-testing.
+            var shiftX = OffsetSettings?.LeftRightShift ?? 0;
+            var shiftY = OffsetSettings?.TopBottomShift ?? 0;
+            p = new Point(p.X - (int)shiftX, p.Y - (int)shiftY);
 
             if (_primaryRect.Contains(p))
             {
