@@ -157,6 +157,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                     touchThread.Name = "DalratraTouchThread";
                     touchThread.Start();
                 }
+                else
+                {
+                    LibUSBNative.libusb_exit(Context);
+                    Context = IntPtr.Zero;
+                }
             }
             catch
             {
