@@ -388,7 +388,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 				{
 					// With on-dash messaging enabled globally and by the dashboard, the dash draws
 					// the message itself, so no overlay is shown. A null e always falls through to
-					// the hide branch below unless the model says not overlay.
+					// the hide branch below.
 					if (GraphicalDashPlugin.Instance.Settings.EnableOnDashMessaging && GetEditorModel()?.Dashboard.EnableOnDashboardMessaging == true)
 					{
 						return;
@@ -396,7 +396,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 				}
 
 				// Without a model (null) the overlay is shown by default.
-				if (GetEditorModel()?.Dashboard.IsOverlay ?? true)
+				if (e != null && (GetEditorModel()?.Dashboard.IsOverlay ?? true))
 				{
 					MessageOverlay.Visibility = Visibility.Visible;
 					if (e != null && e.CurrentValue != null && e.MaxValue != null && e.MinValue != null)
@@ -625,9 +625,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 			if (WindowState == WindowState.Normal && !SelfResizing)
 			{
 				if (sizeInfo.WidthChanged)
-					this.Width = sizeInfo.NewSize.Height * ratio;
-				else
 					this.Height = sizeInfo.NewSize.Width / ratio;
+				else
+					this.Width = sizeInfo.NewSize.Height * ratio;
 			}
 
 			if (browser != null)
