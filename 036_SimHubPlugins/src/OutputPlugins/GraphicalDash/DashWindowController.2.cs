@@ -211,10 +211,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public static void CloseAllDashboards()
         {
-            DashWindowController.ForAllControllers((c) =>
+            foreach (var c in DashWindowController.GetAllControllers())
             {
                 c.Close();
-            });
+            }
         }
 
         public static void MessageChanged(PluginMessageEventArgs e)
