@@ -107,9 +107,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             IsRunning = false;
 
             // The owner is reactivated after the run. OwnerWindow is null when no child window was
-            // used, and the null-conditional does not cover that.
-            dashWindowController?.OwnerWindow.Activate();
-            dashWindowController?.OwnerWindow.Focus();
+            // used, and the null-conditional covers that.
+            dashWindowController?.OwnerWindow?.Activate();
+            dashWindowController?.OwnerWindow?.Focus();
             dashWindowController = null;
         }
 
