@@ -139,8 +139,8 @@ public class DashboardDebugManager : INotifyPropertyChanged
 
         IsRunning = false;
 
-        dashWindowController?.OwnerWindow.Activate();
-        dashWindowController?.OwnerWindow.Focus();
+        dashWindowController?.OwnerWindow?.Activate();
+        dashWindowController?.OwnerWindow?.Focus();
 
         dashWindowController = null;
     }
