@@ -122,7 +122,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
             var cmdRun = new RoutedCommand();
             cmdRun.InputGestures.Add(new KeyGesture(Key.F5, ModifierKeys.None));
-            this.CommandBindings.Add(new CommandBinding(cmdRun, (o, ek) => { ToggleRun(); }));
+            this.CommandBindings.Add(new CommandBinding(cmdRun, (o, ek) => { if (Workspace.ActiveDocument?.Model != null) ToggleRun(); }));
 
             var cmdSelItemPrev = new RoutedCommand();
             cmdSelItemPrev.InputGestures.Add(new KeyGesture(Key.F6, ModifierKeys.None));
