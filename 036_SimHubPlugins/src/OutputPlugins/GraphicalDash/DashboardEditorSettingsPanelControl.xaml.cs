@@ -83,17 +83,32 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public System.Windows.Threading.DispatcherTimer Timer { get; }
 
-        public class DisplayItem
+        public class DisplayItem : System.ComponentModel.INotifyPropertyChanged
         {
+            private string _propertyName;
+            private object _value;
+
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
             public string PropertyName
             {
-                get;
-                set;
+                get { return _propertyName; }
+                set
+                {
+                    if (_propertyName == value) return;
+                    _propertyName = value;
+                    PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(PropertyName)));
+                }
             }
             public object Value
             {
-                get;
-                set;
+                get { return _value; }
+                set
+                {
+                    if (Equals(_value, value)) return;
+                    _value = value;
+                    PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(Value)));
+                }
             }
         }
 
