@@ -14,6 +14,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         private DashboardScreenState State;
         [JsonIgnore()]
         private Screen lastscreen;
+        [JsonIgnore()]
+        private object lastdashboard;
 
         [JsonProperty()]
         private Guid? ScreenId;
@@ -24,9 +26,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             {
                 return null;
             }
-            // The cached screen is reused when its id still matches, which avoids searching the
-            // dashboard's screens on every read.
-            if (lastscreen?.ScreenId == id)
+            // The cached screen is reused when its id still matches and it came from the same
+            // dashboard, which avoids searching the dashboard's screens on every read.
+            if (lastscreen?.ScreenId == id && ReferenceEquals(lastdashboard, State.Dashboard))
             {
                 return lastscreen;
             }
@@ -43,6 +45,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 return scid == id;
             });
             this.lastscreen = ls;
+            this.lastdashboard = State.Dashboard;
             // If the stored id no longer matches any screen, the id is cleared. That raises a
             // change, so the cleared value gets saved.
             if (this.lastscreen == null)
@@ -65,6 +68,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 // way.
                 SetScreen(value);
                 this.lastscreen = value;
+                this.lastdashboard = State?.Dashboard;
             }
         }
 
