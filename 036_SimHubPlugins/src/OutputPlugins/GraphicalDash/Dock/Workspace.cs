@@ -308,9 +308,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Dock
                         Save(fileToClose, true);
                 }
 
-                // When the last save was light, a full save with thumbnails runs here, whatever
-                // answer the prompt got, including No.
-                if(fileToClose.Model.lastSaveIsLight)
+                // When the last save was light, a full save with thumbnails runs here, unless
+                // unsaved changes remain after the prompt.
+                if(fileToClose.Model.lastSaveIsLight && !HasUnsavedWork(fileToClose))
                 {
                     Save(fileToClose, true);
                 }
