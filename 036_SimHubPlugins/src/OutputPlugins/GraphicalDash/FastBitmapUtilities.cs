@@ -23,7 +23,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             BitmapData bmpDataOriginal = originalBitmap.LockBits(
                 new Rectangle(0, 0, originalWidth, originalHeight),
                 ImageLockMode.ReadOnly,
-                PixelFormat.Format32bppPArgb);
+                PixelFormat.Format16bppRgb565);
 
             BitmapData bmpDataRotated = rotatedBitmap.LockBits(new Rectangle(0, 0, rotatedBitmap.Width, rotatedBitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
 
