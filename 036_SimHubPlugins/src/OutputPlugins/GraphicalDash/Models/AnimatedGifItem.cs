@@ -72,7 +72,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 	        {
 	            // This returns null until the item has an owner whose editor exposes a gifs
 	            // folder, for example while the item is not yet attached to a dash.
-	            if (Owner?.Editor?.GifsFolder == null)
+	            if (Owner?.Editor?.GifsFolder == null || AnimationFile == null)
 	                return null;
 	            // The full path is escaped into the query string, so separators and spaces survive
 	            // the trip to the web server. The dummy.gif segment only gives the URL a
@@ -87,7 +87,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
 	    {
 	        get
 	        {
-	            if (Owner?.Editor?.GifsFolder == null)
+	            if (Owner?.Editor?.GifsFolder == null || AnimationFile == null)
 	                return null;
 	            // FileInfo normalises relative segments in the combined path into an absolute
 	            // path.
