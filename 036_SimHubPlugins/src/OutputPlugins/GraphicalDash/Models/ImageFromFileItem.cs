@@ -111,6 +111,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
             if (oldWebImage != ImageData)
             {
                 oldWebImage = ImageData;
+                if (oldWebImage == null) return null;
                 var currImg = Guid.NewGuid();
                 File.Copy(ImagePath, "temp/" + currImg);
                 return "/imagetemp/" + currImg;
