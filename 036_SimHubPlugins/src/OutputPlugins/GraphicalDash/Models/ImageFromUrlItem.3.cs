@@ -83,6 +83,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         }
         
         private Task refreshTask;
+        private readonly object refreshLock = new object();
         private byte[] bytes;
         [JsonIgnore, WebIgnore]
         private ImageSource image;
@@ -153,7 +154,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
                 _lastUpdate = DateTime.Now;
                 // Only one download runs at a time; triggers arriving meanwhile are dropped,
                 // though the timestamp was still reset.
-                if (refreshTask == null)
+                lock (refreshLock) if (refreshTask == null)
                 {
                     refreshTask = Task.Run(() =>
                     {
@@ -171,7 +172,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
                         {
                             // Cleared in finally so a failed download does not block later
                             // refreshes.
-                            refreshTask = null;
+                            lock (refreshLock) refreshTask = null;
                         }
                     });
                 }
