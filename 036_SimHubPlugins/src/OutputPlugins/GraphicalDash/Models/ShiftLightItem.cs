@@ -143,12 +143,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
                 if (data.NewData.PitLimiterOn > 0 && PitlimiterBlink)
                 {
                     value = true;
-                    // The pit limiter blinker is updated here, but the result below is read from
-                    // the redline blinker.
+                    // The pit limiter blinker is updated here, and the result below is read from
+                    // it.
                     this.pitLimiterBlinker.SetStatus(data.NewData.PitLimiterOn > 0, data.NewData.PacketTime);
                     // XOR with the inverted blink phase makes the light follow the blink phase
                     // while value is true.
-                    this.Value = value ^ (!this.blinker.IsBlink(data.NewData.PacketTime));
+                    this.Value = value ^ (!this.pitLimiterBlinker.IsBlink(data.NewData.PacketTime));
                     return;
                 }
                 switch (this.ShiftLightMode)
