@@ -73,7 +73,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models {
             get {
                 if (!string.IsNullOrWhiteSpace(WebMVideo)) {
                     if (Owner?.Editor?.VideosFolder != null) {
-                        return $"/dash/video/dummy.avi??mime=webm&videoPath={Uri.EscapeDataString(Path.Combine(Owner.Editor.VideosFolder, WebMVideo))}";
+                        return $"/dash/video/dummy.avi?mime=webm&videoPath={Uri.EscapeDataString(Path.Combine(Owner.Editor.VideosFolder, WebMVideo))}";
                     }
                 }
                 return null;
