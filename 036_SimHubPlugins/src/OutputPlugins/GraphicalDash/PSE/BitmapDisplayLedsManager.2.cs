@@ -79,7 +79,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         private readonly BitmapDisplayLedsManager manager;
 
         /// <summary>
-        /// Always returns the neutral mapper created here, not the manager's Mapper.
+        /// Returns the manager's Mapper, or the neutral mapper created here when none was given.
         /// </summary>
         public IPhysicalMapper GetPhysicalMapper() { return this.mapper; }
 
@@ -89,6 +89,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         {
             this.externalLedsControl = bitmapDisplayDevice ?? throw new ArgumentNullException(nameof(bitmapDisplayDevice));
             this.manager = manager ?? throw new ArgumentNullException(nameof(manager));
+            this.mapper = manager.Mapper ?? this.mapper;
         }
 
         #region ILedDriverBase
