@@ -201,12 +201,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 		}
 
 		/// <summary>
-		/// The default collection is hooked here directly because setting the property from null
-		/// fires SeriesChanged, which does not subscribe to CollectionChanged.
+		/// Setting the property from null fires SeriesChanged, which subscribes to CollectionChanged;
+		/// the handler is removed before being added here so the default collection is hooked once.
 		/// </summary>
 		public AdvancedChart()
 		{
 			Series = new ObservableCollection<AdvancedChartSeries>();
+			Series.CollectionChanged -= Series_CollectionChanged;
 			Series.CollectionChanged += Series_CollectionChanged;
 		}
 
@@ -514,6 +515,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 					AddLogicalChild(item3);
 				}
 				observableCollection2.CollectionChanged -= Series_CollectionChanged;
+				observableCollection2.CollectionChanged += Series_CollectionChanged;
 			}
 		}
 
