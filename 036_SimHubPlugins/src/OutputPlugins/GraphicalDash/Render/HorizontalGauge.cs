@@ -29,9 +29,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
         /// </summary>
         protected override void Render(double percent)
         {
-            // The cast throws if GaugeImage is an ImageSource but not a BitmapSource; cropping
+            // The cast gives null if GaugeImage is an ImageSource but not a BitmapSource; cropping
             // needs pixel sizes.
-            var gaugeBitmap = (BitmapSource)GaugeImage;
+            var gaugeBitmap = GaugeImage as BitmapSource;
             var drawingContext = backingStore.Open();
             try
             {
