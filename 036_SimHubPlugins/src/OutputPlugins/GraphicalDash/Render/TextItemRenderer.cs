@@ -17,11 +17,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
         protected DrawingGroup backingStore = new DrawingGroup();
 
         /// <summary>
-        /// Only this font property has no change callback, so a new size takes effect only after
-        /// something else clears the cached text.
+        /// Like the other font properties, a size change clears the cached text so the new size
+        /// takes effect.
         /// </summary>
         public static readonly DependencyProperty FontSizeProperty =
-            DependencyProperty.Register("FontSize", typeof(double), typeof(TextItemRenderer), new PropertyMetadata(10d));
+            DependencyProperty.Register("FontSize", typeof(double), typeof(TextItemRenderer), new PropertyMetadata(10d, UpdateFont));
 
         public static readonly DependencyProperty FillBrushProperty =
             DependencyProperty.Register("FillBrush", typeof(Brush), typeof(TextItemRenderer), new PropertyMetadata(Brushes.Black, UpdateFont));
