@@ -22,8 +22,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
             {
                 Screen newScreen = ((sender as FrameworkElement).DataContext as Screen).JsonClone<Screen>();
                 this.GetDataContext<EditorModel>().Dashboard.AddScreen(newScreen);
-                // After copying, the first screen is selected, not the copy.
-                SelectedScreen = this.GetDataContext<EditorModel>().Dashboard.Screens.FirstOrDefault();  
+                // After copying, the copy is selected.
+                SelectedScreen = newScreen;
                 lstScreens.ScrollIntoView(SelectedScreen);
             }
         }
