@@ -47,6 +47,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
         {
             // Reset because a control can be reloaded after being unloaded.
             unloaded = false;
+            if (this.EditorModel != null && this.Screen?.Owner != null)
+            {
+                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.RemoveHandler(this.Screen.Owner, "ScreenChanged", Dashboard_ScreenChanged);
+                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.AddHandler(this.Screen.Owner, "ScreenChanged", Dashboard_ScreenChanged);
+            }
         }
 
         /// <summary>
@@ -172,6 +177,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
                         ShownScreen = o.Screen
                     };
                 }
+                o.tempHost.ShownScreen = o.Screen;
 
                 // The host is not in a visual tree, so it must be measured and arranged by hand at
                 // the dashboard size.
