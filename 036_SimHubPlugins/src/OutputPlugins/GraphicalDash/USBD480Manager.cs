@@ -355,9 +355,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 			{
 				TouchReport tr = default(TouchReport);
 				USBD480.Wrapper.USBD480_GetTouchReport(ref d, ref tr);
-				// Touch is mirrored only when the image is not flipped, so the touch axes and the
+				// Touch is mirrored only when the image is flipped, so the touch axes and the
 				// shown image agree.
-				if (!GraphicalDashPlugin.Instance.Settings.USBD480FlipDisplay)
+				if (GraphicalDashPlugin.Instance.Settings.USBD480FlipDisplay)
 				{
 					RotateReport(ref tr);
 				}
