@@ -55,7 +55,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Windows.Controls
                         {
                             // The bar shows only when all three bounds are given. Example: Min 0,
                             // Max 200, Current 50 gives 25.
-                            if (e.CurrentValue != null && e.MaxValue != null && e.MinValue != null)
+                            if (e.CurrentValue != null && e.MaxValue != null && e.MinValue != null && (double)e.MaxValue != (double)e.MinValue)
                             {
                                 pbmessage.Value = ((double)e.CurrentValue - (double)e.MinValue) / ((double)e.MaxValue - (double)e.MinValue) * 100;
                                 pbmessage.Visibility = Visibility.Visible;
