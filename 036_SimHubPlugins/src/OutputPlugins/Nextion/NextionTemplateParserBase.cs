@@ -508,7 +508,10 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
 
                 // Iterated from the end so later (topmost) hotspots win overlaps; only a hotspot
                 // whose action resolves ends the search.
-                var hs = CurrentPage.GetHotSpots();
+                var page = CurrentShownPage;
+                if (page == null)
+                    return;
+                var hs = page.GetHotSpots();
                 for (var i = hs.Count - 1; i >= 0; i--)
                 {
                     var h = hs[i];
