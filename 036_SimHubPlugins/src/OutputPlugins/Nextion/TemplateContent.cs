@@ -113,6 +113,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
             {
                 // Returns an empty list without storing it in result, so the last result stays
                 // cached.
+                lastLoad = 0;
                 return new List<NextionMappingGroup>();
             }
 
@@ -310,10 +311,9 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
                             {
                                 foreach (var component in page.Components)
                                 {
-                                    // Component names are compared case-sensitively, while the
-                                    // section name has been lower-cased, so upper-case component
-                                    // names do not match.
-                                    if (component.Name == CompName)
+                                    // Component names are compared case-insensitively, since the
+                                    // section name has been lower-cased.
+                                    if (component.Name != null && component.Name.Equals(CompName, StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         double refreshdelay = 0;
                                         double.TryParse(
