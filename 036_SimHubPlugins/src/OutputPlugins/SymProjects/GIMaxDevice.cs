@@ -29,7 +29,7 @@ namespace SimHub.Plugins.OutputPlugins.SymProjects {
                 var gearToDisplay = data.NewData?.Gear ?? "N";
                 // Blinks at the redline with a 400 ms cycle: the gear is blanked for the first 200
                 // ms of each cycle. For example, 12,345,150 ms % 400 = 350, so the gear shows.
-                if (GIMAXSettings.BlinkOnRedline && (data.NewData?.CarSettings_RPMRedLineReached != 0 &&
+                if (GIMAXSettings.BlinkOnRedline && ((data.NewData?.CarSettings_RPMRedLineReached ?? 0) != 0 &&
                                                      DateTime.Now.TimeOfDay.TotalMilliseconds % 400 < 200)) {
                     gearToDisplay = " ";
                 }
