@@ -259,7 +259,7 @@ namespace SimHub.Plugins.ProfilesCommon
                             // CurrentProfile setter writes with the same rule.
                             Guid? lastGameProfileId = LastGameProfiles.GetOrAdd(CurrentGame?.ToLower() ?? "", () => Guid.Empty);
                             var currentProfile = this.AvailableProfiles.FirstOrDefault(i => i.ProfileId == lastGameProfileId)
-                                    ?? this.AvailableProfiles.FirstOrDefault(i => this.CurrentGame.Equals(i.GameCode, StringComparison.InvariantCultureIgnoreCase))
+                                    ?? this.AvailableProfiles.FirstOrDefault(i => string.Equals(this.CurrentGame, i.GameCode, StringComparison.InvariantCultureIgnoreCase))
                                 ?? AvailableProfiles.FirstOrDefault();
 
                             var targetProfile = this.CurrentProfile = currentProfile ?? this.CurrentProfile;
