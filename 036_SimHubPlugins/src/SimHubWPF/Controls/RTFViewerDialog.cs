@@ -21,7 +21,7 @@ namespace SimHubWPF.Controls
             // OpenOrCreate creates an empty file if the path is missing, so the dialog then shows
             // nothing instead of throwing.
             TextRange textRange = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
-            using (FileStream fileStream = new FileStream(rtfPath, FileMode.OpenOrCreate))
+            using (FileStream fileStream = new FileStream(rtfPath, FileMode.OpenOrCreate, FileAccess.Read))
             {
                 textRange.Load(fileStream, System.Windows.DataFormats.Rtf);
                 fileStream.Close();
