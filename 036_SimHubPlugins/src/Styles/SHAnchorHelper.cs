@@ -160,7 +160,7 @@ namespace SimHub.Plugins.Styles
                 if (current is ScrollViewer sv)
                     return sv;
 
-                current = VisualTreeHelper.GetParent(current);
+                current = current is Visual ? VisualTreeHelper.GetParent(current) : LogicalTreeHelper.GetParent(current);
             }
             return null;
         }
