@@ -24,7 +24,8 @@ namespace SimHub.Plugins.Styles
 
         private static void OnPreProcessInput(object sender, PreProcessInputEventArgs e)
         {
-            if (e.StagingItem.Input is KeyboardFocusChangedEventArgs)
+            // Focus moved by a left mouse press belongs to the click itself and is not recorded.
+            if (e.StagingItem.Input is KeyboardFocusChangedEventArgs && Mouse.LeftButton == MouseButtonState.Released)
             {
                 // A focus change is about to happen - this may be followed by focus returning
                 // to a nested button. Record the time so we can ignore that return-focus event.
