@@ -20,8 +20,8 @@ public class SHRadioButton : RadioButton
     /// </summary>
     protected override void OnToggle()
     {
-        // A null IsChecked counts as false, so NewValue is then true.
-        CheckboxTogglingEventArgs e = new CheckboxTogglingEventArgs(!IsChecked.GetValueOrDefault());
+        // A radio button toggle always checks the button, so NewValue is true.
+        CheckboxTogglingEventArgs e = new CheckboxTogglingEventArgs(true);
         Toggling?.Invoke(this, e);
         if(!e.Cancel)
             base.OnToggle();
