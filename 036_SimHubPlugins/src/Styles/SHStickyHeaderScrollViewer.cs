@@ -257,10 +257,8 @@ namespace SimHub.Plugins.Styles
         /// </summary>
         public void ResetScrollTimer()
         {
-            // A longer delay applies only when the pointer is at the top and the offset is past
-            // the threshold. This reads shouldShowByScroll, which also updates the hysteresis
-            // state.
-            _autoHideTimerScroll.Interval = (shouldShowByMouseOnTop && shouldShowByScroll) ? StickyBarAutoHideDelayOnScroll : StickyBarAutoHideDelayOnMouseLeave;
+            // The scroll-driven hide uses the scroll delay.
+            _autoHideTimerScroll.Interval = StickyBarAutoHideDelayOnScroll;
 
             // Both timers are stopped so that only one pending hide can fire at a time.
             _autoHideTimerMouse.Stop();
