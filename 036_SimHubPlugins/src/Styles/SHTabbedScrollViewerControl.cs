@@ -357,7 +357,7 @@ namespace SimHub.Plugins.Styles
             // so the skip below applies only to the first event after a jump.
             try
             {
-                if (reentrant || itemsControl == null || sv == null) return;
+                if (reentrant || itemsControl == null || sv == null || InternalItems == null) return;
 
                 // Skip if this is our own jump:
                 if (lastRequestedOffset.HasValue &&
