@@ -51,8 +51,8 @@ namespace SimHub.Plugins.UI
             // Distinct uses CarChoice's own equality, so identical entries added by handlers show
             // only once.
             var all = args.CarChoices.Distinct().ToList();
-            var alreadyHasIdGivenName = all.Where(i => i.CarId != null).ToList();
-            // An entry with a null or empty CarId is dropped when another entry with a non-null
+            var alreadyHasIdGivenName = all.Where(i => !string.IsNullOrEmpty(i.CarId)).ToList();
+            // An entry with a null or empty CarId is dropped when another entry with a non-empty
             // CarId has the same CarModel. For example, "GT3" without an id and "GT3" with id
             // "gt3_a" leave only the second.
             foreach(var withoutid in all.Where(i => string.IsNullOrEmpty(i.CarId)).ToList())
