@@ -48,6 +48,7 @@ namespace SimHub.Plugins.UI
         protected override void OnClosed(EventArgs e)
         {
             MainViewModel?.Dispose();
+            base.OnClosed(e);
         }
     }
 }
