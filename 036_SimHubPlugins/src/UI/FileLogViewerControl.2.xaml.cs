@@ -108,6 +108,8 @@ namespace SimHub.Plugins.UI
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            LineListBox.ItemsSource = _visibleLines;
+
             // Skipped when a model already exists, so a reload after Loaded fires again does not
             // rebuild the model for the same path.
             if (!string.IsNullOrEmpty(FilePath) && _model == null)
