@@ -108,6 +108,7 @@ namespace SimHub.Plugins.UI
         {
             // OnFilePathChanged loads only once IsLoaded is true, so a path set earlier is picked
             // up here. The null check avoids reopening a model that already exists.
+            LineListBox.ItemsSource = _visibleLines;
             if (!string.IsNullOrEmpty(FilePath) && _model == null)
             {
                 LoadLogFile(FilePath);
@@ -217,6 +218,8 @@ namespace SimHub.Plugins.UI
                 {
                     VerticalScrollBar.Value = Math.Max(0, VerticalScrollBar.Value - count);
                 }
+                // Indices now refer to different text, so existing rows are dropped and rebuilt.
+                _visibleLines.Clear();
                 UpdateScrollBar();
                 UpdateVisibleLines();
             }));
