@@ -98,14 +98,18 @@ namespace SimHub.Plugins.UI
             if (dimmingOverlay != null)
             {
                 var fadeOut = new DoubleAnimation(0.8, 0, TimeSpan.FromMilliseconds(Animationtime));
-                // Fields are cleared only after the fade finishes, so a flyout opened during the
-                // fade can be overwritten when this callback runs.
+                // The callback removes only the mask it was started for, and clears the fields
+                // only when no newer flyout has been opened during the fade.
+                var closingGrid = rootGrid;
+                var closingMask = maskLayer;
                 fadeOut.Completed += (s, e) =>
                 {
-                    if (rootGrid != null && maskLayer != null)
+                    if (closingGrid != null && closingMask != null)
                     {
-                        rootGrid.Children.Remove(maskLayer);
+                        closingGrid.Children.Remove(closingMask);
                     }
+                    if (maskLayer != closingMask)
+                        return;
                     flyoutHost = null;
                     overlayCanvas = null;
                     maskLayer = null;
@@ -113,6 +117,8 @@ namespace SimHub.Plugins.UI
                     UnhookBackMouseButton();
                 };
                 dimmingOverlay.BeginAnimation(UIElement.OpacityProperty, fadeOut);
+                flyoutHost = null;
+                overlayCanvas = null;
             }
             else
             {
@@ -155,6 +161,9 @@ namespace SimHub.Plugins.UI
         {
             if (flyoutHost != null)
                 return;
+
+            if (settingsControl != null && settingsControl.Parent is Border previousHost)
+                previousHost.Child = null;
 
             // The brush comes from application resources; if "GrayBrush10" is missing,
             // TryFindResource returns null and the host has no background.
