@@ -37,6 +37,16 @@ namespace SimHub.Plugins.UI
             // Hook into back mouse button to close the flyout
             HookBackMouseButton();
 
+            // Take down a flyout that is still open before building a new one
+            if (maskLayer != null)
+            {
+                rootGrid?.Children.Remove(maskLayer);
+                if (flyoutHost != null)
+                    flyoutHost.Child = null;
+                flyoutHost = null;
+                overlayCanvas = null;
+            }
+
             // Get root grid from window
             parentWindow = Window.GetWindow(ownerControl);
             // Throws if the window's visual tree lacks the expected named elements.
