@@ -157,7 +157,7 @@ namespace Govee
 
         /// <summary>
         /// Sends the 0xb1 command with a 1 or 0 payload. With waitforscan it is retried until a
-        /// poll reports IsRazering, so it returns quickly only when turning the mode on.
+        /// poll reports IsRazering equal to the requested status.
         /// </summary>
         public void SetRazerMode(GoveeDevice desc, bool status, bool waitforscan = true)
         {
@@ -166,7 +166,7 @@ namespace Govee
 
             if (waitforscan)
             {
-                WaitForScan(() => desc.IsRazering, () => SendCommand(desc, GoveeMessage.Create("razer",
+                WaitForScan(() => desc.IsRazering == status, () => SendCommand(desc, GoveeMessage.Create("razer",
                                             req), true));
             }
             else
