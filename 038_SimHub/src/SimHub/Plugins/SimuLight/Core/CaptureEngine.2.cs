@@ -79,6 +79,7 @@ public class CaptureEngine : IDisposable
                 throw new CaptureEngineException(
                    "There is already the maximum number of applications using the Desktop Duplication API running, please close one of the applications and try again.");
             }
+            throw new CaptureEngineException("Could not duplicate the specified output device.", e);
         }
     }
 
