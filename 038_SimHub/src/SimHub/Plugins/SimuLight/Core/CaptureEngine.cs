@@ -83,10 +83,10 @@ namespace SimHub.Plugins.SimuLight.Core
             // The preview is reallocated only when the capture size changes, so steady frames
             // reuse one buffer.
             if (CaptureState.Preview == null ||
-                CaptureState.Preview.Width != CaptureState.Capture.Width ||
-                CaptureState.Preview.Height != CaptureState.Capture.Height)
+                CaptureState.Preview.PixelWidth != bitmap.Width ||
+                CaptureState.Preview.PixelHeight != bitmap.Height)
             {
-                CaptureState.Preview = new WriteableBitmap(CaptureState.Capture.Width, CaptureState.Capture.Height, 96, 96, System.Windows.Media.PixelFormats.Pbgra32, null);
+                CaptureState.Preview = new WriteableBitmap(bitmap.Width, bitmap.Height, 96, 96, System.Windows.Media.PixelFormats.Pbgra32, null);
             }
             var wbmp = CaptureState.Preview;
             System.Drawing.Imaging.BitmapData bmpData = bitmap.LockBits(
