@@ -236,7 +236,7 @@ namespace SimHub.Plugins.SimuLight.Core
             {
                 // The division is done in integers before Math.Sqrt, so the fraction is lost
                 // first.
-                return square ? Color.FromRgb((byte)Math.Sqrt(avgr / count), (byte)Math.Sqrt(avgg / count), (byte)Math.Sqrt(avgb / count)) : Color.FromRgb((byte)(avgr / count), (byte)(avgg / count), (byte)(avgb / count));
+                return square ? Color.FromRgb((byte)Math.Sqrt(avgr), (byte)Math.Sqrt(avgg), (byte)Math.Sqrt(avgb)) : Color.FromRgb((byte)avgr, (byte)avgg, (byte)avgb);
             }
             else
             {
@@ -255,6 +255,7 @@ namespace SimHub.Plugins.SimuLight.Core
             sumG = 0;
             sumB = 0;
             count = 0;
+            long totalR = 0, totalG = 0, totalB = 0;
 
             int columnsPerRow = spotRectangle.Width / stepx;
             int pixelStride = stepx * 4;
@@ -264,14 +265,22 @@ namespace SimHub.Plugins.SimuLight.Core
                 byte* ptr = (byte*)bitmapData.Scan0 + bitmapData.Stride * y + 4 * spotRectangle.Left;
                 for (int x = 0; x < columnsPerRow; x++)
                 {
-                    // Squared sums reach 65025 per channel sample, so an int overflows after
-                    // roughly 33,000 samples.
-                    sumB += square ? ptr[0] * ptr[0] : ptr[0];
-                    sumG += square ? ptr[1] * ptr[1] : ptr[1];
-                    sumR += square ? ptr[2] * ptr[2] : ptr[2];
+                    // Squared values reach 65025 per channel sample, so the totals are kept
+                    // in long.
+                    totalB += square ? ptr[0] * ptr[0] : ptr[0];
+                    totalG += square ? ptr[1] * ptr[1] : ptr[1];
+                    totalR += square ? ptr[2] * ptr[2] : ptr[2];
                     ptr += pixelStride;
                 }
                 count += columnsPerRow;
+            }
+
+            // The outputs hold the per-sample integer averages of the totals.
+            if (count > 0)
+            {
+                sumR = (int)(totalR / count);
+                sumG = (int)(totalG / count);
+                sumB = (int)(totalB / count);
             }
         }
 
