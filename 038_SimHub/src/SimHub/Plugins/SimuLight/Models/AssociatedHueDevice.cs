@@ -123,6 +123,7 @@ namespace SimHub.Plugins.SimuLight.Models
         /// </summary>
         private async Task ConnectHue()
         {
+            StreamingHueClientEx client = null;
             try
             {
                 var creds = await HueBridgeCredentialsStore.GetCredential(null, BridgeID, null, false);
@@ -132,7 +133,7 @@ namespace SimHub.Plugins.SimuLight.Models
                     var loc = await CachedBridgeLocator.Instance.GetBridge(BridgeID);
                     if (loc != null)
                     {
-                        var client = new StreamingHueClientEx(loc.IpAddress, creds.Username, creds.StreamingClientKey);
+                        client = new StreamingHueClientEx(loc.IpAddress, creds.Username, creds.StreamingClientKey);
                         var groups = await client.LocalHueClient.GetEntertainmentGroups();
                         Group = groups.FirstOrDefault(i => i.Id == GroupID);
                         if (Group != null)
@@ -164,6 +165,10 @@ namespace SimHub.Plugins.SimuLight.Models
             catch (Exception e)
             {
                 Logging.Current.Error(e.ToString());
+                if (client != null && !object.Equals(client, Client))
+                {
+                    client.Dispose();
+                }
             }
         }
 
