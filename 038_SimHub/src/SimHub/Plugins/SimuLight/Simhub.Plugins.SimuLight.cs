@@ -446,7 +446,7 @@ namespace Simhub.Plugins.SimuLight
 
 
         /// <summary>
-        /// If loading fails, Settings stays null and the code that uses it will throw. Settings are
+        /// If loading fails, the error is logged and default settings are used. Settings are
         /// loaded only once across repeated Init calls.
         /// </summary>
         public void Init(PluginManager pluginManager)
@@ -563,6 +563,7 @@ namespace Simhub.Plugins.SimuLight
             catch (Exception e)
             {
                 SimHub.Logging.Current.Error(e.ToString());
+                Settings = new SimuLightSettings();
             }
         }
 
