@@ -515,6 +515,12 @@ namespace SimHub.Plugins.SimuLight
             catch (Exception e)
             {
                 Logging.Current.Error(e.ToString());
+                if (Settings is null)
+                {
+                    Settings = new SimuLightSettings();
+                    Settings.BluetoothSettings.ProfilesStore.Profiles.Add(new AreaProfile() { Name = "Default profile" });
+                    Settings.BluetoothSettings.ProfilesStore.Init();
+                }
             }
         }
 
