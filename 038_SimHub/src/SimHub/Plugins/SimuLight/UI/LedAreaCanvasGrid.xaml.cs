@@ -33,9 +33,13 @@ namespace SimHub.Plugins.SimuLight.UI
         private void LedAreaCanvasGrid_SizeChanged(object sender, SizeChangedEventArgs e) => this.Compute();
 
         /// <summary>
-        /// Runs Compute without calling the base implementation.
+        /// Runs the base implementation, then Compute.
         /// </summary>
-        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo) => this.Compute();
+        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
+        {
+            base.OnRenderSizeChanged(sizeInfo);
+            this.Compute();
+        }
 
         public int Columns
         {
