@@ -27,7 +27,7 @@ namespace SimHubWPF
                 lock (lockObject)
                 {
                     return CompabilityStoreValues ?? (CompabilityStoreValues = Registry.CurrentUser
-                       .OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Compatibility Assistant\Store").GetValueNames());
+                       .OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Compatibility Assistant\Store")?.GetValueNames() ?? new string[0]);
                 }
 
             }
