@@ -21,9 +21,9 @@ namespace SimHubWPF.Controls
         {
             TextRange range = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
 
-            // OpenOrCreate creates an empty file if the help file is missing, so the dialog then
-            // shows blank content instead of throwing.
-            using (FileStream fStream = new FileStream(rtfPath, FileMode.OpenOrCreate))
+            // If the help file is missing, the dialog shows blank content instead of throwing.
+            if (File.Exists(rtfPath))
+            using (FileStream fStream = new FileStream(rtfPath, FileMode.Open, FileAccess.Read))
             {
                 range.Load(fStream, DataFormats.Rtf);
                 fStream.Close();
