@@ -266,9 +266,9 @@ namespace SimHubWPF.Controls
                     ReadyPath = finalPath;
                 }
 
-                SetStatus(UpdateStatus.ReadyToInstall);
                 ReportProgress(100);
-                UpdateReady?.Invoke(this, ReadyPath);
+                var ready = ReadyPath;
+                _ui.Post(_ => { Status = UpdateStatus.ReadyToInstall; UpdateReady?.Invoke(this, ready); }, null);
             }
             catch (OperationCanceledException)
             {
