@@ -14,7 +14,12 @@ namespace SimHub.ScreenCapture
     {
         public void GetBitmapLock(Action a)
         {
-            lock (Bitmap)
+            var bitmap = Bitmap;
+            if (bitmap == null)
+            {
+                return;
+            }
+            lock (bitmap)
             {
                 a();
             }
