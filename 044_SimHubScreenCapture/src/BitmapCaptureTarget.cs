@@ -169,10 +169,11 @@ namespace SimHub.ScreenCapture
 
                                 lastCursor = current.hCursor;
 
-                                // Screen position minus the crop origin, e.g. pointer at (500,300)
-                                // with crop at (400,200) is drawn at (100,100).
-                                var pos = new Rectangle(current.ptScreenPos.x - rect.Left,
-                                       current.ptScreenPos.y - rect.Top,
+                                // Screen position minus the monitor's desktop origin and the crop
+                                // origin, e.g. pointer at (500,300) on a monitor at (0,0) with crop
+                                // at (400,200) is drawn at (100,100).
+                                var pos = new Rectangle(current.ptScreenPos.x - description.DesktopBounds.Left - rect.Left,
+                                       current.ptScreenPos.y - description.DesktopBounds.Top - rect.Top,
                                        cursor.Size.Width, cursor.Size.Height);
 
                                 cursor.Draw(graphic, pos);
