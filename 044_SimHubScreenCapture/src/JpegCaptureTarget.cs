@@ -64,9 +64,12 @@ namespace SimHub.ScreenCapture
                 using (var ms = new MemoryStream())
                 {
 
-                    // Encodes the shared bitmap after the base has released its lock. If the base
+                    // Encodes the shared bitmap under the bitmap lock. If the base
                     // dropped the frame, this encodes whatever the bitmap last held.
-                    Bitmap.Save(ms, myImageCodecInfo, myEncoderParameters);
+                    lock (Bitmap)
+                    {
+                        Bitmap.Save(ms, myImageCodecInfo, myEncoderParameters);
+                    }
                     JpegCaptureReady?.Invoke(this, new JpegCaptureReadyEventArgs(ms.ToArray()));
                 }
             }
