@@ -162,9 +162,9 @@ namespace SimHub.ScreenCapture
                                     using (var smallerTexture = GetSmallerTexture(device, width, height))
                                     using (var smallerTextureSrv = new ShaderResourceView(device, smallerTexture))
                                     {
-                                        // Positions and sizes are set once per duplication
-                                        // session, so a target added mid-session keeps none until
-                                        // the screen is re-acquired.
+                                        // Positions and sizes are set here for the session's
+                                        // targets, and again for each capturing target before
+                                        // frames are delivered.
                                         foreach (var target in TargetsCopy)
                                         {
                                             target.OutputDescription = desc;
@@ -200,6 +200,13 @@ namespace SimHub.ScreenCapture
                                                 }
 
                                                 var actualCaptures = TargetsCopy.Where(i => i.AcceptCapture()).ToList();
+
+                                                foreach (var target in actualCaptures)
+                                                {
+                                                    target.OutputDescription = desc;
+                                                    target.ScaledSize = target.FullResolution ? FullResSize : ScaledSize;
+                                                    target.ScaledPosition = target.FullResolution ? FullResPosition : ScaledPosition;
+                                                }
 
                                                 if (actualCaptures.Any())
                                                 {
@@ -266,7 +273,7 @@ namespace SimHub.ScreenCapture
                                                                 {
                                                                     // The first frame after each (re)start is skipped
                                                                     // because successfulCaptures is still 1; the counter
-                                                                    // resets on any DirectX error.
+                                                                    // resets on any DirectX error other than a timeout.
                                                                     if (!actualCapture.isDisposed && successfulCaptures > 1)
                                                                     {
                                                                         actualCapture.TargetCaptureReady(mapSource, desc, ScaledSize.Width, ScaledSize.Height);
@@ -328,9 +335,10 @@ namespace SimHub.ScreenCapture
                                             }
                                             catch (SharpDX.SharpDXException ex)
                                             {
-                                                // Resetting makes the next successful frame count as
-                                                // the first and be skipped.
-                                                successfulCaptures = 0;
+                                                // Except on a timeout, resetting makes the next
+                                                // successful frame count as the first and be skipped.
+                                                if (ex.ResultCode.Code != SharpDX.DXGI.ResultCode.WaitTimeout.Result.Code)
+                                                    successfulCaptures = 0;
                                                 if (ex.ResultCode.Code == SharpDX.DXGI.ResultCode.WaitTimeout.Result.Code)
                                                 {
                                                     Logging.Current.Debug("Screen capture timeout for " + DeviceName);
