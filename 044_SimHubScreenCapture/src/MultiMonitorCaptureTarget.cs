@@ -51,7 +51,7 @@ namespace SimHub.ScreenCapture
 
                 // Raised on every monitor's frame, so the bitmap can show other monitors' older
                 // frames.
-                BitmapCaptureReady(this, new BitmapCaptureReadyEventArgs(bitmap));
+                BitmapCaptureReady?.Invoke(this, new BitmapCaptureReadyEventArgs(bitmap));
             }
         }
 
