@@ -38,8 +38,11 @@ namespace WelraLix
 
                 LoadDefaultLanguage();
 
-                DefaultLanguage.IsDefault   = true;
-                CurrentLanguage = DefaultLanguage;
+                if (DefaultLanguage != null)
+                {
+                    DefaultLanguage.IsDefault   = true;
+                    CurrentLanguage = DefaultLanguage;
+                }
             }
         }
 
