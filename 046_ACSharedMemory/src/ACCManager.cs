@@ -893,7 +893,8 @@ namespace ACSharedMemory
                         // previous frame.
                         var curSectorDef = sectorDefinitions.LastOrDefault(j => j.Position <= res.TrackPositionPercent);
                         var nextSectorDef = sectorDefinitions.LastOrDefault(j => j.Position <= oldOpponent.TrackPositionPercent);
-                        res.CurrentSector = curSectorDef.Index + 1;
+                        if (curSectorDef != null)
+                            res.CurrentSector = curSectorDef.Index + 1;
                         // When the car has moved into a different sector that is not the first, a
                         // time is stored for that sector. The time is the previous lap time plus
                         // the lap time elapsed since that frame, scaled by the distance from the
