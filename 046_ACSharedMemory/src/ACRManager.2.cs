@@ -750,27 +750,27 @@ namespace ACSharedMemory
 
         protected override double GD_TyreTemperatureRearLeftMiddle()
         {
-            return NewData.Raw.Physics.TyreTempM[2];
+            return TemperatureConverter.KelvinToCelsius(NewData.Raw.Physics.TyreTempM[2], true);
         }
 
         protected override double GD_TyreTemperatureRearLeftOuter()
         {
-            return NewData.Raw.Physics.TyreTempI[2];
+            return TemperatureConverter.KelvinToCelsius(NewData.Raw.Physics.TyreTempI[2], true);
         }
 
         protected override double GD_TyreTemperatureRearRightInner()
         {
-            return NewData.Raw.Physics.TyreTempI[3];
+            return TemperatureConverter.KelvinToCelsius(NewData.Raw.Physics.TyreTempI[3], true);
         }
 
         protected override double GD_TyreTemperatureRearRightMiddle()
         {
-            return NewData.Raw.Physics.TyreTempM[3];
+            return TemperatureConverter.KelvinToCelsius(NewData.Raw.Physics.TyreTempM[3], true);
         }
 
         protected override double GD_TyreTemperatureRearRightOuter()
         {
-            return NewData.Raw.Physics.TyreTempO[3];
+            return TemperatureConverter.KelvinToCelsius(NewData.Raw.Physics.TyreTempO[3], true);
         }
 
         protected override double GD_TyreDirtFrontLeft()
@@ -960,7 +960,7 @@ namespace ACSharedMemory
             // The change time is only stamped once a previous id exists. The very first read
             // therefore never counts as a change, and lastPacketIdChange stays at
             // DateTime.MinValue until the id actually moves.
-            if (LastData.Graphics.PacketId != lastPacketId && lastPacketId.HasValue)
+            if (LastData.Physics.PacketId != lastPacketId && lastPacketId.HasValue)
                 lastPacketIdChange = DateTime.UtcNow;
             lastPacketId = LastData.Physics.PacketId;
 
