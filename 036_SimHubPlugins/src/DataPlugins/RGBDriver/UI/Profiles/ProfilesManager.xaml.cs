@@ -266,7 +266,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.UI.Profiles
 
         private void editProfile_Click(object sender, RoutedEventArgs e)
         {
-            var settings = this.DataContext as LedsSettings;
+            var settings = Settings;
             var oldp = (lstProfiles.SelectedItem as ProfileGroup).Profile;
             // Edits a JSON clone; only the name, game code and description are copied back on OK,
             // and any other change made in the dialog is discarded.
