@@ -105,7 +105,14 @@ namespace SimHub.Plugins.ChartingWindow
 			base.Loaded -= new RoutedEventHandler(this.MainWindow_Loaded);
 			if (File.Exists("PluginsData\\Common\\LastGraphWorkspace.json"))
 			{
-				this.Workspace.LoadWorkspace("PluginsData\\Common\\LastGraphWorkspace.json");
+				try
+				{
+					this.Workspace.LoadWorkspace("PluginsData\\Common\\LastGraphWorkspace.json");
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(ex.ToString());
+				}
 			}
 		}
 
