@@ -74,12 +74,14 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Settings
 
         /// <summary>
         /// Copies are made by JSON round trip, so JsonIgnore members such as Profile, OutputStatus
-        /// and learned speed are not copied and Profile is left unset on the clones.
+        /// and learned speed are not copied; Profile is set on the clones again.
         /// </summary>
         public override void CopyProfilePropertiesFrom(WindProfile<TOutput> p)
         {
             StaticWindSettings = p.StaticWindSettings.JsonClone<StaticWindSettings<TOutput>>();
+            StaticWindSettings.Profile = this;
             DynamicWindSettings = p.DynamicWindSettings.JsonClone();
+            DynamicWindSettings.Profile = this;
             GlobalGain = p.GlobalGain;
         }
 
