@@ -256,8 +256,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind
 
 		private void UpdateDisplayStatus()
 		{
-			this.Settings.CurrentProfile.StaticWindSettings.OutputStatus.UpdateDisplay();
-			this.Settings.CurrentProfile.DynamicWindSettings.OutputStatus.UpdateDisplay();
+			var profile = this.Settings.CurrentProfile;
+			profile?.StaticWindSettings.OutputStatus.UpdateDisplay();
+			profile?.DynamicWindSettings.OutputStatus.UpdateDisplay();
 			this.Settings.OutputStatus.UpdateDisplay();
 		}
 
