@@ -56,6 +56,16 @@ namespace SimHub.Tests.ShakeIt
             Assert.Equal(80, CenterAt(400), 6);
             Assert.Equal(0, CenterAt(1), 6);
         }
+
+        [Fact]
+        public void CurvingWithoutFeedbackDataBlowsTheSpeedLevelOnBothSides()
+        {
+            var data = Frame.Running(100);
+            Frame.Set(data.NewData, nameof(StatusDataBase.FeedbackData), null);
+            wind.Update(data, new CorrectionSettings());
+            Assert.Equal(50, wind.OutputStatus.Left, 6);
+            Assert.Equal(50, wind.OutputStatus.Right, 6);
+        }
     }
 
     public class ShakeItWindTests : IDisposable
