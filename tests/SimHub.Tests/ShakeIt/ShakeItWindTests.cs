@@ -124,6 +124,19 @@ namespace SimHub.Tests.ShakeIt
         }
 
         [Fact]
+        public void GainStepsWorkOnAProfileCopiedFromAnother()
+        {
+            var profile = plugin.Settings.CurrentProfile;
+            profile.CopyProfilePropertiesFrom(new WindProfile { Name = "Other" });
+            profile.StaticWindSettings.Gain = 50;
+            profile.StaticWindSettings.IncreaseGain();
+            Assert.Equal(55, profile.StaticWindSettings.Gain);
+            profile.DynamicWindSettings.MaxGain = 50;
+            profile.DynamicWindSettings.DecreaseGain();
+            Assert.Equal(45d, profile.DynamicWindSettings.MaxGain);
+        }
+
+        [Fact]
         public void ProfileSavedForOneCarIsReadBackForThatCarOnly()
         {
             var profile = new WindProfile { Name = "Car A", GameCode = "AssettoCorsa" };
