@@ -137,6 +137,16 @@ namespace SimHub.Tests.ShakeIt
         }
 
         [Fact]
+        public void ModePropertiesFollowAProfileSwitch()
+        {
+            var other = new WindProfile { Name = "Other" };
+            plugin.Settings.AddProfile(other);
+            other.DynamicWindSettings.MaxGain = 40;
+            plugin.Settings.CurrentProfile = other;
+            Assert.Equal(40d, (double)manager.GetPropertyValue("ShakeItWindPlugin.DynamicGain"));
+        }
+
+        [Fact]
         public void ProfileSavedForOneCarIsReadBackForThatCarOnly()
         {
             var profile = new WindProfile { Name = "Car A", GameCode = "AssettoCorsa" };
