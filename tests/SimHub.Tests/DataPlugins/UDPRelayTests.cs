@@ -51,5 +51,40 @@ namespace SimHub.Tests.DataPlugins
                 }
             }
         }
+
+        [Fact]
+        public void ATargetThatRefusesDatagramsDoesNotStopTheRelay()
+        {
+            using (var target = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var targetPort = ((IPEndPoint)target.Client.LocalEndPoint).Port;
+                var listeningPort = FreeUdpPort();
+                var targets = new[]
+                {
+                    new UDPRelayTarget { TargetAdress = "", TargetPort = FreeUdpPort() },
+                    new UDPRelayTarget { TargetAdress = "", TargetPort = targetPort },
+                };
+                using (var relay = new UDPRelay(listeningPort, targets))
+                using (var game = new UdpClient())
+                {
+                    var relayEndPoint = new IPEndPoint(IPAddress.Loopback, listeningPort);
+                    var received = target.ReceiveAsync();
+                    game.Send(new byte[] { 1 }, 1, relayEndPoint);
+                    Assert.True(received.Wait(TimeSpan.FromSeconds(5)));
+
+                    // The closed port has answered the first datagram as refused, so sending the
+                    // second one to it fails.
+                    received = target.ReceiveAsync();
+                    game.Send(new byte[] { 2 }, 1, relayEndPoint);
+                    received.Wait(TimeSpan.FromSeconds(1));
+
+                    game.Send(new byte[] { 3 }, 1, relayEndPoint);
+                    if (received.IsCompleted)
+                        received = target.ReceiveAsync();
+                    Assert.True(received.Wait(TimeSpan.FromSeconds(5)));
+                    Assert.Equal(new byte[] { 3 }, received.Result.Buffer);
+                }
+            }
+        }
     }
 }
