@@ -65,8 +65,9 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
             {
                 if (string.Equals(manufacturerId, value)) return;
                 manufacturerId = value;
-                // Raising DetectedDevices makes bindings re-read it. The collection itself is kept
-                // and is updated only through Rescan.
+                // The cached list is dropped, so bindings re-reading DetectedDevices get match
+                // flags computed with the new ID.
+                detectedDevices = null;
                 NotifyPropertyChanged(nameof(DetectedDevices));
                 NotifyPropertyChanged(nameof(ManufacturerId));
             }
@@ -79,6 +80,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
             {
                 if (string.Equals(productId, value)) return;
                 productId = value;
+                detectedDevices = null;
                 NotifyPropertyChanged(nameof(DetectedDevices));
                 NotifyPropertyChanged(nameof(ProductId));
             }
