@@ -161,7 +161,7 @@ namespace SimHub.Plugins.Devices.Registry.RacingFuelAcademy
         /// </summary>
         public override void SetSettings(Dictionary<string, JToken> res, bool isDefault)
         {
-            if (res["leds"] != null)
+            if (res.TryGetValue("leds", out var leds) && leds != null)
             {
                 LedsDriver = new DataPlugins.RGBDriver.RGBLedsDriver(res["leds"].ToObject(typeof(DataPlugins.RGBDriver.Settings.LedsSettings)) as DataPlugins.RGBDriver.Settings.LedsSettings
                 , true
