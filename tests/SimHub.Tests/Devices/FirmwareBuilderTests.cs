@@ -46,6 +46,18 @@ namespace SimHub.Tests.Devices
         }
 
         [Fact]
+        public void StripsPastTheStripCountOfALoadedProfileAreWrittenWithoutLeds()
+        {
+            var settings = Newtonsoft.Json.JsonConvert.DeserializeObject<StandardFirmwareSettings>(
+                "{\"DEVICE_DISCOVERY\":\"MAIN_LEDS\",\"LedStripCount\":1,\"LedStrips\":[{\"LedCount\":3,\"DataPin\":6},{\"LedCount\":5,\"DataPin\":7}]}");
+
+            var header = Generate(settings);
+
+            Assert.Contains("#define STRIP1_RGBLEDCOUNT 3", header);
+            Assert.Contains("#define STRIP2_RGBLEDCOUNT 0", header);
+        }
+
+        [Fact]
         public void FansAreWrittenOnlyForTheStandAloneFanBoard()
         {
             var settings = new StandardFirmwareSettings { DEVICE_DISCOVERY = StandardDiscovery.BOARD_STAND_ALONE_FAN, PWMFansCount = 2 };
