@@ -115,6 +115,25 @@ namespace SimHub.Tests.Devices
         }
 
         [Fact]
+        public void AHeusinkveldOneModuleLoadingSettingsWithoutLedsKeepsItsLedDriver()
+        {
+            var device = new LedModuleDevice(new SimHub.Plugins.Devices.Registry.Heusinkveld.HeusinkveldOneLedModuleSettings());
+            device.LoadDefaultSettings();
+            var driver = device.ledModuleSettings.LedsDriver;
+            try
+            {
+                device.SetSettings(new Newtonsoft.Json.Linq.JObject(), false);
+
+                Assert.Same(driver, device.ledModuleSettings.LedsDriver);
+            }
+            finally
+            {
+                // The profiles follow every data update of the manager until disposed.
+                driver.Dispose();
+            }
+        }
+
+        [Fact]
         public void AModuleKeepingItsLedProfileInItsSettingsLightsItsLedsAndGetsTheProfileBack()
         {
             var root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LedModuleDeviceTests" + System.Guid.NewGuid().ToString("N"));
