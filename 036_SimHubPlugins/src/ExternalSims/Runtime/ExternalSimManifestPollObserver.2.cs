@@ -208,10 +208,11 @@ namespace SimHub.Plugins.ExternalSims.Runtime
 
                     newDefsByFile[defFile] = dr;
 
+                    var previousId = dr.UniqueId;
                     if (dr.TryUpdate(out var dm, out var dRemoved))
                     {
                         if (dm != null) changedAll.Add(dm);
-                        else if (dRemoved && dr.UniqueId != Guid.Empty) removedAll.Add(dr.UniqueId);
+                        else if (dRemoved && previousId != Guid.Empty) removedAll.Add(previousId);
                     }
                 }
 
@@ -315,7 +316,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 if (!Directory.Exists(folder))
                     return Enumerable.Empty<string>();
 
-                return Directory.EnumerateFiles(folder, pattern, option);
+                return Directory.EnumerateFiles(folder, pattern, option).ToList();
             }
             catch
             {
