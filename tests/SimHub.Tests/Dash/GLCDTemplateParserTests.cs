@@ -32,6 +32,21 @@ namespace SimHub.Tests.Dash
             Assert.Equal(new[] { "x@6,3", "abc@0,0" }, texts);
         }
 
+        [Fact]
+        public void TemplateThatIncludesItselfDrawsItsItemsOnce()
+        {
+            Directory.CreateDirectory(root);
+            var file = Path.Combine(root, "self.ini");
+            File.WriteAllText(file, "[text_t]\nTEXT='x'\nX=1\nY=2\n[include_a]\nFILENAME=self.ini\n");
+            var manager = new PluginManager(root);
+
+            var lcd = new LcdData();
+            new GLCDTemplateParser(file, manager).Execute(lcd, manager);
+
+            var texts = lcd.RenderData.Cast<LcdText>().Select(i => $"{i.Text}@{i.X},{i.Y}");
+            Assert.Equal(new[] { "x@1,2" }, texts);
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(root, true); } catch { }
