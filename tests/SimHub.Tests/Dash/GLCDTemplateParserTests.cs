@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SerialDash;
 using SimHub.Plugins;
+using SimHub.Plugins.OutputPlugins.Dash;
 using SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating;
 using Xunit;
 
@@ -45,6 +47,26 @@ namespace SimHub.Tests.Dash
 
             var texts = lcd.RenderData.Cast<LcdText>().Select(i => $"{i.Text}@{i.X},{i.Y}");
             Assert.Equal(new[] { "x@1,2" }, texts);
+        }
+
+        [Fact]
+        public void ScreenWithAnEmptySlotBeyondTheFirstScreensSlotsIsShown()
+        {
+            Directory.CreateDirectory(root);
+            var file = Path.Combine(root, "t.ini");
+            File.WriteAllText(file, "[text_t]\nTEXT='x'\n");
+            var manager = new PluginManager(root);
+            var first = new GLCDTemplate { GameNotRunningScreen = true };
+            first.Templates.Add(new GLCDTemplateParser(file, manager));
+            var second = new GLCDTemplate { GameNotRunningScreen = true };
+            second.Templates.Add(new GLCDTemplateParser(file, manager));
+            second.Templates.Add(null);
+            var displays = new DisplayManager_GLCD(manager);
+            displays.NextDisplay();
+
+            var shown = displays.ShowDisplay(false, new[] { first, second }, 0, new MultipleSerialDashController(new List<DashSettings>()));
+
+            Assert.Same(second, shown);
         }
 
         public void Dispose()
