@@ -151,7 +151,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 							{
 								Logging.Current.Error("USBD480 was not responding");
 								lastError = DateTime.Now;
-								retries = 0;
+								retries = 1;
 							}
 						}
 					}
@@ -180,7 +180,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 					ShowUSBD480_Core(data);
 				}
 			}
-			else
+			// A frame task that is still running keeps the screen and browser until it ends.
+			else if (USBDTask == null)
 			{
 				ClearLCD();
 				if (webBrowser != null)
