@@ -84,6 +84,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
                 {
                     Wrapper.USBD480_SetBrightness(ref disp, 0);
                 }
+                Wrapper.USBD480_Close(ref disp);
                 islcdopen = false;
                 lastdispcount = -1;
 
