@@ -110,6 +110,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 				{
 					USBD480.Wrapper.USBD480_SetBrightness(ref di, 0u);
 				}
+				USBD480.Wrapper.USBD480_Close(ref di);
 
 				islcdopen = false;
 				lastdispcount = -1;
