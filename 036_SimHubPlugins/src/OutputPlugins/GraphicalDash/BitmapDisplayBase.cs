@@ -546,6 +546,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash {
                 Logging.Current.Error(e.ToString());
                 CloseRenderer();
                 CloseDisplay();
+                lastDeviceCount = -1;
             }
         }
 
