@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models;
@@ -219,7 +220,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
 				if (Source.PixelRatio() != 1.0)
 				{
-					jsOffsets += $"document.renderPixelRatio = {Source.PixelRatio()};";
+					jsOffsets += $"document.renderPixelRatio = {Source.PixelRatio().ToString(CultureInfo.InvariantCulture)};";
 				}
 
 				// Startup script must be set before Load so the new page sees offsets and pixel
@@ -295,7 +296,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 							// or the value applied after scheduling.
 							if (lastContrast != contrast && webBrowser != null)
 							{
-								var result = await webBrowser.EvaluateJavaScriptAsync($"window.simhub.client.setContrast({contrast});").ConfigureAwait(false);
+								var result = await webBrowser.EvaluateJavaScriptAsync($"window.simhub.client.setContrast({contrast.ToString(CultureInfo.InvariantCulture)});").ConfigureAwait(false);
 
 								if (result.Success)
 								{
@@ -385,7 +386,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 						{
 							if (lastVirtualBrightness != brightness && webBrowser != null)
 							{
-								var result = await webBrowser.EvaluateJavaScriptAsync($"window.simhub.client.setBrightness({brightness});").ConfigureAwait(false);
+								var result = await webBrowser.EvaluateJavaScriptAsync($"window.simhub.client.setBrightness({brightness.ToString(CultureInfo.InvariantCulture)});").ConfigureAwait(false);
 
 								if (result.Success)
 								{
