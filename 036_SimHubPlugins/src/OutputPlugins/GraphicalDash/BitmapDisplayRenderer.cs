@@ -200,9 +200,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                 // Repeat calls for the same address do nothing.
                 if (lastLoadedAddress != dashAdress)
                 {
-                    // A fresh page has no contrast applied, so clearing this forces SetContrast to
-                    // send it again.
+                    // A fresh page has no contrast or brightness applied, so clearing these forces
+                    // SetContrast and SetBrightness to send them again.
                     lastContrast = -1;
+                    lastVirtualBrightness = -1;
 
                     Logging.Current.InfoFormat(Source.DisplayTypeName + " : Loading {0}", dashAdress);
 
