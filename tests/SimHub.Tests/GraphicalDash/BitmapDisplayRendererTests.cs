@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Threading.Tasks;
+using SimHub.Plugins;
+using SimHub.Plugins.BrightnessControl;
+using SimHub.Plugins.OutputPlugins.GraphicalDash;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.MMF;
+using SimHub.Plugins.OutputPlugins.GraphicalDash.MMF;
+using Xunit;
+
+namespace SimHub.Tests.GraphicalDash
+{
+    /// <summary>
+    /// The renderer of a bitmap screen passes the screen's settings to the dashboard page as script calls.
+    /// </summary>
+    public class BitmapDisplayRendererTests : IDisposable
+    {
+        private class ScriptBrowser : IOfflineWebBrowser
+        {
+            public Size Size { get; set; }
+            public bool IsBrowserInitialized => true;
+            public byte[] Bitmap { get; set; }
+            public bool IsDirty => true;
+            public readonly ConcurrentQueue<string> Scripts = new ConcurrentQueue<string>();
+            public void Load(string url) { }
+            public void ExecuteJavaScriptAsync(string script) => Scripts.Enqueue(script);
+            public Task<JavascriptResponseEx> EvaluateJavaScriptAsync(string script)
+            {
+                Scripts.Enqueue(script);
+                return Task.FromResult(new JavascriptResponseEx { Success = true });
+            }
+            public void SetStartupJavascript(string startupJavascript) { }
+            public void SetTouchPoints(OfflineWebBrowserTouchPoint[] points) { }
+            public void ShowDebugger() { }
+            public void Dispose() { }
+        }
+
+        public void Dispose()
+        {
+            COfflineWebBrowserFactory.Factory = null;
+        }
+
+        [Fact]
+        public void ContrastReachesThePageWithADecimalPointOnACommaCultureSystem()
+        {
+            var browser = new ScriptBrowser();
+            COfflineWebBrowserFactory.Factory = fps => browser;
+            var settings = new GenericMMFSettings { RefreshRateLimit = 0 };
+            // The preset's constructor subscribes through WeakEventManager`2, which Mono's WindowsBase lacks.
+            settings.BrightnessPreset = (IntBrightnessPreset)FormatterServices.GetUninitializedObject(typeof(IntBrightnessPreset));
+            var renderer = new BitmapDisplayRenderer(new RemoteGenericMMFManager(settings), 800, 480, null);
+            var culture = CultureInfo.CurrentCulture;
+            var defaultCulture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                renderer.SetContrast(0.5);
+                var watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 5000 && browser.Scripts.IsEmpty)
+                    Thread.Sleep(10);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = defaultCulture;
+            }
+
+            Assert.Equal(new[] { "window.simhub.client.setContrast(0.5);" }, browser.Scripts.ToArray());
+        }
+    }
+}
