@@ -73,5 +73,30 @@ namespace SimHub.Tests.GraphicalDash
 
             Assert.Equal(new[] { "window.simhub.client.setContrast(0.5);" }, browser.Scripts.ToArray());
         }
+
+        [Fact]
+        public void BrightnessIsSentAgainToTheNextDashboardsPage()
+        {
+            var browser = new ScriptBrowser();
+            COfflineWebBrowserFactory.Factory = fps => browser;
+            var settings = new GenericMMFSettings { RefreshRateLimit = 0, SaveLastScreens = false };
+            settings.BrightnessPreset = (IntBrightnessPreset)FormatterServices.GetUninitializedObject(typeof(IntBrightnessPreset));
+            var renderer = new BitmapDisplayRenderer(new RemoteGenericMMFManager(settings), 800, 480, null);
+
+            foreach (var dash in new[] { "Alpha", "Beta" })
+            {
+                renderer.DisplayDashboard(new GraphicalDashItem(dash + ".djson", null), RenderTarget.PrimarySplit);
+                var sent = browser.Scripts.Count(s => s.StartsWith("window.simhub.client.setBrightness("));
+                var watch = Stopwatch.StartNew();
+                // A call made while the previous one is still pending is dropped, so it is repeated.
+                while (watch.ElapsedMilliseconds < 2000 && browser.Scripts.Count(s => s.StartsWith("window.simhub.client.setBrightness(")) == sent)
+                {
+                    renderer.SetBrightness(0.5);
+                    Thread.Sleep(10);
+                }
+            }
+
+            Assert.Equal(2, browser.Scripts.Count(s => s == "window.simhub.client.setBrightness(0.5);"));
+        }
     }
 }
