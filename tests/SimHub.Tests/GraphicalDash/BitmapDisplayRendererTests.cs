@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
@@ -7,6 +8,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using SimHub.BitmapDisplay.Core;
 using SimHub.Plugins;
 using SimHub.Plugins.BrightnessControl;
 using SimHub.Plugins.OutputPlugins.GraphicalDash;
@@ -36,7 +38,8 @@ namespace SimHub.Tests.GraphicalDash
                 return Task.FromResult(new JavascriptResponseEx { Success = true });
             }
             public void SetStartupJavascript(string startupJavascript) { }
-            public void SetTouchPoints(OfflineWebBrowserTouchPoint[] points) { }
+            public OfflineWebBrowserTouchPoint[] TouchPoints;
+            public void SetTouchPoints(OfflineWebBrowserTouchPoint[] points) => TouchPoints = points;
             public void ShowDebugger() { }
             public void Dispose() { }
         }
@@ -97,6 +100,35 @@ namespace SimHub.Tests.GraphicalDash
             }
 
             Assert.Equal(2, browser.Scripts.Count(s => s == "window.simhub.client.setBrightness(0.5);"));
+        }
+
+        [Fact]
+        public void TouchOnAShiftedSplitScreenReachesThePaneDrawnUnderIt()
+        {
+            var browsers = new List<ScriptBrowser>();
+            COfflineWebBrowserFactory.Factory = fps =>
+            {
+                var browser = new ScriptBrowser();
+                browsers.Add(browser);
+                return browser;
+            };
+            var settings = new GenericMMFSettings { RefreshRateLimit = 0 };
+            settings.BrightnessPreset = (IntBrightnessPreset)FormatterServices.GetUninitializedObject(typeof(IntBrightnessPreset));
+            // The left pane is 400 wide and both panes are drawn 100 px to the right, so the left
+            // pane shows at x 100 to 499.
+            var composer = new BitmapDisplayRendererComposer(new RemoteGenericMMFManager(settings), 800, 480,
+                SplitOrientation.HorizontalPrimaryLeft, 400, new ScreenOffsetsSettings { LeftRightShift = 100 });
+
+            composer.SetTouchPoints(new[] { new BitmapTouchPoint(0, new Point(450, 240), BitmapTouchPointState.Pressed) });
+
+            Assert.Equal(new Point(350, 240), Assert.Single(browsers[0].TouchPoints).Point);
+            Assert.Empty(browsers[1].TouchPoints);
+
+            // A simple touch on the right half of the left pane asks that pane for its next screen.
+            composer.ProcessSimpleTouch(new Point(450, 240));
+
+            Assert.Contains("window.simhub.client.actionTriggered(7, 'NextScreen');", browsers[0].Scripts);
+            Assert.DoesNotContain(browsers[1].Scripts, script => script.Contains("actionTriggered"));
         }
     }
 }
