@@ -23,8 +23,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
         /// </summary>
         protected override void Render(double percent)
         {
-             // The cast throws if GaugeImage is an ImageSource that is not a BitmapSource.
-             BitmapSource gaugeBitmap = (BitmapSource)GaugeImage;
+             // The cast gives null if GaugeImage is an ImageSource that is not a BitmapSource.
+             BitmapSource gaugeBitmap = GaugeImage as BitmapSource;
 
             DrawingContext dc = backingStore.Open();
             try
