@@ -236,7 +236,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
         private void RotateReport(ref Wrapper.TouchReport tr)
         {
-            // Coordinates are mirrored around the 480×272 panel when the picture is not flipped.
+            // Coordinates are mirrored around the 480×272 panel when the picture is flipped.
             // For example, X 100 becomes 380 and Y 72 becomes 200.
             tr.X = (ushort)(480 - tr.X);
             tr.Y = (ushort)(272 - tr.Y);
@@ -372,7 +372,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
                 Wrapper.USBD480_GetTouchReport(ref d, ref touchReport);
 
-                if (!GraphicalDashPlugin.Instance.Settings.USBD480FlipDisplay)
+                if (GraphicalDashPlugin.Instance.Settings.USBD480FlipDisplay)
                 {
                     RotateReport(ref touchReport);
                 }
