@@ -261,6 +261,21 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Equal(gamma, playlistManager.GetPreviousDash(alpha));
         }
 
+        [Fact]
+        public void RememberedScreenIsTheReloadedDashboardsScreen()
+        {
+            var file = WriteDashboard("Test");
+            var store = new DashboardScreenStateStore();
+            var first = EditorModel.LoadFromFile(file).Dashboard;
+            var state = store.GetState("Test", first);
+            state.LastSelectedScreen.Screen = first.Screens[0];
+
+            var reloaded = EditorModel.LoadFromFile(file).Dashboard;
+            state = store.GetState("Test", reloaded);
+
+            Assert.Same(reloaded.Screens[0], state.LastSelectedScreen.Screen);
+        }
+
         private static GameData Running(string carId)
         {
             var status = new StatusData<object>(new GameUnitSettings());
