@@ -276,6 +276,19 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Same(reloaded.Screens[0], state.LastSelectedScreen.Screen);
         }
 
+        [Fact]
+        public void ShiftLightIsLitWhenThePitLimiterStartsBlinking()
+        {
+            var light = new ShiftLightItem();
+            var data = Running("car1");
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.PitLimiterOn)).SetValue(data.NewData, 1);
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.PacketTime)).SetValue(data.NewData, new DateTime(2026, 1, 1));
+
+            light.UpdateData(data, null);
+
+            Assert.True(light.Value);
+        }
+
         private static GameData Running(string carId)
         {
             var status = new StatusData<object>(new GameUnitSettings());
