@@ -137,6 +137,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
             if (oldWebImage != ImageData)
             {
                 oldWebImage = ImageData;
+                if (oldWebImage == null) return null;
                 var guid = Guid.NewGuid();
                 // Each change gets a fresh unique name, so earlier copies stay valid for viewers
                 // still fetching them.
