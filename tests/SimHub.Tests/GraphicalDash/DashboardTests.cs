@@ -289,6 +289,19 @@ namespace SimHub.Tests.GraphicalDash
             Assert.True(light.Value);
         }
 
+        [Fact]
+        public void AnimatedGifWithNoFileChosenHasNoPath()
+        {
+            var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
+            var gif = new AnimatedGifItem();
+            model.Dashboard.SelectedScreen.Childrens.Add(gif);
+            model.Dashboard.SelectedScreen.Init(model, model.Dashboard, false);
+
+            Assert.NotNull(gif.Owner.Editor.GifsFolder);
+            Assert.Null(gif.GifPath);
+            Assert.Null(gif.GifFullPath);
+        }
+
         private static GameData Running(string carId)
         {
             var status = new StatusData<object>(new GameUnitSettings());
