@@ -237,6 +237,8 @@ namespace SimHub.Plugins.UI
                 if (VerticalScrollBar.Value <= VerticalScrollBar.Maximum - AutoScrollThreshold)
                     VerticalScrollBar.Value = Math.Max(0, VerticalScrollBar.Value - count);
 
+                // Indices now refer to different text, so existing rows are dropped and rebuilt.
+                _visibleLines.Clear();
                 UpdateScrollBar();
                 UpdateVisibleLines();
             });
