@@ -18,10 +18,10 @@ namespace SimHubWPF.Controls
 
         public RTFViewerDialog(string rtfPath) : this()
         {
-            // OpenOrCreate creates an empty file if the path is missing, so the dialog then shows
-            // nothing instead of throwing.
+            // If the help file is missing, the dialog shows nothing instead of throwing.
             TextRange textRange = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
-            using (FileStream fileStream = new FileStream(rtfPath, FileMode.OpenOrCreate, FileAccess.Read))
+            if (File.Exists(rtfPath))
+            using (FileStream fileStream = new FileStream(rtfPath, FileMode.Open, FileAccess.Read))
             {
                 textRange.Load(fileStream, System.Windows.DataFormats.Rtf);
                 fileStream.Close();
