@@ -128,11 +128,17 @@ namespace SimHub.Plugins.UI
 
                 // When the *dimming overlay's* fade-out animation completes, tear down the whole flyout.
                 // This ensures dimming fades out while the UserControl also fades out.
+                // Only the mask this fade was started for is removed; a flyout opened during the
+                // fade keeps its fields.
+                var closingGrid = rootGrid;
+                var closingMask = maskLayer;
                 fadeOutAnimation.Completed += (s, e) =>
                 {
                     // Removing the mask also removes the canvas and host inside it.
-                    if (rootGrid != null && maskLayer != null)
-                        rootGrid.Children.Remove(maskLayer);
+                    if (closingGrid != null && closingMask != null)
+                        closingGrid.Children.Remove(closingMask);
+                    if (maskLayer != closingMask)
+                        return;
 
                     // The back-button hook is released only after teardown, so it stays active
                     // during the fade.
@@ -200,6 +206,9 @@ namespace SimHub.Plugins.UI
             {
                 return;
             }
+
+            if (settingsControl != null && settingsControl.Parent is Border previousHost)
+                previousHost.Child = null;
 
             // TryFindResource returns null when the brush resource is missing, which leaves the
             // host without a background. Opacity starts at 0 for the fade-in.
