@@ -47,6 +47,17 @@ namespace SimHub.Plugins.UI
         public void OpenFlyout(Control settingsControl)
         {
              HookBackMouseButton();
+
+            // Take down a flyout that is still open before building a new one
+            if (maskLayer != null)
+            {
+                rootGrid?.Children.Remove(maskLayer);
+                if (flyoutHost != null)
+                    flyoutHost.Child = null;
+                flyoutHost = null;
+                overlayCanvas = null;
+            }
+
             parentWindow = Window.GetWindow(ownerControl);
             rootGrid = LocateWindowRootGrid(parentWindow);
             maskLayer = new Grid
