@@ -128,11 +128,11 @@ namespace Govee
 
         /// <summary>
         /// Resends the command up to 5 times, forcing a scan between attempts, until a status poll
-        /// shows the light on. The wait ends when the light is on, whatever the status value sent.
+        /// shows the light in the requested power state.
         /// </summary>
         public void SetPowerStatus(GoveeDevice desc, bool status)
         {
-            WaitForScan(() => desc.IsOn,
+            WaitForScan(() => desc.IsOn == status,
                 () => SendCommand(desc, GoveeMessage.Create("turn",
                 new IntRequest() { value = status ? 1 : 0 }), true));
         }
