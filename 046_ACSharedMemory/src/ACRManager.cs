@@ -869,7 +869,7 @@ namespace ACSharedMemory
             // On the first read lastPacketId is null, so the comparison is equal and no change is
             // stamped. lastPacketIdChange then keeps its default and the check below stays false
             // until the id moves.
-            if (LastData.Graphics.PacketId != (lastPacketId ?? LastData.Graphics.PacketId))
+            if (LastData.Physics.PacketId != (lastPacketId ?? LastData.Physics.PacketId))
                 lastPacketIdChange = DateTime.UtcNow;
             lastPacketId = LastData.Physics.PacketId;
             ret = ret && lastPacketIdChange > DateTime.UtcNow.AddSeconds(-2);
