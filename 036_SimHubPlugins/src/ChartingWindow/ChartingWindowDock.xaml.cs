@@ -80,6 +80,8 @@ namespace SimHub.Plugins.ChartingWindow
 
 		private void DashboardEditorDock_Closed(object sender, EventArgs e)
 		{
+			this.timer.Stop();
+			this.timer.Tick -= new EventHandler(this.Timer_Tick);
 			base.DataContext = null;
 		}
 
@@ -103,7 +105,14 @@ namespace SimHub.Plugins.ChartingWindow
 			base.Loaded -= new RoutedEventHandler(this.MainWindow_Loaded);
 			if (File.Exists("PluginsData\\Common\\LastGraphWorkspace.json"))
 			{
-				this.Workspace.LoadWorkspace("PluginsData\\Common\\LastGraphWorkspace.json");
+				try
+				{
+					this.Workspace.LoadWorkspace("PluginsData\\Common\\LastGraphWorkspace.json");
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(ex.ToString());
+				}
 			}
 		}
 

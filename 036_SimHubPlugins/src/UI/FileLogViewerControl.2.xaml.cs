@@ -108,6 +108,8 @@ namespace SimHub.Plugins.UI
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            LineListBox.ItemsSource = _visibleLines;
+
             // Skipped when a model already exists, so a reload after Loaded fires again does not
             // rebuild the model for the same path.
             if (!string.IsNullOrEmpty(FilePath) && _model == null)
@@ -235,6 +237,8 @@ namespace SimHub.Plugins.UI
                 if (VerticalScrollBar.Value <= VerticalScrollBar.Maximum - AutoScrollThreshold)
                     VerticalScrollBar.Value = Math.Max(0, VerticalScrollBar.Value - count);
 
+                // Indices now refer to different text, so existing rows are dropped and rebuilt.
+                _visibleLines.Clear();
                 UpdateScrollBar();
                 UpdateVisibleLines();
             });

@@ -128,11 +128,11 @@ namespace Govee
 
         /// <summary>
         /// Resends the command up to 5 times, forcing a scan between attempts, until a status poll
-        /// shows the light on. The wait ends when the light is on, whatever the status value sent.
+        /// shows the light in the requested power state.
         /// </summary>
         public void SetPowerStatus(GoveeDevice desc, bool status)
         {
-            WaitForScan(() => desc.IsOn,
+            WaitForScan(() => desc.IsOn == status,
                 () => SendCommand(desc, GoveeMessage.Create("turn",
                 new IntRequest() { value = status ? 1 : 0 }), true));
         }
@@ -157,7 +157,7 @@ namespace Govee
 
         /// <summary>
         /// Sends the 0xb1 command with a 1 or 0 payload. With waitforscan it is retried until a
-        /// poll reports IsRazering, so it returns quickly only when turning the mode on.
+        /// poll reports IsRazering equal to the requested status.
         /// </summary>
         public void SetRazerMode(GoveeDevice desc, bool status, bool waitforscan = true)
         {
@@ -166,7 +166,7 @@ namespace Govee
 
             if (waitforscan)
             {
-                WaitForScan(() => desc.IsRazering, () => SendCommand(desc, GoveeMessage.Create("razer",
+                WaitForScan(() => desc.IsRazering == status, () => SendCommand(desc, GoveeMessage.Create("razer",
                                             req), true));
             }
             else

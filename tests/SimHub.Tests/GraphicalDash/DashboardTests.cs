@@ -261,6 +261,47 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Equal(gamma, playlistManager.GetPreviousDash(alpha));
         }
 
+        [Fact]
+        public void RememberedScreenIsTheReloadedDashboardsScreen()
+        {
+            var file = WriteDashboard("Test");
+            var store = new DashboardScreenStateStore();
+            var first = EditorModel.LoadFromFile(file).Dashboard;
+            var state = store.GetState("Test", first);
+            state.LastSelectedScreen.Screen = first.Screens[0];
+
+            var reloaded = EditorModel.LoadFromFile(file).Dashboard;
+            state = store.GetState("Test", reloaded);
+
+            Assert.Same(reloaded.Screens[0], state.LastSelectedScreen.Screen);
+        }
+
+        [Fact]
+        public void ShiftLightIsLitWhenThePitLimiterStartsBlinking()
+        {
+            var light = new ShiftLightItem();
+            var data = Running("car1");
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.PitLimiterOn)).SetValue(data.NewData, 1);
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.PacketTime)).SetValue(data.NewData, new DateTime(2026, 1, 1));
+
+            light.UpdateData(data, null);
+
+            Assert.True(light.Value);
+        }
+
+        [Fact]
+        public void AnimatedGifWithNoFileChosenHasNoPath()
+        {
+            var model = EditorModel.LoadFromFile(WriteDashboard("Test"));
+            var gif = new AnimatedGifItem();
+            model.Dashboard.SelectedScreen.Childrens.Add(gif);
+            model.Dashboard.SelectedScreen.Init(model, model.Dashboard, false);
+
+            Assert.NotNull(gif.Owner.Editor.GifsFolder);
+            Assert.Null(gif.GifPath);
+            Assert.Null(gif.GifFullPath);
+        }
+
         private static GameData Running(string carId)
         {
             var status = new StatusData<object>(new GameUnitSettings());

@@ -56,6 +56,16 @@ namespace SimHub.Tests.ShakeIt
             Assert.Equal(80, CenterAt(400), 6);
             Assert.Equal(0, CenterAt(1), 6);
         }
+
+        [Fact]
+        public void CurvingWithoutFeedbackDataBlowsTheSpeedLevelOnBothSides()
+        {
+            var data = Frame.Running(100);
+            Frame.Set(data.NewData, nameof(StatusDataBase.FeedbackData), null);
+            wind.Update(data, new CorrectionSettings());
+            Assert.Equal(50, wind.OutputStatus.Left, 6);
+            Assert.Equal(50, wind.OutputStatus.Right, 6);
+        }
     }
 
     public class ShakeItWindTests : IDisposable
@@ -111,6 +121,29 @@ namespace SimHub.Tests.ShakeIt
             Assert.Equal(2, dynamicWind.CurrentCarMaxSpeed);
             Assert.Equal(100, CenterAt(300), 6);
             Assert.Equal(4, dynamicWind.CurrentCarMaxSpeed);
+        }
+
+        [Fact]
+        public void GainStepsWorkOnAProfileCopiedFromAnother()
+        {
+            var profile = plugin.Settings.CurrentProfile;
+            profile.CopyProfilePropertiesFrom(new WindProfile { Name = "Other" });
+            profile.StaticWindSettings.Gain = 50;
+            profile.StaticWindSettings.IncreaseGain();
+            Assert.Equal(55, profile.StaticWindSettings.Gain);
+            profile.DynamicWindSettings.MaxGain = 50;
+            profile.DynamicWindSettings.DecreaseGain();
+            Assert.Equal(45d, profile.DynamicWindSettings.MaxGain);
+        }
+
+        [Fact]
+        public void ModePropertiesFollowAProfileSwitch()
+        {
+            var other = new WindProfile { Name = "Other" };
+            plugin.Settings.AddProfile(other);
+            other.DynamicWindSettings.MaxGain = 40;
+            plugin.Settings.CurrentProfile = other;
+            Assert.Equal(40d, (double)manager.GetPropertyValue("ShakeItWindPlugin.DynamicGain"));
         }
 
         [Fact]

@@ -188,9 +188,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind
 			else
 			{
 				this.lastMode = false;
-				// Throws when currentProfile is null, because this branch is also reached in that
-				// case.
-				ResetAllOutputs(currentProfile);
+				// This branch is also reached when currentProfile is null; only the global output
+				// is reset in that case.
+				if (currentProfile != null)
+				{
+					ResetAllOutputs(currentProfile);
+				}
+				else
+				{
+					this.Settings.OutputStatus.Reset();
+				}
 
 				this.CloseDevices();
 				if (StatusUpdateTimer.IsEnabled)
@@ -249,8 +256,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind
 
 		private void UpdateDisplayStatus()
 		{
-			this.Settings.CurrentProfile.StaticWindSettings.OutputStatus.UpdateDisplay();
-			this.Settings.CurrentProfile.DynamicWindSettings.OutputStatus.UpdateDisplay();
+			var profile = this.Settings.CurrentProfile;
+			profile?.StaticWindSettings.OutputStatus.UpdateDisplay();
+			profile?.DynamicWindSettings.OutputStatus.UpdateDisplay();
 			this.Settings.OutputStatus.UpdateDisplay();
 		}
 

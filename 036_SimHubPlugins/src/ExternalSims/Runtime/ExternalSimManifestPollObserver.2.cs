@@ -140,7 +140,8 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 try { RefreshOnce(); }
                 catch {  }
 
-                _wake.WaitOne(PollInterval);
+                try { _wake.WaitOne(PollInterval); }
+                catch (ObjectDisposedException) { break; }
             }
         }
 
@@ -207,10 +208,11 @@ namespace SimHub.Plugins.ExternalSims.Runtime
 
                     newDefsByFile[defFile] = dr;
 
+                    var previousId = dr.UniqueId;
                     if (dr.TryUpdate(out var dm, out var dRemoved))
                     {
                         if (dm != null) changedAll.Add(dm);
-                        else if (dRemoved && dr.UniqueId != Guid.Empty) removedAll.Add(dr.UniqueId);
+                        else if (dRemoved && previousId != Guid.Empty) removedAll.Add(previousId);
                     }
                 }
 
@@ -249,6 +251,13 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 {
                     if (!newLinksById.ContainsKey(oldId))
                         removedAll.Add(oldId);
+                }
+
+                foreach (var kv in oldDefsByFile)
+                {
+                    var oldDefId = kv.Value.UniqueId;
+                    if (!newDefsByFile.ContainsKey(kv.Key) && oldDefId != Guid.Empty && !finalById.ContainsKey(oldDefId))
+                        removedAll.Add(oldDefId);
                 }
 
                 _linksByFile = newLinksByFile;
@@ -307,7 +316,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
                 if (!Directory.Exists(folder))
                     return Enumerable.Empty<string>();
 
-                return Directory.EnumerateFiles(folder, pattern, option);
+                return Directory.EnumerateFiles(folder, pattern, option).ToList();
             }
             catch
             {

@@ -110,6 +110,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 				{
 					USBD480.Wrapper.USBD480_SetBrightness(ref di, 0u);
 				}
+				USBD480.Wrapper.USBD480_Close(ref di);
 
 				islcdopen = false;
 				lastdispcount = -1;
@@ -151,7 +152,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 							{
 								Logging.Current.Error("USBD480 was not responding");
 								lastError = DateTime.Now;
-								retries = 0;
+								retries = 1;
 							}
 						}
 					}
@@ -180,7 +181,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 					ShowUSBD480_Core(data);
 				}
 			}
-			else
+			// A frame task that is still running keeps the screen and browser until it ends.
+			else if (USBDTask == null)
 			{
 				ClearLCD();
 				if (webBrowser != null)
@@ -355,9 +357,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 			{
 				TouchReport tr = default(TouchReport);
 				USBD480.Wrapper.USBD480_GetTouchReport(ref d, ref tr);
-				// Touch is mirrored only when the image is not flipped, so the touch axes and the
+				// Touch is mirrored only when the image is flipped, so the touch axes and the
 				// shown image agree.
-				if (!GraphicalDashPlugin.Instance.Settings.USBD480FlipDisplay)
+				if (GraphicalDashPlugin.Instance.Settings.USBD480FlipDisplay)
 				{
 					RotateReport(ref tr);
 				}

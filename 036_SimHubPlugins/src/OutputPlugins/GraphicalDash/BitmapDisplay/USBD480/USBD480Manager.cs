@@ -84,6 +84,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
                 {
                     Wrapper.USBD480_SetBrightness(ref disp, 0);
                 }
+                Wrapper.USBD480_Close(ref disp);
                 islcdopen = false;
                 lastdispcount = -1;
 
@@ -139,7 +140,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
                             {
                                 Logging.Current.Error("USBD480 was not responding");
                                 lastError = DateTime.Now;
-                                retries = 0;
+                                retries = 1;
                             }
                         }
                         else
@@ -174,6 +175,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
                     return;
                 }
+            }
+
+            // A frame task that is still running keeps the screen and browser until it ends.
+            if (USBDTask != null)
+            {
+                return;
             }
 
             // Reached when the output is disabled or within 2 s of a stall error. The screen is
@@ -229,7 +236,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
         private void RotateReport(ref Wrapper.TouchReport tr)
         {
-            // Coordinates are mirrored around the 480×272 panel when the picture is not flipped.
+            // Coordinates are mirrored around the 480×272 panel when the picture is flipped.
             // For example, X 100 becomes 380 and Y 72 becomes 200.
             tr.X = (ushort)(480 - tr.X);
             tr.Y = (ushort)(272 - tr.Y);
@@ -365,7 +372,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
                 Wrapper.USBD480_GetTouchReport(ref d, ref touchReport);
 
-                if (!GraphicalDashPlugin.Instance.Settings.USBD480FlipDisplay)
+                if (GraphicalDashPlugin.Instance.Settings.USBD480FlipDisplay)
                 {
                     RotateReport(ref touchReport);
                 }
