@@ -25,6 +25,7 @@ namespace GTReader
 
             pollThread = new Thread(PollThread);
             pollClient = new UdpClient();
+            pollClient.EnableBroadcast = true;
             pollThread.Start();
             Gtversion = gtversion;
         }
