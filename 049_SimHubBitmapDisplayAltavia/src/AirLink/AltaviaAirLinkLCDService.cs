@@ -253,7 +253,7 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                                 {
                                     break;
                                 }
-                                begin += frameLength;
+                                begin = frameIndex + frameLength;
                             }
                             // Moves the unconsumed tail to the front. With 100 bytes buffered and
                             // 80 consumed, the last 20 bytes remain. When nothing is consumed, the
@@ -457,7 +457,11 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                     IDisposableConnection<AltaviaWinUsbConnection> connection = null;
                     var keepConnection = false;
                     Log("Scanning airlink " + device.InstanceId);
-                    var port = device.InterfacePaths.FirstOrDefault();
+                    var port = device.InterfacePaths?.FirstOrDefault();
+                    if (string.IsNullOrWhiteSpace(port))
+                    {
+                        continue;
+                    }
                     connection = AltaviaConnectionPool.Instance.Acquire(port.ToUpperInvariant());
                     if (!connection.Connection.Valid)
                     {
