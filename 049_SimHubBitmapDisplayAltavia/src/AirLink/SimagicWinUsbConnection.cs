@@ -159,6 +159,7 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
 
         private void doAirLinkRecv()
         {
+            while (!disposing)
             try
             {
                 // Read waits up to 2 s, so Dispose may wait that long before the loop sees the
@@ -177,8 +178,7 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                             // frame in one read is dispatched once.
                             while (SlinkFrame.PeakFirstFrame(AirLinkRecvBuffer.GetBuffer(), (int)AirLinkRecvBuffer.Length, nParsedTotal, out int nFrameOffset, out int nFrameLength))
                             {
-                                // Assumes no frame is longer than 1024 bytes.
-                                byte[] oneFrame = new byte[1024];
+                                byte[] oneFrame = new byte[Math.Max(1024, nFrameLength)];
 
                                 Array.Copy(AirLinkRecvBuffer.GetBuffer(), nFrameOffset, oneFrame, 0, nFrameLength);
 
@@ -223,7 +223,7 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                                         OnTouch?.Invoke(this, listTouchPoints);
                                     }
                                 }
-                                nParsedTotal += nFrameLength;
+                                nParsedTotal = nFrameOffset + nFrameLength;
                             }
 
                             // Keeps only the unparsed tail; for 300 bytes with 256 parsed, the
@@ -244,7 +244,8 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
             }
             catch
             {
-
+                AirLinkRecvBuffer.SetLength(0);
+                AirLinkRecvBuffer.Position = 0;
             }
         }
 
