@@ -106,6 +106,7 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
             {
                 DashWinUsbHandle = IntPtr.Zero;
                 DashDeviceHandle = null;
+                readThread = null;
                 isClosing = false;
             }
 
@@ -184,14 +185,17 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
                             uint pip = 0;
                             global::Altavia.SimDeviceHelper.UsbDevice.OpenWinUSBDevice(pp.ToUpper(), ref dk, ref pus);
 
-                            if (dk != null && dk.IsInvalid == false && pus != IntPtr.Zero)
+                            if (dk == null || dk.IsInvalid || pus == IntPtr.Zero)
                             {
-                                global::Altavia.SimDeviceHelper.UsbDevice.SetPipePolicy(pus, (byte)WinUSBPipeType.PIPE_BULK_OUT, 100, 1, 1, out pip);
+                                dk?.Dispose();
+                                Log("Could not open port " + d.InstanceId);
+                                continue;
                             }
+                            global::Altavia.SimDeviceHelper.UsbDevice.SetPipePolicy(pus, (byte)WinUSBPipeType.PIPE_BULK_OUT, 100, 1, 1, out pip);
                             var infos = AltaviaInterface.GetInstanceInfos();
 
                             Log("Found screen " + fsdf);
-                            if (request.screenId == null || fsdf == request.screenId)
+                            if (string.IsNullOrWhiteSpace(request.screenId) || fsdf == request.screenId)
                             {
                                 Log("Connecting to screen " + fsdf);
 
@@ -371,7 +375,7 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
         /// </summary>
         private void doUsbRecv()
         {
-            while (!isClosing)
+            while (!isClosing && readThread == Thread.CurrentThread)
             {
                 if (isAirLinkOpened())
                 {
