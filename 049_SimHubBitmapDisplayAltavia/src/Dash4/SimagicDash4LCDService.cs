@@ -246,7 +246,7 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
                         var currentModel = SimagicInterface.GetInstanceInfos(wl.iPID);
                         Log($"Found screen {screenSerial}");
 
-                        if (request.screenId == null ||
+                        if (string.IsNullOrWhiteSpace(request.screenId) ||
                             string.Equals(screenSerial, request.screenId, StringComparison.OrdinalIgnoreCase))
                         {
                             Log("Connecting to screen " + screenSerial);
@@ -488,7 +488,7 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
                                 }
                             }
 
-                            consumed += frameLength;
+                            consumed = frameStart + frameLength;
                         }
 
                         // Drops the consumed bytes and moves the unparsed remainder to the start
