@@ -30,9 +30,10 @@ namespace GameReaderCommon
             {
                 var finalvalue = new Func<object, object>((source) =>
                 {
-                    var value = (T)valueProvider(source);
-                    if (value != null)
+                    var raw = valueProvider(source);
+                    if (raw != null)
                     {
+                        var value = (T)raw;
                         if (IsFlag)
                         {
                             return value.HasFlag((T)enumvalue);
