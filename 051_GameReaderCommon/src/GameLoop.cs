@@ -210,8 +210,8 @@ namespace GameReaderCommon
                 {
 
                     if (Exit) { break; }
-                    // The schedule is computed under this lock, but Interval takes a lock on the
-                    // instance, so the two do not exclude each other.
+                    // The schedule is computed under this lock, which Interval also takes, so a
+                    // change waits for the current frame to finish.
                     lock (lockobj)
                     {
                         double FramePlan = GetFramePlan();
@@ -267,7 +267,7 @@ namespace GameReaderCommon
             {
                 if (interval != value)
                 {
-                    lock (this)
+                    lock (lockobj)
                     {
                         interval = value;
                         TargetFramerate = (int)Math.Round(Math.Min((1000.0 / value), 60), 0);
