@@ -224,7 +224,7 @@ namespace GameReaderCommon
                 var forwardTargets = new List<IPEndPoint>();
                 if (datareader is IUDPForward iuf)
                     forwardTargets = iuf.UDPForwardTargets;
-                if (this._UDPPort != 0 && this.datareader != null)
+                if (this._UDPPort != 0 && this.datareader != null && System.Diagnostics.Debugger.IsAttached)
                 {
                     System.Diagnostics.Debugger.Break();
                 }
@@ -1035,11 +1035,11 @@ namespace GameReaderCommon
                     data.NewData.FuelRaw = 100;
                 }
             }
-            // MaxFuel is in converted units while FuelRaw is not, so the percentage matches only
-            // when no conversion applies.
+            // FuelRaw is compared with the unconverted maximum, so the percentage does not
+            // depend on the fuel unit.
             if (data.NewData != null && data.NewData.MaxFuel > 0)
             {
-                data.NewData.FuelPercent = data.NewData.FuelRaw / data.NewData.MaxFuel * 100;
+                data.NewData.FuelPercent = data.NewData.FuelRaw / (GD_EmulateFuel() ? data.NewData.MaxFuel : GD_MaxFuel()) * 100;
             }
 
             // Any pit visit restarts the stint distance.
@@ -1057,7 +1057,7 @@ namespace GameReaderCommon
                     var odopart = (data.OldData.SpeedKmh + data.NewData.SpeedKmh) / 2 * (data.NewData.PacketTime - data.OldData.PacketTime).TotalHours * 1000; // in metres
                     this.persist.SessionOdo += odopart;
                     this.persist.StintOdo += odopart;
-                    var q = new OdoData() { fuel = data.NewData.FuelRaw, odo = data.NewData.SessionOdo, time = data.OldData.PacketTime };
+                    var q = new OdoData() { fuel = data.NewData.FuelRaw, odo = persist.SessionOdo, time = data.OldData.PacketTime };
                     Cons.Enqueue(q);
                     // Keeps about 20 s of distance and fuel samples; consumption is measured over
                     // that window to smooth frame noise.
