@@ -39,7 +39,7 @@ namespace GameReaderCommon.GameSettings.Car
 
         public void TogglePerGearRedlineMode()
         {
-            CarSettings cS = LastCarSettings;
+            CarSettings cS = LastCarSettings ?? defaultSettings;
 
             // A reference check against the shared default instance. The game-wide defaults have
             // no per-gear mode, so the toggle does nothing for them.
@@ -58,7 +58,7 @@ namespace GameReaderCommon.GameSettings.Car
 
         public void IncrementRedLine()
         {
-            CarSettings tmpcurrentCarSettings = LastCarSettings;
+            CarSettings tmpcurrentCarSettings = LastCarSettings ?? defaultSettings;
             if (tmpcurrentCarSettings == defaultSettings)
             {
                 // The game-wide percent wraps around. A step that would pass 100 jumps back to 60.
@@ -131,7 +131,7 @@ namespace GameReaderCommon.GameSettings.Car
 
         public void DecrementRedLine()
         {
-            CarSettings tmpcurrentCarSettings = LastCarSettings;
+            CarSettings tmpcurrentCarSettings = LastCarSettings ?? defaultSettings;
             if (tmpcurrentCarSettings == defaultSettings)
             {
                 if (GameSettings.RedLinePercent - GameSettings.RedlineChangeStepPercent < redlineMini)
