@@ -21,6 +21,8 @@ namespace GameReaderCommon
 
         public string Filename { get; }
 
+        protected readonly object syncRoot = new object();
+
         private void CreateFileWatcher(string path)
         {
             // Watches only this file name in its directory. Only Changed is handled, so a rename
@@ -41,7 +43,10 @@ namespace GameReaderCommon
             // Gives the writer time to finish before the file is reread. This runs on the
             // watcher's thread, not the caller's.
             Thread.Sleep(500);
-            this.LoadFile(Filename, true);
+            lock (syncRoot)
+            {
+                this.LoadFile(Filename, true);
+            }
         }
 
         /// <summary>
@@ -142,13 +147,16 @@ namespace GameReaderCommon
         /// </summary>
         public double GetValueOrDefault(double value)
         {
-            if (entries.Count == 1)
+            lock (syncRoot)
             {
-                return value - entries.First().Key + entries.First().Value;
+                if (entries.Count == 1)
+                {
+                    return value - entries.First().Key + entries.First().Value;
+                }
+                else if (entries.Count > 1 && scaler != null)
+                    return scaler.Interpolate(value);
+                return value;
             }
-            else if (entries.Count > 1 && scaler != null)
-                return scaler.Interpolate(value);
-            return value;
         }
     }
 
@@ -221,26 +229,29 @@ namespace GameReaderCommon
         /// </summary>
         public string GetValueOrDefault(string key)
         {
-            string result = key;
-            if (entries.TryGetValue(key, out result))
+            lock (syncRoot)
             {
-                return result;
-            }
-            else
-            {
-                if (!missingentries.Contains(key))
+                string result = key;
+                if (entries.TryGetValue(key, out result))
                 {
-                    SimHub.Logging.Current.Info($"Missing key {key} in {Filename} lookup table");
-                    missingentries.Add(key);
-                    if (debug)
+                    return result;
+                }
+                else
+                {
+                    if (!missingentries.Contains(key))
                     {
-                        var lines = File.ReadAllLines(Filename).ToList();
-                        lines.Add(key + "\t" + key);
-                        File.WriteAllLines(Filename, lines);
+                        SimHub.Logging.Current.Info($"Missing key {key} in {Filename} lookup table");
+                        missingentries.Add(key);
+                        if (debug)
+                        {
+                            var lines = File.ReadAllLines(Filename).ToList();
+                            lines.Add(key + "\t" + key);
+                            File.WriteAllLines(Filename, lines);
+                        }
                     }
                 }
+                return key;
             }
-            return key;
         }
     }
 }
