@@ -17,7 +17,7 @@ namespace GameReaderCommon
         {
             this.SettingsPath = SettingsPath + Path.Combine(path, "MaxValueStore_" + name + ".json");
             MaxStore = JsonExtensions.FromJsonFile<Dictionary<string, double>>(SettingsPath) ?? new Dictionary<string, double>();
-            if (MaxStore.Keys.Any(i => !string.IsNullOrEmpty(i) || !(i ?? "").StartsWith("UNKNOW")))
+            if (MaxStore.Keys.Any(i => string.IsNullOrEmpty(i) || (i ?? "").StartsWith("UNKNOW")))
             {
                 MaxStore.Clear();
             }
