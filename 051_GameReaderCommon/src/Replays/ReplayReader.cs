@@ -84,6 +84,15 @@ namespace GameReaderCommon.Replays
                     if (!status.IsPaused)
                         status.Position += status.ReplaySpeedMultiplier;
 
+                    if (status.Position >= status.TotalRecords)
+                    {
+                        status.Position = 0;
+                        return false;
+                    }
+
+                    if (status.Position >= status.RangeMax)
+                        status.Position = status.RangeMin;
+
                     if (deserialize)
                     {
                         //Find the record type
