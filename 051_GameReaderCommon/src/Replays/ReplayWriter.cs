@@ -102,7 +102,7 @@ namespace GameReaderCommon.Replays
             {
                 // A capture is stored only if at least one data record arrived since the last
                 // capture. This way, idle periods do not fill the file with duplicate pictures.
-                if (DataAppendSinceLastCapture)
+                if (DataAppendSinceLastCapture && fileStream != null)
                 {
                     entries.Add(new ReplayFileEntry()
                     {
