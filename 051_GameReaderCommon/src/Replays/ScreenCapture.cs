@@ -190,6 +190,7 @@ namespace GameReaderCommon.Replays
                                                                     try
                                                                     {
                                                                         SharpDX.DXGI.Resource screenResource = null;
+                                                                        bool frameAcquired = false;
                                                                         try
                                                                         {
                                                                             if(justStarted) SimHub.Logging.Current.Info("[ScreenCapture] AcquireNextFrame");
@@ -197,6 +198,7 @@ namespace GameReaderCommon.Replays
                                                                             // timeout it throws WaitTimeout, which the catch
                                                                             // below swallows so the loop simply tries again.
                                                                             duplicatedOutput.AcquireNextFrame(10000, out var duplicateFrameInformation, out screenResource);
+                                                                            frameAcquired = true;
 
                                                                             // nbCaptures is incremented before this check, so
                                                                             // the branch always runs.
@@ -270,11 +272,12 @@ namespace GameReaderCommon.Replays
                                                                         }
                                                                         finally
                                                                         {
-                                                                            // ReleaseFrame must run on every path, including
-                                                                            // failures. Otherwise the next AcquireNextFrame
-                                                                            // fails because the previous frame is still held.
+                                                                            // ReleaseFrame must run on every path once a frame
+                                                                            // was acquired, including failures. Otherwise the next
+                                                                            // AcquireNextFrame fails because the previous frame is
+                                                                            // still held.
                                                                             screenResource?.Dispose();
-                                                                            duplicatedOutput?.ReleaseFrame();
+                                                                            if (frameAcquired) duplicatedOutput?.ReleaseFrame();
                                                                         }
                                                                     }
                                                                     catch (SharpDX.SharpDXException e)
