@@ -13,7 +13,7 @@ namespace GameReaderCommon
         /// </summary>
         public int Filter(int currentValue)
         {
-            if (lastValue == 0 && currentValue > 0)
+            if (lastValue <= 0 && currentValue > 0)
             {
                 lastStart = DateTime.Now;
             }
