@@ -15,7 +15,7 @@ namespace GameReaderCommon
             byte[] rawdatas = new byte[rawsize];
             IntPtr handle = Marshal.AllocHGlobal(rawsize);
 
-            Marshal.StructureToPtr(packet, handle, true);
+            Marshal.StructureToPtr(packet, handle, false);
             Marshal.Copy(handle, rawdatas, 0, rawsize);
             Marshal.FreeHGlobal(handle);
 
