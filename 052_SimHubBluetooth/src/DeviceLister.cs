@@ -27,8 +27,10 @@ namespace SimHub.Bluetooth
 		public event EventHandler<BTDevice> DeviceScanned;
 
 
+		readonly object devicesLock = new object();
+
 		/// <summary>
-		/// Not locked, although watcher callbacks may arrive on different threads.
+		/// Guarded by devicesLock, since watcher callbacks may arrive on different threads.
 		/// </summary>
 		List<BTDevice> KnownDevices { get; set; }
 		List<BTDevice> DiscoveredDevices { get; set; }
@@ -56,7 +58,7 @@ namespace SimHub.Bluetooth
 		/// </summary>
 		public List<BTDevice> GetAllFoundDevices()
 		{
-			return DiscoveredDevices.ToList();
+			lock (devicesLock) return DiscoveredDevices.ToList();
 		}
 		public void Start()
 		{
@@ -93,7 +95,9 @@ namespace SimHub.Bluetooth
 		{
 			// Devices already read successfully are skipped; failed reads are retried on every
 			// later update.
-			if (!DiscoveredDevices.Any(i => i.Id == deviceId && i.GattCommunicationStatus == SHGattCommunicationStatus.Success))
+			bool alreadyRead;
+			lock (devicesLock) alreadyRead = DiscoveredDevices.Any(i => i.Id == deviceId && i.GattCommunicationStatus == SHGattCommunicationStatus.Success);
+			if (!alreadyRead)
 			{
 				var btDevice = this.ReadDeviceSignature(deviceId);
 				if (btDevice != null)
@@ -138,7 +142,8 @@ namespace SimHub.Bluetooth
 			{
 				if (btleDevice != null)
 				{
-					var deviceSignature = DiscoveredDevices.FirstOrDefault(i => i.Id == deviceId);
+					BTDevice deviceSignature;
+					lock (devicesLock) deviceSignature = DiscoveredDevices.FirstOrDefault(i => i.Id == deviceId);
 					if (deviceSignature == null)
 					{
 						deviceSignature = new BTDevice();
@@ -181,6 +186,7 @@ namespace SimHub.Bluetooth
 
 								}
 							}
+							service.Dispose();
 						}
 					}
 
@@ -196,9 +202,12 @@ namespace SimHub.Bluetooth
 		/// </summary>
 		void AddDevice(BTDevice lightDevice, List<BTDevice> target)
 		{
-			if (!target.Any(i => i.Id == lightDevice.Id))
+			lock (devicesLock)
 			{
-				target.Add(lightDevice);
+				if (!target.Any(i => i.Id == lightDevice.Id))
+				{
+					target.Add(lightDevice);
+				}
 			}
 		}
 
