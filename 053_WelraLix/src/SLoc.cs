@@ -123,6 +123,11 @@ namespace WelraLix {
                 if (service != null) {
                     // Captured before subscribing, so UpdateTargetValue has a target when
                     // LanguageChanged fires.
+                    // An instance already bound to a real target hands each further target to its own copy.
+                    if (targetObject != null && !(targetObject is MarkupExtension || targetObject is DependencyProperty)
+                        && !ReferenceEquals(targetObject, service.TargetObject)) {
+                        return new SLoc(ResourceKey, DefaultText).ProvideValue(serviceProvider);
+                    }
                     targetObject = service.TargetObject;
                     targetProperty = service.TargetProperty;
 
