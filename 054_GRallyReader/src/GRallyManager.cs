@@ -526,9 +526,9 @@ namespace GRallyReader
 
         protected override double GD_Throttle()
         {
-            // Throttle is passed on unscaled, unlike brake and clutch, which are multiplied by
+            // Throttle is scaled to percent, like brake and clutch, which are multiplied by
             // 100.
-            return (double)base.NewData.Raw.mThrottle;
+            return (double)(base.NewData.Raw.mThrottle * 100f);
         }
 
         protected override int GD_TotalLaps()
