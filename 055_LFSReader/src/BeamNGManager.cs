@@ -238,7 +238,7 @@ namespace LFSReader {
     }
     
     protected override int GD_ABSActive() {
-      return NewData.Raw.DashLights.HasFlag(DashLightFlags.ABS_ACTIVE) ? 1 : 0;
+      return NewData.Raw.ShowLights.HasFlag(DashLightFlags.ABS_ACTIVE) ? 1 : 0;
     }
 
     [NotAvailable]
@@ -421,11 +421,11 @@ namespace LFSReader {
     protected override int GD_IsInPit() {
       // The only pit signal available is the speed limiter light, so pit and pit lane both follow
       // it.
-      return NewData.Raw.DashLights.HasFlag(DashLightFlags.PIT_SPEED_LIMITER) ? 1 : 0;
+      return NewData.Raw.ShowLights.HasFlag(DashLightFlags.PIT_SPEED_LIMITER) ? 1 : 0;
     }
 
     protected override int GD_IsInPitLane() {
-      return NewData.Raw.DashLights.HasFlag(DashLightFlags.PIT_SPEED_LIMITER) ? 1 : 0;
+      return NewData.Raw.ShowLights.HasFlag(DashLightFlags.PIT_SPEED_LIMITER) ? 1 : 0;
     }
 
     [NotAvailable]
@@ -499,7 +499,7 @@ namespace LFSReader {
     }
 
     protected override int GD_TCActive() {
-      return NewData.Raw.DashLights.HasFlag(DashLightFlags.TRACTION_CONTROL_ACTIVE) ? 1 : 0;
+      return NewData.Raw.ShowLights.HasFlag(DashLightFlags.TRACTION_CONTROL_ACTIVE) ? 1 : 0;
     }
 
     [NotAvailable]
