@@ -28,9 +28,9 @@ namespace RBR.LSP
             return GetValue<double?>(token,
                 val =>
                 {
-                    // Only digits and a decimal point are accepted, so a signed or exponent value
+                    // A sign, a decimal point and exponent notation are accepted; anything else
                     // yields null instead of a number.
-                    if (double.TryParse(val, NumberStyles.AllowDecimalPoint, NumberFormatInfo.InvariantInfo,
+                    if (double.TryParse(val, NumberStyles.Float, NumberFormatInfo.InvariantInfo,
                         out double parsedValue))
                         return parsedValue;
                     return null;
@@ -43,7 +43,7 @@ namespace RBR.LSP
                 val =>
                 {
                     // AllowDecimalPoint lets "3.0" parse, but "3.5" fails and yields null.
-                    if (int.TryParse(val, NumberStyles.AllowDecimalPoint, NumberFormatInfo.InvariantInfo,
+                    if (int.TryParse(val, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, NumberFormatInfo.InvariantInfo,
                         out int parsedValue))
                         return parsedValue;
                     return null;
