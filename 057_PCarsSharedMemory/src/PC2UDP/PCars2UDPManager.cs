@@ -975,7 +975,8 @@ namespace PCarsSharedMemory.PC2UDP
         /// </summary>
         private int GetParticipantIndex()
         {
-            if (data.OldData != null && NewData.Raw.sParticipantsData.sIndex.Length > NewData.Raw.sTelemetryData.sViewedParticipantIndex
+            if (data.OldData != null && NewData.Raw.sTelemetryData.sViewedParticipantIndex >= 0 && OldData.Raw.sTelemetryData.sViewedParticipantIndex >= 0
+                && NewData.Raw.sParticipantsData.sIndex.Length > NewData.Raw.sTelemetryData.sViewedParticipantIndex
                 && NewData.Raw.sParticipantsData.sName[NewData.Raw.sTelemetryData.sViewedParticipantIndex].GetName() == OldData.Raw.sParticipantsData.sName[OldData.Raw.sTelemetryData.sViewedParticipantIndex].GetName())
             {
                 // The name is remembered so the player can be found again if slot order changes
