@@ -518,15 +518,15 @@ namespace R3EReader {
 
         // Methods to get the sector times
         protected override TimeSpan? GD_Sector1Time() {
-            // Sector times are withheld while still in the first sector. Sector 2 uses the same
-            // check, so its value can be read before sector 2 has been completed.
+            // Sector times are withheld while still in the first sector. Sector 2 is withheld
+            // until sector 2 has been completed.
             if (GD_CurrentSectorIndex() <= 1)
                 return default;
             return TimeSpanFromSeconds(NewData.Raw.SectorTimesCurrentSelf.Sector1, TimeSpan.Zero);
         }
 
         protected override TimeSpan? GD_Sector2Time() {
-            if (GD_CurrentSectorIndex() <= 1)
+            if (GD_CurrentSectorIndex() <= 2)
                 return default;
             return TimeSpanFromSeconds(NewData.Raw.SectorTimesCurrentSelf.Sector2, TimeSpan.Zero);
         }
