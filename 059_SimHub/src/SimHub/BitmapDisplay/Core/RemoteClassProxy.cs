@@ -38,8 +38,7 @@ namespace SimHub.BitmapDisplay.Core
                         // Cleared before waiting so Service and ProcessId no longer see the
                         // process being torn down.
                         process = null;
-                        oldp?.WaitForExit(5000);
-                         if (oldp is { })
+                         if (oldp is { } && !oldp.WaitForExit(5000))
                              oldp.Kill();
                     }
                 });
