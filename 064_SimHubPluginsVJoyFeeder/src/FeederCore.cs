@@ -99,8 +99,15 @@ namespace SimHub.Plugins.VJoyFeeder
             {
                 
                 // Convert.ToInt32 turns a missing (null) property into 0 and rounds fractional
-                // values; a non-numeric value throws and ends the loop.
-                int rx = Convert.ToInt32(PluginManager.GetPropertyValue("DataCorePlugin.ExternalScript.VJoyZ"));
+                // values; a value that cannot be converted skips this update.
+                int rx;
+                try
+                {
+                    rx = Convert.ToInt32(PluginManager.GetPropertyValue("DataCorePlugin.ExternalScript.VJoyZ"));
+                }
+                catch (FormatException) { return; }
+                catch (OverflowException) { return; }
+                catch (InvalidCastException) { return; }
                 Joystick.SetAxis(rx, JoystickId, HID_USAGES.HID_USAGE_Z);        
 
             }
