@@ -410,7 +410,7 @@ namespace TemplateFiller
                         // with a longest name of 20 and a define of 25 characters the padding is
                         // 20 + 11 - 25 = 6 spaces, and never less than 1 when the define is wider.
                         var maxlength = TemplateContent.Where(i => i.entry != null && i.entry.Group == item.entry.Group).Max(i => i.entry.Name.Length);
-                        var paddingWidth = Math.Max(1, maxlength + 11 - define.Length);
+                        var paddingWidth = Math.Max(1, maxlength + 11 - (define?.Length ?? 0));
                         sb.Append(new string(' ', paddingWidth) + "//");
 
                         var valuebackup = item.entry.Value;
@@ -426,7 +426,7 @@ namespace TemplateFiller
                         if (prevgroup == detachedEntry.Group)
                         {
                             detachedEntry.Group = null;
-                            detachedEntry.SubGroup = prevsubgroup;
+                            prevsubgroup = detachedEntry.SubGroup;
                         }
                         else
                         {
@@ -546,6 +546,7 @@ namespace TemplateFiller
                 {
                     // A missing help-URL file is created empty so it can be filled in later; an
                     // empty first line leaves the group without a help link.
+                    Directory.CreateDirectory(Path.GetDirectoryName(urlPath));
                     File.CreateText(urlPath).Close();
                 }
             }
