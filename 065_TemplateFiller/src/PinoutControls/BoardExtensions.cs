@@ -85,7 +85,6 @@ namespace TemplateFiller.PinoutControls
                                     pin.Value.GroupNumber = groupNumber;
                                     assigned = true;
                                     pin.Value.Usage = predefPin.Value;
-                                    predefinedPins.Entry.Conflict = null;
                                 }
                                 else
                                 {
