@@ -473,7 +473,7 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
                                 break;
                             }
 
-                            byte[] frame = new byte[1024];
+                            byte[] frame = new byte[Math.Max(1024, frameLength)];
                             Array.Copy(UsbRecvBuffer.GetBuffer(), frameStart, frame, 0, frameLength);
 
                             if (DashFrame.TryParseUpTouchPonitFrame(frame, frameLength, out List<TouchPoint> lstTouchPoint))
