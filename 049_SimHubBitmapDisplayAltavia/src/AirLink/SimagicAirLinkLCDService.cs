@@ -109,7 +109,9 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                     bool ownershipTransferred = false;
                     Log("Scanning airlink " + d.InstanceId);
 
-                    string airlinkDevPath = d.InterfacePaths.FirstOrDefault();
+                    string airlinkDevPath = d.InterfacePaths?.FirstOrDefault();
+                    if (string.IsNullOrWhiteSpace(airlinkDevPath))
+                        continue;
 
                     // Upper-cased so differing case of one device path maps to one pooled
                     // connection.
