@@ -432,7 +432,7 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
 
                             // nEndPos is used as the frame length, so the next search starts right
                             // after this frame.
-                            nOffset += nEndPos;
+                            nOffset = nBegPos + nEndPos;
                         }
 
                         // Consumed bytes are dropped and the unparsed remainder is moved to the
