@@ -281,7 +281,12 @@ namespace GameReaderCommon
         {
             get => !Exit; set
             {
-                if (Exit) { Exit = false; StartThread(); }
+                if (Exit)
+                {
+                    if (loopThread == Thread.CurrentThread) { Exit = !value; return; }
+                    loopThread?.Join();
+                    Exit = false; StartThread();
+                }
                 Exit = !value;
             }
         }
