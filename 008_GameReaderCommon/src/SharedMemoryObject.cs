@@ -26,11 +26,10 @@ namespace GameReaderCommon
             {
                 var func = new Func<object, object>((object source) =>
                 {
-                    // The cast throws when the provider returns null or another type, so the null
-                    // check only covers boxed non-null values.
-                    var value = (T)valueProvider(source);
-                    if(value != null)
+                    var raw = valueProvider(source);
+                    if(raw != null)
                     {
+                        var value = (T)raw;
                         if (IsFlag)
                         {
                             // Flags enums test membership with HasFlag, so a None member whose
