@@ -20,6 +20,8 @@ namespace GameReaderCommon
 
         public string Filename { get; }
 
+        protected readonly object syncRoot = new object();
+
         /// <summary>
         /// The watcher only raises Changed for this one file name, in its directory.
         /// </summary>
@@ -46,7 +48,10 @@ namespace GameReaderCommon
             // Waits for the writer to finish before rereading. This handler runs on a watcher
             // thread, not on the caller's.
             Thread.Sleep(500);
-            LoadFile(Filename, true);
+            lock (syncRoot)
+            {
+                LoadFile(Filename, true);
+            }
         }
     }
 }
