@@ -100,9 +100,12 @@ namespace GameReaderCommon
 
             // TryGetValue overwrites result on a miss, so the key itself is returned explicitly
             // below.
-            if (entries.TryGetValue(key, out result))
+            lock (syncRoot)
             {
-                return result;
+                if (entries.TryGetValue(key, out result))
+                {
+                    return result;
+                }
             }
 
             // Each missing key is logged once per table instance; the set is not cleared on
