@@ -40,7 +40,10 @@ namespace GameReaderCommon
         {
             // Keys must be stored lowercase, because the car model is lowercased before lookup.
             // Example: value 10.0 with an entry of 0.5 gives 10.5, and an unknown model adds 0.
-            return value + entries.GetValueOrDefault(carModel.ToLower(), 0);
+            lock (syncRoot)
+            {
+                return value + entries.GetValueOrDefault(carModel.ToLower(), 0);
+            }
         }
     }
 }
