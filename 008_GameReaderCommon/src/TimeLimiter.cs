@@ -4,12 +4,12 @@ namespace GameReaderCommon
 {
     /// <summary>
     /// Passes a value through until it has stayed positive for more than duration seconds, then
-    /// returns 0 until the input drops to 0, which restarts the timer.
+    /// returns 0 until the input drops to 0 or below, which restarts the timer.
     /// </summary>
     public class TimeLimiter {
         private int duration = 5;//sec
         public int Filter(int currentValue) {
-            if (lastValue == 0 && currentValue > 0) {
+            if (lastValue <= 0 && currentValue > 0) {
                 lastStart = DateTime.UtcNow;
             }
             lastValue = currentValue;
