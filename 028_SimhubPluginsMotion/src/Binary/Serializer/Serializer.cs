@@ -62,7 +62,7 @@ namespace SimHub.Plugins.Motion.Binary.Serializer
             var objSize = Marshal.SizeOf<T>(packet);
             var objBytes = new byte[objSize];
             var ptr = Marshal.AllocHGlobal(objSize);
-            Marshal.StructureToPtr(packet, ptr, true);
+            Marshal.StructureToPtr(packet, ptr, false);
             Marshal.Copy(ptr, objBytes, 0, objSize);
             Marshal.FreeHGlobal(ptr);
             return objBytes;
