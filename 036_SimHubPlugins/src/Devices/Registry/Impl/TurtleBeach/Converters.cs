@@ -73,7 +73,7 @@ namespace SimHub.Plugins.Devices.Registry.Impl.TurtleBeach
 
             IntPtr ptr = Marshal.AllocHGlobal(size);
 
-            Marshal.StructureToPtr(packet, ptr, true);
+            Marshal.StructureToPtr(packet, ptr, false);
             Marshal.Copy(ptr, arr, 0, size);
             // If StructureToPtr or Copy throws, this line is never reached and the buffer is not
             // freed.
