@@ -18,6 +18,7 @@ namespace SimHub.Bluetooth
         private List<BTDevice> KnownDevices;
 
         private List<BTDevice> DiscoveredDevices;
+        private readonly object devicesLock = new object();
 
         public event EventHandler<BTDevice> DeviceAdded;
         public event EventHandler<BTDevice> DeviceScanned;
@@ -45,7 +46,7 @@ namespace SimHub.Bluetooth
         /// </summary>
         public List<BTDevice> GetAllFoundDevices()
         {
-            return DiscoveredDevices.ToList();
+            lock (devicesLock) return DiscoveredDevices.ToList();
         }
 
         public void Start()
@@ -79,8 +80,11 @@ namespace SimHub.Bluetooth
             var deviceSelector = GattDeviceService.GetDeviceSelectorFromUuid(GattServiceUuids.HeartRate);
             // A device is skipped only once it has been read successfully; a failed read is
             // retried on the next Added or Updated event.
-            if (DiscoveredDevices.Any(i => i.Id == deviceId && i.GattCommunicationStatus == SHGattCommunicationStatus.Success))
-                return;
+            lock (devicesLock)
+            {
+                if (DiscoveredDevices.Any(i => i.Id == deviceId && i.GattCommunicationStatus == SHGattCommunicationStatus.Success))
+                    return;
+            }
 
             var device = ReadDeviceSignature(deviceId);
 
@@ -118,7 +122,9 @@ namespace SimHub.Bluetooth
 
                 // A retried device reuses its earlier entry; its service list is emptied and read
                 // again into the same list.
-                var lightDevice = DiscoveredDevices.FirstOrDefault(i => i.Id == deviceId) ?? new BTDevice
+                BTDevice lightDevice;
+                lock (devicesLock) lightDevice = DiscoveredDevices.FirstOrDefault(i => i.Id == deviceId);
+                lightDevice = lightDevice ?? new BTDevice
                 {
                     Name = device.Name,
                     Id = device.DeviceId,
@@ -181,9 +187,12 @@ namespace SimHub.Bluetooth
         /// </summary>
         private void AddDevice(BTDevice lightDevice, List<BTDevice> target)
         {
-            if (!target.Any(i => i.Id == lightDevice.Id))
+            lock (devicesLock)
             {
-                target.Add(lightDevice);
+                if (!target.Any(i => i.Id == lightDevice.Id))
+                {
+                    target.Add(lightDevice);
+                }
             }
         }
 
