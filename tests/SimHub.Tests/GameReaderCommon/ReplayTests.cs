@@ -50,6 +50,18 @@ namespace SimHub.Tests.GameReaderCommon
             Assert.Equal(new[] { "0@0", "1@10", "2@20", "3@30" }, read);
         }
 
+        [Fact]
+        public void ACaptureArrivingAfterCloseIsIgnored()
+        {
+            var file = Path.Combine(folder, "game", "late.telemetry.json");
+            var writer = new ReplayWriter<Frame>(file, new string[0], 0);
+            writer.Write(new Frame { Speed = 1, Gear = "1" });
+            writer.Close();
+
+            // A capture callback that waited on the lock while Close ran.
+            writer.CaptureReady(new byte[] { 1, 2, 3 });
+        }
+
         private static Frame Decode(byte[] data)
         {
             using (var stream = new DeflateStream(new MemoryStream(data), CompressionMode.Decompress))
