@@ -160,7 +160,7 @@ namespace LFSReader
                 }
 
                 // stop listening
-                if (_UDPPort != 0 && this.udpreader != null && System.Diagnostics.Debugger.IsAttached) { System.Diagnostics.Debugger.Break(); }
+                this.udpreader?.Dispose();
                 this.datareader?.Dispose();
 
                 // A reader is created for every assigned port, including the first assignment.
