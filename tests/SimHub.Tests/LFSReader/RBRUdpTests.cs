@@ -1,7 +1,10 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using GameReaderCommon;
 using GameReaderCommon.UDP;
+using LFSReader;
 using LFSReader.RBRUdp;
 using Xunit;
 
@@ -62,6 +65,29 @@ namespace SimHub.Tests.LFSReader
             object sample = default(TelemetryData);
             SharedMemoryHelper.FillSharedMemory(ref sample);
             Assert.Equal(0, ((TelemetryData)sample).car.suspensionRB.wheel.tire.GetWear());
+        }
+
+        [Fact]
+        public void ChangingTheNgpPortStopsListeningOnTheOldPort()
+        {
+            var first = Loopback.FreeUdpPort();
+            var manager = new RBRNGPManager();
+            using (var sink = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                try
+                {
+                    manager.UDPPort = first;
+                    manager.UDPForwardTargets.Add((IPEndPoint)sink.Client.LocalEndPoint);
+                    manager.UDPPort = Loopback.FreeUdpPort();
+                    Loopback.Send(first, new byte[8]);
+                    System.Threading.Thread.Sleep(300);
+                    Assert.Equal(0, sink.Available);
+                }
+                finally
+                {
+                    manager.Exit();
+                }
+            }
         }
     }
 }
