@@ -207,7 +207,7 @@ namespace LFSReader
 
         protected override int GD_ABSActive()
         {
-            return NewData.Raw.DashLights.HasFlag(DashLightFlags.ABS) ? 1 : 0;
+            return NewData.Raw.ShowLights.HasFlag(DashLightFlags.ABS) ? 1 : 0;
         }
         [NotAvailable]
         protected override int GD_ABSLevel()
@@ -549,7 +549,7 @@ namespace LFSReader
 
         protected override int GD_TCActive()
         {
-            return NewData.Raw.DashLights.HasFlag(DashLightFlags.TC) ? 1 : 0;
+            return NewData.Raw.ShowLights.HasFlag(DashLightFlags.TC) ? 1 : 0;
         }
 
         [NotAvailable]
