@@ -779,7 +779,7 @@ namespace PCarsSharedMemory {
       // Otherwise the remembered name is searched for across all participants, so the player is
       // still found after the game reorders the participant array.
       if (data.OldData == null || (
-        NewData.Raw.mParticipantData.Length > NewData.Raw.mViewedParticipantIndex &&
+        NewData.Raw.mParticipantData.Length > NewData.Raw.mViewedParticipantIndex && OldData.Raw.mViewedParticipantIndex >= 0 &&
         NewData.Raw.mParticipantData[NewData.Raw.mViewedParticipantIndex].mName == OldData.Raw.mParticipantData[OldData.Raw.mViewedParticipantIndex].mName
       )) {
         oldplayerName = NewData.Raw.mParticipantData[NewData.Raw.mViewedParticipantIndex].mName;
