@@ -64,6 +64,18 @@ namespace SimHub.Tests.VJoyFeeder
         }
 
         [Fact]
+        public void NonNumericPropertyIsSkippedAndFeedingGoesOn()
+        {
+            manager.AddProperty("ExternalScript.VJoyZ", typeof(DataCorePlugin), "abc");
+            manager.EnablePlugin(typeof(VJoyPlugin));
+            Thread.Sleep(50);
+
+            manager.SetPropertyValue("ExternalScript.VJoyZ", typeof(DataCorePlugin), 1500.0);
+            WaitFor(() => AxisZ() == 1500);
+            Assert.Equal(1500, AxisZ());
+        }
+
+        [Fact]
         public void DeviceHeldByAnotherFeederIsNotFed()
         {
             lock (vJoy.Acquired) vJoy.Acquired[1] = new System.Collections.Generic.Dictionary<HID_USAGES, int>();
