@@ -210,8 +210,8 @@ namespace GameReaderCommon
                 {
 
                     if (Exit) { break; }
-                    // The schedule is computed under this lock, but Interval takes a lock on the
-                    // instance, so the two do not exclude each other.
+                    // The schedule is computed under this lock, which Interval also takes, so a
+                    // change waits for the current frame to finish.
                     lock (lockobj)
                     {
                         double FramePlan = GetFramePlan();
@@ -267,7 +267,7 @@ namespace GameReaderCommon
             {
                 if (interval != value)
                 {
-                    lock (this)
+                    lock (lockobj)
                     {
                         interval = value;
                         TargetFramerate = (int)Math.Round(Math.Min((1000.0 / value), 60), 0);
@@ -281,7 +281,12 @@ namespace GameReaderCommon
         {
             get => !Exit; set
             {
-                if (Exit) { Exit = false; StartThread(); }
+                if (Exit)
+                {
+                    if (loopThread == Thread.CurrentThread) { Exit = !value; return; }
+                    loopThread?.Join();
+                    Exit = false; StartThread();
+                }
                 Exit = !value;
             }
         }
