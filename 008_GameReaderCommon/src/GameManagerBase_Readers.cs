@@ -1,4 +1,4 @@
-// Written for the game readers (issue 8): the readers pass times in seconds as doubles too.
+// Written for the game readers: the readers pass times in seconds as doubles too.
 using System;
 
 namespace GameReaderCommon

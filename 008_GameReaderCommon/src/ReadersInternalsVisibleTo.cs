@@ -1,4 +1,4 @@
-// Written for the game readers (issue 8): the readers set members that GameReaderCommon keeps
+// Written for the game readers: the readers set members that GameReaderCommon keeps
 // internal (StatusDataBase.CurrentLapTime, FeedbackCapabilities.SuspensionVelocityPartial, and
 // FeedbackData.GroundSpeed/TCActive/ABSActive, which the manager sets again after GD_FeedbackData).
 using System.Runtime.CompilerServices;

@@ -1,4 +1,4 @@
-// Written for the web part (issue 27): the address that WebPlugin suggests for its server; no file declared it.
+// Written for the web part: the address that WebPlugin suggests for its server; no file declared it.
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;

@@ -1,4 +1,4 @@
-// Written for the web part (issue 27): an icon of the truck map overlays (web\maps\tsmap-ets2\Overlays.json)
+// Written for the web part: an icon of the truck map overlays (web\maps\tsmap-ets2\Overlays.json)
 // that WebPlugin.processMaps merges; no file declared it.
 namespace SimHub.Plugins.Web
 {

@@ -1,4 +1,4 @@
-// Written for the AudioControl part (issue 26): the temporary file that CachedSound converts a sound into; no
+// Written for the AudioControl part: the temporary file that CachedSound converts a sound into; no
 // TaltaZa file declared it.
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Written for GameReaderCommon (issue 4): the file helpers its callers use; no TaltaZa file declared them.
+// Written for GameReaderCommon: the file helpers its callers use; no TaltaZa file declared them.
 using System.Collections.Generic;
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Written for the output plugins (issue 20): the JSON-text reader that the Stream Deck helper, the
+// Written for the output plugins: the JSON-text reader that the Stream Deck helper, the
 // device presets and SimuLight's capture areas call; no TaltaZa file declared it.
 using Newtonsoft.Json;
 

@@ -1,4 +1,4 @@
-// Written for the game readers (issue 8): JsonClone, which the Project CARS readers (and the motion
+// Written for the game readers: JsonClone, which the Project CARS readers (and the motion
 // part) call, and ToSecureJsonFile, which the iRacing reader calls; no TaltaZa file declared them.
 using System.IO;
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-// Written for the data plugins (issue 22): ToJsonFile with serializer settings, which the telemetry
+// Written for the data plugins: ToJsonFile with serializer settings, which the telemetry
 // recorder and ShakeIt's channel map export call; no TaltaZa file declared it.
 using System.IO;
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-// Written for GameReaderCommon (issue 4): the JSON file helpers its callers use; no TaltaZa file declared them.
+// Written for GameReaderCommon: the JSON file helpers its callers use; no TaltaZa file declared them.
 using System;
 using System.IO;
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-// Written for the devices plugin (issue 18): Replace, which its callers (036 Devices, ShakeIt, RGB driver, GraphicalDash) use; no TaltaZa file declared it.
+// Written for the devices plugin: Replace, which its callers (036 Devices, ShakeIt, RGB driver, GraphicalDash) use; no TaltaZa file declared it.
 using System.Collections.ObjectModel;
 
 namespace TaltaZa

@@ -1,4 +1,4 @@
-// Written for the AudioControl part (issue 26): the program-wide volume of the played sounds that AudioPlayPlugin
+// Written for the AudioControl part: the program-wide volume of the played sounds that AudioPlayPlugin
 // reads, publishes (SoundsVolume) and changes by its actions; no file declared it.
 namespace SimHub.Plugins
 {

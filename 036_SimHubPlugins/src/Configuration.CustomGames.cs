@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): puts the user's custom games and the external sims into Games at start and
+// Written for SimHub.Plugins: puts the user's custom games and the external sims into Games at start and
 // keeps the external sims in step with their manifests; nothing did.
 using SimHub.Plugins.CustomGames;
 using SimHub.Plugins.ExternalSims.Runtime;

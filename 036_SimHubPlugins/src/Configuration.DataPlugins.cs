@@ -1,4 +1,4 @@
-// Written for the data plugins (issue 22): where the lap tracker sends a shared track map; no file declared it.
+// Written for the data plugins: where the lap tracker sends a shared track map; no file declared it.
 namespace SimHub.Plugins
 {
     public static partial class Configuration

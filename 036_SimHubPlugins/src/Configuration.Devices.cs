@@ -1,4 +1,4 @@
-// Written for the device descriptor builder (issue 18): the program's toast notifications, which its windows name through Configuration.
+// Written for the device descriptor builder: the program's toast notifications, which its windows name through Configuration.
 namespace SimHub.Plugins
 {
     public static partial class Configuration

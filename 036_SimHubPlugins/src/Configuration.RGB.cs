@@ -1,4 +1,4 @@
-// Written for the RGB drivers (issue 22): how their profile screens (and the LED module's) open a child window
+// Written for the RGB drivers: how their profile screens (and the LED module's) open a child window
 // over the screen that asks for it; no file declared it.
 using System;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the program version its callers read (ProtectedFolderAlert, the device presets); no file declared it.
+// Written for SimHub.Plugins: the program version its callers read (ProtectedFolderAlert, the device presets); no file declared it.
 namespace SimHub.Plugins
 {
     public static partial class Configuration

@@ -1,4 +1,4 @@
-// Written for the web part (issue 27): the theme name that the web pages (remapper, motion) take in place of
+// Written for the web part: the theme name that the web pages (remapper, motion) take in place of
 // their "#theme#" marker; no file declared it.
 using System.Windows;
 using MahApps.Metro;

@@ -1,4 +1,4 @@
-// Written for the controls editors (issue 20): the members of DynamicButtonAction that the dynamic
+// Written for the controls editors: the members of DynamicButtonAction that the dynamic
 // controls editor and the control picker call (default press type, locked press type, adding and
 // removing a trigger by its input name); DynamicButtonAction lacked them.
 using System.Linq;

@@ -1,4 +1,4 @@
-// Written for the AudioControl part (issue 26): the sound player that 028 and SimuLight ask PluginManager for
+// Written for the AudioControl part: the sound player that 028 and SimuLight ask PluginManager for
 // with GetPlugin<IAudioPlayPlugin>(); AudioPlayPlugin (004) implements it. No file declared it.
 namespace SimHub.Plugins
 {

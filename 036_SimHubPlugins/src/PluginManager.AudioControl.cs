@@ -1,4 +1,4 @@
-// Written for the AudioControl part (issue 26): the typed form of AttachProperty that AudioControlPlugin calls.
+// Written for the AudioControl part: the typed form of AttachProperty that AudioControlPlugin calls.
 using System;
 
 namespace SimHub.Plugins

@@ -1,4 +1,4 @@
-// Written for the web part (issue 27): the active track map that WebPlugin sends to its game data web sockets;
+// Written for the web part: the active track map that WebPlugin sends to its game data web sockets;
 // no file declared it. The map is the one the persistant tracker keeps for the current track.
 using SimHub.Plugins.DataPlugins.PersistantTracker;
 using SimHub.Plugins.MapRenderer;

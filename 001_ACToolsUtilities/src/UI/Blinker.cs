@@ -1,4 +1,4 @@
-// Written for the output plugins (issue 20): the blink timer that the serial dash screens, the dashboard
+// Written for the output plugins: the blink timer that the serial dash screens, the dashboard
 // gear and shift light items and the gear-up device settings share; no file declared it. Built from its
 // callers: Started/Blink on the wall clock, SetStatus/IsBlink on the game's packet time, BlinkTime.
 using System;

@@ -1,4 +1,4 @@
-// Written for the game readers (issue 8): the surface kinds that the rFactor-based readers compare
+// Written for the game readers: the surface kinds that the rFactor-based readers compare
 // their wheels' surface codes with (2 grass, 4 gravel/sand, 5 kerb).
 namespace GameReaderCommon.Feedback
 {

@@ -1,4 +1,4 @@
-// Written for the web part (issue 27): the Markdown to HTML parser of WebPlugin and the help pages; no file
+// Written for the web part: the Markdown to HTML parser of WebPlugin and the help pages; no file
 // declared it. Built on Markdig.
 using Markdig;
 

@@ -1,4 +1,4 @@
-// Written for ACToolsUtilities (issue 3): the collection helpers their callers (and 028/036) use; no TaltaZa file declared them.
+// Written for ACToolsUtilities: the collection helpers their callers (and 028/036) use; no TaltaZa file declared them.
 using System;
 using System.Collections;
 using System.Collections.Generic;

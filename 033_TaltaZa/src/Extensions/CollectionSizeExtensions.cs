@@ -1,4 +1,4 @@
-// Written for the output plugins (issue 20): the list resize that the control remapper's output
+// Written for the output plugins: the list resize that the control remapper's output
 // buttons (TargetControllerMapping.Update) and the OLED labels editor call; no TaltaZa file declared it.
 using System.Collections.Generic;
 

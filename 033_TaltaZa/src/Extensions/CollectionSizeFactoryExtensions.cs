@@ -1,4 +1,4 @@
-// Written for SimuLight (issue 26) and the Devices area (issue 18): the list resizes with a factory for the
+// Written for SimuLight and the Devices area: the list resizes with a factory for the
 // new items, which SimuLight's multi-area devices (MultipleAreaDevice.UpdateCaptureAreas) and the standard
 // firmware builder (LED strips, layout positions, fans) call; beside SetSize(size) of CollectionSizeExtensions.
 using System;

@@ -1,4 +1,4 @@
-// Written for the output plugins (issue 20): the colour comparison that the wheel device profiles
+// Written for the output plugins: the colour comparison that the wheel device profiles
 // compare their LED colours with; no TaltaZa file declared it.
 using System.Collections.Generic;
 using System.Drawing;

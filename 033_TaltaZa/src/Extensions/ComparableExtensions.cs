@@ -1,4 +1,4 @@
-// Written for the game readers (issue 8): Between and In, which the readers call on numbers and no
+// Written for the game readers: Between and In, which the readers call on numbers and no
 // TaltaZa file declared.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Written for GameReaderCommon (issue 4): the averaging helper its callers use; no TaltaZa file declared it.
+// Written for GameReaderCommon: the averaging helper its callers use; no TaltaZa file declared it.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Written for the motion plugin (issues 23-25): the collection helper its settings and views call (the list resizes are in CollectionSizeExtensions and CollectionSizeFactoryExtensions); no TaltaZa file declared them.
+// Written for the motion plugin: the collection helper its settings and views call (the list resizes are in CollectionSizeExtensions and CollectionSizeFactoryExtensions); no TaltaZa file declared them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

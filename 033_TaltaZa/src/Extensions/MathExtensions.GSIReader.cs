@@ -1,4 +1,4 @@
-// Written for GSIReader (issue 6): the angle conversion its IL-2 manager calls; no TaltaZa file declared it.
+// Written for GSIReader: the angle conversion its IL-2 manager calls; no TaltaZa file declared it.
 using System;
 
 namespace TaltaZa.Extensions

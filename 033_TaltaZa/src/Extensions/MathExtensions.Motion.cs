@@ -1,4 +1,4 @@
-// Written for the motion plugin (issues 23-25): the magnitude helpers its geometries and transitions call; no TaltaZa file declared them.
+// Written for the motion plugin: the magnitude helpers its geometries and transitions call; no TaltaZa file declared them.
 using System;
 
 namespace TaltaZa.Extensions

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the number text its roles send; no TaltaZa file declared it.
+// Written for the Nextion plugin: the number text its roles send; no TaltaZa file declared it.
 using System.Globalization;
 
 namespace TaltaZa.Extensions

@@ -1,4 +1,4 @@
-// Written for the game readers (issue 8): UnMap, which RfactorReader's LMU settings and the motion
+// Written for the game readers: UnMap, which RfactorReader's LMU settings and the motion
 // settings call and no TaltaZa file declared.
 namespace TaltaZa.Extensions
 {

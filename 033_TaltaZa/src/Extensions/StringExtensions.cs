@@ -1,4 +1,4 @@
-// Written for GameReaderCommon (issue 4): the name helpers its callers use; no TaltaZa file declared them.
+// Written for GameReaderCommon: the name helpers its callers use; no TaltaZa file declared them.
 using System;
 
 namespace TaltaZa.Extensions

@@ -1,4 +1,4 @@
-// Written for the system info providers (issue 22): the list of readings their panel binds; no TaltaZa file declared it.
+// Written for the system info providers: the list of readings their panel binds; no TaltaZa file declared it.
 using System;
 using System.Collections.ObjectModel;
 

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the game manager of a custom game; no file declared it.
+// Written for SimHub.Plugins: the game manager of a custom game; no file declared it.
 using GameReaderCommon;
 
 namespace SimHub.Plugins.CustomGames;

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): starts a custom game; no file declared it.
+// Written for SimHub.Plugins: starts a custom game; no file declared it.
 using GameReaderCommon.Launcher;
 using System.Diagnostics;
 using System.Windows.Controls;

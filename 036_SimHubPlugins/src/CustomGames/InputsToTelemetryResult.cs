@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): one reading of InputsToTelemetryWorker; no file declared it.
+// Written for SimHub.Plugins: one reading of InputsToTelemetryWorker; no file declared it.
 namespace SimHub.Plugins.CustomGames;
 
 /// <summary>

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): what a custom game turns into telemetry; no file declared it.
+// Written for SimHub.Plugins: what a custom game turns into telemetry; no file declared it.
 namespace SimHub.Plugins.CustomGames;
 
 /// <summary>

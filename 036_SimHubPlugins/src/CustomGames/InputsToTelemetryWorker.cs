@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): turns the controller into a custom game's telemetry; no file declared it.
+// Written for SimHub.Plugins: turns the controller into a custom game's telemetry; no file declared it.
 using System;
 
 namespace SimHub.Plugins.CustomGames;

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the field list that CustomSupportedGameManagerConfigurationUI.xaml shows for a
+// Written for SimHub.Plugins: the field list that CustomSupportedGameManagerConfigurationUI.xaml shows for a
 // telemetry definition (its DataContext); no file declared it.
 using System.Windows.Controls;
 using System.Windows.Data;

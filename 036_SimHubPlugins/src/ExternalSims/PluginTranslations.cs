@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the text keys that CustomSupportedGameManagerConfigurationUI.xaml shows through
+// Written for SimHub.Plugins: the text keys that CustomSupportedGameManagerConfigurationUI.xaml shows through
 // {localization:Localization}; no file declared them. Each key is its own English text.
 namespace SimHub.Plugins.ExternalSims
 {

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): the key model members the button editors use (the state being edited, adding a
+// Written for SimHub.Plugins: the key model members the button editors use (the state being edited, adding a
 // state, the button's own settings, a state's title, the template an instance follows); no file declared them.
 using Newtonsoft.Json;
 using SimHub.Plugins.SettingsBuilderModule;

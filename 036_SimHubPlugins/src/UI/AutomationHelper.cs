@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the helper the windows call when they close or get the focus; no file declared it.
+// Written for SimHub.Plugins: the helper the windows call when they close or get the focus; no file declared it.
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;

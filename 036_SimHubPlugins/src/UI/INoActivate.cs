@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the marker SHDialogContentBase tests (the mapper overlay window implements it); no file declared it.
+// Written for SimHub.Plugins: the marker SHDialogContentBase tests (the mapper overlay window implements it); no file declared it.
 namespace SimHub.Plugins.UI
 {
     /// <summary>

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the cast helper its callers use (SerialPortComboBox; 028's review aggregator); no file declared it.
+// Written for SimHub.Plugins: the cast helper its callers use (SerialPortComboBox; 028's review aggregator); no file declared it.
 namespace SimHub.Plugins
 {
     public static class ObjectExtensions

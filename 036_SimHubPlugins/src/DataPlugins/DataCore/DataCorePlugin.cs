@@ -1,4 +1,4 @@
-// Written for the data plugins (issue 22): the core plugin that GraphicalDash's fuel behaviours and texts, the vJoy
+// Written for the data plugins: the core plugin that GraphicalDash's fuel behaviours and texts, the vJoy
 // feeder (DataCorePlugin.ExternalScript.*) and the motion part name; no file declared it.
 using System;
 using System.Linq;

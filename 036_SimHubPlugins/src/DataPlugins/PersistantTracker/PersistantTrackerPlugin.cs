@@ -1,4 +1,4 @@
-// Written for the data plugins (issue 22): the lap tracker that LapHitoryPlugin, PersistantTrackerPluginAttachedData,
+// Written for the data plugins: the lap tracker that LapHitoryPlugin, PersistantTrackerPluginAttachedData,
 // the dash map and the RGB effects name (PersistantTrackerPlugin.*); no file declared it.
 using System;
 using System.IO;

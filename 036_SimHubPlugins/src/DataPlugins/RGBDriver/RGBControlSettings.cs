@@ -1,4 +1,4 @@
-// Written for the RGB driver (issue 22): the LED modules import its members (using static); no file declared it,
+// Written for the RGB driver: the LED modules import its members (using static); no file declared it,
 // and no caller uses a member of it yet.
 namespace SimHub.Plugins.DataPlugins.RGBDriver
 {

@@ -1,4 +1,4 @@
-// Written for the device LED modules (issue 18): an LED profile kept in a device's own saved settings (its "leds" entry)
+// Written for the device LED modules: an LED profile kept in a device's own saved settings (its "leds" entry)
 // instead of a file of its own, for devices whose LEDs show only some colours.
 using System.Drawing;
 using Newtonsoft.Json.Linq;

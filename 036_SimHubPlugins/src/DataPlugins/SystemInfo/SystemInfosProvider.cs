@@ -1,4 +1,4 @@
-// Written for the system info providers (issue 22): the core plugin that hosts them (PluginWrapper's Provider,
+// Written for the system info providers: the core plugin that hosts them (PluginWrapper's Provider,
 // named by GraphicalDash's system and media behaviours), their contract and the settings; no file declared them.
 using System;
 using System.Collections.Generic;

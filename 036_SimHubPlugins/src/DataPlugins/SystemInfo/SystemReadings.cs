@@ -1,4 +1,4 @@
-// Written for the SimHub system info provider (issue 22): the machine's CPU and memory load and SimHub's own CPU use
+// Written for the SimHub system info provider: the machine's CPU and memory load and SimHub's own CPU use
 // that SystemInfoPlugin publishes; no file declared them.
 using System;
 using System.Runtime.InteropServices;

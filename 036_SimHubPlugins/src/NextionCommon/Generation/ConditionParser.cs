@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): what the legacy mapping (NextionBindingData) asks of a
+// Written for the Nextion plugin: what the legacy mapping (NextionBindingData) asks of a
 // binding expression, and the style evaluators it keeps beside it.
 using System.Linq;
 using SimHub.Plugins;

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the structure of a Nextion HMI project as the template
+// Written for the Nextion plugin: the structure of a Nextion HMI project as the template
 // files describe it (the .hmiStruct file beside the screen's .tft): its pages, their components and
 // touch hot spots. The mapping (NextionMapping) and the page parsers read it.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the mapping of a template's pages (the .hmijmap file,
+// Written for the Nextion plugin: the mapping of a template's pages (the .hmijmap file,
 // NextionMapping.PagesMappings): per page its modes, the condition and events that show it, and per
 // component its property bindings, role and click action.
 using System.Collections.Generic;

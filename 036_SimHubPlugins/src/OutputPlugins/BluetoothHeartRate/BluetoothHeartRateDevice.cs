@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): the heart rate monitor device that BluetoothHeartRateDeviceRegistry creates and
+// Written for SimHub.Plugins: the heart rate monitor device that BluetoothHeartRateDeviceRegistry creates and
 // that the dash "Heart rate" value finds (PluginManager.GetDevice<IBluetoothHeartRateDevice>); no file declared it.
 using System;
 using System.Collections.Generic;

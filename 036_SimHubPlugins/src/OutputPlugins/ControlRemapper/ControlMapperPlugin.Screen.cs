@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the rest of ControlMapperPlugin, its screen in the
+// Written for the control remapper: the rest of ControlMapperPlugin, its screen in the
 // main window (RemapperSettingsUI over the plugin's settings and worker).
 using System.Windows.Controls;
 using SimHub.Plugins.OutputPlugins.ControlRemapper.UI;

@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the plugin that owns the remapper's settings, its
+// Written for the control remapper: the plugin that owns the remapper's settings, its
 // worker and the roles started from outside; no file declared it. Built from its callers
 // (ControlMapperInterface, ControlPicker, StreamDeckAction and its screen, the web part's
 // ControlMapperController, the overlay window) and from ControlMapperPluginSettings.

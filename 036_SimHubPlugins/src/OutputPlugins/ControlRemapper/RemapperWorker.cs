@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the loop that reads the source controllers, turns
+// Written for the control remapper: the loop that reads the source controllers, turns
 // their inputs into roles and drives the outputs; no file declared it. Built from its callers
 // (ControllerSourceMapping, RemapperSettingsUI, the overlay window, ControlMapperPlugin) and the
 // helpers it joins: SharpHelper (acquiring), MappingHelper (FN keys and press types), AxisHelper,

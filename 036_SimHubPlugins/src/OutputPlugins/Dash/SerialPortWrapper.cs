@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): a serial port of the scan white list, as SerialPortWrapperCollection lists it and
+// Written for SimHub.Plugins: a serial port of the scan white list, as SerialPortWrapperCollection lists it and
 // SerialPortScanSettings shows it (by Name); no file of this assembly declared it (028's SerialPortWrapper is another class).
 namespace ACSerialDash.Core
 {

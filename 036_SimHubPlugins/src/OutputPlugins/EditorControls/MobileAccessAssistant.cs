@@ -1,4 +1,4 @@
-// Written for the output plugins (issue 20): the dialog that tells how to open one of the program's
+// Written for the output plugins: the dialog that tells how to open one of the program's
 // web pages from a phone or tablet (the control remapper's and the motion plugin's remote pages); no file
 // declared it. Built from its callers: the page name and CurrentTitle.
 using System.Collections.Generic;

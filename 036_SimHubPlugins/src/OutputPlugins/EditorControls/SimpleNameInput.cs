@@ -1,4 +1,4 @@
-// Written for the output plugins (issue 20): the one-line name dialog that the control remapper (renaming
+// Written for the output plugins: the one-line name dialog that the control remapper (renaming
 // a controller), the motion plugin (presets, setups, revisions) and the translator assistant (an API key)
 // open; no file declared it. Built from its callers: a title, Value (prefilled, read back on OK) and
 // AllowEmptyName.

@@ -1,6 +1,6 @@
-// Written for issue 19: the screen of GraphicalDashPlugin in the main window, the list of the installed
+// Written for the graphical dashboards: the screen of GraphicalDashPlugin in the main window, the list of the installed
 // dashboards of the plugin's settings (its .xaml was not in the repo), the way to the dashboard editor (a dashboard opened in it, a new
-// dashboard or overlay) and the overlay layouts (issue 41).
+// dashboard or overlay) and the overlay layouts.
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

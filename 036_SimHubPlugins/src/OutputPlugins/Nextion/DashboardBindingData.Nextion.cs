@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): what the Nextion page parser reads of a binding beside
+// Written for the Nextion plugin: what the Nextion page parser reads of a binding beside
 // its formula: the text format, and the colour gradient of the ColorGradient mode.
 using SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon;
 

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): a page that a PluginManager event shows for a while.
+// Written for the Nextion plugin: a page that a PluginManager event shows for a while.
 namespace SimHub.Plugins.OutputPlugins.Nextion
 {
     /// <summary>

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the screen as the page parsers and the worker drive it,
+// Written for the Nextion plugin: the screen as the page parsers and the worker drive it,
 // over the Nextion serial instruction set (ASCII instructions ended by three 0xFF bytes; the screen
 // answers touch and page events in the same framing).
 using System;

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the settings of one Nextion screen (one of the
+// Written for the Nextion plugin: the settings of one Nextion screen (one of the
 // NextionPluginSettings.Displays), as NextionPlugin, its core, the worker and the settings screen use them.
 using System.Collections.Generic;
 using System.IO.Ports;

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): one screen of NextionPlugin: its template (page parser
+// Written for the Nextion plugin: one screen of NextionPlugin: its template (page parser
 // over the .hmistruct and .hmijmap files of NextionTemplate), its serial port and the worker that
 // sends the frames; started again when the worker stopped (error or template changed).
 using System;

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): colours as the Nextion screens take them.
+// Written for the Nextion plugin: colours as the Nextion screens take them.
 namespace SimHub.Plugins.OutputPlugins.Nextion
 {
     public static class NextionUtils

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): an LED driver that computes its LEDs only while its
+// Written for the Nextion plugin: an LED driver that computes its LEDs only while its
 // owner says it is in use (NextionPlugin: the screen is enabled and has LEDs).
 using System;
 

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): the LED manager of the Artura SPORT wheel, over LanleLio's OEMProtocolDriver
+// Written for SimHub.Plugins: the LED manager of the Artura SPORT wheel, over LanleLio's OEMProtocolDriver
 // (serial, with presets in EEPROM), from RenvenexRacingWheelDevice's use and the USB ids of RenvenexRacingDevicesRegistry.
 using LanleLio;
 using SimHub.Plugins.OutputPlugins.GraphicalDash.PSE;

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): the saved settings of RenvenexRacingWheelDevice (brightness, the profile shown
+// Written for SimHub.Plugins: the saved settings of RenvenexRacingWheelDevice (brightness, the profile shown
 // on the wheel, the wheel's stored presets and the user's saved profiles), from that device's use; no file declared it.
 using System.Collections.ObjectModel;
 using System.ComponentModel;

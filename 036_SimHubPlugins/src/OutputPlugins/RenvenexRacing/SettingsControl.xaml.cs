@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): the LEDs page of RenvenexRacingWheelDevice (GetSettingsControls shows it with the
+// Written for SimHub.Plugins: the LEDs page of RenvenexRacingWheelDevice (GetSettingsControls shows it with the
 // colour editor and the device); no file declared it. Its buttons call the device's profile methods.
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,4 @@
-// Written for the custom serial protocol editor (issue 20): the settings whose update messages the
+// Written for the custom serial protocol editor: the settings whose update messages the
 // editor lists and adds to; no file declared it.
 using System.Collections.ObjectModel;
 

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): the dialog editing a SettingsBuilder (the stream deck button editors' "edit
+// Written for SimHub.Plugins: the dialog editing a SettingsBuilder (the stream deck button editors' "edit
 // settings"); it shows the built settings editor; no file declared it.
 using System.Windows;
 using SimHub.Plugins.UI;

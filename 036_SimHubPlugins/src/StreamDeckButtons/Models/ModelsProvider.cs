@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): the button templates ("models") the button editors save and open, one JSON file
+// Written for SimHub.Plugins: the button templates ("models") the button editors save and open, one JSON file
 // each in the StreamDeckButtonsTemplates folder the plugin creates; no file declared them.
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): the dialog asking the name of a button template (the button editors' "save as
+// Written for SimHub.Plugins: the dialog asking the name of a button template (the button editors' "save as
 // template"); no file declared it.
 using SimHub.Plugins.UI;
 

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): {inputs:EnumValues {x:Type T}}, the choices of an enum-bound ComboBox in
+// Written for SimHub.Plugins: {inputs:EnumValues {x:Type T}}, the choices of an enum-bound ComboBox in
 // CustomSupportedGameManagerConfigurationUI.xaml; no file declared it.
 using System;
 using System.Windows.Markup;

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the scanner lister over a Bluetooth device lister that BluetoothPicker (and 038's light list) open; no file declared it.
+// Written for SimHub.Plugins: the scanner lister over a Bluetooth device lister that BluetoothPicker (and 038's light list) open; no file declared it.
 using SimHub.Bluetooth;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 15): the base of the device-scanner listers (BluetoothLister here, the light listers of 038); no file declared it.
+// Written for SimHub.Plugins: the base of the device-scanner listers (BluetoothLister here, the light listers of 038); no file declared it.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Written for the HWiNFO provider (issue 22): the reader of the sensors that HWiNFO (a host program) shares. Plain
+// Written for the HWiNFO provider: the reader of the sensors that HWiNFO (a host program) shares. Plain
 // stand-in: the host program's shared memory is not read here, so it always reports not connected.
 using System.Collections.Generic;
 

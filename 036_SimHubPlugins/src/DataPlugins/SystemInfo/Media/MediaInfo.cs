@@ -1,4 +1,4 @@
-// Written for the system info providers (issue 22): what a media provider reports and the dash media items read; no file declared it.
+// Written for the system info providers: what a media provider reports and the dash media items read; no file declared it.
 namespace SimHub.Plugins.DataPlugins.SystemInfo.Media
 {
     /// <summary>

@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the key (with its modifiers) that a keyboard output
+// Written for the control remapper: the key (with its modifiers) that a keyboard output
 // sends; no file declared it. Built on the keyboard emulator's KeyboardEmulatorPluginKey (062) from
 // its callers, KeyboardEmulationMap and KeyboardOutput.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): an axis used as a button once it passes a threshold;
+// Written for the control remapper: an axis used as a button once it passes a threshold;
 // no file declared it. Built from ControllerState.IsAxisPressed and the mapper assistant.
 using Newtonsoft.Json;
 

@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): an on/off input or output with its press timing;
+// Written for the control remapper: an on/off input or output with its press timing;
 // no file declared it. Built from MappingHelper (the press-type rules read these timings),
 // ControllerMapping (latching groups) and the mapper assistant.
 using System;

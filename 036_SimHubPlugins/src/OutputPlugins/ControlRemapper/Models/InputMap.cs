@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the base of every mapped input and output (buttons,
+// Written for the control remapper: the base of every mapped input and output (buttons,
 // POV directions, axes, keys); no file declared it. Built from its callers (AxisMap, ButtonInputMap,
 // the role lists of ControlMapperInterface and the web controller, MapperAssitantRoleModel).
 using System.ComponentModel;

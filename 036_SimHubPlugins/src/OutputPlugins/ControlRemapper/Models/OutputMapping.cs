@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the output side of the remapper (the virtual
+// Written for the control remapper: the output side of the remapper (the virtual
 // controller's buttons and axes, the emulated keys and the virtual buttons); no file declared it.
 // Built from ControlMapperPluginSettings, OutputMappingProfile, RoleAssistantDialog and the
 // import/export of RemapperSettingsUI.

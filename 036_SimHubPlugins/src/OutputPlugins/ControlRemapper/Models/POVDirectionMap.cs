@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): one direction of a hat switch as a button; no file
+// Written for the control remapper: one direction of a hat switch as a button; no file
 // declared it. Built from ControllerState.IsPovPressed, ControllerMapping and the mapper assistant.
 using Newtonsoft.Json;
 

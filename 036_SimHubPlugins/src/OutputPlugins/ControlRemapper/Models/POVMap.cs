@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the older per-hat mapping, read from old settings
+// Written for the control remapper: the older per-hat mapping, read from old settings
 // files only (ControllerMapping migrates it into POVDirections); no file declared it.
 using System.Collections.Generic;
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the status of the controller bridge output (its
+// Written for the control remapper: the status of the controller bridge output (its
 // connection and firmware versions); no file declared it. Built from
 // SimHubControllerRemapperBridgeOutput.
 using Newtonsoft.Json;

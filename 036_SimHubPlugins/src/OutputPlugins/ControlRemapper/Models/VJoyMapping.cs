@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the vJoy target of the output and its status; no
+// Written for the control remapper: the vJoy target of the output and its status; no
 // file declared it. Built from RemapperVJoyOutput and ControlMapperPluginSettings.
 using Newtonsoft.Json;
 using PropertyChanged;

@@ -1,4 +1,4 @@
-// Written for the serial dash templates (issue 20): the "clearscreen" item, which drops what was drawn
+// Written for the serial dash templates: the "clearscreen" item, which drops what was drawn
 // before it in the frame (GLCDTemplateParser); no file declared it.
 namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
 {

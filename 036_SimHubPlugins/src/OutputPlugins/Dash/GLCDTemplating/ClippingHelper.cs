@@ -1,4 +1,4 @@
-// Written for the GLCD map item (issue 20): clips a line segment to a rectangle (Liang-Barsky), so map lines
+// Written for the GLCD map item: clips a line segment to a rectangle (Liang-Barsky), so map lines
 // stay inside the item's box; no file declared it.
 using System;
 using System.Drawing;

@@ -1,4 +1,4 @@
-// Written for the serial dash templates (issue 20): the running X/Y shift that GLCDTemplateParser adds to
+// Written for the serial dash templates: the running X/Y shift that GLCDTemplateParser adds to
 // every item it draws (offset items and includes move it, reset-offset items zero it); no file declared it.
 namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
 {

@@ -1,4 +1,4 @@
-// Written for the serial dash templates (issue 20): an item whose X and Y shift the drawing origin of
+// Written for the serial dash templates: an item whose X and Y shift the drawing origin of
 // the items after it (OffsetItem, and GLCDTemplateParser reading one); no file declared it.
 namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
 {

@@ -1,4 +1,4 @@
-// Written for the GLCD map item (issue 20): the recorded track map scaled for the screen and thinned to one
+// Written for the GLCD map item: the recorded track map scaled for the screen and thinned to one
 // point per "density" units, as a searchable tree whose entries link to the previous kept point; no file declared it.
 using System.Collections.Generic;
 using GameReaderCommon;

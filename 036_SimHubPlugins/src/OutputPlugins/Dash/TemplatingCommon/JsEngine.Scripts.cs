@@ -1,4 +1,4 @@
-// Written for the serial dash templates (issue 20): the rest of JsEngine that its callers use (the
+// Written for the serial dash templates: the rest of JsEngine that its callers use (the
 // scripts of the JavaScript extensions parsed once and run on each new engine, and the engines the
 // scoped provider creates); JsEngine lacked them.
 using Acornima.Ast;

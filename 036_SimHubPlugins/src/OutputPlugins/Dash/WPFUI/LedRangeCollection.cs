@@ -1,4 +1,4 @@
-// Written for the led layout editor (issue 20): a named led layout (when it applies, and its ranges),
+// Written for the led layout editor: a named led layout (when it applies, and its ranges),
 // as the editor edits, exports and imports it (.leds JSON); no file declared it.
 using System.Collections.ObjectModel;
 

@@ -1,4 +1,4 @@
-// Written for the lap tracker (issue 22): the start line's look that the map renderers draw; no file declared it.
+// Written for the lap tracker: the start line's look that the map renderers draw; no file declared it.
 using System.Windows.Media;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models

@@ -1,4 +1,4 @@
-// Written for SimHub.Plugins (issue 20): a default colours editor's LED model that reads and writes one entry of a colour
+// Written for SimHub.Plugins: a default colours editor's LED model that reads and writes one entry of a colour
 // list directly (RenvenexRacingWheelDevice edits its profile colours in place with it); no file declared it.
 using System.Collections.Generic;
 using TaltaZa.Extensions;

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): a property that the mapping file does not carry: on
+// Written for the Nextion plugin: a property that the mapping file does not carry: on
 // reading, its value is skipped and a new T stands in its place; it is written as null.
 using System;
 using Newtonsoft.Json;

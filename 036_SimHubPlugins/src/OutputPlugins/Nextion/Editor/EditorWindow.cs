@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the window that a display's settings open over its
+// Written for the Nextion plugin: the window that a display's settings open over its
 // template mapping (DataContext: the NextionMapping); its designed content is not in the repo, so it
 // is the plainest window: the mapping's pages.
 using System.Windows;

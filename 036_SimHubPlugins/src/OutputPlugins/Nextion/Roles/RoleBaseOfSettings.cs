@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the base of the component roles that keep typed settings
+// Written for the Nextion plugin: the base of the component roles that keep typed settings
 // (RoleBase<SettingsType, SettingsEditor> adds their editor): the settings are stored in the mapping
 // file as JSON (IRole.Settings, written by RoleConverter after the role's type name).
 using System.Collections.Generic;

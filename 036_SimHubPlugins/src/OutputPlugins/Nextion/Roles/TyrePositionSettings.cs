@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the settings of the tyre wear role.
+// Written for the Nextion plugin: the settings of the tyre wear role.
 using SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn.Enums;
 
 namespace SimHub.Plugins.OutputPlugins.Nextion.Roles

@@ -1,4 +1,4 @@
-// Written for the Nextion plugin (issue 20): the settings editor of the tyre wear role (its DataContext
+// Written for the Nextion plugin: the settings editor of the tyre wear role (its DataContext
 // is the role): the tyre, the decimals and the unit.
 using System;
 using System.Windows.Controls;

@@ -1,4 +1,4 @@
-// Written for the mapper assistant (issue 20): the shared change notices that AxisMappingModel
+// Written for the mapper assistant: the shared change notices that AxisMappingModel
 // raises (one per property, named as the property); no file declared them.
 using System.ComponentModel;
 

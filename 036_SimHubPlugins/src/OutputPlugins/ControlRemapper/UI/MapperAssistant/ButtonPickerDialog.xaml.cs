@@ -1,4 +1,4 @@
-// Written for the mapper assistant (issue 20): the dialog that MapperAssistantDialog opens to add a
+// Written for the mapper assistant: the dialog that MapperAssistantDialog opens to add a
 // controller input to a role; no file declared it. The next button or hat direction pressed on the
 // controller is added to the role; with AutoNextRole the dialog then waits for the next role's input.
 using System;

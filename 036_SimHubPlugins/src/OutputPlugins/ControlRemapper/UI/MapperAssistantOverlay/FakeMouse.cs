@@ -1,4 +1,4 @@
-// Written for the control remapper (issue 20): the cursor that the overlay window shows, since a
+// Written for the control remapper: the cursor that the overlay window shows, since a
 // window that never takes focus gets no mouse moves; no file declared it. Built from
 // MapperAssistantOverlayWindow (FakeMouse(window), FakeMouseCursorPosition).
 using System;
