@@ -9,7 +9,7 @@ using Xunit;
 namespace SimHub.Tests.VJoyFeeder
 {
     /// <summary>
-    /// Stands in for the data core plugin (written by the data plugins' issue) only by its name, under which the
+    /// Stands in for the data core plugin only by its name, under which the
     /// feeder reads "DataCorePlugin.ExternalScript.VJoyZ".
     /// </summary>
     public class DataCorePlugin
