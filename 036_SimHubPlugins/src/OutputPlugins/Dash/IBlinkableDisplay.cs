@@ -1,5 +1,8 @@
 namespace SimHub.Plugins.OutputPlugins.Dash
 {
+    /// <summary>
+    /// A display that can blink at a set frequency.
+    /// </summary>
     public interface IBlinkableDisplay
     {
         int BlinkFrequency { get; set; }

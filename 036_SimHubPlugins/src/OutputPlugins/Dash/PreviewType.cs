@@ -1,5 +1,8 @@
 namespace SimHub.Plugins.OutputPlugins.Dash
 {
+    /// <summary>
+    /// The display style used when previewing a dashboard.
+    /// </summary>
     public enum PreviewType
     {
         SevSeg,

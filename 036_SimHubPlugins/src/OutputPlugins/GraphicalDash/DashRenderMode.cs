@@ -1,5 +1,8 @@
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 {
+    /// <summary>
+    /// Default is the default value (0) and leaves the renderer choice to settings.
+    /// </summary>
     public enum DashRenderMode
     {
         Default,

@@ -1,5 +1,8 @@
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 {
+    /// <summary>
+    /// Selects which half of a split screen a call acts on.
+    /// </summary>
     public enum RenderTarget
     {
         PrimarySplit,

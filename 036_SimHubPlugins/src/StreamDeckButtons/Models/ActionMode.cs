@@ -1,5 +1,8 @@
 namespace SimHub.Plugins.StreamDeckButtons.Models
 {
+    /// <summary>
+    /// Override replaces the default action.
+    /// </summary>
     public enum ActionMode
     {
         Default,

@@ -1,9 +1,15 @@
 namespace SimHub.Plugins.StreamDeckButtons.Models
 {
+    /// <summary>
+    /// Receives images and text for a button face.
+    /// </summary>
     public interface IStreamDeckButtonHostInterface
     {
-        void ClearImage();
+        /// <summary>
+        /// Image as raw bytes.
+        /// </summary>
         void SetImage(byte[] data);
+        void ClearImage();
         void SetText(string text);
     }
 }

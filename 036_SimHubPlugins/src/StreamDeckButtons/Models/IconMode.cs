@@ -1,5 +1,8 @@
 namespace SimHub.Plugins.StreamDeckButtons.Models
 {
+    /// <summary>
+    /// Override replaces the default icon.
+    /// </summary>
     public enum IconMode
     {
         Default,

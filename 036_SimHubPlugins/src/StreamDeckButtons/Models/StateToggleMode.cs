@@ -1,5 +1,8 @@
 namespace SimHub.Plugins.StreamDeckButtons.Models
 {
+    /// <summary>
+    /// Computed derives the state instead of toggling it on press.
+    /// </summary>
     public enum StateToggleMode
     {
         Press,
