@@ -158,12 +158,12 @@ namespace ACSharedMemory
         {
             // Every delta below needs a previous sample. Without one, all feedback fields keep
             // their defaults.
-            bool flag = this.data.GameRunning && this.data.GameOldData != null;
+            bool hasPreviousSample = this.data.GameRunning && this.data.GameOldData != null;
             FeedbackData feedbackData = new FeedbackData
             {
                 DefaultMaxSpeed = 150
             };
-            if (flag)
+            if (hasPreviousSample)
             {
                 // The game's local velocity axes are reordered and negated into the host's axes.
                 // Index 2 becomes the first component, and indices 0 and 1 are sign-flipped.
@@ -226,8 +226,8 @@ namespace ACSharedMemory
                     {
                         lastKerbTrigger = DateTime.UtcNow;
                     }
-                    bool flag2 = (DateTime.UtcNow - lastKerbTrigger).TotalMilliseconds < 60;
-                    feedbackData.WheelRumble[i] = flag2 ? 1 : 0;
+                    bool kerbRumbleActive = (DateTime.UtcNow - lastKerbTrigger).TotalMilliseconds < 60;
+                    feedbackData.WheelRumble[i] = kerbRumbleActive ? 1 : 0;
                 }
             }
             return feedbackData;
@@ -258,19 +258,19 @@ namespace ACSharedMemory
 
         public override ACEVORawData GetDataSample()
         {
-            object obj = new SPageFilePhysics();
+            object physics = new SPageFilePhysics();
             // Each page is filled from its own memory map independently. The three pages are not
             // read as one consistent snapshot.
-            GameReaderCommon.SharedMemoryHelper.FillSharedMemory(ref obj);
-            object obj2 = new SPageFileGraphicEvo();
-            GameReaderCommon.SharedMemoryHelper.FillSharedMemory(ref obj2);
-            object obj3 = new SPageFileStaticEvo();
-            GameReaderCommon.SharedMemoryHelper.FillSharedMemory(ref obj3);
+            GameReaderCommon.SharedMemoryHelper.FillSharedMemory(ref physics);
+            object graphics = new SPageFileGraphicEvo();
+            GameReaderCommon.SharedMemoryHelper.FillSharedMemory(ref graphics);
+            object staticInfo = new SPageFileStaticEvo();
+            GameReaderCommon.SharedMemoryHelper.FillSharedMemory(ref staticInfo);
             return new ACEVORawData
             {
-                Graphics = (SPageFileGraphicEvo)obj2,
-                Physics = (SPageFilePhysics)obj,
-                StaticInfo = (SPageFileStaticEvo)obj3
+                Graphics = (SPageFileGraphicEvo)graphics,
+                Physics = (SPageFilePhysics)physics,
+                StaticInfo = (SPageFileStaticEvo)staticInfo
             };
         }
 
@@ -824,11 +824,11 @@ namespace ACSharedMemory
         }
         private bool CheckGameRunning()
         {
-            bool flag = base.GetGameProcess() != null;
+            bool isRunning = base.GetGameProcess() != null;
             // Opening is debounced by the reader. When the process or the memory maps are missing,
             // nothing is read and LastData keeps its previous value.
-            flag = flag && base.datareader.TryOpenDebounced();
-            if (!flag)
+            isRunning = isRunning && base.datareader.TryOpenDebounced();
+            if (!isRunning)
             {
                 return false;
             }
@@ -866,9 +866,9 @@ namespace ACSharedMemory
             // The game counts as running only while the physics packet id has changed within the
             // last 2 seconds. A mapped file that is still open but no longer updated therefore
             // reads as not running after 2 seconds.
-            flag = flag && this.lastPacketIdChange > DateTime.UtcNow.AddSeconds(-2);
+            isRunning = isRunning && this.lastPacketIdChange > DateTime.UtcNow.AddSeconds(-2);
             // AC_OFF marks the session as not running even when packets are still changing.
-            return flag && LastData.Graphics.status != ACEVO_STATUS.AC_OFF;
+            return isRunning && LastData.Graphics.status != ACEVO_STATUS.AC_OFF;
         }
 
         protected override double GD_Handbrake()
