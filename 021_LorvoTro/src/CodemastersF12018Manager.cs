@@ -65,10 +65,10 @@ namespace LorvoTro
 
         public override F12018TelemetryContainerEx GetDataSample()
         {
-            var d = new F12018TelemetryContainerEx();
-            object o = d;
-            SharedMemoryHelper.FillSharedMemory(ref o);
-            return d;
+            var sample = new F12018TelemetryContainerEx();
+            object boxedSample = sample;
+            SharedMemoryHelper.FillSharedMemory(ref boxedSample);
+            return sample;
         }
 
         public override bool IsGameInRace()

@@ -104,8 +104,8 @@ namespace LorvoTro
         public override F12019.Packets.F12019TelemetryContainerEx GetDataSample()
         {
             var ret = new F12019.Packets.F12019TelemetryContainerEx();
-            object z = ret;
-            SharedMemoryHelper.FillSharedMemory(ref z);
+            object boxedSample = ret;
+            SharedMemoryHelper.FillSharedMemory(ref boxedSample);
 
             return ret;
         }

@@ -104,8 +104,8 @@ namespace LorvoTro
         public override F12020.Packets.F12020TelemetryContainerEx GetDataSample()
         {
             var ret = new F12020.Packets.F12020TelemetryContainerEx();
-            object z = ret;
-            SharedMemoryHelper.FillSharedMemory(ref z);
+            object boxedSample = ret;
+            SharedMemoryHelper.FillSharedMemory(ref boxedSample);
 
             return ret;
         }

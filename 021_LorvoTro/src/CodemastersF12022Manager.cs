@@ -67,10 +67,10 @@ namespace LorvoTro
         public override F12022TelemetryContainerEx GetDataSample()
         {
             F12022TelemetryContainerEx sample = new F12022TelemetryContainerEx();
-            object psample = sample;
+            object boxedSample = sample;
             // The sample is boxed so that FillSharedMemory can fill it through the ref parameter.
             // The boxed copy is what gets filled.
-            SharedMemoryHelper.FillSharedMemory(ref psample);
+            SharedMemoryHelper.FillSharedMemory(ref boxedSample);
             return sample;
         }
         public override bool IsGameInRace()

@@ -106,8 +106,8 @@ namespace LorvoTro
             // The sample is boxed so the helper can fill it by ref as an object. The same boxed
             // instance is then returned through dataSample only if the container is a reference
             // type.
-            object ost = dataSample;
-            SharedMemoryHelper.FillSharedMemory(ref ost);
+            object boxedSample = dataSample;
+            SharedMemoryHelper.FillSharedMemory(ref boxedSample);
 
             return dataSample;
         }
