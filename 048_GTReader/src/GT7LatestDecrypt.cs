@@ -33,8 +33,8 @@ namespace GTReader
 
         public static byte[] GetIV(byte[] source, uint mask)
         {
-            uint num = BitConverter.ToUInt32(source, 0x40);
-            return BitConverter.GetBytes(num ^ mask).Concat(BitConverter.GetBytes(num)).ToArray();
+            uint nonce = BitConverter.ToUInt32(source, 0x40);
+            return BitConverter.GetBytes(nonce ^ mask).Concat(BitConverter.GetBytes(nonce)).ToArray();
         }
 
         /// <summary>
