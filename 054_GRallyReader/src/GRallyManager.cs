@@ -73,10 +73,10 @@ namespace GRallyReader
         /// </summary>
         protected override double GD_TrackPositionPercent()
         {
-            double num = GD_TrackLength();
-            if (num > 0.0)
+            double trackLength = GD_TrackLength();
+            if (trackLength > 0.0)
             {
-                return base.NewData.Raw.mDistDone / num;
+                return base.NewData.Raw.mDistDone / trackLength;
             }
             return -1.0;
         }
