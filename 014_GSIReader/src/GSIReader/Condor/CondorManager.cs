@@ -111,9 +111,9 @@ namespace GSIReader.Condor
         {
             // Ground contact counting needs both the old and the new sample, so it runs only when
             // both exist and the game is running.
-            var g = data.GameRunning && data.GameOldData != null && data.GameNewData != null;
+            var hasBothSamples = data.GameRunning && data.GameOldData != null && data.GameNewData != null;
 
-            var r = new FeedbackData()
+            var feedbackData = new FeedbackData()
             {
                 DefaultMaxSpeed = 200,
             };
@@ -121,17 +121,17 @@ namespace GSIReader.Condor
 
             // This reads GameNewData before the null check below, so it assumes a new sample is
             // present whenever feedback is requested.
-            r.FlightIsOnGround = data.GameNewData.Raw.wheelheight <= 0;
+            feedbackData.FlightIsOnGround = data.GameNewData.Raw.wheelheight <= 0;
             // Z is flipped so that the local up axis matches the host's vertical convention.
-            r.LocalVelocity = new LocalVelocity(localVelocity.X, localVelocity.Y, -localVelocity.Z);
+            feedbackData.LocalVelocity = new LocalVelocity(localVelocity.X, localVelocity.Y, -localVelocity.Z);
 
-            if (g)
+            if (hasBothSamples)
             {
-                r.FlightGroundContactsCount = lastContactscount;
+                feedbackData.FlightGroundContactsCount = lastContactscount;
                 // A contact counts only on the transition from airborne to wheel height at or
                 // below zero, so rolling on the ground does not keep incrementing it.
-                r.FlightGroundContactsCount += (data.GameNewData.Raw.wheelheight <= 0 && data.GameOldData.Raw.wheelheight > 0) ? 1 : 0;
-                lastContactscount = r.FlightGroundContactsCount;
+                feedbackData.FlightGroundContactsCount += (data.GameNewData.Raw.wheelheight <= 0 && data.GameOldData.Raw.wheelheight > 0) ? 1 : 0;
+                lastContactscount = feedbackData.FlightGroundContactsCount;
             }
             else
             {
@@ -139,7 +139,7 @@ namespace GSIReader.Condor
                 lastContactscount = 0;
             }
 
-            return r;
+            return feedbackData;
         }
 
         public CondorManager()

@@ -98,34 +98,34 @@ namespace GSIReader.EpicRollerCoasters
         }
         protected override FeedbackData GD_FeedbackData()
         {
-            var g = data.GameRunning && data.GameOldData != null && data.GameNewData != null;
+            var hasBothSamples = data.GameRunning && data.GameOldData != null && data.GameNewData != null;
 
-            var r = new FeedbackData()
+            var feedbackData = new FeedbackData()
             {
                 DefaultMaxSpeed = 200,
             };
 
-            if (g)
+            if (hasBothSamples)
             {
                 // Roll velocity from 0 to ±0.2 scales vibration from half to full strength on one
                 // side, clamped; rolling one way boosts indices 0 and 2, the other way boosts
                 // indices 1 and 3.
-                var mf = 0.2;
-                r.SuspensionVelocity[0] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, -mf, 0.5, 1, true);
-                r.SuspensionVelocity[2] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, -mf, 0.5, 1, true);
+                var fullStrengthRollVelocity = 0.2;
+                feedbackData.SuspensionVelocity[0] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, -fullStrengthRollVelocity, 0.5, 1, true);
+                feedbackData.SuspensionVelocity[2] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, -fullStrengthRollVelocity, 0.5, 1, true);
 
-                r.SuspensionVelocity[1] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, mf, 0.5, 1, true);
-                r.SuspensionVelocity[3] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, mf, 0.5, 1, true);
+                feedbackData.SuspensionVelocity[1] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, fullStrengthRollVelocity, 0.5, 1, true);
+                feedbackData.SuspensionVelocity[3] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, fullStrengthRollVelocity, 0.5, 1, true);
 
-                r.SuspensionVelocityMs[0] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, -mf, 0.5, 1, true);
-                r.SuspensionVelocityMs[2] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, -mf, 0.5, 1, true);
+                feedbackData.SuspensionVelocityMs[0] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, -fullStrengthRollVelocity, 0.5, 1, true);
+                feedbackData.SuspensionVelocityMs[2] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, -fullStrengthRollVelocity, 0.5, 1, true);
 
-                r.SuspensionVelocityMs[1] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, mf, 0.5, 1, true);
-                r.SuspensionVelocityMs[3] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, mf, 0.5, 1, true);
+                feedbackData.SuspensionVelocityMs[1] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, fullStrengthRollVelocity, 0.5, 1, true);
+                feedbackData.SuspensionVelocityMs[3] = NewData.Raw.vibrationIntensity * MathExtensions.Map(NewData.Raw.rollVel, 0, fullStrengthRollVelocity, 0.5, 1, true);
 
             }
 
-            return r;
+            return feedbackData;
         }
         public EpicRollerCoastersManager()
         {
