@@ -164,8 +164,8 @@ namespace GSIReader.FlightSimulator
                 fd.FlightGroundContactsCount += (data.GameOldData.Raw.RightGear == 0 && data.GameNewData.Raw.RightGear > 0) ? 1 : 0;
                 lastContactscount = (int)fd.FlightGroundContactsCount;
 
-                double[] telePos = new double[3] { data.GameOldData.Raw.NoseGear, data.GameOldData.Raw.LeftGear, data.GameOldData.Raw.RightGear };
-                double[] telePos2 = new double[3] { data.GameNewData.Raw.NoseGear, data.GameNewData.Raw.LeftGear, data.GameNewData.Raw.RightGear };
+                double[] oldGearPositions = new double[3] { data.GameOldData.Raw.NoseGear, data.GameOldData.Raw.LeftGear, data.GameOldData.Raw.RightGear };
+                double[] newGearPositions = new double[3] { data.GameNewData.Raw.NoseGear, data.GameNewData.Raw.LeftGear, data.GameNewData.Raw.RightGear };
                 // Packet times are in milliseconds. Equal or out-of-order packets skip the
                 // division entirely.
                 var diftime = (NewData.Raw.PacketTime - OldData.Raw.PacketTime) / 1000D;
@@ -173,20 +173,20 @@ namespace GSIReader.FlightSimulator
                 {
                     // The old value minus the new, divided by 100 and then by seconds; for example
                     // 40 to 20 over 0.02 s gives 10.
-                    var v = (telePos[0] - telePos2[0]) / 100D / diftime;
-                    var v2 = (telePos[1] - telePos2[1]) / 100D / diftime;
-                    var v3 = (telePos[2] - telePos2[2]) / 100D / diftime;
+                    var noseGearVelocity = (oldGearPositions[0] - newGearPositions[0]) / 100D / diftime;
+                    var leftGearVelocity = (oldGearPositions[1] - newGearPositions[1]) / 100D / diftime;
+                    var rightGearVelocity = (oldGearPositions[2] - newGearPositions[2]) / 100D / diftime;
 
                     // Indices 0 and 2 average nose and left gear; indices 1 and 3 average nose and
                     // right gear.
-                    fd.SuspensionVelocityMs[0] = (v + v2) / 2;
-                    fd.SuspensionVelocityMs[1] = (v + v3) / 2;
-                    fd.SuspensionVelocityMs[2] = (v + v2) / 2;
-                    fd.SuspensionVelocityMs[3] = (v + v3) / 2;
-                    fd.SuspensionVelocity[0] = (v + v2) / 2;
-                    fd.SuspensionVelocity[1] = (v + v3) / 2;
-                    fd.SuspensionVelocity[2] = (v + v2) / 2;
-                    fd.SuspensionVelocity[3] = (v + v3) / 2;
+                    fd.SuspensionVelocityMs[0] = (noseGearVelocity + leftGearVelocity) / 2;
+                    fd.SuspensionVelocityMs[1] = (noseGearVelocity + rightGearVelocity) / 2;
+                    fd.SuspensionVelocityMs[2] = (noseGearVelocity + leftGearVelocity) / 2;
+                    fd.SuspensionVelocityMs[3] = (noseGearVelocity + rightGearVelocity) / 2;
+                    fd.SuspensionVelocity[0] = (noseGearVelocity + leftGearVelocity) / 2;
+                    fd.SuspensionVelocity[1] = (noseGearVelocity + rightGearVelocity) / 2;
+                    fd.SuspensionVelocity[2] = (noseGearVelocity + leftGearVelocity) / 2;
+                    fd.SuspensionVelocity[3] = (noseGearVelocity + rightGearVelocity) / 2;
                     fd.SuspensionVelocityMsMotionRatio = 5;
                 }
             }
