@@ -268,9 +268,9 @@ namespace IRacingReader
             EnsureTelemetryTypes(JToken.Parse(value.Telemetry) as JContainer);
             // Must run after EnsureTelemetryTypes; the raw string is parsed twice on purpose.
             var tele = JsonConvert.DeserializeObject(value.Telemetry, new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto, NullValueHandling = NullValueHandling.Ignore });            
-            var t1 = (Dictionary<string, object>)tele;
-            var t = new Telemetry(t1.Count);
-            foreach (var item in t1)
+            var telemetryValues = (Dictionary<string, object>)tele;
+            var t = new Telemetry(telemetryValues.Count);
+            foreach (var item in telemetryValues)
             {
                 PropertyInfo prop = null;
                 this.props.TryGetValue(item.Key, out prop);
