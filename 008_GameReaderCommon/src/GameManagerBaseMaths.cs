@@ -29,7 +29,7 @@ namespace GameReaderCommon
 
         public static double Distance(double[] a, double[] b)
         {
-            return (double)Math.Sqrt(Math.Pow(b[0] - a[0], 2) + Math.Pow(b[1] - a[1], 2) + Math.Pow(b[2] - a[2], 2));
+            return Math.Sqrt(Math.Pow(b[0] - a[0], 2) + Math.Pow(b[1] - a[1], 2) + Math.Pow(b[2] - a[2], 2));
         }
         /// <summary>
         /// Zero, negative and null all turn into null, so a missing time can be told apart from a

@@ -105,7 +105,7 @@ namespace RenbeLia.GTR2IW{
         {
             // In this data, mLapDist on the scoring info is the track length, while on a vehicle
             // it is that car's distance along the lap.
-            return (double)NewData.Raw.Data.mLapDist;
+            return NewData.Raw.Data.mLapDist;
         }
 
         protected override double GD_TrackPositionPercent()
@@ -113,7 +113,7 @@ namespace RenbeLia.GTR2IW{
             // Returns -1 when the track length is unknown, instead of dividing by zero.
             return NewData.Raw.Data.mLapDist > 0
                 ? NewData.Raw.CurrentPlayer.mLapDist / NewData.Raw.Data.mLapDist
-                : (double)(-1);
+                : -1;
         }
 
         protected override WrapV2 Serialize(ref WrapV2 value)

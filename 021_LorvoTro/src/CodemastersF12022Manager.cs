@@ -637,7 +637,7 @@ namespace LorvoTro
         /// </summary>
         private float GetBestLapTimeMS(int carIdx)
         {
-            var sessionHistoryData = NewData.Raw.PacketSessionHistoryData.GetValueOrDefault(carIdx, new PacketSessionHistoryData { m_bestLapTimeLapNum = (byte)255 });
+            var sessionHistoryData = NewData.Raw.PacketSessionHistoryData.GetValueOrDefault(carIdx, new PacketSessionHistoryData { m_bestLapTimeLapNum = 255 });
             if (sessionHistoryData.m_lapHistoryData != null && sessionHistoryData.m_bestLapTimeLapNum > 0 && sessionHistoryData.m_lapHistoryData.Length > sessionHistoryData.m_bestLapTimeLapNum)
             {
                 return sessionHistoryData.m_lapHistoryData[sessionHistoryData.m_bestLapTimeLapNum - 1].m_lapTimeInMS;

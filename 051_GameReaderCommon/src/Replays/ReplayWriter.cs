@@ -61,7 +61,7 @@ namespace GameReaderCommon.Replays
                     fileStream.WriteByte(0);
 
                     //Index position
-                    fileStream.Write(BitConverter.GetBytes((int)10000), 0, 4);
+                    fileStream.Write(BitConverter.GetBytes(10000), 0, 4);
 
                     //We initialize fileStream with 10000 null bytes for future uses
                     fileStream.Write(new byte[10000], 0, 10000);

@@ -165,7 +165,7 @@ namespace PCarsSharedMemory.AMS2
         {
             // Brake bias is reported from the other axle's side: a raw 0.42 gives 58.0, rounded to
             // one decimal.
-            return Math.Round((double)(100f - this.NewData.Raw.mBrakeBias * 100f), 1);
+            return Math.Round(100f - this.NewData.Raw.mBrakeBias * 100f, 1);
         }
 
         protected override double GD_BrakeTemperatureFrontLeft()

@@ -83,7 +83,7 @@ namespace GSIReader.Fernbus.Models
 
         public static double Distance(Location a, Location b)
         {
-            return (double)Math.Sqrt(Math.Pow((b.X - a.X), 2) + Math.Pow((b.Y - a.Y), 2) + Math.Pow((b.Z - a.Z), 2));
+            return Math.Sqrt(Math.Pow((b.X - a.X), 2) + Math.Pow((b.Y - a.Y), 2) + Math.Pow((b.Z - a.Z), 2));
         }
     }
 }
