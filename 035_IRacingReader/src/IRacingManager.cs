@@ -73,7 +73,7 @@ namespace IRacingReader
             LastKnownOpponentSpeed.Clear();
         }
 
-        private ICarsReader.CoordinatesCreator cc = new ICarsReader.CoordinatesCreator();
+        private ICarsReader.CoordinatesCreator coordinatesCreator = new ICarsReader.CoordinatesCreator();
 
         protected override double GD_Handbrake()
         {
@@ -1087,7 +1087,7 @@ namespace IRacingReader
             if (!res)
             {
                 lastData = null;
-                cc.Clear();
+                coordinatesCreator.Clear();
                 lastSampleIntegrityCheck = DateTime.MinValue;
             }
             return res;
@@ -1106,7 +1106,7 @@ namespace IRacingReader
             UpdateSampleData();
             // The coordinate history is keyed by track and layout. Each sample adds the current
             // lap position with heading, distance, sector, lap count and pit state.
-            cc.AddPoint(GD_TrackName(), GD_TrackConfig(),
+            coordinatesCreator.AddPoint(GD_TrackName(), GD_TrackConfig(),
                 Convert.ToSingle(((Dictionary<string, object>)NewData.Raw.Telemetry)["LapDistPct"]),
                 NewData.Raw.Telemetry.YawNorth, NewData.Raw.Telemetry.LapDist, NewData.Raw.Telemetry.RaceLapSector.Sector,
                 NewData.Raw.Telemetry.LapCompleted, NewData.Raw.Telemetry.OnPitRoad);
@@ -1114,7 +1114,7 @@ namespace IRacingReader
 
         protected override double[] GD_RelativeCarCoordinates()
         {
-            return cc?.lastPoint?.Value;
+            return coordinatesCreator?.lastPoint?.Value;
         }
 
         /// <summary>

@@ -1225,7 +1225,7 @@ namespace IRacingReader
                 ignitionSkip = 9999;
                 engineStartedSkip = 9999;
                 lastData = null;
-                cc.Clear();
+                coordinatesCreator.Clear();
                 this.ResetGearRatios();
                 lastSampleIntegrityCheck = DateTime.MinValue;
             }
@@ -1238,7 +1238,7 @@ namespace IRacingReader
 
         private int ignitionSkip = 9999;
         private int engineStartedSkip = 9999;
-        private CoordinatesCreator cc = new CoordinatesCreator();
+        private CoordinatesCreator coordinatesCreator = new CoordinatesCreator();
         private bool ignitionOn;
         private bool engineStarted;
 
@@ -1312,8 +1312,8 @@ namespace IRacingReader
 
             var angleMax = GetTValue(NewData.Raw.Telemetry, "SteeringWheelAngleMax");
             var TrackSurface = GetTValue(NewData.Raw.Telemetry, "PlayerTrackSurface"); 
-            cc.AddPoint(this.GD_TrackName(), this.GD_TrackConfig(), Convert.ToSingle(this.NewData.Raw.Telemetry["LapDistPct"]), this.NewData.Raw.Telemetry.YawNorth, this.NewData.Raw.Telemetry.LapDist, this.NewData.Raw.Telemetry.RaceLapSector.Sector, this.NewData.Raw.Telemetry.LapCompleted, this.NewData.Raw.Telemetry.OnPitRoad, this.data.GameNewData.Raw.Telemetry.Pitch);
-            NewData.Raw.Telemetry["EstimatedLapAltitude"] = cc.GetLatestPoint()?.Value?[1];
+            coordinatesCreator.AddPoint(this.GD_TrackName(), this.GD_TrackConfig(), Convert.ToSingle(this.NewData.Raw.Telemetry["LapDistPct"]), this.NewData.Raw.Telemetry.YawNorth, this.NewData.Raw.Telemetry.LapDist, this.NewData.Raw.Telemetry.RaceLapSector.Sector, this.NewData.Raw.Telemetry.LapCompleted, this.NewData.Raw.Telemetry.OnPitRoad, this.data.GameNewData.Raw.Telemetry.Pitch);
+            NewData.Raw.Telemetry["EstimatedLapAltitude"] = coordinatesCreator.GetLatestPoint()?.Value?[1];
 
             // Ignition latches off only after more than 5 consecutive samples with zero voltage,
             // to debounce brief voltage drops. The counter starts at 9999, so the state is off
@@ -1360,7 +1360,7 @@ namespace IRacingReader
 
         protected override double[] GD_RelativeCarCoordinates()
         {
-            return cc?.lastPoint?.Value;
+            return coordinatesCreator?.lastPoint?.Value;
         }
 
         protected override DataSampleStorage Serialize(ref DataSampleEx value)
