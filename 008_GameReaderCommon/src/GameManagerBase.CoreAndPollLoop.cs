@@ -1766,14 +1766,14 @@ namespace GameReaderCommon
                     persist.StintOdo += kmh;
 
                     var cons = new OdoData() { fuel = data.NewData.FuelRaw, odo = persist.SessionOdo, time = data.OldData.PacketTime };
-                    Cons.Enqueue(cons);
+                    odoSamples.Enqueue(cons);
                     // Consumption is measured over a window of about 10 seconds of samples.
-                    while (Cons.Count > 0 && (data.OldData.PacketTime - Cons.Peek().time).TotalSeconds > 10)
+                    while (odoSamples.Count > 0 && (data.OldData.PacketTime - odoSamples.Peek().time).TotalSeconds > 10)
                     {
-                        Cons.Dequeue();
+                        odoSamples.Dequeue();
                     }
 
-                    var compareto = Cons.First();
+                    var compareto = odoSamples.First();
                     var deltakm = cons.odo - compareto.odo;
                     var deltafuel = -(cons.fuel - compareto.fuel);
                     // Only shown while both distance and fuel drop are positive, so refuelling or

@@ -33,7 +33,7 @@ namespace GameReaderCommon
         private object ReplayLock = new object();
         private TimerHelperRequest timerHelperRequest = new TimerHelperRequest();
         private AlertManager lowFuelAlertManager = new AlertManager();
-        private Queue<OdoData> Cons = new Queue<OdoData>();
+        private Queue<OdoData> odoSamples = new Queue<OdoData>();
         private TimeLimiter GreenLimiter = new TimeLimiter();
         private ReplayMetadata ReplayMetadata = new ReplayMetadata();
         #endregion

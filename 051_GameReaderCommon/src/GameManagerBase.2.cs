@@ -1058,14 +1058,14 @@ namespace GameReaderCommon
                     this.persist.SessionOdo += odopart;
                     this.persist.StintOdo += odopart;
                     var q = new OdoData() { fuel = data.NewData.FuelRaw, odo = persist.SessionOdo, time = data.OldData.PacketTime };
-                    Cons.Enqueue(q);
+                    odoSamples.Enqueue(q);
                     // Keeps about 20 s of distance and fuel samples; consumption is measured over
                     // that window to smooth frame noise.
-                    while (Cons.Count > 0 && (data.OldData.PacketTime - Cons.Peek().time).TotalSeconds > 20)
+                    while (odoSamples.Count > 0 && (data.OldData.PacketTime - odoSamples.Peek().time).TotalSeconds > 20)
                     {
-                        Cons.Dequeue();
+                        odoSamples.Dequeue();
                     }
-                    var old = Cons.First();
+                    var old = odoSamples.First();
                     var odovariation = q.odo - old.odo;
                     var fuelvariation = -(q.fuel - old.fuel);
                     var tv = q.time - old.time;
@@ -1524,7 +1524,7 @@ namespace GameReaderCommon
         bool enabled = false;
         string gameName;
         string readerSubcode;
-        Queue<OdoData> Cons = new Queue<OdoData>();
+        Queue<OdoData> odoSamples = new Queue<OdoData>();
         TimeLimiter GreenLimiter = new TimeLimiter();
         string[] processes = new string[] { };
         DateTime lastCheck = new DateTime();
