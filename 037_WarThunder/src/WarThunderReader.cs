@@ -25,7 +25,7 @@ namespace WarThunder
 		private HeaveEstimator _heave = new HeaveEstimator(0.25, 0.20, 0.15);
 		private double heave = 0;
 
-		private ForwardSpeedYawAccelEstimator _xy = new ForwardSpeedYawAccelEstimator(0.2, 0.1, 0.15, 0.15);
+		private ForwardSpeedYawAccelEstimator _accelerationEstimator = new ForwardSpeedYawAccelEstimator(0.2, 0.1, 0.15, 0.15);
 		
 		private DateTime lastActivity = DateTime.UtcNow;
 		
@@ -81,7 +81,7 @@ namespace WarThunder
 		[NotAvailable]
 		protected override double? GD_AccelerationSway()
 		{
-			return _xy.SwayMs2;
+			return _accelerationEstimator.SwayMs2;
 		}
 
 		[NotAvailable]
@@ -96,7 +96,7 @@ namespace WarThunder
 		protected override double? GD_AccelerationSurge()
 		{
 			// The sign is flipped to match the host's surge direction.
-			return -_xy.SurgeMs2;
+			return -_accelerationEstimator.SurgeMs2;
 		}
 
 		protected override double GD_OrientationPitch()
@@ -285,8 +285,8 @@ namespace WarThunder
 				NewData.Raw.Indicators.aviahorizon_pitch,
 				NewData.Raw.Indicators.aviahorizon_roll);
 
-			_xy = _xy ?? new ForwardSpeedYawAccelEstimator(0.2, 0.1, 0.15, 0.15);
-			_xy.Update(NewData.Raw.Indicators.speed_01, yawDeg);
+			_accelerationEstimator = _accelerationEstimator ?? new ForwardSpeedYawAccelEstimator(0.2, 0.1, 0.15, 0.15);
+			_accelerationEstimator.Update(NewData.Raw.Indicators.speed_01, yawDeg);
 		}
 
 		protected override double GD_SpeedKmh()
