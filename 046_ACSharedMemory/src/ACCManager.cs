@@ -309,7 +309,7 @@ namespace ACSharedMemory
             ) * 3.6;
         }
 
-        private KerbDetector kd = new KerbDetector();
+        private KerbDetector kerbDetector = new KerbDetector();
 
         /// <summary>
         /// Most fields are derived from the difference between two frames, so they are filled only
@@ -380,12 +380,12 @@ namespace ACSharedMemory
                     d.WheelRumble[i] = val ? 1 : 0;
 
                 }
-                kd.AddSample(d);
+                kerbDetector.AddSample(d);
                 for (int i = 0; i < 4; i++)
                 {
                     if (GD_SpeedKmh() > 1)
                     {
-                        var res = kd.Analyse(i);
+                        var res = kerbDetector.Analyse(i);
                         // Detector output is normalised by speed: x / speed / 10 × 1000 equals x ×
                         // 100 / speed. For example, an amplitude of 0.3 at 50 km/h gives 0.6.
                         d.directionchanges[i] = (res.DirectionChanges / GD_SpeedKmh()) / 10 * 1000;
