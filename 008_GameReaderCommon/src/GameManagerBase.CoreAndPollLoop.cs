@@ -1761,28 +1761,28 @@ namespace GameReaderCommon
                 {
                     // Mean speed times hours times 1000 gives metres; example: 180 km/h for 0.1 s
                     // adds 5 m.
-                    var kmh = (data.OldData.SpeedKmh + data.NewData.SpeedKmh) / 2.0 * (data.NewData.PacketTime - data.OldData.PacketTime).TotalHours * 1000;
-                    persist.SessionOdo += kmh;
-                    persist.StintOdo += kmh;
+                    var distanceMeters = (data.OldData.SpeedKmh + data.NewData.SpeedKmh) / 2.0 * (data.NewData.PacketTime - data.OldData.PacketTime).TotalHours * 1000;
+                    persist.SessionOdo += distanceMeters;
+                    persist.StintOdo += distanceMeters;
 
-                    var cons = new OdoData() { fuel = data.NewData.FuelRaw, odo = persist.SessionOdo, time = data.OldData.PacketTime };
-                    odoSamples.Enqueue(cons);
+                    var odoSample = new OdoData() { fuel = data.NewData.FuelRaw, odo = persist.SessionOdo, time = data.OldData.PacketTime };
+                    odoSamples.Enqueue(odoSample);
                     // Consumption is measured over a window of about 10 seconds of samples.
                     while (odoSamples.Count > 0 && (data.OldData.PacketTime - odoSamples.Peek().time).TotalSeconds > 10)
                     {
                         odoSamples.Dequeue();
                     }
 
-                    var compareto = odoSamples.First();
-                    var deltakm = cons.odo - compareto.odo;
-                    var deltafuel = -(cons.fuel - compareto.fuel);
+                    var oldestSample = odoSamples.First();
+                    var deltaMeters = odoSample.odo - oldestSample.odo;
+                    var deltafuel = -(odoSample.fuel - oldestSample.fuel);
                     // Only shown while both distance and fuel drop are positive, so refuelling or
                     // standing still gives no value.
-                    if (deltakm > 0 && deltafuel > 0)
+                    if (deltaMeters > 0 && deltafuel > 0)
                     {
 
                         // Example: 0.05 L over 200 m gives 25 L/100 km.
-                        data.NewData.InstantConsumption_L100KM = (deltafuel / deltakm * 1000 * 100);
+                        data.NewData.InstantConsumption_L100KM = (deltafuel / deltaMeters * 1000 * 100);
                         data.NewData.InstantConsumption_MPG_UK = 454.60900000000004 / (1.609344 * data.NewData.InstantConsumption_L100KM);
                         data.NewData.InstantConsumption_MPG_US = 378.5411784 / (1.609344 * data.NewData.InstantConsumption_L100KM);
                     }
