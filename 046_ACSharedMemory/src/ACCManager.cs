@@ -376,8 +376,8 @@ namespace ACSharedMemory
                     {
                         lastKerbTrigger = DateTime.UtcNow;
                     }
-                    var val = (DateTime.UtcNow - lastKerbTrigger).TotalMilliseconds < 60;
-                    d.WheelRumble[i] = val ? 1 : 0;
+                    var kerbRumbleActive = (DateTime.UtcNow - lastKerbTrigger).TotalMilliseconds < 60;
+                    d.WheelRumble[i] = kerbRumbleActive ? 1 : 0;
 
                 }
                 kerbDetector.AddSample(d);
