@@ -786,7 +786,7 @@ namespace IRacingReader
 
                 // The opponent from the previous sample is matched by display name, not CarIdx.
                 var oldop = OldData?.Opponents?.FirstOrDefault(j => j.Name == driverInfo.UserName) as IRacingOpponent;
-                var gt = NewData.Raw.Telemetry.SessionTime;
+                var sessionTime = NewData.Raw.Telemetry.SessionTime;
                 var op = new IRacingOpponent() { CarName = driverInfo.CarScreenName, CarClass = driverInfo.CarClassShortName,
                     CarClassID = $"{driverInfo.CarClassID}",
                     IsPlayer = driverInfo.CarIdx == GetPlayerCarIDX(),
@@ -803,7 +803,7 @@ namespace IRacingReader
                     TrackPositionPercent = this.NewData.Raw.Telemetry.CarIdxLapDistPct.ItemAtIndexOrDefault((int)driverInfo.CarIdx),
                     LastLapTime = TimeSpan.FromSeconds(rp?.LastTime ?? 0),
                     Speed = GetCarIdxSpeed(driverInfo.CarIdx),
-                    refTime = gt,
+                    refTime = sessionTime,
                     CarClassColor = driverInfo.CarClassColor?.ToUpper()?.Replace("0X" , "#"),
                     ClubName = driverInfo.ClubName,
                     LicenceString = driverInfo.LicString,
@@ -816,7 +816,7 @@ namespace IRacingReader
                 // With no LapStart yet, CurrentLapTime stays zero until the first observed line
                 // crossing sets one.
                 if (op.LapStart.HasValue)
-                    op.CurrentLapTime = TimeSpan.FromSeconds(gt - op.LapStart.Value);
+                    op.CurrentLapTime = TimeSpan.FromSeconds(sessionTime - op.LapStart.Value);
                 else
                     op.CurrentLapTime = TimeSpan.Zero;
                 op.LastLapSectorTimes = oldop?.LastLapSectorTimes ?? new SectorTimes();
@@ -884,7 +884,7 @@ namespace IRacingReader
                                 op.LastLapSectorTimes = op.CurrentLapSectorTimes;
                                 op.LastLapSectorTimes.SectorsCount = NewData.Raw.SessionData.SplitTimeInfo.Sectors.Count();
                                 op.PastSectorTimes.Add(op.LastLapSectorTimes);
-                                op.LapStart = gt - timeUndershoot;
+                                op.LapStart = sessionTime - timeUndershoot;
                             }
                             else
                             {
@@ -892,10 +892,10 @@ namespace IRacingReader
                                 // elapsed scaled by lap fraction covered across the wrap, so the
                                 // next lap's CurrentLapTime starts from an estimate rather than
                                 // null.
-                                op.LapStart = gt - (gt - oldop.refTime) * ((1 + NormalizeTrackPosition(op.TrackPositionPercent.Value)) - NormalizeTrackPosition(oldop.TrackPositionPercent.Value));
+                                op.LapStart = sessionTime - (sessionTime - oldop.refTime) * ((1 + NormalizeTrackPosition(op.TrackPositionPercent.Value)) - NormalizeTrackPosition(oldop.TrackPositionPercent.Value));
                             }
                             op.CurrentLapSectorTimes = new SectorTimes() { SectorsCount = NewData.Raw.SessionData.SplitTimeInfo.Sectors.Count()};
-                            op.CurrentLapTime = TimeSpan.FromSeconds(gt - op.LapStart.Value);
+                            op.CurrentLapTime = TimeSpan.FromSeconds(sessionTime - op.LapStart.Value);
                         }
                     }
 
