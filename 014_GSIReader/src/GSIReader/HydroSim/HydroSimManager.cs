@@ -387,31 +387,31 @@ namespace GSIReader.HydroSim
         {
             // Only the first driverCount entries are valid, and they are sorted by race position
             // before being mapped.
-            var teams = NewData.Raw.Timing.drivers.Take(NewData.Raw.Timing.driverCount).OrderBy(i => i.position).Select(i =>
+            var opponents = NewData.Raw.Timing.drivers.Take(NewData.Raw.Timing.driverCount).OrderBy(i => i.position).Select(i =>
             {
-                var bc = new Opponent();
-                bc.Name = i.name;
-                bc.Id = i.connectionId.ToString();
-                bc.CarName = i.boatClass;
-                bc.IsPlayer = i.isLocalPlayer;
-                bc.Coordinates = new[] { i.worldPosition.x, i.worldPosition.y, i.worldPosition.z };
-                bc.Position = i.position;
-                bc.CarClass = i.boatClass;
-                bc.Name = i.name;
-                bc.TeamName = i.team;
-                bc.CarNumber = i.number;
-                bc.BestLapTime = TimeSpanFromSeconds(i.bestLapTime);
-                bc.LastLapTime = TimeSpanFromSeconds(i.lastLapTime);
-                bc.IsConnected = i.state == 1;
-                bc.CurrentLap = i.lap;
-                bc.TrackPositionPercent = i.normalizedDistance;
-                bc.GaptoLeader = i.gapLeader;
+                var opponent = new Opponent();
+                opponent.Name = i.name;
+                opponent.Id = i.connectionId.ToString();
+                opponent.CarName = i.boatClass;
+                opponent.IsPlayer = i.isLocalPlayer;
+                opponent.Coordinates = new[] { i.worldPosition.x, i.worldPosition.y, i.worldPosition.z };
+                opponent.Position = i.position;
+                opponent.CarClass = i.boatClass;
+                opponent.Name = i.name;
+                opponent.TeamName = i.team;
+                opponent.CarNumber = i.number;
+                opponent.BestLapTime = TimeSpanFromSeconds(i.bestLapTime);
+                opponent.LastLapTime = TimeSpanFromSeconds(i.lastLapTime);
+                opponent.IsConnected = i.state == 1;
+                opponent.CurrentLap = i.lap;
+                opponent.TrackPositionPercent = i.normalizedDistance;
+                opponent.GaptoLeader = i.gapLeader;
                 // Opponent speed is converted from m/s to km/h, the same as the player's speed.
-                bc.Speed = i.speed * 3.6;
-                bc.CurrentLapTime = TimeSpan.FromSeconds(i.lapTime);
-                return bc;
+                opponent.Speed = i.speed * 3.6;
+                opponent.CurrentLapTime = TimeSpan.FromSeconds(i.lapTime);
+                return opponent;
             });
-            return teams.ToList();
+            return opponents.ToList();
         }
     }
 }
