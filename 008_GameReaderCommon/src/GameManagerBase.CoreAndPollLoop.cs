@@ -33,7 +33,7 @@ namespace GameReaderCommon
         private GameStatusPersistance persist = new GameStatusPersistance();
         private string[] processes = new string[0];
 
-        private Stopwatch swGameElaspsedGuess = new Stopwatch();
+        private Stopwatch swGameElapsedGuess = new Stopwatch();
         private Queue<KeyValuePair<DateTime, double>> YawQueue = new Queue<KeyValuePair<DateTime, double>>();
         #region Constructor
         /// <summary>
@@ -619,7 +619,7 @@ namespace GameReaderCommon
                 if (ReplayMode == ReplayModes.Replay)
                 {
                     timerHelperRequest.Start();
-                    this.swGameElaspsedGuess.Start();
+                    this.swGameElapsedGuess.Start();
                     ReplayLoop();
                     return;
                 }
@@ -638,7 +638,7 @@ namespace GameReaderCommon
                     timerHelperRequest.Start();
                     // Create new data entry
                     data.GameNewData = new StatusData<rawDataType>(GameUnitSettings) { Raw = GetNewRawData() };
-                    data.NewData.GuessedElaspedGameTime = swGameElaspsedGuess.Elapsed;
+                    data.NewData.GuessedElaspedGameTime = swGameElapsedGuess.Elapsed;
 
                     // is game running
                     if (IsGameInRace())
@@ -658,7 +658,7 @@ namespace GameReaderCommon
                         // Only unpaused frames are recorded, parsed and checked for events.
                         if (!paused)
                         {
-                            swGameElaspsedGuess.Start();
+                            swGameElapsedGuess.Start();
                             // This is a real new packet
                             data.GamePaused = paused;
                             data.Spectating = IsSpectating();
@@ -695,7 +695,7 @@ namespace GameReaderCommon
                         }
                         else if (paused && data.OldData != null)
                         {
-                            swGameElaspsedGuess.Stop();
+                            swGameElapsedGuess.Stop();
                             // Expected behavior maintain values
                             data.GamePaused = paused;
                             // Reuses the old frame as the new one so no value jumps during a
@@ -705,7 +705,7 @@ namespace GameReaderCommon
                         }
                         else
                         {
-                            swGameElaspsedGuess.Stop();
+                            swGameElapsedGuess.Stop();
                         }
                     }
                     else
@@ -2116,7 +2116,7 @@ namespace GameReaderCommon
                     {
                         SwapData();
                         data.GameNewData = new StatusData<rawDataType>(GameUnitSettings) { Raw = DeSerialize(ref wantedData) };
-                        data.NewData.GuessedElaspedGameTime = swGameElaspsedGuess.Elapsed;
+                        data.NewData.GuessedElaspedGameTime = swGameElapsedGuess.Elapsed;
                         data.GameReplay = true;
 
                         dataok = true;
