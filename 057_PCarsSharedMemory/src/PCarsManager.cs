@@ -339,27 +339,27 @@ namespace PCarsSharedMemory {
     protected override Int32 GD_Flag_Black() {
       // mHighestFlagColour values map one-to-one to the flags; only the single highest flag is
       // ever reported as 1.
-      return NewData.Raw.mHighestFlagColour == 6 ? 1 : 0;
+      return NewData.Raw.mHighestFlagColour == (uint)Enums.eFlagColors.FLAG_COLOUR_BLACK ? 1 : 0;
     }
 
     protected override Int32 GD_Flag_Blue() {
-      return NewData.Raw.mHighestFlagColour == 2 ? 1 : 0;
+      return NewData.Raw.mHighestFlagColour == (uint)Enums.eFlagColors.FLAG_COLOUR_BLUE ? 1 : 0;
     }
 
     protected override Int32 GD_Flag_Checkered() {
-      return NewData.Raw.mHighestFlagColour == 7 ? 1 : 0;
+      return NewData.Raw.mHighestFlagColour == (uint)Enums.eFlagColors.FLAG_COLOUR_CHEQUERED ? 1 : 0;
     }
 
     protected override Int32 GD_Flag_Green() {
-      return NewData.Raw.mHighestFlagColour == 1 ? 1 : 0;
+      return NewData.Raw.mHighestFlagColour == (uint)Enums.eFlagColors.FLAG_COLOUR_GREEN ? 1 : 0;
     }
 
     protected override Int32 GD_Flag_White() {
-      return NewData.Raw.mHighestFlagColour == 3 ? 1 : 0;
+      return NewData.Raw.mHighestFlagColour == (uint)Enums.eFlagColors.FLAG_COLOUR_WHITE ? 1 : 0;
     }
 
     protected override Int32 GD_Flag_Yellow() {
-      return NewData.Raw.mHighestFlagColour == 4 ? 1 : 0;
+      return NewData.Raw.mHighestFlagColour == (uint)Enums.eFlagColors.FLAG_COLOUR_YELLOW ? 1 : 0;
     }
 
     [NotAvailable]

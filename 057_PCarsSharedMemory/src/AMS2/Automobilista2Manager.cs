@@ -316,7 +316,7 @@ namespace PCarsSharedMemory.AMS2
             FeedbackData result = new FeedbackData()
             {
                 DefaultMaxSpeed = 150,
-                OnTrack = NewData.Raw.mPitMode != (uint)ePitMode.PIT_MODE_IN_PIT && NewData.Raw.mRaceState <= 3
+                OnTrack = NewData.Raw.mPitMode != (uint)ePitMode.PIT_MODE_IN_PIT && NewData.Raw.mRaceState <= (uint)eRaceState.RACESTATE_FINISHED
             };
 
             if (couldRun)
@@ -368,22 +368,22 @@ namespace PCarsSharedMemory.AMS2
 
         protected override int GD_Flag_Black()
         {
-            return NewData.Raw.mHighestFlagColour == 10u ? 1 : 0;
+            return NewData.Raw.mHighestFlagColour == (uint)eFlagColors.FLAG_COLOUR_BLACK ? 1 : 0;
         }
 
         protected override int GD_Flag_Blue()
         {
-            return NewData.Raw.mHighestFlagColour == 2u ? 1 : 0;
+            return NewData.Raw.mHighestFlagColour == (uint)eFlagColors.FLAG_COLOUR_BLUE ? 1 : 0;
         }
 
         protected override int GD_Flag_Checkered()
         {
-            return NewData.Raw.mHighestFlagColour == 11u ? 1 : 0;
+            return NewData.Raw.mHighestFlagColour == (uint)eFlagColors.FLAG_COLOUR_CHEQUERED ? 1 : 0;
         }
 
         protected override int GD_Flag_Green()
         {
-            return NewData.Raw.mHighestFlagColour == 1u ? 1 : 0;
+            return NewData.Raw.mHighestFlagColour == (uint)eFlagColors.FLAG_COLOUR_GREEN ? 1 : 0;
         }
 
         [NotAvailable]
@@ -394,12 +394,12 @@ namespace PCarsSharedMemory.AMS2
 
         protected override int GD_Flag_White()
         {
-            return NewData.Raw.mHighestFlagColour == 4u || NewData.Raw.mHighestFlagColour == 3u ? 1 : 0;
+            return NewData.Raw.mHighestFlagColour == (uint)eFlagColors.FLAG_COLOUR_WHITE_FINAL_LAP || NewData.Raw.mHighestFlagColour == (uint)eFlagColors.FLAG_COLOUR_WHITE_SLOW_CAR ? 1 : 0;
         }
 
         protected override int GD_Flag_Yellow()
         {
-            return NewData.Raw.mHighestFlagColour == 6u || NewData.Raw.mHighestFlagColour == 7u ? 1 : 0;
+            return NewData.Raw.mHighestFlagColour == (uint)eFlagColors.FLAG_COLOUR_YELLOW || NewData.Raw.mHighestFlagColour == (uint)eFlagColors.FLAG_COLOUR_DOUBLE_YELLOW ? 1 : 0;
         }
 
         protected override double GD_Fuel()
@@ -452,7 +452,7 @@ namespace PCarsSharedMemory.AMS2
         {
             // Pit mode 2 and 4 count as in pit, the same values the opponents use for pit box and
             // garage.
-            if (this.NewData.Raw.mPitMode == 2u || this.NewData.Raw.mPitMode == 4)
+            if (this.NewData.Raw.mPitMode == (uint)ePitMode.PIT_MODE_IN_PIT || this.NewData.Raw.mPitMode == (uint)ePitMode.PIT_MODE_IN_GARAGE)
             {
                 return 1;
             }
@@ -579,9 +579,9 @@ namespace PCarsSharedMemory.AMS2
                         IsPlayer = i == playerIdx,
                         BestLapTime = TimeSpanFromSeconds(this.NewData.Raw.mFastestLapTimes[i], TimeSpan.Zero),
                         CarClass = this.NewData.Raw.mCarClassNames[i].value,
-                        IsCarInPit = this.NewData.Raw.mPitModes[i] == 2u,
-                        IsCarInGarage = this.NewData.Raw.mPitModes[i] == 4u,
-                        IsCarInPitLane = this.NewData.Raw.mPitModes[i] != 0u,
+                        IsCarInPit = this.NewData.Raw.mPitModes[i] == (uint)ePitMode.PIT_MODE_IN_PIT,
+                        IsCarInGarage = this.NewData.Raw.mPitModes[i] == (uint)ePitMode.PIT_MODE_IN_GARAGE,
+                        IsCarInPitLane = this.NewData.Raw.mPitModes[i] != (uint)ePitMode.PIT_MODE_NONE,
                         LastLapTime = TimeSpanFromSeconds(this.NewData.Raw.mLastLapTimes[i], TimeSpan.Zero),
                         Speed = this.NewData.Raw.mSpeeds[i] * 3.6,
                         CurrentLap = (int)this.NewData.Raw.mParticipantData[i].mCurrentLap,
@@ -591,7 +591,7 @@ namespace PCarsSharedMemory.AMS2
                             this.NewData.Raw.mFastestSector2Times[i] * 1000,
                             this.NewData.Raw.mFastestSector3Times[i] * 1000 }),
                         PitRequested = this.NewData.Raw.mPitSchedules[i] != (uint)ePitSchedule.PIT_SCHEDULE_NONE,
-                        DidNotFinish = this.NewData.Raw.mRaceStates[i] >= 4,
+                        DidNotFinish = this.NewData.Raw.mRaceStates[i] >= (uint)eRaceState.RACESTATE_DISQUALIFIED,
 
                         CurrentLapSectorTimes = SectorTimes.FromMillisecondsSplits(new double?[]
                         {
