@@ -25,8 +25,7 @@ namespace GameReaderCommon
 
                 // Reading from a zeroed buffer makes each fixed-size array field a real array of
                 // SizeConst elements instead of null.
-                var result = (T)Marshal.PtrToStructure(buffer, typeof(T));
-                return result;
+                return (T)Marshal.PtrToStructure(buffer, typeof(T));
             }
             finally
             {

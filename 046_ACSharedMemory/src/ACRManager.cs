@@ -287,8 +287,7 @@ namespace ACSharedMemory
             object staticInfo = new ACR.MMFModels.StaticInfo();
             SharedMemoryHelper.FillSharedMemory(ref staticInfo);
 
-            ACRRawData ret = new ACRRawData() { Graphics = (Graphics)graphics, Physics = (Physics)physics, StaticInfo = (ACR.MMFModels.StaticInfo)staticInfo };
-            return ret;
+            return new ACRRawData() { Graphics = (Graphics)graphics, Physics = (Physics)physics, StaticInfo = (ACR.MMFModels.StaticInfo)staticInfo };
         }
         public override bool IsGameInRace()
         {

@@ -1557,8 +1557,7 @@ namespace IRacingReader
 
         protected override double? GD_GroundSpeedKmH()
         {
-            var speed = GameReaderCommon.Feedback.FeedbackData.ToSpeed(GetTValue(NewData?.Raw?.Telemetry, "VelocityX"), GetTValue(NewData?.Raw?.Telemetry, "VelocityY"), GetTValue(NewData?.Raw?.Telemetry, "VelocityZ")) * 3.6;
-            return speed;
+            return GameReaderCommon.Feedback.FeedbackData.ToSpeed(GetTValue(NewData?.Raw?.Telemetry, "VelocityX"), GetTValue(NewData?.Raw?.Telemetry, "VelocityY"), GetTValue(NewData?.Raw?.Telemetry, "VelocityZ")) * 3.6;
         }
 
         /// <summary>
