@@ -118,11 +118,11 @@ namespace GameReaderCommon
 
                 if (debug)
                 {
-                    var text = File.ReadAllLines(Filename).ToList();
+                    var lines = File.ReadAllLines(Filename).ToList();
 
-                    text.Add(key + "\t" + key);
+                    lines.Add(key + "\t" + key);
 
-                    File.WriteAllLines(Filename, text);
+                    File.WriteAllLines(Filename, lines);
                 }
             }
 
