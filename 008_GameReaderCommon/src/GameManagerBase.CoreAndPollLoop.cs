@@ -2174,11 +2174,11 @@ namespace GameReaderCommon
             }
         }
 
-        protected void SecureDo(Action a)
+        protected void SecureDo(Action action)
         {
             try
             {
-                a();
+                action();
             }
             catch (Exception ex)
             {
