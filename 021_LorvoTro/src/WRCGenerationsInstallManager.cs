@@ -132,10 +132,10 @@ namespace LorvoTro
             return lines.Select(i => Normalize(i)).Any(i => i == checkvalue);
         }
 
-        private static string Normalize(string i)
+        private static string Normalize(string line)
         {
             // Removes every space and tab, including those inside quoted values.
-            return i.Replace(" ", "").Replace("\t", "").Trim();
+            return line.Replace(" ", "").Replace("\t", "").Trim();
         }
     }
 
@@ -237,9 +237,9 @@ namespace LorvoTro
             return lines.Select(i => Normalize(i)).Any(i => i == checkvalue);
         }
 
-        private static string Normalize(string i)
+        private static string Normalize(string line)
         {
-            return i.Replace(" ", "").Replace("\t", "").Trim();
+            return line.Replace(" ", "").Replace("\t", "").Trim();
         }
     }
 }
