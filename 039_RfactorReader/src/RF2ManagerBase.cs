@@ -574,29 +574,29 @@ namespace RfactorReader
         /// "dry", so a name containing both maps to W. A name with no keyword is returned
         /// unchanged.
         /// </summary>
-        protected string GetCompound(string v)
+        protected string GetCompound(string compoundName)
         {
-            if (v.ToLower().Contains("wet"))
+            if (compoundName.ToLower().Contains("wet"))
             {
                 return "W";
             }
-            if (v.ToLower().Contains("dry"))
+            if (compoundName.ToLower().Contains("dry"))
             {
                 return "D";
             }
-            if (v.ToLower().Contains("hard"))
+            if (compoundName.ToLower().Contains("hard"))
             {
                 return "H";
             }
-            if (v.ToLower().Contains("soft"))
+            if (compoundName.ToLower().Contains("soft"))
             {
                 return "S";
             }
-            if (v.ToLower().Contains("medium"))
+            if (compoundName.ToLower().Contains("medium"))
             {
                 return "M";
             }
-            return v;
+            return compoundName;
         }
         /// <summary>
         /// The result is cached by vehicle name, so the regex runs only once per name. A name
