@@ -67,10 +67,10 @@ namespace LorvoTro
         public override F12022TelemetryContainerEx GetDataSample()
         {
             F12022TelemetryContainerEx sample = new F12022TelemetryContainerEx();
-            object psample = sample;
+            object boxedSample = sample;
             // The sample is boxed so that FillSharedMemory can fill it through the ref parameter.
             // The boxed copy is what gets filled.
-            SharedMemoryHelper.FillSharedMemory(ref psample);
+            SharedMemoryHelper.FillSharedMemory(ref boxedSample);
             return sample;
         }
         public override bool IsGameInRace()
@@ -637,7 +637,7 @@ namespace LorvoTro
         /// </summary>
         private float GetBestLapTimeMS(int carIdx)
         {
-            var sessionHistoryData = NewData.Raw.PacketSessionHistoryData.GetValueOrDefault(carIdx, new PacketSessionHistoryData { m_bestLapTimeLapNum = (byte)255 });
+            var sessionHistoryData = NewData.Raw.PacketSessionHistoryData.GetValueOrDefault(carIdx, new PacketSessionHistoryData { m_bestLapTimeLapNum = 255 });
             if (sessionHistoryData.m_lapHistoryData != null && sessionHistoryData.m_bestLapTimeLapNum > 0 && sessionHistoryData.m_lapHistoryData.Length > sessionHistoryData.m_bestLapTimeLapNum)
             {
                 return sessionHistoryData.m_lapHistoryData[sessionHistoryData.m_bestLapTimeLapNum - 1].m_lapTimeInMS;

@@ -268,9 +268,9 @@ namespace IRacingReader
             EnsureTelemetryTypes(JToken.Parse(value.Telemetry) as JContainer);
             // Must run after EnsureTelemetryTypes; the raw string is parsed twice on purpose.
             var tele = JsonConvert.DeserializeObject(value.Telemetry, new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto, NullValueHandling = NullValueHandling.Ignore });            
-            var t1 = (Dictionary<string, object>)tele;
-            var t = new Telemetry(t1.Count);
-            foreach (var item in t1)
+            var telemetryValues = (Dictionary<string, object>)tele;
+            var t = new Telemetry(telemetryValues.Count);
+            foreach (var item in telemetryValues)
             {
                 PropertyInfo prop = null;
                 this.props.TryGetValue(item.Key, out prop);
@@ -786,7 +786,7 @@ namespace IRacingReader
 
                 // The opponent from the previous sample is matched by display name, not CarIdx.
                 var oldop = OldData?.Opponents?.FirstOrDefault(j => j.Name == driverInfo.UserName) as IRacingOpponent;
-                var gt = NewData.Raw.Telemetry.SessionTime;
+                var sessionTime = NewData.Raw.Telemetry.SessionTime;
                 var op = new IRacingOpponent() { CarName = driverInfo.CarScreenName, CarClass = driverInfo.CarClassShortName,
                     CarClassID = $"{driverInfo.CarClassID}",
                     IsPlayer = driverInfo.CarIdx == GetPlayerCarIDX(),
@@ -803,7 +803,7 @@ namespace IRacingReader
                     TrackPositionPercent = this.NewData.Raw.Telemetry.CarIdxLapDistPct.ItemAtIndexOrDefault((int)driverInfo.CarIdx),
                     LastLapTime = TimeSpan.FromSeconds(rp?.LastTime ?? 0),
                     Speed = GetCarIdxSpeed(driverInfo.CarIdx),
-                    refTime = gt,
+                    refTime = sessionTime,
                     CarClassColor = driverInfo.CarClassColor?.ToUpper()?.Replace("0X" , "#"),
                     ClubName = driverInfo.ClubName,
                     LicenceString = driverInfo.LicString,
@@ -816,7 +816,7 @@ namespace IRacingReader
                 // With no LapStart yet, CurrentLapTime stays zero until the first observed line
                 // crossing sets one.
                 if (op.LapStart.HasValue)
-                    op.CurrentLapTime = TimeSpan.FromSeconds(gt - op.LapStart.Value);
+                    op.CurrentLapTime = TimeSpan.FromSeconds(sessionTime - op.LapStart.Value);
                 else
                     op.CurrentLapTime = TimeSpan.Zero;
                 op.LastLapSectorTimes = oldop?.LastLapSectorTimes ?? new SectorTimes();
@@ -884,7 +884,7 @@ namespace IRacingReader
                                 op.LastLapSectorTimes = op.CurrentLapSectorTimes;
                                 op.LastLapSectorTimes.SectorsCount = NewData.Raw.SessionData.SplitTimeInfo.Sectors.Count();
                                 op.PastSectorTimes.Add(op.LastLapSectorTimes);
-                                op.LapStart = gt - timeUndershoot;
+                                op.LapStart = sessionTime - timeUndershoot;
                             }
                             else
                             {
@@ -892,10 +892,10 @@ namespace IRacingReader
                                 // elapsed scaled by lap fraction covered across the wrap, so the
                                 // next lap's CurrentLapTime starts from an estimate rather than
                                 // null.
-                                op.LapStart = gt - (gt - oldop.refTime) * ((1 + NormalizeTrackPosition(op.TrackPositionPercent.Value)) - NormalizeTrackPosition(oldop.TrackPositionPercent.Value));
+                                op.LapStart = sessionTime - (sessionTime - oldop.refTime) * ((1 + NormalizeTrackPosition(op.TrackPositionPercent.Value)) - NormalizeTrackPosition(oldop.TrackPositionPercent.Value));
                             }
                             op.CurrentLapSectorTimes = new SectorTimes() { SectorsCount = NewData.Raw.SessionData.SplitTimeInfo.Sectors.Count()};
-                            op.CurrentLapTime = TimeSpan.FromSeconds(gt - op.LapStart.Value);
+                            op.CurrentLapTime = TimeSpan.FromSeconds(sessionTime - op.LapStart.Value);
                         }
                     }
 
@@ -1225,7 +1225,7 @@ namespace IRacingReader
                 ignitionSkip = 9999;
                 engineStartedSkip = 9999;
                 lastData = null;
-                cc.Clear();
+                coordinatesCreator.Clear();
                 this.ResetGearRatios();
                 lastSampleIntegrityCheck = DateTime.MinValue;
             }
@@ -1238,7 +1238,7 @@ namespace IRacingReader
 
         private int ignitionSkip = 9999;
         private int engineStartedSkip = 9999;
-        private CoordinatesCreator cc = new CoordinatesCreator();
+        private CoordinatesCreator coordinatesCreator = new CoordinatesCreator();
         private bool ignitionOn;
         private bool engineStarted;
 
@@ -1312,8 +1312,8 @@ namespace IRacingReader
 
             var angleMax = GetTValue(NewData.Raw.Telemetry, "SteeringWheelAngleMax");
             var TrackSurface = GetTValue(NewData.Raw.Telemetry, "PlayerTrackSurface"); 
-            cc.AddPoint(this.GD_TrackName(), this.GD_TrackConfig(), Convert.ToSingle(this.NewData.Raw.Telemetry["LapDistPct"]), this.NewData.Raw.Telemetry.YawNorth, this.NewData.Raw.Telemetry.LapDist, this.NewData.Raw.Telemetry.RaceLapSector.Sector, this.NewData.Raw.Telemetry.LapCompleted, this.NewData.Raw.Telemetry.OnPitRoad, this.data.GameNewData.Raw.Telemetry.Pitch);
-            NewData.Raw.Telemetry["EstimatedLapAltitude"] = cc.GetLatestPoint()?.Value?[1];
+            coordinatesCreator.AddPoint(this.GD_TrackName(), this.GD_TrackConfig(), Convert.ToSingle(this.NewData.Raw.Telemetry["LapDistPct"]), this.NewData.Raw.Telemetry.YawNorth, this.NewData.Raw.Telemetry.LapDist, this.NewData.Raw.Telemetry.RaceLapSector.Sector, this.NewData.Raw.Telemetry.LapCompleted, this.NewData.Raw.Telemetry.OnPitRoad, this.data.GameNewData.Raw.Telemetry.Pitch);
+            NewData.Raw.Telemetry["EstimatedLapAltitude"] = coordinatesCreator.GetLatestPoint()?.Value?[1];
 
             // Ignition latches off only after more than 5 consecutive samples with zero voltage,
             // to debounce brief voltage drops. The counter starts at 9999, so the state is off
@@ -1360,7 +1360,7 @@ namespace IRacingReader
 
         protected override double[] GD_RelativeCarCoordinates()
         {
-            return cc?.lastPoint?.Value;
+            return coordinatesCreator?.lastPoint?.Value;
         }
 
         protected override DataSampleStorage Serialize(ref DataSampleEx value)
@@ -1557,8 +1557,7 @@ namespace IRacingReader
 
         protected override double? GD_GroundSpeedKmH()
         {
-            var speed = GameReaderCommon.Feedback.FeedbackData.ToSpeed(GetTValue(NewData?.Raw?.Telemetry, "VelocityX"), GetTValue(NewData?.Raw?.Telemetry, "VelocityY"), GetTValue(NewData?.Raw?.Telemetry, "VelocityZ")) * 3.6;
-            return speed;
+            return GameReaderCommon.Feedback.FeedbackData.ToSpeed(GetTValue(NewData?.Raw?.Telemetry, "VelocityX"), GetTValue(NewData?.Raw?.Telemetry, "VelocityY"), GetTValue(NewData?.Raw?.Telemetry, "VelocityZ")) * 3.6;
         }
 
         /// <summary>

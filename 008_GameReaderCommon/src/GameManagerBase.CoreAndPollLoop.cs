@@ -33,7 +33,7 @@ namespace GameReaderCommon
         private GameStatusPersistance persist = new GameStatusPersistance();
         private string[] processes = new string[0];
 
-        private Stopwatch swGameElaspsedGuess = new Stopwatch();
+        private Stopwatch swGameElapsedGuess = new Stopwatch();
         private Queue<KeyValuePair<DateTime, double>> YawQueue = new Queue<KeyValuePair<DateTime, double>>();
         #region Constructor
         /// <summary>
@@ -619,7 +619,7 @@ namespace GameReaderCommon
                 if (ReplayMode == ReplayModes.Replay)
                 {
                     timerHelperRequest.Start();
-                    this.swGameElaspsedGuess.Start();
+                    this.swGameElapsedGuess.Start();
                     ReplayLoop();
                     return;
                 }
@@ -638,7 +638,7 @@ namespace GameReaderCommon
                     timerHelperRequest.Start();
                     // Create new data entry
                     data.GameNewData = new StatusData<rawDataType>(GameUnitSettings) { Raw = GetNewRawData() };
-                    data.NewData.GuessedElaspedGameTime = swGameElaspsedGuess.Elapsed;
+                    data.NewData.GuessedElaspedGameTime = swGameElapsedGuess.Elapsed;
 
                     // is game running
                     if (IsGameInRace())
@@ -658,7 +658,7 @@ namespace GameReaderCommon
                         // Only unpaused frames are recorded, parsed and checked for events.
                         if (!paused)
                         {
-                            swGameElaspsedGuess.Start();
+                            swGameElapsedGuess.Start();
                             // This is a real new packet
                             data.GamePaused = paused;
                             data.Spectating = IsSpectating();
@@ -695,7 +695,7 @@ namespace GameReaderCommon
                         }
                         else if (paused && data.OldData != null)
                         {
-                            swGameElaspsedGuess.Stop();
+                            swGameElapsedGuess.Stop();
                             // Expected behavior maintain values
                             data.GamePaused = paused;
                             // Reuses the old frame as the new one so no value jumps during a
@@ -705,7 +705,7 @@ namespace GameReaderCommon
                         }
                         else
                         {
-                            swGameElaspsedGuess.Stop();
+                            swGameElapsedGuess.Stop();
                         }
                     }
                     else
@@ -1761,28 +1761,28 @@ namespace GameReaderCommon
                 {
                     // Mean speed times hours times 1000 gives metres; example: 180 km/h for 0.1 s
                     // adds 5 m.
-                    var kmh = (data.OldData.SpeedKmh + data.NewData.SpeedKmh) / 2.0 * (data.NewData.PacketTime - data.OldData.PacketTime).TotalHours * 1000;
-                    persist.SessionOdo += kmh;
-                    persist.StintOdo += kmh;
+                    var distanceMeters = (data.OldData.SpeedKmh + data.NewData.SpeedKmh) / 2.0 * (data.NewData.PacketTime - data.OldData.PacketTime).TotalHours * 1000;
+                    persist.SessionOdo += distanceMeters;
+                    persist.StintOdo += distanceMeters;
 
-                    var cons = new OdoData() { fuel = data.NewData.FuelRaw, odo = persist.SessionOdo, time = data.OldData.PacketTime };
-                    Cons.Enqueue(cons);
+                    var odoSample = new OdoData() { fuel = data.NewData.FuelRaw, odo = persist.SessionOdo, time = data.OldData.PacketTime };
+                    odoSamples.Enqueue(odoSample);
                     // Consumption is measured over a window of about 10 seconds of samples.
-                    while (Cons.Count > 0 && (data.OldData.PacketTime - Cons.Peek().time).TotalSeconds > 10)
+                    while (odoSamples.Count > 0 && (data.OldData.PacketTime - odoSamples.Peek().time).TotalSeconds > 10)
                     {
-                        Cons.Dequeue();
+                        odoSamples.Dequeue();
                     }
 
-                    var compareto = Cons.First();
-                    var deltakm = cons.odo - compareto.odo;
-                    var deltafuel = -(cons.fuel - compareto.fuel);
+                    var oldestSample = odoSamples.First();
+                    var deltaMeters = odoSample.odo - oldestSample.odo;
+                    var deltafuel = -(odoSample.fuel - oldestSample.fuel);
                     // Only shown while both distance and fuel drop are positive, so refuelling or
                     // standing still gives no value.
-                    if (deltakm > 0 && deltafuel > 0)
+                    if (deltaMeters > 0 && deltafuel > 0)
                     {
 
                         // Example: 0.05 L over 200 m gives 25 L/100 km.
-                        data.NewData.InstantConsumption_L100KM = (deltafuel / deltakm * 1000 * 100);
+                        data.NewData.InstantConsumption_L100KM = (deltafuel / deltaMeters * 1000 * 100);
                         data.NewData.InstantConsumption_MPG_UK = 454.60900000000004 / (1.609344 * data.NewData.InstantConsumption_L100KM);
                         data.NewData.InstantConsumption_MPG_US = 378.5411784 / (1.609344 * data.NewData.InstantConsumption_L100KM);
                     }
@@ -2116,7 +2116,7 @@ namespace GameReaderCommon
                     {
                         SwapData();
                         data.GameNewData = new StatusData<rawDataType>(GameUnitSettings) { Raw = DeSerialize(ref wantedData) };
-                        data.NewData.GuessedElaspedGameTime = swGameElaspsedGuess.Elapsed;
+                        data.NewData.GuessedElaspedGameTime = swGameElapsedGuess.Elapsed;
                         data.GameReplay = true;
 
                         dataok = true;
@@ -2174,11 +2174,11 @@ namespace GameReaderCommon
             }
         }
 
-        protected void SecureDo(Action a)
+        protected void SecureDo(Action action)
         {
             try
             {
-                a();
+                action();
             }
             catch (Exception ex)
             {
