@@ -271,8 +271,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 		{
 			// Only series whose DataPoints exist and are Visible take part in scaling, drawing and
 			// the point count.
-			List<AdvancedChartSeries> list = Series.Where((AdvancedChartSeries i) => i.DataPoints?.Visible ?? false).ToList();
-			if (list.Count == 0)
+			List<AdvancedChartSeries> visibleSeries = Series.Where((AdvancedChartSeries i) => i.DataPoints?.Visible ?? false).ToList();
+			if (visibleSeries.Count == 0)
 			{
 				// Opening and closing at once empties the backing store, so hidden or absent
 				// series leave no stale lines behind.
@@ -287,62 +287,62 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 			double max = 0.0;
 			if (!IndividualSeriesYScale)
 			{
-				GetMinMax(list, out min, out max);
+				GetMinMax(visibleSeries, out min, out max);
 			}
 			// Vertical and horizontal margins in pixels; the plot needs more than twice each, so a
 			// control 20 pixels tall or less keeps its previous drawing.
-			int num = 10;
-			int num2 = 10;
-			if (ActualHeight <= (double)(num * 2) || ActualWidth <= (double)(num2 * 2))
+			int verticalMargin = 10;
+			int horizontalMargin = 10;
+			if (ActualHeight <= (double)(verticalMargin * 2) || ActualWidth <= (double)(horizontalMargin * 2))
 			{
 				return;
 			}
 			// The longest series sets the x scale, so every series shares x positions by index;
 			// with no points this is 0 and the x scale becomes infinite.
-			int val = list.Max((AdvancedChartSeries i) => i.DataPoints?.Points?.Count ?? 0);
-			double val2 = list.Max((AdvancedChartSeries i) => i.LineThickness);
+			int maxPointCount = visibleSeries.Max((AdvancedChartSeries i) => i.DataPoints?.Points?.Count ?? 0);
+			double maxLineThickness = visibleSeries.Max((AdvancedChartSeries i) => i.LineThickness);
 			DrawingContext drawingContext = backingStore.Open();
 			try
 			{
 				// The clip grows by the thickest line above and below the plot so thick strokes at
 				// min or max are not cut in half.
-				drawingContext.PushClip(new RectangleGeometry(new Rect(num2, Math.Max(0.0, (double)num - val2), base.ActualWidth - (double)(num2 * 2), Math.Min(base.ActualHeight, base.ActualHeight - (double)(num * 2) + val2 * 2.0))));
+				drawingContext.PushClip(new RectangleGeometry(new Rect(horizontalMargin, Math.Max(0.0, (double)verticalMargin - maxLineThickness), base.ActualWidth - (double)(horizontalMargin * 2), Math.Min(base.ActualHeight, base.ActualHeight - (double)(verticalMargin * 2) + maxLineThickness * 2.0))));
 				// Origin moves to the bottom-left of the plot and y is flipped, so y grows upward
 				// from the lower margin.
-				drawingContext.PushTransform(new TranslateTransform(num2, base.ActualHeight - (double)num));
+				drawingContext.PushTransform(new TranslateTransform(horizontalMargin, base.ActualHeight - (double)verticalMargin));
 				drawingContext.PushTransform(new ScaleTransform(1.0, -1.0));
 				// Pixels per sample, for example 400 wide, margin 10 and 95 points gives (400 -
 				// 20) / 95 = 4.
-				double num3 = (base.ActualWidth - (double)(num2 * 2)) / (double)val;
+				double scaleX = (base.ActualWidth - (double)(horizontalMargin * 2)) / (double)maxPointCount;
 				// Kept so UpdateCrossHire can map a mouse x back to a sample index with the same
 				// scale and margin.
-				lastScaleX = num3;
-				lastXMargin = num2;
+				lastScaleX = scaleX;
+				lastXMargin = horizontalMargin;
 				if (DrawCrossHair)
 				{
 					// The crosshair uses the first series' position, including hidden series; all
 					// series are given the same position by UpdateCrossHire.
-					drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point((double)(int)((double)Series.First().CrossHairPosition * num3), 0.0), new Point((double)(int)((double)Series.First().CrossHairPosition * num3), base.ActualHeight - (double)(num * 2)));
+					drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point((double)(int)((double)Series.First().CrossHairPosition * scaleX), 0.0), new Point((double)(int)((double)Series.First().CrossHairPosition * scaleX), base.ActualHeight - (double)(verticalMargin * 2)));
 				}
-				int num4 = -1;
-				foreach (AdvancedChartSeries item in list)
+				int seriesIndex = -1;
+				foreach (AdvancedChartSeries item in visibleSeries)
 				{
-					num4++;
+					seriesIndex++;
 					// Each series shifts its dash offset by 6 so overlapping limit lines from
 					// several series stay visibly apart.
-					int num5 = Math.Max(0, num4 * 6);
-					DashStyle dashStyle = new DashStyle(new double[2] { 4.0, 8.0 }, num5);
+					int dashOffset = Math.Max(0, seriesIndex * 6);
+					DashStyle dashStyle = new DashStyle(new double[2] { 4.0, 8.0 }, dashOffset);
 					dashStyle.Freeze();
 					if (IndividualSeriesYScale)
 					{
 						GetMinMax(new List<AdvancedChartSeries> { item }, out min, out max);
 					}
-					// Negative factor because y is flipped: (value - max) * num6 gives 0 at max
+					// Negative factor because y is flipped: (value - max) * scaleY gives 0 at max
 					// and the full plot height at min; equal min and max divide by zero.
-					double num6 = (base.ActualHeight - (double)(num * 2)) / (min - max);
+					double scaleY = (base.ActualHeight - (double)(verticalMargin * 2)) / (min - max);
 					if (ShowZero)
 					{
-						drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point(0.0, Math.Round((0.0 - max) * num6)), new Point(base.ActualWidth - (double)(num2 * 2), Math.Round((0.0 - max) * num6)));
+						drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point(0.0, Math.Round((0.0 - max) * scaleY)), new Point(base.ActualWidth - (double)(horizontalMargin * 2), Math.Round((0.0 - max) * scaleY)));
 					}
 					SimpleStreamChartPointsCollection dataPoints = item.DataPoints;
 					double lineThickness = item.LineThickness;
@@ -355,55 +355,55 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 					pen.Freeze();
 					if (item.DataPoints.TopBoundLine.HasValue)
 					{
-						double value = item.DataPoints.TopBoundLine.Value;
-						drawingContext.DrawLine(pen, new Point(0.0, Math.Round((value - max) * num6)), new Point(Math.Round(base.ActualWidth - (double)(num2 * 2)), Math.Round((value - max) * num6)));
+						double topBound = item.DataPoints.TopBoundLine.Value;
+						drawingContext.DrawLine(pen, new Point(0.0, Math.Round((topBound - max) * scaleY)), new Point(Math.Round(base.ActualWidth - (double)(horizontalMargin * 2)), Math.Round((topBound - max) * scaleY)));
 					}
 					if (item.DataPoints.BottomBoundLine.HasValue)
 					{
-						double value2 = item.DataPoints.BottomBoundLine.Value;
-						drawingContext.DrawLine(pen, new Point(0.0, Math.Round((value2 - max) * num6)), new Point(Math.Round(base.ActualWidth - (double)(num2 * 2)), Math.Round((value2 - max) * num6)));
+						double bottomBound = item.DataPoints.BottomBoundLine.Value;
+						drawingContext.DrawLine(pen, new Point(0.0, Math.Round((bottomBound - max) * scaleY)), new Point(Math.Round(base.ActualWidth - (double)(horizontalMargin * 2)), Math.Round((bottomBound - max) * scaleY)));
 					}
 					if (dataPoints != null && (dataPoints.Points?.Any() ?? false))
 					{
 						// The first point always starts the path, so a single-point series draws a
 						// path with no segments.
-						Point point = new Point(0.0 * num3, Math.Round((dataPoints.Points[0].Y - max) * num6));
-						Point point2 = point;
-						PathFigure item2 = new PathFigure
+						Point lastKeptPoint = new Point(0.0 * scaleX, Math.Round((dataPoints.Points[0].Y - max) * scaleY));
+						Point lastMergedPoint = lastKeptPoint;
+						PathFigure pathFigure = new PathFigure
 						{
-							StartPoint = point,
+							StartPoint = lastKeptPoint,
 							IsClosed = false
 						};
 						PathSegmentCollection pathSegmentCollection = new PathSegmentCollection();
-						bool Flatten = false;
-						int num8 = Math.Min(dataPoints.Points.Count, val);
-						for (int i = 1; i < num8; i++)
+						bool hasMergedPoints = false;
+						int pointCount = Math.Min(dataPoints.Points.Count, maxPointCount);
+						for (int i = 1; i < pointCount; i++)
 						{
-							Point point3 = new Point((double)i * num3, Math.Round((dataPoints.Points[i].Y - max) * num6));
+							Point currentPoint = new Point((double)i * scaleX, Math.Round((dataPoints.Points[i].Y - max) * scaleY));
 							// A point is only kept when it changes height more than one pixel to
 							// the right of the last kept point, or is the final sample; others are
 							// merged.
-							if ((point3.Y != point.Y && point3.X - point.X > 1.0) || i == num8 - 1)
+							if ((currentPoint.Y != lastKeptPoint.Y && currentPoint.X - lastKeptPoint.X > 1.0) || i == pointCount - 1)
 							{
-								if (Flatten)
+								if (hasMergedPoints)
 								{
 									// Before jumping to a new height the last merged point is
 									// emitted, so a flat run ends at its true x instead of
 									// slanting from its start.
-									pathSegmentCollection.Add(new LineSegment(point2, isStroked: true));
+									pathSegmentCollection.Add(new LineSegment(lastMergedPoint, isStroked: true));
 								}
-								pathSegmentCollection.Add(new LineSegment(point3, isStroked: true));
-								point = point3;
-								Flatten = false;
+								pathSegmentCollection.Add(new LineSegment(currentPoint, isStroked: true));
+								lastKeptPoint = currentPoint;
+								hasMergedPoints = false;
 							}
 							else
 							{
-								point2 = point3;
-								Flatten = true;
+								lastMergedPoint = currentPoint;
+								hasMergedPoints = true;
 							}
 						}
-						item2.Segments = pathSegmentCollection;
-						PathFigureCollection figures = new PathFigureCollection { item2 };
+						pathFigure.Segments = pathSegmentCollection;
+						PathFigureCollection figures = new PathFigureCollection { pathFigure };
 						PathGeometry geometry = new PathGeometry
 						{
 							Figures = figures
@@ -429,14 +429,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 		/// </summary>
 		private static void ControllerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			if (e.OldValue is AdvancedChartRenderController advancedChartRenderController)
+			if (e.OldValue is AdvancedChartRenderController oldController)
 			{
-				advancedChartRenderController.RenderRequested -= (d as AdvancedChart).RenderRequested;
+				oldController.RenderRequested -= (d as AdvancedChart).RenderRequested;
 			}
-			if (e.NewValue is AdvancedChartRenderController advancedChartRenderController2)
+			if (e.NewValue is AdvancedChartRenderController newController)
 			{
-				advancedChartRenderController2.RenderRequested += (d as AdvancedChart).RenderRequested;
-				advancedChartRenderController2.RequestRender();
+				newController.RenderRequested += (d as AdvancedChart).RenderRequested;
+				newController.RequestRender();
 			}
 		}
 
@@ -495,27 +495,27 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 
 		private void SeriesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			if (e.OldValue is ObservableCollection<AdvancedChartSeries> observableCollection)
+			if (e.OldValue is ObservableCollection<AdvancedChartSeries> oldSeries)
 			{
-				observableCollection.CollectionChanged -= Series_CollectionChanged;
-				foreach (object item in observableCollection)
+				oldSeries.CollectionChanged -= Series_CollectionChanged;
+				foreach (object item in oldSeries)
 				{
 					RemoveLogicalChild(item);
 				}
 			}
-			if (e.NewValue is ObservableCollection<AdvancedChartSeries> observableCollection2)
+			if (e.NewValue is ObservableCollection<AdvancedChartSeries> newSeries)
 			{
-				foreach (AdvancedChartSeries item2 in observableCollection2)
+				foreach (AdvancedChartSeries series in newSeries)
 				{
-					item2.RequestRender -= DataPoints_CollectionChanged;
-					item2.RequestRender += DataPoints_CollectionChanged;
+					series.RequestRender -= DataPoints_CollectionChanged;
+					series.RequestRender += DataPoints_CollectionChanged;
 				}
-				foreach (object item3 in observableCollection2)
+				foreach (object newItem in newSeries)
 				{
-					AddLogicalChild(item3);
+					AddLogicalChild(newItem);
 				}
-				observableCollection2.CollectionChanged -= Series_CollectionChanged;
-				observableCollection2.CollectionChanged += Series_CollectionChanged;
+				newSeries.CollectionChanged -= Series_CollectionChanged;
+				newSeries.CollectionChanged += Series_CollectionChanged;
 			}
 		}
 
@@ -524,24 +524,24 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 			Point position = e.GetPosition(this);
 			// Inverse of the x mapping; for example x = 90, margin 10 and scale 4 gives index 20.
 			// Before any render the scale is 0, giving an infinite index.
-			double position2 = Math.Round((position.X - (double)lastXMargin) / lastScaleX, 0);
+			double crossHairIndex = Math.Round((position.X - (double)lastXMargin) / lastScaleX, 0);
 			foreach (AdvancedChartSeries item in Series)
 			{
-				item.CrossHairPosition = (int)position2;
+				item.CrossHairPosition = (int)crossHairIndex;
 			}
 			// ElementAtOrDefault yields null past the end, so HoveredValue keeps its old value
 			// when the crosshair is outside the data.
-			ChartPoint dataPoint = Series.FirstOrDefault()?.DataPoints?.Points?.ElementAtOrDefault((int)position2);
+			ChartPoint dataPoint = Series.FirstOrDefault()?.DataPoints?.Points?.ElementAtOrDefault((int)crossHairIndex);
 			if (dataPoint != null)
 			{
 				HoveredValue = dataPoint.Y;
 			}
-			foreach (AdvancedChartSeries item2 in Series)
+			foreach (AdvancedChartSeries series in Series)
 			{
-				ChartPoint dataPoint2 = item2.DataPoints?.Points?.ElementAtOrDefault((int)position2);
-				if (dataPoint2 != null)
+				ChartPoint seriesPoint = series.DataPoints?.Points?.ElementAtOrDefault((int)crossHairIndex);
+				if (seriesPoint != null)
 				{
-					item2.HoveredValue = dataPoint2.Y;
+					series.HoveredValue = seriesPoint.Y;
 				}
 			}
 			// Redraws right away only when redraws are not otherwise driven by the controller; the
