@@ -32,9 +32,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
                 if (item is IDashComponentCollection c)
                 {
-                    foreach (var item2 in c.FindItems(condition))
+                    foreach (var nestedItem in c.FindItems(condition))
                     {
-                        yield return item2;
+                        yield return nestedItem;
                     }
                 }
             }

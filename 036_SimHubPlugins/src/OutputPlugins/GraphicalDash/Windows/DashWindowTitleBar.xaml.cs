@@ -369,11 +369,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Windows
         /// </summary>
         private void ScaleControls()
         {
-            double num1 = 1.0;
-            double num2 = 500.0;
-            if (ActualWidth < num2)
+            double scale = 1.0;
+            double fullScaleWidth = 500.0;
+            if (ActualWidth < fullScaleWidth)
             {
-                num1 = Math.Max(0.5, ActualWidth / num2);
+                scale = Math.Max(0.5, ActualWidth / fullScaleWidth);
             }
             // Replaces any other transform so the casts below cannot return null.
             if (!(container.LayoutTransform is ScaleTransform))
@@ -381,12 +381,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Windows
                 container.LayoutTransform = new ScaleTransform();
             }
             // This lower bound of 0.6 replaces the 0.5 computed above.
-            if (ActualWidth < num2)
+            if (ActualWidth < fullScaleWidth)
             {
-                num1 = Math.Max(0.6, ActualWidth / num2);
+                scale = Math.Max(0.6, ActualWidth / fullScaleWidth);
             }
-            (container.LayoutTransform as ScaleTransform).ScaleX = (num1 * BaseScale) / 100.0;
-            (container.LayoutTransform as ScaleTransform).ScaleY = (num1 * BaseScale) / 100.0;
+            (container.LayoutTransform as ScaleTransform).ScaleX = (scale * BaseScale) / 100.0;
+            (container.LayoutTransform as ScaleTransform).ScaleY = (scale * BaseScale) / 100.0;
         }
 
         private void Settings_Click(object sender, RoutedEventArgs e)

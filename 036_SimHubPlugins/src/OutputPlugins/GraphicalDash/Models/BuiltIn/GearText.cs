@@ -310,8 +310,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
             blinker.SetStatus(newdata.CarSettings_RPMRedLineReached > 0.0, newdata.PacketTime);
             // True while the red line is reached and the blinker is in its off phase; it is false
             // whenever the red line is not reached.
-            bool flag = newdata.CarSettings_RPMRedLineReached > 0.0 && !blinker.IsBlink(newdata.PacketTime);
-            if (flag)
+            bool useBlinkColors = newdata.CarSettings_RPMRedLineReached > 0.0 && !blinker.IsBlink(newdata.PacketTime);
+            if (useBlinkColors)
             {
                 // Comparing first avoids a change notification, and a redraw, on every packet.
                 if (TextColor != GearBlinkTextColor)
@@ -338,7 +338,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
                 }
             }
             // A space and not an empty string, so the text stays present while it blinks out.
-            if ((GearBlinkText & flag))
+            if ((GearBlinkText & useBlinkColors))
             {
                 return " ";
             }
