@@ -224,7 +224,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
 				CaptureMouse();
-				UpdateCrossHire(e);
+				UpdateCrossHair(e);
 			}
 			if (e.RightButton == MouseButtonState.Pressed)
 			{
@@ -241,7 +241,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 		{
 			if (IsMouseCaptured)
 			{
-				UpdateCrossHire(e);
+				UpdateCrossHair(e);
 			}
 		}
 
@@ -314,14 +314,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 				// Pixels per sample, for example 400 wide, margin 10 and 95 points gives (400 -
 				// 20) / 95 = 4.
 				double scaleX = (base.ActualWidth - (double)(horizontalMargin * 2)) / (double)maxPointCount;
-				// Kept so UpdateCrossHire can map a mouse x back to a sample index with the same
+				// Kept so UpdateCrossHair can map a mouse x back to a sample index with the same
 				// scale and margin.
 				lastScaleX = scaleX;
 				lastXMargin = horizontalMargin;
 				if (DrawCrossHair)
 				{
 					// The crosshair uses the first series' position, including hidden series; all
-					// series are given the same position by UpdateCrossHire.
+					// series are given the same position by UpdateCrossHair.
 					drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point((double)(int)((double)Series.First().CrossHairPosition * scaleX), 0.0), new Point((double)(int)((double)Series.First().CrossHairPosition * scaleX), base.ActualHeight - (double)(verticalMargin * 2)));
 				}
 				int seriesIndex = -1;
@@ -519,7 +519,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 			}
 		}
 
-		private void UpdateCrossHire(MouseEventArgs e)
+		private void UpdateCrossHair(MouseEventArgs e)
 		{
 			Point position = e.GetPosition(this);
 			// Inverse of the x mapping; for example x = 90, margin 10 and scale 4 gives index 20.

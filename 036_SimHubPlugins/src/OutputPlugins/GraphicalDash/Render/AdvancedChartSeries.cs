@@ -87,15 +87,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 		/// </summary>
 		private static void DataChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			if (e.OldValue is SimpleStreamChartPointsCollection simpleStreamChartPointsCollection)
+			if (e.OldValue is SimpleStreamChartPointsCollection oldPoints)
 			{
-				simpleStreamChartPointsCollection.CollectionChanged -= (d as AdvancedChartSeries).CollectionChanged;
-				simpleStreamChartPointsCollection.DataShifted -= (d as AdvancedChartSeries).Newcol_DataShifted;
+				oldPoints.CollectionChanged -= (d as AdvancedChartSeries).CollectionChanged;
+				oldPoints.DataShifted -= (d as AdvancedChartSeries).DataPoints_DataShifted;
 			}
-			if (e.NewValue is SimpleStreamChartPointsCollection simpleStreamChartPointsCollection2)
+			if (e.NewValue is SimpleStreamChartPointsCollection newPoints)
 			{
-				simpleStreamChartPointsCollection2.CollectionChanged += (d as AdvancedChartSeries).CollectionChanged;
-				simpleStreamChartPointsCollection2.DataShifted += (d as AdvancedChartSeries).Newcol_DataShifted;
+				newPoints.CollectionChanged += (d as AdvancedChartSeries).CollectionChanged;
+				newPoints.DataShifted += (d as AdvancedChartSeries).DataPoints_DataShifted;
 			}
 		}
 
@@ -112,7 +112,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 		/// Points shifted by one index, so the crosshair moves back by one to stay on the same
 		/// sample.
 		/// </summary>
-		private void Newcol_DataShifted(object sender, EventArgs e)
+		private void DataPoints_DataShifted(object sender, EventArgs e)
 		{
 			CrossHairPosition--;
 		}
