@@ -272,8 +272,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 				}
 			});
 			this.OnInitialPlacementDone();
-			EventHandler e1 = this.LastPlacementChanged;
-			e1?.Invoke(this, EventArgs.Empty);
+			this.LastPlacementChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		private void Monitor_LayoutChanged(object sender, EventArgs e)
@@ -338,8 +337,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 			if ((this.selfPlacementDone || force) && !this.IsFullScreen)
 			{
 				this.LastPlacement = this.GetLocation();
-				EventHandler e = this.LastPlacementChanged;
-				e?.Invoke(this, new EventArgs());
+				this.LastPlacementChanged?.Invoke(this, new EventArgs());
 			}
 		}
 

@@ -349,8 +349,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 					Color lineColor = item.LineColor;
 					SolidColorBrush solidColorBrush = new SolidColorBrush(lineColor);
 					solidColorBrush.Freeze();
-					double num7 = 1.0;
-					Pen pen = new Pen(solidColorBrush, num7);
+					Pen pen = new Pen(solidColorBrush, 1.0);
 					pen.DashStyle = dashStyle;
 					pen.Freeze();
 					if (item.DataPoints.TopBoundLine.HasValue)
