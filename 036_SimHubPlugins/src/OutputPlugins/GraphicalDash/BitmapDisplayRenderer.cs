@@ -189,23 +189,23 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         {
             if(shownDash != null)
             {
-                string dashAdress = shownDash.GetLocalAdress(renderTarget!=RenderTarget.PrimarySplit);
+                string dashAddress = shownDash.GetLocalAdress(renderTarget!=RenderTarget.PrimarySplit);
                 if (Source.Settings.SaveLastScreens)
                 {
                     // This suffix makes the address differ per device instance and render target,
                     // so the same dash on two targets counts as two separate loads.
-                    dashAdress += "|contextid," + Source.OwnerDevice.RootInstance.InstanceId.ToString() + "_" + renderTarget.ToString();
+                    dashAddress += "|contextid," + Source.OwnerDevice.RootInstance.InstanceId.ToString() + "_" + renderTarget.ToString();
                 }
 
                 // Repeat calls for the same address do nothing.
-                if (lastLoadedAddress != dashAdress)
+                if (lastLoadedAddress != dashAddress)
                 {
                     // A fresh page has no contrast or brightness applied, so clearing these forces
                     // SetContrast and SetBrightness to send them again.
                     lastContrast = -1;
                     lastVirtualBrightness = -1;
 
-                    Logging.Current.InfoFormat(Source.DisplayTypeName + " : Loading {0}", dashAdress);
+                    Logging.Current.InfoFormat(Source.DisplayTypeName + " : Loading {0}", dashAddress);
 
                     var additionalParameters = GetOffsetsAsJs(OffsetSettings);
                     if(Source.PixelRatio() != 1)
@@ -226,10 +226,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                     webBrowser.SetStartupJavascript(additionalParameters);
 
                     webBrowser.Load("about:blank");
-                    webBrowser.Load(dashAdress);
+                    webBrowser.Load(dashAddress);
 
                     lastLoadedDash = shownDash;
-                    lastLoadedAddress = dashAdress;
+                    lastLoadedAddress = dashAddress;
                     // A new page has no overlay, and clearing this lets SetOverlay send it again.
                     lastVirtualOverlay = null;
                 }

@@ -162,12 +162,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         public unsafe IntPtr GetMMFPointer() => (IntPtr) pointer;
 
         /// <summary>
-        /// Copies exactly lenght bytes with no bounds check, so the caller must keep it within the
+        /// Copies exactly length bytes with no bounds check, so the caller must keep it within the
         /// size passed to AllocateMMF.
         /// </summary>
-        public unsafe  void SetMMFContent(IntPtr source, int lenght)
+        public unsafe  void SetMMFContent(IntPtr source, int length)
         {
-            Native.memcpy((IntPtr) pointer, source, (UIntPtr) (ulong) lenght);
+            Native.memcpy((IntPtr) pointer, source, (UIntPtr) (ulong) length);
         }
 
         private unsafe void CloseMMF()

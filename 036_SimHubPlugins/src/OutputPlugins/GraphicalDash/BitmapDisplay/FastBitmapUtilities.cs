@@ -14,12 +14,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         public static void InternalRotateImageFormat16bppRgb565(int rotationAngle, Bitmap originalBitmap, Bitmap rotatedBitmap, Action<IntPtr> postAction)
         {
             var rotatedBitmapWidth = rotatedBitmap.Width;
-            var rotatedBitmapHeigth = rotatedBitmap.Height;
+            var rotatedBitmapHeight = rotatedBitmap.Height;
             var originalBitmapWidth = originalBitmap.Width;
             var originalBitmapHeight = originalBitmap.Height;
 
             var rotatedBitmapWidthM1 = rotatedBitmapWidth - 1;
-            var rotatedBitmapHeigthM1 = rotatedBitmapHeigth - 1;
+            var rotatedBitmapHeightM1 = rotatedBitmapHeight - 1;
 
             var originalBitmapData = originalBitmap.LockBits(new Rectangle(0, 0, originalBitmapWidth, originalBitmapHeight), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb565);
             var rotatedBitmapData = rotatedBitmap.LockBits(new Rectangle(0, 0, rotatedBitmap.Width, rotatedBitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
@@ -49,7 +49,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
                         for (var y = 0; y < originalBitmapHeight; y++)
                         {
                             // Source row y becomes target row height-1-y, computed once per row.
-                            var a = (rotatedBitmapHeigthM1 - y) * rotatedBitmapWidth;
+                            var a = (rotatedBitmapHeightM1 - y) * rotatedBitmapWidth;
                             for (var x = 0; x < originalBitmapWidth; x++)
                             {
                                 var sourceIndex = x + (y * originalBitmapWidth);
@@ -68,7 +68,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
                             for (var x = 0; x < originalBitmapWidth; x++)
                             {
                                 var sourceIndex = x + (y * originalBitmapWidth);
-                                var p = rotatedBitmapHeigthM1 - x;
+                                var p = rotatedBitmapHeightM1 - x;
                                 var offsetChaussette = a + (p * rotatedBitmapWidth);
                                 rotatedPtr[offsetChaussette] = originalPtr[sourceIndex];
                             }

@@ -76,8 +76,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
             if(e.OldValue is IGDashItem oldItem && e.NewValue is IGDashItem newItem)
             {
                 ObservableCollection<IGDashItem> oldCollection = Model.Dashboard.GetParentCollection(oldItem);
-                ObservableCollection<IGDashItem> newCollecion = Model.Dashboard.GetParentCollection(newItem);
-                if(oldCollection != null && newCollecion != null && oldCollection != newCollecion)
+                ObservableCollection<IGDashItem> newCollection = Model.Dashboard.GetParentCollection(newItem);
+                if(oldCollection != null && newCollection != null && oldCollection != newCollection)
                 {
                     foreach (var item in oldCollection)
                     {
@@ -206,8 +206,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
                     if (e.OldValue is IGDashItem oldItem && e.NewValue is IGDashItem newItem)
                     {
                         ObservableCollection<IGDashItem> oldCollection = Model.Dashboard.GetParentCollection(oldItem);
-                        ObservableCollection<IGDashItem> newCollecion = Model.Dashboard.GetParentCollection(newItem);
-                        if (oldCollection == newCollecion)
+                        ObservableCollection<IGDashItem> newCollection = Model.Dashboard.GetParentCollection(newItem);
+                        if (oldCollection == newCollection)
                         {
                             int oldIndex = oldCollection.IndexOf(oldItem);
                             int newIndex = oldCollection.IndexOf(newItem);

@@ -64,8 +64,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Windows.Controls
                             {
                                 pbmessage.Visibility = Visibility.Hidden;
                             }
-                            lblMesageTitle.Content = e?.MessageTitle;
-                            lblMesageValue.Content = e?.Value;
+                            lblMessageTitle.Content = e?.MessageTitle;
+                            lblMessageValue.Content = e?.Value;
 
                             var doubleAnimation = new DoubleAnimation();
                             doubleAnimation.From = (double?)daOverlay?.GetValue(UserControl.OpacityProperty) ?? MessageOverlay.Opacity;
