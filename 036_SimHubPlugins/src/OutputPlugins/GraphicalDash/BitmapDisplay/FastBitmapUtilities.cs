@@ -96,12 +96,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         /// </summary>
         internal static void Rotate90(Bitmap originalBitmap, short[] rotatedBitmap, bool flip, Action<IntPtr> postAction)
         {
-            var width = originalBitmap.Width;
             var height = originalBitmap.Height;
-            var width2 = originalBitmap.Width;
-            var height2 = originalBitmap.Height;
 
-            var heigthM1 = originalBitmap.Width - 1;
             var originalBitmapWidth = originalBitmap.Width;
             var originalBitmapHeight = originalBitmap.Height;
 
