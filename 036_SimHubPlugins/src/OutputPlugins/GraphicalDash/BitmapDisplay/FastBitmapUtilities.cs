@@ -35,13 +35,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
                         {
                             // Source row y lands in target column width-1-y, and source column x
                             // becomes target row x.
-                            var a = rotatedBitmapWidthM1 - y;
+                            var targetColumn = rotatedBitmapWidthM1 - y;
                             for (var x = 0; x < originalBitmapWidth; x++)
                             {
                                 var sourceIndex = x + (y * originalBitmapWidth);
-                                var p = x;
-                                var offsetChaussette = a + (p * rotatedBitmapWidth);
-                                rotatedPtr[offsetChaussette] = originalPtr[sourceIndex];
+                                var targetRow = x;
+                                var targetIndex = targetColumn + (targetRow * rotatedBitmapWidth);
+                                rotatedPtr[targetIndex] = originalPtr[sourceIndex];
                             }
                         }
                         break;
@@ -49,13 +49,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
                         for (var y = 0; y < originalBitmapHeight; y++)
                         {
                             // Source row y becomes target row height-1-y, computed once per row.
-                            var a = (rotatedBitmapHeightM1 - y) * rotatedBitmapWidth;
+                            var targetRowOffset = (rotatedBitmapHeightM1 - y) * rotatedBitmapWidth;
                             for (var x = 0; x < originalBitmapWidth; x++)
                             {
                                 var sourceIndex = x + (y * originalBitmapWidth);
-                                var p = rotatedBitmapWidthM1 - x;
-                                var offsetChaussette = p + a;
-                                rotatedPtr[offsetChaussette] = originalPtr[sourceIndex];
+                                var targetColumn = rotatedBitmapWidthM1 - x;
+                                var targetIndex = targetColumn + targetRowOffset;
+                                rotatedPtr[targetIndex] = originalPtr[sourceIndex];
                             }
                         }
                         break;
@@ -64,13 +64,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
                         {
                             // Source row y lands in target column y, and source column x becomes
                             // target row height-1-x.
-                            var a = y;
+                            var targetColumn = y;
                             for (var x = 0; x < originalBitmapWidth; x++)
                             {
                                 var sourceIndex = x + (y * originalBitmapWidth);
-                                var p = rotatedBitmapHeightM1 - x;
-                                var offsetChaussette = a + (p * rotatedBitmapWidth);
-                                rotatedPtr[offsetChaussette] = originalPtr[sourceIndex];
+                                var targetRow = rotatedBitmapHeightM1 - x;
+                                var targetIndex = targetColumn + (targetRow * rotatedBitmapWidth);
+                                rotatedPtr[targetIndex] = originalPtr[sourceIndex];
                             }
                         }
                         break;

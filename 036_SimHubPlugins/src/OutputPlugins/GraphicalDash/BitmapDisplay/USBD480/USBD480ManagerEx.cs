@@ -214,12 +214,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
         private static unsafe void InternalRotateImage(Bitmap originalBitmap, Bitmap rotatedBitmap)
         {
             var rotatedBitmapWidth = rotatedBitmap.Width;
-            var rotatedBitmapHeigth = rotatedBitmap.Height;
+            var rotatedBitmapHeight = rotatedBitmap.Height;
             var originalBitmapWidth = originalBitmap.Width;
             var originalBitmapHeight = originalBitmap.Height;
 
             var rotatedBitmapWidthM1 = rotatedBitmapWidth - 1;
-            var rotatedBitmapHeigthM1 = rotatedBitmapHeigth - 1;
+            var rotatedBitmapHeightM1 = rotatedBitmapHeight - 1;
 
             var originalBitmapData = originalBitmap.LockBits(new Rectangle(0, 0, originalBitmapWidth, originalBitmapHeight), ImageLockMode.ReadOnly, PixelFormat.Format32bppPArgb);
             var rotatedBitmapData = rotatedBitmap.LockBits(new Rectangle(0, 0, rotatedBitmap.Width, rotatedBitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppPArgb);
@@ -228,17 +228,17 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
             var rotatedPtr = (int*)rotatedBitmapData.Scan0.ToPointer();
 
             // The code below computes the following formula,
-            // with the row part (rotatedBitmapHeigthM1 - y) * rotatedBitmapWidth taken once per row :
-            // var offsetChaussette = rotatedBitmapWidthM1 - x +  (rotatedBitmapHeigthM1 - y) * rotatedBitmapWidth;
+            // with the row part (rotatedBitmapHeightM1 - y) * rotatedBitmapWidth taken once per row :
+            // var targetIndex = rotatedBitmapWidthM1 - x +  (rotatedBitmapHeightM1 - y) * rotatedBitmapWidth;
 
             for (var y = 0; y < originalBitmapHeight; y++)
             {
-                var y2 = (rotatedBitmapHeigthM1 - y) * rotatedBitmapWidth;
+                var y2 = (rotatedBitmapHeightM1 - y) * rotatedBitmapWidth;
                 for (var x = 0; x < originalBitmapWidth; x++)
                 {
                     var sourceIndex = x + (y * originalBitmapWidth);
-                    var offsetChaussette = rotatedBitmapWidthM1 - x + y2;
-                    rotatedPtr[offsetChaussette] = originalPtr[sourceIndex];
+                    var targetIndex = rotatedBitmapWidthM1 - x + y2;
+                    rotatedPtr[targetIndex] = originalPtr[sourceIndex];
                 }
             }
 
