@@ -28,12 +28,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         {
             if (name != null)
             {
-                var f = name;
-                if (!string.IsNullOrWhiteSpace(f))
+                if (!string.IsNullOrWhiteSpace(name))
                 {
                     // Only the text after the last '#' is used as the key. "a#Roboto" and "Roboto"
                     // both resolve to "Roboto".
-                    return GetFontFamilyFromName(f.Split('#').Last());
+                    return GetFontFamilyFromName(name.Split('#').Last());
                 }
             }
             // Null, empty or whitespace names fall back to Segoe UI.

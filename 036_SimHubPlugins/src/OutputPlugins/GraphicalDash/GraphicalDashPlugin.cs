@@ -64,8 +64,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             {
                 if (action == DashActions.Unset)
                     continue;
-                var a = action;
-                pluginManager.AddAction(action.ToString(), GetType(), (p, s) => SendCommand(a));
+                pluginManager.AddAction(action.ToString(), GetType(), (p, s) => SendCommand(action));
             }
             pluginManager.AddAction("CycleNextDash", GetType(), (p, s) => DashWindowController.CycleNextDash());
             pluginManager.AddAction("CyclePreviousDash", GetType(), (p, s) => DashWindowController.CyclePreviousDash());
