@@ -80,9 +80,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models {
         /// </summary>
         public void OnGaugeOrientationChanged() {
             if (Owner?.Editor?.IsEditMode == true) {
-                double a = Width;
+                double previousWidth = Width;
                 Width = Height;
-                Height = a;
+                Height = previousWidth;
             }
             // Both cached values are reset to -1 so they are recomputed for the new orientation.
             PAW = -1; Percent = -1;

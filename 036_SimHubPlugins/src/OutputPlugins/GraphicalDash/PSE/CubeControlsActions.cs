@@ -241,11 +241,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
             // The legacy manager is asked first, and its driver is used whenever it returns one.
             // Only when it returns null is a SimagicWheelDriver built from the mapping below. Each
             // call repeats the legacy lookup before falling back.
-            var d = SimagicGTNeoManagerLegacy?.GetDriver();
+            var legacyDriver = SimagicGTNeoManagerLegacy?.GetDriver();
             // This mapping matches SimagicGTNeoManager entry for entry, so either driver sees the
             // same layout. Change both together. The array has four values, one for each
             // ButtonGroupMap(…, 12) entry.
-            return d ?? LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
+            return legacyDriver ?? LanleLio.SimagicWheelDriver.GetDevice(new PhysicalMapper(
                 new LanleLio.Mapper.ButtonGroupMap(0, 1),
                 new LanleLio.Mapper.ButtonGroupMap(1, 1),
                 new LanleLio.Mapper.ButtonGroupMap(2, 1),

@@ -60,9 +60,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI.DefaultColor
             {
                 while (Preset.CurrentColor.Length < Manager.DefaultColors.Length)
                 {
-                    var l = Preset.CurrentColor.ToList();
-                    l.Add(System.Drawing.Color.White);
-                    Preset.CurrentColor = l.ToArray();
+                    var colors = Preset.CurrentColor.ToList();
+                    colors.Add(System.Drawing.Color.White);
+                    Preset.CurrentColor = colors.ToArray();
                 }
 
                 var defaultColors = new ObservableCollection<DefaultLedModel>(Preset.CurrentColor.Select(i=>new DefaultLedModel() { Color = i.ToMediaColor(), ShowText = false}));
