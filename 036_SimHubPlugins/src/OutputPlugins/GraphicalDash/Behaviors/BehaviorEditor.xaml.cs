@@ -108,20 +108,20 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors
         }
 
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void browseButton_Click(object sender, RoutedEventArgs e)
         {
             // Only entries with a Category are offered, which leaves out the "None" entry since
             // its Category is unset.
-            var pp = new BehaviorPicker(Model.AvailableBehaviors.Where(i => i.Category != null).ToList());
-            pp.ShowDialogWindow(this,() =>
+            var picker = new BehaviorPicker(Model.AvailableBehaviors.Where(i => i.Category != null).ToList());
+            picker.ShowDialogWindow(this,() =>
             {
                 // Result stays null if the dialog closes without a double-click, so the current
                 // behavior is kept.
-                if (pp.Result != null)
+                if (picker.Result != null)
                 {
-                    if (pp.Result.Tag is BehaviorDescriptor behavorDesc)
+                    if (picker.Result.Tag is BehaviorDescriptor behaviorDescriptor)
                     {
-                        Model.SelectedBehavior = behavorDesc;
+                        Model.SelectedBehavior = behaviorDescriptor;
                     }
                 }
             });
