@@ -18,7 +18,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
 
         private void DashboardRuntimeSettingsEditor_Unloaded(object sender, RoutedEventArgs e)
         {
-            PluginManager.Instance.DataUpdated -= hander;
+            PluginManager.Instance.DataUpdated -= PluginManager_DataUpdated;
         }
 
         private void DashboardRuntimeSettingsEditor_Loaded(object sender, RoutedEventArgs e)
@@ -30,13 +30,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
             // Subscribed here and removed in Unloaded, so the PluginManager instance keeps no
             // handler for a control that has left the tree. Each Loaded is paired with one
             // Unloaded.
-            PluginManager.Instance.DataUpdated += hander;
+            PluginManager.Instance.DataUpdated += PluginManager_DataUpdated;
         }
         private SettingsBuilder _settings;
         /// <summary>
         /// Runs on every game data update so the displayed settings follow live values.
         /// </summary>
-        private void hander(ref GameData data, PluginManager manager)
+        private void PluginManager_DataUpdated(ref GameData data, PluginManager manager)
         {
             _settings.DataUpdate();
         }

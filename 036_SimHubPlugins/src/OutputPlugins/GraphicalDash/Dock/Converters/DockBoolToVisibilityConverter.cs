@@ -6,7 +6,7 @@ using System.Windows.Markup;
 
 namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Dock.Converters
 {
-    class ConverterCreater
+    class ConverterCreator
     {
         static readonly System.Collections.Generic.Dictionary<Type, object> ConverterMap = new System.Collections.Generic.Dictionary<Type, object>();
         /// <summary>
@@ -77,7 +77,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Dock.Converters
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
             // Returns the shared cached converter instead of this instance.
-            return ConverterCreater.Get<DockBoolToVisibilityConverter>();
+            return ConverterCreator.Get<DockBoolToVisibilityConverter>();
         }
     }
 
