@@ -15,7 +15,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// <summary>
         /// The deviceIndex argument is not used, and the base always receives a null string.
         /// </summary>
-        public ETHTSSSettings(int deviceIndex) : base((string)null)
+        public ETHTSSSettings(int deviceIndex) : base(null)
         {
         }
 

@@ -15,7 +15,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             {
                 tickindex = 0;
             }
-            return ((double)ticksum / ticklist.Length);
+            return (ticksum / ticklist.Length);
         }
 
         private double[] ticklist = new double[20];

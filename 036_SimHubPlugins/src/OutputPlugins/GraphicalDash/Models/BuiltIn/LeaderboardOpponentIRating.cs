@@ -15,7 +15,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
             this.IsPlayer = opponent?.IsPlayer ?? false;
             // A missing opponent gives null. Otherwise the rating is always formatted, so a rating
             // of zero appears as "0", not blank.
-            return opponent == null ? (string)null : opponent.IRacing_IRating.ToString();
+            return opponent == null ? null : opponent.IRacing_IRating.ToString();
         }
 
         public override string ComponentTypeName => "Opponent IRating";

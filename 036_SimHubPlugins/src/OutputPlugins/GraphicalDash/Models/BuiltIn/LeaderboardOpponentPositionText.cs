@@ -20,7 +20,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
 
             // A position of zero or below is treated as unknown and gives null rather than "0".
             // For example, 3 gives "3".
-            return ((opponent?.Position ?? 0) <= 0) ? (string)null : (opponent?.Position ?? 0).ToString();
+            return ((opponent?.Position ?? 0) <= 0) ? null : (opponent?.Position ?? 0).ToString();
         }
 
         [Browsable(false)] public override string ComponentTypeName => "Opponent Race position";
