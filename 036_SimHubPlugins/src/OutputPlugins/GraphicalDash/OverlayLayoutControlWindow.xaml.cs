@@ -50,8 +50,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         public OverlayLayoutControlWindow(OverlayLayoutManager manager)
         {
-            var wup = new JsonPlacementPersister();
-            wup.Attach(this);
+            var placementPersister = new JsonPlacementPersister();
+            placementPersister.Attach(this);
             // ensure that this window is on top
             PreviewMouseDown += (s, e) =>
             {

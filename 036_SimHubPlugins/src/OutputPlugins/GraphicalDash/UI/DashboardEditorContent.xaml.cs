@@ -71,9 +71,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
             // The undo group makes the toggle a single undoable step.
             using (model.Commands.UndoGroup())
             {
-                var di = model.Dashboard.SelectedScreen.SelectedItem as DrawableItem;
+                var selectedItem = model.Dashboard.SelectedScreen.SelectedItem as DrawableItem;
                 // Passes old and new values so undo can restore the previous freeze state.
-                model.Commands.ItemChangePropertyValue((x) => di.IsFreezedEx = (bool)x, di.IsFreezedEx, !di.IsFreezedEx);
+                model.Commands.ItemChangePropertyValue((x) => selectedItem.IsFreezedEx = (bool)x, selectedItem.IsFreezedEx, !selectedItem.IsFreezedEx);
             }
         }
 
@@ -90,10 +90,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
 
         private void editProperties_Click(object sender, RoutedEventArgs e)
         {
-            var di = new DashboardProperties() { 
+            var propertiesDialog = new DashboardProperties() { 
                 DataContext = SimHub.Plugins.OutputPlugins.GraphicalDash.Dock.Workspace.This.ActiveDocument.Model
             };
-            di.ShowDialogWindow(this);
+            propertiesDialog.ShowDialogWindow(this);
         }
     }
 }

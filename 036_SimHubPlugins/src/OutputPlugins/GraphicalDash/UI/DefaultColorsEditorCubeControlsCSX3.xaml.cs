@@ -20,9 +20,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
         /// </summary>
         public void SetContext(List<DefaultLedModel> model, Color[] defaultcolors)
         {
-            var ss = mainCanvas.Children.OfType<DefaultButtonColor>();
+            var buttons = mainCanvas.Children.OfType<DefaultButtonColor>();
             var i = 0;
-            foreach(var c in ss)
+            foreach(var c in buttons)
             {
                 c.DefaultLedModel = model[i];
                 c.LedModels = model;

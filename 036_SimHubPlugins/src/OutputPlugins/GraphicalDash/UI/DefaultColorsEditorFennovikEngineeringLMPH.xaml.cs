@@ -18,9 +18,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
         {
             // Only DefaultButtonColor children of the canvas count, taken in their child order, so
             // that order decides which list entry each button gets.
-            var vals = mainCanvas.Children.OfType<DefaultButtonColor>();
+            var buttons = mainCanvas.Children.OfType<DefaultButtonColor>();
             int i = 0;
-            foreach (var item in vals)
+            foreach (var item in buttons)
             {
                 // Both model and defaultcolors must hold at least as many entries as there are
                 // buttons, or indexing throws; extra entries are left unused.
