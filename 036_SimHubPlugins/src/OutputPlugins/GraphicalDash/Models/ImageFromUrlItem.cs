@@ -78,14 +78,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models {
         [WebIgnore]
         private string _lastImageUrl {
             get {
-                return _lastImageUrl1;
+                return lastImageUrlValue;
             }
             set {
-                if (string.Equals(_lastImageUrl1, value, StringComparison.Ordinal)) {
+                if (string.Equals(lastImageUrlValue, value, StringComparison.Ordinal)) {
                     return;
                 }
 
-                _lastImageUrl1 = value;
+                lastImageUrlValue = value;
                 NotifyChange(() => ImageData);
                 NotifyChange(() => _lastImageUrl);
             }
@@ -216,7 +216,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models {
             return null;
         }
 
-        private string _lastImageUrl1;
+        private string lastImageUrlValue;
 
         public void IncomingData(string data) {
         }

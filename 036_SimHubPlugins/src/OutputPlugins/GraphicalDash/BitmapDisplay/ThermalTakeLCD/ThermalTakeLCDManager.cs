@@ -249,7 +249,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.ThermalTakeLC
 
                     stream.Position = 0;
 
-                    var i2 = 0;
+                    var bytesSent = 0;
                     for (int i = 0; i < nbFrames; i++)
                     {
                         if (i == 0)
@@ -270,13 +270,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.ThermalTakeLC
                             this.buffer[4] = 0;
                         }
 
-                        var len = stream.Read(this.buffer, 5, (int)Math.Min(1020, length - i2));
+                        var len = stream.Read(this.buffer, 5, (int)Math.Min(1020, length - bytesSent));
                         var sizeToClear = this.buffer.Length - (len + 5);
                         // The report's tail after the data is zeroed, so the last chunk never
                         // sends bytes left over from the previous frame.
                         Array.Clear(buffer, buffer.Length - sizeToClear, sizeToClear);
 
-                        i2 += len;
+                        bytesSent += len;
                         DeviceStream.Write(this.buffer);
                     }
                 }
