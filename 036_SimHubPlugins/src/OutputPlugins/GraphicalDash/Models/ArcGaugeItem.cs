@@ -511,9 +511,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
         /// </summary>
         public static string SaveWebImage(ImageSource img)
         {
-            var str = Guid.NewGuid() + ".png";
-            SaveImageToFile("temp/" + str, (BitmapSource)img);
-            return "/maptemp/" + Path.GetFileNameWithoutExtension(str);
+            var fileName = Guid.NewGuid() + ".png";
+            SaveImageToFile("temp/" + fileName, (BitmapSource)img);
+            return "/maptemp/" + Path.GetFileNameWithoutExtension(fileName);
         }
 
         /// <summary>

@@ -278,28 +278,28 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
         /// </summary>
         public override string GetValue(StatusDataBase newdata)
         {
-            string text = newdata.Gear;
+            string gear = newdata.Gear;
             if (IgnoreNeutralGear)
             {
                 // A shift passes through "N" for a moment; for up to 0.5 s after the last real
                 // gear the previous gear is shown instead, so 3 to N to 4 never shows N.
-                if (text == "N")
+                if (gear == "N")
                 {
                     // After more than 0.5 s the car is taken to be really in neutral, and N is
                     // stored so it shows from then on.
                     if ((DateTime.Now - lastGearTime).TotalSeconds > 0.5)
                     {
-                        lastGear = text;
+                        lastGear = gear;
                         lastGearTime = DateTime.Now;
                     }
                     else
                     {
-                        text = lastGear;
+                        gear = lastGear;
                     }
                 }
                 else
                 {
-                    lastGear = text;
+                    lastGear = gear;
                     lastGearTime = DateTime.Now;
                 }
             }
@@ -342,7 +342,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
             {
                 return " ";
             }
-            return text;
+            return gear;
         }
     }
 }

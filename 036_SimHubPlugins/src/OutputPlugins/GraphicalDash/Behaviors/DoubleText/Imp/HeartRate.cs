@@ -11,10 +11,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors.DoubleText.Imp {
         public HeartRate()
             : base("Health Sensor", "Heart rate", 120, (a) => {
                 IBluetoothHeartRateDevice device = PluginManager.Instance.GetDevice<IBluetoothHeartRateDevice>();
-                var val = device?.GetLastMeasurement()?.HeartRateValue;
+                var heartRate = device?.GetLastMeasurement()?.HeartRateValue;
                 // Reading Value here assumes IsActive already confirmed a device and a measurement
                 // exist.
-                return val.Value;
+                return heartRate.Value;
             }, () => "Bpm", false)
         {
         }
