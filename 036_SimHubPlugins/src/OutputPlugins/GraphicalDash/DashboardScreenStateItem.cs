@@ -35,16 +35,16 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
             // Screens has to be read from the live Dashboard. State.Dashboard must already be set,
             // which GetState does, or this line throws.
-            var ls = State.Dashboard.Screens.FirstOrDefault(i =>
+            var foundScreen = State.Dashboard.Screens.FirstOrDefault(i =>
             {
-                var scid = i.ScreenId;
+                var screenId = i.ScreenId;
                 if (id == null)
                 {
                     return false;
                 }
-                return scid == id;
+                return screenId == id;
             });
-            this.lastscreen = ls;
+            this.lastscreen = foundScreen;
             this.lastdashboard = State.Dashboard;
             // If the stored id no longer matches any screen, the id is cleared. That raises a
             // change, so the cleared value gets saved.

@@ -63,15 +63,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Overlays
             var cancel = false;
             // The list is copied with ToList before any window is closed, so the loop does not run
             // over the live window collection while it changes.
-            var olw = Application.Current.Windows.OfType<OverlayLayoutControlWindow>().ToList();
-            if (olw.Count > 0)
+            var layoutWindows = Application.Current.Windows.OfType<OverlayLayoutControlWindow>().ToList();
+            if (layoutWindows.Count > 0)
             {
                 if (DialogResult.OK == await SHMessageBox.Show(
                         "A layout is already opened, do you want to close the current one ?",
                         "SimHub",
                         MessageBoxButton.OKCancel,
                         MessageBoxImage.Question))
-                    olw.ForEach(i => i.Close());
+                    layoutWindows.ForEach(i => i.Close());
                 else
                     cancel = true;
             }

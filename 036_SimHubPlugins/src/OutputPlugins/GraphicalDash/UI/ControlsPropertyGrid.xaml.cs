@@ -188,13 +188,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
                             // The property is looked up again on its declaring type. An item type
                             // that only hides a base property by name could otherwise give a
                             // different PropertyInfo.
-                            var DeclaredProperty = prop.DeclaringType.GetProperty(pitem.PropertyDescriptor.Name);
+                            var declaredProperty = prop.DeclaringType.GetProperty(pitem.PropertyDescriptor.Name);
                             try
                             {
                                 // Exceptions are swallowed, so a selected item whose same-named
                                 // property rejects the value keeps its old value, and the loop
                                 // moves on to the remaining items.
-                                Model.Dashboard.Editor.Commands.ItemChangePropertyValue(i => DeclaredProperty.SetValue(x, i), DeclaredProperty.GetValue(x), e.NewValue);
+                                Model.Dashboard.Editor.Commands.ItemChangePropertyValue(i => declaredProperty.SetValue(x, i), declaredProperty.GetValue(x), e.NewValue);
                             }
                             catch { }
                         }

@@ -83,17 +83,17 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
             unloaded = true;
             if (tempHost != null)
             {
-                var temphst = this.tempHost;
+                var host = this.tempHost;
                 // Disposes every disposable element inside the offscreen host before dropping it.
-                foreach (var ch in FindVisualChilds<IDisposable>(temphst))
+                foreach (var ch in FindVisualChilds<IDisposable>(host))
                 {
                     ch.Dispose();
                 }
-                temphst.DataContext = null;
-                temphst.ShownScreen = null;
+                host.DataContext = null;
+                host.ShownScreen = null;
 
-                temphst.DataContext = null;
-                temphst.UpdateLayout();
+                host.DataContext = null;
+                host.UpdateLayout();
             }
             this.tempHost = null;
             if (this.Screen?.Owner != null)

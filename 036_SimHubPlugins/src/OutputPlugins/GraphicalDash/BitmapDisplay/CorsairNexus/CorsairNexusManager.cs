@@ -193,20 +193,20 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.CorsairNexus
             {
                 lastBrightness = brightness;
 
-                var brighnessSetupPacket = new byte[32];
-                brighnessSetupPacket[0] = 3;
-                brighnessSetupPacket[1] = 1;
+                var brightnessSetupPacket = new byte[32];
+                brightnessSetupPacket[0] = 3;
+                brightnessSetupPacket[1] = 1;
 
                 //brightness
-                brighnessSetupPacket[2] = new byte[] { 1, 4, 16, 64 }[brightness];
+                brightnessSetupPacket[2] = new byte[] { 1, 4, 16, 64 }[brightness];
 
-                brighnessSetupPacket[3] = 1;
-                brighnessSetupPacket[4] = 120;
-                brighnessSetupPacket[5] = 0;
-                brighnessSetupPacket[6] = 192;
-                brighnessSetupPacket[7] = 3;
+                brightnessSetupPacket[3] = 1;
+                brightnessSetupPacket[4] = 120;
+                brightnessSetupPacket[5] = 0;
+                brightnessSetupPacket[6] = 192;
+                brightnessSetupPacket[7] = 3;
 
-                DeviceStream.SetFeature(brighnessSetupPacket);
+                DeviceStream.SetFeature(brightnessSetupPacket);
             }
         }
 

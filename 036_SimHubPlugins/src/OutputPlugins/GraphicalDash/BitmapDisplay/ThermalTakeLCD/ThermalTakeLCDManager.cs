@@ -134,17 +134,17 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.ThermalTakeLC
                     stream.ReadTimeout = Timeout.Infinite;
                     stream.WriteTimeout = 10000;
 
-                    var CtrlStream = ctrlDevice.Open();
+                    var controlStream = ctrlDevice.Open();
 
-                    CtrlStream.ReadTimeout = Timeout.Infinite;
-                    CtrlStream.WriteTimeout = 10000;
+                    controlStream.ReadTimeout = Timeout.Infinite;
+                    controlStream.WriteTimeout = 10000;
 
                     ConnectedId = lcd.GetSerialNumber();
                     ModelName = "ThermaltakeLCD";
 
                     OpenedDisplay = lcd;
                     DeviceStream = stream;
-                    ControlDeviceStream = CtrlStream;
+                    ControlDeviceStream = controlStream;
                 }
             }
             catch
@@ -189,15 +189,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.ThermalTakeLC
             // nothing.
             if (lastBrightness != brightness)
             {
-                var brighnessSetupPacket = new byte[128];
-                brighnessSetupPacket[0] = 0x00;
-                brighnessSetupPacket[1] = 0x12;
-                brighnessSetupPacket[2] = 0x01;
-                brighnessSetupPacket[4] = 0x80;
+                var brightnessSetupPacket = new byte[128];
+                brightnessSetupPacket[0] = 0x00;
+                brightnessSetupPacket[1] = 0x12;
+                brightnessSetupPacket[2] = 0x01;
+                brightnessSetupPacket[4] = 0x80;
                 //brightness
-                brighnessSetupPacket[5] = (byte)(((double)brightness / 100d) * 100d);
+                brightnessSetupPacket[5] = (byte)(((double)brightness / 100d) * 100d);
 
-                ControlDeviceStream.Write(brighnessSetupPacket);
+                ControlDeviceStream.Write(brightnessSetupPacket);
             }
 
             lastBrightness = brightness;
