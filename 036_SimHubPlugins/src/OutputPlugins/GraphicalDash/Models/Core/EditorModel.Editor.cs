@@ -111,9 +111,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             {
                 foreach (var item in items)
                 {
-                    var it = item;
-                    Commands.ItemChangePropertyValue(x => it.Left = (double)x, it.Left, it.Left - left);
-                    Commands.ItemChangePropertyValue(x => it.Top = (double)x, it.Top, it.Top - top);
+                    Commands.ItemChangePropertyValue(x => item.Left = (double)x, item.Left, item.Left - left);
+                    Commands.ItemChangePropertyValue(x => item.Top = (double)x, item.Top, item.Top - top);
                 }
                 Commands.ItemChangePropertyValue(x => Dashboard.BaseWidth = (double)x, Dashboard.BaseWidth, Math.Ceiling(right - left));
                 Commands.ItemChangePropertyValue(x => Dashboard.BaseHeight = (double)x, Dashboard.BaseHeight, Math.Ceiling(bottom - top));
