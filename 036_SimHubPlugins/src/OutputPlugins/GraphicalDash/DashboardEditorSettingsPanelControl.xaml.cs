@@ -46,7 +46,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
         private SimHub.Plugins.SettingsBuilderModule.SettingsBuilder _settingsBuilderRuntimeCopy;
 
-        public static readonly DependencyProperty SettingsBuilderProperty = DependencyProperty.Register(nameof(SettingsBuilder), typeof(SimHub.Plugins.SettingsBuilderModule.SettingsBuilder), typeof(DashboardEditorSettingsPanelControl), new PropertyMetadata(null, onChange));
+        public static readonly DependencyProperty SettingsBuilderProperty = DependencyProperty.Register(nameof(SettingsBuilder), typeof(SimHub.Plugins.SettingsBuilderModule.SettingsBuilder), typeof(DashboardEditorSettingsPanelControl), new PropertyMetadata(null, OnSettingsBuilderChanged));
         private ExternalSettingsValuesStoreSettings ExternalSettingsValuesStoreSettings = new ExternalSettingsValuesStoreSettings();
         public SimHub.Plugins.SettingsBuilderModule.SettingsBuilder SettingsBuilder
         {
@@ -58,7 +58,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// Keeps a plain field in step with the SettingsBuilder property, because
         /// Instance_DataUpdated reads the field and not the dependency property.
         /// </summary>
-        private static void onChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnSettingsBuilderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             (d as DashboardEditorSettingsPanelControl)._settingsBuilder = (d as DashboardEditorSettingsPanelControl).SettingsBuilder;
         }

@@ -85,13 +85,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
         public static readonly DependencyProperty PictureHeightProperty =
             DependencyProperty.Register("PictureHeight",
             typeof(int),
-            typeof(DashboardComboboxItemPreview), new UIPropertyMetadata(40, changed));
+            typeof(DashboardComboboxItemPreview), new UIPropertyMetadata(40, OnPictureHeightChanged));
 
         /// <summary>
         /// Keeps the width tied to the height at a 1.5 ratio plus 4. For example, height 40 gives
         /// width 64.
         /// </summary>
-        private static void changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnPictureHeightChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             (d as DashboardComboboxItemPreview).PictureWidth = (d as DashboardComboboxItemPreview).PictureHeight * 1.5 + 4;
         }

@@ -20,7 +20,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
     {
         public static readonly DependencyProperty EditorModelProperty =
             DependencyProperty.Register("EditorModel", typeof(EditorModel),
-                typeof(ScreenDefferedPreview), new PropertyMetadata(null, callBack));
+                typeof(ScreenDefferedPreview), new PropertyMetadata(null, OnPreviewSourceChanged));
 
         /// <summary>
         /// Shared cache of rendered thumbnails per screen; weak keys let a screen and its image be
@@ -110,7 +110,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
             set => SetValue(EditorModelProperty, value);
         }
 
-        private static void callBack(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnPreviewSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             RefreshPreview(d, e);
         }
@@ -255,7 +255,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
 
         public static readonly DependencyProperty ScreenProperty =
                     DependencyProperty.Register("Screen", typeof(Screen),
-                        typeof(ScreenDefferedPreview), new PropertyMetadata(null, callBack));
+                        typeof(ScreenDefferedPreview), new PropertyMetadata(null, OnPreviewSourceChanged));
 
         public ImageSource Thumbnail
         {

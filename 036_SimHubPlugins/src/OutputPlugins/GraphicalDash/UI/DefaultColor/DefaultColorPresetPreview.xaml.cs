@@ -15,9 +15,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI.DefaultColor
     public partial class DefaultColorPresetPreview : System.Windows.Controls.UserControl
     {
         public static readonly System.Windows.DependencyProperty ManagerProperty =
-            DependencyProperty.Register(nameof(Manager), typeof(DefaultColorManager), typeof(DefaultColorPresetPreview), new PropertyMetadata(null, changed));
+            DependencyProperty.Register(nameof(Manager), typeof(DefaultColorManager), typeof(DefaultColorPresetPreview), new PropertyMetadata(null, OnManagerOrPresetChanged));
         public static readonly System.Windows.DependencyProperty PresetProperty =
-            DependencyProperty.Register(nameof(Preset), typeof(DefaultColorManagerPreset), typeof(DefaultColorPresetPreview), new PropertyMetadata(null, changed));
+            DependencyProperty.Register(nameof(Preset), typeof(DefaultColorManagerPreset), typeof(DefaultColorPresetPreview), new PropertyMetadata(null, OnManagerOrPresetChanged));
         public static readonly System.Windows.DependencyProperty IsActivePresetProperty =
             DependencyProperty.Register(nameof(IsActivePreset), typeof(bool), typeof(DefaultColorPresetPreview), new PropertyMetadata(false));
         public static readonly System.Windows.DependencyProperty PreviewContentProperty =
@@ -45,7 +45,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI.DefaultColor
         /// <summary>
         /// Shared callback for Manager and Preset; the preview is rebuilt when either one changes.
         /// </summary>
-        static void changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        static void OnManagerOrPresetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             (d as DefaultColorPresetPreview).UpdatePreview();
         }
