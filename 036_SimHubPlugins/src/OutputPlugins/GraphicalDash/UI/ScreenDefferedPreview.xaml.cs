@@ -120,79 +120,79 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
         /// </summary>
         private static void RefreshPreview(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var o = d as ScreenDefferedPreview;
-            if (e.OldValue is EditorModel oldM)
+            var preview = d as ScreenDefferedPreview;
+            if (e.OldValue is EditorModel oldModel)
             {
-                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.RemoveHandler(oldM.Dashboard, "ScreenChanged", o.Dashboard_ScreenChanged);
+                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.RemoveHandler(oldModel.Dashboard, "ScreenChanged", preview.Dashboard_ScreenChanged);
             }
-            if (o.EditorModel != null && o.Screen is Screen)
+            if (preview.EditorModel != null && preview.Screen is Screen)
             {
                 // A cached image is shown at once and only the change listener is attached.
-                if (_InternalPreview.TryGetValue(o.Screen, out ImageSource prvw))
+                if (_InternalPreview.TryGetValue(preview.Screen, out ImageSource cachedPreview))
                 {
-                    o.Thumbnail = prvw;
-                    WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.AddHandler(o.Screen.Owner, "ScreenChanged", o.Dashboard_ScreenChanged);
+                    preview.Thumbnail = cachedPreview;
+                    WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.AddHandler(preview.Screen.Owner, "ScreenChanged", preview.Dashboard_ScreenChanged);
                     return;
                 }
                 // Placeholder: one black pixel scaled to the dashboard size, so layout has the
                 // right aspect before rendering ends.
                 var src = BitmapSource.Create(1, 1, 96, 96, PixelFormats.Bgr24, null, new byte[3], 3);
-                o.Thumbnail = new TransformedBitmap(src, new ScaleTransform(o.EditorModel.Dashboard.BaseWidth, o.EditorModel.Dashboard.BaseHeight));
+                preview.Thumbnail = new TransformedBitmap(src, new ScaleTransform(preview.EditorModel.Dashboard.BaseWidth, preview.EditorModel.Dashboard.BaseHeight));
 
                 // Removed before rendering, which re-adds it, so the handler is never attached
                 // twice.
-                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.RemoveHandler(o.Screen.Owner, "ScreenChanged", o.Dashboard_ScreenChanged);
-                RenderAsync(o);
+                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.RemoveHandler(preview.Screen.Owner, "ScreenChanged", preview.Dashboard_ScreenChanged);
+                RenderAsync(preview);
             }
         }
-        private static void RenderPreview(ScreenDefferedPreview o)
+        private static void RenderPreview(ScreenDefferedPreview preview)
         {
             // At most one render per 200 ms window.
-            o.DebounceDispatcher.Throttle(200, (k) => RenderAsync(o));
+            preview.DebounceDispatcher.Throttle(200, (k) => RenderAsync(preview));
         }
 
-        private static void RenderAsync(ScreenDefferedPreview o)
+        private static void RenderAsync(ScreenDefferedPreview preview)
         {
             // Background priority lets visible UI work finish before offscreen rendering.
-            o.Dispatcher.InvokeAsync(() =>
+            preview.Dispatcher.InvokeAsync(() =>
             {
-                if (o.unloaded)
+                if (preview.unloaded)
                 {
                     Logging.Current.Info($"Skipping Rendering screen ");
                     return;
                 }
                 else
                 {
-                    Logging.Current.Info($"Rendering screen {o.Screen.Name} {o.Screen.Owner.Editor.FileName}");
+                    Logging.Current.Info($"Rendering screen {preview.Screen.Name} {preview.Screen.Owner.Editor.FileName}");
                 }
-                if (o.tempHost == null)
+                if (preview.tempHost == null)
                 {
                     // The offscreen host is created once and reused for later renders of this
                     // control.
-                    o.tempHost = new DashHostRendering
+                    preview.tempHost = new DashHostRendering
                     {
-                        DataContext = o.EditorModel,
-                        Width = o.EditorModel.Dashboard.BaseWidth,
-                        Height = o.EditorModel.Dashboard.BaseHeight,
-                        ShownScreen = o.Screen
+                        DataContext = preview.EditorModel,
+                        Width = preview.EditorModel.Dashboard.BaseWidth,
+                        Height = preview.EditorModel.Dashboard.BaseHeight,
+                        ShownScreen = preview.Screen
                     };
                 }
-                o.tempHost.ShownScreen = o.Screen;
+                preview.tempHost.ShownScreen = preview.Screen;
 
                 // The host is not in a visual tree, so it must be measured and arranged by hand at
                 // the dashboard size.
-                o.tempHost.Measure(new System.Windows.Size(o.EditorModel.Dashboard.BaseWidth, o.EditorModel.Dashboard.BaseHeight));
-                o.tempHost.Arrange(new Rect(new System.Windows.Size(o.EditorModel.Dashboard.BaseWidth, o.EditorModel.Dashboard.BaseHeight)));
-                o.tempHost.UpdateLayout();
-                var rtb = o.GetBitmap(o.tempHost);
+                preview.tempHost.Measure(new System.Windows.Size(preview.EditorModel.Dashboard.BaseWidth, preview.EditorModel.Dashboard.BaseHeight));
+                preview.tempHost.Arrange(new Rect(new System.Windows.Size(preview.EditorModel.Dashboard.BaseWidth, preview.EditorModel.Dashboard.BaseHeight)));
+                preview.tempHost.UpdateLayout();
+                var rtb = preview.GetBitmap(preview.tempHost);
 
                 // Remove before Add, since adding an existing key throws.
-                _InternalPreview.Remove(o.Screen);
-                _InternalPreview.Add(o.Screen, rtb);
-                o.Thumbnail = rtb;
+                _InternalPreview.Remove(preview.Screen);
+                _InternalPreview.Add(preview.Screen, rtb);
+                preview.Thumbnail = rtb;
                 // Remove then add keeps exactly one subscription.
-                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.RemoveHandler(o.Screen.Owner, "ScreenChanged", o.Dashboard_ScreenChanged);
-                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.AddHandler(o.Screen.Owner, "ScreenChanged", o.Dashboard_ScreenChanged);
+                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.RemoveHandler(preview.Screen.Owner, "ScreenChanged", preview.Dashboard_ScreenChanged);
+                WeakEventManager<Dashboard, Dashboard.ScreenEventArgs>.AddHandler(preview.Screen.Owner, "ScreenChanged", preview.Dashboard_ScreenChanged);
 
 
 
