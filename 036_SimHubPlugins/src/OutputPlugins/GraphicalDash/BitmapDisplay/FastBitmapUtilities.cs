@@ -14,12 +14,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         public static void InternalRotateImageFormat16bppRgb565(int rotationAngle, Bitmap originalBitmap, Bitmap rotatedBitmap, Action<IntPtr> postAction)
         {
             var rotatedBitmapWidth = rotatedBitmap.Width;
-            var rotatedBitmapHeigth = rotatedBitmap.Height;
+            var rotatedBitmapHeight = rotatedBitmap.Height;
             var originalBitmapWidth = originalBitmap.Width;
             var originalBitmapHeight = originalBitmap.Height;
 
             var rotatedBitmapWidthM1 = rotatedBitmapWidth - 1;
-            var rotatedBitmapHeigthM1 = rotatedBitmapHeigth - 1;
+            var rotatedBitmapHeightM1 = rotatedBitmapHeight - 1;
 
             var originalBitmapData = originalBitmap.LockBits(new Rectangle(0, 0, originalBitmapWidth, originalBitmapHeight), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb565);
             var rotatedBitmapData = rotatedBitmap.LockBits(new Rectangle(0, 0, rotatedBitmap.Width, rotatedBitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
@@ -35,13 +35,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
                         {
                             // Source row y lands in target column width-1-y, and source column x
                             // becomes target row x.
-                            var a = rotatedBitmapWidthM1 - y;
+                            var targetColumn = rotatedBitmapWidthM1 - y;
                             for (var x = 0; x < originalBitmapWidth; x++)
                             {
                                 var sourceIndex = x + (y * originalBitmapWidth);
-                                var p = x;
-                                var offsetChaussette = a + (p * rotatedBitmapWidth);
-                                rotatedPtr[offsetChaussette] = originalPtr[sourceIndex];
+                                var targetRow = x;
+                                var targetIndex = targetColumn + (targetRow * rotatedBitmapWidth);
+                                rotatedPtr[targetIndex] = originalPtr[sourceIndex];
                             }
                         }
                         break;
@@ -49,13 +49,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
                         for (var y = 0; y < originalBitmapHeight; y++)
                         {
                             // Source row y becomes target row height-1-y, computed once per row.
-                            var a = (rotatedBitmapHeigthM1 - y) * rotatedBitmapWidth;
+                            var targetRowOffset = (rotatedBitmapHeightM1 - y) * rotatedBitmapWidth;
                             for (var x = 0; x < originalBitmapWidth; x++)
                             {
                                 var sourceIndex = x + (y * originalBitmapWidth);
-                                var p = rotatedBitmapWidthM1 - x;
-                                var offsetChaussette = p + a;
-                                rotatedPtr[offsetChaussette] = originalPtr[sourceIndex];
+                                var targetColumn = rotatedBitmapWidthM1 - x;
+                                var targetIndex = targetColumn + targetRowOffset;
+                                rotatedPtr[targetIndex] = originalPtr[sourceIndex];
                             }
                         }
                         break;
@@ -64,13 +64,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
                         {
                             // Source row y lands in target column y, and source column x becomes
                             // target row height-1-x.
-                            var a = y;
+                            var targetColumn = y;
                             for (var x = 0; x < originalBitmapWidth; x++)
                             {
                                 var sourceIndex = x + (y * originalBitmapWidth);
-                                var p = rotatedBitmapHeigthM1 - x;
-                                var offsetChaussette = a + (p * rotatedBitmapWidth);
-                                rotatedPtr[offsetChaussette] = originalPtr[sourceIndex];
+                                var targetRow = rotatedBitmapHeightM1 - x;
+                                var targetIndex = targetColumn + (targetRow * rotatedBitmapWidth);
+                                rotatedPtr[targetIndex] = originalPtr[sourceIndex];
                             }
                         }
                         break;
@@ -96,12 +96,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay
         /// </summary>
         internal static void Rotate90(Bitmap originalBitmap, short[] rotatedBitmap, bool flip, Action<IntPtr> postAction)
         {
-            var width = originalBitmap.Width;
             var height = originalBitmap.Height;
-            var width2 = originalBitmap.Width;
-            var height2 = originalBitmap.Height;
 
-            var heigthM1 = originalBitmap.Width - 1;
             var originalBitmapWidth = originalBitmap.Width;
             var originalBitmapHeight = originalBitmap.Height;
 

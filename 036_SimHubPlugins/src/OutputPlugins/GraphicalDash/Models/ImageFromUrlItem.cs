@@ -1,150 +1,226 @@
+using GameReaderCommon;
+using Newtonsoft.Json;
 using System;
-using System.Collections.Concurrent;
-using System.Linq;
-using System.Net.Http;
+using System.ComponentModel;
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Media;
 
-namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
-{
-    internal sealed class UrlImageData
-    {
-        public byte[] Bytes { get; }
-        public ImageSource Image { get; }
-        /// <summary>
-        /// A failed download is stored with both fields null.
-        /// </summary>
-        public bool IsSuccess => Bytes != null && Image != null;
+namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models {
+    [DesignerIcon("/SimHub.Plugins;component/Resources/comp_image.png")]
+    public class ImageFromUrlItem : DrawableItem, IWeb {
+        private string _imageUrl;
 
-        public UrlImageData(byte[] bytes, ImageSource image)
-        {
-            Bytes = bytes;
-            Image = image;
-        }
-    }
+        [JsonIgnore]
+        [WebIgnore]
+        private DateTime _lastUpdate;
+        private volatile bool initialLoadCompleted;
+        private readonly object initialLoadSync = new object();
+        private int refreshInProgress;
+       
+        private byte[] bytes;
+        [JsonIgnore]
+        [WebIgnore]
+        private ImageSource image;
+        private ImageSource oldWebImage;
 
-    /// <summary>
-    /// Shared per-URL cache of about MaxEntries entries that drops the least recently requested
-    /// ones. Concurrent requests for the same URL share one download.
-    /// </summary>
-    internal sealed class UrlImageCache
-    {
-        private const int MaxEntries = 64;
-        private static readonly TimeSpan FailureCacheDuration = TimeSpan.FromSeconds(5);
-        private static readonly HttpClient httpClient = new HttpClient();
-        private readonly ConcurrentDictionary<string, CacheEntry> entries =
-            new ConcurrentDictionary<string, CacheEntry>(StringComparer.Ordinal);
-        private long accessSequence;
-
-        private sealed class CacheEntry
-        {
-            public readonly object SyncRoot = new object();
-            public UrlImageData Value;
-            public bool HasValue;
-            public DateTime LastAttemptUtc;
-            public long LastAccess;
-            public Task<UrlImageData> RefreshTask;
-        }
-
-        public Task<UrlImageData> GetAsync(string url, int refreshIntervalSeconds)
-        {
-            var entry = entries.GetOrAdd(url, _ => new CacheEntry());
-            // A counter instead of a clock gives Trim a strict order of recent use.
-            Interlocked.Exchange(ref entry.LastAccess, Interlocked.Increment(ref accessSequence));
-
-            Task<UrlImageData> requestTask;
-            lock (entry.SyncRoot)
-            {
-                // A download already in progress is joined instead of started again.
-                if (entry.RefreshTask != null)
-                {
-                    return entry.RefreshTask;
+        [Category("Image")]
+        public string ImageUrl {
+            get {
+                return _imageUrl;
+            }
+            set {
+                // Ordinal comparison, so a URL differing only in case counts as a change; an
+                // identical value raises no notifications.
+                if (string.Equals(_imageUrl, value, StringComparison.Ordinal)) {
+                    return;
                 }
 
-                // A success stays fresh for the refresh interval, raised to at least 1 s, so 0 or
-                // less counts as 1. A failure is retried after 5 s.
-                var requiredAge = entry.Value?.IsSuccess == true
-                    ? TimeSpan.FromSeconds(Math.Max(1, refreshIntervalSeconds))
-                    : FailureCacheDuration;
+                _imageUrl = value;
+                NotifyChange(() => Width);
+                NotifyChange(() => Height);
+                NotifyChange(() => ImageData);
+                OnImageUrlChanged();
+                NotifyChange(() => ImageUrl);
+            }
+        }
+        public void OnImageUrlChanged() {
+            lock (initialLoadSync) {
+                // Taking the lock makes a reset wait for any initial load in progress, so that
+                // load cannot mark the new URL as loaded. The next ImageData read then loads again
+                // synchronously.
+                initialLoadCompleted = false;
+            }
+        }
+        private int _ImageRefreshSeconds = 60;
 
-                if (entry.HasValue && DateTime.UtcNow - entry.LastAttemptUtc < requiredAge)
-                {
-                    return Task.FromResult(entry.Value);
+        [Category("Image")]
+        public int ImageRefreshIntervalSeconds {
+            get {
+                return _ImageRefreshSeconds;
+            }
+            set {
+                if (_ImageRefreshSeconds == value) {
+                    return;
                 }
 
-                // Awaiters resume on their own, not inline inside TrySetResult on the download
-                // thread.
-                var completion = new TaskCompletionSource<UrlImageData>(
-                    TaskCreationOptions.RunContinuationsAsynchronously);
-                entry.RefreshTask = completion.Task;
-                requestTask = entry.RefreshTask;
-                _ = RefreshAsync(url, entry, completion);
-            }
-
-            Trim();
-            return requestTask;
-        }
-
-        private async Task RefreshAsync(
-            string url,
-            CacheEntry entry,
-            TaskCompletionSource<UrlImageData> completion)
-        {
-            // DownloadAsync catches every error, so RefreshTask is always cleared and the
-            // completion is always set.
-            var result = await DownloadAsync(url).ConfigureAwait(false);
-            lock (entry.SyncRoot)
-            {
-                entry.Value = result;
-                entry.HasValue = true;
-                entry.LastAttemptUtc = DateTime.UtcNow;
-                entry.RefreshTask = null;
-            }
-
-            completion.TrySetResult(result);
-        }
-
-        internal static async Task<UrlImageData> DownloadAsync(string url)
-        {
-            try
-            {
-                var imageData = await httpClient.GetByteArrayAsync(url).ConfigureAwait(false);
-                return new UrlImageData(imageData, DashboardImage.LoadImage(imageData));
-            }
-            catch
-            {
-                return new UrlImageData(null, null);
+                _ImageRefreshSeconds = value;
+                NotifyChange(() => Width);
+                NotifyChange(() => Height);
+                NotifyChange(() => ImageData);
+                NotifyChange(() => ImageRefreshIntervalSeconds);
             }
         }
 
-        private void Trim()
-        {
-            // Entries with a download in progress are skipped, so the count can stay above
-            // MaxEntries until a later call. Example: with 66 entries, excess is 2, and the two
-            // idle entries requested longest ago are removed.
-            var excess = entries.Count - MaxEntries;
-            if (excess <= 0)
-            {
+        [JsonIgnore]
+        [WebIgnore]
+        private string _lastImageUrl {
+            get {
+                return lastImageUrlValue;
+            }
+            set {
+                if (string.Equals(lastImageUrlValue, value, StringComparison.Ordinal)) {
+                    return;
+                }
+
+                lastImageUrlValue = value;
+                NotifyChange(() => ImageData);
+                NotifyChange(() => _lastImageUrl);
+            }
+        }
+
+        [Browsable(false)]
+        [JsonIgnore]
+        [WebIgnore]
+        public ImageSource ImageData {
+            get {
+                EnsureInitialImageLoaded();
+                CheckChanges();
+                return image;
+            }
+            set {
+                if (Equals(image, value)) {
+                    return;
+                }
+
+                NotifyChange(() => ImageData);
+            }
+        }
+
+        private async Task LoadImageAsync() {
+            var imageUrl = ImageUrl;
+            try {
+                if (!string.IsNullOrEmpty(imageUrl)) {
+                    var data = Owner != null
+                        ? await Owner.UrlImageCache.GetAsync(imageUrl, ImageRefreshIntervalSeconds).ConfigureAwait(false)
+                        : await UrlImageCache.DownloadAsync(imageUrl).ConfigureAwait(false);
+
+                    // The URL may have changed during the download; dropping the result keeps an
+                    // older URL's image from replacing the current one.
+                    if (!string.Equals(imageUrl, ImageUrl, StringComparison.Ordinal)) {
+                        return;
+                    }
+
+                    bytes = data.Bytes;
+                    image = data.Image;
+                }
+                else {
+                    bytes = null;
+                    image = null;
+                }
+
+                // Recording the URL and time stops CheckChanges from starting another refresh
+                // until the interval passes or the URL changes.
+                _lastImageUrl = imageUrl;
+                _lastUpdate = DateTime.Now;
+            }
+            catch {
+                // On failure the image is cleared and the time stamped, so a failing URL is
+                // retried after the interval rather than on every update.
+                if (string.Equals(imageUrl, ImageUrl, StringComparison.Ordinal)) {
+                    bytes = null;
+                    image = null;
+                    _lastImageUrl = imageUrl;
+                    _lastUpdate = DateTime.Now;
+                }
+            }
+        }
+
+        private void EnsureInitialImageLoaded() {
+            // The volatile flag lets reads skip the lock once loaded. The check is repeated inside
+            // the lock so concurrent first reads load only once.
+            if (initialLoadCompleted) {
                 return;
             }
 
-            foreach (var candidate in entries.OrderBy(item => item.Value.LastAccess))
-            {
-                lock (candidate.Value.SyncRoot)
-                {
-                    if (candidate.Value.RefreshTask == null &&
-                        entries.TryRemove(candidate.Key, out _))
-                    {
-                        excess--;
-                    }
-                }
-
-                if (excess <= 0)
-                {
-                    break;
+            lock (initialLoadSync) {
+                if (!initialLoadCompleted) {
+                    // Blocks the caller until the first load ends. The awaits inside use
+                    // ConfigureAwait(false), so their continuations do not need this thread.
+                    LoadImageAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                    initialLoadCompleted = true;
                 }
             }
         }
+
+        private async Task RefreshImageAsync() {
+            try {
+                await LoadImageAsync().ConfigureAwait(false);
+                // Assigning null stores nothing. It only raises the ImageData notification, and
+                // only while an image is held.
+                ImageData = null;
+            }
+            catch {
+            }
+            finally {
+                Interlocked.Exchange(ref refreshInProgress, 0);
+            }
+        }
+
+        public override void UpdateData(GameData data, Action<IBindable> postAction) {
+            base.UpdateData(data, postAction);
+            CheckChanges();
+        }
+
+        private void CheckChanges() {
+            if (!initialLoadCompleted) {
+                return;
+            }
+
+            // An interval of zero or less counts as 1 second, so at most one refresh starts per
+            // second.
+            if ((DateTime.Now - _lastUpdate).TotalSeconds > Math.Max(1, ImageRefreshIntervalSeconds) || _lastImageUrl != ImageUrl) {
+                _lastUpdate = DateTime.Now;
+                // Only the caller that moves the flag from 0 to 1 starts a refresh.
+                // RefreshImageAsync resets it in finally, even after a failure.
+                if (Interlocked.CompareExchange(ref refreshInProgress, 1, 0) == 0) {
+                    _ = RefreshImageAsync();
+                }
+            }
+        }
+
+        public object GetWebData(object previous, bool visible) {
+            // A file is written only when the image reference differs from the one last sent.
+            // Otherwise null is returned. Reading ImageData here may run the first load
+            // synchronously.
+            if (oldWebImage != ImageData) {
+                if (ImageData!=null) {
+                    oldWebImage = ImageData;
+                    var guid = Guid.NewGuid();
+                    File.WriteAllBytes("temp/" + guid, bytes);
+                    return "/imagetemp/" + guid;
+                }
+            }
+            return null;
+        }
+
+        private string lastImageUrlValue;
+
+        public void IncomingData(string data) {
+        }
+
+        public override string ComponentTypeName => "Image from Url";
     }
 }

@@ -278,28 +278,28 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
         /// </summary>
         public override string GetValue(StatusDataBase newdata)
         {
-            string text = newdata.Gear;
+            string gear = newdata.Gear;
             if (IgnoreNeutralGear)
             {
                 // A shift passes through "N" for a moment; for up to 0.5 s after the last real
                 // gear the previous gear is shown instead, so 3 to N to 4 never shows N.
-                if (text == "N")
+                if (gear == "N")
                 {
                     // After more than 0.5 s the car is taken to be really in neutral, and N is
                     // stored so it shows from then on.
                     if ((DateTime.Now - lastGearTime).TotalSeconds > 0.5)
                     {
-                        lastGear = text;
+                        lastGear = gear;
                         lastGearTime = DateTime.Now;
                     }
                     else
                     {
-                        text = lastGear;
+                        gear = lastGear;
                     }
                 }
                 else
                 {
-                    lastGear = text;
+                    lastGear = gear;
                     lastGearTime = DateTime.Now;
                 }
             }
@@ -310,8 +310,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
             blinker.SetStatus(newdata.CarSettings_RPMRedLineReached > 0.0, newdata.PacketTime);
             // True while the red line is reached and the blinker is in its off phase; it is false
             // whenever the red line is not reached.
-            bool flag = newdata.CarSettings_RPMRedLineReached > 0.0 && !blinker.IsBlink(newdata.PacketTime);
-            if (flag)
+            bool useBlinkColors = newdata.CarSettings_RPMRedLineReached > 0.0 && !blinker.IsBlink(newdata.PacketTime);
+            if (useBlinkColors)
             {
                 // Comparing first avoids a change notification, and a redraw, on every packet.
                 if (TextColor != GearBlinkTextColor)
@@ -338,11 +338,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
                 }
             }
             // A space and not an empty string, so the text stays present while it blinks out.
-            if ((GearBlinkText & flag))
+            if ((GearBlinkText & useBlinkColors))
             {
                 return " ";
             }
-            return text;
+            return gear;
         }
     }
 }
