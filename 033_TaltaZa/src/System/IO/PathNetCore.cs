@@ -44,8 +44,8 @@ namespace System.IO
                 return path; // do what .NET Core did
             }
 
-            var num = 촓.쳙.촮(relativeTo, path, comparisonType == StringComparison.OrdinalIgnoreCase);
-            if ( num == 0 )
+            var commonLength = 촓.쳙.촮(relativeTo, path, comparisonType == StringComparison.OrdinalIgnoreCase);
+            if ( commonLength == 0 )
             {
                 return path; // do what .NET Core did
             }
@@ -63,20 +63,20 @@ namespace System.IO
                 pathLength--;
             }
 
-            // Equal trimmed lengths with num covering all of relativeTo means both name the same
+            // Equal trimmed lengths with commonLength covering all of relativeTo means both name the same
             // location.
-            if ( relativeToLength == pathLength && num >= relativeToLength )
+            if ( relativeToLength == pathLength && commonLength >= relativeToLength )
             {
                 return f.du.쳞();
             }
 
             var sb = new StringBuilder();
             int length;
-            if ( num < relativeToLength )
+            if ( commonLength < relativeToLength )
             {
                 sb.Append(f.du.촯());
-                // Each match after num adds one more segment to the result.
-                for ( int i = num + 1; i < relativeToLength; i++ )
+                // Each match after commonLength adds one more segment to the result.
+                for ( int i = commonLength + 1; i < relativeToLength; i++ )
                 {
                     if ( 촓.쳙.촮(relativeTo[i]) )
                     {
@@ -85,13 +85,13 @@ namespace System.IO
                     }
                 }
             }
-            else if ( 촓.쳙.촮(path[num]) )
+            else if ( 촓.쳙.촮(path[commonLength]) )
             {
-                num++;
+                commonLength++;
             }
 
-            // Characters of path left after num, e.g. pathLength 10 and num 4 gives 6.
-            length = pathLength - num;
+            // Characters of path left after commonLength, e.g. pathLength 10 and commonLength 4 gives 6.
+            length = pathLength - commonLength;
             if ( pathEndsInSeparator )
             {
                 length++;
@@ -104,7 +104,7 @@ namespace System.IO
                 {
                     sb.Append(DirectorySeparatorChar);
                 }
-                sb.Append(path, num, length);
+                sb.Append(path, commonLength, length);
             }
             return sb.ToString();
         }
