@@ -143,13 +143,13 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
         public static List<byte[]> simGenImageFrameForDash(ushort nWidth, ushort nHeight, ImageFormat stcFormat, ushort nFrameIndex, byte[] dImageData, int dImageDataLength)
         {
             List<byte[]> list = new List<byte[]>();
-            byte num;
+            byte packIndex;
             int nDataOffset = 0;
-            for (num = 0; nDataOffset < dImageDataLength; num = (byte)(num + 1))
+            for (packIndex = 0; nDataOffset < dImageDataLength; packIndex = (byte)(packIndex + 1))
             {
                 // Group 2, command 3. The outer frame index is always 0, and the image's own frame
                 // index travels inside the payload.
-                byte[] item = packSimSDKFrame(packImageFramePayloadForDash(nWidth, nHeight, stcFormat, nFrameIndex, num, nDataOffset, dImageData, dImageDataLength), 0, 2, 3);
+                byte[] item = packSimSDKFrame(packImageFramePayloadForDash(nWidth, nHeight, stcFormat, nFrameIndex, packIndex, nDataOffset, dImageData, dImageDataLength), 0, 2, 3);
                 list.Add(item);
                 nDataOffset += MaxImagePayloadSize;
             }
@@ -211,9 +211,9 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
                 0x55,
                 0xAA
             };
-            ushort num = (ushort)(pPayload.Length + 12);
-            list.Add((byte)(num / 0x100));
-            list.Add((byte)(num & 0xff));
+            ushort frameLength = (ushort)(pPayload.Length + 12);
+            list.Add((byte)(frameLength / 0x100));
+            list.Add((byte)(frameLength & 0xff));
             list.Add((byte)(nFrameIndex / 0x100));
             list.Add((byte)(nFrameIndex & 0xff));
             list.AddRange(Enumerable.Repeat<byte>(0, 2));
@@ -224,9 +224,9 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
             list.AddRange(pPayload);
             // The checksum covers every byte before it, starting markers included, keeping only
             // the low 16 bits of the sum.
-            ushort num2 = (ushort)list.Sum(b=>(int)b);
-            list.Add((byte)(num2 / 0x100));
-            list.Add((byte)(num2 & 0xff));
+            ushort checksum = (ushort)list.Sum(b=>(int)b);
+            list.Add((byte)(checksum / 0x100));
+            list.Add((byte)(checksum & 0xff));
             list.Add(0xAA);
             list.Add(0x55);
             return list.ToArray();
