@@ -48,20 +48,20 @@ namespace SimHubWPF.Controls.DeviceLogging {
             CommLogContextRegistry.Closed += CommLogContextRegistry_Closed;
         }
 
-        private void CommLogContextRegistry_Closed(CommLogContext obj) {
+        private void CommLogContextRegistry_Closed(CommLogContext context) {
             // Closed events arrive on any thread. InvokeAsync queues the removal on the UI thread
             // without blocking the thread that raised the event.
             this.Dispatcher.InvokeAsync(() => {
-                Contexts.RemoveAll(i => i.ContextId == obj.ContextId);
+                Contexts.RemoveAll(i => i.ContextId == context.ContextId);
             });
         }
 
-        private void CommLogContextRegistry_Created(CommLogContext obj) {
+        private void CommLogContextRegistry_Created(CommLogContext context) {
             // Invoke blocks the raising thread until the model exists. Removing any entry with the
             // same ContextId first keeps each ContextId in the list at most once.
             this.Dispatcher.Invoke(() => {
-                Contexts.RemoveAll(i => i.ContextId == obj.ContextId);
-                Contexts.Add(new LogContextModel(obj));
+                Contexts.RemoveAll(i => i.ContextId == context.ContextId);
+                Contexts.Add(new LogContextModel(context));
             });
 
         }
@@ -80,16 +80,16 @@ namespace SimHubWPF.Controls.DeviceLogging {
         /// <summary>
         /// A weak reference, so a model kept in the list does not keep a closed context alive.
         /// </summary>
-        private WeakReference<CommLogContext> obj;
+        private WeakReference<CommLogContext> context;
         private System.Windows.Window loggingWindow;
 
-        public LogContextModel(CommLogContext obj) {
-            this.obj = new WeakReference<CommLogContext>(obj);
-            this.ContextId = obj.ContextId;
+        public LogContextModel(CommLogContext context) {
+            this.context = new WeakReference<CommLogContext>(context);
+            this.ContextId = context.ContextId;
             // The display name is the folder that holds the log. For example,
             // "C:\logs\dev1\log.txt" gives "dev1".
-            Name = Path.GetFileName(Path.GetDirectoryName(obj.LogFilePath));
-            FilePath = obj.LogFilePath;
+            Name = Path.GetFileName(Path.GetDirectoryName(context.LogFilePath));
+            FilePath = context.LogFilePath;
         }
 
         public string Name { get; }
