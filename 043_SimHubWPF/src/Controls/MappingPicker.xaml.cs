@@ -40,9 +40,9 @@ namespace SimHubWPF.Controls
         /// Unlike ShowInputDialog, this never subscribes to InputTriggered, so physical inputs are
         /// not captured here.
         /// </summary>
-        public async Task ShowDialog(FrameworkElement source, PluginManager pluginManager, System.Collections.Generic.List<string> list1, System.Collections.Generic.List<string> list2, Mapping mapping, System.Action<Mapping> OnOkAction, Action OnCancelAction = null)
+        public async Task ShowDialog(FrameworkElement source, PluginManager pluginManager, System.Collections.Generic.List<string> triggers, System.Collections.Generic.List<string> targets, Mapping mapping, System.Action<Mapping> OnOkAction, Action OnCancelAction = null)
         {
-            FillModel(list1, list2, mapping);
+            FillModel(triggers, targets, mapping);
 
             await ShowDialogWindowAsync(source);
 
@@ -100,9 +100,9 @@ namespace SimHubWPF.Controls
             }
         }
 
-        public async Task ShowInputDialog(FrameworkElement source, PluginManager pluginManager, System.Collections.Generic.List<string> list1, System.Collections.Generic.List<string> list2, InputMapping mapping, System.Action<InputMapping> OnOkAction, Action OnCancelAction = null)
+        public async Task ShowInputDialog(FrameworkElement source, PluginManager pluginManager, System.Collections.Generic.List<string> triggers, System.Collections.Generic.List<string> targets, InputMapping mapping, System.Action<InputMapping> OnOkAction, Action OnCancelAction = null)
         {
-            FillModel(list1, list2, mapping);
+            FillModel(triggers, targets, mapping);
             MainWindow.PluginManager.InputTriggered += PluginManager_InputTriggered;
             await ShowDialogWindowAsync(source);
 
@@ -132,16 +132,16 @@ namespace SimHubWPF.Controls
         /// clone, so cancelling leaves the caller's mapping unchanged. A null mapping starts from a
         /// new Mapping.
         /// </summary>
-        private void FillModel(System.Collections.Generic.List<string> list1, System.Collections.Generic.List<string> list2, Mapping mapping)
+        private void FillModel(System.Collections.Generic.List<string> triggers, System.Collections.Generic.List<string> targets, Mapping mapping)
         {
             Model.Triggers.Clear();
-            foreach (var s in list1.OrderBy(i => i))
+            foreach (var s in triggers.OrderBy(i => i))
             {
                 Model.Triggers.Add(new MappingTrigger() { Key = s });
             }
 
             Model.Targets.Clear();
-            foreach (var s in list2.OrderBy(i => i))
+            foreach (var s in targets.OrderBy(i => i))
             {
                 Model.Targets.Add(new MappingTrigger() { Key = s });
             }
