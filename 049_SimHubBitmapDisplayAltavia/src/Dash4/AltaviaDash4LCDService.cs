@@ -169,51 +169,51 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
                         Log("Scanning dash " + d.InstanceId);
 
 
-                        SafeFileHandle dk;
-                        IntPtr pus;
-                        var pp = d.InterfacePaths.FirstOrDefault();
-                        var fsdf = HexToDecimalString(d.SerialNumber); ;
+                        SafeFileHandle deviceHandle;
+                        IntPtr winUsbHandle;
+                        var interfacePath = d.InterfacePaths.FirstOrDefault();
+                        var screenSerial = HexToDecimalString(d.SerialNumber); ;
                         // The mutex is named per serial so two processes cannot drive the same
                         // screen; the 500 ms wait skips a device already held.
-                        MutexHelper.ForceCreateSharableMutex("AltaviaSimhubDASH4," + fsdf);
+                        MutexHelper.ForceCreateSharableMutex("AltaviaSimhubDASH4," + screenSerial);
 
                         if (MutexHelper.WaitForMutex(500))
                         {
-                            dk = null;
-                            pus = IntPtr.Zero;
+                            deviceHandle = null;
+                            winUsbHandle = IntPtr.Zero;
 
-                            uint pip = 0;
-                            global::Altavia.SimDeviceHelper.UsbDevice.OpenWinUSBDevice(pp.ToUpper(), ref dk, ref pus);
+                            uint appliedTimeoutMs = 0;
+                            global::Altavia.SimDeviceHelper.UsbDevice.OpenWinUSBDevice(interfacePath.ToUpper(), ref deviceHandle, ref winUsbHandle);
 
-                            if (dk == null || dk.IsInvalid || pus == IntPtr.Zero)
+                            if (deviceHandle == null || deviceHandle.IsInvalid || winUsbHandle == IntPtr.Zero)
                             {
-                                dk?.Dispose();
+                                deviceHandle?.Dispose();
                                 Log("Could not open port " + d.InstanceId);
                                 continue;
                             }
-                            global::Altavia.SimDeviceHelper.UsbDevice.SetPipePolicy(pus, (byte)WinUSBPipeType.PIPE_BULK_OUT, 100, 1, 1, out pip);
+                            global::Altavia.SimDeviceHelper.UsbDevice.SetPipePolicy(winUsbHandle, (byte)WinUSBPipeType.PIPE_BULK_OUT, 100, 1, 1, out appliedTimeoutMs);
                             var infos = AltaviaInterface.GetInstanceInfos();
 
-                            Log("Found screen " + fsdf);
-                            if (string.IsNullOrWhiteSpace(request.screenId) || fsdf == request.screenId)
+                            Log("Found screen " + screenSerial);
+                            if (string.IsNullOrWhiteSpace(request.screenId) || screenSerial == request.screenId)
                             {
-                                Log("Connecting to screen " + fsdf);
+                                Log("Connecting to screen " + screenSerial);
 
-                                Logging.Current.Debug("Connecting to Altavia LCD #" + fsdf);
+                                Logging.Current.Debug("Connecting to Altavia LCD #" + screenSerial);
                                 // Width and height are swapped on purpose-neutral input from the
                                 // model; the caller receives 480 as width and 800 as height.
                                 result.DisplayWidth = (int)infos.Model.Height;
                                 result.DisplayHeight = (int)infos.Model.Width;
-                                result.DisplayId = fsdf;
+                                result.DisplayId = screenSerial;
                                 result.ExtraInfos = JsonConvert.SerializeObject(infos.Model);
                                 CurrentInstanceInfos = infos;
-                                result.DisplayId = fsdf;
+                                result.DisplayId = screenSerial;
                                 result.ModelName = "Altavia LCD";
                                 result.Connected = true;
                                 result.AvailableLedCount = 21;
 
-                                DashDeviceHandle = dk;
-                                DashWinUsbHandle = pus;
+                                DashDeviceHandle = deviceHandle;
+                                DashWinUsbHandle = winUsbHandle;
 
                                 // The read thread is started only after the handles are stored,
                                 // since doUsbRecv reads them from the fields.
