@@ -177,13 +177,13 @@ namespace SimHub.Plugins.Web.Controllers
             var gameData = WebPlugin.Instance.PluginManager.LastData ?? new GameData();
             if (gameData.GameRunning)
             {
-                var stDb = gameData.NewData;
+                var newData = gameData.NewData;
                 var data = new SimpleGameData()
                 {
-                    Gear = stDb.Gear,
-                    Speed = (int)stDb.SpeedLocal,
-                    Rpms = (int)stDb.Rpms,
-                    MaxRpm = (int)stDb.CarSettings_MaxRPM
+                    Gear = newData.Gear,
+                    Speed = (int)newData.SpeedLocal,
+                    Rpms = (int)newData.Rpms,
+                    MaxRpm = (int)newData.CarSettings_MaxRPM
                 };
                 return data;
             }
