@@ -160,7 +160,7 @@ namespace SimHub.Plugins.SimuLight.Models
                             break;
                     }
 
-                    List<CaptureArea> temp = null;
+                    List<CaptureArea> rotated = null;
                     // Apply offset
                     if (AreaBuilderProfile.StartOffset > 0)
                     {
@@ -168,22 +168,22 @@ namespace SimHub.Plugins.SimuLight.Models
                         // offset 140, the first 4 areas move to the end. TotalLeds counts both
                         // sides, so it matches the built count only when BottomLeds splits fully
                         // between the two bottom halves.
-                        temp = result.Skip(AreaBuilderProfile.StartOffset % AreaBuilderProfile.TotalLeds).Concat(
+                        rotated = result.Skip(AreaBuilderProfile.StartOffset % AreaBuilderProfile.TotalLeds).Concat(
                                     result.Take(AreaBuilderProfile.StartOffset % AreaBuilderProfile.TotalLeds)).ToList();
                     }
                     else
                     {
-                        temp = result;
+                        rotated = result;
                     }
 
                     // Numbers and titles are assigned after rotation, so area 1 is always the
                     // first LED after the offset, starting at 1.
-                    for (int temp_i = 0; temp_i < temp.Count; temp_i++)
+                    for (int i = 0; i < rotated.Count; i++)
                     {
-                        temp[temp_i].Number = temp_i + 1;
-                        temp[temp_i].Title = (temp_i + 1).ToString();
+                        rotated[i].Number = i + 1;
+                        rotated[i].Title = (i + 1).ToString();
                     }
-                    Areas.AddRange(temp);
+                    Areas.AddRange(rotated);
                 });
             }
         }
