@@ -76,12 +76,12 @@ namespace SerialDash
         public int Y { get; set; }
         public int Color { get; set; } = 1;
         public bool Fill { get; set; }
-        public int Heigth { get; set; }
+        public int Height { get; set; }
         public int Width { get; set; }
 
         public void Write(SerialDashController controller, int index)
         {
-            WriteRectangle(controller, index, Fill, X, Y, Width, Heigth, CornerRadius, Color);
+            WriteRectangle(controller, index, Fill, X, Y, Width, Height, CornerRadius, Color);
         }
 
         internal static void WriteRectangle(SerialDashController controller, int index, bool fill, int x, int y, int width, int height, int cornerRadius, int color)
@@ -104,7 +104,7 @@ namespace SerialDash
         public int Y { get; set; }
         public int Color { get; set; } = 1;
         public bool Fill { get; set; }
-        public int Heigth { get; set; }
+        public int Height { get; set; }
         public int Width { get; set; }
         public double MaxValue { get; set; } = 100;
         public double MinValue { get; set; }
@@ -114,12 +114,12 @@ namespace SerialDash
 
         public void Write(SerialDashController controller, int index)
         {
-            LcdRectangle.WriteRectangle(controller, index, false, X, Y, Width, Heigth, CornerRadius, Color);
+            LcdRectangle.WriteRectangle(controller, index, false, X, Y, Width, Height, CornerRadius, Color);
 
             double range = MaxValue - MinValue;
             double ratio = range == 0 ? 0 : Math.Max(0, Math.Min(1, (Value - MinValue) / range));
             // The bar stands one dot inside the frame.
-            int innerWidth = Math.Max(0, Width - 2), innerHeight = Math.Max(0, Heigth - 2);
+            int innerWidth = Math.Max(0, Width - 2), innerHeight = Math.Max(0, Height - 2);
             if (Vertical)
             {
                 int h = (int)Math.Round(innerHeight * ratio);

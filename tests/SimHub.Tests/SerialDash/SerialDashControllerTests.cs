@@ -73,7 +73,7 @@ namespace SimHub.Tests.SerialDash
                     var lcd = new LcdData();
                     lcd.RenderData.Add(new LcdText { X = 2, Y = 3, Text = "Hi" });
                     // A quarter of the way, horizontal: 1 + 40 * 0.25 dots from the left.
-                    lcd.RenderData.Add(new LcdProgressBar { X = 0, Y = 10, Width = 42, Heigth = 6, MinValue = 0, MaxValue = 100, Value = 25, Fill = true });
+                    lcd.RenderData.Add(new LcdProgressBar { X = 0, Y = 10, Width = 42, Height = 6, MinValue = 0, MaxValue = 100, Value = 25, Fill = true });
                     lcd.RenderData.Add(new LcdLine { X1 = 1, Y1 = 1, X2 = 300, Y2 = -4, Thickness = 2 });
                     controller.GraphLcdData[0] = lcd;
 

@@ -90,7 +90,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
                             Y = offset.Y((int)ParseValueOrDefault(pi.Y, 0)),
                             Color = (int)ParseValueOrDefault(pi.Color, 1),
                             Fill = ParseValueOrDefault(pi.Fill, 0) > 0,
-                            Heigth = (int)ParseValueOrDefault(pi.Height, 1),
+                            Height = (int)ParseValueOrDefault(pi.Height, 1),
                             Width = (int)ParseValueOrDefault(pi.Width, 1),
                             MaxValue = ParseValueOrDefault(pi.MaxValue, 100),
                             MinValue = ParseValueOrDefault(pi.MinValue, 1),
@@ -108,7 +108,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
                             Y = offset.Y((int)ParseValueOrDefault(ri.Y, 0)),
                             Color = (int)ParseValueOrDefault(ri.Color, 1),
                             Fill = ParseValueOrDefault(ri.Fill, 0) > 0,
-                            Heigth = (int)ParseValueOrDefault(ri.Height, 1),
+                            Height = (int)ParseValueOrDefault(ri.Height, 1),
                             Width = (int)ParseValueOrDefault(ri.Width, 1)
                         });
                     }

@@ -167,7 +167,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.GLCDTemplating
                     X = (int)(posCenterX - 2),
                     Y = (int)(posCenterY - 2),
                     Width = 5,
-                    Heigth = 5,
+                    Height = 5,
                     Color = 1,
                 });
 
