@@ -76,11 +76,11 @@ namespace SimHub.BitmapDisplay.AX206
         {
             return (IntPtr)pointer;
         }
-        public override unsafe void SetMMFContent(IntPtr source, int  lenght)
+        public override unsafe void SetMMFContent(IntPtr source, int  length)
         {
-            // Copies lenght bytes with no bound check, so the caller must keep lenght within the
+            // Copies length bytes with no bound check, so the caller must keep length within the
             // mapped view and the pointer must be non-null.
-            Native.memcpy((IntPtr)pointer,source,(UIntPtr)lenght);
+            Native.memcpy((IntPtr)pointer,source,(UIntPtr)length);
         }
 
       

@@ -67,9 +67,9 @@ namespace SimHub.BitmapDisplay.AX206
             return true;
         }
         SimHub.BitmapDisplay.Core.MMFHelper MMFHelper = new MMFHelper();
-        public unsafe void SetMMFContent(IntPtr source, int lenght)
+        public unsafe void SetMMFContent(IntPtr source, int length)
         {
-            Native.memcpy((IntPtr)pointer, source, (UIntPtr)lenght);
+            Native.memcpy((IntPtr)pointer, source, (UIntPtr)length);
         }
 
 

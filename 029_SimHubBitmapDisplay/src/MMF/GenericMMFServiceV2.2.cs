@@ -68,9 +68,9 @@ namespace SimHub.BitmapDisplay.MMF
         {
             return (IntPtr)pointer;
         }
-        public override unsafe void SetMMFContent(IntPtr source, int lenght)
+        public override unsafe void SetMMFContent(IntPtr source, int length)
         {
-            Native.memcpy((IntPtr)pointer, source, (UIntPtr)lenght);
+            Native.memcpy((IntPtr)pointer, source, (UIntPtr)length);
         }
 
         unsafe private void CloseMMF()

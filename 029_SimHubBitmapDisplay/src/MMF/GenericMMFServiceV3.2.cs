@@ -87,9 +87,9 @@ namespace SimHub.BitmapDisplay.MMF
         {
             return (IntPtr)indexpointer;
         }
-        public override unsafe void SetMMFContent(IntPtr source, int lenght)
+        public override unsafe void SetMMFContent(IntPtr source, int length)
         {
-            Native.memcpy((IntPtr)pointer, source, (UIntPtr)lenght);
+            Native.memcpy((IntPtr)pointer, source, (UIntPtr)length);
         }
 
         /// <summary>

@@ -88,9 +88,9 @@ namespace SimHub.BitmapDisplay.MMF
         }
 
 
-        public unsafe void SetMMFContent(IntPtr source, int lenght)
+        public unsafe void SetMMFContent(IntPtr source, int length)
         {
-            Native.memcpy((IntPtr)pointer, source, (UIntPtr)lenght);
+            Native.memcpy((IntPtr)pointer, source, (UIntPtr)length);
         }
         SimHub.BitmapDisplay.Core.MMFHelper MMFHelper = new MMFHelper();
 

@@ -84,7 +84,7 @@ namespace SimHub.BitmapDisplay.Core
 
         public virtual IntPtr GetIndexPointer() => IntPtr.Zero;
 
-        public virtual void SetMMFContent(IntPtr source, int lenght)
+        public virtual void SetMMFContent(IntPtr source, int length)
         {
         }
     }
