@@ -43,7 +43,7 @@ namespace SimHub.BitmapDisplay.EthTSS
         private static string sourceIp = "192.168.149.196";
         private static string maskIp = "255.255.255.0";
 
-        private bool SocketRecStatu;
+        private bool isReceiving;
 
         public string RomInfo { get; set; }
         #endregion
@@ -313,9 +313,9 @@ namespace SimHub.BitmapDisplay.EthTSS
         {
             try
             {
-                SocketRecStatu = true;
+                isReceiving = true;
                 Byte[] recBuffer = new byte[100];
-                while (SocketRecStatu)
+                while (isReceiving)
                 {
                     try
                     {
@@ -326,7 +326,7 @@ namespace SimHub.BitmapDisplay.EthTSS
                             Console.WriteLine("rev:" + revBuffer);
                             if (revBuffer.Contains("offsocket"))
                             {
-                                SocketRecStatu = false;
+                                isReceiving = false;
                                 IsConnectionSuccessful = false;
                                 Console.WriteLine("rev thread exit");
                                 break;
@@ -334,14 +334,14 @@ namespace SimHub.BitmapDisplay.EthTSS
                         }
                         else
                         {
-                            SocketRecStatu = false;
+                            isReceiving = false;
                             break;
                         }
                     }
-                    catch (SocketException safe)
+                    catch (SocketException ex)
                     {
-                        int a = safe.ErrorCode;
-                        if (a == 10060)
+                        int errorCode = ex.ErrorCode;
+                        if (errorCode == 10060)
                             continue;
                         else
                             break;
@@ -351,7 +351,7 @@ namespace SimHub.BitmapDisplay.EthTSS
             catch (Exception e)
             {
                 Console.WriteLine("SocketRev failed:" + e.Message);
-                SocketRecStatu = false;
+                isReceiving = false;
             }
         }
         /// <summary>
@@ -401,7 +401,7 @@ namespace SimHub.BitmapDisplay.EthTSS
             catch (Exception e)
             {
                 Console.WriteLine("Close Socket:" + e.Message);
-                SocketRecStatu = false;
+                isReceiving = false;
             }
         }
 
