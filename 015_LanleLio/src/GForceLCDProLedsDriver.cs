@@ -59,15 +59,15 @@ namespace LanleLio
             {
                 return false;
             }
-            var u = new UsbSetupPacket();
+            var setupPacket = new UsbSetupPacket();
             // 64 is a host-to-device vendor request sent to the device.
-            u.RequestType = 64;
-            u.Request = 98;
-            u.Length = 64;
+            setupPacket.RequestType = 64;
+            setupPacket.Request = 98;
+            setupPacket.Length = 64;
             try
             {
-                int udummy = 0;
-                device.ControlTransfer(ref u, leds, 64, out udummy);
+                int lengthTransferred = 0;
+                device.ControlTransfer(ref setupPacket, leds, 64, out lengthTransferred);
             }
             catch (Exception)
             {
