@@ -69,11 +69,11 @@ namespace Simhub.Plugins.SimuLight
 
         private Debouncer Debouncer = new Debouncer(5000);
         private AdaLightOutput AdaLightOutput;
-        private GameReaderCommon.GameLoop gl;
+        private GameReaderCommon.GameLoop gameLoop;
         private GoveeDriverInstance driver;
         private Task capturetask;
         private Stopwatch sw = new Stopwatch();
-        private TimeSpan ot;
+        private TimeSpan lastSmoothingTime;
         private PluginMessage freezeMessage;
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Simhub.Plugins.SimuLight
         {
             if (Settings.OutputSettings.IsEnabled || Settings.BluetoothSettings.IsEnabled)
             {
-                if (gl == null)
+                if (gameLoop == null)
                 {
                     CreateGameLoop();
                 }
@@ -100,14 +100,14 @@ namespace Simhub.Plugins.SimuLight
 
         private void CreateGameLoop()
         {
-            gl = new GameReaderCommon.GameLoop(false);
-            gl.Interval = 30;
-            gl.Elapsed += Gl_Elapsed;
-            gl.Enabled = true;
+            gameLoop = new GameReaderCommon.GameLoop(false);
+            gameLoop.Interval = 30;
+            gameLoop.Elapsed += GameLoop_Elapsed;
+            gameLoop.Enabled = true;
 
         }
 
-        private void Gl_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void GameLoop_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             Worker();
         }
@@ -218,12 +218,12 @@ namespace Simhub.Plugins.SimuLight
                 // to the new reading.
                 float wSum = 5 * 1000;
                 var time = sw.Elapsed;
-                float delta = (float)(time.TotalMilliseconds - ot.TotalMilliseconds);
+                float delta = (float)(time.TotalMilliseconds - lastSmoothingTime.TotalMilliseconds);
                 // A zero or negative delta, such as two calls in the same millisecond, leaves the
-                // average unchanged so that ot never moves backwards.
+                // average unchanged so that lastSmoothingTime never moves backwards.
                 if (delta > 0)
                 {
-                    ot = time;
+                    lastSmoothingTime = time;
                     delta = delta.Clamp(0, wSum);
                     Settings.SmoothedLuminosity = (((float)Settings.LastLuminosity * delta) + (Settings.SmoothedLuminosity * (wSum - delta))) / wSum;
                 }
@@ -512,13 +512,13 @@ namespace Simhub.Plugins.SimuLight
 
         private void DisposeGameloop()
         {
-            if (gl != null)
+            if (gameLoop != null)
             {
                 // Blocks until the loop thread finishes, so no Worker call runs after this method
                 // returns.
-                gl.Exit = true;
-                gl.WaitForEnd();
-                gl = null;
+                gameLoop.Exit = true;
+                gameLoop.WaitForEnd();
+                gameLoop = null;
             }
 
             DisposeBT();

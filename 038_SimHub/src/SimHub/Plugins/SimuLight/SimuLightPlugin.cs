@@ -41,8 +41,8 @@ namespace SimHub.Plugins.SimuLight
         private PluginMessage freezeMessage;
         private PluginMessage profileMessage;
         private PluginMessage adaStatusMessage;
-        private GameLoop gl;
-        private TimeSpan ot;
+        private GameLoop gameLoop;
+        private TimeSpan lastSmoothingTime;
         private bool computerSuspended;
 
         public CaptureEngine CaptureEngine { get; set; }
@@ -100,7 +100,7 @@ namespace SimHub.Plugins.SimuLight
             {
                 // The game loop is created lazily on the first data update that finds an output
                 // enabled, and it is kept until both outputs are disabled.
-                if (gl is null)
+                if (gameLoop is null)
                 {
                     CreateGameLoop();
                 }
@@ -310,13 +310,13 @@ namespace SimHub.Plugins.SimuLight
             float refreshRate = 5000;
 
             var elapsedTime = sw.Elapsed;
-            float deltaT = (float)(elapsedTime.TotalMilliseconds - ot.TotalMilliseconds);
+            float deltaT = (float)(elapsedTime.TotalMilliseconds - lastSmoothingTime.TotalMilliseconds);
 
-            // A zero or negative delta leaves both the smoothed value and ot untouched, so a burst
+            // A zero or negative delta leaves both the smoothed value and lastSmoothingTime untouched, so a burst
             // of frames within the same millisecond does not divide or skew the average.
             if (deltaT > 0)
             {
-                ot = elapsedTime;
+                lastSmoothingTime = elapsedTime;
                 // Clamping to refreshRate keeps the old value's weight (refreshRate - deltaT) from
                 // going negative after a long gap; any gap of 5 s or more just replaces the
                 // smoothed value with the latest reading.
@@ -381,14 +381,14 @@ namespace SimHub.Plugins.SimuLight
 
         private void CreateGameLoop()
         {
-            gl = new GameLoop(false);
+            gameLoop = new GameLoop(false);
 
             // The loop runs every 30 ms, which is the rate at which Worker samples and pushes
             // colours.
-            gl.Interval = 30;
-            gl.Elapsed += Gl_Elapsed;
+            gameLoop.Interval = 30;
+            gameLoop.Elapsed += GameLoop_Elapsed;
 
-            gl.Enabled = true;
+            gameLoop.Enabled = true;
         }
 
         /// <summary>
@@ -442,13 +442,13 @@ namespace SimHub.Plugins.SimuLight
 
         private void DisposeGameLoop()
         {
-            if (gl is not null)
+            if (gameLoop is not null)
             {
                 // Signals the loop to stop and waits for it to finish before the outputs are
                 // disposed, so that no tick writes to a device being torn down.
-                gl.Exit = true;
-                gl.WaitForEnd();
-                gl = null;
+                gameLoop.Exit = true;
+                gameLoop.WaitForEnd();
+                gameLoop = null;
             }
 
             DisposeBT();
@@ -485,7 +485,7 @@ namespace SimHub.Plugins.SimuLight
             return result;
         }
 
-        private void Gl_Elapsed(object sender, ElapsedEventArgs e)
+        private void GameLoop_Elapsed(object sender, ElapsedEventArgs e)
         {
             Worker();
         }
