@@ -5,7 +5,7 @@ namespace SimHub.Plugins.Web.Controllers
 {
     public class ApiMotionAxis
     {
-        private MotionAxis i;
+        private MotionAxis axis;
         private readonly IMotionGeometryItem motionGeometryItem;
 
         public double MaxValue { get; }
@@ -18,18 +18,18 @@ namespace SimHub.Plugins.Web.Controllers
 
         public string AxisId { get; }
 
-        public ApiMotionAxis(MotionAxis i, IMotionGeometryItem motionGeometryItem)
+        public ApiMotionAxis(MotionAxis axis, IMotionGeometryItem motionGeometryItem)
         {
-            this.i = i;
+            this.axis = axis;
             this.motionGeometryItem = motionGeometryItem;
-            this.AxisId = ((int)i).ToString();
-            this.MaxValue = motionGeometryItem.GetMotionAxisMaxValue(i) ?? 0;
-            this.MinValue = motionGeometryItem.GetMotionAxisMinValue(i) ?? 0;
-            this.AxisLabel = i.GetLabel();
-            this.AxisUnitShort = i.GetShortUnitLabel();
-            this.AxisUnitLong = i.GetLongUnitLabel();
-            this.DirectionLowLabel = i.GetDirectionLabel1();
-            this.DirectionHighLabel = i.GetDirectionLabel2();
+            this.AxisId = ((int)axis).ToString();
+            this.MaxValue = motionGeometryItem.GetMotionAxisMaxValue(axis) ?? 0;
+            this.MinValue = motionGeometryItem.GetMotionAxisMinValue(axis) ?? 0;
+            this.AxisLabel = axis.GetLabel();
+            this.AxisUnitShort = axis.GetShortUnitLabel();
+            this.AxisUnitLong = axis.GetLongUnitLabel();
+            this.DirectionLowLabel = axis.GetDirectionLabel1();
+            this.DirectionHighLabel = axis.GetDirectionLabel2();
         }
     }
 }
