@@ -359,7 +359,7 @@ namespace CircularGauge
         /// </summary>
         public virtual void OnCurrentValueChanged(DependencyPropertyChangedEventArgs e)
         {
-            t.IsEnabled = true;
+            needleTimer.IsEnabled = true;
         }
         #endregion
         #endregion Attributes
@@ -652,7 +652,7 @@ namespace CircularGauge
         public const string TicksHostPartName = "TicksHost";
         public const string GlowHostPartName = "GlowHost";
 
-        private DispatcherTimer t = new DispatcherTimer();
+        private DispatcherTimer needleTimer = new DispatcherTimer();
         /// <summary>
         /// The handler is attached weakly. The running timer is referenced by the dispatcher, and a
         /// strong handler would keep this control alive through it.
@@ -660,11 +660,11 @@ namespace CircularGauge
         public CircularGaugeControl()
             : base()
         {
-            t = new System.Windows.Threading.DispatcherTimer(DispatcherPriority.Normal);
+            needleTimer = new System.Windows.Threading.DispatcherTimer(DispatcherPriority.Normal);
             // 15 ms is about 66 needle steps per second.
-            t.Interval = TimeSpan.FromMilliseconds(15);
-            WeakEventManager<DispatcherTimer, EventArgs>.AddHandler(t, "Tick", this.Needle_Tick);
-            t.IsEnabled = true;
+            needleTimer.Interval = TimeSpan.FromMilliseconds(15);
+            WeakEventManager<DispatcherTimer, EventArgs>.AddHandler(needleTimer, "Tick", this.Needle_Tick);
+            needleTimer.IsEnabled = true;
         }
 
         public override void OnApplyTemplate()
