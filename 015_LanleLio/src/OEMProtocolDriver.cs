@@ -48,7 +48,7 @@ namespace LanleLio
         /// <summary>
         /// The cast keeps only the low byte, so brightness values outside 0..255 wrap.
         /// </summary>
-        public static void SendBrighness(this SHSerialPortOEMProtocolDriver sp, int brightness)
+        public static void SendBrightness(this SHSerialPortOEMProtocolDriver sp, int brightness)
         {
             sp.WriteCommand("sbrig", new byte[] { (byte)brightness });
         }
@@ -316,7 +316,7 @@ namespace LanleLio
                                 {
                                     // xtra is dereferenced here, so panels with presets need
                                     // OEMProtocolDriverExtraData on every state.
-                                    device.SendBrighness(xtra.Brightness);
+                                    device.SendBrightness(xtra.Brightness);
                                 }                                
                                       
                                 var buffer = new byte[12 + 3 * totalLedCount + 3];
