@@ -276,7 +276,7 @@ namespace LanleLio
 
         public bool SendLeds(LedDeviceState state, bool forceRefresh)
         {
-            var xtra = state.ExtraData as OEMProtocolDriverExtraData;
+            var extraData = state.ExtraData as OEMProtocolDriverExtraData;
             if (!device.IsOpen)
             {
                 device?.Dispose();
@@ -292,7 +292,7 @@ namespace LanleLio
                 // to the port. Returning true after it skips the colour frame for this call.
                 if (HasEeeprom && refreshTask == null)
                 {
-                    if (ProcessEepromData(xtra))
+                    if (ProcessEepromData(extraData))
                     {
                         return true;
                     }
@@ -300,7 +300,7 @@ namespace LanleLio
 
                 // The non-short-circuit "|" makes HasChanged run even when forceRefresh is true. A
                 // brightness change alone also triggers a frame.
-                if (stateComparer.HasChanged(state) | forceRefresh || (Brightness != (xtra?.Brightness ?? 0)))
+                if (stateComparer.HasChanged(state) | forceRefresh || (Brightness != (extraData?.Brightness ?? 0)))
                 {
                     // Only one refresh task runs at a time. If one is still running, the state is
                     // not recorded and false is returned, so the caller tries again later.
@@ -314,9 +314,9 @@ namespace LanleLio
                             {                                
                                 if (HasEeeprom)
                                 {
-                                    // xtra is dereferenced here, so panels with presets need
+                                    // extraData is dereferenced here, so panels with presets need
                                     // OEMProtocolDriverExtraData on every state.
-                                    device.SendBrightness(xtra.Brightness);
+                                    device.SendBrightness(extraData.Brightness);
                                 }                                
                                       
                                 var buffer = new byte[12 + 3 * totalLedCount + 3];
@@ -391,7 +391,7 @@ namespace LanleLio
                         // Recorded when the task is queued, not when it succeeds, so a failed
                         // write is not retried until the state changes again.
                         stateComparer.SetLastState(state);
-                        Brightness = xtra?.Brightness ?? 0;
+                        Brightness = extraData?.Brightness ?? 0;
                         return true;
                     }
                     else
@@ -415,19 +415,19 @@ namespace LanleLio
 
         /// <summary>
         /// Handles at most one action per call. In order: a factory reset, then a preset switch,
-        /// then changes reported by the device. xtra must not be null here.
+        /// then changes reported by the device. extraData must not be null here.
         /// </summary>
-        private bool ProcessEepromData(OEMProtocolDriverExtraData xtra)
+        private bool ProcessEepromData(OEMProtocolDriverExtraData extraData)
         {
-            if (xtra.RequestDefaults)
+            if (extraData.RequestDefaults)
             {
                 device.WriteCommand("reset");
                 ProcessEEPROMChanges();
                 return true;
             }
-            if (xtra.PresetId != CurrentPresetId)
+            if (extraData.PresetId != CurrentPresetId)
             {
-                SetCurrentPresetId(xtra.PresetId);
+                SetCurrentPresetId(extraData.PresetId);
                 return true;
             }
             if (ProcessEEPROMChanges())
