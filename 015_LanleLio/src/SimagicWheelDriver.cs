@@ -285,16 +285,16 @@ namespace LanleLio
                                     // before any LED packet.
                                     TakeControl();
                                     Wait();
-                                    var gauchesize = 13;
+                                    var ledsPerPacket = 13;
                                     var total = totalLedCount;
                                     // For example, 40 LEDs give 4 packets of 13, 13, 13 and 1
                                     // LEDs.
-                                    var totalpacket = (int)Math.Ceiling((double)total / gauchesize);
+                                    var totalpacket = (int)Math.Ceiling((double)total / ledsPerPacket);
 
                                     for (int p = 0; p < totalpacket; p++)
                                     {
-                                        var packetStart = p * gauchesize;
-                                        var packetSize = Math.Min(gauchesize, total - packetStart);
+                                        var packetStart = p * ledsPerPacket;
+                                        var packetSize = Math.Min(ledsPerPacket, total - packetStart);
 
                                         int j = 0;
 
@@ -319,7 +319,7 @@ namespace LanleLio
                                         {
                                             // The index is sent as a single byte, so indexes above
                                             // 255 wrap.
-                                            int ledIndex = i + gauchesize * p;
+                                            int ledIndex = i + ledsPerPacket * p;
                                             var color = mapper.GetColor(ledIndex, state);
 
                                             // Each encoder owns 12 LEDs starting at its start
