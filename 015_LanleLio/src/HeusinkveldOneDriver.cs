@@ -98,13 +98,13 @@ namespace LanleLio
                                     report[bufferIndex++] = 1;
                                     report[bufferIndex++] = 1;
 
-                                    var maxBrigthness = UnlockBrightness ? 31 : 18;
+                                    var maxBrightness = UnlockBrightness ? 31 : 18;
                                     // Scales 0..1 onto the current ceiling and clamps the result.
                                     // For example, 0.5 gives 9 with the normal ceiling of 18 and
                                     // 15 with the unlocked ceiling of 31. Values above 1 give the
                                     // ceiling itself.
-                                    var brigthness = ((int)(state.RpmBrightness * maxBrigthness)).Clamp(0, maxBrigthness);
-                                    report[bufferIndex++] = (byte)brigthness;
+                                    var brightness = ((int)(state.RpmBrightness * maxBrightness)).Clamp(0, maxBrightness);
+                                    report[bufferIndex++] = (byte)brightness;
 
                                     // Add all LEDS
                                     for (var ledReportOffset = 0; ledReportOffset < amountLedsPerReport; ledReportOffset++)
