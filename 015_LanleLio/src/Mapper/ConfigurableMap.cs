@@ -33,24 +33,24 @@ namespace LanleLio.Mapper
         /// </summary>
         public string GetString()
         {
-            var cof = "";
+            var colorOrderArgument = "";
             // ColorOrder is written only when it differs from the default, so the emitted
             // expression relies on the map's default order.
             if (ColorOrder != default(ColorOrder))
             {
               
-                cof = $", ColorOrder.{ ColorOrder }";
+                colorOrderArgument = $", ColorOrder.{ ColorOrder }";
             }
             switch (MappingKind)
             {
                 case MappingKind.None:
                     return "new IgnoreMap()";
                 case MappingKind.Led:
-                    return $"new LedMap({LogicalIdx}{cof})";
+                    return $"new LedMap({LogicalIdx}{colorOrderArgument})";
                 case MappingKind.Button:
-                    return $"new ButtonMap({LogicalIdx}{cof})";
+                    return $"new ButtonMap({LogicalIdx}{colorOrderArgument})";
                 case MappingKind.Encoder:
-                    return $"new EncoderMap({LogicalIdx}{cof})";
+                    return $"new EncoderMap({LogicalIdx}{colorOrderArgument})";
                 default:
                     break;
             }
