@@ -113,13 +113,13 @@ namespace SimHub.BitmapDisplay.AlnoNor
         {            
             // Same three-step read as the model id, with a longer reply for the serial.
             var data = new byte[] { 0x51, 0x02, 0x08, 0x1f, 0xf0 };
-            var serail = new byte[9];
+            var serial = new byte[9];
             var r0 = LibUsbWindows.libusb_control_transfer(deviceHandle, 0x40, 0xB5, 0x0000, 0x0000, data, 5, 100);
             var r1 = LibUsbWindows.libusb_control_transfer(deviceHandle, 0xC0, 0xB6, 0x0000, 0x0000, data, 1, 100);
-            var r2 = LibUsbWindows.libusb_control_transfer(deviceHandle, 0xC0, 0xB7, 0x0000, 0x0000, serail, 9, 100);
+            var r2 = LibUsbWindows.libusb_control_transfer(deviceHandle, 0xC0, 0xB7, 0x0000, 0x0000, serial, 9, 100);
             // Skips byte 0 and formats the remaining eight bytes as dash-separated hex pairs; this
             // string is the screen id matched on connect.
-            var mac = BitConverter.ToString(serail, 1);
+            var mac = BitConverter.ToString(serial, 1);
             return mac;
         }
 
