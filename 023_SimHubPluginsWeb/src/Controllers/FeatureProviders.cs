@@ -146,28 +146,28 @@ namespace SimHub.Plugins.Web.Controllers
         [Route("/api/GetLeaderboarddata")]
         public JsonNetResult GetLeaderboarddata()
         {
-            var o = WebPlugin.Instance.PluginManager.LastData?.NewData?.Opponents?.ToArray();
-            return WrapOpponentsData(o);
+            var opponents = WebPlugin.Instance.PluginManager.LastData?.NewData?.Opponents?.ToArray();
+            return WrapOpponentsData(opponents);
         }
 
         [HttpGet]
         [Route("/api/Getaheadbehinddata")]
         public JsonNetResult Getaheadbehinddata()
         {
-            List<Opponent> o = new List<Opponent>();
-            var pluginManager = WebPlugin.Instance.PluginManager.LastData;
-            if (pluginManager?.NewData?.Opponents != null)
+            List<Opponent> opponents = new List<Opponent>();
+            var lastData = WebPlugin.Instance.PluginManager.LastData;
+            if (lastData?.NewData?.Opponents != null)
             {
-                var aob = pluginManager.NewData.OpponentsAheadOnTrack.ToList();
-                var bbt = pluginManager.NewData.OpponentsBehindOnTrack.ToList();
-                aob.Reverse();
-                o.AddRange(aob);
-                o.AddRange(pluginManager.NewData.Opponents.Where(i => i.IsPlayer));
-                o.AddRange(bbt);
+                var aheadOnTrack = lastData.NewData.OpponentsAheadOnTrack.ToList();
+                var behindOnTrack = lastData.NewData.OpponentsBehindOnTrack.ToList();
+                aheadOnTrack.Reverse();
+                opponents.AddRange(aheadOnTrack);
+                opponents.AddRange(lastData.NewData.Opponents.Where(i => i.IsPlayer));
+                opponents.AddRange(behindOnTrack);
             }
 
 
-            return WrapOpponentsData(o.ToArray());
+            return WrapOpponentsData(opponents.ToArray());
         }
 
         [HttpGet]
