@@ -514,19 +514,19 @@ namespace SimHub.Plugins.Web
             {
                 lock (components.ChangedVisibleOverlays)
                 {
-                    var actOl = new Dictionary<string, object>();
+                    var activeOverlays = new Dictionary<string, object>();
                     foreach (var item in components.ChangedVisibleOverlays.Distinct())
                     {
                         var editor = components.Editors.GetValueOrDefault(item);
                         var newList = editor?.Dashboard?.Screens?.Where(j => j.OverlayVisible)?.Select(i => i.ScreenWebId)?.ToList();
                         if (newList != null)
                         {
-                            actOl.Add(item, newList);
+                            activeOverlays.Add(item, newList);
                         }
                     }
-                    if (actOl.Any())
+                    if (activeOverlays.Any())
                     {
-                        result.Add("ActiveOverlays", actOl);
+                        result.Add("ActiveOverlays", activeOverlays);
                     }
                     components.ChangedVisibleOverlays.Clear();
                 }
