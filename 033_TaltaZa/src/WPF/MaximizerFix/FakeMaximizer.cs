@@ -285,11 +285,11 @@ namespace TaltaZa.WPF.MaximizerFix
 			SetIsFakeMaximized(Window, false);
 			var position = CursorHelper.GetCursorPosition();
 			var oldPlacement = (WINDOWPLACEMENT)GetFakeMaximizedOldPlacement(Window);
-			var acutalPlacement = WindowPlacement.GetPlacement(new WindowInteropHelper(Window).Handle);
+			var actualPlacement = WindowPlacement.GetPlacement(new WindowInteropHelper(Window).Handle);
 			// This is taken as the cursor's fraction across the current width. It is then scaled
 			// by the old width to get the new left edge.
-			var deltaRight = MathExtensions.Offset(acutalPlacement.normalPosition.Left, acutalPlacement.normalPosition.Right, position.X, true);
-			var deltaBottom = MathExtensions.Offset(acutalPlacement.normalPosition.Top, acutalPlacement.normalPosition.Bottom, position.Y, true);
+			var deltaRight = MathExtensions.Offset(actualPlacement.normalPosition.Left, actualPlacement.normalPosition.Right, position.X, true);
+			var deltaBottom = MathExtensions.Offset(actualPlacement.normalPosition.Top, actualPlacement.normalPosition.Bottom, position.Y, true);
 
 			var sizedeltax = oldPlacement.normalPosition.Right - oldPlacement.normalPosition.Left;
 			var sizedeltay = oldPlacement.normalPosition.Bottom - oldPlacement.normalPosition.Top;
