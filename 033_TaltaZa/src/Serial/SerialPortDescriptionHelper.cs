@@ -224,9 +224,9 @@ namespace TaltaZa.Serial
                         }
                         // Ports with no device information get empty identifiers, so VID/PID
                         // lookups never match them.
-                        var apd = new SerialPortDescription() { PortName = p, VID = "", PID = "", iPID = 0, iVID = 0 };
-                        result.Add(apd);
-                        CheckPath(apd);
+                        var bareDescription = new SerialPortDescription() { PortName = p, VID = "", PID = "", iPID = 0, iVID = 0 };
+                        result.Add(bareDescription);
+                        CheckPath(bareDescription);
                     }
                 }
             }
@@ -238,11 +238,11 @@ namespace TaltaZa.Serial
                 foreach (var item in SerialPort.GetPortNames())
                 {
 
-                    var osp = cachePorts.GetValueOrDefault(item.ToLower(), null);
-                    if (osp != default(SerialPortDescription))
+                    var cachedDescription = cachePorts.GetValueOrDefault(item.ToLower(), null);
+                    if (cachedDescription != default(SerialPortDescription))
                     {
                         WLogger.Logger().Warn(item + Lang.lgUsedFallback);
-                        result.Add(osp);
+                        result.Add(cachedDescription);
                     }
                     else
                     {
