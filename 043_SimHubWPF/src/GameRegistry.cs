@@ -689,8 +689,8 @@ namespace SimHubWPF
 			// These games supply their entry fields through IGameManagerDiscovery and are added
 			// with the same constructor as the rest. Their insertion order does not matter because
 			// of the sort below.
-			var otherGameDicovery = new List<IGameManagerDiscovery>() { new CSGOManagerDiscovery(), new Dota2ManagerDiscovery(), new OMSI2ManagerDiscovery() };
-			foreach (var discovery in otherGameDicovery) {
+			var otherGameDiscoveries = new List<IGameManagerDiscovery>() { new CSGOManagerDiscovery(), new Dota2ManagerDiscovery(), new OMSI2ManagerDiscovery() };
+			foreach (var discovery in otherGameDiscoveries) {
 				Configuration.Games.Add(new SupportedGameManager(code: discovery.Code, name: discovery.Name, readerType: discovery.ReaderType, helpPath: discovery.HelpPath, steamId: discovery.SteamId, gameFamily: discovery.GameFamily));
 			}
 			// Sorting by display name runs after every Add, so the order of the Add calls above
