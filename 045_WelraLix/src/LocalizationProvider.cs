@@ -174,11 +174,11 @@ namespace WelraLix
             return defaultValue;
         }
 
-        public static void WriteResX(string fileName, Dictionary<string,string> ressources)
+        public static void WriteResX(string fileName, Dictionary<string,string> resources)
         {
             using (IResourceWriter resx = new ResXResourceWriter(fileName))
             {
-                foreach(var resource in ressources)
+                foreach(var resource in resources)
                 {
                     resx.AddResource(resource.Key, resource.Value);
                 }

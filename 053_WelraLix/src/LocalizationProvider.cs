@@ -101,11 +101,11 @@ namespace WelraLix
             return potentialFallback;
         }
 
-        public static void WriteResX(string fileName, Dictionary<string, string> ressources)
+        public static void WriteResX(string fileName, Dictionary<string, string> resources)
         {
             using (IResourceWriter resourceWriter = new ResXResourceWriter(fileName))
             {
-                foreach (var entry in ressources)
+                foreach (var entry in resources)
                 {
                     resourceWriter.AddResource(entry.Key, entry.Value);
                 }

@@ -40,9 +40,9 @@ namespace WelraLix {
             }
         }
 
-        public static void WriteResXInternal(string fileName, IEnumerable<Entry> ressources) {
+        public static void WriteResXInternal(string fileName, IEnumerable<Entry> resources) {
             using (ResXResourceWriter resx = new ResXResourceWriter(fileName)) {
-                foreach (Entry item in ressources) {
+                foreach (Entry item in resources) {
                     // Values are written as strings, and a null value is written as a null
                     // resource.
                     ResXDataNode node = new ResXDataNode(item.Key,item.Value);
