@@ -18,10 +18,10 @@ namespace WelraLix
             this.Key = Key;
         }
 
-        public bool IsKey(string ressourceKey)
+        public bool IsKey(string resourceKey)
         {
             // A null Key means the whole language changed, so every resource key matches.
-            return Key == null || ressourceKey == Key;
+            return Key == null || resourceKey == Key;
         }
     }
 
