@@ -11,7 +11,7 @@ namespace Govee
     /// </summary>
     public class GoveeLister : ListerBase
     {
-        public GoveeLister(IEnumerable<string> existingAdresses) : base(existingAdresses)
+        public GoveeLister(IEnumerable<string> existingAddresses) : base(existingAddresses)
         {
             GoveeDriver = Govee.GoveeDriver.GetInstance();
             // Handled by the discovered handler, so every poll pass reports each known light as

@@ -256,7 +256,7 @@ namespace SimHub.Plugins.SimuLight.HUE
 
     public class HueBridgeLister : Plugins.UI.DeviceScannerModels.ListerBase
     {
-        public HueBridgeLister(IEnumerable<string> existingAdresses) : base(existingAdresses)
+        public HueBridgeLister(IEnumerable<string> existingAddresses) : base(existingAddresses)
         {
             WeakEventManager<CachedBridgeLocator, LocatedBridgeEventArgs>.AddHandler(CachedBridgeLocator.Instance, nameof(CachedBridgeLocator.BridgeLocated), located);
             Task.Run(async () =>
@@ -305,7 +305,7 @@ namespace SimHub.Plugins.SimuLight.HUE
 
     public class HueGroupLister : Plugins.UI.DeviceScannerModels.ListerBase
     {
-        public HueGroupLister(IEnumerable<string> existingAdresses, string bridgeId, string bridgeIp) : base(existingAdresses)
+        public HueGroupLister(IEnumerable<string> existingAddresses, string bridgeId, string bridgeIp) : base(existingAddresses)
         {
             Task.Run(async () =>
             {
