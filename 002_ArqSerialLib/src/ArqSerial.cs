@@ -662,7 +662,7 @@ namespace ArqSerialLib
                 }
                 else if (packetType == 9)
                 {
-                    var packetType1 = (byte)this.Serial.ReadByte();
+                    var customPacketType = (byte)this.Serial.ReadByte();
                     var packetLen = (byte)this.Serial.ReadByte();
                     List<byte> data = new List<byte>();
                     for (int i = 0; i < packetLen; i++)
@@ -671,7 +671,7 @@ namespace ArqSerialLib
                     }
                     
                     // Raised on a thread pool task so slow handlers do not stall the reader.
-                    Task.Run(() => CustomPacketReceived?.Invoke(this, packetType1, data.ToArray()));
+                    Task.Run(() => CustomPacketReceived?.Invoke(this, customPacketType, data.ToArray()));
                 }
                 else if (packetType == 7)
                 {
