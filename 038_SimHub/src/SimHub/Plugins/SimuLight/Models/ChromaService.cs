@@ -202,7 +202,7 @@ namespace SimHub.Plugins.SimuLight.Models
             // stopwatch for refreshing static lighting.
             // if refresh is not run, the sdk turns off lighting.
             var sw = Stopwatch.StartNew();
-            var last1 = 0L;
+            var lastRefreshMs = 0L;
 
             while (!Stopping)
             {
@@ -216,10 +216,10 @@ namespace SimHub.Plugins.SimuLight.Models
                 bool shouldRefresh = false;
                 // Strictly more than 1000 ms, so the refresh runs at most about once a second and
                 // forces every zone to be sent again.
-                if (sw.ElapsedMilliseconds - last1 > 1000)
+                if (sw.ElapsedMilliseconds - lastRefreshMs > 1000)
                 {
                     shouldRefresh = true;
-                    last1 = sw.ElapsedMilliseconds;
+                    lastRefreshMs = sw.ElapsedMilliseconds;
                 }
 
                 lock (lockObj)
