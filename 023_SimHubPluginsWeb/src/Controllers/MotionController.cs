@@ -479,8 +479,8 @@ namespace SimHub.Plugins.Web.Controllers
                     }
 
                     var compositeGeometryResult = device.LastCompositeGeometryResultUI;
-                    var gr1 = compositeGeometryResult?.PrimaryGeometryResult;
-                    var gr2 = compositeGeometryResult?.SecondaryGeometryResult;
+                    var primaryResult = compositeGeometryResult?.PrimaryGeometryResult;
+                    var secondaryResult = compositeGeometryResult?.SecondaryGeometryResult;
 
                     string vehicleImagePrefix = VehicleViewSettings.Instance.Showflight ? "Flight" : string.Empty;
                     string VehicleView(string view)
@@ -501,7 +501,7 @@ namespace SimHub.Plugins.Web.Controllers
                         Axis = gr?.Axis?.ToDictionary(i => i.Key.ToString(), i => i.Value),
                         MotionState = gr?.MotionState,
                         MotionState2 = axis,
-                        MotionState3 = gr2?.MotionState,
+                        MotionState3 = secondaryResult?.MotionState,
                         OverflowPercent = gr?.PrimaryOverflowPercent ?? 0d,
                         PitchOverflowPercent = gr?.PitchOverflowPercent ?? 0d,
                         RollOverflowPercent = gr?.RollOverflowPercent ?? 0d,
@@ -509,11 +509,11 @@ namespace SimHub.Plugins.Web.Controllers
                         StrokeSpikeDurationSeconds = gr?.StrokeSpikeLimiterTime ?? 0d,
                         TurnLeftYawDegPerSec = gr?.MotionCompensationTLYaw ?? 0d,
                         TurnLeftSwayMMPerSec = gr?.MotionCompensationTLSway ?? 0d,
-                        ExtraBeltLeftPercent = gr1?.MotionState?.ExtraBeltTensionerLeftPercent ?? 0d,
-                        ExtraBeltRightPercent = gr1?.MotionState?.ExtraBeltTensionerRightPercent ?? 0d,
-                        ExtraBeltCenterPercent = gr1?.MotionState?.ExtraBeltTensionerCenterPercent ?? 0d,
-                        MotionAxisValue = gr1?.PrimaryAxisStates?.Select(i => new { DisplayName = i.DisplayName, Value = i.ValuePercent }).ToList(),
-                        MotionAxisValue2 = gr2?.PrimaryAxisStates?.Select(i => new { DisplayName = i.DisplayName, Value = i.ValuePercent }).ToList(),
+                        ExtraBeltLeftPercent = primaryResult?.MotionState?.ExtraBeltTensionerLeftPercent ?? 0d,
+                        ExtraBeltRightPercent = primaryResult?.MotionState?.ExtraBeltTensionerRightPercent ?? 0d,
+                        ExtraBeltCenterPercent = primaryResult?.MotionState?.ExtraBeltTensionerCenterPercent ?? 0d,
+                        MotionAxisValue = primaryResult?.PrimaryAxisStates?.Select(i => new { DisplayName = i.DisplayName, Value = i.ValuePercent }).ToList(),
+                        MotionAxisValue2 = secondaryResult?.PrimaryAxisStates?.Select(i => new { DisplayName = i.DisplayName, Value = i.ValuePercent }).ToList(),
                         BeltStates = gr?.BeltAxisStates?.Select(i => new { DisplayName = i.DisplayName, Value = i.ValuePercent }).ToList(),
                         PrimaryAvailableAxis = device.GeometryAggregator.GetInputMotionAxis(MotionTarget.Primary).Select(i => i.ToString()).ToList(),
                         SecondaryAvailableAxis = device.GeometryAggregator.GetInputMotionAxis(MotionTarget.Secondary).Select(i => i.ToString()).ToList(),
