@@ -81,16 +81,16 @@ namespace SimHub.Plugins.Web
 }
 ";
 
-                List<string> fontFontFiles = FontHelper.GetFontFiles();
+                List<string> fontFiles = FontHelper.GetFontFiles();
                 // The first line of the css holds an MD5 of the font file names plus a format tag;
                 // changing the tag forces every existing file to be regenerated.
-                string fileSignature = "/* " + (string.Join("|", fontFontFiles.Select(i => Path.GetFileName(i))).GetMd5Hash()+"v31") + " */";
+                string fileSignature = "/* " + (string.Join("|", fontFiles.Select(i => Path.GetFileName(i))).GetMd5Hash()+"v31") + " */";
                 if (File.Exists("Web\\FontFaces.css"))
                 {
-                    var line1 = File.ReadLines("Web\\FontFaces.css").FirstOrDefault();
+                    var firstLine = File.ReadLines("Web\\FontFaces.css").FirstOrDefault();
                     // Only file names are hashed, so replacing a font file under the same name
                     // does not trigger a rebuild.
-                    if (line1 == fileSignature)
+                    if (firstLine == fileSignature)
                     {
                         Logging.Current.Debug("Web font-faces up to date");
                         return;
@@ -99,7 +99,7 @@ namespace SimHub.Plugins.Web
 
                 List<FontInfo> preciseFonts = new List<FontInfo>();
                 Logging.Current.Info($"Regenerating Web font-faces");
-                foreach (string fontfile in fontFontFiles)
+                foreach (string fontfile in fontFiles)
                 {
                     // Each font is parsed on a worker so one bad file can only stall the loop for
                     // up to five seconds.
