@@ -71,7 +71,7 @@ namespace SimHub.BitmapDisplay.Valravo
                     productId.Trim(),
                     multiswitchId,
                     out int zone);
-                return result == ScapDeviceResult.Ok ? zone : (int?)null;
+                return result == ScapDeviceResult.Ok ? zone : null;
             }
         }
 
@@ -95,7 +95,7 @@ namespace SimHub.BitmapDisplay.Valravo
                     productId.Trim(),
                     inputId,
                     out double value);
-                return result == ScapDeviceResult.Ok ? value : (double?)null;
+                return result == ScapDeviceResult.Ok ? value : null;
             }
         }
 
