@@ -623,7 +623,7 @@ namespace SimHub.BitmapDisplay.Dalratra
                 0x0000,
                 0x0000,
                 Data,
-                (ushort)(1),
+                1,
                 100u);
 
             if (len < 0)
@@ -642,7 +642,7 @@ namespace SimHub.BitmapDisplay.Dalratra
                 {
                     // Splits the data into packets of at most MAX_I2C_PACK bytes, moving the
                     // register forward by the bytes already sent.
-                    int chunk = Math.Min(size - offset, (int)MAX_I2C_PACK);
+                    int chunk = Math.Min(size - offset, MAX_I2C_PACK);
                     // Chunk failures are ignored; later chunks are still sent.
                     v2s_i2c_write_reg8(deviceHandle, addr, (byte)(reg + offset), ref src[offset], (byte)chunk);
                     offset += chunk;
@@ -684,7 +684,7 @@ namespace SimHub.BitmapDisplay.Dalratra
                 {
                     fixed (byte* ptr = Data)
                     {
-                        v2s_i2c_write_reg8s(deviceHandle, I2C_IS31BL, (byte)(0x00 + 0x00), ref ptr[0], (byte)Data.Length);
+                        v2s_i2c_write_reg8s(deviceHandle, I2C_IS31BL, 0x00 + 0x00, ref ptr[0], (byte)Data.Length);
                     }
 
                 }
@@ -699,7 +699,7 @@ namespace SimHub.BitmapDisplay.Dalratra
             for (int i = 0; i < ledCount; i++)
             {
                 // Missing colours default to zero, so a short list leaves the extra LEDs off.
-                var x = colors.ElementAtOrDefault((int)i);
+                var x = colors.ElementAtOrDefault(i);
                 colorData[i * 3] = x.R;
                 colorData[i * 3 + 1] = x.G;
                 colorData[i * 3 + 2] = x.B;
