@@ -20,7 +20,7 @@ namespace SimHub.BitmapDisplay.EthTSS
         /// <summary>
         /// One reusable frame buffer: 1024*600*4 = 2,457,600 bytes.
         /// </summary>
-        private byte[] arr = new byte[1024 * 600 * 4];
+        private byte[] frameBuffer = new byte[1024 * 600 * 4];
 
         public event TouchChangeDelegate TouchChange;
 
@@ -65,8 +65,8 @@ namespace SimHub.BitmapDisplay.EthTSS
         /// </summary>
         unsafe public bool Draw(DrawRequest drawRequest)
         {
-            Marshal.Copy((IntPtr)MMFHelper.GetPointer(drawRequest.MMFName), arr, 0, 1024 * 600 * 4);
-            lcdDev.ShowFullImage(arr,1024*600*4);
+            Marshal.Copy((IntPtr)MMFHelper.GetPointer(drawRequest.MMFName), frameBuffer, 0, 1024 * 600 * 4);
+            lcdDev.ShowFullImage(frameBuffer,1024*600*4);
             return true;
         }
 
