@@ -5,7 +5,7 @@ namespace ArqSerialLib
     /// </summary>
     public static class CRC8
     {
-        private const byte poly = (byte)0xD5;
+        private const byte poly = 0xD5;
         private static byte[] table;
 
         /// <summary>
