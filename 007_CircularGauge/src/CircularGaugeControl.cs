@@ -685,7 +685,7 @@ namespace CircularGauge
             // SetZIndex is called without a null check, so the template must contain the
             // PointerImage and PointerCap elements. The high values keep them above other children
             // of the same panel.
-            Panel.SetZIndex((UIElement)pointer2, 100001);
+            Panel.SetZIndex(pointer2, 100001);
             Panel.SetZIndex(pointerCap, 100002);
         }
 
