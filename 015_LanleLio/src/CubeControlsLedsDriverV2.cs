@@ -241,7 +241,7 @@ namespace LanleLio
             if ((idx % 2) == 0) // low part
                 target[arr] |= (Byte)(value >> 4);
             else // high part
-                target[arr] |= (Byte)(value & (byte)0xF0);
+                target[arr] |= (Byte)(value & 0xF0);
         }
     }
 }

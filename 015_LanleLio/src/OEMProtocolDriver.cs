@@ -363,9 +363,9 @@ namespace LanleLio
                                 }                                
                                 while (s < totalLedcount)
                                 {
-                                    data[0] = (byte)0;
-                                    data[1] = (byte)0;
-                                    data[2] = (byte)0;
+                                    data[0] = 0;
+                                    data[1] = 0;
+                                    data[2] = 0;
                                     device.Write(data, 0, 3);
                                     s++;
                                 }

@@ -765,7 +765,7 @@ namespace LanleLio
                                 lastHeartbeat = DateTime.UtcNow;
                                 // A heartbeat whose PID is not a through-base wheel clears the
                                 // wheel instead of reporting it.
-                                this.SetWheelPid(SimagicUsbIds.IsBaseThroughWheelProductId(heartbeat.Pid) ? heartbeat.Pid : (int?)null);
+                                this.SetWheelPid(SimagicUsbIds.IsBaseThroughWheelProductId(heartbeat.Pid) ? heartbeat.Pid : null);
                             }
                         }
                         catch (TimeoutException)
