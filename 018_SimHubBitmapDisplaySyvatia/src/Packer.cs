@@ -110,7 +110,7 @@ namespace SimHub.BitmapDisplay.Syvatia
             // Produces the same 14-byte layout as the other packers: five header bytes, function
             // byte 4, brightness as a 4-byte value and four zero bytes.
             byte[] mh = Encoding.ASCII.GetBytes("es_sc");
-            byte[] packed = mh.Concat(new byte[] { (byte)4 })
+            byte[] packed = mh.Concat(new byte[] { 4 })
                 .Concat(BitConverter.GetBytes(brightness))
                 .Concat(BitConverter.GetBytes((UInt32)0)).ToArray();
 
@@ -180,7 +180,7 @@ namespace SimHub.BitmapDisplay.Syvatia
             BitConverter.GetBytes(length).CopyTo(packed, i);
 
             i += 2;
-            BitConverter.GetBytes((UInt32)0xFFFFFFFF).CopyTo(packed, i);
+            BitConverter.GetBytes(0xFFFFFFFF).CopyTo(packed, i);
 
             return packed;
         }

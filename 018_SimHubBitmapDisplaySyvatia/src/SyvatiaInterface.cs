@@ -106,7 +106,7 @@ namespace SimHub.BitmapDisplay.Syvatia
             // ParseVersion needs in full.
             byte[] data = new byte[7];
             var result = LibUsbWindows.libusb_control_transfer(
-                deviceHandle, 0xC0, 0, 0, 0, data, (ushort)7, 200);
+                deviceHandle, 0xC0, 0, 0, 0, data, 7, 200);
 
             return SyvatiaVersionInfo.ParseVersion(data);
         }
