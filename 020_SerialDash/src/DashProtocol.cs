@@ -33,54 +33,54 @@ namespace SerialDash
         /// <summary>
         /// Protocol header
         /// </summary>
-        public const byte PROTOCOL_COMMAND_HEADER = (byte)0x03;
+        public const byte PROTOCOL_COMMAND_HEADER = 0x03;
         
-        public const byte PROTOCOL_COMMAND_ACQ = (byte)0x41;
+        public const byte PROTOCOL_COMMAND_ACQ = 0x41;
 
         /// <summary>
         /// Returns the number of additional buttons
         /// </summary>
-        public const byte PROTOCOL_COMMAND_ADDITIONALBUTTONSCOUNT = (byte)0x4A;
+        public const byte PROTOCOL_COMMAND_ADDITIONALBUTTONSCOUNT = 0x4A;
 
         /// <summary>
         /// Read expanded features supported by the dashboard 
         /// </summary>
-        public const byte PROTOCOL_COMMAND_EXPANDED = (byte)0x58;
+        public const byte PROTOCOL_COMMAND_EXPANDED = 0x58;
 
         /// <summary>
         /// [Protocol A] Formatted boost
         /// </summary>
-        public const byte PROTOCOL_COMMAND_BOOST = (byte)0x55;
+        public const byte PROTOCOL_COMMAND_BOOST = 0x55;
 
         /// <summary>
         /// Returns the buttons values. bit wise value
         /// </summary>
-        public const byte PROTOCOL_COMMAND_GETBUTTONS = (byte)0x43;
+        public const byte PROTOCOL_COMMAND_GETBUTTONS = 0x43;
 
         /// <summary>
         /// Returns the device name in 20 bytes array. Missing bytes are returned as space chars.
         /// </summary>
-        public const byte PROTOCOL_COMMAND_GETDEVICENAME = (byte)0x4E;
+        public const byte PROTOCOL_COMMAND_GETDEVICENAME = 0x4E;
 
         /// <summary>
         /// Returns the unique ID of this dashboard serial number, 20 bytes
         /// </summary>
-        public const byte PROTOCOL_COMMAND_GETUNIQUEID = (byte)0x49;
+        public const byte PROTOCOL_COMMAND_GETUNIQUEID = 0x49;
 
         /// <summary>
         /// Read features bit wise
         /// </summary>
-        public const byte PROTOCOL_COMMAND_GETFEATURES = (byte)0x30;
+        public const byte PROTOCOL_COMMAND_GETFEATURES = 0x30;
 
         /// <summary>
         /// Hello. Test connection, no return
         /// </summary>
-        public const byte PROTOCOL_COMMAND_HELLO = (byte)0x31;
+        public const byte PROTOCOL_COMMAND_HELLO = 0x31;
 
         /// <summary>
         /// Returns the number of modules connected
         /// </summary>
-        public const byte PROTOCOL_COMMAND_MODULECOUNT = (byte)0x32;
+        public const byte PROTOCOL_COMMAND_MODULECOUNT = 0x32;
 
         /// <summary>
         /// Header for Motors commands 
@@ -145,7 +145,7 @@ namespace SerialDash
         /// <summary>
         /// Nokia LCD: terminator command for printing. Send after text, before the end of datagram
         /// </summary>
-        public const byte PROTOCOL_COMMAND_NOKIALCD_PRINT_TERMINATOR = (byte)0;
+        public const byte PROTOCOL_COMMAND_NOKIALCD_PRINT_TERMINATOR = 0;
 
         /// <summary>
         /// Nokia LCD: define a rectangle
@@ -155,7 +155,7 @@ namespace SerialDash
         /// <summary>
         /// Returns the number of RGB leds supported by the dashboard 
         /// </summary>
-        public const byte PROTOCOL_COMMAND_RGBLEDCOUNT = (byte)0x34;
+        public const byte PROTOCOL_COMMAND_RGBLEDCOUNT = 0x34;
 
         /// <summary>
         /// Read the number of rotary encoders available
@@ -175,7 +175,7 @@ namespace SerialDash
         /// <summary>
         /// Show the gear, boost level, and other info on built-in 7-segments display
         /// </summary>
-        public const byte PROTOCOL_COMMAND_SENDDISPLAY = (byte)0x33;
+        public const byte PROTOCOL_COMMAND_SENDDISPLAY = 0x33;
 
         /// <summary>
         /// base command for the graphical LCD
@@ -195,7 +195,7 @@ namespace SerialDash
         /// <summary>
         /// Send RGB formatted
         /// </summary>
-        public const byte PROTOCOL_COMMAND_SENDRGB = (byte)0x36;
+        public const byte PROTOCOL_COMMAND_SENDRGB = 0x36;
 
         /// <summary>
         /// Send a custom GLCD command
@@ -205,28 +205,28 @@ namespace SerialDash
         /// <summary>
         /// Send text to the 7-segments built-in display
         /// </summary>
-        public const byte PROTOCOL_COMMAND_SENDTEXT = (byte)0x35;
+        public const byte PROTOCOL_COMMAND_SENDTEXT = 0x35;
 
         /// <summary>
         /// Base command for the H firmware on the arduino uno, force the dashboard arduino to use a specific
         /// serial baud rate
         /// </summary>
-        public const byte PROTOCOL_COMMAND_SETBAUDRATE = (byte)0x38;
+        public const byte PROTOCOL_COMMAND_SETBAUDRATE = 0x38;
 
         /// <summary>
         /// Returns the number of simple modules connected
         /// </summary>
-        public const byte PROTOCOL_COMMAND_SIMPLEMODULECOUNT = (byte)0x42;
+        public const byte PROTOCOL_COMMAND_SIMPLEMODULECOUNT = 0x42;
 
 
         /// <summary>
         /// Send tachometer informations
         /// </summary>
-        public const byte PROTOCOL_COMMAND_TACHIMETER = (byte)0x54;
+        public const byte PROTOCOL_COMMAND_TACHIMETER = 0x54;
 
         /// <summary>
         /// general purpose command for communicating with external devices/services (ie. arduino bridge protocol). Almost obsolete now
         /// </summary>
-        public const byte PROTOCOL_COMMAND_USERPROTOCOL = (byte)0x50;
+        public const byte PROTOCOL_COMMAND_USERPROTOCOL = 0x50;
     }
 }
