@@ -47,7 +47,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.DeviceDashWeb.ApiController
                         ms.SetLength(0);
                         using (var parameters = new EncoderParameters(1))
                         {
-                            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)jpegQualityProvider());
+                            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, jpegQualityProvider());
                             bitmap.Save(ms, encoder, parameters);
                         }
                         var head = Encoding.UTF8.GetBytes($"--{Boundary}\r\nContent-Type: image/jpg\r\nContent-Length: {ms.Length}\r\n\r\n");
