@@ -133,7 +133,7 @@ namespace SimHub.BitmapDisplay.USBD480NX
                        
             unsafe
             {
-                var pointer = (byte*)MMFHelper.GetPointer(drawRequest.MMFName);
+                var pointer = MMFHelper.GetPointer(drawRequest.MMFName);
                 var i = CurrentDisplayInfo!.Value;
                                                
                 try
@@ -168,7 +168,7 @@ namespace SimHub.BitmapDisplay.USBD480NX
                     if (report.Pen == 0 && report.Pressure > 4)
                     {
                         wasPressed = true;
-                        RaiseTouchPointsChanged(new BitmapTouchPoint(0, new Point((int)report.X, (int)report.Y), BitmapTouchPointState.Press));
+                        RaiseTouchPointsChanged(new BitmapTouchPoint(0, new Point(report.X, report.Y), BitmapTouchPointState.Press));
 
                     }
                     else if (wasPressed)
