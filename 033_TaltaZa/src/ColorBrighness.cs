@@ -34,7 +34,7 @@ namespace TaltaZa
 		/// </summary>
 		public static Color ApplyBrightness(this Color color, double brightness, HSLPreference hslPreference)
 		{
-			return ApplyBrightness(color, brightness, hslPreference == HSLPreference.PreferHSL ? true : hslPreference == HSLPreference.PreferRGB ? false : (bool?)null);
+			return ApplyBrightness(color, brightness, hslPreference == HSLPreference.PreferHSL ? true : hslPreference == HSLPreference.PreferRGB ? false : null);
 		}
 
 		public static Color ApplyBrightnessFromLuminosity(Color color, double brightness)

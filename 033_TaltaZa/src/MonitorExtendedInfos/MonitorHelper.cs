@@ -463,14 +463,14 @@ namespace TaltaZa.MonitorExtendedInfos
             // is stale and no cached monitor has that handle.
             var monitorHandle = MonitorFromWindow(windowInteropHelper.Handle, MonitorDefaultTo.DEFAULTTONEAREST);
 
-            return AttachedMonitors.FirstOrDefault(m => (IntPtr)m.Handle == monitorHandle);
+            return AttachedMonitors.FirstOrDefault(m => m.Handle == monitorHandle);
         }
 
         public static Monitor FromPoint(System.Drawing.Point p)
         {
             var monitorHandle = MonitorFromPoint(p, MonitorDefaultTo.DEFAULTTONEAREST);
 
-            return AttachedMonitors.FirstOrDefault(m => (IntPtr)m.Handle == monitorHandle);
+            return AttachedMonitors.FirstOrDefault(m => m.Handle == monitorHandle);
         }
 
         public static string MakeValidFileName(string text, char? replacement = null)

@@ -38,7 +38,7 @@ namespace TaltaZa.Signal
                     break;
                 case SignalType.Square:
                     // Math.Sign gives 0 where the sine is exactly zero, e.g. at omega 0.
-                    result = (float)Math.Sign(Math.Sin(2 * Math.PI * omega));
+                    result = Math.Sign(Math.Sin(2 * Math.PI * omega));
                     break;
                 case SignalType.Triangle:
                     // Triangle peaks at a quarter cycle: omega 0.25 gives 1, omega 0 gives 0,

@@ -208,7 +208,7 @@ namespace TaltaZa.WPF.AutoGrid
 
         private static readonly DependencyProperty OriginalHeightProperty =
             DependencyProperty.RegisterAttached("OriginalHeight", typeof(GridLength?), typeof(SHResponsiveGridHelper),
-                new PropertyMetadata((PropertyChangedCallback) null));
+                new PropertyMetadata(null));
 
         public static void SetOriginalHeight(RowDefinition element, GridLength? value)
         {
