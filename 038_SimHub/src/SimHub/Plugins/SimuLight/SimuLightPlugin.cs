@@ -568,7 +568,7 @@ namespace SimHub.Plugins.SimuLight
                 }
                 else
                 {
-                    ((IDisposable)device).Dispose();
+                    device.Dispose();
                 }
             }
 

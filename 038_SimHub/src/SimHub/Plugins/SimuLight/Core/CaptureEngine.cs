@@ -134,7 +134,7 @@ namespace SimHub.Plugins.SimuLight.Core
         public void Dispose()
         {
             IsDisposed = true;
-            ((IDisposable)Capture).Dispose();
+            Capture.Dispose();
         }
     }
 }

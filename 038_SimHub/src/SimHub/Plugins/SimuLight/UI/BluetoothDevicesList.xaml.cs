@@ -26,8 +26,8 @@ namespace SimHub.Plugins.SimuLight.UI
 		/// Two-way by default, so a binding to SelectedDevice writes the list's current choice back
 		/// to its source without setting Mode.
 		/// </summary>
-		public static readonly DependencyProperty SelectedDeviceProperty = DependencyProperty.Register("SelectedDevice", typeof(ILightDevice), typeof(BluetoothDevicesList), new FrameworkPropertyMetadata((object)null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-		public static readonly DependencyProperty DevicesProperty = DependencyProperty.Register("Devices", typeof(ObservableCollection<ILightDevice>), typeof(BluetoothDevicesList), new PropertyMetadata((PropertyChangedCallback)null));
+		public static readonly DependencyProperty SelectedDeviceProperty = DependencyProperty.Register("SelectedDevice", typeof(ILightDevice), typeof(BluetoothDevicesList), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+		public static readonly DependencyProperty DevicesProperty = DependencyProperty.Register("Devices", typeof(ObservableCollection<ILightDevice>), typeof(BluetoothDevicesList), new PropertyMetadata(null));
 
 		public BluetoothDevicesList()
 		{
@@ -86,14 +86,14 @@ namespace SimHub.Plugins.SimuLight.UI
 			ResetFocus();
 			// Descriptions of Bluetooth devices already added go to the lister, so the scanner can
 			// tell which ones are already known.
-			DeviceScanner scanner = new DeviceScanner(new BluetoothLister(new LightDeviceLister(), from i in ((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.Devices.OfType<AssociatedBTDevice>() select i.Description));
-			scanner.ShowDialogWindow((DependencyObject)this, delegate
+			DeviceScanner scanner = new DeviceScanner(new BluetoothLister(new LightDeviceLister(), from i in this.GetDataContext<SimuLightSettings>().BluetoothSettings.Devices.OfType<AssociatedBTDevice>() select i.Description));
+			scanner.ShowDialogWindow(this, delegate
 			{
 				// The dialog is not awaited; this callback runs once it closes, and only an OK
 				// with a chosen entry adds a device.
 				if (scanner.DialogResult == DialogResult.OK && scanner.SelectedDevice != null)
 				{
-					((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.AddBtDevice(((scanner.SelectedDevice) as ListedDevice<BTDevice>).Device);
+					this.GetDataContext<SimuLightSettings>().BluetoothSettings.AddBtDevice(((scanner.SelectedDevice) as ListedDevice<BTDevice>).Device);
 				}
 			});
 		}
@@ -104,13 +104,13 @@ namespace SimHub.Plugins.SimuLight.UI
 
 			// Govee devices already added are matched by ID, not by description as on the
 			// Bluetooth path.
-			var scanner = new DeviceScanner(new GoveeLister(((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.Devices.OfType<AssociatedGoveeDevice>().Select(i => i.ID)));
+			var scanner = new DeviceScanner(new GoveeLister(this.GetDataContext<SimuLightSettings>().BluetoothSettings.Devices.OfType<AssociatedGoveeDevice>().Select(i => i.ID)));
 
-			scanner.ShowDialogWindow((DependencyObject)this, delegate
+			scanner.ShowDialogWindow(this, delegate
 			{
 				if (scanner.DialogResult == DialogResult.OK && scanner?.SelectedDevice != null)
 				{
-					((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.AddGoveeDevice((scanner.SelectedDevice) as ListedDevice<GoveeDevice>);
+					this.GetDataContext<SimuLightSettings>().BluetoothSettings.AddGoveeDevice((scanner.SelectedDevice) as ListedDevice<GoveeDevice>);
 				}
 			});
 		}
@@ -122,9 +122,9 @@ namespace SimHub.Plugins.SimuLight.UI
 		private void ResetFocus(object sender = null)
 		{
 			var area = (sender as FrameworkElement)?.GetDataContext<CaptureArea>();
-			if (area != ((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.FocusedArea)
+			if (area != this.GetDataContext<SimuLightSettings>().BluetoothSettings.FocusedArea)
 			{
-				((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.FocusedArea = null;
+				this.GetDataContext<SimuLightSettings>().BluetoothSettings.FocusedArea = null;
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace SimHub.Plugins.SimuLight.UI
 			ResetFocus();
 
 			var scanner = new DeviceScanner(new HueBridgeLister(new string[0]));
-			if (await scanner.ShowDialogAsync((DependencyObject)this) == DialogResult.OK && scanner.SelectedDevice != null)
+			if (await scanner.ShowDialogAsync(this) == DialogResult.OK && scanner.SelectedDevice != null)
 			{
 				var bridge = scanner.SelectedDevice as ListedDevice<LocatedBridge>;
 				// A null credential ends the flow, so the group list is never opened for a bridge
@@ -145,10 +145,10 @@ namespace SimHub.Plugins.SimuLight.UI
 				if (await HueBridgeCredentialsStore.GetCredential(this, bridge.Device.BridgeId, bridge.Device.IpAddress, true, false) != null)
 				{
 					var scanner2 = new DeviceScanner(new HueGroupLister(new string[0], bridge.Device.BridgeId, bridge.Device.IpAddress));
-					if (await scanner2.ShowDialogAsync((DependencyObject)this) == DialogResult.OK && scanner2.SelectedDevice != null)
+					if (await scanner2.ShowDialogAsync(this) == DialogResult.OK && scanner2.SelectedDevice != null)
 					{
 						var d = scanner2.SelectedDevice as ListedDevice<Group>;
-						((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.AddHueDevice(bridge, d);
+						this.GetDataContext<SimuLightSettings>().BluetoothSettings.AddHueDevice(bridge, d);
 					}
 				}
 			}
@@ -186,12 +186,12 @@ namespace SimHub.Plugins.SimuLight.UI
 		{
 			// Only one Razer device is allowed; a second request just shows a message and adds
 			// nothing.
-			if (((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.Devices.Any((ILightDevice i) => i is AssociatedChromaDevice))
+			if (this.GetDataContext<SimuLightSettings>().BluetoothSettings.Devices.Any((ILightDevice i) => i is AssociatedChromaDevice))
 			{
 				await SHMessageBox.Show("You already have a Razer device configured.", "Razer Device", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
 				return;
 			}
-			((FrameworkElement)this).GetDataContext<SimuLightSettings>().BluetoothSettings.AddRazer();
+			this.GetDataContext<SimuLightSettings>().BluetoothSettings.AddRazer();
 		}
 	}
 }

@@ -26,7 +26,7 @@ public partial class LedArea : UserControl
     /// Default fill is black at alpha 153 of 255, about 60% opacity, so an area stays see-through
     /// over the preview.
     /// </summary>
-    public static readonly DependencyProperty DefaultBackGroundProperty = DependencyProperty.Register("DefaultBackGround", typeof(Brush), typeof(LedArea), new PropertyMetadata((Brush)new SolidColorBrush(Color.FromArgb(153, 0, 0, 0))));
+    public static readonly DependencyProperty DefaultBackGroundProperty = DependencyProperty.Register("DefaultBackGround", typeof(Brush), typeof(LedArea), new PropertyMetadata(new SolidColorBrush(Color.FromArgb(153, 0, 0, 0))));
     public static readonly DependencyProperty CaptureAreaProperty = DependencyProperty.Register(nameof(CaptureArea), typeof(CaptureArea), typeof(LedArea), new PropertyMetadata(default));
     public static readonly DependencyProperty ShowCornerProperty = DependencyProperty.Register(nameof(ShowCorner), typeof(bool), typeof(LedArea), new PropertyMetadata(default(bool)));
 
