@@ -88,7 +88,7 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
             if (bitmap == null || bitmap.Width != model.Width || bitmap.Height != model.Height)
             {
                 bitmap?.Dispose();
-                bitmap = new Bitmap((int) model.Width, (int) model.Height);
+                bitmap = new Bitmap(model.Width, model.Height);
             }
 
             BitmapData destBmpData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),

@@ -164,14 +164,14 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                         if (nFrameLen >= 12 + 14)
                         {
                             TouchPoint point = new TouchPoint();
-                            point.ID = (byte)pFrameData[12];
+                            point.ID = pFrameData[12];
                             point.X = (UInt16)(pFrameData[13] * 256 + pFrameData[14]);
                             point.Y = (UInt16)(pFrameData[15] * 256 + pFrameData[16]);
                             point.Type = (SimSDK.SimTouchType)pFrameData[17];
-                            point.Pressure = (byte)pFrameData[18];
-                            point.Active = (byte)pFrameData[19];
-                            point.SlaveAddr = (byte)pFrameData[8];
-                            point.MasterAddr = (byte)pFrameData[9];
+                            point.Pressure = pFrameData[18];
+                            point.Active = pFrameData[19];
+                            point.SlaveAddr = pFrameData[8];
+                            point.MasterAddr = pFrameData[9];
                             listTouchPoint.Add(point);
                         }
                     }
@@ -179,21 +179,21 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                     {
                         if (nFrameLen >= 12 + 5)
                         {
-                            int nPointCount = (int)pFrameData[12];
+                            int nPointCount = pFrameData[12];
                             if (nFrameLen >= 12 + 5 + nPointCount * 10)
                             {
                                 int nOffset = 13;
                                 for (int i = 0; i < nPointCount; i++)
                                 {
                                     TouchPoint point = new TouchPoint();
-                                    point.ID = (byte)pFrameData[nOffset];
+                                    point.ID = pFrameData[nOffset];
                                     point.X = (UInt16)(pFrameData[nOffset + 1] * 256 + pFrameData[nOffset + 2]);
                                     point.Y = (UInt16)(pFrameData[nOffset + 3] * 256 + pFrameData[nOffset + 4]);
                                     point.Type = (SimSDK.SimTouchType)pFrameData[nOffset + 5];
-                                    point.Pressure = (byte)pFrameData[nOffset + 6];
-                                    point.Active = (byte)pFrameData[nOffset + 7];
-                                    point.SlaveAddr = (byte)pFrameData[8];
-                                    point.MasterAddr = (byte)pFrameData[9];
+                                    point.Pressure = pFrameData[nOffset + 6];
+                                    point.Active = pFrameData[nOffset + 7];
+                                    point.SlaveAddr = pFrameData[8];
+                                    point.MasterAddr = pFrameData[9];
                                     listTouchPoint.Add(point);
 
                                     nOffset += 10;

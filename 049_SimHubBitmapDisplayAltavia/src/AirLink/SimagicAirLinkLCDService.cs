@@ -156,8 +156,8 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                                         Logging.Current.Debug($"Connecting to Simagic LCD #{screen.SeriaNo}");
                                         // Width and height are swapped on purpose, so the host
                                         // gets 480 wide by 800 high.
-                                        result.DisplayWidth = (int)lease.Connection.ScreenModel.Height;
-                                        result.DisplayHeight = (int)lease.Connection.ScreenModel.Width;
+                                        result.DisplayWidth = lease.Connection.ScreenModel.Height;
+                                        result.DisplayHeight = lease.Connection.ScreenModel.Width;
 
                                         result.DisplayId = screen.SeriaNo.ToString();
                                         result.ExtraInfos = JsonConvert.SerializeObject(lease.Connection.ScreenModel);
@@ -245,7 +245,7 @@ namespace SimHub.BitmapDisplay.Altavia.AirLink
                     {
                         if (touchPoint.Type == SimTouchType.TOUCH_PRESSED || touchPoint.Type == SimTouchType.TOUCH_MOVED)
                         {
-                            lastTouch = new Point((int)touchPoint.X, (int)touchPoint.Y);
+                            lastTouch = new Point(touchPoint.X, touchPoint.Y);
                             touchChanged = true;
                             isTouched = true;
                         }

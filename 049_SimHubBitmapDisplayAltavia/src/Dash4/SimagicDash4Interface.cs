@@ -224,7 +224,7 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
             list.AddRange(pPayload);
             // The checksum covers every byte before it, starting markers included, keeping only
             // the low 16 bits of the sum.
-            ushort checksum = (ushort)list.Sum(b=>(int)b);
+            ushort checksum = (ushort)list.Sum(b=>b);
             list.Add((byte)(checksum / 0x100));
             list.Add((byte)(checksum & 0xff));
             list.Add(0xAA);

@@ -523,8 +523,8 @@ namespace SimHub.BitmapDisplay.Altavia.Dash4
         {
             // Pressure is scaled by 1/255, so 255 becomes 1.0 and 128 about 0.5.
             return new BitmapTouchPoint(
-                (int)touchPoint.ID,
-                new System.Drawing.Point((int)touchPoint.X, (int)touchPoint.Y),
+                touchPoint.ID,
+                new System.Drawing.Point(touchPoint.X, touchPoint.Y),
                 ToBitmapTouchPointState(touchPoint.Type),
                 touchPoint.Pressure / 255f);
         }
