@@ -116,7 +116,7 @@ namespace SimHub.Plugins.ChartingWindow
 			}
 		}
 
-		private void MenuAlwaysOnTop_CLick(object sender, RoutedEventArgs e)
+		private void MenuAlwaysOnTop_Click(object sender, RoutedEventArgs e)
 		{
 			base.Topmost = !base.Topmost;
 		}

@@ -218,7 +218,7 @@ namespace SimHub.Plugins.ScreenCapture
             }
         }
 
-        private void Resizeing_Form(object sender, MouseEventArgs e)
+        private void Resizing_Form(object sender, MouseEventArgs e)
         {
             if (ResizeInProcess)
             {

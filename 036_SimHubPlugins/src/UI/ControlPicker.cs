@@ -292,7 +292,7 @@ namespace SimHub.Plugins.UI
             Close(System.Windows.Forms.DialogResult.Cancel);
         }
 
-        private void installStreamDeckPLugin_Click(object sender, RoutedEventArgs e)
+        private void installStreamDeckPlugin_Click(object sender, RoutedEventArgs e)
         {
             StreamDeckHelperInstance.InstallPlugin();
         }

@@ -160,7 +160,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI
             dialog.ShowDialogWindow(this);
         }
 
-        private void installStreamDeckPLugin_Click(object sender, RoutedEventArgs e)
+        private void installStreamDeckPlugin_Click(object sender, RoutedEventArgs e)
         {
             StreamDeckHelper.InstallPlugin("com.wotever.simhubcontrolmapper.sdPlugin");
         }

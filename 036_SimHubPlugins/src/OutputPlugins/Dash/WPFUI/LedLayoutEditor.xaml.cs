@@ -27,7 +27,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash.WPFUI
 			(this.DataContext as LedRangeCollection).Mappings.Add(new LedRangeMapping() {IsRGBMapping = false});
 		}
 		
-		private void btnSave_Clisk(object sender, RoutedEventArgs e) {
+		private void btnSave_Click(object sender, RoutedEventArgs e) {
 			this.Ok = true;
 			this.Close();
 		}
