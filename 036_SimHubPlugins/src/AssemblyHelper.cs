@@ -186,7 +186,7 @@ namespace SimHub.Plugins
             // The copy uses the default comparer, so its entries are lowercased to match the
             // lowercased file names. Without that, mixed-case entries such as
             // "Newtonsoft.Json.dll" would never match.
-            var expludedDLLS = new HashSet<string>(ExcludedDlls.Select(i => i.ToLowerInvariant()));
+            var excludedDllNames = new HashSet<string>(ExcludedDlls.Select(i => i.ToLowerInvariant()));
             // The Contains checks test the whole lowercased path, directory part included. The
             // StartsWith checks and the final lookup test only the file name. The filters are
             // deferred: they run again each time the result is enumerated, over the list captured
@@ -250,7 +250,7 @@ namespace SimHub.Plugins
                 .Where(i => !Path.GetFileName(i).StartsWith("sharpdx."))
                 .Where(i => !Path.GetFileName(i).StartsWith("avalondock."))
                 .Where(i => !i.ToLower().Contains("webview2"))
-                .Where(i => !expludedDLLS.Contains(Path.GetFileName(i)));
+                .Where(i => !excludedDllNames.Contains(Path.GetFileName(i)));
             return simhubdlls;
         }
     }

@@ -181,10 +181,10 @@ namespace SimHub.Plugins.GenericResponseFilters
         protected override Size MeasureOverride(System.Windows.Size constraint)
         {
             // Children are measured with no size limit, so each one reports its natural size.
-            Size constaint = new Size(double.PositiveInfinity, double.PositiveInfinity);
+            Size unlimited = new Size(double.PositiveInfinity, double.PositiveInfinity);
             foreach (UIElement child in this.InternalChildren)
             {
-                child?.Measure(constaint);
+                child?.Measure(unlimited);
             }
             // The canvas asks for no space itself and takes whatever size its parent gives it.
             return new Size();

@@ -190,7 +190,7 @@ namespace SimHub.Plugins.Styles
             base.OnApplyTemplate();
             _hasAppliedTemplate = true;
             _popup = GetTemplateChild("PART_Popup") as Popup;
-            _popup.Closed += popupClocsed;
+            _popup.Closed += popupClosed;
             UpdatePopupState();
         }
 
@@ -198,7 +198,7 @@ namespace SimHub.Plugins.Styles
         /// If the popup closes by any route, IsExpanded is reset so the property stays in step with
         /// the popup.
         /// </summary>
-        private void popupClocsed(object sender, EventArgs e)
+        private void popupClosed(object sender, EventArgs e)
         {
             Mouse.Capture(null);
             IsExpanded = false;

@@ -19,7 +19,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 		private VjdStat lastVjoyStatus = VjdStat.VJD_STAT_UNKN;
 		private bool[] lastButtonsState = new bool[32 * 12];
 		private Dictionary<Axis, double> lastAxisState= new Dictionary<Axis, double>();
-		private int lastVjoyAquired;
+		private int lastVjoyAcquired;
 		private bool stateInitialized;
 		private short? vJoyVersion;
 
@@ -101,7 +101,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 		private void UpdateStatus(VJoyMapping mapping)
 		{
 			mapping.IsVJoyInstalled = IsVjoyInstalled();
-			mapping.ControllerStatus = Aquire(mapping, (uint)mapping.TargetVJoyId, false) ? ControllerStatus.Configured : ControllerStatus.Unconfigured;
+			mapping.ControllerStatus = Acquire(mapping, (uint)mapping.TargetVJoyId, false) ? ControllerStatus.Configured : ControllerStatus.Unconfigured;
 		}
 
 		/// <summary>
@@ -109,27 +109,27 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 		/// </summary>
 		private void ReleaseLastVjoy()
 		{
-			if (lastVjoyAquired > 0)
+			if (lastVjoyAcquired > 0)
 			{
 				//Reset all so SimHub does not freak.
 				vJoy.ResetAll();
-				vJoy.RelinquishVJD((uint)lastVjoyAquired);
+				vJoy.RelinquishVJD((uint)lastVjoyAcquired);
 				lastVjoyStatus = VjdStat.VJD_STAT_UNKN;
 				// -1 marks that no device is held, because every check tests for a value greater
 				// than 0.
-				lastVjoyAquired = -1;
+				lastVjoyAcquired = -1;
 				lastAxisState.Clear();
 			}
 		}
 
 		/// <summary>
-		/// Aquire the vJoy controller.
+		/// Acquire the vJoy controller.
 		/// </summary>
 		/// <param name="vmapping"></param>
 		/// <param name="jid"></param>
 		/// <param name="force"></param>
 		/// <returns></returns>
-		private bool Aquire(VJoyMapping vmapping, uint jid, bool force)
+		private bool Acquire(VJoyMapping vmapping, uint jid, bool force)
 		{
 			// Nothing to do if vJoy is not installed.
 			if (!IsVjoyInstalled())
@@ -139,7 +139,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 
 			// Switching to another device id first releases the old one, which also clears the
 			// axis cache and resets the status.
-			if (lastVjoyAquired > 0 && lastVjoyAquired != jid)
+			if (lastVjoyAcquired > 0 && lastVjoyAcquired != jid)
 			{
 				//Release the controller so it's free for others.
 				ReleaseLastVjoy();
@@ -158,7 +158,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 				// Free?
 				if (lastVjoyStatus == VjdStat.VJD_STAT_FREE)
 				{
-					//Aquire it and get the new status.
+					//Acquire it and get the new status.
 					vJoy.AcquireVJD(jid);
 					lastVjoyStatus = vJoy.GetVJDStatus(jid);
 
@@ -182,7 +182,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 				}
 
 				//Update last aquired vjoy.
-				lastVjoyAquired = (int)jid;
+				lastVjoyAcquired = (int)jid;
 			}
 
 			//Only when owned we can write.
@@ -217,7 +217,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 		/// <param name="state"></param>
 		private void Press(VJoyMapping mapping, uint jid, uint button, bool state)
 		{
-			if (Aquire(mapping, jid, true))
+			if (Acquire(mapping, jid, true))
 			{
 				// ButtonId is zero-based here but vJoy numbers buttons from 1, so ButtonId 0
 				// becomes button 1.
@@ -230,15 +230,15 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 		/// </summary>
 		/// <param name="mapping"></param>
 		/// <param name="jid"></param>
-		/// <param name="acis"></param>
+		/// <param name="axis"></param>
 		/// <param name="value"></param>
-		private void SetAxis(VJoyMapping mapping, uint jid, HID_USAGES acis, double value)
+		private void SetAxis(VJoyMapping mapping, uint jid, HID_USAGES axis, double value)
 		{
-			if (Aquire(mapping, jid, true))
+			if (Acquire(mapping, jid, true))
 			{
 				// Scales the output value to the axis range, for example 0.5 becomes 16383 and 1.0
 				// becomes 32767; the fraction is truncated by the cast.
-				vJoy.SetAxis((int)(value * 32767), jid, acis);
+				vJoy.SetAxis((int)(value * 32767), jid, axis);
 			}
 		}
 

@@ -31,14 +31,14 @@ public partial class WebPageView : UserControl, IDisposable
 
     private void WebPageView_Unloaded(object sender, RoutedEventArgs e)
     {
-        this.RemoveBrower();
+        this.RemoveBrowser();
     }
 
     /// <summary>
     /// Clears the grid before disposing so the disposed browser is no longer in the visual tree;
     /// the field is not set to null.
     /// </summary>
-    private void RemoveBrower()
+    private void RemoveBrowser()
     {
         if (this.myBrowser != null)
         {
@@ -119,6 +119,6 @@ public partial class WebPageView : UserControl, IDisposable
     /// </summary>
     public void Dispose()
     {
-        this.RemoveBrower();
+        this.RemoveBrowser();
     }
 }

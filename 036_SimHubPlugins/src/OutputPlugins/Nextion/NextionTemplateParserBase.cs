@@ -140,7 +140,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
                 page = GetConditionScreen();
 
                 if (page == null)
-                    page = GetStaticSreen();
+                    page = GetStaticScreen();
 
                 if (page == null)
                 {
@@ -624,7 +624,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
             return CurrentPage;
         }
 
-        PageType GetStaticSreen()
+        PageType GetStaticScreen()
         {
             PageType newPage = default(PageType);
 
@@ -648,7 +648,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
                         if (topStaticscreen.firstDisplay + topStaticscreen.delay < Environment.TickCount)
                         {
                             StaticQueue.Dequeue();
-                            return GetStaticSreen();
+                            return GetStaticScreen();
                         }
                         else
                             newPage = topStaticscreen.page;

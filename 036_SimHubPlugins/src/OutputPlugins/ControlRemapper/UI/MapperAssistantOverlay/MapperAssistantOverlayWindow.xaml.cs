@@ -67,7 +67,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI.MapperAssistantOverlay
         /// Static, so the deferred-press choice outlives a closed overlay. It is saved in Closed
         /// and restored when the next overlay is built.
         /// </summary>
-        static bool lastDefferedState = false;
+        static bool lastDeferredState = false;
 
         public MapperAssistantOverlayWindow()
         {
@@ -99,7 +99,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI.MapperAssistantOverlay
             };
 
             ShowTopMostButton = false;
-            UseDeferredPress = lastDefferedState;
+            UseDeferredPress = lastDeferredState;
 
 #pragma warning disable WPF1013
             Loaded += MapperAssistantOverlayWindow_Loaded;
@@ -122,7 +122,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.UI.MapperAssistantOverlay
         private void MapperAssistantOverlayWindow_Closed(object sender, EventArgs e)
         {
             // Keeps the current choice for the next overlay instance.
-            lastDefferedState = UseDeferredPress;
+            lastDeferredState = UseDeferredPress;
         }
 
 
