@@ -90,21 +90,21 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
             {
                 // An input belongs to a row either by role name or, for FN rows only, by the FN
                 // layer it defines. The nonzero check keeps ordinary rows from collecting every
-                // input whose FNRole is NoFN.
+                // input whose FNRole is FNKey.None.
                 foreach (ButtonMap map in controllerSourceMapping.ControllerMapping.Buttons.Where(
-                    i => i.TargetRole == role.Role || (((int)role.FNRole) != 0 && i.FNRole == role.FNRole)))
+                    i => i.TargetRole == role.Role || (role.FNRole != FNKey.None && i.FNRole == role.FNRole)))
                 {
                     role.AddButton(map.ButtonId, map.FNCombo, map.PressType, map.HoldDuration);
                 }
 
                 foreach (POVDirectionMap map in controllerSourceMapping.ControllerMapping.POVDirections.Where(
-                    i => i.TargetRole == role.Role || (((int)role.FNRole) != 0 && i.FNRole == role.FNRole)))
+                    i => i.TargetRole == role.Role || (role.FNRole != FNKey.None && i.FNRole == role.FNRole)))
                 {
                     role.AddPov(map.PovId, map.POVDirection, map.FNCombo, map.PressType, map.HoldDuration);
                 }
 
                 foreach (AxisToButtonInputMap map in controllerSourceMapping.ControllerMapping.AxisToButtons.Where(
-                  i => i.TargetRole == role.Role || (((int)role.FNRole) != 0 && i.FNRole == role.FNRole)))
+                  i => i.TargetRole == role.Role || (role.FNRole != FNKey.None && i.FNRole == role.FNRole)))
                 {
                     role.AddAxis(map.AxisName, map.Direction, map.FNCombo, map.PressType, map.Threshold, map.HoldDuration);
                 }
