@@ -108,8 +108,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion
                 
                 if (TargetType == typeof(double))
                 {
-                    var result =  engine.ParseValueOrDefault(BindingData.Formula, 0d);
-                    return (double) result;
+                    return engine.ParseValueOrDefault(BindingData.Formula, 0d);
                 }
 
                 if (TargetType == typeof(int))
