@@ -83,7 +83,7 @@ namespace SimHub.Plugins
       {
         // Delegate equality compares target and method, so reassigning an equivalent delegate
         // raises nothing.
-        if (object.Equals((object) this._axisUpdated, (object) value))
+        if (object.Equals(this._axisUpdated, value))
           return;
         this._axisUpdated = value;
         this.OnPropertyChanged(DynamicAxisAction.Args.axisUpdated);
@@ -117,7 +117,7 @@ namespace SimHub.Plugins
 
     protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
     {
-      this.PropertyChanged?.Invoke((object) this, eventArgs);
+      this.PropertyChanged?.Invoke(this, eventArgs);
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ namespace SimHub.Plugins
         /// </summary>
         public void AddButtons(IEnumerable<DynamicButtonAction> actions)
         {
-            ((ICollection<DynamicButtonAction>)this.DynamicButtons).AddAll<DynamicButtonAction>(actions);
+            this.DynamicButtons.AddAll<DynamicButtonAction>(actions);
         }
 
         public void AddButton(DynamicButtonAction action)

@@ -45,7 +45,7 @@ namespace SimHub.Plugins
       // Only this assembly can attach the change callback; equal delegates are ignored.
       internal set
       {
-        if (object.Equals((object) this._onChange, (object) value))
+        if (object.Equals(this._onChange, value))
           return;
         this._onChange = value;
         this.OnPropertyChanged(DynamicButtonActionTrigger.Args.OnChange);
@@ -69,7 +69,7 @@ namespace SimHub.Plugins
 
     protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
     {
-      this.PropertyChanged?.Invoke((object) this, eventArgs);
+      this.PropertyChanged?.Invoke(this, eventArgs);
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ namespace SimHub.Plugins
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
       // A null address is written as JSON null rather than an empty string.
-      writer.WriteValue(value != null ? (object) value.ToString() : (object) (string) null);
+      writer.WriteValue(value != null ? (object) value.ToString() : null);
     }
 
     public override object ReadJson(
@@ -22,7 +22,7 @@ namespace SimHub.Plugins
     {
       // JSON null reads back as null; a malformed string makes IPAddress.Parse throw
       // FormatException.
-      return (string) reader.Value != null ? (object) IPAddress.Parse((string) reader.Value) : (object) null;
+      return (string) reader.Value != null ? IPAddress.Parse((string) reader.Value) : null;
     }
   }
 }

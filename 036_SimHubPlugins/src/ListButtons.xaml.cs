@@ -94,7 +94,7 @@ namespace SimHub.Plugins
 				// in at position 0.
 				var index = (parent.ItemsSource as IList).IndexOf(DataContext);
 
-				(parent.ItemsSource as IList).Insert(index + 1, (DataContext as object).JsonClone());
+				(parent.ItemsSource as IList).Insert(index + 1, DataContext.JsonClone());
 			}
 			
 			RaiseEvent(new RoutedEventArgs(CopyClickedEvent,this));

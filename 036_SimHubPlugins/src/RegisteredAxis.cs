@@ -53,7 +53,7 @@ namespace SimHub.Plugins
             EventHandler currentValueChanged = this.CurrentValueChanged;
             if (currentValueChanged == null)
                 return;
-            currentValueChanged((object)this, EventArgs.Empty);
+            currentValueChanged(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -64,11 +64,11 @@ namespace SimHub.Plugins
         {
             EventHandler isConnectedChanged = this.IsConnectedChanged;
             if (isConnectedChanged != null)
-                isConnectedChanged((object)this, EventArgs.Empty);
+                isConnectedChanged(this, EventArgs.Empty);
             EventHandler currentValueChanged = this.CurrentValueChanged;
             if (currentValueChanged == null)
                 return;
-            currentValueChanged((object)this, EventArgs.Empty);
+            currentValueChanged(this, EventArgs.Empty);
         }
 
         private double LastValue

@@ -68,12 +68,12 @@ namespace SimHub.Plugins.UI
 
         private static void CarChoiceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as CarModelComboBox) as CarModelComboBox).UpdateCars();
+            (d as CarModelComboBox).UpdateCars();
         }
 
         private static void GameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as CarModelComboBox) as CarModelComboBox).UpdateCars();
+            (d as CarModelComboBox).UpdateCars();
         }
 
         private void CarModelComboBox_Loaded(object sender, RoutedEventArgs e)

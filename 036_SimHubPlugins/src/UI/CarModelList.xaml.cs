@@ -63,12 +63,12 @@ namespace SimHub.Plugins.UI
 
         private static void CarChoiceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as CarModelList) as CarModelList).UpdateCars();
+            (d as CarModelList).UpdateCars();
         }
 
         private static void GameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as CarModelList) as CarModelList).UpdateCars();
+            (d as CarModelList).UpdateCars();
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace SimHub.Plugins.UI
         }
 
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register(
-          "IsChecked", typeof(bool), typeof(SHCheckMark), new PropertyMetadata((bool)false));
+          "IsChecked", typeof(bool), typeof(SHCheckMark), new PropertyMetadata(false));
 
         public bool IsChecked
         {

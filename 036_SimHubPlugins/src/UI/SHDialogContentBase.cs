@@ -532,7 +532,7 @@ namespace SimHub.Plugins.UI
         }
 
         public static readonly DependencyProperty ShowLowerContentBarProperty = DependencyProperty.Register(
-        "ShowLowerContentBar", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata((bool)true));
+        "ShowLowerContentBar", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata(true));
 
         public static readonly DependencyProperty RightBottomButtonContentProperty = DependencyProperty.Register(
           "RightBottomButtonContent", typeof(object), typeof(SHDialogContentBase), new PropertyMetadata(null, OnContentChanged));
@@ -541,25 +541,25 @@ namespace SimHub.Plugins.UI
         "LeftBottomButtonContent", typeof(object), typeof(SHDialogContentBase), new PropertyMetadata(null, OnContentChanged));
 
         public static readonly DependencyProperty ShowYesProperty = DependencyProperty.Register(
-        "ShowYes", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata((bool)false));
+        "ShowYes", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata(false));
 
         public static readonly DependencyProperty ShowNoProperty = DependencyProperty.Register(
-         "ShowNo", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata((bool)false));
+         "ShowNo", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata(false));
 
         public static readonly DependencyProperty ShowOkProperty = DependencyProperty.Register(
-         "ShowOk", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata((bool)false));
+         "ShowOk", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata(false));
 
         public static readonly DependencyProperty ShowCancelProperty = DependencyProperty.Register(
-         "ShowCancel", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata((bool)false));
+         "ShowCancel", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata(false));
 
         public static readonly DependencyProperty ShowResetProperty = DependencyProperty.Register(
-         "ShowReset", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata((bool)false));
+         "ShowReset", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata(false));
 
         public static readonly DependencyProperty ShowApplyProperty = DependencyProperty.Register(
-         "ShowApply", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata((bool)false));
+         "ShowApply", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata(false));
 
         public static readonly DependencyProperty IsOkEnabledProperty = DependencyProperty.Register(
-         "IsOkEnabled", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata((bool)true));
+         "IsOkEnabled", typeof(bool), typeof(SHDialogContentBase), new PropertyMetadata(true));
 
         public bool IsOkEnabled
         {

@@ -264,7 +264,7 @@ namespace SimHub.Plugins.UI
 
         public object RightTitleContent
         {
-            get { return (object)GetValue(RightTitleContentProperty); }
+            get { return GetValue(RightTitleContentProperty); }
             set { SetValue(RightTitleContentProperty, value); }
         }
 

@@ -26,7 +26,7 @@ namespace SimHub.Plugins.ChartingWindow.Tools
 			}
 			set
 			{
-				this.SetValue(SimplePlotTool.SimplePlotViewModelProperty, (object)value);
+				this.SetValue(SimplePlotTool.SimplePlotViewModelProperty, value);
 			}
 		}
 

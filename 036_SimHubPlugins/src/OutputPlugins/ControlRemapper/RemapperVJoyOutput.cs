@@ -205,7 +205,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 			vJoyVersion = vJoyVersion ?? 0;
 
 			//Checking the version is not bullet proof but should work.
-			return (int?)vJoyVersion != 0;
+			return vJoyVersion != 0;
 		}
 
 		/// <summary>

@@ -1115,11 +1115,11 @@ namespace SimHub.Plugins.OutputPlugins.Dash
             {
                 if (step > 0)
                 {
-                    ((ICarManager)manager.GameManager).CarManager.IncrementRedLine();
+                    manager.GameManager.CarManager.IncrementRedLine();
                 }
                 else
                 {
-                    ((ICarManager)manager.GameManager).CarManager.DecrementRedLine();
+                    manager.GameManager.CarManager.DecrementRedLine();
                 }
 
                 properties.BlinkTriggerRatioChanged.Trigger();
@@ -1283,7 +1283,7 @@ namespace SimHub.Plugins.OutputPlugins.Dash
                 var gear = data?.NewData?.Gear ?? (Settings.MatrixClearOutOfGame ? " " : "N");
                 // Stored rotation is shifted by three quarter turns before it reaches the device:
                 // a setting of 0 sends 3, 1 sends 0, 2 sends 1 and 3 sends 2.
-                DashController.MatrixRotations = ((int)Settings.MatrixRotations + 3) % 4;
+                DashController.MatrixRotations = (Settings.MatrixRotations + 3) % 4;
 
                 DashController.MatrixIntensity = Settings.MatrixIntensity;
 

@@ -38,7 +38,7 @@ namespace SimHub.Plugins.OutputPlugins.EditorControls
 
         public object DataToShow
         {
-            get { return (object)GetValue(DataToShowProperty); }
+            get { return GetValue(DataToShowProperty); }
             set { SetValue(DataToShowProperty, value); }
 
         }

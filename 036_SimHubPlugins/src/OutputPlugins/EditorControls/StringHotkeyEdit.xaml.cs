@@ -11,14 +11,14 @@ namespace SimHub.Plugins.OutputPlugins.EditorControls
         {
             return value is double
                 ? -(double)value
-                : (object)value;
+                : value;
         }
 
         public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             return value is double
                 ? -(double)value
-                : (object)value;
+                : value;
         }
 
     }

@@ -305,7 +305,7 @@ namespace SimHub.Plugins.OutputPlugins.RenvenexRacing
             if (this.Settings.SavedProfiles.Any(i => i.Equals(this.Settings.CurrentProfile))) return false;
             // A JSON clone is stored, so later edits to the current profile do not change the
             // saved one.
-            this.Settings.SavedProfiles.Add((RenvenexRacingWheelDeviceProfile)this.Settings.CurrentProfile.JsonCloneSimple());
+            this.Settings.SavedProfiles.Add(this.Settings.CurrentProfile.JsonCloneSimple());
             return true;
         }
 

@@ -187,7 +187,7 @@ namespace SimHubWPF.Controls
 			{
 				// Delegates compare by target and method, so assigning the same lambda instance
 				// again is ignored.
-				if (object.Equals((object)_ValueProvider, (object)value))
+				if (object.Equals(_ValueProvider, value))
 				{
 					return;
 				}

@@ -58,7 +58,7 @@ namespace SimHubWPF.Controls
 
         public object SettingsEditor
         {
-            get { return (object)GetValue(SettingsEditorProperty); }
+            get { return GetValue(SettingsEditorProperty); }
             set { SetValue(SettingsEditorProperty, value); }
         }
 
