@@ -144,12 +144,11 @@ namespace SimHub.Plugins
             this.IsConnected = this.ValidProvider?.Invoke() ?? true;
             if (!this.IsConnected)
                 return;
-            double? nullable = this.Provider?.Invoke();
-            double num = (nullable.HasValue ? new double?(nullable.GetValueOrDefault()) : new double?()) ?? 0.0;
-            if (this.LastValue == num)
+            double newValue = this.Provider?.Invoke() ?? 0.0;
+            if (this.LastValue == newValue)
                 return;
             this.Initialized = true;
-            this.LastValue = num;
+            this.LastValue = newValue;
         }
 
         /// <summary>
