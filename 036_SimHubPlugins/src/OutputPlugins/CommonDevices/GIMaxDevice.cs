@@ -50,13 +50,13 @@ namespace SimHub.Plugins.OutputPlugins.CommonDevices
 
                 if (GIMAXSettings.BlinkOnRedline)
                 {
-                    var r = data.NewData?.CarSettings_RPMRedLineReached;
+                    var redLineReached = data.NewData?.CarSettings_RPMRedLineReached;
 
                     // Blinks at the rev limit. The gear shows in the first 200 ms of every 400 ms
                     // window and is blank in the second. For example, at 250 ms into a window, 250
                     // % 400 = 250, so the display is blank. A null redline value counts as 0, so
                     // there is no blinking.
-                    if (r.GetValueOrDefault() != 0 && !(DateTime.Now.TimeOfDay.TotalMilliseconds % 400 < 200))
+                    if (redLineReached.GetValueOrDefault() != 0 && !(DateTime.Now.TimeOfDay.TotalMilliseconds % 400 < 200))
                         gear = " ";
                     else
                         gear = data.NewData?.Gear ?? "N";

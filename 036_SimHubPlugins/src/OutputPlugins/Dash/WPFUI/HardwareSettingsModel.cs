@@ -166,9 +166,9 @@ namespace SimHub.Plugins.OutputPlugins.Dash.WPFUI
         {
             get
             {
-                int? num = ConnectedDevices?.Count;
+                int? deviceCount = ConnectedDevices?.Count;
                 // A null count becomes 0, so both null and empty return true.
-                return num.GetValueOrDefault() == 0;
+                return deviceCount.GetValueOrDefault() == 0;
             }
         }
 
