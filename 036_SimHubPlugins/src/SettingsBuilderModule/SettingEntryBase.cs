@@ -29,15 +29,15 @@ namespace SimHub.Plugins.SettingsBuilderModule
         /// </summary>
         public virtual ISettingContainer GetCurrentScope()
         {
-            var tmp = Parent;
-            while (tmp!=null)
+            var container = Parent;
+            while (container!=null)
             {
-                if (tmp.IsScope)
+                if (container.IsScope)
                 {
-                    return tmp;
+                    return container;
                 }
 
-                tmp = tmp.Parent;
+                container = container.Parent;
             }
 
             return null;
@@ -52,29 +52,29 @@ namespace SimHub.Plugins.SettingsBuilderModule
         /// </summary>
         protected string GetScopeTreeName()
         {
-            var arr = new List<string>();
-            var tmp = Parent;
+            var scopeKeys = new List<string>();
+            var container = Parent;
 
-            while (tmp != null)
+            while (container != null)
             {
-                if (tmp.IsScope)
+                if (container.IsScope)
                 {
-                    var key = tmp.GetScopeKey();
+                    var key = container.GetScopeKey();
                     if (key != null)
                     {
-                        arr.Add(key);
+                        scopeKeys.Add(key);
                     }
                 }
 
-                tmp = tmp.Parent;
+                container = container.Parent;
             }
 
-            if (!arr.Any())
+            if (!scopeKeys.Any())
             {
                 return "";
             }
 
-            return "." + string.Join(".", arr);
+            return "." + string.Join(".", scopeKeys);
         }
 
         [JsonIgnore]
