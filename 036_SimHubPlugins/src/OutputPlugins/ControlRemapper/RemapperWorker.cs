@@ -125,7 +125,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
                 var found = available.FirstOrDefault(d => d.ControllerID == mapping.ControllerDescription.ControllerID)
                     ?? (mapping.MatchControllerOnPIDVID ? available.FirstOrDefault(d => d.VendorID == mapping.ControllerDescription.VendorID && d.ProductId == mapping.ControllerDescription.ProductId) : null);
                 mapping.IsUniquePIDVID = available.Count(d => d.VendorID == mapping.ControllerDescription.VendorID && d.ProductId == mapping.ControllerDescription.ProductId) <= 1;
-                mapping.Dectected = found != null;
+                mapping.Detected = found != null;
                 mapping.ControllerState.Available = found != null;
                 if (found != null && found.ControllerID != mapping.ControllerDescription.ControllerID)
                 {

@@ -56,7 +56,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models
 
 
         [JsonIgnore]
-        public bool Dectected { get; internal set; } = false;
+        public bool Detected { get; internal set; } = false;
 
         [JsonIgnore]
         public bool IsUniquePIDVID { get; internal set; } = false;
