@@ -23,7 +23,7 @@ public class CustomSupportedGameManager : SupportedGameManager
         // PluginsData folder, so it must not change once saved.
         Code = "Custom_" + Guid.NewGuid();
         Name = "Custom game";
-        GameFeatures = (GameFeatures)1;
+        GameFeatures = GameFeatures.Racing;
         InitReaders();
     }
 
