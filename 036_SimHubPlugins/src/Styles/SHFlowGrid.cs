@@ -115,7 +115,7 @@ namespace SimHub.Plugins.Styles
             double h = 0.0;
             double maxh = 0.0;
             int row = 0;
-            int visiblechilds = 0;
+            int visibleChildren = 0;
 
             for (int i = 0, count = InternalChildren.Count; i < count; i++)
             {
@@ -123,7 +123,7 @@ namespace SimHub.Plugins.Styles
 
                 if (child.Visibility != Visibility.Collapsed)
                 {
-                    visiblechilds++;
+                    visibleChildren++;
                     child.Measure(childConstraint);
                     Size ds = child.DesiredSize;
 
@@ -146,7 +146,7 @@ namespace SimHub.Plugins.Styles
                 }
             }
 
-            VisibleChilds = visiblechilds;
+            VisibleChilds = visibleChildren;
             h += maxh;
 
             // Spacing goes only between rows, so N rows add N - 1 gaps.

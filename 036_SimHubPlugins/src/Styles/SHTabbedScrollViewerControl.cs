@@ -314,9 +314,9 @@ namespace SimHub.Plugins.Styles
             sv.ScrollChanged += Sv_ScrollChanged;
 
             //attached event to header to clear flyout:
-            if (GetTemplateChild("HeaderPanel") is System.Windows.Controls.Primitives.TabPanel Headerpanel)
+            if (GetTemplateChild("HeaderPanel") is System.Windows.Controls.Primitives.TabPanel headerPanel)
             {
-                Headerpanel.PreviewMouseLeftButtonDown += (_, e) =>
+                headerPanel.PreviewMouseLeftButtonDown += (_, e) =>
                 {
                     // A click anywhere inside a tab header closes every open panel. Clicks on
                     // empty header space leave the panels alone.
