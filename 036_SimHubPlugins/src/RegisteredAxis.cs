@@ -53,7 +53,7 @@ namespace SimHub.Plugins
             EventHandler currentValueChanged = this.CurrentValueChanged;
             if (currentValueChanged == null)
                 return;
-            currentValueChanged((object)this, EventArgs.Empty);
+            currentValueChanged(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -64,11 +64,11 @@ namespace SimHub.Plugins
         {
             EventHandler isConnectedChanged = this.IsConnectedChanged;
             if (isConnectedChanged != null)
-                isConnectedChanged((object)this, EventArgs.Empty);
+                isConnectedChanged(this, EventArgs.Empty);
             EventHandler currentValueChanged = this.CurrentValueChanged;
             if (currentValueChanged == null)
                 return;
-            currentValueChanged((object)this, EventArgs.Empty);
+            currentValueChanged(this, EventArgs.Empty);
         }
 
         private double LastValue
@@ -144,12 +144,11 @@ namespace SimHub.Plugins
             this.IsConnected = this.ValidProvider?.Invoke() ?? true;
             if (!this.IsConnected)
                 return;
-            double? nullable = this.Provider?.Invoke();
-            double num = (nullable.HasValue ? new double?(nullable.GetValueOrDefault()) : new double?()) ?? 0.0;
-            if (this.LastValue == num)
+            double newValue = this.Provider?.Invoke() ?? 0.0;
+            if (this.LastValue == newValue)
                 return;
             this.Initialized = true;
-            this.LastValue = num;
+            this.LastValue = newValue;
         }
 
         /// <summary>
