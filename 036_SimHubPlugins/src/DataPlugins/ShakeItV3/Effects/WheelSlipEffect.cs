@@ -40,8 +40,8 @@ public class WheelSlipEffect : EffectBase
 		/// </summary>
 		public double Compute(double wheelRps, double vehicleSpeedMps, double zeroLockAtRatio = 0.6, double sensibility = 50.0)
 		{
-			double num = zeroLockAtRatio;
-			num += MathExtensions.Map(sensibility, 0.0, 100.0, -0.3, 0.3);
+			double adjustedZeroLockRatio = zeroLockAtRatio;
+			adjustedZeroLockRatio += MathExtensions.Map(sensibility, 0.0, 100.0, -0.3, 0.3);
 			// Below the minimum speed the ratio is meaningless, and resetting the smoothed value
 			// keeps an old lock from fading in after restart.
 			if (vehicleSpeedMps < MinVehSpeedMps)
@@ -51,22 +51,22 @@ public class WheelSlipEffect : EffectBase
 			}
 			// Ratio of wheel surface speed to car speed: 8 rps * 2.05 m / 20 m/s = 0.82, about 1
 			// when rolling freely.
-			double num2 = wheelRps * DummyCircumferenceM / Math.Max(1E-06, vehicleSpeedMps);
-			double num3 = Math.Max(1E-06, num - FullLockAtRatio);
+			double speedRatio = wheelRps * DummyCircumferenceM / Math.Max(1E-06, vehicleSpeedMps);
+			double lockRange = Math.Max(1E-06, adjustedZeroLockRatio - FullLockAtRatio);
 			// Linear from 0 at the zero-lock ratio to 1 at the full-lock ratio; with threshold
 			// 0.6, a ratio of 0.325 gives (0.6-0.325)/0.55 = 0.5.
-			double num4 = (num - num2) / num3;
-			num4 = MathExtensions.Clamp(num4, 0.0, 1.0);
+			double lockAmount = (adjustedZeroLockRatio - speedRatio) / lockRange;
+			lockAmount = MathExtensions.Clamp(lockAmount, 0.0, 1.0);
 			// Exponential smoothing: each frame moves a quarter of the way toward the new value.
-			oldValue = oldValue * (1.0 - smoothingRate) + num4 * smoothingRate;
+			oldValue = oldValue * (1.0 - smoothingRate) + lockAmount * smoothingRate;
 			oldValue = MathExtensions.Clamp(oldValue, 0.0, 1.0);
 			// Fades the output in up to 5.56 m/s, so crawling speeds give weak feedback.
-			double num5 = MathExtensions.Clamp(vehicleSpeedMps / 5.56, 0.0, 1.0);
+			double speedFade = MathExtensions.Clamp(vehicleSpeedMps / 5.56, 0.0, 1.0);
 			if (oldValue < 0.01)
 			{
 				oldValue = 0.0;
 			}
-			return oldValue * num5;
+			return oldValue * speedFade;
 		}
 	}
 
@@ -130,37 +130,37 @@ public class WheelSlipEffect : EffectBase
 			IWheelsSlipContainer c = effectsContainer as IWheelsSlipContainer;
 			// Computed before the branches so any method is zeroed at the end when not allowed or
 			// muted.
-			bool flag = !c.IsAllowed(data, calibratedFeedback.FeedbackCapabilities) || IsMuted(data, effectsContainer);
-			double num = 0.0;
+			bool forceZero = !c.IsAllowed(data, calibratedFeedback.FeedbackCapabilities) || IsMuted(data, effectsContainer);
+			double value = 0.0;
 			if (!c.IsLock && calibratedFeedback.FeedbackCapabilities.WheelSlipCalibrationProvider?.SlipScale.HasValue == true)
 			{
 				SetCalibrationState(effectsContainer, "Precalibrated slip");
-				num = CheckSpeed(data, () => GetDirectSlip(data, effectsContainer, c, calibratedFeedback));
+				value = CheckSpeed(data, () => GetDirectSlip(data, effectsContainer, c, calibratedFeedback));
 			}
 			else if (c.IsLock && calibratedFeedback.FeedbackCapabilities.DetectLockFromWheelsRPSAndDummyRadius)
 			{
 				SetCalibrationState(effectsContainer, "RPSandDummyRadius");
-				num = CheckSpeed(data, () => LockFromWheelsRPSAndDummyRadius(data, effectsContainer, c, calibratedFeedback));
+				value = CheckSpeed(data, () => LockFromWheelsRPSAndDummyRadius(data, effectsContainer, c, calibratedFeedback));
 				// This lock method ignores the allowed and mute checks.
-				flag = false;
+				forceZero = false;
 			}
 			else if (c.IsLock && calibratedFeedback.FeedbackCapabilities.DetectLockFromWheelsSpeed)
 			{
 				SetCalibrationState(effectsContainer, "WheelSpeedLock");
-				num = CheckSpeed(data, () => GetLockFromWheelSpeed(data, effectsContainer, c, calibratedFeedback));
+				value = CheckSpeed(data, () => GetLockFromWheelSpeed(data, effectsContainer, c, calibratedFeedback));
 			}
 			else if (calibratedFeedback.FeedbackCapabilities.WheelSlipUseSimpleBraking)
 			{
 				SetCalibrationState(effectsContainer, "Braking vs speed");
-				num = CheckSpeed(data, () => GetSimpleBraking(data, effectsContainer, c));
+				value = CheckSpeed(data, () => GetSimpleBraking(data, effectsContainer, c));
 			}
 			else if (c.IsLock && calibratedFeedback.FeedbackCapabilities.WheelsRPS)
 			{
 				// Placement indexes 0 and 1 select the front calibration.
-				bool flag2 = PlacementToIndex(Placement) < 2;
-				ICalibrationData calibrationData = calibratedFeedback.CalibrationDataProvider.GetRPSToSpeedCalibration(data, flag2);
+				bool isFront = PlacementToIndex(Placement) < 2;
+				ICalibrationData calibrationData = calibratedFeedback.CalibrationDataProvider.GetRPSToSpeedCalibration(data, isFront);
 				SetCalibrationState(effectsContainer, "RPS", calibrationData);
-				num = CheckSpeed(data, () => GetRpsLock(data, calibratedFeedback, effectsContainer, c));
+				value = CheckSpeed(data, () => GetRpsLock(data, calibratedFeedback, effectsContainer, c));
 			}
 			else if (calibratedFeedback.FeedbackCapabilities.WheelsSlipDirectMode)
 			{
@@ -169,15 +169,15 @@ public class WheelSlipEffect : EffectBase
 			}
 			else if (calibratedFeedback.FeedbackCapabilities.WheelsSlip)
 			{
-				bool flag3 = PlacementToIndex(Placement) < 2;
-				ICalibrationData calibrationData2 = calibratedFeedback.CalibrationDataProvider.GetSlipCalibration(data, flag3);
-				SetCalibrationState(effectsContainer, "Slip data", calibrationData2);
-				num = CheckSpeed(data, () => GetSlipFeedback(data, calibratedFeedback, effectsContainer));
+				bool isFront = PlacementToIndex(Placement) < 2;
+				ICalibrationData calibrationData = calibratedFeedback.CalibrationDataProvider.GetSlipCalibration(data, isFront);
+				SetCalibrationState(effectsContainer, "Slip data", calibrationData);
+				value = CheckSpeed(data, () => GetSlipFeedback(data, calibratedFeedback, effectsContainer));
 			}
 			else if (calibratedFeedback.FeedbackCapabilities.WheelsSpeed)
 			{
 				SetCalibrationState(effectsContainer, "Wheels speed");
-				num = CheckSpeed(data, () => GetWheelSpeedSlip(data, calibratedFeedback, effectsContainer, c));
+				value = CheckSpeed(data, () => GetWheelSpeedSlip(data, calibratedFeedback, effectsContainer, c));
 			}
 			else if (calibratedFeedback.FeedbackCapabilities.Speed && calibratedFeedback.FeedbackCapabilities.RPM)
 			{
@@ -185,54 +185,54 @@ public class WheelSlipEffect : EffectBase
 				if (wheelsSlipContainer != null && wheelsSlipContainer.UseLegacyIracingAlgorythm)
 				{
 					SetCalibrationState(effectsContainer, "RPM vs Speed (legacy)");
-					num = CheckSpeed(data, () => GetRpmSpeedSlipLegacy(data, calibratedFeedback, effectsContainer));
+					value = CheckSpeed(data, () => GetRpmSpeedSlipLegacy(data, calibratedFeedback, effectsContainer));
 				}
 				else
 				{
 					SetCalibrationState(effectsContainer, "RPM vs Speed");
-					num = CheckSpeed(data, () => GetRpmSpeedSlip(data, calibratedFeedback, effectsContainer));
+					value = CheckSpeed(data, () => GetRpmSpeedSlip(data, calibratedFeedback, effectsContainer));
 				}
 			}
-			if (flag)
+			if (forceZero)
 			{
-				num = 0.0;
+				value = 0.0;
 			}
-			return num;
+			return value;
 		}
 		return 0.0;
 	}
 
 	private double LockFromWheelsRPSAndDummyRadius(GameData data, EffectsContainerBase effectsContainer, IWheelsSlipContainer c, CalibratedFeedbackData calibratedFeedback)
 	{
-		double num = simpleLock01.Compute(Math.Abs(calibratedFeedback.Data.WheelRPS[PlacementToIndex(Placement)]), calibratedFeedback.Data.LocalVelocity.SpeedMPS(), 0.6, (c as WheelsLockContainer).LockSensibility);
+		double lockAmount = simpleLock01.Compute(Math.Abs(calibratedFeedback.Data.WheelRPS[PlacementToIndex(Placement)]), calibratedFeedback.Data.LocalVelocity.SpeedMPS(), 0.6, (c as WheelsLockContainer).LockSensibility);
 		AddOrUpdateMetric(Placement, "CarMPS", calibratedFeedback.Data.LocalVelocity.SpeedMPS().ToString("0.000"));
 		AddOrUpdateMetric(Placement, "RPS", calibratedFeedback.Data.WheelRPS[PlacementToIndex(Placement)].ToString("0.000"));
-		AddOrUpdateMetric(Placement, "Result", num.ToString("0.000"));
-		return num;
+		AddOrUpdateMetric(Placement, "Result", lockAmount.ToString("0.000"));
+		return lockAmount;
 	}
 
 	private double GetLockFromWheelSpeed(GameData data, EffectsContainerBase effectsContainer, IWheelsSlipContainer c, CalibratedFeedbackData calibratedFeedback)
 	{
-		double num = calibratedFeedback.Data.WheelSpeed[PlacementToIndex(Placement)];
-		double num2 = calibratedFeedback.Data.GroundSpeed ?? calibratedFeedback.Data.Speed;
-		AddOrUpdateMetric(Placement, "WheelSpeed", num.ToString("0.000"));
-		AddOrUpdateMetric(Placement, "GroundSpeed", num2.ToString("0.000"));
-		if (num2 > 1.0)
+		double wheelSpeed = calibratedFeedback.Data.WheelSpeed[PlacementToIndex(Placement)];
+		double groundSpeed = calibratedFeedback.Data.GroundSpeed ?? calibratedFeedback.Data.Speed;
+		AddOrUpdateMetric(Placement, "WheelSpeed", wheelSpeed.ToString("0.000"));
+		AddOrUpdateMetric(Placement, "GroundSpeed", groundSpeed.ToString("0.000"));
+		if (groundSpeed > 1.0)
 		{
 			// Wheel speed is scaled by 1.2 so slight under-rotation reads as no lock; the delta
 			// ramps in over ground speeds 0..30.
-			double val = (1.0 - num * 1.2 / num2) * MathExtensions.Offset(0.0, 30.0, num2);
-			AddOrUpdateMetric(Placement, "Delta", val.ToString("0.000"));
-			return MathExtensions.Offset(0.0, 1.0, val);
+			double delta = (1.0 - wheelSpeed * 1.2 / groundSpeed) * MathExtensions.Offset(0.0, 30.0, groundSpeed);
+			AddOrUpdateMetric(Placement, "Delta", delta.ToString("0.000"));
+			return MathExtensions.Offset(0.0, 1.0, delta);
 		}
 		return 0.0;
 	}
 
 	private double GetDirectSlip(GameData data, EffectsContainerBase effectsContainer, IWheelsSlipContainer c, CalibratedFeedbackData calibratedFeedback)
 	{
-		double num = calibratedFeedback.Data.WheelSlip[PlacementToIndex(Placement)];
-		AddOrUpdateMetric(Placement, "SlipValue", num.ToString("0.000"));
-		return MathExtensions.Offset(0.0, calibratedFeedback.FeedbackCapabilities.WheelSlipCalibrationProvider.SlipScale.Value, Math.Abs(num));
+		double slip = calibratedFeedback.Data.WheelSlip[PlacementToIndex(Placement)];
+		AddOrUpdateMetric(Placement, "SlipValue", slip.ToString("0.000"));
+		return MathExtensions.Offset(0.0, calibratedFeedback.FeedbackCapabilities.WheelSlipCalibrationProvider.SlipScale.Value, Math.Abs(slip));
 	}
 
 	private double GetRpmSpeedSlip(GameData data, CalibratedFeedbackData calibratedFeedback, EffectsContainerBase effectsContainer)
@@ -249,23 +249,23 @@ public class WheelSlipEffect : EffectBase
 			{
 				return 0.0;
 			}
-			double val = 0.0;
+			double slip = 0.0;
 			if (data.NewData.Gear != "N")
 			{
 				// Frame-to-frame change in speed per RPM; at constant grip it stays near 0,
 				// spinning or locking moves it.
-				double val2 = Math.Abs((data.OldData?.FeedbackData?.GroundSpeed ?? data.OldData.SpeedKmh) / data.OldData.Rpms - (calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.NewData.Rpms);
+				double speedPerRpmChange = Math.Abs((data.OldData?.FeedbackData?.GroundSpeed ?? data.OldData.SpeedKmh) / data.OldData.Rpms - (calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.NewData.Rpms);
 				if (data.NewData.Brake > 20.0)
 				{
-					val = val2 * 4000.0 * MathExtensions.Offset(55.0, 90.0, data.NewData.Brake);
-					AddOrUpdateMetric(Placement, "BrakeRatio", val.ToString("0.000"));
+					slip = speedPerRpmChange * 4000.0 * MathExtensions.Offset(55.0, 90.0, data.NewData.Brake);
+					AddOrUpdateMetric(Placement, "BrakeRatio", slip.ToString("0.000"));
 				}
 				else if (data.NewData.Throttle > 40.0 && data.NewData.Clutch < 5.0)
 				{
-					val = val2 * 4000.0 * MathExtensions.Offset(70.0, 100.0, data.NewData.Throttle);
-					AddOrUpdateMetric(Placement, "ThrottleRatio", val.ToString("0.000"));
+					slip = speedPerRpmChange * 4000.0 * MathExtensions.Offset(70.0, 100.0, data.NewData.Throttle);
+					AddOrUpdateMetric(Placement, "ThrottleRatio", slip.ToString("0.000"));
 				}
-				return val;
+				return slip;
 			}
 		}
 		return 0.0;
@@ -275,20 +275,20 @@ public class WheelSlipEffect : EffectBase
 	{
 		if (data.NewData.SpeedKmh > 1.0 && data.NewData.Rpms > 0.0 && data.OldData.SpeedKmh > 1.0 && data.OldData.Rpms > 0.0 && data.OldData.Gear == data.NewData.Gear)
 		{
-			double val = 0.0;
-			double num = 0.0;
-			val = -(calibratedFeedback.Data.LocalVelocity?.Lateral ?? 0.0);
-			num = MathExtensions.Offset(0.5, 2.0, Math.Abs(val));
+			double lateralVelocity = 0.0;
+			double slip = 0.0;
+			lateralVelocity = -(calibratedFeedback.Data.LocalVelocity?.Lateral ?? 0.0);
+			slip = MathExtensions.Offset(0.5, 2.0, Math.Abs(lateralVelocity));
 			// Even indexes and odd indexes are opposite sides; the side indicated by lateral
 			// velocity sign gets half strength.
-			int num2 = PlacementToIndex(Placement) % 2;
-			if (val < 0.0 && num2 == 0)
+			int side = PlacementToIndex(Placement) % 2;
+			if (lateralVelocity < 0.0 && side == 0)
 			{
-				num *= 0.5;
+				slip *= 0.5;
 			}
-			else if (val > 0.0 && num2 == 1)
+			else if (lateralVelocity > 0.0 && side == 1)
 			{
-				num *= 0.5;
+				slip *= 0.5;
 			}
 			if (data.NewData.Gear != "N")
 			{
@@ -296,109 +296,109 @@ public class WheelSlipEffect : EffectBase
 				{
 					// Legacy braking term uses the new speed in both ratios, so only the RPM
 					// change counts.
-					return Math.Max(num, Math.Abs((calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.OldData.Rpms - (calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.NewData.Rpms) * 4000.0 * MathExtensions.Offset(55.0, 90.0, data.NewData.Brake));
+					return Math.Max(slip, Math.Abs((calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.OldData.Rpms - (calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.NewData.Rpms) * 4000.0 * MathExtensions.Offset(55.0, 90.0, data.NewData.Brake));
 				}
 				if (data.NewData.Throttle > 40.0 && data.NewData.Clutch < 5.0)
 				{
-					return Math.Max(num, Math.Max(0.0, (calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.NewData.Rpms - (calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.OldData.Rpms) * 4000.0 * MathExtensions.Offset(70.0, 100.0, data.NewData.Throttle));
+					return Math.Max(slip, Math.Max(0.0, (calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.NewData.Rpms - (calibratedFeedback.Data.GroundSpeed ?? data.NewData.SpeedKmh) / data.OldData.Rpms) * 4000.0 * MathExtensions.Offset(70.0, 100.0, data.NewData.Throttle));
 				}
 			}
-			return num;
+			return slip;
 		}
 		return 0.0;
 	}
 
 	private double GetWheelSpeedSlip(GameData data, CalibratedFeedbackData calibratedFeedback, EffectsContainerBase effectsContainer, IWheelsSlipContainer c)
 	{
-		FeedbackData data2 = calibratedFeedback.Data;
-		int num = PlacementToIndex(Placement);
-		int num2 = PlacementToIndex(OppositeSide(Placement));
-		double wheelToSpeedDelta = CalibrationDataProvider.GetWheelToSpeedDelta(data, num);
-		double wheelToSpeedDelta2 = CalibrationDataProvider.GetWheelToSpeedDelta(data, num2);
+		FeedbackData feedback = calibratedFeedback.Data;
+		int wheelIndex = PlacementToIndex(Placement);
+		int oppositeWheelIndex = PlacementToIndex(OppositeSide(Placement));
+		double wheelToSpeedDelta = CalibrationDataProvider.GetWheelToSpeedDelta(data, wheelIndex);
+		double oppositeWheelToSpeedDelta = CalibrationDataProvider.GetWheelToSpeedDelta(data, oppositeWheelIndex);
 		// One average per gear, because the normal wheel-to-speed delta depends on the drive
 		// ratio.
-		TimeMovingAverage orAdd = gearRatiosAverage.GetOrAdd(calibratedFeedback.Data.Gear, () => new TimeMovingAverage
+		TimeMovingAverage gearAverage = gearRatiosAverage.GetOrAdd(calibratedFeedback.Data.Gear, () => new TimeMovingAverage
 		{
 			MaxSamples = 1500.0,
 			MaxTimeMs = 2000000000.0
 		});
 		AddOrUpdateMetric(Placement, "delta", wheelToSpeedDelta.ToString("0.000"));
-		double num3 = 0.02;
-		double num4 = 0.15;
-		double num5 = Math.Max(wheelToSpeedDelta, wheelToSpeedDelta2);
+		double lowBound = 0.02;
+		double highBound = 0.15;
+		double maxDelta = Math.Max(wheelToSpeedDelta, oppositeWheelToSpeedDelta);
 		// Learns the normal delta only in steady, straight, throttled driving with a small
 		// positive delta, so slip events do not skew the baseline.
-		if (data2.Brake <= 0.1 && data2.Clutch <= 10.0 && data2.GroundSpeed > 10.0 && data2.OrientationYawChangePerSecond < 1.5 && num5 < 0.3 && num5 > 0.0 && data2.Throttle > 10.0)
+		if (feedback.Brake <= 0.1 && feedback.Clutch <= 10.0 && feedback.GroundSpeed > 10.0 && feedback.OrientationYawChangePerSecond < 1.5 && maxDelta < 0.3 && maxDelta > 0.0 && feedback.Throttle > 10.0)
 		{
-			orAdd.Enqueue(num5);
-			AddOrUpdateMetric(Placement, "DeltaLow" + data2.Gear, orAdd.CurrentAverage.ToString("0.000"));
+			gearAverage.Enqueue(maxDelta);
+			AddOrUpdateMetric(Placement, "DeltaLow" + feedback.Gear, gearAverage.CurrentAverage.ToString("0.000"));
 		}
 		AddOrUpdateMetric(Placement, "Delta", wheelToSpeedDelta.ToString("0.000"));
 		GameCalibration gameCalibration = calibratedFeedback.CalibrationDataProvider.GetGameCalibration();
 		if (gameCalibration != null)
 		{
 			// Game calibration overrides the default 0.02..0.15 bounds.
-			num3 = (c.IsLock ? gameCalibration.WheelSpeedDeltaLowLockbound : gameCalibration.WheelSpeedDeltaLowbound);
-			num4 = gameCalibration.WheelSpeedDeltaHighbound;
+			lowBound = (c.IsLock ? gameCalibration.WheelSpeedDeltaLowLockbound : gameCalibration.WheelSpeedDeltaLowbound);
+			highBound = gameCalibration.WheelSpeedDeltaHighbound;
 		}
-		if (data2.IsFlying > 0)
+		if (feedback.IsFlying > 0)
 		{
 			return 0.0;
 		}
 		// Positive delta without braking means the wheel spins faster than the car: wheelspin,
 		// which a lock effect ignores.
-		if (data2.Brake < 10.0 && wheelToSpeedDelta > 0.0)
+		if (feedback.Brake < 10.0 && wheelToSpeedDelta > 0.0)
 		{
 			if (c.IsLock)
 			{
 				return 0.0;
 			}
-			if (orAdd.Count > 10)
+			if (gearAverage.Count > 10)
 			{
 				// After more than 10 samples, the lower bound sits 10% above the learned normal
 				// delta for this gear.
-				num3 = orAdd.CurrentAverage * 1.1;
+				lowBound = gearAverage.CurrentAverage * 1.1;
 			}
-			num4 = gameCalibration?.WheelSpeedDeltaHighbound ?? 0.6;
-			AddOrUpdateMetric(Placement, "PositiveLowBound", num3.ToString("0.000"));
-			AddOrUpdateMetric(Placement, "PositiveHighBound", num4.ToString("0.000"));
+			highBound = gameCalibration?.WheelSpeedDeltaHighbound ?? 0.6;
+			AddOrUpdateMetric(Placement, "PositiveLowBound", lowBound.ToString("0.000"));
+			AddOrUpdateMetric(Placement, "PositiveHighBound", highBound.ToString("0.000"));
 		}
 		else
 		{
 			// Braking or negative delta: fixed bounds, stricter for lock so mild braking slip
 			// stays silent.
-			num3 = 0.2;
-			num4 = 1.0;
+			lowBound = 0.2;
+			highBound = 1.0;
 			if (c.IsLock)
 			{
-				num3 = 0.4;
-				num4 = 1.0;
+				lowBound = 0.4;
+				highBound = 1.0;
 			}
-			AddOrUpdateMetric(Placement, "NegativeLowBound", num3.ToString("0.000"));
-			AddOrUpdateMetric(Placement, "NegativeHighBound", num4.ToString("0.000"));
+			AddOrUpdateMetric(Placement, "NegativeLowBound", lowBound.ToString("0.000"));
+			AddOrUpdateMetric(Placement, "NegativeHighBound", highBound.ToString("0.000"));
 		}
 		wheelToSpeedDelta = Math.Abs(wheelToSpeedDelta);
-		return MathExtensions.Offset(num3, num4, wheelToSpeedDelta);
+		return MathExtensions.Offset(lowBound, highBound, wheelToSpeedDelta);
 	}
 
 	private double GetSlipFeedback(GameData data, CalibratedFeedbackData calibratedFeedback, EffectsContainerBase effectsContainer)
 	{
 		ICalibrationData slipCalibration = calibratedFeedback.CalibrationDataProvider.GetSlipCalibration(data, PlacementToIndex(Placement) < 2);
-		double percentile = slipCalibration.GetPercentile(15.0);
-		double percentile2 = slipCalibration.GetPercentile(99.0);
+		double lowPercentile = slipCalibration.GetPercentile(15.0);
+		double highPercentile = slipCalibration.GetPercentile(99.0);
 		// Equal percentiles mean calibration has no spread yet; Offset over a zero range is
 		// avoided.
-		if (percentile != percentile2)
+		if (lowPercentile != highPercentile)
 		{
-			double num = 0.0;
+			double brakingSpread = 0.0;
 			if (data.NewData.Brake > 20.0 && calibratedFeedback.FeedbackCapabilities.WheelsRPS)
 			{
 				double[] wheelRPS = calibratedFeedback.Data.WheelRPS;
 				// Under braking, spread of wheel speeds adds a term: a 15 rps gap gives (15/30)^2
 				// = 0.25.
-				num = Math.Pow((wheelRPS.Max((double i) => Math.Abs(i)) - wheelRPS.Min((double i) => Math.Abs(i))) / 30.0, 2.0);
+				brakingSpread = Math.Pow((wheelRPS.Max((double i) => Math.Abs(i)) - wheelRPS.Min((double i) => Math.Abs(i))) / 30.0, 2.0);
 			}
-			return Math.Max(num, MathExtensions.Offset(percentile, percentile2, Math.Abs(calibratedFeedback.Data.WheelSlip[PlacementToIndex(Placement)])));
+			return Math.Max(brakingSpread, MathExtensions.Offset(lowPercentile, highPercentile, Math.Abs(calibratedFeedback.Data.WheelSlip[PlacementToIndex(Placement)])));
 		}
 		return 0.0;
 	}
@@ -418,40 +418,40 @@ public class WheelSlipEffect : EffectBase
 	private double GetSimpleBraking(GameData data, EffectsContainerBase effectsContainer, IWheelsSlipContainer c)
 	{
 		// Product of brake up to 60 and speed up to 30, each normalised to 0..1.
-		double num = data.NewData.Brake.Clamp(0.0, 60.0) / 60.0 * data.NewData.SpeedKmh.Clamp(0.0, 30.0) / 30.0;
+		double value = data.NewData.Brake.Clamp(0.0, 60.0) / 60.0 * data.NewData.SpeedKmh.Clamp(0.0, 30.0) / 30.0;
 		if (c.IsLock)
 		{
 			// Sensibility 0..100 maps the threshold 0.95..0.05; the remainder above it is rescaled
 			// to 0..1.
-			double num2 = (c as WheelsLockContainer).LockSensibility.Map(0.0, 100.0, 95.0, 5.0) / 100.0;
-			num = (num - num2).Clamp(0.0, 1.0 - num2) / (1.0 - num2);
+			double threshold = (c as WheelsLockContainer).LockSensibility.Map(0.0, 100.0, 95.0, 5.0) / 100.0;
+			value = (value - threshold).Clamp(0.0, 1.0 - threshold) / (1.0 - threshold);
 		}
-		return num;
+		return value;
 	}
 
 	private double GetRpsLock(GameData data, CalibratedFeedbackData calibratedFeedback, EffectsContainerBase effectsContainer, IWheelsSlipContainer c)
 	{
-		ICalibrationData rPSToSpeedCalibration = calibratedFeedback.CalibrationDataProvider.GetRPSToSpeedCalibration(data, PlacementToIndex(Placement) < 2);
+		ICalibrationData rpsToSpeedCalibration = calibratedFeedback.CalibrationDataProvider.GetRPSToSpeedCalibration(data, PlacementToIndex(Placement) < 2);
 		// Only while decelerating, since lock is expected only when slowing down.
 		if (Math.Abs(data.NewData.SpeedKmh) > 1.0 && calibratedFeedback.FeedbackCapabilities.WheelsRPS && data.NewData.SpeedKmh < data.OldData.SpeedKmh)
 		{
 			// RPS per km/h; below the calibrated average means the wheel turns slower than a
 			// rolling one.
-			double num = calibratedFeedback.Data.WheelRPS[PlacementToIndex(Placement)] / data.NewData.SpeedKmh;
-			double? average = rPSToSpeedCalibration.GetAverage();
+			double rpsPerKmh = calibratedFeedback.Data.WheelRPS[PlacementToIndex(Placement)] / data.NewData.SpeedKmh;
+			double? average = rpsToSpeedCalibration.GetAverage();
 			double lockSensibility = (c as WheelsLockContainer).LockSensibility;
-			double num2 = lockSensibility.Map(0.0, 50.0, 100.0, 90.0, 50.0, 5.0);
+			double lowBound = lockSensibility.Map(0.0, 50.0, 100.0, 90.0, 50.0, 5.0);
 			// Upper bound of the ramp, capped at 100 percent of slowdown.
-			double num5 = Math.Min(num2 + 50.0 - 40.0 * lockSensibility / 100.0, 100.0);
+			double highBound = Math.Min(lowBound + 50.0 - 40.0 * lockSensibility / 100.0, 100.0);
 			if (average.HasValue)
 			{
 				double? num3 = average;
 				double num4 = 0.0;
-				if (num3.GetValueOrDefault() > num4 && num3.HasValue && Math.Abs(num) < average)
+				if (num3.GetValueOrDefault() > num4 && num3.HasValue && Math.Abs(rpsPerKmh) < average)
 				{
 					// Percent the wheel turns slower than average, mapped between the two bounds,
 					// faded in up to 20 km/h.
-					return MathExtensions.Offset(num2, num5, (1.0 - Math.Abs(num / average.Value)) * 100.0) * MathExtensions.Offset(0.0, 20.0, Math.Abs(data.NewData.SpeedKmh));
+					return MathExtensions.Offset(lowBound, highBound, (1.0 - Math.Abs(rpsPerKmh / average.Value)) * 100.0) * MathExtensions.Offset(0.0, 20.0, Math.Abs(data.NewData.SpeedKmh));
 				}
 			}
 		}
