@@ -445,9 +445,7 @@ public class WheelSlipEffect : EffectBase
 			double highBound = Math.Min(lowBound + 50.0 - 40.0 * lockSensibility / 100.0, 100.0);
 			if (average.HasValue)
 			{
-				double? num3 = average;
-				double num4 = 0.0;
-				if (num3.GetValueOrDefault() > num4 && num3.HasValue && Math.Abs(rpsPerKmh) < average)
+				if (average.GetValueOrDefault() > 0.0 && average.HasValue && Math.Abs(rpsPerKmh) < average)
 				{
 					// Percent the wheel turns slower than average, mapped between the two bounds,
 					// faded in up to 20 km/h.
