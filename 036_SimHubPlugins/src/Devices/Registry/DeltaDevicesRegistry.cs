@@ -44,7 +44,7 @@ namespace SimHub.Plugins.Devices.Registry
                                 System.Drawing.Color.FromArgb(0x00,255,255),
                                 System.Drawing.Color.FromArgb(0x00,255,255),System.Drawing.Color.FromArgb(0x84,0x00,0xff),System.Drawing.Color.FromArgb(0x84,0x00,0xff),System.Drawing.Color.FromArgb(0x00,255,255),System.Drawing.Color.FromArgb(0x84,0x00,0xff),System.Drawing.Color.FromArgb(0x00,255,255),System.Drawing.Color.FromArgb(0x84,0x00,0xff),
                                 System.Drawing.Color.FromArgb(0xff,0x00,0x00)
-                            }, null, new StandardProtocolManager(GetDeltaEVOMapping()), (int)(64))
+                            }, null, new StandardProtocolManager(GetDeltaEVOMapping()), 64)
                             { VID = 5840, PID = 4475 }
                             .SetLedSplit(new LedSplit(12))
                             .SetDefaultButtonsColorEditorType(typeof(DefaultColorsEditorDeltaEVO))
@@ -78,7 +78,7 @@ namespace SimHub.Plugins.Devices.Registry
                                 System.Drawing.Color.FromArgb(0x00,255,255),
                                 System.Drawing.Color.FromArgb(0x00,255,255),System.Drawing.Color.FromArgb(0x84,0x00,0xff),System.Drawing.Color.FromArgb(0x84,0x00,0xff),System.Drawing.Color.FromArgb(0x00,255,255),System.Drawing.Color.FromArgb(0x84,0x00,0xff),System.Drawing.Color.FromArgb(0x00,255,255),System.Drawing.Color.FromArgb(0x84,0x00,0xff),
                                 System.Drawing.Color.FromArgb(0xff,0x00,0x00)
-                                }, null, new StandardProtocolManager(GetDeltaEVONSMapping()), (int)(72))
+                                }, null, new StandardProtocolManager(GetDeltaEVONSMapping()), 72)
                                 { VID = 5840, PID = 4474 }
                                 .SetLedSplit(new LedSplit(12))
                                 .SetDefaultButtonsColorEditorType(typeof(DefaultColorsEditorDeltaEVONS))

@@ -56,11 +56,11 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 					// The upper bound never falls below LowForce + 2, which keeps the range from
 					// collapsing while MaxG is still small.
 					num = Math.Max((double)(((GForceContainerBase)effectsContainer).LowForce + 2),
-						MaxG * (double)((GForceContainerBase)effectsContainer).MaxGPercent / 100.0);
+						MaxG * ((GForceContainerBase)effectsContainer).MaxGPercent / 100.0);
 				}
 
 				return ((double)((GForceContainerBase)effectsContainer).LowForce).Offset(num,
-					(double)data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamp: true);
+					data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamp: true);
 			}
 
 			return 0.0;

@@ -19,12 +19,12 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
     /// </summary>
     public override void SetDefaults(OutputMode mode)
     {
-      if (mode == OutputMode.Shakers && this.EnsureOutputType(typeof (ShakerOutputType), (Func<OutputBase>) (() => (OutputBase) Activator.CreateInstance<ShakerOutputType>())))
+      if (mode == OutputMode.Shakers && this.EnsureOutputType(typeof (ShakerOutputType), () => Activator.CreateInstance<ShakerOutputType>()))
         this.SetAudioDefaults((ShakerOutputType) this.Output);
       // Motors mode uses a plain vibration output, so audio defaults do not apply.
       if (mode == OutputMode.Motors)
-        this.EnsureOutputType(typeof (VibrationOutput), (Func<OutputBase>) (() => (OutputBase) new VibrationOutput()));
-      if (mode == OutputMode.MotorsWithFrequency && this.EnsureOutputType(typeof (ShakerOutputType), (Func<OutputBase>) (() => (OutputBase) Activator.CreateInstance<ShakerOutputType>())))
+        this.EnsureOutputType(typeof (VibrationOutput), () => new VibrationOutput());
+      if (mode == OutputMode.MotorsWithFrequency && this.EnsureOutputType(typeof (ShakerOutputType), () => Activator.CreateInstance<ShakerOutputType>()))
         this.SetAudioDefaults((ShakerOutputType) this.Output);
       // If no output exists for an unmatched mode, there is nothing to tag with the mode.
       if (this.Output == null)
