@@ -50,16 +50,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 				}
 
 				((GForceContainerBase)effectsContainer).CurrentAutoMaxG = MaxG;
-				double num = ((GForceContainerBase)effectsContainer).HighForce;
+				double upperBound = ((GForceContainerBase)effectsContainer).HighForce;
 				if (((GForceContainerBase)effectsContainer).AutoMaxG)
 				{
 					// The upper bound never falls below LowForce + 2, which keeps the range from
 					// collapsing while MaxG is still small.
-					num = Math.Max((double)(((GForceContainerBase)effectsContainer).LowForce + 2),
+					upperBound = Math.Max((double)(((GForceContainerBase)effectsContainer).LowForce + 2),
 						MaxG * ((GForceContainerBase)effectsContainer).MaxGPercent / 100.0);
 				}
 
-				return ((double)((GForceContainerBase)effectsContainer).LowForce).Offset(num,
+				return ((double)((GForceContainerBase)effectsContainer).LowForce).Offset(upperBound,
 					data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamp: true);
 			}
 

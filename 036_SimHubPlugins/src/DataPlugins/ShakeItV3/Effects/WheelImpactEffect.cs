@@ -61,10 +61,10 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
         {
             // Threshold 0 and calibration rate 99 are fixed here, unlike the vibration effect
             // which takes them from the container and capabilities.
-            WheelEffectResult b = EffectHelper.WheelEffectFromData(calibrationData, suspensionVelocity, Placement, min, max, 0, 99);
-            effectsContainerBase.Calibrating = b.IsCalibrating;
-            effectsContainerBase.CalibrationCompletion = b.AutocalibrationCompletion;
-            return b.Value;
+            WheelEffectResult result = EffectHelper.WheelEffectFromData(calibrationData, suspensionVelocity, Placement, min, max, 0, 99);
+            effectsContainerBase.Calibrating = result.IsCalibrating;
+            effectsContainerBase.CalibrationCompletion = result.AutocalibrationCompletion;
+            return result.Value;
         }
     }
 }

@@ -90,16 +90,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
     /// </summary>
     public virtual bool IsAllowed(GameData data, FeedbackCapabilities caps)
     {
-      bool flag = true;
+      bool allowed = true;
       if (this.UseBrakeFilter || this.UseThrottleFilter)
       {
-        flag = false;
+        allowed = false;
         if (this.UseBrakeFilter)
-          flag = flag || (double) data.NewData.Brake > (double) this.BrakeFilter || !caps.Brake;
+          allowed = allowed || (double) data.NewData.Brake > (double) this.BrakeFilter || !caps.Brake;
         if (this.UseThrottleFilter)
-          flag = flag || (double) data.NewData.Throttle > (double) this.ThrottleFilter || !caps.Throttle;
+          allowed = allowed || (double) data.NewData.Throttle > (double) this.ThrottleFilter || !caps.Throttle;
       }
-      return flag;
+      return allowed;
     }
 
     public int BrakeFilter

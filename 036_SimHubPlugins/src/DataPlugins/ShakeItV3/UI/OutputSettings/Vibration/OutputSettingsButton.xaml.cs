@@ -18,11 +18,11 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.UI.OutputSettings.Vibration
         {
             // The dialog receives this button's DataContext object itself, so edits made in it
             // change the same settings instance.
-            VibrationTuningSettings a = new VibrationTuningSettings()
+            VibrationTuningSettings dialog = new VibrationTuningSettings()
             {
                 DataContext = this.DataContext
             };
-            await a.ShowDialogWindowAsync(this);
+            await dialog.ShowDialogWindowAsync(this);
 
         }
     }
