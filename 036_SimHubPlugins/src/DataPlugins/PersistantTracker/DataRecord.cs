@@ -321,10 +321,10 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
 
         private Vector GetVector(int idx)
         {
-            var item = CarCoordinates[idx];
-            var item2 = CarCoordinates[idx + 1];
+            var point = CarCoordinates[idx];
+            var nextPoint = CarCoordinates[idx + 1];
             // The vector lies in the X/Z plane and ignores component 1. idx+1 must exist.
-            return new System.Windows.Vector(item2.Value[0] - item.Value[0], item2.Value[2] - item.Value[2]);
+            return new System.Windows.Vector(nextPoint.Value[0] - point.Value[0], nextPoint.Value[2] - point.Value[2]);
         }
         private double GetAngle(int idx)
         {

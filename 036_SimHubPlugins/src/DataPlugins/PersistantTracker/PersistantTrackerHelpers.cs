@@ -119,7 +119,7 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
         /// </summary>
         public static int GetMapScore(DataRecordBase mr)
         {
-            var tmp = true;
+            var checkPassed = true;
             int score = 0;
 
             if (mr != null && mr.CarCoordinates.Count > 10)
@@ -154,18 +154,18 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
 
                     // Adds 1 only if every point stays within 20 of the first point, which can
                     // happen only on a path that runs back and forth near the start.
-                    var a = mr.CarCoordinates.First().Value;
-                    tmp = true;
-                    foreach (var b in mr.CarCoordinates)
+                    var firstPoint = mr.CarCoordinates.First().Value;
+                    checkPassed = true;
+                    foreach (var point in mr.CarCoordinates)
                     {
 
-                        if (Distance(a, b.Value) > 20)
+                        if (Distance(firstPoint, point.Value) > 20)
                         {
-                            tmp = false;
+                            checkPassed = false;
                             break;
                         }
                     }
-                    if (tmp) score++;
+                    if (checkPassed) score++;
                 }
 
                 if (mr.CarCoordinates.Last().CurrentSector > 1) score++;
@@ -174,13 +174,13 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
                 // Adds 1 when no two consecutive timestamps are more than one second apart, so
                 // recordings with gaps score lower.
                 var previous = mr.CarCoordinates.First().Key;
-                tmp = true;
-                foreach (var b in mr.CarCoordinates)
+                checkPassed = true;
+                foreach (var point in mr.CarCoordinates)
                 {
-                    if ((b.Key - previous).TotalSeconds > 1) { tmp = false; break; }
-                    previous = b.Key;
+                    if ((point.Key - previous).TotalSeconds > 1) { checkPassed = false; break; }
+                    previous = point.Key;
                 }
-                if (tmp) score++;
+                if (checkPassed) score++;
             }
 
             return score;
@@ -194,10 +194,10 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
         {
             if (currentRecord.IsSimplified) return currentRecord;
 
-            var tmp = currentRecord.Clone<DataRecord>();
-            tmp.IsSimplified = true;
+            var simplified = currentRecord.Clone<DataRecord>();
+            simplified.IsSimplified = true;
 
-            var pi = tmp.CarCoordinates;
+            var points = simplified.CarCoordinates;
 
             var i = 0;
 
@@ -205,16 +205,16 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
             // one's Value[0] and Value[1] are both nonzero, or when it follows less than 100 ms
             // later. Stepping i back compares the same point with its new neighbour, so a run of
             // close points collapses into its first one.
-            for (i = 0; i < pi.Count - 1; i++)
+            for (i = 0; i < points.Count - 1; i++)
             {
-                if ((DataRecordBase.GetDistanceBetweenPoints(pi[i], pi[i + 1]) < 5 && pi[i].Value[1] != 0 && pi[i].Value[0] != 0) || (pi[i + 1].Key - pi[i].Key).TotalMilliseconds < 100)
+                if ((DataRecordBase.GetDistanceBetweenPoints(points[i], points[i + 1]) < 5 && points[i].Value[1] != 0 && points[i].Value[0] != 0) || (points[i + 1].Key - points[i].Key).TotalMilliseconds < 100)
                 {
-                    pi.RemoveAt(i + 1);
+                    points.RemoveAt(i + 1);
                     i--;
                 }
             }
 
-            return tmp;
+            return simplified;
         }
 
         public static string GetLapStoragePath(PluginManager manager)

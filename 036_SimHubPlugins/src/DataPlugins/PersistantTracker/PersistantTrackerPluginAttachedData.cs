@@ -95,36 +95,36 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
         /// Names are built as root plus a two-digit index plus a suffix, for example
         /// "DriverAhead_00_Gap".
         /// </summary>
-        private static void RegisterRelativePosition(PluginManager pluginManager, Type ptype, int i, string root, RelativeOpponent obj)
+        private static void RegisterRelativePosition(PluginManager pluginManager, Type ptype, int i, string root, RelativeOpponent opponent)
         {
-            pluginManager.AttachProperty(root + i.ToString("00") + "_Name", ptype, obj.Name, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_ShortName", ptype, obj.ShortName, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_Initials", ptype, obj.Initials, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_Distance", ptype, obj.Distance, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_Gap", ptype, obj.Gap, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_GapToPlayer", ptype, obj.GapToPlayer, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_RaceGapToPlayer", ptype, obj.RaceGapToPlayer, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_RaceGapToLeader", ptype, obj.RaceGapToLeader, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_Position", ptype, obj.Position, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_CarName", ptype, obj.CarName, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_CarNumber", ptype, obj.CarNumber, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_CarClass", ptype, obj.CarClass, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_IRating", ptype, obj.Irating, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_CurrentLap", ptype, obj.CurrentLap, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_LastLapTime", ptype, obj.LastLapTime, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_BestLapTime", ptype, obj.BestLapTime, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_LapsToPlayer", ptype, obj.LapsToPlayer, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_LapsToLeader", ptype, obj.LapsToLeader, null, true);
-            pluginManager.AttachProperty(root + i.ToString("00") + "_Speed", ptype, obj.Speed, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_Name", ptype, opponent.Name, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_ShortName", ptype, opponent.ShortName, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_Initials", ptype, opponent.Initials, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_Distance", ptype, opponent.Distance, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_Gap", ptype, opponent.Gap, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_GapToPlayer", ptype, opponent.GapToPlayer, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_RaceGapToPlayer", ptype, opponent.RaceGapToPlayer, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_RaceGapToLeader", ptype, opponent.RaceGapToLeader, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_Position", ptype, opponent.Position, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_CarName", ptype, opponent.CarName, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_CarNumber", ptype, opponent.CarNumber, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_CarClass", ptype, opponent.CarClass, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_IRating", ptype, opponent.Irating, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_CurrentLap", ptype, opponent.CurrentLap, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_LastLapTime", ptype, opponent.LastLapTime, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_BestLapTime", ptype, opponent.BestLapTime, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_LapsToPlayer", ptype, opponent.LapsToPlayer, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_LapsToLeader", ptype, opponent.LapsToLeader, null, true);
+            pluginManager.AttachProperty(root + i.ToString("00") + "_Speed", ptype, opponent.Speed, null, true);
         }
 
-        private static void AttachRelativeLap(PluginManager pluginManager, Type ptype, string t, RelativeLap tmp)
+        private static void AttachRelativeLap(PluginManager pluginManager, Type ptype, string name, RelativeLap lap)
         {
-            pluginManager.AttachProperty(t, ptype, tmp.Time);
-            pluginManager.AttachProperty(t+"LastLapDelta", ptype, tmp.LastLapDelta);
-            pluginManager.AttachProperty(t+"LiveDelta", ptype, tmp.LiveDelta, null, true);
-            pluginManager.AttachProperty(t+"LiveDeltaProgressSeconds", ptype, tmp.LiveDeltaProgressSeconds);
-            pluginManager.AttachProperty(t+"LiveDeltaSeconds", ptype, tmp.LiveDeltaSeconds);
+            pluginManager.AttachProperty(name, ptype, lap.Time);
+            pluginManager.AttachProperty(name+"LastLapDelta", ptype, lap.LastLapDelta);
+            pluginManager.AttachProperty(name+"LiveDelta", ptype, lap.LiveDelta, null, true);
+            pluginManager.AttachProperty(name+"LiveDeltaProgressSeconds", ptype, lap.LiveDeltaProgressSeconds);
+            pluginManager.AttachProperty(name+"LiveDeltaSeconds", ptype, lap.LiveDeltaSeconds);
         }
         public class RelativeLap
         {
