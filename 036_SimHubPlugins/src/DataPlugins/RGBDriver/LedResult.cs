@@ -148,17 +148,17 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver
         {
             // Covers every index up to the maximum, including ones never set, which read as
             // Transparent.
-            var array = new Color[GetMaximumLedIndex() + 1];
-            for (var i = 0; i < array.Length; i++)
+            var colors = new Color[GetMaximumLedIndex() + 1];
+            for (var i = 0; i < colors.Length; i++)
             {
                 var color = this[i];
                 // Each LED is first blended over the blend colour (black by default), so partly
                 // transparent LEDs come out darker instead of keeping their full RGB.
                 color = AlphaBlend(blendColor ?? Color.Black, color);
-                array[i] = Brightness(color, brightness, hslPreference);
+                colors[i] = Brightness(color, brightness, hslPreference);
             }
 
-            return array;
+            return colors;
         }
 
         public Color Brightness(Color color, double brightness, HSLPreference hslPreference)

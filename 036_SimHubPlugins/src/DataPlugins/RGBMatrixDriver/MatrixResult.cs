@@ -162,25 +162,25 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver
             if (ForeGround.A == 255)
                 return ForeGround;
 
-            int r4 = System.Convert.ToInt32(ForeGround.A) + 1;
+            int foregroundWeight = System.Convert.ToInt32(ForeGround.A) + 1;
 
-            int f = r4 * ForeGround.B + (255 - r4) * BackGround.B >> 8;
-            int f2 = r4 * ForeGround.G + (255 - r4) * BackGround.G >> 8;
-            int f3 = r4 * ForeGround.R + (255 - r4) * BackGround.R >> 8;
-            int num = ForeGround.A;
+            int blue = foregroundWeight * ForeGround.B + (255 - foregroundWeight) * BackGround.B >> 8;
+            int green = foregroundWeight * ForeGround.G + (255 - foregroundWeight) * BackGround.G >> 8;
+            int red = foregroundWeight * ForeGround.R + (255 - foregroundWeight) * BackGround.R >> 8;
+            int alpha = ForeGround.A;
             // The result stays opaque when drawn over an opaque background; otherwise it keeps the
             // foreground alpha.
             if (BackGround.A == 255)
-                num = 255;
-            if (num > 255)
-                num = 255;
-            if (f3 > 255)
-                f3 = 255;
-            if (f2 > 255)
-                f2 = 255;
-            if (f > 255)
-                f = 255;
-            return Color.FromArgb(Math.Abs(num), Math.Abs(f3), Math.Abs(f2), Math.Abs(f));
+                alpha = 255;
+            if (alpha > 255)
+                alpha = 255;
+            if (red > 255)
+                red = 255;
+            if (green > 255)
+                green = 255;
+            if (blue > 255)
+                blue = 255;
+            return Color.FromArgb(Math.Abs(alpha), Math.Abs(red), Math.Abs(green), Math.Abs(blue));
         }
 
         public bool Equals(MatrixResult other)

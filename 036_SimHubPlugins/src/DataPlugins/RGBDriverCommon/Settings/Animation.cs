@@ -395,21 +395,21 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.Settings
             public override void WriteJson(JsonWriter writer, Dictionary<int, Dictionary<int, Pixel>> value, JsonSerializer serializer)
             {
                 // Saved as one string of "row,column,colour" entries joined by semicolons.
-                var b = new System.Text.StringBuilder();
+                var builder = new System.Text.StringBuilder();
                 foreach (var cols in value)
                 {
                     foreach (var rows in cols.Value)
                     {
-                        if (b.Length > 0)
-                            b.Append(";");
-                        b.Append(cols.Key);
-                        b.Append(",");
-                        b.Append(rows.Key);
-                        b.Append(",");
-                        b.Append(ColorHelper.ToHtmlName(rows.Value.Color));
+                        if (builder.Length > 0)
+                            builder.Append(";");
+                        builder.Append(cols.Key);
+                        builder.Append(",");
+                        builder.Append(rows.Key);
+                        builder.Append(",");
+                        builder.Append(ColorHelper.ToHtmlName(rows.Value.Color));
                     }
                 }
-                writer.WriteValue(b.ToString());
+                writer.WriteValue(builder.ToString());
             }
 
             public override Dictionary<int, Dictionary<int, Pixel>> ReadJson(JsonReader reader, Type objectType, Dictionary<int, Dictionary<int, Pixel>> existingValue, bool hasExistingValue, JsonSerializer serializer)

@@ -166,9 +166,9 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.UI.Animation
         void openMode_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            Button b = sender as Button;
-            var menu = b.ContextMenu;
-            menu.PlacementTarget = b;
+            Button button = sender as Button;
+            var menu = button.ContextMenu;
+            menu.PlacementTarget = button;
             menu.IsOpen = true;
             e.Handled = true;
         }
