@@ -61,15 +61,15 @@ namespace SimHub.Plugins.DataPlugins.Telemetry
         /// </summary>
         public int NewRecord(GameReaderCommon.GameData data)
         {
-            var a = CurrentIndex;
-            Index[a] = new RecordIndex()
+            var index = CurrentIndex;
+            Index[index] = new RecordIndex()
             {
                 LapTime = data.NewData.CurrentLapTime,
                 RecordTime = DateTime.Now,
                 VideoTimeStamp = screenShotWriter.CurrentTimeStamp
             };
             CurrentIndex++;
-            return a;
+            return index;
         }
 
         object scLock = new object();

@@ -48,12 +48,12 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Device
             // The base call rebuilds the adapter settings first, so the box fields set afterwards
             // are not overwritten by it.
             base.SetSettings(settings, isDefault);
-            var o = settings?.ToObject<Dictionary<string, JToken>>();
+            var entries = settings?.ToObject<Dictionary<string, JToken>>();
             // A missing key or null settings gives 0, and FanCombo falls back to its default
             // value.
-            var pid = o?.GetValueOrDefault("Pid")?.ToObject<int>() ?? 0;
-            var vid = o?.GetValueOrDefault("Vid")?.ToObject<int>() ?? 0;
-            var fanCombo = o?.GetValueOrDefault("FanCombo")?.ToObject<FanCombo>() ?? default(FanCombo);
+            var pid = entries?.GetValueOrDefault("Pid")?.ToObject<int>() ?? 0;
+            var vid = entries?.GetValueOrDefault("Vid")?.ToObject<int>() ?? 0;
+            var fanCombo = entries?.GetValueOrDefault("FanCombo")?.ToObject<FanCombo>() ?? default(FanCombo);
             Output.FanCombo = fanCombo;
             Output.Pid = pid;
             Output.Vid = vid;

@@ -121,22 +121,22 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind.Device
 
         public override void SetSettings(JToken settings, bool isDefault)
         {
-            var o = settings?.ToObject<Dictionary<string, JToken>>();
+            var entries = settings?.ToObject<Dictionary<string, JToken>>();
             // A missing or null WindSettings section falls back to fresh defaults instead of
             // keeping the old values.
-            WindBaseAdapter.Settings = o?.GetValueOrDefault("WindSettings")?.ToObject<WindSettingsBase>() ?? new WindSettingsBase();
+            WindBaseAdapter.Settings = entries?.GetValueOrDefault("WindSettings")?.ToObject<WindSettingsBase>() ?? new WindSettingsBase();
             WindBaseAdapter.InitSettings();
             WindBaseAdapter.Init(PluginManager.Instance);
             SetVisibleChannels(WindBaseAdapter.Settings);
 
-            var jOutputSettings = o?.GetValueOrDefault("OutputSettings");
+            var jOutputSettings = entries?.GetValueOrDefault("OutputSettings");
             if (jOutputSettings != null)
             {
                 // Populate copies into the existing objects, so fields missing from the JSON keep
                 // their current values.
                 jOutputSettings.Populate(WindBaseAdapter.OutputSettings);
             }
-            var jControlSettings = o?.GetValueOrDefault("ControlsSettings");
+            var jControlSettings = entries?.GetValueOrDefault("ControlsSettings");
             if (jControlSettings != null)
             {
                 jControlSettings.Populate(WindBaseAdapter.ControlSettings);

@@ -49,9 +49,9 @@ namespace SimHub.Plugins.DataPlugins.Telemetry.Utilities
                 return concrete;
             }
             // Throws if TypeName is missing or names no registered class.
-            var obj = Activator.CreateInstance(ActionTypes[jObject["TypeName"].Value<string>()].ActionType);
-            serializer.Populate(jObject.CreateReader(), obj);
-            return obj;
+            var metric = Activator.CreateInstance(ActionTypes[jObject["TypeName"].Value<string>()].ActionType);
+            serializer.Populate(jObject.CreateReader(), metric);
+            return metric;
         }
 
         /// <summary>
