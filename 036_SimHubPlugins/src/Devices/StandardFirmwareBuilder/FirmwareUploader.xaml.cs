@@ -73,7 +73,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder
         /// Opens the port, runs the callback and always closes it; an open failure or callback
         /// exception shows a message box and returns false.
         /// </summary>
-        private bool WithSerialPort(string portName, Func<SHSerialPort, bool> a)
+        private bool WithSerialPort(string portName, Func<SHSerialPort, bool> action)
         {
             SHSerialPort serialPort = null;
             try
@@ -97,7 +97,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder
 
             try
             {
-                return a(serialPort);
+                return action(serialPort);
             }
             catch
             {

@@ -58,7 +58,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder.Diagnostic
         /// callback, and always closes the port afterwards. Both an open failure and a callback
         /// exception end in a message box.
         /// </summary>
-        public static bool WithSerialPort(string portName, Func<SHSerialPort, bool> a)
+        public static bool WithSerialPort(string portName, Func<SHSerialPort, bool> action)
         {
             SHSerialPort port = null;
             try
@@ -81,7 +81,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder.Diagnostic
                     return true;
                 }
 
-                return a(port);
+                return action(port);
             }
             catch
             {
