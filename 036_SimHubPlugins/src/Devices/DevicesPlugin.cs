@@ -697,8 +697,8 @@ namespace SimHub.Plugins.Devices
             {
                 if (desc is Registry.DescriptorBuilder.IDescriptorBasedDevice customDesc && customDesc.IsSameDescriptorContentGuid(deviceId))
                 {
-                    var desce2 = customDesc.GetDescriptorContent();
-                    await desce2.InstantiateDevice(ui);
+                    var descriptorContent = customDesc.GetDescriptorContent();
+                    await descriptorContent.InstantiateDevice(ui);
                 }
             }
         }

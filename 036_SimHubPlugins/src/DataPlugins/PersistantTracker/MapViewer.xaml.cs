@@ -59,17 +59,17 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
             // list here.
             var aggregatedData = DataRecord.Aggregate(records, 1, 3, 1000, 50);
 
-            var bitmap2 = Render(aggregatedData.Result);
+            var aggregatedBitmap = Render(aggregatedData.Result);
             using (var bitmapStream = new FileStream(dir + @"\aggregated.png", FileMode.Create))
             {
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(bitmap2));
+                encoder.Frames.Add(BitmapFrame.Create(aggregatedBitmap));
 
                 encoder.Save(bitmapStream);
                 bitmapStream.Close();
             }
-            var bitmap3 = Render(fileName.FromJsonGZipFile<DataRecord>());
-            this.img.Source = bitmap3;
+            var recordBitmap = Render(fileName.FromJsonGZipFile<DataRecord>());
+            this.img.Source = recordBitmap;
         }
         private static BitmapSource Render(DataRecordBase record)
         {

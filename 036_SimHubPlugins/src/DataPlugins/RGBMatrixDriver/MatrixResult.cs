@@ -96,13 +96,13 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver
         {
             int width = MatrixContainerBase.GetDeviceColumns(deviceKind);
             int height = MatrixContainerBase.GetDeviceRows(deviceKind);
-            var ar = new Color[width * height];
+            var colors = new Color[width * height];
 
             for (int y = 0; y < height; ++y)
                 for (int x = 0; x < width; ++x)
-                    ar[y * width + x] = this.Brightness(Alphablend(Color.Black, this[x, y]), brightness);
+                    colors[y * width + x] = this.Brightness(Alphablend(Color.Black, this[x, y]), brightness);
 
-            return ar;
+            return colors;
         }
 
         internal void ChangeBrightness(double brightness)

@@ -88,16 +88,16 @@ nameof(Settings), typeof(DevicesPluginSettings), typeof(DeviceHeader), new Prope
             {
                 return;
             }
-            SHParseDisplayName(Path.Combine(folderPath, file), IntPtr.Zero, out IntPtr f, 0, out uint _);
+            SHParseDisplayName(Path.Combine(folderPath, file), IntPtr.Zero, out IntPtr fileItem, 0, out uint _);
             // Falls back to selecting the folder so the array passed to the shell is never empty.
-            IntPtr[] f2 = (f != IntPtr.Zero) ? (new IntPtr[] { f }) : (new IntPtr[] { folder });
-            SHOpenFolderAndSelectItems(folder, (uint)f2.Length, f2, 0);
+            IntPtr[] selection = (fileItem != IntPtr.Zero) ? (new IntPtr[] { fileItem }) : (new IntPtr[] { folder });
+            SHOpenFolderAndSelectItems(folder, (uint)selection.Length, selection, 0);
             // Both PIDLs are allocated by the shell and must be released with the COM task
             // allocator, the file one only when it was obtained.
             Marshal.FreeCoTaskMem(folder);
-            if (f != IntPtr.Zero)
+            if (fileItem != IntPtr.Zero)
             {
-                Marshal.FreeCoTaskMem(f);
+                Marshal.FreeCoTaskMem(fileItem);
             }
         }
 
