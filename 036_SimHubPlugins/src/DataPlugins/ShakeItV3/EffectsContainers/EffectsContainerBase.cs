@@ -218,9 +218,9 @@ public abstract class EffectsContainerBase : EditableBase , IPlacementProvider, 
     /// <summary>
     /// Load the default settings of the selected platform.
     /// </summary>
-    public void LoadDefaultPlatformSettings(ShakeItProfile shakeItProfile, ShakeItSettings skakeItSettings)
+    public void LoadDefaultPlatformSettings(ShakeItProfile shakeItProfile, ShakeItSettings shakeItSettings)
     {
-        skakeItSettings?.LoadDefaultPlatformSettings(this, shakeItProfile);
+        shakeItSettings?.LoadDefaultPlatformSettings(this, shakeItProfile);
     }
 
     /// <summary>
