@@ -95,9 +95,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
       {
         allowed = false;
         if (this.UseBrakeFilter)
-          allowed = allowed || (double) data.NewData.Brake > (double) this.BrakeFilter || !caps.Brake;
+          allowed = allowed || data.NewData.Brake > (double) this.BrakeFilter || !caps.Brake;
         if (this.UseThrottleFilter)
-          allowed = allowed || (double) data.NewData.Throttle > (double) this.ThrottleFilter || !caps.Throttle;
+          allowed = allowed || data.NewData.Throttle > (double) this.ThrottleFilter || !caps.Throttle;
       }
       return allowed;
     }
