@@ -456,14 +456,14 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
                 // Distance accumulates from the first point, so each entry holds the path length
                 // up to itself.
                 distance += PersistantTrackerHelpers.Distance(previous.Point.Value, item.Value);
-                var val = new TreeEntry { Point = item, PreviousEntry = previous, Distance = distance };
+                var entry = new TreeEntry { Point = item, PreviousEntry = previous, Distance = distance };
                 if (previous != null)
                 {
-                    previous.NextEntry = val;
+                    previous.NextEntry = entry;
                 }
-                tree.Add(item.Value, val);
+                tree.Add(item.Value, entry);
                 i++;
-                previous = val;
+                previous = entry;
             }
             previous.NextEntry = new TreeEntry
             {

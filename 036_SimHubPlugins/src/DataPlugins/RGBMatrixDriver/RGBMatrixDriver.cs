@@ -422,20 +422,20 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver
 
         public double IncrementBrightness()
         {
-            var val = Settings.CurrentProfile.EffectiveGlobalBrightnessPreset.BrightnessPercent;
+            var brightness = Settings.CurrentProfile.EffectiveGlobalBrightnessPreset.BrightnessPercent;
             // Brightness stays in the range 4 to 100 percent, so repeated decrements stop at 4 and
             // never turn the panel fully off.
-            val = MathExtensions.Clamp(val + 1, 4, 100);
-            Settings.CurrentProfile.EffectiveGlobalBrightnessPreset.BrightnessPercent = val;
-            return val;
+            brightness = MathExtensions.Clamp(brightness + 1, 4, 100);
+            Settings.CurrentProfile.EffectiveGlobalBrightnessPreset.BrightnessPercent = brightness;
+            return brightness;
         }
 
         public double DecrementBrightness()
         {
-            var val = Settings.CurrentProfile.EffectiveGlobalBrightnessPreset.BrightnessPercent;
-            val = MathExtensions.Clamp(val - 1, 4, 100);
-            Settings.CurrentProfile.EffectiveGlobalBrightnessPreset.BrightnessPercent = val;
-            return val;
+            var brightness = Settings.CurrentProfile.EffectiveGlobalBrightnessPreset.BrightnessPercent;
+            brightness = MathExtensions.Clamp(brightness - 1, 4, 100);
+            Settings.CurrentProfile.EffectiveGlobalBrightnessPreset.BrightnessPercent = brightness;
+            return brightness;
         }
 
         SHMetroWindow oldwindow;

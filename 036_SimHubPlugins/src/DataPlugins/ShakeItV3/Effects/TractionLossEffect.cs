@@ -36,17 +36,17 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 
                     // Forward speed is floored at 0.1 to avoid dividing by zero; reversing also
                     // uses 0.1, which inflates the ratio.
-                    var val = feedbackData.LocalVelocity.Lateral / Math.Max(0.1, feedbackData.LocalVelocity.Forward);
+                    var slipRatio = feedbackData.LocalVelocity.Lateral / Math.Max(0.1, feedbackData.LocalVelocity.Forward);
 
                     // The Left channel flips the sign so that each side reacts only to slip toward
                     // it once negatives are clamped.
                     if(this.Placement == FFBPlacement.Left)
-                        val = -val;
+                        slipRatio = -slipRatio;
 
-                    AddOrUpdateMetric(this.Placement, "ratio", val.ToString("0.0000"));
+                    AddOrUpdateMetric(this.Placement, "ratio", slipRatio.ToString("0.0000"));
                     // Ground speed is mapped over 0 to 5, so slip fades in during the first few
                     // units of speed.
-                    return Math.Max(0, val) * feedbackData.GroundSpeed.GetValueOrDefault().Offset(0, 5);
+                    return Math.Max(0, slipRatio) * feedbackData.GroundSpeed.GetValueOrDefault().Offset(0, 5);
                     
                 }
             }
