@@ -118,7 +118,7 @@ namespace SimHub.Plugins.ExternalSims
             // value.
             this.GameSignature = Crc32.Compute(this.UniqueId.ToString());
             this.TelemetrySignature = Crc32.Compute(this.TelemetryDefinition.GetStringSignature());
-            this.PacketLength = ExternalSimTelemetryParser.GetExpectedPacketLenght(this);
+            this.PacketLength = ExternalSimTelemetryParser.GetExpectedPacketLength(this);
             // Raised last, so handlers see both signatures and the packet length already updated.
             this.OnDefinitionChanged?.Invoke(this, EventArgs.Empty);
         }

@@ -44,7 +44,7 @@ namespace SimHub.Plugins.ExternalSims.Parser
             }
         }
 
-        public static int GetExpectedPacketLenght(ExternalSimManifest manifest)
+        public static int GetExpectedPacketLength(ExternalSimManifest manifest)
         {
             return HeaderSize + manifest.TelemetryDefinition.Fields.Sum(f => f.ToFieldDescription().Length);
         }
