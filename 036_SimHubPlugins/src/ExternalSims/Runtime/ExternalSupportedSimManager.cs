@@ -14,7 +14,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
     {
         string tmpLogoPath;
         string[] processes;
-        private ExternalSimManifest lcg;
+        private ExternalSimManifest manifest;
 
         public ExternalSupportedSimManager(ExternalSimManifest manifest)
         {
@@ -79,11 +79,11 @@ namespace SimHub.Plugins.ExternalSims.Runtime
 
         public ExternalSimManifest Manifest
         {
-            get => lcg;
+            get => manifest;
             private set
             {
-                if (Equals(lcg, value)) return;
-                lcg = value;
+                if (Equals(manifest, value)) return;
+                manifest = value;
                 RaisePropertyChanged("AutomaticSwitchingAllowed");
                 RaisePropertyChanged("LogoPath");
                 RaisePropertyChanged("Manifest");
