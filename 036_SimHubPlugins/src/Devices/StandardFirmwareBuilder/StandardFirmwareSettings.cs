@@ -108,12 +108,12 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder
         {
             // Among button LEDs that share a LogicalIndex, only the first in collection order
             // keeps IsDefaultColor. This gives DEFAULT_BUTTONS_COLORS one entry per button.
-            foreach (var item in LedsUsage.Where(i => i.Role == StandardDriver.LedPostionRole.Button).GroupBy(i => i.LogicalIndex))
+            foreach (var buttonLeds in LedsUsage.Where(i => i.Role == StandardDriver.LedPostionRole.Button).GroupBy(i => i.LogicalIndex))
             {
-                item.First().IsDefaultColor = true;
-                foreach (var item2 in item.Skip(1))
+                buttonLeds.First().IsDefaultColor = true;
+                foreach (var led in buttonLeds.Skip(1))
                 {
-                    item2.IsDefaultColor = false;
+                    led.IsDefaultColor = false;
                 }
             }
 
