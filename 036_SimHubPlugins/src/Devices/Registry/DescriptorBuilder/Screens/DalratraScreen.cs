@@ -33,8 +33,8 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
                 if (modelIdentifier == value) return;
 
                 modelIdentifier = value;
-                // CurrentMLodelIdentifier depends on this value, so it is raised as well.
-                NotifyPropertyChanged(nameof(CurrentMLodelIdentifier));
+                // CurrentModelIdentifier depends on this value, so it is raised as well.
+                NotifyPropertyChanged(nameof(CurrentModelIdentifier));
                 NotifyPropertyChanged(nameof(ModelIdentifier));
             }
         }
@@ -47,7 +47,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
                 if (hasModelIdentifier == value) return;
 
                 hasModelIdentifier = value;
-                NotifyPropertyChanged(nameof(CurrentMLodelIdentifier));
+                NotifyPropertyChanged(nameof(CurrentModelIdentifier));
                 NotifyPropertyChanged(nameof(HasModelIdentifier));
             }
         }
@@ -79,7 +79,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         /// <summary>
         /// Identifier sent for detection; 0 whenever HasModelIdentifier is false.
         /// </summary>
-        private int CurrentMLodelIdentifier => HasModelIdentifier ? ModelIdentifier : 0;
+        private int CurrentModelIdentifier => HasModelIdentifier ? ModelIdentifier : 0;
 
         public List<int> GetIdentifiers()
         {
@@ -143,7 +143,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
             // Hub association is sent only for non-standalone detection. For example,
             // TiedWithUSBHub true with standalone true gives false.
             return ScreenUSBRequest.BrandedDalratra(
-                CurrentMLodelIdentifier,
+                CurrentModelIdentifier,
                 TiedWithUSBHub && !standalone,
                 standalone);
         }

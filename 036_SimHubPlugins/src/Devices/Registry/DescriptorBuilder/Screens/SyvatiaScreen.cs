@@ -28,12 +28,12 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
             get => modelIdentifier;
             set
             {
-                // CurrentMLodelIdentifier is derived from both ModelIdentifier and
+                // CurrentModelIdentifier is derived from both ModelIdentifier and
                 // HasModelIdentifier, so both setters also raise a change for it.
                 if (modelIdentifier == value) return;
 
                 modelIdentifier = value;
-                NotifyPropertyChanged(nameof(CurrentMLodelIdentifier));
+                NotifyPropertyChanged(nameof(CurrentModelIdentifier));
                 NotifyPropertyChanged(nameof(ModelIdentifier));
             }
         }
@@ -46,7 +46,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
                 if (hasModelIdentifier == value) return;
 
                 hasModelIdentifier = value;
-                NotifyPropertyChanged(nameof(CurrentMLodelIdentifier));
+                NotifyPropertyChanged(nameof(CurrentModelIdentifier));
                 NotifyPropertyChanged(nameof(HasModelIdentifier));
             }
         }
@@ -60,7 +60,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         /// so a stored identifier is ignored until the flag is set. For example, flag false with
         /// identifier 0x12 gives 0.
         /// </summary>
-        private int CurrentMLodelIdentifier => HasModelIdentifier ? ModelIdentifier : 0;
+        private int CurrentModelIdentifier => HasModelIdentifier ? ModelIdentifier : 0;
 
         /// <summary>
         /// Returns an empty list when the flag is off or the identifier is 0, and a single entry
@@ -97,7 +97,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         {
             // Hub association is dropped for standalone detection even when TiedWithUSBHub is set.
             return ScreenUSBRequest.BrandedSyvatia(
-                CurrentMLodelIdentifier,
+                CurrentModelIdentifier,
                 TiedWithUSBHub && !standalone,
                 standalone);
         }

@@ -26,7 +26,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
                 modelIdentifier = value;
                 // The computed identifier is raised first so listeners reading it see the new
                 // value before ModelIdentifier itself is announced.
-                NotifyPropertyChanged(nameof(CurrentMLodelIdentifier));
+                NotifyPropertyChanged(nameof(CurrentModelIdentifier));
                 NotifyPropertyChanged(nameof(ModelIdentifier));
             }
         }
@@ -53,7 +53,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
             {
                 if (hasModelIdentifier == value) return;
                 hasModelIdentifier = value;
-                NotifyPropertyChanged(nameof(CurrentMLodelIdentifier));
+                NotifyPropertyChanged(nameof(CurrentModelIdentifier));
                 NotifyPropertyChanged(nameof(HasModelIdentifier));
 
             }
@@ -63,7 +63,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         /// Effective identifier for detection: 0 whenever the flag is off, whatever ModelIdentifier
         /// holds.
         /// </summary>
-        private int CurrentMLodelIdentifier
+        private int CurrentModelIdentifier
         {
             get
             {
@@ -153,7 +153,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.Screens
         {
             // The hub link is only requested when not standalone; in standalone mode it is always
             // false even if TiedWithUSBHub is set.
-            return ScreenUSBRequest.BrandedUSBD480NX(CurrentMLodelIdentifier, !standalone && TiedWithUSBHub, standalone);
+            return ScreenUSBRequest.BrandedUSBD480NX(CurrentModelIdentifier, !standalone && TiedWithUSBHub, standalone);
         }
     }
 }
