@@ -338,13 +338,13 @@ namespace SimHub.Plugins.Devices
             // When an index file exists, each device is loaded from its own settings file and the
             // method returns early. The shared "Devices" settings below are read only when there
             // is no index.
-            var savegSettings = DeviceIndexInstance.GetIndexPath().FromJsonFileWithVersionning<DevicesSaveReference>();
+            var savedSettings = DeviceIndexInstance.GetIndexPath().FromJsonFileWithVersionning<DevicesSaveReference>();
 
-            if (savegSettings != null)
+            if (savedSettings != null)
             {
-                ForceIndentedSaving = savegSettings.ForceIndentedSaving;
+                ForceIndentedSaving = savedSettings.ForceIndentedSaving;
 
-                foreach (DeviceIndexInstance deviceId in savegSettings.Instances)
+                foreach (DeviceIndexInstance deviceId in savedSettings.Instances)
                 {
                     try
                     {

@@ -35,7 +35,7 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
         /// Does nothing when the opponent list is null, so the Ahead and Behind slots keep whatever
         /// values they held from the previous update.
         /// </summary>
-        public static void ComputeRelative(GameData data, PersistantTrackerPluginAttachedData adata)
+        public static void ComputeRelative(GameData data, PersistantTrackerPluginAttachedData attachedData)
         {
             if (data.NewData.Opponents != null)
             {
@@ -43,10 +43,10 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
                 // fills slot 00 of each side with the first opponent in that order.
                 FillRelative(
                     data.NewData.OpponentsAheadOnTrack.OrderBy((i) => { return -i.RelativeDistanceToPlayer; }).ToList(),
-                    adata.Ahead);
+                    attachedData.Ahead);
                 FillRelative(
                     data.NewData.OpponentsBehindOnTrack.OrderBy((i) => { return i.RelativeDistanceToPlayer; }).ToList(),
-                    adata.Behind);
+                    attachedData.Behind);
             }
         }
 

@@ -533,22 +533,22 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3
                 .Where(t => t.IsSubclassOf(typeof(EffectsContainerBase)) && !t.IsAbstract && t.GetCustomAttributes(typeof(ShakeItContainerMetadataAttribute), false).Length > 0)
                 .Select(i =>
                 {
-                    var metadaAttribute = i.GetCustomAttributes(typeof(ShakeItContainerMetadataAttribute), false)
+                    var metadataAttribute = i.GetCustomAttributes(typeof(ShakeItContainerMetadataAttribute), false)
                         .Cast<ShakeItContainerMetadataAttribute>().First();
                     return new EffectFactory
                     {
                         ContainerType = i,
-                        Description = metadaAttribute.GetTranlatableDescription(i),
-                        Group = metadaAttribute.GetTranlatableGroup(i),
-                        EffectOrder = metadaAttribute.EffectOrder,
-                        Name = metadaAttribute.GetTranlatableName(i),
-                        Platform = metadaAttribute.EffectPlatform,
+                        Description = metadataAttribute.GetTranlatableDescription(i),
+                        Group = metadataAttribute.GetTranlatableGroup(i),
+                        EffectOrder = metadataAttribute.EffectOrder,
+                        Name = metadataAttribute.GetTranlatableName(i),
+                        Platform = metadataAttribute.EffectPlatform,
                         Placements = (Activator.CreateInstance(i) as EffectsContainerBase).Effects
                             .Select(j => j.Placement),
-                        Hidden = metadaAttribute.Hidden,
+                        Hidden = metadataAttribute.Hidden,
                         IsGroup = typeof(GroupContainer).IsAssignableFrom(i),
                         IsConditionalGroup = typeof(GroupContainer).IsAssignableFrom(i) && typeof(GroupContainer) != i,
-                        DeviceTargetContainer = metadaAttribute.DeviceTargetContainer
+                        DeviceTargetContainer = metadataAttribute.DeviceTargetContainer
                     };
                 })
                 .Where(i => !i.Hidden)

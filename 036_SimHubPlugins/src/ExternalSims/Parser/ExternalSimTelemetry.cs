@@ -21,7 +21,7 @@ namespace SimHub.Plugins.ExternalSims.Parser
 
         public Dictionary<string, IField> CustomFields { get; } = new Dictionary<string, IField>(System.StringComparer.Ordinal);
 
-        public T GetValueOrDefault<T>(StandardFieldType field, T defautValue = default(T))
+        public T GetValueOrDefault<T>(StandardFieldType field, T defaultValue = default(T))
         {
             if (Telemetry.TryGetValue(field, out var f))
             {
@@ -36,11 +36,11 @@ namespace SimHub.Plugins.ExternalSims.Parser
                 return typedField.TypedValue;
             }
 
-            return defautValue;
+            return defaultValue;
 
         }
 
-        public string GetStringOrDefault(StandardFieldType field, string defautValue = null)
+        public string GetStringOrDefault(StandardFieldType field, string defaultValue = null)
         {
             if (Telemetry.TryGetValue(field, out var f))
             {
@@ -48,13 +48,13 @@ namespace SimHub.Plugins.ExternalSims.Parser
                 {
                     var value = typedField.TypedValue;
                     // Empty or whitespace-only strings count as missing and return the default.
-                    return (string.IsNullOrWhiteSpace(value))? defautValue :value;
+                    return (string.IsNullOrWhiteSpace(value))? defaultValue :value;
                 }
 
                 throw new InvalidCastException($"Field {field} is not of type string");
             }
 
-            return defautValue;
+            return defaultValue;
         }
 
         /// <summary>

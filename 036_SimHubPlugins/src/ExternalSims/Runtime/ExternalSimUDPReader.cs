@@ -16,7 +16,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
     public class ExternalSimUDPReader : UDPTelemetryReaderBase<ExternalSimTelemetry>
     {
         private DateTime lastAcceptedPacket;
-        private ulong lastAcceptedEmmiter = 0;
+        private ulong lastAcceptedEmitter = 0;
 
         public ExternalSimUDPReader(ExternalSimManifest manifest, int? port = null) : base(port ?? manifest.DefaultUDPPort)
         {
@@ -55,14 +55,14 @@ namespace SimHub.Plugins.ExternalSims.Runtime
             var id = res.Item2.EmitterInstanceId;
             // An id of 0 marks no emitter yet, so a sender using id 0 never holds the slot and the
             // next valid sender claims it.
-            if (lastAcceptedEmmiter == 0)
+            if (lastAcceptedEmitter == 0)
             {
-                lastAcceptedEmmiter = id;
+                lastAcceptedEmitter = id;
                 lastAcceptedPacket = now;
                 e.Accept = true;
                 return;
             }
-            if (id == lastAcceptedEmmiter)
+            if (id == lastAcceptedEmitter)
             {
                 lastAcceptedPacket = now;
                 e.Accept = true;
@@ -71,7 +71,7 @@ namespace SimHub.Plugins.ExternalSims.Runtime
             var delta = now - lastAcceptedPacket;
             if (delta.TotalSeconds > 1)
             {
-                lastAcceptedEmmiter = id;
+                lastAcceptedEmitter = id;
                 lastAcceptedPacket = now;
                 e.Accept = true;
                 return;

@@ -180,14 +180,14 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI
                 matrixModel.MatrixName = (pos + 1).ToString();
 
                 int deviceColumns = 8;
-                int deivceRows = 8;
+                int deviceRows = 8;
                 int deviceLeds = 64;
 
                 // The whole DeviceKind applies to every matrix, so all of them share one size; for
                 // example 8 columns by 8 rows gives 64 LEDs.
                 deviceColumns = MatrixContainerBase.GetDeviceColumns(previewEx.DeviceKind);
-                deivceRows = MatrixContainerBase.GetDeviceRows(previewEx.DeviceKind);
-                deviceLeds = deviceColumns * deivceRows;
+                deviceRows = MatrixContainerBase.GetDeviceRows(previewEx.DeviceKind);
+                deviceLeds = deviceColumns * deviceRows;
 
                 // Resize the LEDs to match the device configuration
                 while (matrixModel.Leds.Count < deviceLeds)
@@ -204,7 +204,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI
 
                 // LEDs are stored row-major: index = x + y * columns, so on an 8-column device
                 // x=3, y=2 is LED 19.
-                for (int yIndex = 0; yIndex < deivceRows; yIndex++)
+                for (int yIndex = 0; yIndex < deviceRows; yIndex++)
                 {
                     for (int xIndex = 0; xIndex < deviceColumns; xIndex++)
                     {
