@@ -42,7 +42,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base
 
         private void IncludeProfileGroupContainer_ParentChanged(object sender, EventArgs e)
         {
-            SuscribeForProfilesListChange();
+            SubscribeForProfilesListChange();
         }
 
         public override void UpdatePreview()
@@ -53,10 +53,10 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers.Base
 
         private void ParentProfile_SettingsChanged(object sender, EventArgs e)
         {
-            SuscribeForProfilesListChange();
+            SubscribeForProfilesListChange();
         }
 
-        private void SuscribeForProfilesListChange()
+        private void SubscribeForProfilesListChange()
         {
             // Subscribes only once the owner profile and its settings exist; each call adds
             // another handler.
