@@ -14,30 +14,30 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.Utilities
     {
         public Color StartColor { get; private set; }
         public Color EndColor { get; private set; }
-        public int Lenght { get; private set; }
+        public int Length { get; private set; }
         private GradientItem[] Gradient { get; set; }
 
-        public GradientItem[] GetGradient(Color startColor, Color endColor, int lenght)
+        public GradientItem[] GetGradient(Color startColor, Color endColor, int length)
         {
             // A first call always builds, because Gradient starts out null.
             if ((StartColor != startColor)
                 || (EndColor != endColor)
-                || (Lenght != lenght) || Gradient == null)
+                || (Length != length) || Gradient == null)
             {
                 // A length of zero gives an empty array. A negative length throws.
-                GradientItem[] gradient = new GradientItem[lenght];
-                for (int i = 0; i < lenght; i++)
+                GradientItem[] gradient = new GradientItem[length];
+                for (int i = 0; i < length; i++)
                 {
                     // Position runs from 0 for the first item to 1 for the last. For example, with
                     // length 5 the positions are 0, 0.25, 0.5, 0.75 and 1.
                     gradient[i] = new GradientItem(GetGradient(startColor,
                                                                endColor,
-                                                               0d.Offset(lenght - 1, i, true)));
+                                                               0d.Offset(length - 1, i, true)));
                 }
 
                 StartColor = startColor;
                 EndColor = endColor;
-                Lenght = lenght;
+                Length = length;
                 Gradient = gradient;
             }
             // The cached array is returned itself, so callers share it and should not modify it.
