@@ -102,8 +102,8 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.LedBehaviourEditors
         /// </summary>
         public void CheckValue()
         {
-            var rgbTabble = AvailableColors as List<System.Drawing.Color> ?? AvailableColors?.ToList();
-            if (rgbTabble == null || rgbTabble.Count == 0)
+            var rgbTable = AvailableColors as List<System.Drawing.Color> ?? AvailableColors?.ToList();
+            if (rgbTable == null || rgbTable.Count == 0)
             {
                 // Not a TM1638 theorically
                 return;
@@ -111,10 +111,10 @@ namespace SimHub.Plugins.DataPlugins.RGBDriverCommon.LedBehaviourEditors
             var currentColor = Color;
             //enforce custom colors to Table color if possible
             var currentArgb = currentColor.ToArgb();
-            var curIndex = rgbTabble.FindIndex(c => c.ToArgb() == currentArgb);
+            var curIndex = rgbTable.FindIndex(c => c.ToArgb() == currentArgb);
             if (curIndex >= 0)
             {
-                var sysColor = rgbTabble[curIndex];
+                var sysColor = rgbTable[curIndex];
                 if (!sysColor.Equals(currentColor))
                 {
                     // SetCurrentValue keeps the binding in place, and through the two-way binding

@@ -73,9 +73,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Calibration
         public static GamesCalibration FromFile()
         {
             var refBaseData = "ShakeIt\\ShakeItPrecalibration\\GameData.json".FromJsonFile<GamesCalibration>() ?? new GamesCalibration();
-            var refCustomdData = "ShakeIt\\ShakeItPrecalibration\\GameData_Custom.json".FromJsonFile<GamesCalibration>() ?? new GamesCalibration();
+            var refCustomData = "ShakeIt\\ShakeItPrecalibration\\GameData_Custom.json".FromJsonFile<GamesCalibration>() ?? new GamesCalibration();
             var refExternalData = "ShakeIt\\ShakeItPrecalibration\\GameData_External.json".FromJsonFile<GamesCalibration>() ?? new GamesCalibration();
-            refBaseData.Games.AddRange(refCustomdData.Games);
+            refBaseData.Games.AddRange(refCustomData.Games);
             refBaseData.Games.AddRange(refExternalData.Games);
             return refBaseData;
         }
@@ -90,12 +90,12 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Calibration
         {
             var refBaseData   = this.JsonCloneSimple();
             refBaseData.Games.RemoveAll(i => i.GameCodes.StartsWith("Custom_") || i.GameCodes.StartsWith("External_"));
-            var refCustomdData  = this.JsonCloneSimple();
-            refCustomdData.Games.RemoveAll(i => !i.GameCodes.StartsWith("Custom_"  ));
+            var refCustomData  = this.JsonCloneSimple();
+            refCustomData.Games.RemoveAll(i => !i.GameCodes.StartsWith("Custom_"  ));
             var refExternalData = this.JsonCloneSimple();
             refExternalData.Games.RemoveAll(i => !i.GameCodes.StartsWith("External_"));
             refBaseData   .ToJsonFile("ShakeIt\\ShakeItPrecalibration\\GameData.json"        );
-            refCustomdData  .ToJsonFile("ShakeIt\\ShakeItPrecalibration\\GameData_Custom.json" );
+            refCustomData  .ToJsonFile("ShakeIt\\ShakeItPrecalibration\\GameData_Custom.json" );
             refExternalData .ToJsonFile("ShakeIt\\ShakeItPrecalibration\\GameData_External.json");
 
         }

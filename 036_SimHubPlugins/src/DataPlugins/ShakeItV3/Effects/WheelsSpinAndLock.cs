@@ -27,7 +27,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
         /// Each average keeps at most 500 samples within 20 seconds; Idle clears these three.
         /// </summary>
         TimeMovingAverage movingAverage = new() { MaxSamples = 500, MaxTimeMs = 20000 };
-        TimeMovingAverage fontWSMovingAverage = new() { MaxSamples = 500, MaxTimeMs = 20000 };
+        TimeMovingAverage frontWSMovingAverage = new() { MaxSamples = 500, MaxTimeMs = 20000 };
         TimeMovingAverage rearWSMovingAverage = new() { MaxSamples = 500, MaxTimeMs = 20000 };
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
         private double FromWheelSpeed(CalibratedFeedbackData calibratedFeedback, FeedbackData fb)
         {
             // Old samples are dropped before new ones are added and read.
-            fontWSMovingAverage.CheckLimits();
+            frontWSMovingAverage.CheckLimits();
             rearWSMovingAverage.CheckLimits();
 
             double calc = 0;
@@ -97,7 +97,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
                 if (fb.Brake <= .1 && fb.OrientationYawChangePerSecond < 1)
                 {
                     if (frontAlgo < 0.5)
-                        fontWSMovingAverage.Enqueue(frontAlgo);
+                        frontWSMovingAverage.Enqueue(frontAlgo);
 
                     if (rearAlgo < 0.5)
                         rearWSMovingAverage.Enqueue(rearAlgo);
@@ -105,12 +105,12 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 
                 AddOrUpdateMetric(Placement, "Ratio front", frontAlgo.ToString("0.00"));
                 AddOrUpdateMetric(Placement, "Ratio rear", rearAlgo.ToString("0.00"));
-                AddOrUpdateMetric(Placement, "Ratio average front", fontWSMovingAverage.CurrentAverage.ToString("0.00"));
+                AddOrUpdateMetric(Placement, "Ratio average front", frontWSMovingAverage.CurrentAverage.ToString("0.00"));
                 AddOrUpdateMetric(Placement, "Ratio average rear", rearWSMovingAverage.CurrentAverage.ToString("0.00"));
 
                 // The learned normal slip plus 10 percent becomes the threshold, never below 0.05
                 // and only after more than 10 samples.
-                double replayFrontTruncate = Precision.Round(Math.Max(0.05, fontWSMovingAverage.Count > 10 ? fontWSMovingAverage.CurrentAverage * 1.1 : 0), 2);
+                double replayFrontTruncate = Precision.Round(Math.Max(0.05, frontWSMovingAverage.Count > 10 ? frontWSMovingAverage.CurrentAverage * 1.1 : 0), 2);
                 double replayRearTruncate = Precision.Round(Math.Max(0.05, rearWSMovingAverage.Count > 10 ? rearWSMovingAverage.CurrentAverage * 1.1 : 0), 2);
 
                 AddOrUpdateMetric(Placement, "Truncate front", replayFrontTruncate.ToString("0.00"));
@@ -129,7 +129,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
                 calc = Math.Max(currentValueFront, currentValueRear);
             }
             AddOrUpdateMetric(Placement, "OrientationYawChangePerSecond", fb.OrientationYawChangePerSecond.ToString("0.000"));
-            AddOrUpdateMetric(Placement, "Current front samples size", fontWSMovingAverage.Count.ToString("0"));
+            AddOrUpdateMetric(Placement, "Current front samples size", frontWSMovingAverage.Count.ToString("0"));
             AddOrUpdateMetric(Placement, "Current rear samples size", rearWSMovingAverage.Count.ToString("0"));
 
             // A stopped wheel means a lock, strongest at zero ground speed and fading out by 5.
@@ -268,7 +268,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
             // Idle drops learned baselines so a new car or session learns from scratch; the
             // per-gear averages are kept.
             movingAverage.Clear();
-            fontWSMovingAverage.Clear();
+            frontWSMovingAverage.Clear();
             rearWSMovingAverage.Clear();
         }
     }

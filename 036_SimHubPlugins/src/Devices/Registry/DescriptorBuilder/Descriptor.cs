@@ -806,7 +806,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS
                 item.RepeatCountChanged -= Button_RepeatCountChanged;
                 item.RepeatCountChanged += Button_RepeatCountChanged;
             }
-            UpdateRepetions();
+            UpdateRepetitions();
         }
 
         /// <summary>
@@ -814,7 +814,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS
         /// </summary>
         private void Button_RepeatCountChanged(object sender, EventArgs e)
         {
-            UpdateRepetions();
+            UpdateRepetitions();
         }
 
         /// <summary>
@@ -822,7 +822,7 @@ namespace SimHub.Plugins.Devices.Registry.DescriptorBuilder.LEDS
         /// the list; for example count 3 at index 2 links indexes 3 and 4 at positions 1 and 2, and
         /// the scan resumes at 5.
         /// </summary>
-        private void UpdateRepetions()
+        private void UpdateRepetitions()
         {
             for (var physicalIndex = 0; physicalIndex < Items.Count; physicalIndex++)
             {

@@ -79,7 +79,7 @@ public class PhysicalMappings : DescriptorItem
             mapping.ShowZeroBasedPhysicalIndices = this.ShowZeroBasedPhysicalIndices;
         }
 
-        this.UpdateRepetions();
+        this.UpdateRepetitions();
     }
 
     public bool ShowZeroBasedPhysicalIndices
@@ -124,14 +124,14 @@ public class PhysicalMappings : DescriptorItem
         }
     }
 
-    private void Button_RepeatCountChanged(object sender, EventArgs e) => this.UpdateRepetions();
+    private void Button_RepeatCountChanged(object sender, EventArgs e) => this.UpdateRepetitions();
 
     /// <summary>
     /// Rebuilds repeat links from scratch: an item with RepeatCount n becomes the source for the
     /// next n - 1 items, which are then skipped as sources themselves. For example, RepeatCount 3
     /// at index 2 links indices 3 and 4 with positions 1 and 2, and the scan resumes at index 5.
     /// </summary>
-    private void UpdateRepetions()
+    private void UpdateRepetitions()
     {
         for (var I = 0; I < this.Items.Count; I++)
         {
