@@ -24,7 +24,7 @@ namespace SimHub.Plugins.DataPlugins.SystemInfo
         private bool _IsConnected;
         private System.Collections.Generic.Dictionary<string, object> Values;
         private Timer timer;
-        private Task t;
+        private Task pollTask;
         private HWiNFOSharedMemory provider;
 
         private HWiNFO data;
@@ -84,9 +84,9 @@ namespace SimHub.Plugins.DataPlugins.SystemInfo
             // System.Timers.Timer raises Elapsed on a thread-pool thread every 500 ms. A new poll
             // starts only when none exists or the last one has finished, so a slow poll makes
             // ticks skip instead of stacking up.
-            if (t == null || t.IsCompleted || t.IsFaulted)
+            if (pollTask == null || pollTask.IsCompleted || pollTask.IsFaulted)
             {
-                t = new Task(() =>
+                pollTask = new Task(() =>
                 {
                     try
                     {
@@ -96,10 +96,10 @@ namespace SimHub.Plugins.DataPlugins.SystemInfo
                     {
                         // Clearing the field when the poll ends lets the next tick start a fresh
                         // task.
-                        t = null;
+                        pollTask = null;
                     }
                 });
-                t.Start();
+                pollTask.Start();
             }
 
         }

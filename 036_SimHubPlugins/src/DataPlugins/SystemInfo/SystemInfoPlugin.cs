@@ -140,9 +140,9 @@ namespace SimHub.Plugins.DataPlugins.SystemInfo
 
             // At most one poll task is outstanding from the timer. PollSensorsData also uses a
             // lock as a second guard.
-            if (t == null)
+            if (pollTask == null)
             {
-                t = new Task(() =>
+                pollTask = new Task(() =>
                 {
                     try
                     {
@@ -150,15 +150,15 @@ namespace SimHub.Plugins.DataPlugins.SystemInfo
                     }
                     finally
                     {
-                        t = null;
+                        pollTask = null;
                     }
 
                 });
-                t.Start();
+                pollTask.Start();
             }
         }
 
-        private Task t = null;
+        private Task pollTask = null;
         private DateTime lastDrivePoll = DateTime.UtcNow;
         private int memoryLoadFailures = 0;
 
