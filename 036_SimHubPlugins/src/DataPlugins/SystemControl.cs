@@ -14,7 +14,7 @@ namespace SimHub.Plugins.DataPlugins
         [DllImport("user32.dll", EntryPoint = "keybd_event")]
         private static extern void keybd_event(byte virtualKey, byte scanCode, uint flags, IntPtr extraInfo);
 
-        const int KEYEVENTF_EXTENTEDKEY = 1;
+        const int KEYEVENTF_EXTENDEDKEY = 1;
         /// <summary>
         /// Zero adds no key-up flag, so each call sends only a key-down event for the media key.
         /// </summary>
@@ -36,17 +36,17 @@ namespace SimHub.Plugins.DataPlugins
 
         public static void Media_PlayPause()
         {
-            keybd_event(VK_MEDIA_PLAY_PAUSE, 0, KEYEVENTF_EXTENTEDKEY, IntPtr.Zero);
+            keybd_event(VK_MEDIA_PLAY_PAUSE, 0, KEYEVENTF_EXTENDEDKEY, IntPtr.Zero);
         }
 
         public static void Media_Prev()
         {
-            keybd_event(VK_MEDIA_PREV_TRACK, 0, KEYEVENTF_EXTENTEDKEY, IntPtr.Zero);
+            keybd_event(VK_MEDIA_PREV_TRACK, 0, KEYEVENTF_EXTENDEDKEY, IntPtr.Zero);
         }
 
         public static void Media_Next()
         {
-            keybd_event(VK_MEDIA_NEXT_TRACK, 0, KEYEVENTF_EXTENTEDKEY, IntPtr.Zero);
+            keybd_event(VK_MEDIA_NEXT_TRACK, 0, KEYEVENTF_EXTENDEDKEY, IntPtr.Zero);
         }
 
         /// <summary>
