@@ -8,15 +8,15 @@ namespace SimHub.Plugins.Motion.Core.Models
         /// The plugin sets these every tick, so any change raises an event. Pitch arrives
         /// sign-flipped.
         /// </summary>
-        public double Yaw { get => StrongReferenceYaw; set => SetField(ref StrongReferenceYaw, value, new PropertyChangedEventArgs("Yaw")); }
-        public double Pitch { get => StrongReferencePitch; set => SetField(ref StrongReferencePitch, value, new PropertyChangedEventArgs("Pitch")); }
-        public double Roll { get => StrongReferenceRoll; set => SetField(ref StrongReferenceRoll, value, new PropertyChangedEventArgs("Roll")); }
-        public bool GameRunning { get => StrongReferenceGameRunning; set => SetField(ref StrongReferenceGameRunning, value, new PropertyChangedEventArgs("GameRunning")); }
+        public double Yaw { get => yaw; set => SetField(ref yaw, value, new PropertyChangedEventArgs("Yaw")); }
+        public double Pitch { get => pitch; set => SetField(ref pitch, value, new PropertyChangedEventArgs("Pitch")); }
+        public double Roll { get => roll; set => SetField(ref roll, value, new PropertyChangedEventArgs("Roll")); }
+        public bool GameRunning { get => gameRunning; set => SetField(ref gameRunning, value, new PropertyChangedEventArgs("GameRunning")); }
 
-        private double StrongReferenceYaw;
-        private double StrongReferencePitch;
-        private double StrongReferenceRoll;
-        private bool StrongReferenceGameRunning;
+        private double yaw;
+        private double pitch;
+        private double roll;
+        private bool gameRunning;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
