@@ -230,8 +230,7 @@ namespace SimHub.Plugins.AudioControl
             double minDB = -90;
             if (intensityDB < minDB) intensityDB = minDB;
             double percent = intensityDB / minDB;
-            double res = percent;
-            return res;
+            return percent;
         }
 
         private void OnDataAvailable(object sender, WaveInEventArgs e)
