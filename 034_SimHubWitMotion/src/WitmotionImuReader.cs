@@ -171,7 +171,7 @@ namespace SimHub.WitMotion
                                 Log?.Invoke(this, "Sensor initialized successfully.");
                                 // The error handler is attached only after success; on a serial
                                 // error it closes the port, and Initialized then reports false.
-                                _serialPort.ErrorReceived += _serialPort_ErrorReceived;
+                                _serialPort.ErrorReceived += SerialPort_ErrorReceived;
                                 return true;
                             }
 
@@ -195,7 +195,7 @@ namespace SimHub.WitMotion
             }
         }
 
-        private void _serialPort_ErrorReceived(object sender, SHSerialErrorReceivedEventArgs e)
+        private void SerialPort_ErrorReceived(object sender, SHSerialErrorReceivedEventArgs e)
         {
             _serialPort?.Close();
         }
@@ -678,11 +678,11 @@ namespace SimHub.WitMotion
             var errorDeg = NormalizeAngle(yaw - _estimatedYawCorrection - expectedYawDeg);
 
             var maxDegPerSec = 0.25f;
-            var adjusmentRate = maxDegPerSec * adjustmentTrust;
+            var adjustmentRate = maxDegPerSec * adjustmentTrust;
 
             // Step size is capped at ±0.25 deg/s times trust; e.g. trust 1, error 0.5 deg, dt 0.01
             // s gives min(0.25, 0.125) * 0.01 = 0.00125 deg.
-            var correctionStep = Math.Max(Math.Min(adjusmentRate, (errorDeg * adjusmentRate)), -adjusmentRate) * dtSeconds;
+            var correctionStep = Math.Max(Math.Min(adjustmentRate, (errorDeg * adjustmentRate)), -adjustmentRate) * dtSeconds;
 
             _estimatedYawCorrection += correctionStep; // adjust toward target yaw
         }
