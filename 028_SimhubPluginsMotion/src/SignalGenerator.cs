@@ -23,9 +23,7 @@ class SignalGenerator
         // Base frequency is 25 plus 20 times the offset of max, then scaled by the random factor.
         lfo.Frequency = (1d.Offset(0, max) * 20 + 25) * offsetValue;
 
-        var val = lfo.Sample();
-
-        return val;
+        return lfo.Sample();
 
 
 

@@ -528,8 +528,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation
                 var outTranslation = Matrix3D.Identity;
                 outTranslation.Translate(rotatedTranslation);
                 rollPitchYawMatrix.Append(outTranslation);
-                MatrixTransform3D a = new MatrixTransform3D(rollPitchYawMatrix);
-                return a;
+                return new MatrixTransform3D(rollPitchYawMatrix);
             }
 
             else
@@ -547,8 +546,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation
                 refTransform.Children.Add(inverseRotate);
                 refTransform.Children.Add(inverseTranslate);
 
-                MatrixTransform3D b = new MatrixTransform3D(refTransform.Value);
-                return b;
+                return new MatrixTransform3D(refTransform.Value);
             }
 
 
