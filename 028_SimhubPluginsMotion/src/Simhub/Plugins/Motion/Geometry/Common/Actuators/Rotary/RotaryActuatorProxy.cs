@@ -18,8 +18,8 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators.Rotary
         /// </summary>
         public Vector3 GetPlatformAttachmentLocal()
         {
-            var a = rotaryActuatorConfig.TopLinkConfig.FloorProjection;
-            return new Vector3((float)a.X, (float)a.Y, (float)a.Z);
+            var floorProjection = rotaryActuatorConfig.TopLinkConfig.FloorProjection;
+            return new Vector3((float)floorProjection.X, (float)floorProjection.Y, (float)floorProjection.Z);
         }
 
         public float GetRodLength()
@@ -32,11 +32,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators.Rotary
         /// </summary>
         public Vector3 GetRodTipWorld(float inputPercent)
         {
-            var a = rotaryActuatorConfig.GetCrankExtremity(rotaryActuatorConfig.GetDefaultAngle(rotaryActuatorConfig.CrankRotationFromPercent(inputPercent)));
+            var crankTip = rotaryActuatorConfig.GetCrankExtremity(rotaryActuatorConfig.GetDefaultAngle(rotaryActuatorConfig.CrankRotationFromPercent(inputPercent)));
             // Z is made relative to the neutral platform height, e.g. a tip at 300 with neutral
             // 250 gives 50.
-            var avec3 = new Vector3((float)a.X, (float)a.Y, (float)(a.Z - rotaryActuatorConfig.TopLinkConfig.NeutralPlatformPosition.Z));
-            return avec3;
+            return new Vector3((float)crankTip.X, (float)crankTip.Y, (float)(crankTip.Z - rotaryActuatorConfig.TopLinkConfig.NeutralPlatformPosition.Z));
         }
     }
 }
