@@ -514,8 +514,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             if (!settings.EnableDynamicRangeCompression)
                 return bounds.Clone();
 
-            var result = Compute(currentValue, time, bounds); 
-            return result;
+            return Compute(currentValue, time, bounds);
         }
 
         public double Compute(IDynamicRangeCompressionSettings settings, double currentValue, ITimeData time, double maxInputRange)
@@ -523,12 +522,12 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             if (!settings.EnableDynamicRangeCompression)
                 return maxInputRange;
 
-            double a = maxInputRange, b = maxInputRange;
-            Compute(currentValue, time, ref a, ref b);
+            double maxInputRangePositive = maxInputRange, maxInputRangeNegative = maxInputRange;
+            Compute(currentValue, time, ref maxInputRangePositive, ref maxInputRangeNegative);
             // Kept only so UpdateUIDataInternal can show it. The EffectBounds overload does not
             // update it.
-            lastMaxInputRange = a;
-            return a;
+            lastMaxInputRange = maxInputRangePositive;
+            return maxInputRangePositive;
         }
 
         private EffectBounds Compute(double currentValue, ITimeData time, EffectBounds bounds)
