@@ -11,142 +11,142 @@ public class YawVRUtils
     /// </summary>
     public static int COMMAND_LENGTH_FOR_ID(byte id, YawDeviceType deviceType)
     {
-        int num = -2;
+        int length = -2;
         switch (id)
         {
             case 50:
-                num = 5;
+                length = 5;
                 break;
             case 52:
-                num = -1;
+                length = -1;
                 break;
             case 64:
-                num = 13;
+                length = 13;
                 break;
             case 80:
-                num = -1;
+                length = -1;
                 break;
             case 81:
-                num = 2;
+                length = 2;
                 break;
             case 82:
-                num = 2;
+                length = 2;
                 break;
             case 96:
-                num = 2;
+                length = 2;
                 break;
             case 97:
                 // Only YAW2 and YAW3 take 3 here; YAW1 and any other model get 2.
-                num = ((deviceType == YawDeviceType.YAW2 || deviceType == YawDeviceType.YAW3) ? 3 : 2);
+                length = ((deviceType == YawDeviceType.YAW2 || deviceType == YawDeviceType.YAW3) ? 3 : 2);
                 break;
             case 98:
-                num = 2;
+                length = 2;
                 break;
             case 99:
-                num = 5;
+                length = 5;
                 break;
             case 100:
-                num = 5;
+                length = 5;
                 break;
             case 112:
-                num = 5;
+                length = 5;
                 break;
             case 128:
-                num = 2;
+                length = 2;
                 break;
             case 161:
-                num = 1;
+                length = 1;
                 break;
             case 162:
-                num = 1;
+                length = 1;
                 break;
             case 163:
-                num = 1;
+                length = 1;
                 break;
             case 165:
-                num = -1;
+                length = -1;
                 break;
             case 210:
                 // Models other than YAW1, YAW2 and YAW3 keep -2 for this byte.
                 switch (deviceType)
                 {
                     case YawDeviceType.YAW1:
-                        num = 36;
+                        length = 36;
                         break;
                     case YawDeviceType.YAW2:
-                        num = 38;
+                        length = 38;
                         break;
                     case YawDeviceType.YAW3:
-                        num = 12;
+                        length = 12;
                         break;
                 }
                 break;
             case 212:
-                num = -1;
+                length = -1;
                 break;
             case 213:
-                num = 5;
+                length = 5;
                 break;
             case 215:
                 // Only YAW2 gets 18; every other model gets 17.
-                num = ((deviceType != YawDeviceType.YAW2) ? 17 : 18);
+                length = ((deviceType != YawDeviceType.YAW2) ? 17 : 18);
                 break;
             case 216:
-                num = -1;
+                length = -1;
                 break;
             case 217:
-                num = 5;
+                length = 5;
                 break;
             case 225:
-                num = 18;
+                length = 18;
                 break;
             case 226:
-                num = 2;
+                length = 2;
                 break;
             case 228:
-                num = 9;
+                length = 9;
                 break;
             case 229:
-                num = -1;
+                length = -1;
                 break;
             case 233:
-                num = 3;
+                length = 3;
                 break;
             case 234:
-                num = -3;
+                length = -3;
                 break;
             case 235:
                 // YAW1 and any other model keep -2 for this byte.
                 switch (deviceType)
                 {
                     case YawDeviceType.YAW2:
-                        num = -1;
+                        length = -1;
                         break;
                     case YawDeviceType.YAW3:
-                        num = 45;
+                        length = 45;
                         break;
                 }
                 break;
             case 243:
-                num = -1;
+                length = -1;
                 break;
             case 244:
-                num = 3;
+                length = 3;
                 break;
             case 248:
-                num = 10;
+                length = 10;
                 break;
             case 250:
-                num = 12;
+                length = 12;
                 break;
             case 251:
-                num = -1;
+                length = -1;
                 break;
             case 255:
-                num = 57;
+                length = 57;
                 break;
         }
-        return num;
+        return length;
     }
 
     /// <summary>
