@@ -84,10 +84,10 @@ namespace SimHub.Plugins.Motion.UI
         {
             // Switching Topmost off and on pushes the window above the others, then its own
             // setting is restored.
-            bool temp = this.Topmost;
+            bool wasTopmost = this.Topmost;
             this.Topmost = false;
             this.Topmost = true;
-            this.Topmost = temp;
+            this.Topmost = wasTopmost;
         }
 
         private void NavigateTo(IMotionEffect target)
