@@ -307,7 +307,7 @@ namespace SimHub.WitMotion
                 SendCriticalSettingPrechange();
                 // The sensor is sent the plain horizontal code for sticker-down; the flip is
                 // handled only in software through the sign changes in SerialPort_DataReceived.
-                SendCommand((byte)0x23, (byte)(mode == WitmotionMountMode.HorizontalStickerDown ? WitmotionMountMode.Horizontal : mode));
+                SendCommand(0x23, (byte)(mode == WitmotionMountMode.HorizontalStickerDown ? WitmotionMountMode.Horizontal : mode));
                 Log?.Invoke(this, $"Mounting mode set to {mode}");
                 SaveConfiguration();
             }
@@ -319,7 +319,7 @@ namespace SimHub.WitMotion
             {
                 Algorythm = algorythm;
                 SendCriticalSettingPrechange();
-                SendCommand((byte)0x24, (byte)algorythm);
+                SendCommand(0x24, (byte)algorythm);
                 Log?.Invoke(this, $"Algorythm mode set to {algorythm}");
                 SaveConfiguration();
             }

@@ -90,7 +90,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.Surge
         private double TruncateDisplacementsSpeed(SurgeAxisSettings currentSettings, double position, double timeDeltaSeconds, Action onLimitHit)
         {
             timeDeltaSeconds = (Math.Min(Math.Max(timeDeltaSeconds, 0.002), 0.010));
-            var maxDisplacementFilter = (double)(currentSettings.ActuatorsSpikeFilterMmPerSecond * timeDeltaSeconds);
+            var maxDisplacementFilter = currentSettings.ActuatorsSpikeFilterMmPerSecond * timeDeltaSeconds;
 
             var resultPosition = 0d;
 
