@@ -279,31 +279,31 @@ namespace SimHub.Plugins.Motion.Effects.Base
             // resolve to the override object or the default object in the same way as the parent.
             OverridePresetSettings = ParentEffect.OverridePresetSettings;
 
-            if (this.Settings is ISmoothingEffectSettings local && ParentEffect.SettingsBase is ISmoothingEffectSettings parent)
+            if (this.Settings is ISmoothingEffectSettings localSmoothing && ParentEffect.SettingsBase is ISmoothingEffectSettings parentSmoothing)
             {
-                local.Smoothing = parent.Smoothing;
+                localSmoothing.Smoothing = parentSmoothing.Smoothing;
             }
-            if (this.Settings is ISoftLimitSettings local1 && ParentEffect.SettingsBase is ISoftLimitSettings parent1)
+            if (this.Settings is ISoftLimitSettings localSoftLimit && ParentEffect.SettingsBase is ISoftLimitSettings parentSoftLimit)
             {
-                local1.CopySoftLimitSettings(parent1);
+                localSoftLimit.CopySoftLimitSettings(parentSoftLimit);
             }
             // Washout is copied through a JSON round trip and populated into the existing object,
             // so references others hold to local WashoutSettings stay valid.
-            if (this.Settings is IWashoutEffectSettings local2 && ParentEffect.SettingsBase is IWashoutEffectSettings parent2)
+            if (this.Settings is IWashoutEffectSettings localWashout && ParentEffect.SettingsBase is IWashoutEffectSettings parentWashout)
             {
-                JsonConvert.PopulateObject(parent2.WashoutSettings.ToJson(), local2.WashoutSettings);
+                JsonConvert.PopulateObject(parentWashout.WashoutSettings.ToJson(), localWashout.WashoutSettings);
             }
-            if (this.Settings is IDynamicRangeCompressionSettings local3 && ParentEffect.SettingsBase is IDynamicRangeCompressionSettings parent3)
+            if (this.Settings is IDynamicRangeCompressionSettings localCompression && ParentEffect.SettingsBase is IDynamicRangeCompressionSettings parentCompression)
             {
-                local3.CopySoftLimitSettings(parent3);
+                localCompression.CopySoftLimitSettings(parentCompression);
             }
-            if (this.Settings is IAccelerationEffectSettings local4 && ParentEffect.SettingsBase is IAccelerationEffectSettings parent4)
+            if (this.Settings is IAccelerationEffectSettings localAcceleration && ParentEffect.SettingsBase is IAccelerationEffectSettings parentAcceleration)
             {
-                local4.CopyAccelerationEffectSettings(parent4);
+                localAcceleration.CopyAccelerationEffectSettings(parentAcceleration);
             }
-            if (this.Settings is ICorrectionCurve local5 && ParentEffect.SettingsBase is ICorrectionCurve parent5)
+            if (this.Settings is ICorrectionCurve localCurve && ParentEffect.SettingsBase is ICorrectionCurve parentCurve)
             {
-                local5.CopyFrom(parent5);
+                localCurve.CopyFrom(parentCurve);
             }
 
             // Derived classes that can be linked must override SyncWithParent. The base version
