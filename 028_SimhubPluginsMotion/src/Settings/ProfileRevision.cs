@@ -264,19 +264,19 @@ namespace Simhub.Plugins.Motion.Settings
 
             var result = new Dictionary<string, object>();
 
-            foreach (var item1 in dictionary)
+            foreach (var entry in dictionary)
             {
                 // Child output settings are skipped here because FlattenRevision adds them
                 // explicitly, and only for enabled outputs.
-                if (item1.Key == "ChildOutputSettings")
+                if (entry.Key == "ChildOutputSettings")
                 {
                     continue;
                 }
-                if (item1.Value is JObject childJO)
+                if (entry.Value is JObject childJO)
                 {
-                    result.Add(item1.Key, deserializeToDictionary(childJO));
+                    result.Add(entry.Key, deserializeToDictionary(childJO));
                 }
-                else result.Add(item1.Key, item1.Value);
+                else result.Add(entry.Key, entry.Value);
             }
 
             return result;
