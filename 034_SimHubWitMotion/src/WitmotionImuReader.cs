@@ -144,7 +144,7 @@ namespace SimHub.WitMotion
                             }
                             catch
                             {
-                                ((IDisposable)_serialPort)?.Dispose();
+                                _serialPort?.Dispose();
                                 // A port that cannot be created or opened ends the whole probe
                                 // instead of moving on to the next rate.
                                 return false;
@@ -189,7 +189,7 @@ namespace SimHub.WitMotion
                 }
 
                 // If all retries fail
-                ((IDisposable)_serialPort)?.Dispose();
+                _serialPort?.Dispose();
                 _serialPort = null;
                 return false;
             }
@@ -585,7 +585,7 @@ namespace SimHub.WitMotion
 
         public void Dispose()
         {
-            ((IDisposable)_serialPort)?.Dispose();
+            _serialPort?.Dispose();
         }
 
         public Quaternion GetZeroQuaternion()
