@@ -54,12 +54,12 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.Surge
 
             var res = new GeometryResult();
 
-            var d = 0d;
-            d = TruncateDisplacementsSpeed(currentSettings, state.GetAxis(this.GetSurgeAxis()), timeData.ClampedDtSeconds, null);
-            this.FillMotionCompensation(res, d);
+            var position = 0d;
+            position = TruncateDisplacementsSpeed(currentSettings, state.GetAxis(this.GetSurgeAxis()), timeData.ClampedDtSeconds, null);
+            this.FillMotionCompensation(res, position);
             // Normalizes against half the stroke. With a 150 mm stroke, 30 mm gives 0.4.
             res.SetAxisPosition(this.GetSurgeActuator(), currentSettings.ActuatorStroke, ActuatorMovementUnit.Mm,
-                d / (currentSettings.ActuatorStroke / 2), null, false);
+                position / (currentSettings.ActuatorStroke / 2), null, false);
 
             return res;
         }
