@@ -58,10 +58,10 @@ namespace SimHub.Plugins.Motion.Geometry
         public AxisCapabilities GetAllAxisCapabilities()
         {
             var axises = GetInputMotionAxis().ToList();
-            var d = new Dictionary<MotionAxis, double>();
+            var maxValues = new Dictionary<MotionAxis, double>();
             foreach (var axis in axises)
-                d.Add(axis, GetMotionAxisMaxValue(axis) ?? 0);
-            return new AxisCapabilities(d);
+                maxValues.Add(axis, GetMotionAxisMaxValue(axis) ?? 0);
+            return new AxisCapabilities(maxValues);
         }
 
         public void ResetItem(IMotionGeometryItem motionGeometryItem)
