@@ -77,10 +77,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
             for (int i = 0; i < Motors.Count; i++)
             {
                 var motor = Motors[i];
-                var a = Math.Abs(motor.GetUsagePercent());
-                if (a > usage)
+                var motorUsage = Math.Abs(motor.GetUsagePercent());
+                if (motorUsage > usage)
                 {
-                    usage = a;
+                    usage = motorUsage;
                 }
             }
             return usage;
