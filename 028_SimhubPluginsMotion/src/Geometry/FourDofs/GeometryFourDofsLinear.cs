@@ -73,9 +73,9 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
         /// </summary>
         public override async Task ShowConfigurationDialog(FrameworkElement frameworkElement)
         {
-            var c = new LinearFourDofsConfigurationDialog();
-            c.SetGeometry(this);
-            await c.ShowDialogWindowAsync(frameworkElement, new()
+            var configurationDialog = new LinearFourDofsConfigurationDialog();
+            configurationDialog.SetGeometry(this);
+            await configurationDialog.ShowDialogWindowAsync(frameworkElement, new()
             {
                 DialogOptions = DialogOptions.CenterPrimaryScreen,
                 WindowStartWidth = 1400,
