@@ -66,15 +66,15 @@ namespace SimHub.Plugins.Motion.TrackProfiler
                             // skipped by the catch.
                             for (int i = 0; i < aggregate.Altitude.Length; i++)
                             {
-                                var a = sample.Altitude[i];
+                                var altitude = sample.Altitude[i];
                                 var x = sample.X[i];
                                 var y = sample.Y[i];
                                 
-                                if (a.HasValue && x.HasValue && y.HasValue)
+                                if (altitude.HasValue && x.HasValue && y.HasValue)
                                 {
                                     // Running mean: with a stored 10.0 from 2 laps and a new 13.0,
                                     // the result is (10×2+13)/3 = 11.0.
-                                    aggregate.Altitude[i] = ((aggregate.Altitude[i] ?? 0) * aggregate.CollectedPoints[i] + a.Value) / (aggregate.CollectedPoints[i] + 1);
+                                    aggregate.Altitude[i] = ((aggregate.Altitude[i] ?? 0) * aggregate.CollectedPoints[i] + altitude.Value) / (aggregate.CollectedPoints[i] + 1);
                                     aggregate.X[i] = ((aggregate.X[i] ?? 0) * aggregate.CollectedPoints[i] + x.Value) / (aggregate.CollectedPoints[i] + 1);
                                     aggregate.Y[i] = ((aggregate.Y[i] ?? 0) * aggregate.CollectedPoints[i] + y.Value) / (aggregate.CollectedPoints[i] + 1);
                                     aggregate.CollectedPoints[i]++;
