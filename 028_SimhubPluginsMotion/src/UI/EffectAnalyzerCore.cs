@@ -133,11 +133,11 @@ public class EffectAnalyzerCore
             motionInput.TimeData = new TimeData(_targetDt, currentTimeMs);
 
             MotionEffectComponent unscaledRes = null;
-            var res = effect.ParentProfile.Settings.GetGeometry(effect.MotionTarget);
+            var geometry = effect.ParentProfile.Settings.GetGeometry(effect.MotionTarget);
 
             // Only the first target component and the first component passed to the callback are
             // used.
-            MotionEffectComponent targetRes = simEffect.GetComponents(res, motionInput, axisCapabilities[effect.MotionTarget],
+            MotionEffectComponent targetRes = simEffect.GetComponents(geometry, motionInput, axisCapabilities[effect.MotionTarget],
                                                                       r => unscaledRes = r.First()).First();
 
             // Applied to exactly the three values stored below, so min, max and plots stay in one
@@ -172,7 +172,7 @@ public class EffectAnalyzerCore
     /// each row uses the previous one for its differences, so fewer than two items give only the
     /// header.
     /// </summary>
-    private static StringBuilder Dump(List<MotionInputData> tmp)
+    private static StringBuilder Dump(List<MotionInputData> samples)
     {
         StringBuilder sb = new StringBuilder();
         sb.Append("Index");
@@ -208,40 +208,40 @@ public class EffectAnalyzerCore
         sb.Append("Throttle");
         sb.AppendLine();
 
-        for (int i = 1; i < tmp.Count; i++)
+        for (int i = 1; i < samples.Count; i++)
         {
             sb.Append(i);
             sb.Append("\t");
-            sb.Append(tmp[i].TimeData.TimeMs.ToString("0.00").Replace(".", ","));
+            sb.Append(samples[i].TimeData.TimeMs.ToString("0.00").Replace(".", ","));
             sb.Append("\t");
-            sb.Append((tmp[i].TimeData.TimeMs - tmp[i - 1].TimeData.TimeMs).ToString("0.00").Replace(".", ","));
+            sb.Append((samples[i].TimeData.TimeMs - samples[i - 1].TimeData.TimeMs).ToString("0.00").Replace(".", ","));
             sb.Append("\t");
-            sb.Append(tmp[i].OrientationPitchDegrees.ToString().Replace(".", ","));
+            sb.Append(samples[i].OrientationPitchDegrees.ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(Math.Abs(tmp[i].OrientationPitchDegrees - tmp[i - 1].OrientationPitchDegrees).ToString().Replace(".", ","));
+            sb.Append(Math.Abs(samples[i].OrientationPitchDegrees - samples[i - 1].OrientationPitchDegrees).ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(tmp[i].OrientationRollDegrees.ToString().Replace(".", ","));
+            sb.Append(samples[i].OrientationRollDegrees.ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(Math.Abs(tmp[i].OrientationRollDegrees - tmp[i - 1].OrientationRollDegrees).ToString().Replace(".", ","));
+            sb.Append(Math.Abs(samples[i].OrientationRollDegrees - samples[i - 1].OrientationRollDegrees).ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(tmp[i].OrientationYawDegrees.ToString().Replace(".", ","));
+            sb.Append(samples[i].OrientationYawDegrees.ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(Math.Abs(tmp[i].OrientationYawDegrees - tmp[i - 1].OrientationYawDegrees).ToString().Replace(".", ","));
+            sb.Append(Math.Abs(samples[i].OrientationYawDegrees - samples[i - 1].OrientationYawDegrees).ToString().Replace(".", ","));
             sb.Append("\t");
             // Sums pitch and roll change only. Pitch 1.0 to 1.5 and roll 2.0 to 1.8 give 0.7.
-            sb.Append((Math.Abs(tmp[i].OrientationPitchDegrees - tmp[i - 1].OrientationPitchDegrees) + Math.Abs(tmp[i].OrientationRollDegrees - tmp[i - 1].OrientationRollDegrees)).ToString().Replace(".", ","));
+            sb.Append((Math.Abs(samples[i].OrientationPitchDegrees - samples[i - 1].OrientationPitchDegrees) + Math.Abs(samples[i].OrientationRollDegrees - samples[i - 1].OrientationRollDegrees)).ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(tmp[i].AccelerationHeave.ToString().Replace(".", ","));
+            sb.Append(samples[i].AccelerationHeave.ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(Math.Abs(tmp[i].AccelerationHeave - tmp[i - 1].AccelerationHeave).ToString().Replace(".", ","));
+            sb.Append(Math.Abs(samples[i].AccelerationHeave - samples[i - 1].AccelerationHeave).ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(tmp[i].AccelerationSway.ToString().Replace(".", ","));
+            sb.Append(samples[i].AccelerationSway.ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(Math.Abs(tmp[i].AccelerationSway - tmp[i - 1].AccelerationSway).ToString().Replace(".", ","));
+            sb.Append(Math.Abs(samples[i].AccelerationSway - samples[i - 1].AccelerationSway).ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(tmp[i].Brake.ToString().Replace(".", ","));
+            sb.Append(samples[i].Brake.ToString().Replace(".", ","));
             sb.Append("\t");
-            sb.Append(tmp[i].Throttle.ToString().Replace(".", ","));
+            sb.Append(samples[i].Throttle.ToString().Replace(".", ","));
             sb.AppendLine();
         }
 
