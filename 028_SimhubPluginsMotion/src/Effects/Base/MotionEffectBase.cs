@@ -1017,30 +1017,30 @@ namespace SimHub.Plugins.Motion.Effects.Base
         /// </summary>
         public virtual IList<MotionEffectComponent> GetMotionState(IMotionGeometry geometry, IMotionInputData data, AxisCapabilities axisCapabilities,double kindGain)
         {
-            var _RunningSettings = GetRunningSettings(data.TimeData);
-            var r = GetMotionState(_RunningSettings, geometry, data, axisCapabilities);
-            foreach (var motionEffectComponent in r)
+            var runningSettings = GetRunningSettings(data.TimeData);
+            var components = GetMotionState(runningSettings, geometry, data, axisCapabilities);
+            foreach (var motionEffectComponent in components)
             {
                 motionAxes.Add(motionEffectComponent.MotionAxis);
             }
 
             
-            if (!ApplyKindGain(_RunningSettings))
+            if (!ApplyKindGain(runningSettings))
                 kindGain = 1;
-            double gain = _RunningSettings.Gain / 100.0;
-            for (int index = 0; index < r.Count; index++)
+            double gain = runningSettings.Gain / 100.0;
+            for (int index = 0; index < components.Count; index++)
             {
-                MotionEffectComponent kind = r[index];
-                kind.OutputValueWithGain = gain * kind.OutputValue * kindGain;
+                MotionEffectComponent component = components[index];
+                component.OutputValueWithGain = gain * component.OutputValue * kindGain;
             }
 
-            return r;
+            return components;
         }
 
         public virtual IList<MotionEffectComponent> GetComponents(IMotionGeometry geometry, IMotionInputData data, AxisCapabilities axisCapabilities, Action<IEnumerable<MotionEffectComponent>> beforeScaling)
         {
-            var _RunningSettings = GetRunningSettings(data.TimeData);
-            return GetComponents(_RunningSettings, geometry, data, axisCapabilities, beforeScaling);
+            var runningSettings = GetRunningSettings(data.TimeData);
+            return GetComponents(runningSettings, geometry, data, axisCapabilities, beforeScaling);
         }
         
 
@@ -1195,32 +1195,32 @@ namespace SimHub.Plugins.Motion.Effects.Base
                     {
                         var axisValue = axisValues[i];
 
-                        var r = effectState.Axis.FirstOrDefaultFast(i => i.MotionAxis == axisValue.MotionAxis && i.MotionTarget == axisValue.MotionTarget );
-                        if (r == null)
+                        var chart = effectState.Axis.FirstOrDefaultFast(i => i.MotionAxis == axisValue.MotionAxis && i.MotionTarget == axisValue.MotionTarget );
+                        if (chart == null)
                         {
-                            r = new ComponentChart()
+                            chart = new ComponentChart()
                             {
                                 MotionAxis = axisValue.MotionAxis,
                                 MotionTarget = axisValue.MotionTarget,
                             };
-                            effectState.Axis.Add(r);
+                            effectState.Axis.Add(chart);
                         }
 
                         // Negative scales are stored as magnitudes, so they are negated to draw
                         // the lower bound.
-                        r.AxisInputChartPoints.BottomBoundLine = -axisValue.ScaleFromNegative;
-                        r.AxisOutputChartPoints.BottomBoundLine = -axisValue.ScaleToNegative;
-                        r.AxisInputChartPoints.TopBoundLine = axisValue.ScaleFromPositive;
-                        r.AxisOutputChartPoints.TopBoundLine = axisValue.ScaleToPositive;
+                        chart.AxisInputChartPoints.BottomBoundLine = -axisValue.ScaleFromNegative;
+                        chart.AxisOutputChartPoints.BottomBoundLine = -axisValue.ScaleToNegative;
+                        chart.AxisInputChartPoints.TopBoundLine = axisValue.ScaleFromPositive;
+                        chart.AxisOutputChartPoints.TopBoundLine = axisValue.ScaleToPositive;
 
-                        r.AxisInputChartPoints.AddPoint(axisValue.SourceValue);
-                        r.AxisOutputChartPoints.AddPoint(axisValue.OutputValue);
+                        chart.AxisInputChartPoints.AddPoint(axisValue.SourceValue);
+                        chart.AxisOutputChartPoints.AddPoint(axisValue.OutputValue);
                     }
                     for (int i = 0; i < effectState.Axis.Count; i++)
                     {
                         var curEffectState = effectState.Axis[i];
-                        var vvv = axisValues.FirstOrDefaultFast(i => i.MotionAxis == curEffectState.MotionAxis && i.MotionTarget == curEffectState.MotionTarget);
-                        if (vvv == null)
+                        var matchingAxisValue = axisValues.FirstOrDefaultFast(i => i.MotionAxis == curEffectState.MotionAxis && i.MotionTarget == curEffectState.MotionTarget);
+                        if (matchingAxisValue == null)
                         {
                             effectState.Axis.Remove(curEffectState);
                             // The index steps back after a removal, so the element that shifted
