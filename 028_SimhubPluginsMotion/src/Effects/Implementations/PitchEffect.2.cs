@@ -137,7 +137,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             var bounds = settings.GetBounds(axisCapabilities);
             // Copy of the configured bounds taken before compression; the track-profiler ratios
             // are measured against it.
-            var bounds0 = bounds;
+            var configuredBounds = bounds;
 
             double pitch = data.OrientationPitchDegrees;
 
@@ -157,20 +157,20 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 // A 10% margin is kept above the recorded extreme, and the configured range is
                 // never shrunk. Example: a positive range of 5 with a recorded max of 6 gives 6.6,
                 // a ratio of 1.32.
-                double factor = Math.Max(bounds0.MaxInputRangePositive, incomingMax * 1.1d);
-                double factor1 = Math.Max(bounds0.MaxInputRangeNegative, incomingMin * 1.1d);
+                double positiveRange = Math.Max(configuredBounds.MaxInputRangePositive, incomingMax * 1.1d);
+                double negativeRange = Math.Max(configuredBounds.MaxInputRangeNegative, incomingMin * 1.1d);
                 // The larger side ratio is applied to both sides, which keeps the
                 // positive/negative range proportion fixed.
-                double maxfactor = Math.Max(factor / bounds0.MaxInputRangePositive, factor1 / bounds0.MaxInputRangeNegative);
+                double maxfactor = Math.Max(positiveRange / configuredBounds.MaxInputRangePositive, negativeRange / configuredBounds.MaxInputRangeNegative);
 
                 var ratioFactor = this.ratioTransition.GetValue(data.TimeData, maxfactor);
 
-                factor = bounds0.MaxInputRangePositive * ratioFactor;
-                factor1 = bounds0.MaxInputRangeNegative * ratioFactor;
+                positiveRange = configuredBounds.MaxInputRangePositive * ratioFactor;
+                negativeRange = configuredBounds.MaxInputRangeNegative * ratioFactor;
 
                 // The widened range can only grow what compression produced, never reduce it.
-                bounds.MaxInputRangePositive = Math.Max(bounds.MaxInputRangePositive, factor);
-                bounds.MaxInputRangeNegative = Math.Max(bounds.MaxInputRangeNegative, factor1);
+                bounds.MaxInputRangePositive = Math.Max(bounds.MaxInputRangePositive, positiveRange);
+                bounds.MaxInputRangeNegative = Math.Max(bounds.MaxInputRangeNegative, negativeRange);
             }
             else
             {

@@ -160,7 +160,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         protected override IEnumerable<MotionEffectComponent> GetMotionComponentsCore(IMotionGeometry geometry, IMotionInputData data, RollSettings settings, AxisCapabilities axisCapabilities)
         {
             var bounds = settings.GetBounds(axisCapabilities);
-            var bounds0 = bounds;
+            var configuredBounds = bounds;
 
             double roll = data.OrientationRollDegrees;
 
@@ -211,21 +211,21 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 // Unlike pitch, the configured range also gets the 10% margin, so the ratio is
                 // always at least 1.1. Example: a range of 10 with a recorded max of 5 still gives
                 // a ratio of 1.1.
-                var factor = Math.Max(bounds0.MaxInputRangePositive * 1.1f, incomingMax * 1.1d);
-                var factor1 = Math.Max(bounds0.MaxInputRangeNegative * 1.1f, incomingMin * 1.1d);
+                var positiveRange = Math.Max(configuredBounds.MaxInputRangePositive * 1.1f, incomingMax * 1.1d);
+                var negativeRange = Math.Max(configuredBounds.MaxInputRangeNegative * 1.1f, incomingMin * 1.1d);
                 // This divides by the configured ranges, so a zero range gives an infinite or
                 // undefined ratio.
-                var maxfactor = Math.Max(factor / bounds0.MaxInputRangePositive, factor1 / bounds0.MaxInputRangeNegative);
+                var maxfactor = Math.Max(positiveRange / configuredBounds.MaxInputRangePositive, negativeRange / configuredBounds.MaxInputRangeNegative);
 
                 var ratioFactor = this.ratioTransition.GetValue(data.TimeData, maxfactor);
 
-                factor = bounds0.MaxInputRangePositive * ratioFactor;
-                factor1 = bounds0.MaxInputRangeNegative * ratioFactor;
+                positiveRange = configuredBounds.MaxInputRangePositive * ratioFactor;
+                negativeRange = configuredBounds.MaxInputRangeNegative * ratioFactor;
 
                 // The casts to float match the float bounds fields and drop the extra double
                 // precision.
-                bounds.MaxInputRangePositive = Math.Max(bounds.MaxInputRangePositive, (float)factor);
-                bounds.MaxInputRangeNegative = Math.Max(bounds.MaxInputRangeNegative, (float)factor1);
+                bounds.MaxInputRangePositive = Math.Max(bounds.MaxInputRangePositive, (float)positiveRange);
+                bounds.MaxInputRangeNegative = Math.Max(bounds.MaxInputRangeNegative, (float)negativeRange);
             }
             else
             {
