@@ -576,7 +576,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.ThreeDofsRotarys
             // from triggering its own rebuild through CollectionChanged. A single rebuild runs
             // afterwards.
             this.IsLoading = true;
-            var test = this.MotorsEx;
+            _ = this.MotorsEx;
             this.IsLoading = false;
             this.AssignPositions();
         }
