@@ -456,7 +456,7 @@ namespace SimHub.Plugins.Motion.Models
             {
                 // Corner elevations are passed as front-left, front-right, rear-left, rear-right.
                 // The resulting effects are added on top of the manual axis values.
-                var effects = geometry.GetHapticsFromCorners(Geometry.G2Actuators.HapticPattern.Corner, new[] {(double)FrontLeftCornerElevation, FrontRightCornerElevation, RearLeftCornerElevation, RearRightCornerElevation}, 10, 10, false);
+                var effects = geometry.GetHapticsFromCorners(Geometry.G2Actuators.HapticPattern.Corner, new[] {FrontLeftCornerElevation, FrontRightCornerElevation, RearLeftCornerElevation, RearRightCornerElevation}, 10, 10, false);
                 foreach (var effect in effects)
                 {
                     state.SetAxis(effect.MotionAxis, state.GetAxis(effect.MotionAxis) + effect.OutputValue);

@@ -510,7 +510,7 @@ namespace SimHub.Plugins.Motion.Outputs
 
             if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.AxisUnused0 + idx), out var possition))
             {
-                return (double)possition.Position;
+                return possition.Position;
             }
             if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.Actuator0 + idx), out var possition1))
             {
@@ -524,7 +524,7 @@ namespace SimHub.Plugins.Motion.Outputs
             var value = 0.0;
             if (boostAllowed)
             {
-                value = (double)geometryResult.GetBoostedAxisValueOrDefault(actuatorRole.MotionTarget, actuatorRole.Role, defaultUnassignedValue);
+                value = geometryResult.GetBoostedAxisValueOrDefault(actuatorRole.MotionTarget, actuatorRole.Role, defaultUnassignedValue);
             }
             else
             {

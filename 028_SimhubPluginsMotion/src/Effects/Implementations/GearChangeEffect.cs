@@ -194,7 +194,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
 
             if (primaryHeaveChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(primaryHeaveChildOutput.MotionTarget, MotionAxis.HeaveMm, heave, heave * (double)primaryHeaveChildOutput.OutputValue * boost);
+                yield return new MotionEffectComponent(primaryHeaveChildOutput.MotionTarget, MotionAxis.HeaveMm, heave, heave * primaryHeaveChildOutput.OutputValue * boost);
             }
 
 
@@ -203,28 +203,28 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
                 // Surge is driven by the negated pulse. The scaled value leaves out Sign, unlike
                 // the dedicated surge outputs below, so here the direction setting changes only
                 // the raw value.
-                yield return new MotionEffectComponent(primarySurgeChildOutput.MotionTarget, MotionAxis.SurgeMm, primarySurgeChildOutput.Sign * -heave, -heave * (double)primarySurgeChildOutput.OutputValue * boost);
+                yield return new MotionEffectComponent(primarySurgeChildOutput.MotionTarget, MotionAxis.SurgeMm, primarySurgeChildOutput.Sign * -heave, -heave * primarySurgeChildOutput.OutputValue * boost);
             }
             
             if (secondaryPitchChildOutput.IsActive)
             {
                 // Same centidegree-to-degree division by 100 as the primary pitch.
-                yield return new MotionEffectComponent(secondaryPitchChildOutput.MotionTarget, MotionAxis.PitchDegrees, secondaryPitchChildOutput.Sign * heave, (double)(secondaryPitchChildOutput.Sign * heave * (double)secondaryPitchChildOutput.OutputValue / 100d) * boost);
+                yield return new MotionEffectComponent(secondaryPitchChildOutput.MotionTarget, MotionAxis.PitchDegrees, secondaryPitchChildOutput.Sign * heave, (double)(secondaryPitchChildOutput.Sign * heave * secondaryPitchChildOutput.OutputValue / 100d) * boost);
             }
 
             if (secondaryHeaveChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(secondaryHeaveChildOutput.MotionTarget, MotionAxis.HeaveMm, heave, heave * (double)secondaryHeaveChildOutput.OutputValue * boost);
+                yield return new MotionEffectComponent(secondaryHeaveChildOutput.MotionTarget, MotionAxis.HeaveMm, heave, heave * secondaryHeaveChildOutput.OutputValue * boost);
             }
 
             if (dedicatedSurgeChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(dedicatedSurgeChildOutput.MotionTarget, MotionAxis.ExtraSurgeMm, dedicatedSurgeChildOutput.Sign * -heave, (double)(dedicatedSurgeChildOutput.Sign * -heave) * (double)dedicatedSurgeChildOutput.OutputValue * boost);
+                yield return new MotionEffectComponent(dedicatedSurgeChildOutput.MotionTarget, MotionAxis.ExtraSurgeMm, dedicatedSurgeChildOutput.Sign * -heave, (double)(dedicatedSurgeChildOutput.Sign * -heave) * dedicatedSurgeChildOutput.OutputValue * boost);
             }
 
             if (dedicatedSurgeSecondaryChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(dedicatedSurgeSecondaryChildOutput.MotionTarget, MotionAxis.ExtraSurgeSecondaryMm, dedicatedSurgeSecondaryChildOutput.Sign * -heave, (double)(dedicatedSurgeSecondaryChildOutput.Sign * -heave) * (double)dedicatedSurgeSecondaryChildOutput.OutputValue * boost);
+                yield return new MotionEffectComponent(dedicatedSurgeSecondaryChildOutput.MotionTarget, MotionAxis.ExtraSurgeSecondaryMm, dedicatedSurgeSecondaryChildOutput.Sign * -heave, (double)(dedicatedSurgeSecondaryChildOutput.Sign * -heave) * dedicatedSurgeSecondaryChildOutput.OutputValue * boost);
             }
 
             if (beltChildOutput.IsActive)

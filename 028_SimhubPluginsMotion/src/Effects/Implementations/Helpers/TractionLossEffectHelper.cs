@@ -67,12 +67,12 @@ public partial class TractionLossEffectHelper
         SignalFollower.Acceleration = 20;
         SignalFollower.Deceleration = 20;
         // A percentage scaled down, e.g. 50 gives 0.5.
-        SignalFollower.MaxVelocity = ((double)settings.ControlledVelocity / 100);
+        SignalFollower.MaxVelocity = (settings.ControlledVelocity / 100);
 
         var carA = GetTLAngleInternal(directMode, data, settings, axisCapabilities);
         var bounds = carA.bounds;
         var angleBeforeRange = carA.angle;
-        carA.angle = washout.Process(settings, (double)carA.angle, bounds);
+        carA.angle = washout.Process(settings, carA.angle, bounds);
 
         if (settings.EnableDynamicRangeCompression)
         {

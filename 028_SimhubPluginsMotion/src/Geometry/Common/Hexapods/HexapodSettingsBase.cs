@@ -347,8 +347,8 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
                     return;
 
             var indexes = topPointsByMotorIndex[index];
-            var a = (int)indexes.a;
-            var b = (int)indexes.b;
+            var a = indexes.a;
+            var b = indexes.b;
 
             // Even indices use MotorsSpacing alone. Odd indices add MotorToMotorLinksSpacing,
             // which places them on the mirrored point of the same side.

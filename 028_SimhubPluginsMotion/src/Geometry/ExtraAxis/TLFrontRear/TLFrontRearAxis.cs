@@ -246,7 +246,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.TLFrontRear
                 // stands in when easing is off.
                 result.ExtraTLFrontMm =
                     AxisLimitingHelper.ScaleShort(
-                        Math.Min(defaultBound ?? double.MaxValue, (double)settings.FrontLimit.Limit),
+                        Math.Min(defaultBound ?? double.MaxValue, settings.FrontLimit.Limit),
                         result.ExtraTLFrontMm);
             }
             else if (defaultBound is not null)
@@ -267,7 +267,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.TLFrontRear
                 // Same rule as the front, using RearLimit and the rear half stroke.
                 result.ExtraTLRearMm =
                     AxisLimitingHelper.ScaleShort(
-                        Math.Min(defaultBound ?? double.MaxValue, (double)settings.RearLimit.Limit),
+                        Math.Min(defaultBound ?? double.MaxValue, settings.RearLimit.Limit),
                         result.ExtraTLRearMm);
             }
             else if (defaultBound is not null)

@@ -162,7 +162,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.TLSingle
                 // the tighter of the two is used.
                 result.ExtraTLDegrees =
                     AxisLimitingHelper.ScaleShort(
-                        Math.Min(defaultBound ?? double.MaxValue, (double)settings.AngularLimit.Limit),
+                        Math.Min(defaultBound ?? double.MaxValue, settings.AngularLimit.Limit),
                         result.ExtraTLDegrees);
             }
             else if (defaultBound is not null)
