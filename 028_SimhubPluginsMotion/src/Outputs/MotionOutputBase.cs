@@ -508,13 +508,13 @@ namespace SimHub.Plugins.Motion.Outputs
             var actuatorRole = GetActuatorRole(idx, currentSettings);
             var rangeLimit = (actuatorRole?.RangeLimit ?? 100d) / 100d;
 
-            if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.AxisUnused0 + idx), out var possition))
+            if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.AxisUnused0 + idx), out var unusedSlotPosition))
             {
-                return possition.Position;
+                return unusedSlotPosition.Position;
             }
-            if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.Actuator0 + idx), out var possition1))
+            if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.Actuator0 + idx), out var actuatorSlotPosition))
             {
-                return possition1.Position * rangeLimit;
+                return actuatorSlotPosition.Position * rangeLimit;
             }
             // An unassigned actuator returns the default value without the range limit applied.
             if (actuatorRole == null)
