@@ -25,7 +25,7 @@ namespace SimHub.Plugins.Motion.Core
 
         public void UpdateUIData()
         {
-            var dummy = PrimaryUIState;
+            _ = PrimaryUIState;
             FillState(PrimaryUIState, primarymotionStateTransition.GetDebugStates());
             FillState(SecondaryUIState, secondaryMotionStateTransition.GetDebugStates());
         }

@@ -39,8 +39,8 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
         private void UpdateTopPlatform()
         {
             // Reads both spacings before the rebuild. The values are thrown away.
-            var dummy = Geometry.TopMotorToMotorLinksSpacing;
-            var dummy2 = Geometry.TopLinksSpacing;
+            _ = Geometry.TopMotorToMotorLinksSpacing;
+            _ = Geometry.TopLinksSpacing;
             UpdatePlateformCore();
             UpdateTopPlatformPosition();
         }
