@@ -43,19 +43,19 @@ namespace Simhub.Plugins.Motion.Settings
             try
             {
                 var old = FlattenRevision(device, profileRevision, effectFilter);
-                var new_ = FlattenRevision(device, this, effectFilter);
+                var newEntries = FlattenRevision(device, this, effectFilter);
 
                 // A flattened list can repeat a key, so only the first value for each key is kept.
-                var old_ = old.GroupBy(i => i.Key).ToDictionary(i => i.Key, i => i.FirstOrDefault().Value);
-                var new__ = new_.GroupBy(i => i.Key).ToDictionary(i => i.Key, i => i.FirstOrDefault().Value);
+                var oldByKey = old.GroupBy(i => i.Key).ToDictionary(i => i.Key, i => i.FirstOrDefault().Value);
+                var newByKey = newEntries.GroupBy(i => i.Key).ToDictionary(i => i.Key, i => i.FirstOrDefault().Value);
 
                 // The merged key order follows this revision's order, with keys that exist only in
                 // the other revision placed near their neighbours.
-                var final = MergeOrderedLists(new_.Select(i => i.Key).Distinct().ToList(), old.Select(i => i.Key).ToList());
+                var final = MergeOrderedLists(newEntries.Select(i => i.Key).Distinct().ToList(), old.Select(i => i.Key).ToList());
                 foreach (var item in final)
                 {
-                    var oldV = new__.GetValueOrDefault(item);
-                    var newV = old_.GetValueOrDefault(item);
+                    var oldV = newByKey.GetValueOrDefault(item);
+                    var newV = oldByKey.GetValueOrDefault(item);
 
 
                     changes.Add(new RevisionChanges { Key = item, OldValue = oldV ?? "null", NewValue = newV ?? "null" });
