@@ -696,15 +696,15 @@ namespace SimHub.Plugins.Motion
             // Names and codes are taken from the first device's filter list. The delegates
             // themselves go through CurrentDevice's active settings at call time, so they follow
             // device changes.
-            var allCompoennts = MotionPluginSettings.Devices.First().GlobalMotionCompensationFilterSettings.OpenXRSettings;
+            var openXRSettings = MotionPluginSettings.Devices.First().GlobalMotionCompensationFilterSettings.OpenXRSettings;
 
-            foreach (Func<MotionCompensationFilterSettings, FilterItem> compenstationComponent in allCompoennts.Filters)
+            foreach (Func<MotionCompensationFilterSettings, FilterItem> compensationComponent in openXRSettings.Filters)
             {
                 // Each loop pass gets its own copy of the accessor, so every closure below is
                 // bound to its own filter.
-                var itemAccessor = compenstationComponent;
+                var itemAccessor = compensationComponent;
 
-                var component = itemAccessor(allCompoennts);
+                var component = itemAccessor(openXRSettings);
 
                 FilterItem item() => itemAccessor(MotionPluginSettings.CurrentDevice.GetActiveMotionCompensationFilterSettings());
 

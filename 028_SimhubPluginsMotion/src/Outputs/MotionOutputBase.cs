@@ -846,12 +846,12 @@ namespace SimHub.Plugins.Motion.Outputs
                         }
                         if (range > 0)
                         {
-                            var strenghtAssist = Boosters.GetOrAdd((target, kv.Key, 99), () => new FineMotionAssist());
+                            var strengthAssist = Boosters.GetOrAdd((target, kv.Key, 99), () => new FineMotionAssist());
 
                             // Settings are pushed to the booster on every frame, so changes to the
                             // profile take effect immediately.
-                            this.MotionDevice.CurrentProfile.FineBoosterSettings.SetSettings(strenghtAssist);
-                            kv.Value.BoostedPosition = strenghtAssist.UpdateNormalized(kv.Value.Position, range);
+                            this.MotionDevice.CurrentProfile.FineBoosterSettings.SetSettings(strengthAssist);
+                            kv.Value.BoostedPosition = strengthAssist.UpdateNormalized(kv.Value.Position, range);
                         } else Debugger.Break();
                         }
                     }

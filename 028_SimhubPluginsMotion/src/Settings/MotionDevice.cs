@@ -2108,15 +2108,15 @@ namespace Simhub.Plugins.Motion.Settings
         {
             if (profile != null)
             {
-                var capababilities = PluginManager.Instance.GameManager.GetFeedbackCapabilities(false);
-                profile.FeedbackCapabilities = capababilities;
+                var capabilities = PluginManager.Instance.GameManager.GetFeedbackCapabilities(false);
+                profile.FeedbackCapabilities = capabilities;
                 foreach (var effect in profile.Effects)
                 {
-                    effect.UpdateAvailability(capababilities);
+                    effect.UpdateAvailability(capabilities);
                     effect.CurrentGame = CurrentGameManager;
                 }
 
-                profile.ProfileSettings.CanSanitizeMotionValues = capababilities.UseGimbleLockSanitizer;
+                profile.ProfileSettings.CanSanitizeMotionValues = capabilities.UseGimbleLockSanitizer;
                 profile?.UpdateCurrentPlatform(this);
 
 
@@ -2797,8 +2797,8 @@ namespace Simhub.Plugins.Motion.Settings
         /// </summary>
         private void Sort(MotionEffectsProfile p, List<Type> types)
         {
-            var typesex = types.ToList();
-            p.Effects.SortObservable(i => { var index = typesex.IndexOf(i.GetType()); return index < 0 ? 99999 : index; });
+            var typeOrder = types.ToList();
+            p.Effects.SortObservable(i => { var index = typeOrder.IndexOf(i.GetType()); return index < 0 ? 99999 : index; });
         }
 
         private GroupedMotionState eStopState = null;

@@ -328,16 +328,16 @@ namespace Simhub.Plugins.Motion.Settings
                 {
                     // Icon and subtitle come from the aggregated geometry only when the base
                     // geometry is a primary geometry. Otherwise they are null.
-                    var geometerySettings = Settings?.GetGeometry(MotionTarget.Primary)?.BaseGeometry;
-                    if (geometerySettings?.IsPrimaryGeometry != true)
+                    var geometrySettings = Settings?.GetGeometry(MotionTarget.Primary)?.BaseGeometry;
+                    if (geometrySettings?.IsPrimaryGeometry != true)
                         return null;
 
                     return Settings?.GeometryAggregator?.GetGeometry(MotionTarget.Primary)?.BaseGeometry?.PreviewIcon;
                 },
                 CollectionSubTitleProvider = () =>
                 {
-                    var geometerySettings = Settings?.GetGeometry(MotionTarget.Primary)?.BaseGeometry;
-                    if (geometerySettings?.IsPrimaryGeometry != true)
+                    var geometrySettings = Settings?.GetGeometry(MotionTarget.Primary)?.BaseGeometry;
+                    if (geometrySettings?.IsPrimaryGeometry != true)
                         return null;
 
                     return Settings?.GeometryAggregator?.GetGeometry(MotionTarget.Primary)?.PrimaryGeometryName;
@@ -352,16 +352,16 @@ namespace Simhub.Plugins.Motion.Settings
                 DefaultIcon = "/SimHub.Plugins.Motion;component/Ressources/3Dof2F2RPreview.png",
                 DynamicIconProvider = () =>
                 {
-                    var geometerySettings = Settings?.GetGeometry(MotionTarget.Secondary)?.BaseGeometry;
-                    if (geometerySettings?.IsPrimaryGeometry != true)
+                    var geometrySettings = Settings?.GetGeometry(MotionTarget.Secondary)?.BaseGeometry;
+                    if (geometrySettings?.IsPrimaryGeometry != true)
                         return null;
 
                     return Settings?.GeometryAggregator?.GetGeometry(MotionTarget.Secondary)?.BaseGeometry?.PreviewIcon;
                 },
                 CollectionSubTitleProvider = () =>
                 {
-                    var geometerySettings = Settings?.GetGeometry(MotionTarget.Secondary)?.BaseGeometry;
-                    if (geometerySettings?.IsPrimaryGeometry != true)
+                    var geometrySettings = Settings?.GetGeometry(MotionTarget.Secondary)?.BaseGeometry;
+                    if (geometrySettings?.IsPrimaryGeometry != true)
                         return null;
 
                     return Settings?.GeometryAggregator?.GetGeometry(MotionTarget.Secondary)?.PrimaryGeometryName;

@@ -222,14 +222,14 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             // The belt and dedicated heave outputs get a single value, the largest of the four
             // corner values. Only positive peaks drive them, because negative samples never win
             // the max over positive ones.
-            var aaggregated = res.MaxBy(i => i);
+            var aggregated = res.MaxBy(i => i);
             if (beltChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, aaggregated, aaggregated * beltChildOutput.OutputValue);
+                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, aggregated, aggregated * beltChildOutput.OutputValue);
             }
             if (dedicatedHeaveChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, aaggregated, aaggregated * dedicatedHeaveChildOutput.OutputValue);
+                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, aggregated, aggregated * dedicatedHeaveChildOutput.OutputValue);
             }
 
         }

@@ -127,10 +127,10 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             // Maps 0% sensitivity to 2 and 100% to 0.
             var sensitivity = (2 - (settings.Sensitivity / 100) * 2);
 
-            var srainPercent = settings.SignalGrain / 100;
+            var grainPercent = settings.SignalGrain / 100;
             // A grain fraction g gives a random factor in [1 - g/2, 1 + g/2). For example, g = 0.2
             // gives 0.9 up to 1.1.
-            var grainOffset = 1 + (srainPercent * random.NextDouble() - (srainPercent / 2));
+            var grainOffset = 1 + (grainPercent * random.NextDouble() - (grainPercent / 2));
 
 
             lfo.Amplitude = 0d.Offset(sensitivity, alpha);

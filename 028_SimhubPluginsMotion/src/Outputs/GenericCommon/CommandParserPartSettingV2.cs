@@ -215,8 +215,8 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
 
         public IEnumerable<byte> GetBytes(IGenericProtocolDefinition definition, ProtcolContext ctx)
         {
-            var keey = "Settings." + SettingName;
-            var rawValue = ToDoubleOrZero(ctx.Settings.FirstOrDefault(i=>i.Key==keey).Value ?? 0.0);
+            var settingKey = "Settings." + SettingName;
+            var rawValue = ToDoubleOrZero(ctx.Settings.FirstOrDefault(i=>i.Key==settingKey).Value ?? 0.0);
             var data = rawValue;
             // 2. Apply mapping (source to destination range), if enabled
             if (MapSrcMin.HasValue)

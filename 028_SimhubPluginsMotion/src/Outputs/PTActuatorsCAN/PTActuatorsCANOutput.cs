@@ -295,9 +295,9 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
             MotionLogging.Current.Info(CompleteName + $" : motors active " + string.Join(", ", enabledMotors.Select(i => (i + 1))));
 
             // UseMotor lets derived outputs restrict which reported motors are homed and driven.
-            var motorstoCalibrate = new HashSet<int>(enabledMotors.Where(i => UseMotor(i)));
+            var motorsToCalibrate = new HashSet<int>(enabledMotors.Where(i => UseMotor(i)));
 
-            if (!motorstoCalibrate.Any())
+            if (!motorsToCalibrate.Any())
             {
                 MotionLogging.Current.Error(CompleteName + $" : no motors active");
                 ConnectionState = OutputConnectionState.Failure;
@@ -305,7 +305,7 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
                 return null;
             }
 
-            return motorstoCalibrate;
+            return motorsToCalibrate;
         }
 
         protected bool WaitForCalibration(HashSet<int> enabledMotors)
@@ -363,10 +363,10 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
         /// Sets parameters and starts homing one motor at a time, with 50 ms gaps. It stops at the
         /// first call that returns 0.
         /// </summary>
-        protected bool EnableAndStartCalibration(HashSet<int> motorstoCalibrate)
+        protected bool EnableAndStartCalibration(HashSet<int> motorsToCalibrate)
         {
             MotionLogging.Current.Info($"{CompleteName} : Calibrating motors (vel_max: {Settings.GetHomingVelocityMax()}, low_vel_max: {Settings.GetHomingLowVelocityMax()}, accel: {Settings.GetHomingAcceleration()}, mode: 0)");
-            foreach (var i in motorstoCalibrate)
+            foreach (var i in motorsToCalibrate)
             {
                 if (!SetMotorsCalibrationParameters(i))
                 {

@@ -300,16 +300,16 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Simulation
         {
             // The field is read once into a local, so a concurrent ClearCopy cannot null it
             // between the check and the return.
-            var ref_copy = simulationCopy;
-            if (ref_copy is null)
+            var copy = simulationCopy;
+            if (copy is null)
             {
                 lock (this)
                 {
-                    ref_copy = geometry.JsonCloneSimpleSameType(geometry.GetType()) as ISimulationGeometry;
-                    simulationCopy = ref_copy;
+                    copy = geometry.JsonCloneSimpleSameType(geometry.GetType()) as ISimulationGeometry;
+                    simulationCopy = copy;
                 }
             }
-            return ref_copy;
+            return copy;
         }
 
         protected void OnPropertyChanged(string propertyName)

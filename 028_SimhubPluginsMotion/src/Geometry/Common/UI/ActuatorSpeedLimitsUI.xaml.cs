@@ -50,15 +50,15 @@ namespace SimHub.Plugins.Motion.Geometry.Common.UI
         /// </summary>
         private void ActuatorSpeedLimit_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var AActuatorSpeedLimit = ActuatorSpeedLimit as IAngularSpeedLimit;
+            var angularSpeedLimit = ActuatorSpeedLimit as IAngularSpeedLimit;
             // The span is ±12°, so 24°. At 8°/s that gives 24 / 8 = 3.0s.
-            if (AActuatorSpeedLimit != null)
-                TypicalTimeLeftToRight = $"On a platform allowing +/- 12° of roll, this will take  {(24.0 / AActuatorSpeedLimit.ActuatorsSpikeFilterDegreesPerSecond).ToString("0.0")}s to complete the travel from the full left to the full right position.";
+            if (angularSpeedLimit != null)
+                TypicalTimeLeftToRight = $"On a platform allowing +/- 12° of roll, this will take  {(24.0 / angularSpeedLimit.ActuatorsSpikeFilterDegreesPerSecond).ToString("0.0")}s to complete the travel from the full left to the full right position.";
 
-            var linearActuatorspeedlimit = ActuatorSpeedLimit as ILinearActuatorSpeedLimit;
+            var linearSpeedLimit = ActuatorSpeedLimit as ILinearActuatorSpeedLimit;
             // At 100 mm/s a 150 mm stroke gives 150 / 100 = 1.5s.
-            if (linearActuatorspeedlimit != null)
-                TypicalTimeUpToDown = $"On a platform using 150mm actuators, this means it will take {(150.0 / linearActuatorspeedlimit.ActuatorsSpikeFilterMmPerSecond).ToString("0.0")}s to complete the travel from the full down to the full up position.";
+            if (linearSpeedLimit != null)
+                TypicalTimeUpToDown = $"On a platform using 150mm actuators, this means it will take {(150.0 / linearSpeedLimit.ActuatorsSpikeFilterMmPerSecond).ToString("0.0")}s to complete the travel from the full down to the full up position.";
 
             var aLineardof = ActuatorSpeedLimit as ILinearSpeedLimit;
             // The span is -100 to +100, so 200 mm. At 400 mm/s that gives 0.5s.

@@ -68,21 +68,21 @@ namespace SimHub.Plugins.Motion.Outputs.ActuatorOrdering.UI
 
         private async void EditActuator_click(object sender, RoutedEventArgs e)
         {
-            var assignement = (sender as FrameworkElement).GetDataContext<ActuatorRoleAssignment>();
+            var assignment = (sender as FrameworkElement).GetDataContext<ActuatorRoleAssignment>();
 
             // The edit dialog works on a JSON copy, so cancelling leaves the live assignment and
             // its actuator untouched.
-            var clone = assignement.JsonCloneSimple();
+            var clone = assignment.JsonCloneSimple();
             var dialog = new QuickAssignmentChangeDialog()
             {
                 Settings = ActuatorOrderingSettings,
                 EditedActuator = clone,
-                Title = "Edit axis #" + assignement.OutputNumber,
+                Title = "Edit axis #" + assignment.OutputNumber,
             };
             if (await dialog.ShowDialogWindowAsync(this, DialogOptions.None) == System.Windows.Forms.DialogResult.OK)
             {
                 // Changes reach the live assignment only when the edit dialog returns OK.
-                assignement.CopyFrom(clone);
+                assignment.CopyFrom(clone);
             }
         }
     }
