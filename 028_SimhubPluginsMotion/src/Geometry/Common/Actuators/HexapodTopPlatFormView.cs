@@ -94,10 +94,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
 
         private void UpdateTopPlatform()
         {
-            var axisAlignmentOnMachanicalArm = this.Geometry.TopMotorToMotorLinksSpacing;
-            var axisAlignmentOnTopPlateform = this.Geometry.TopLinksSpacing;
+            var axisAlignmentOnMechanicalArm = this.Geometry.TopMotorToMotorLinksSpacing;
+            var axisAlignmentOnTopPlatform = this.Geometry.TopLinksSpacing;
 
-            UpdatePlateformCore();
+            UpdatePlatformCore();
             // After a rebuild the transforms are set again, since the billboard position depends
             // on the new L3Plan and radius.
             UpdateTopPlatformPosition();
@@ -130,28 +130,28 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
         private Model3DGroup seatModelGroup;
         private bool showHitBoxes;
 
-        private void UpdatePlateformCore()
+        private void UpdatePlatformCore()
         {
-            var axisAlignmentOnMachanicalArm = this.Geometry.TopMotorToMotorLinksSpacing;
-            var axisAlignmentOnTopPlateform = this.Geometry.TopLinksSpacing;
+            var axisAlignmentOnMechanicalArm = this.Geometry.TopMotorToMotorLinksSpacing;
+            var axisAlignmentOnTopPlatform = this.Geometry.TopLinksSpacing;
             var triangleFlip = false;
             var addHitboxRotation = 0.0;
             // The shorter spacing always goes on the arm side; when swapped the triangle is
             // flipped, the frame bars turn -60 more and the actuator pairs shift by one.
-            if (axisAlignmentOnMachanicalArm > axisAlignmentOnTopPlateform)
+            if (axisAlignmentOnMechanicalArm > axisAlignmentOnTopPlatform)
             {
-                axisAlignmentOnTopPlateform = this.Geometry.TopMotorToMotorLinksSpacing;
-                axisAlignmentOnMachanicalArm = this.Geometry.TopLinksSpacing;
+                axisAlignmentOnTopPlatform = this.Geometry.TopMotorToMotorLinksSpacing;
+                axisAlignmentOnMechanicalArm = this.Geometry.TopLinksSpacing;
                 triangleFlip = true;
                 addHitboxRotation = -60;
             }
             // Triangle side = two short spacings plus one long, e.g. 100 and 300 give a 500 side;
             // moving 100 along the first edge gives the bar's Y distance L2.
-            var v = RenderingHelpers.ComputeTriangleVertices((axisAlignmentOnMachanicalArm * 2) + (axisAlignmentOnTopPlateform));
+            var v = RenderingHelpers.ComputeTriangleVertices((axisAlignmentOnMechanicalArm * 2) + (axisAlignmentOnTopPlatform));
 
-            Point3D p = RenderingHelpers.MoveAlongVector(v[0], v[1], axisAlignmentOnMachanicalArm);
+            Point3D p = RenderingHelpers.MoveAlongVector(v[0], v[1], axisAlignmentOnMechanicalArm);
             var L2 = p.Y;
-            var width = axisAlignmentOnMachanicalArm;
+            var width = axisAlignmentOnMechanicalArm;
             // The group is rebuilt from empty each time, so every child, including the ball and
             // the seat, must be added again below.
             this.TopPlatformGroup.Children.Clear();

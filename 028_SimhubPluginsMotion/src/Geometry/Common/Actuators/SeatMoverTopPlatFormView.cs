@@ -102,7 +102,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
 
         private void UpdateTopPlatform()
         {
-            UpdatePlateformCore();
+            UpdatePlatformCore();
         }
 
         private void UpdateTopPlatformPosition()
@@ -130,7 +130,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
         /// <summary>
         /// Only the seat moves with the offsets; this platform has no frame tubes.
         /// </summary>
-        private void UpdatePlateformCore()
+        private void UpdatePlatformCore()
         {
             this.seatModelGroup.Transform = new TranslateTransform3D(0, Geometry.SeatYOffset, Geometry.SeatZOffset);
         }

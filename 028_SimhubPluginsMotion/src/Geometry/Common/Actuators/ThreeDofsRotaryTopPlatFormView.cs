@@ -41,7 +41,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
             // Reads both spacings before the rebuild. The values are thrown away.
             _ = Geometry.TopMotorToMotorLinksSpacing;
             _ = Geometry.TopLinksSpacing;
-            UpdatePlateformCore();
+            UpdatePlatformCore();
             UpdateTopPlatformPosition();
         }
 
@@ -56,7 +56,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
 
             CORBall.Transform = new TranslateTransform3D(Geometry.CenterOfRotationOffset.GetEffectiveCenterOfRotationRightOffset(), Geometry.CenterOfRotationOffset.GetEffectiveCenterOfRotationFrontOffset(), Geometry.CenterOfRotationOffset.GetEffectiveCenterOfRotationTopOffset());
         }
-        private void UpdatePlateformCore()
+        private void UpdatePlatformCore()
         {
             var linkSpacingAxis = Geometry.TopMotorToMotorLinksSpacing;
             var linkSpacingTriangle = Geometry.TopLinksSpacing;
