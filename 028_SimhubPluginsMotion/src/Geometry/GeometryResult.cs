@@ -25,7 +25,7 @@ namespace SimHub.Plugins.Motion.Geometry
         private Dictionary<ActuatorRole, ActuatorPosition> _Axis { get; set; } = new Dictionary<ActuatorRole, ActuatorPosition>();
         public Dictionary<ActuatorRole, double> UnscaledAxisCenter { get; } = new Dictionary<ActuatorRole, double>();
         public IReadOnlyDictionary<ActuatorRole, ActuatorPosition> Axis => _Axis;
-        public void SetAxisPosition(ActuatorRole role, double range, ActuatorMovementUnit Unit, double axisValue, double? crankLenght = null,bool acceptBoost = false)
+        public void SetAxisPosition(ActuatorRole role, double range, ActuatorMovementUnit Unit, double axisValue, double? crankLength = null,bool acceptBoost = false)
         {
             // Replaces the whole entry, so any previous boosted position is dropped. A null crank
             // length is stored as 0.
@@ -34,7 +34,7 @@ namespace SimHub.Plugins.Motion.Geometry
                 Position = axisValue,
                 Range = range,
                 Unit = Unit,
-                CrankLength = crankLenght ?? 0,
+                CrankLength = crankLength ?? 0,
                 CanBeBoosted = acceptBoost,
             };
         }

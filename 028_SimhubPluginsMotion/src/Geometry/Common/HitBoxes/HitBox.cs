@@ -62,20 +62,20 @@ namespace SimHub.Plugins.Motion.Geometry.Common.HitBoxes
             var hitBox = this;
             double halfWidth = hitBox.WidthMm / 2f;
             double height = hitBox.HeightMm;
-            double lenght = hitBox.LenghtMm;
+            double length = hitBox.LenghtMm;
             DVector3 boxMin, boxMax;
 
             // Rear box
             if (hitBox.ToRear)
             {
-                boxMin = new DVector3(-halfWidth, -lenght, -height);
+                boxMin = new DVector3(-halfWidth, -length, -height);
                 boxMax = new DVector3(halfWidth, 0, 0);
             }
             // Forward box
             else
             {
                 boxMin = new DVector3(-halfWidth, 0, -height);
-                boxMax = new DVector3(halfWidth, lenght, 0);
+                boxMax = new DVector3(halfWidth, length, 0);
             }
 
 

@@ -234,10 +234,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.SeatMovers
         points.AddAll(mv.GetFloorPoints());
       }
 
-      double extrudeLenght = 20;
+      double extrudeLength = 20;
       // The outline comes from the floor points of every actuator, in list order. It is extruded
       // 20 units downward to give the floor thickness.
-      var floorMesh = RenderingHelpers.ExtrudePolygon(points, -extrudeLenght);
+      var floorMesh = RenderingHelpers.ExtrudePolygon(points, -extrudeLength);
 
       MaterialGroup grp = new MaterialGroup();
       grp.Children.Add(new DiffuseMaterial(new SolidColorBrush(Color.FromRgb(40, 40, 40)) {  Opacity = 0.8 }));
