@@ -339,18 +339,18 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
 
                     SerialPort.Write("RQM");
 
-                    var heredata = SerialPort.ReadLine();
+                    var rqmReply = SerialPort.ReadLine();
 
-                    if (heredata.StartsWith("AMC") || heredata.StartsWith("Telvatra"))
+                    if (rqmReply.StartsWith("AMC") || rqmReply.StartsWith("Telvatra"))
                     {
-                        var data = heredata.Split(':');
+                        var data = rqmReply.Split(':');
                         // Type and Version from RQM are overwritten by CMD56 whenever the checks
                         // run. They only stand for legacy boards.
                         firmwareData.Version += data[3];
                         firmwareData.Type = data[0];
                     }
                     else
-                        throw new Exception($"Invalid RQM controller response : {heredata}");
+                        throw new Exception($"Invalid RQM controller response : {rqmReply}");
 
                     if (ReadBoardType)
                     {
@@ -800,7 +800,7 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
             // The second colon field holds the state, e.g. "ST3" gives state 3. The whole number
             // after "ST" is parsed here, unlike SetState. A field without "ST" leaves the state
             // Unknown.
-            var hereBit = state.Split(':')[1];
+            var stateField = state.Split(':')[1];
 
             // The motor bits are the text after the last '$' with 'B' removed. The trailing ':' is
             // trimmed first, so it does not become a bit.
@@ -810,7 +810,7 @@ namespace SimHub.Plugins.Motion.Outputs.Telvatra
 
             platformState = System_Status.Unknown;
 
-            if (hereBit.StartsWith("ST") && int.TryParse(hereBit.Substring(2), out var st))
+            if (stateField.StartsWith("ST") && int.TryParse(stateField.Substring(2), out var st))
             {
                 platformState = (System_Status)(st);
             }
