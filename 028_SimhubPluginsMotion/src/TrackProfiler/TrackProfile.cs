@@ -89,9 +89,9 @@ namespace SimHub.Plugins.Motion.TrackProfiler {
 
         private double[] oldCoordinates;
 
-        private void LogProfiler(string v) {
+        private void LogProfiler(string reason) {
             // Logging goes through the private Islocked, not IsLocked.
-            if (!Islocked) { MotionLogging.Current.InfoFormat("Track profile invalid for this lap, " + v); }
+            if (!Islocked) { MotionLogging.Current.InfoFormat("Track profile invalid for this lap, " + reason); }
         }
 
         public int PositionToIndex(double trackPositionPercent) {
