@@ -305,22 +305,22 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
 
                 mb.RotateLocalOverRollThenPitch(mb.CreateOptionnalCor(MotionCompensationFilterSettings.EnablePrimaryPlatformCor, 0, secondaryResult.MotionCompensationRotationCenter.Surge, -(secondarySixDofsMotionCompensationSettings.SeatToPivotHeightMm + secondaryResult.MotionCompensationRotationCenter.Heave)), roll, -pitch);
 
-                var temp = mb.ToSixDofData();
+                var pose = mb.ToSixDofData();
 
                 // The override replaces the whole computed pose. Smoothing above still ran, so
                 // filter state stays current for when the override ends.
                 if (motionCompensationOverride.OverrideMc)
                 {
-                    temp = motionCompensationOverride.GetOverride();
+                    pose = motionCompensationOverride.GetOverride();
 
                 }
                 // The pose is written into the shared view one field at a time.
-                p->sway = temp.sway;
-                p->surge = temp.surge;
-                p->heave = temp.heave;
-                p->yaw = temp.yaw;
-                p->roll = temp.roll;
-                p->pitch = temp.pitch;
+                p->sway = pose.sway;
+                p->surge = pose.surge;
+                p->heave = pose.heave;
+                p->yaw = pose.yaw;
+                p->roll = pose.roll;
+                p->pitch = pose.pitch;
             }
         }
         private bool isUnlimitedYaw;
