@@ -146,9 +146,9 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
             // before the device runs. The platform sensor flag is copied into every filter so each
             // item can react without holding a reference back to these settings.
             PlatformSensorAvailable = device?.GetGeometry(MotionTarget.Primary)?.HasHardwareMCReport ?? false;
-            foreach (var fil in FiltersList)
+            foreach (var filter in FiltersList)
             {
-                fil.PlatformSensorAvailable = PlatformSensorAvailable;
+                filter.PlatformSensorAvailable = PlatformSensorAvailable;
             }
         }
 
@@ -157,9 +157,9 @@ namespace SimHub.Plugins.Motion.MotionCompensation._6DofData
         public void UpdateUIData(Simhub.Plugins.Motion.Settings.MotionDevice device)
         {            
             PhyiscalSensorAvailable = device.WitMotionManager.IsEnabled;
-            foreach (var f in FiltersList)
+            foreach (var filter in FiltersList)
             {
-                f.PhyiscalSensorAvailable = PhyiscalSensorAvailable;
+                filter.PhyiscalSensorAvailable = PhyiscalSensorAvailable;
             }
         }
 
