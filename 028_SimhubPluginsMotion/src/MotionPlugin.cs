@@ -486,10 +486,10 @@ namespace SimHub.Plugins.Motion
 
                 //NOTE 02/04/2026: this was not unique
                 var sameguids = settings.Devices.SelectMany(i => i.Output?.AggregatedOutputs?.Select(c => c.Output) ?? new List<IMotionOutput>()).GroupBy(i => i.OutputId).Where(i => i.Count() > 1);
-                foreach (var controlr in sameguids)
+                foreach (var sameIdGroup in sameguids)
                 {
                     //Skip first
-                    foreach (var conflict in controlr.Skip(1))
+                    foreach (var conflict in sameIdGroup.Skip(1))
                     {
                         conflict.OutputId = Guid.NewGuid();
                     }
