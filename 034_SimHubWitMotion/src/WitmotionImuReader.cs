@@ -144,7 +144,7 @@ namespace SimHub.WitMotion
                             }
                             catch
                             {
-                                ((IDisposable)_serialPort)?.Dispose();
+                                _serialPort?.Dispose();
                                 // A port that cannot be created or opened ends the whole probe
                                 // instead of moving on to the next rate.
                                 return false;
@@ -171,7 +171,7 @@ namespace SimHub.WitMotion
                                 Log?.Invoke(this, "Sensor initialized successfully.");
                                 // The error handler is attached only after success; on a serial
                                 // error it closes the port, and Initialized then reports false.
-                                _serialPort.ErrorReceived += _serialPort_ErrorReceived;
+                                _serialPort.ErrorReceived += SerialPort_ErrorReceived;
                                 return true;
                             }
 
@@ -189,13 +189,13 @@ namespace SimHub.WitMotion
                 }
 
                 // If all retries fail
-                ((IDisposable)_serialPort)?.Dispose();
+                _serialPort?.Dispose();
                 _serialPort = null;
                 return false;
             }
         }
 
-        private void _serialPort_ErrorReceived(object sender, SHSerialErrorReceivedEventArgs e)
+        private void SerialPort_ErrorReceived(object sender, SHSerialErrorReceivedEventArgs e)
         {
             _serialPort?.Close();
         }
@@ -307,7 +307,7 @@ namespace SimHub.WitMotion
                 SendCriticalSettingPrechange();
                 // The sensor is sent the plain horizontal code for sticker-down; the flip is
                 // handled only in software through the sign changes in SerialPort_DataReceived.
-                SendCommand((byte)0x23, (byte)(mode == WitmotionMountMode.HorizontalStickerDown ? WitmotionMountMode.Horizontal : mode));
+                SendCommand(0x23, (byte)(mode == WitmotionMountMode.HorizontalStickerDown ? WitmotionMountMode.Horizontal : mode));
                 Log?.Invoke(this, $"Mounting mode set to {mode}");
                 SaveConfiguration();
             }
@@ -319,7 +319,7 @@ namespace SimHub.WitMotion
             {
                 Algorythm = algorythm;
                 SendCriticalSettingPrechange();
-                SendCommand((byte)0x24, (byte)algorythm);
+                SendCommand(0x24, (byte)algorythm);
                 Log?.Invoke(this, $"Algorythm mode set to {algorythm}");
                 SaveConfiguration();
             }
@@ -585,7 +585,7 @@ namespace SimHub.WitMotion
 
         public void Dispose()
         {
-            ((IDisposable)_serialPort)?.Dispose();
+            _serialPort?.Dispose();
         }
 
         public Quaternion GetZeroQuaternion()
@@ -678,11 +678,11 @@ namespace SimHub.WitMotion
             var errorDeg = NormalizeAngle(yaw - _estimatedYawCorrection - expectedYawDeg);
 
             var maxDegPerSec = 0.25f;
-            var adjusmentRate = maxDegPerSec * adjustmentTrust;
+            var adjustmentRate = maxDegPerSec * adjustmentTrust;
 
             // Step size is capped at ±0.25 deg/s times trust; e.g. trust 1, error 0.5 deg, dt 0.01
             // s gives min(0.25, 0.125) * 0.01 = 0.00125 deg.
-            var correctionStep = Math.Max(Math.Min(adjusmentRate, (errorDeg * adjusmentRate)), -adjusmentRate) * dtSeconds;
+            var correctionStep = Math.Max(Math.Min(adjustmentRate, (errorDeg * adjustmentRate)), -adjustmentRate) * dtSeconds;
 
             _estimatedYawCorrection += correctionStep; // adjust toward target yaw
         }

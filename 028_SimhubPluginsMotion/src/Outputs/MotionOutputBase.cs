@@ -508,13 +508,13 @@ namespace SimHub.Plugins.Motion.Outputs
             var actuatorRole = GetActuatorRole(idx, currentSettings);
             var rangeLimit = (actuatorRole?.RangeLimit ?? 100d) / 100d;
 
-            if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.AxisUnused0 + idx), out var possition))
+            if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.AxisUnused0 + idx), out var unusedSlotPosition))
             {
-                return (double)possition.Position;
+                return unusedSlotPosition.Position;
             }
-            if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.Actuator0 + idx), out var possition1))
+            if (geometryResult.PrimaryGeometryResult.Axis.TryGetValue((ActuatorRole)((int)ActuatorRole.Actuator0 + idx), out var actuatorSlotPosition))
             {
-                return possition1.Position * rangeLimit;
+                return actuatorSlotPosition.Position * rangeLimit;
             }
             // An unassigned actuator returns the default value without the range limit applied.
             if (actuatorRole == null)
@@ -524,7 +524,7 @@ namespace SimHub.Plugins.Motion.Outputs
             var value = 0.0;
             if (boostAllowed)
             {
-                value = (double)geometryResult.GetBoostedAxisValueOrDefault(actuatorRole.MotionTarget, actuatorRole.Role, defaultUnassignedValue);
+                value = geometryResult.GetBoostedAxisValueOrDefault(actuatorRole.MotionTarget, actuatorRole.Role, defaultUnassignedValue);
             }
             else
             {
@@ -846,12 +846,12 @@ namespace SimHub.Plugins.Motion.Outputs
                         }
                         if (range > 0)
                         {
-                            var strenghtAssist = Boosters.GetOrAdd((target, kv.Key, 99), () => new FineMotionAssist());
+                            var strengthAssist = Boosters.GetOrAdd((target, kv.Key, 99), () => new FineMotionAssist());
 
                             // Settings are pushed to the booster on every frame, so changes to the
                             // profile take effect immediately.
-                            this.MotionDevice.CurrentProfile.FineBoosterSettings.SetSettings(strenghtAssist);
-                            kv.Value.BoostedPosition = strenghtAssist.UpdateNormalized(kv.Value.Position, range);
+                            this.MotionDevice.CurrentProfile.FineBoosterSettings.SetSettings(strengthAssist);
+                            kv.Value.BoostedPosition = strengthAssist.UpdateNormalized(kv.Value.Position, range);
                         } else Debugger.Break();
                         }
                     }

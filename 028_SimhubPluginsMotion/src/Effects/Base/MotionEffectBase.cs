@@ -279,31 +279,31 @@ namespace SimHub.Plugins.Motion.Effects.Base
             // resolve to the override object or the default object in the same way as the parent.
             OverridePresetSettings = ParentEffect.OverridePresetSettings;
 
-            if (this.Settings is ISmoothingEffectSettings local && ParentEffect.SettingsBase is ISmoothingEffectSettings parent)
+            if (this.Settings is ISmoothingEffectSettings localSmoothing && ParentEffect.SettingsBase is ISmoothingEffectSettings parentSmoothing)
             {
-                local.Smoothing = parent.Smoothing;
+                localSmoothing.Smoothing = parentSmoothing.Smoothing;
             }
-            if (this.Settings is ISoftLimitSettings local1 && ParentEffect.SettingsBase is ISoftLimitSettings parent1)
+            if (this.Settings is ISoftLimitSettings localSoftLimit && ParentEffect.SettingsBase is ISoftLimitSettings parentSoftLimit)
             {
-                local1.CopySoftLimitSettings(parent1);
+                localSoftLimit.CopySoftLimitSettings(parentSoftLimit);
             }
             // Washout is copied through a JSON round trip and populated into the existing object,
             // so references others hold to local WashoutSettings stay valid.
-            if (this.Settings is IWashoutEffectSettings local2 && ParentEffect.SettingsBase is IWashoutEffectSettings parent2)
+            if (this.Settings is IWashoutEffectSettings localWashout && ParentEffect.SettingsBase is IWashoutEffectSettings parentWashout)
             {
-                JsonConvert.PopulateObject(parent2.WashoutSettings.ToJson(), local2.WashoutSettings);
+                JsonConvert.PopulateObject(parentWashout.WashoutSettings.ToJson(), localWashout.WashoutSettings);
             }
-            if (this.Settings is IDynamicRangeCompressionSettings local3 && ParentEffect.SettingsBase is IDynamicRangeCompressionSettings parent3)
+            if (this.Settings is IDynamicRangeCompressionSettings localCompression && ParentEffect.SettingsBase is IDynamicRangeCompressionSettings parentCompression)
             {
-                local3.CopySoftLimitSettings(parent3);
+                localCompression.CopySoftLimitSettings(parentCompression);
             }
-            if (this.Settings is IAccelerationEffectSettings local4 && ParentEffect.SettingsBase is IAccelerationEffectSettings parent4)
+            if (this.Settings is IAccelerationEffectSettings localAcceleration && ParentEffect.SettingsBase is IAccelerationEffectSettings parentAcceleration)
             {
-                local4.CopyAccelerationEffectSettings(parent4);
+                localAcceleration.CopyAccelerationEffectSettings(parentAcceleration);
             }
-            if (this.Settings is ICorrectionCurve local5 && ParentEffect.SettingsBase is ICorrectionCurve parent5)
+            if (this.Settings is ICorrectionCurve localCurve && ParentEffect.SettingsBase is ICorrectionCurve parentCurve)
             {
-                local5.CopyFrom(parent5);
+                localCurve.CopyFrom(parentCurve);
             }
 
             // Derived classes that can be linked must override SyncWithParent. The base version
@@ -1017,30 +1017,30 @@ namespace SimHub.Plugins.Motion.Effects.Base
         /// </summary>
         public virtual IList<MotionEffectComponent> GetMotionState(IMotionGeometry geometry, IMotionInputData data, AxisCapabilities axisCapabilities,double kindGain)
         {
-            var _RunningSettings = GetRunningSettings(data.TimeData);
-            var r = GetMotionState(_RunningSettings, geometry, data, axisCapabilities);
-            foreach (var motionEffectComponent in r)
+            var runningSettings = GetRunningSettings(data.TimeData);
+            var components = GetMotionState(runningSettings, geometry, data, axisCapabilities);
+            foreach (var motionEffectComponent in components)
             {
                 motionAxes.Add(motionEffectComponent.MotionAxis);
             }
 
             
-            if (!ApplyKindGain(_RunningSettings))
+            if (!ApplyKindGain(runningSettings))
                 kindGain = 1;
-            double gain = _RunningSettings.Gain / 100.0;
-            for (int index = 0; index < r.Count; index++)
+            double gain = runningSettings.Gain / 100.0;
+            for (int index = 0; index < components.Count; index++)
             {
-                MotionEffectComponent kind = r[index];
-                kind.OutputValueWithGain = gain * kind.OutputValue * kindGain;
+                MotionEffectComponent component = components[index];
+                component.OutputValueWithGain = gain * component.OutputValue * kindGain;
             }
 
-            return r;
+            return components;
         }
 
         public virtual IList<MotionEffectComponent> GetComponents(IMotionGeometry geometry, IMotionInputData data, AxisCapabilities axisCapabilities, Action<IEnumerable<MotionEffectComponent>> beforeScaling)
         {
-            var _RunningSettings = GetRunningSettings(data.TimeData);
-            return GetComponents(_RunningSettings, geometry, data, axisCapabilities, beforeScaling);
+            var runningSettings = GetRunningSettings(data.TimeData);
+            return GetComponents(runningSettings, geometry, data, axisCapabilities, beforeScaling);
         }
         
 
@@ -1195,32 +1195,32 @@ namespace SimHub.Plugins.Motion.Effects.Base
                     {
                         var axisValue = axisValues[i];
 
-                        var r = effectState.Axis.FirstOrDefaultFast(i => i.MotionAxis == axisValue.MotionAxis && i.MotionTarget == axisValue.MotionTarget );
-                        if (r == null)
+                        var chart = effectState.Axis.FirstOrDefaultFast(i => i.MotionAxis == axisValue.MotionAxis && i.MotionTarget == axisValue.MotionTarget );
+                        if (chart == null)
                         {
-                            r = new ComponentChart()
+                            chart = new ComponentChart()
                             {
                                 MotionAxis = axisValue.MotionAxis,
                                 MotionTarget = axisValue.MotionTarget,
                             };
-                            effectState.Axis.Add(r);
+                            effectState.Axis.Add(chart);
                         }
 
                         // Negative scales are stored as magnitudes, so they are negated to draw
                         // the lower bound.
-                        r.AxisInputChartPoints.BottomBoundLine = -axisValue.ScaleFromNegative;
-                        r.AxisOutputChartPoints.BottomBoundLine = -axisValue.ScaleToNegative;
-                        r.AxisInputChartPoints.TopBoundLine = axisValue.ScaleFromPositive;
-                        r.AxisOutputChartPoints.TopBoundLine = axisValue.ScaleToPositive;
+                        chart.AxisInputChartPoints.BottomBoundLine = -axisValue.ScaleFromNegative;
+                        chart.AxisOutputChartPoints.BottomBoundLine = -axisValue.ScaleToNegative;
+                        chart.AxisInputChartPoints.TopBoundLine = axisValue.ScaleFromPositive;
+                        chart.AxisOutputChartPoints.TopBoundLine = axisValue.ScaleToPositive;
 
-                        r.AxisInputChartPoints.AddPoint(axisValue.SourceValue);
-                        r.AxisOutputChartPoints.AddPoint(axisValue.OutputValue);
+                        chart.AxisInputChartPoints.AddPoint(axisValue.SourceValue);
+                        chart.AxisOutputChartPoints.AddPoint(axisValue.OutputValue);
                     }
                     for (int i = 0; i < effectState.Axis.Count; i++)
                     {
                         var curEffectState = effectState.Axis[i];
-                        var vvv = axisValues.FirstOrDefaultFast(i => i.MotionAxis == curEffectState.MotionAxis && i.MotionTarget == curEffectState.MotionTarget);
-                        if (vvv == null)
+                        var matchingAxisValue = axisValues.FirstOrDefaultFast(i => i.MotionAxis == curEffectState.MotionAxis && i.MotionTarget == curEffectState.MotionTarget);
+                        if (matchingAxisValue == null)
                         {
                             effectState.Axis.Remove(curEffectState);
                             // The index steps back after a removal, so the element that shifted

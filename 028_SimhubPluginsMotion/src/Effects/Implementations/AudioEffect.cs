@@ -222,14 +222,14 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             // The belt and dedicated heave outputs get a single value, the largest of the four
             // corner values. Only positive peaks drive them, because negative samples never win
             // the max over positive ones.
-            var aaggregated = res.MaxBy(i => i);
+            var aggregated = res.MaxBy(i => i);
             if (beltChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, aaggregated, aaggregated * beltChildOutput.OutputValue);
+                yield return new MotionEffectComponent(beltChildOutput.MotionTarget, MotionAxis.ExtraBeltTensionerCenterPercent, aggregated, aggregated * beltChildOutput.OutputValue);
             }
             if (dedicatedHeaveChildOutput.IsActive)
             {
-                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, aaggregated, aaggregated * dedicatedHeaveChildOutput.OutputValue);
+                yield return new MotionEffectComponent(dedicatedHeaveChildOutput.MotionTarget, MotionAxis.ExtraHeaveMm, aggregated, aggregated * dedicatedHeaveChildOutput.OutputValue);
             }
 
         }
@@ -514,8 +514,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             if (!settings.EnableDynamicRangeCompression)
                 return bounds.Clone();
 
-            var result = Compute(currentValue, time, bounds); 
-            return result;
+            return Compute(currentValue, time, bounds);
         }
 
         public double Compute(IDynamicRangeCompressionSettings settings, double currentValue, ITimeData time, double maxInputRange)
@@ -523,12 +522,12 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
             if (!settings.EnableDynamicRangeCompression)
                 return maxInputRange;
 
-            double a = maxInputRange, b = maxInputRange;
-            Compute(currentValue, time, ref a, ref b);
+            double maxInputRangePositive = maxInputRange, maxInputRangeNegative = maxInputRange;
+            Compute(currentValue, time, ref maxInputRangePositive, ref maxInputRangeNegative);
             // Kept only so UpdateUIDataInternal can show it. The EffectBounds overload does not
             // update it.
-            lastMaxInputRange = a;
-            return a;
+            lastMaxInputRange = maxInputRangePositive;
+            return maxInputRangePositive;
         }
 
         private EffectBounds Compute(double currentValue, ITimeData time, EffectBounds bounds)

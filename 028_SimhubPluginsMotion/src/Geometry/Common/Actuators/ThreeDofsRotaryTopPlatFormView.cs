@@ -39,9 +39,9 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
         private void UpdateTopPlatform()
         {
             // Reads both spacings before the rebuild. The values are thrown away.
-            var dummy = Geometry.TopMotorToMotorLinksSpacing;
-            var dummy2 = Geometry.TopLinksSpacing;
-            UpdatePlateformCore();
+            _ = Geometry.TopMotorToMotorLinksSpacing;
+            _ = Geometry.TopLinksSpacing;
+            UpdatePlatformCore();
             UpdateTopPlatformPosition();
         }
 
@@ -56,7 +56,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Actuators
 
             CORBall.Transform = new TranslateTransform3D(Geometry.CenterOfRotationOffset.GetEffectiveCenterOfRotationRightOffset(), Geometry.CenterOfRotationOffset.GetEffectiveCenterOfRotationFrontOffset(), Geometry.CenterOfRotationOffset.GetEffectiveCenterOfRotationTopOffset());
         }
-        private void UpdatePlateformCore()
+        private void UpdatePlatformCore()
         {
             var linkSpacingAxis = Geometry.TopMotorToMotorLinksSpacing;
             var linkSpacingTriangle = Geometry.TopLinksSpacing;

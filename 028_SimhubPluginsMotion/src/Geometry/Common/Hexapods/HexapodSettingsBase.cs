@@ -77,10 +77,10 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
             for (int i = 0; i < Motors.Count; i++)
             {
                 var motor = Motors[i];
-                var a = Math.Abs(motor.GetUsagePercent());
-                if (a > usage)
+                var motorUsage = Math.Abs(motor.GetUsagePercent());
+                if (motorUsage > usage)
                 {
-                    usage = a;
+                    usage = motorUsage;
                 }
             }
             return usage;
@@ -347,8 +347,8 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
                     return;
 
             var indexes = topPointsByMotorIndex[index];
-            var a = (int)indexes.a;
-            var b = (int)indexes.b;
+            var a = indexes.a;
+            var b = indexes.b;
 
             // Even indices use MotorsSpacing alone. Odd indices add MotorToMotorLinksSpacing,
             // which places them on the mirrored point of the same side.
