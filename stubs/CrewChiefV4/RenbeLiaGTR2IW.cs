@@ -1,6 +1,6 @@
 // Stand-in for the GTR2 shared-memory types that CrewChiefV4 carries (namespace
 // GTR2SharedMemory.GTR2Data, the layout of the GTR2 shared memory map plugin's buffers): only the
-// members 010_RenbeLiaGTR2IW reads, laid out sequentially as this stand-in defines them.
+// members RenbeLia.GTR2IW reads, laid out sequentially as this stand-in defines them.
 using System.Runtime.InteropServices;
 
 namespace GTR2SharedMemory.GTR2Data

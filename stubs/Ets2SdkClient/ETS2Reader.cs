@@ -1,6 +1,6 @@
 // Stand-in for the older ETS2 telemetry plugin client library (Ets2SdkClient), which no package
 // serves. It reads the block that the game's plugin shares in memory ("Local\SimTelemetryETS2")
-// at a fixed rate and wraps it as Ets2Telemetry; only what 003_ETS2Reader uses. The block layout
+// at a fixed rate and wraps it as Ets2Telemetry; only what ETS2Reader uses. The block layout
 // (Ets2TelemetryStructure) is this stand-in's, holding the values the reader maps.
 using System;
 using System.IO;

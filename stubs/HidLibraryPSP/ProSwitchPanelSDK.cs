@@ -1,5 +1,5 @@
 // Stand-in for HidLibraryPSP (a fork of the HidLibrary HID access library), holding only what
-// 050_ProSwitchPanelSDK calls. There is no HID backend here: the enumerator lists only the devices that
+// ProSwitchPanelSDK calls. There is no HID backend here: the enumerator lists only the devices that
 // were plugged into HidFastReadEnumerator.PluggedDevices (none unless a test adds its own device).
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for LibUsbDotNet (USB device access through the native libusb driver), holding only what
-// 015_LanleLio calls. There is no USB backend here: OpenUsbDevice finds no device, so the drivers that
+// LanleLio calls. There is no USB backend here: OpenUsbDevice finds no device, so the drivers that
 // rely on it report none connected.
 using LibUsbDotNet.Main;
 using System;

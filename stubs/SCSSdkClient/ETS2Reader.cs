@@ -1,6 +1,6 @@
 // Stand-in for the SCS SDK telemetry client library (SCSSdkClient), which no package serves. It
 // reads the block that the game's telemetry plugin shares in memory ("Local\SCSTelemetry") at a
-// fixed interval and turns it into an SCSTelemetry object; only what 003_ETS2Reader uses. The block
+// fixed interval and turns it into an SCSTelemetry object; only what ETS2Reader uses. The block
 // layout below is this stand-in's (SCSTelemetryBlock), holding the values the reader maps.
 using System;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for the wheel maker's SimDeviceHelper library (namespace Simagic): WinUSB access to a dash screen and the
-// frames that switch and colour its LEDs. Written from its callers in 049_SimHubBitmapDisplayAltavia; the frames use
+// frames that switch and colour its LEDs. Written from its callers in SimHub.BitmapDisplay.Altavia; the frames use
 // the framing of the dash protocol in 049's SimSDK (55 AA, length, index, addresses 52 51, group, command, payload,
 // 16-bit sum, AA 55).
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for Windows.Devices.Bluetooth.GenericAttributeProfile (GATT services and characteristics); only
-// what 006_SimHubBluetooth calls. Services and characteristics are those of a StandInRadio device.
+// what SimHub.Bluetooth calls. Services and characteristics are those of a StandInRadio device.
 using System;
 using System.Collections.Generic;
 using System.Linq;

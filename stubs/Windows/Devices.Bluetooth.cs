@@ -1,5 +1,5 @@
 // Stand-in for Windows.Devices.Bluetooth and Windows.Devices.Bluetooth.Advertisement (Bluetooth LE devices
-// and advertisement watching); only what 006_SimHubBluetooth calls. Devices are those of StandInRadio.
+// and advertisement watching); only what SimHub.Bluetooth calls. Devices are those of StandInRadio.
 using System;
 using System.Collections.Generic;
 using System.Linq;

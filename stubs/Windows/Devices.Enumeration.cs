@@ -1,4 +1,4 @@
-// Stand-in for Windows.Devices.Enumeration (device watchers); only what 006_SimHubBluetooth calls. The
+// Stand-in for Windows.Devices.Enumeration (device watchers); only what SimHub.Bluetooth calls. The
 // watcher lists the Bluetooth LE devices of StandInRadio, all of which count as unpaired.
 using System;
 using System.Collections.Generic;

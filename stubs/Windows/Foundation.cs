@@ -1,5 +1,5 @@
 // Stand-in for Windows.Foundation (asynchronous operations and typed events of the Windows Runtime); only
-// what 006_SimHubBluetooth calls. The awaiter that System.Runtime.WindowsRuntime adds to an operation as
+// what SimHub.Bluetooth calls. The awaiter that System.Runtime.WindowsRuntime adds to an operation as
 // an extension in namespace System is a member here, since the callers do not all import System.
 using System;
 using System.Runtime.CompilerServices;

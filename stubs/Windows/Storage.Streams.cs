@@ -1,5 +1,5 @@
 // Stand-in for Windows.Storage.Streams (byte buffers and their reader and writer); only what
-// 006_SimHubBluetooth calls.
+// SimHub.Bluetooth calls.
 using System;
 using System.Collections.Generic;
 
