@@ -1,9 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Models.MapperAssistant
-{
-    public enum CombinationMode
-    {
-        Max,
-        Average,
-        Sum,
-    }
-}

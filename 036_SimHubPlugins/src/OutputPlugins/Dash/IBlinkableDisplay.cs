@@ -1,7 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.Dash
-{
-    public interface IBlinkableDisplay
-    {
-        int BlinkFrequency { get; set; }
-    }
-}

@@ -1,9 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.Dash
-{
-    public enum PreviewType
-    {
-        SevSeg,
-        LCD,
-        Text
-    }
-}

@@ -1,8 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
-{
-    public enum CleanupMode
-    {
-        Lazy,
-        Timer
-    }
-}

@@ -1,7 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.Dash.TemplatingCommon
-{
-    public interface IWeakCacheCleanup
-    {
-        void Cleanup();
-    }
-}

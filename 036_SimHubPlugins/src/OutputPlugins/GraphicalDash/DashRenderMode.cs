@@ -1,9 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.GraphicalDash
-{
-    public enum DashRenderMode
-    {
-        Default,
-        WPF,
-        HTMLWebView2
-    }
-}

@@ -1,9 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
-{
-    public enum ChildsAlignment
-    {
-        LeftOrTop,
-        Center,
-        RightOrBottom
-    }
-}

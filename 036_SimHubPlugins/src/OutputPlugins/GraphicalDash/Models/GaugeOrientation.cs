@@ -1,8 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
-{
-    public enum GaugeOrientation
-    {
-        Horizontal,
-        Vertical
-    }
-}

@@ -1,7 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
-{
-    public interface IVariablesContainer
-    {
-        VariablesContainer Variables { get; }
-    }
-}

@@ -1,9 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
-{
-    public enum ChangeDetection
-    {
-        None,
-        Handled,
-        Unhandled
-    }
-}

@@ -1,8 +1,0 @@
-namespace SimHub.Plugins.OutputPlugins.GraphicalDash
-{
-    public enum RenderTarget
-    {
-        PrimarySplit,
-        SecondarySplit
-    }
-}

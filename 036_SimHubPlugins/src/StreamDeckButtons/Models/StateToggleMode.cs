@@ -1,8 +1,0 @@
-namespace SimHub.Plugins.StreamDeckButtons.Models
-{
-    public enum StateToggleMode
-    {
-        Press,
-        Computed
-    }
-}
