@@ -859,7 +859,7 @@ namespace ACSharedMemory
                     {
                         Id = i.Value.CarIndex.ToString(),
                         Coordinates = carCoordinatesIndex < data.GameNewData.Raw.Graphics.CarCoordinates.Length ?
-                        data.GameNewData.Raw.Graphics.CarCoordinates[carCoordinatesIndex].Coordinates().Select(j => (double)j).ToArray() : (double[])null,
+                        data.GameNewData.Raw.Graphics.CarCoordinates[carCoordinatesIndex].Coordinates().Select(j => (double)j).ToArray() : null,
                         Name = driver.FirstName + " " + driver.LastName,
                         TeamName = i.Value.CarEntry.TeamName,
                         Initials = driver.ShortName,
@@ -959,7 +959,7 @@ namespace ACSharedMemory
             float airTemp = base.NewData.Raw.Physics.RoadTemp;
             if (airTemp == 0f)
             {
-                airTemp = (float)(RealtimeData?.TrackTemp ?? 0);
+                airTemp = RealtimeData?.TrackTemp ?? 0;
             }
             return (double)airTemp;
         }

@@ -253,7 +253,7 @@ namespace ACSharedMemory
         [NotAvailable]
         protected override int? GD_EngineMap()
         {
-            return (int)this.NewData.Raw.Graphics.electronics.engine_map_level;
+            return this.NewData.Raw.Graphics.electronics.engine_map_level;
         }
 
         public override ACEVORawData GetDataSample()

@@ -52,7 +52,7 @@ namespace ACSharedMemory
                     count++;
             }
         
-            return ((double)count, totalDistance);
+            return (count, totalDistance);
         }
     }
 }
