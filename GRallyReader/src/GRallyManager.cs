@@ -89,7 +89,7 @@ namespace GRallyReader
 
         protected override double GD_OrientationPitch()
         {
-            return (double)(GeometryUtilities.RadianToDegree((double)base.NewData.Raw.mPitch));
+            return (double)(GeometryUtilities.RadianToDegree(base.NewData.Raw.mPitch));
         }
 
         [NotAvailable]
@@ -102,27 +102,27 @@ namespace GRallyReader
         {
             // Roll is negated after conversion to degrees, so its sign is opposite to the game's
             // value; pitch and yaw keep the game's sign.
-            return (double)(-GeometryUtilities.RadianToDegree((double)base.NewData.Raw.mRoll));
+            return (double)(-GeometryUtilities.RadianToDegree(base.NewData.Raw.mRoll));
         }
 
         protected override double GD_OrientationYaw()
         {
-            return (double)(GeometryUtilities.RadianToDegree((double)base.NewData.Raw.mYaw));
+            return (double)(GeometryUtilities.RadianToDegree(base.NewData.Raw.mYaw));
         }
 
         protected override double? GD_AccelerationSway()
         {
-            return new double?((double)base.NewData.Raw.mLatAccel);
+            return new double?(base.NewData.Raw.mLatAccel);
         }
 
         protected override double? GD_AccelerationHeave()
         {
-            return new double?((double)base.NewData.Raw.mVertAccel);
+            return new double?(base.NewData.Raw.mVertAccel);
         }
 
         protected override double? GD_AccelerationSurge()
         {
-            return new double?((double)base.NewData.Raw.mLongAccel);
+            return new double?(base.NewData.Raw.mLongAccel);
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace GRallyReader
 
         protected override double GD_AirTemperature()
         {
-            return (double)base.NewData.Raw.mAmbientTemp;
+            return base.NewData.Raw.mAmbientTemp;
         }
 
         [NotAvailable]
@@ -315,7 +315,7 @@ namespace GRallyReader
         protected override TimeSpan GD_CurrentLapTime()
         {
             // Elapsed stage time in seconds is shown as the current lap time.
-            return TimeSpan.FromSeconds((double)base.NewData.Raw.mTimeElapsed);
+            return TimeSpan.FromSeconds(base.NewData.Raw.mTimeElapsed);
         }
 
         /// <summary>
@@ -445,7 +445,7 @@ namespace GRallyReader
 
         protected override double GD_MaxRpm()
         {
-            return (double)base.NewData.Raw.mMaxEngineRPM;
+            return base.NewData.Raw.mMaxEngineRPM;
         }
 
         [NotAvailable]
@@ -480,12 +480,12 @@ namespace GRallyReader
 
         protected override double GD_RoadTemperature()
         {
-            return (double)base.NewData.Raw.mTrackTemp;
+            return base.NewData.Raw.mTrackTemp;
         }
 
         protected override double GD_Rpms()
         {
-            return (double)base.NewData.Raw.mEngineRPM;
+            return base.NewData.Raw.mEngineRPM;
         }
 
         [NotAvailable]
@@ -544,7 +544,7 @@ namespace GRallyReader
 
         protected override double GD_TrackLength()
         {
-            return (double)base.NewData.Raw.mTrackSize;
+            return base.NewData.Raw.mTrackSize;
         }
 
         protected override string GD_TrackName()
@@ -609,7 +609,7 @@ namespace GRallyReader
 
         protected override double GD_TyreTemperatureFrontLeft()
         {
-            return (double)base.NewData.Raw.mWheel[0].mCoreTemperature;
+            return base.NewData.Raw.mWheel[0].mCoreTemperature;
         }
 
         /// <summary>
@@ -617,77 +617,77 @@ namespace GRallyReader
         /// </summary>
         protected override double GD_TyreTemperatureFrontLeftInner()
         {
-            return (double)base.NewData.Raw.mWheel[0].mTreadTemperature[2];
+            return base.NewData.Raw.mWheel[0].mTreadTemperature[2];
         }
 
         protected override double GD_TyreTemperatureFrontLeftMiddle()
         {
-            return (double)base.NewData.Raw.mWheel[0].mTreadTemperature[1];
+            return base.NewData.Raw.mWheel[0].mTreadTemperature[1];
         }
 
         protected override double GD_TyreTemperatureFrontLeftOuter()
         {
-            return (double)base.NewData.Raw.mWheel[0].mTreadTemperature[0];
+            return base.NewData.Raw.mWheel[0].mTreadTemperature[0];
         }
 
         protected override double GD_TyreTemperatureFrontRight()
         {
-            return (double)base.NewData.Raw.mWheel[1].mCoreTemperature;
+            return base.NewData.Raw.mWheel[1].mCoreTemperature;
         }
 
         protected override double GD_TyreTemperatureFrontRightInner()
         {
-            return (double)base.NewData.Raw.mWheel[1].mTreadTemperature[2];
+            return base.NewData.Raw.mWheel[1].mTreadTemperature[2];
         }
 
         protected override double GD_TyreTemperatureFrontRightMiddle()
         {
-            return (double)base.NewData.Raw.mWheel[1].mTreadTemperature[1];
+            return base.NewData.Raw.mWheel[1].mTreadTemperature[1];
         }
 
         protected override double GD_TyreTemperatureFrontRightOuter()
         {
-            return (double)base.NewData.Raw.mWheel[1].mTreadTemperature[0];
+            return base.NewData.Raw.mWheel[1].mTreadTemperature[0];
         }
 
         protected override double GD_TyreTemperatureRearLeft()
         {
-            return (double)base.NewData.Raw.mWheel[2].mCoreTemperature;
+            return base.NewData.Raw.mWheel[2].mCoreTemperature;
         }
 
         protected override double GD_TyreTemperatureRearLeftInner()
         {
-            return (double)base.NewData.Raw.mWheel[2].mTreadTemperature[2];
+            return base.NewData.Raw.mWheel[2].mTreadTemperature[2];
         }
 
         protected override double GD_TyreTemperatureRearLeftMiddle()
         {
-            return (double)base.NewData.Raw.mWheel[2].mTreadTemperature[1];
+            return base.NewData.Raw.mWheel[2].mTreadTemperature[1];
         }
 
         protected override double GD_TyreTemperatureRearLeftOuter()
         {
-            return (double)base.NewData.Raw.mWheel[2].mTreadTemperature[0];
+            return base.NewData.Raw.mWheel[2].mTreadTemperature[0];
         }
 
         protected override double GD_TyreTemperatureRearRight()
         {
-            return (double)base.NewData.Raw.mWheel[3].mCoreTemperature;
+            return base.NewData.Raw.mWheel[3].mCoreTemperature;
         }
 
         protected override double GD_TyreTemperatureRearRightInner()
         {
-            return (double)base.NewData.Raw.mWheel[3].mTreadTemperature[2];
+            return base.NewData.Raw.mWheel[3].mTreadTemperature[2];
         }
 
         protected override double GD_TyreTemperatureRearRightMiddle()
         {
-            return (double)base.NewData.Raw.mWheel[3].mTreadTemperature[1];
+            return base.NewData.Raw.mWheel[3].mTreadTemperature[1];
         }
 
         protected override double GD_TyreTemperatureRearRightOuter()
         {
-            return (double)base.NewData.Raw.mWheel[3].mTreadTemperature[0];
+            return base.NewData.Raw.mWheel[3].mTreadTemperature[0];
         }
 
         [NotAvailable]
