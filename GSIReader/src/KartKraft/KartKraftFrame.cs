@@ -20,13 +20,13 @@ namespace KartKraft
 
         public float Timestamp { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetFloat(o + __p.bb_pos) : 0.0f; } }
 
-        public Motion? Motion { get { int o = __p.__offset(6); return o != 0 ? (Motion?)new Motion().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
+        public Motion? Motion { get { int o = __p.__offset(6); return o != 0 ? new Motion().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 
-        public Dashboard? Dash { get { int o = __p.__offset(8); return o != 0 ? (Dashboard?)new Dashboard().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
+        public Dashboard? Dash { get { int o = __p.__offset(8); return o != 0 ? new Dashboard().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 
-        public Session? Session { get { int o = __p.__offset(10); return o != 0 ? (Session?)new Session().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
+        public Session? Session { get { int o = __p.__offset(10); return o != 0 ? new Session().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 
-        public VehicleConfig? VehicleConfig { get { int o = __p.__offset(12); return o != 0 ? (VehicleConfig?)new VehicleConfig().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
+        public VehicleConfig? VehicleConfig { get { int o = __p.__offset(12); return o != 0 ? new VehicleConfig().__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
     }
 
     /// <summary>

@@ -162,7 +162,7 @@ namespace GSIReader.FlightSimulator
                 fd.FlightGroundContactsCount += (data.GameOldData.Raw.NoseGear == 0 && data.GameNewData.Raw.NoseGear > 0) ? 1 : 0;
                 fd.FlightGroundContactsCount += (data.GameOldData.Raw.LeftGear == 0 && data.GameNewData.Raw.LeftGear > 0) ? 1 : 0;
                 fd.FlightGroundContactsCount += (data.GameOldData.Raw.RightGear == 0 && data.GameNewData.Raw.RightGear > 0) ? 1 : 0;
-                lastContactscount = (int)fd.FlightGroundContactsCount;
+                lastContactscount = fd.FlightGroundContactsCount;
 
                 double[] oldGearPositions = new double[3] { data.GameOldData.Raw.NoseGear, data.GameOldData.Raw.LeftGear, data.GameOldData.Raw.RightGear };
                 double[] newGearPositions = new double[3] { data.GameNewData.Raw.NoseGear, data.GameNewData.Raw.LeftGear, data.GameNewData.Raw.RightGear };

@@ -20,7 +20,7 @@ namespace GSIReader.ForzaMotorsport7
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var index = Array.IndexOf(Classes, value as string);
-            return index >= 0 ? (object)index : Binding.DoNothing;
+            return index >= 0 ? index : Binding.DoNothing;
         }
     }
 
@@ -40,7 +40,7 @@ namespace GSIReader.ForzaMotorsport7
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var index = Array.IndexOf(Drivetrains, value as string);
-            return index >= 0 ? (object)index : Binding.DoNothing;
+            return index >= 0 ? index : Binding.DoNothing;
         }
     }
 }

@@ -704,7 +704,7 @@ namespace GSIReader.ProjectMotorRacing
         [NotAvailable]
         protected override int GD_MaxGears()
         {
-            return (int)NewData.Raw.PlayerTelemetry.m_constant.m_numberOfForwardGears;
+            return NewData.Raw.PlayerTelemetry.m_constant.m_numberOfForwardGears;
         }
 
         protected override List<Opponent> GD_Opponents()

@@ -252,7 +252,7 @@ namespace GSIReader.Wreckfest2
                         Name = AnsiFixed.GetString(pi.playerName),
                         CarName = AnsiFixed.GetString(pi.carName),
                         Id = pi.participantIndex.ToString(),
-                        Position = (int)plo.position,
+                        Position = plo.position,
                         IsPlayer = pi.participantIndex == this.NewData.Raw.Main.participantPlayerInfo.participantIndex,
                         Coordinates = new double[] { pm.orientation.positionX, pm.orientation.positionY, -pm.orientation.positionZ },
                         Speed = pm.velocity.velocityMagnitude * 3.6,
