@@ -26,7 +26,7 @@ namespace GTReader
         private static byte[] GetIV(byte[] source)
         {
             // Needs at least 0x44 bytes, or BitConverter throws.
-            UInt32 num = (UInt32)BitConverter.ToUInt32(source, 0x40);
+            UInt32 num = BitConverter.ToUInt32(source, 0x40);
             // 8-byte nonce made of the masked value followed by the raw value, both little-endian
             // on this platform.
             return BitConverter.GetBytes((Int32)(num ^ 0xDEADBEAF)).Concat(BitConverter.GetBytes((Int32)num)).ToArray();
