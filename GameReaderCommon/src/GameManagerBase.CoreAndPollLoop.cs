@@ -2740,7 +2740,7 @@ namespace GameReaderCommon
 
                 opponent.PitEnterAtLap = opponent.LastData?.PitEnterAtLap;
                 opponent.PitEnterAtTime = opponent.LastData?.PitEnterAtTime;
-                opponent.PitOutAtTime = opponent.LastData?.PitOutAtTime ?? (inpittingnow ? now : (DateTime?)null);
+                opponent.PitOutAtTime = opponent.LastData?.PitOutAtTime ?? (inpittingnow ? now : null);
                 opponent.PitOutAtLap = opponent.LastData?.PitOutAtLap;
 
                 if (opponent.PitOutAtLap == null && inpittingnow)

@@ -38,7 +38,7 @@ namespace GameReaderCommon
                 {
                     try
                     {
-                        UdpClient client = clients.GetOrAdd(target.Address.ToString() + "|" + target.Port.ToString(), (Func<UdpClient>)(() =>
+                        UdpClient client = clients.GetOrAdd(target.Address.ToString() + "|" + target.Port.ToString(), (() =>
                         {
                             return new UdpClient(target.Address.ToString(), target.Port);
                         }), true);

@@ -89,7 +89,7 @@ namespace GameReaderCommon.Replays
                 // length, then the payload. Readers rely on this 5-byte header.
                 fileStream.WriteByte(1);
 
-                fileStream.Write(BitConverter.GetBytes((int)data.Length), 0, 4);
+                fileStream.Write(BitConverter.GetBytes(data.Length), 0, 4);
                 fileStream.Write(data, 0, data.Length);
 
                 DataAppendSinceLastCapture = true;
@@ -110,7 +110,7 @@ namespace GameReaderCommon.Replays
                         EntryPosition = fileStream.Position,
                     });
                     fileStream.WriteByte(2);
-                    fileStream.Write(BitConverter.GetBytes((int)data.Length), 0, 4);
+                    fileStream.Write(BitConverter.GetBytes(data.Length), 0, 4);
                     fileStream.Write(data, 0, data.Length);
 
                     DataAppendSinceLastCapture = false;
@@ -180,7 +180,7 @@ namespace GameReaderCommon.Replays
                 // The index file holds a version byte of 1, then a 4-byte byte count equal to
                 // records × 17. After that come 17-byte rows: type(1), entry position(8), picture
                 // position(8). For example, 100 records give a 1705-byte file.
-                fileStreamIdx.Write(BitConverter.GetBytes((int)(recordsLines.Count * 17)), 0, 4);
+                fileStreamIdx.Write(BitConverter.GetBytes(recordsLines.Count * 17), 0, 4);
 
                 foreach (var recordLine in recordsLines)
                 {
