@@ -55,7 +55,7 @@ namespace IRacingReader
         {
             // If the mode cannot be read, neither mode counts as selected. Both buttons then show,
             // enabled only when the configuration is available.
-            IRacingSessionEncodingMode? currentMode = configuration.TryGetMode(out var mode, out var error) ? mode : (IRacingSessionEncodingMode?)null;
+            IRacingSessionEncodingMode? currentMode = configuration.TryGetMode(out var mode, out var error) ? mode : null;
             bool isIso = currentMode == IRacingSessionEncodingMode.Iso88591;
             bool isUtf8 = currentMode == IRacingSessionEncodingMode.Utf8;
 

@@ -35,7 +35,7 @@ namespace IRacingReader
         {
             IRacingSessionEncodingMode mode;
             string error;
-            return TryGetMode(out mode, out error) ? mode : (IRacingSessionEncodingMode?)null;
+            return TryGetMode(out mode, out error) ? mode : null;
         }
 
         public bool TryGetMode(out IRacingSessionEncodingMode mode, out string error)
