@@ -109,7 +109,7 @@ namespace LFSReader
             => NewData.Raw.fuelCapacity;
 
         protected override double GD_WaterTemperature()
-            => (double)NewData.Raw.waterTemp;
+            => NewData.Raw.waterTemp;
 
         /// <summary>
         /// The full 3D velocity magnitude in m/s is converted to km/h, so vertical motion is
@@ -227,7 +227,7 @@ namespace LFSReader
                     => NewData.Raw.max_rpm;
 
         protected override double GD_OilTemperature()
-                    => (double)NewData.Raw.oilTemp;
+                    => NewData.Raw.oilTemp;
 
         protected override double GD_OrientationPitch()
             => GeometryUtilities.RadianToDegree(NewData.Raw.pitchPos);

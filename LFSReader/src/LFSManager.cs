@@ -86,7 +86,7 @@ namespace LFSReader
                 if (LastIsSta != null && packet.PLID == LastIsSta.ViewPLID)
                 {
                     // Keyed by split number, so a repeated split replaces the earlier one.
-                    LastIsSpx[(int)packet.Split] = new IsInfos<IS_SPX>() { Packet = packet, receivedAt = DateTime.Now };
+                    LastIsSpx[packet.Split] = new IsInfos<IS_SPX>() { Packet = packet, receivedAt = DateTime.Now };
                 }
             });
             insim.Bind<IS_STA>((insim, packet) =>
