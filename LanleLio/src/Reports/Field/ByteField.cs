@@ -11,6 +11,6 @@ namespace LanleLio.Reports.Field
         /// <summary>
         /// Written as two bytes. For example, 200 gives C8 00 on little-endian.
         /// </summary>
-        public byte[] GetBytes() => BitConverter.GetBytes((short)_valueProvider()); // widen to short for HID
+        public byte[] GetBytes() => BitConverter.GetBytes(_valueProvider()); // widen to short for HID
     }
 }

@@ -10,6 +10,6 @@ namespace LanleLio.Reports.Field
         /// <summary>
         /// Written as two bytes in two's complement. For example, -1 gives FF FF.
         /// </summary>
-        public byte[] GetBytes() => BitConverter.GetBytes((short)_valueProvider()); // widen to short for HID
+        public byte[] GetBytes() => BitConverter.GetBytes(_valueProvider()); // widen to short for HID
     }
 }
