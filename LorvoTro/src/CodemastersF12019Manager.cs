@@ -60,7 +60,7 @@ namespace LorvoTro
 
         protected override int? GD_EngineMap()
         {
-            return (int)NewData.Raw.PlayerCarStatusData.m_fuelMix;
+            return NewData.Raw.PlayerCarStatusData.m_fuelMix;
         }
 
         public override int UDPPort
@@ -875,13 +875,13 @@ namespace LorvoTro
                             m_carMotionData.m_worldPositionY,
                             m_carMotionData.m_worldPositionZ,
                         },
-                        Position = (int)m_lapData.m_carPosition,
+                        Position = m_lapData.m_carPosition,
                         IsPlayer = r == NewData.Raw.PacketLapData.m_header.m_playerCarIndex,
                         Name = participantData.m_driverId > 99 ? F12019.F12019Strings.GetTeamName(participantData.m_teamId) : F12019.F12019Strings.GetDriverName(participantData.m_driverId) + (cloneCarIndex > 1 ? $" {cloneCarIndex}" : ""),
                         Id = r.ToString(),
                         IsCarInPit = m_lapData.m_pitStatus > 1,
                         IsCarInPitLane = m_lapData.m_pitStatus > 0,
-                        CurrentLap = (int)m_lapData.m_currentLapNum,
+                        CurrentLap = m_lapData.m_currentLapNum,
                         TrackPositionPercent = m_lapData.m_lapDistance / GD_TrackLength(),
                         Speed = m_carTelemetryData.m_speed,
                         CarClass = null,

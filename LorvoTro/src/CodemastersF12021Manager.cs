@@ -259,18 +259,18 @@ namespace LorvoTro
         {
             // The game's pitch sign is opposite to the expected orientation, so it is negated
             // after converting radians to degrees.
-            return -GeometryUtilities.RadianToDegree((double)NewData.Raw.PlayerMotionData.m_pitch);
+            return -GeometryUtilities.RadianToDegree(NewData.Raw.PlayerMotionData.m_pitch);
         }
 
         protected override double GD_OrientationRoll()
         {
-            return GeometryUtilities.RadianToDegree((double)NewData.Raw.PlayerMotionData.m_roll);
+            return GeometryUtilities.RadianToDegree(NewData.Raw.PlayerMotionData.m_roll);
         }
 
         protected override double GD_OrientationYaw()
         {
             // Yaw is negated and shifted by 90 degrees to match the expected heading reference.
-            return -GeometryUtilities.RadianToDegree((double)NewData.Raw.PlayerMotionData.m_yaw) - 90;
+            return -GeometryUtilities.RadianToDegree(NewData.Raw.PlayerMotionData.m_yaw) - 90;
         }
 
         protected override double? GD_AccelerationSway()
@@ -930,7 +930,7 @@ namespace LorvoTro
                             Coordinates = new double[]{
                                 motion.m_worldPositionX, motion.m_worldPositionY, motion.m_worldPositionZ
                             },
-                            Position = (int)lapData.m_carPosition,
+                            Position = lapData.m_carPosition,
                             IsPlayer = i == NewData.Raw.PacketLapData.m_header.m_playerCarIndex,
                             Name = participantData.m_driverId > 99 ? F12021Strings.GetTeamName(participantData.m_teamId) : $"{F12021Strings.GetDriverName(participantData.m_driverId)}{(carsSimilar > 1 ? $" {carsSimilar}" : "")}",
                             Id = i.ToString(),

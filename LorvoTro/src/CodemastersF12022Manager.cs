@@ -302,7 +302,7 @@ namespace LorvoTro
         protected override TimeSpan GD_BestLapTime()
         {
             // The best lap is looked up by the player index taken from the setup packet header.
-            return TimeSpan.FromMilliseconds(GetBestLapTimeMS((int)NewData.Raw.PacketCarSetupData.m_header.m_playerCarIndex));
+            return TimeSpan.FromMilliseconds(GetBestLapTimeMS(NewData.Raw.PacketCarSetupData.m_header.m_playerCarIndex));
         }
 
         /// <summary>
@@ -696,13 +696,13 @@ namespace LorvoTro
                             BestLapTime = TimeSpanFromMilliseconds(GetBestLapTimeMS(i)),
                             LastLapTime = TimeSpanFromMilliseconds(lapData.m_lastLapTimeInMS),
                             Coordinates = new double[] { motionData.m_worldPositionX, motionData.m_worldPositionY, motionData.m_worldPositionZ },
-                            Position = (int)lapData.m_carPosition,
+                            Position = lapData.m_carPosition,
                             IsPlayer = i == NewData.Raw.PacketLapData.m_header.m_playerCarIndex,
                             Name = GetName(participantData.m_name),
                             Id = i.ToString(),
                             IsCarInPit = lapData.m_pitStatus > 1,
                             IsCarInPitLane = lapData.m_pitStatus > 0,
-                            CurrentLap = (int)lapData.m_currentLapNum,
+                            CurrentLap = lapData.m_currentLapNum,
                             TrackPositionPercent = lapData.m_lapDistance / GD_TrackLength(),
                             Speed = telemetry.m_speed,
                             CarClass = null,

@@ -293,7 +293,7 @@ namespace LorvoTro
         {
             // Sector 2 is reported as a cumulative time from the lap start. For example, 30000 ms
             // plus 32000 ms gives 62 s. The result is null until sector 2 has a time.
-            return NewData.Raw.PlayerLapData.m_sector2TimeInMS() > 0 ? TimeSpan.FromSeconds(NewData.Raw.PlayerLapData.m_sector1TimeInMS() / 1000.0 + NewData.Raw.PlayerLapData.m_sector2TimeInMS()/1000.0) : (TimeSpan?)null;
+            return NewData.Raw.PlayerLapData.m_sector2TimeInMS() > 0 ? TimeSpan.FromSeconds(NewData.Raw.PlayerLapData.m_sector1TimeInMS() / 1000.0 + NewData.Raw.PlayerLapData.m_sector2TimeInMS()/1000.0) : null;
 
         }
 
@@ -535,7 +535,7 @@ return null;        }
 
         protected override double GD_OilTemperature()
         {
-            return (double)NewData.Raw.PlayerCarTelemetryData.m_engineTemperature;
+            return NewData.Raw.PlayerCarTelemetryData.m_engineTemperature;
         }
 
         [NotAvailable]
@@ -591,7 +591,7 @@ return null;        }
 
         protected override double GD_Fuel()
         {
-            return (double)NewData.Raw.PlayerCarStatusData.m_fuelInTank;
+            return NewData.Raw.PlayerCarStatusData.m_fuelInTank;
         }
 
         protected override double GD_Throttle()
@@ -653,7 +653,7 @@ return null;        }
 
         protected override double GD_Rpms()
         {
-            return (double)NewData.Raw.PlayerCarTelemetryData.m_engineRPM;
+            return NewData.Raw.PlayerCarTelemetryData.m_engineRPM;
         }
 
         protected override TimeSpan GD_SessionTimeLeft()
@@ -685,7 +685,7 @@ return null;        }
 
         protected override double GD_SpeedKmh()
         {
-            return (double)NewData.Raw.PlayerCarTelemetryData.m_speed;
+            return NewData.Raw.PlayerCarTelemetryData.m_speed;
         }
 
         protected override int GD_TCActive()
@@ -695,12 +695,12 @@ return null;        }
 
         protected override int GD_TCLevel()
         {
-            return (int)NewData.Raw.PlayerCarStatusData.m_tractionControl;
+            return NewData.Raw.PlayerCarStatusData.m_tractionControl;
         }
 
         protected override int GD_TotalLaps()
         {
-            return (int)NewData.Raw.PacketSessionData.m_totalLaps;
+            return NewData.Raw.PacketSessionData.m_totalLaps;
         }
 
         [NotAvailable]
@@ -866,7 +866,7 @@ return null;        }
                             Id = i.ToString(),
                             IsCarInPit = lap.m_pitStatus > 1,
                             IsCarInPitLane = lap.m_pitStatus > 0,
-                            CurrentLap = (int)lap.m_currentLapNum,
+                            CurrentLap = lap.m_currentLapNum,
                             TrackPositionPercent = lap.m_lapDistance / GD_TrackLength(),
                             GaptoLeader = lap.m_deltaToRaceLeaderInMS() / 1000.0,
                             Speed = telemetry.m_speed,

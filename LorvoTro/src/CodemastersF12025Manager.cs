@@ -249,7 +249,7 @@ namespace LorvoTro
         /// The sector 2 figure is cumulative, sector 1 plus sector 2. For example, 30000 ms plus
         /// 25000 ms gives 55 s. It stays null while sector 2 has not been set.
         /// </summary>
-        protected override TimeSpan? GD_Sector2Time() => NewData.Raw.PlayerLapData.m_sector2TimeInMS() > 0 ? TimeSpan.FromSeconds(NewData.Raw.PlayerLapData.m_sector1TimeInMS() / 1000.0 + NewData.Raw.PlayerLapData.m_sector2TimeInMS() / 1000.0) : (TimeSpan?)null;
+        protected override TimeSpan? GD_Sector2Time() => NewData.Raw.PlayerLapData.m_sector2TimeInMS() > 0 ? TimeSpan.FromSeconds(NewData.Raw.PlayerLapData.m_sector1TimeInMS() / 1000.0 + NewData.Raw.PlayerLapData.m_sector2TimeInMS() / 1000.0) : null;
 
         [NotAvailable]
         protected override int GD_ABSActive() => 0;

@@ -59,7 +59,7 @@ namespace LorvoTro
 
         protected override int? GD_EngineMap()
         {
-            return (int)(NewData.Raw.PlayerCarStatusData.m_fuelMix);
+            return (NewData.Raw.PlayerCarStatusData.m_fuelMix);
         }
 
         // IUDPGame
@@ -323,7 +323,7 @@ namespace LorvoTro
         {
             // Sector 2 is reported as a running time from the lap start, not as a split. Example:
             // 30000 ms and 28000 ms give 58 s. It stays null until the second split is above zero.
-            return NewData.Raw.PlayerLapData.m_sector2TimeInMS() > 0 ? TimeSpan.FromSeconds(NewData.Raw.PlayerLapData.m_sector1TimeInMS() / 1000.0 + NewData.Raw.PlayerLapData.m_sector2TimeInMS() / 1000.0) : (TimeSpan?)null;
+            return NewData.Raw.PlayerLapData.m_sector2TimeInMS() > 0 ? TimeSpan.FromSeconds(NewData.Raw.PlayerLapData.m_sector1TimeInMS() / 1000.0 + NewData.Raw.PlayerLapData.m_sector2TimeInMS() / 1000.0) : null;
         }
 
         [NotAvailable]
@@ -619,7 +619,7 @@ namespace LorvoTro
         }
         protected override int GD_Position()
         {
-            return (int)NewData.Raw.PlayerLapData.m_carPosition;
+            return NewData.Raw.PlayerLapData.m_carPosition;
         }
         protected override double GD_RoadTemperature()
         {
@@ -836,15 +836,15 @@ namespace LorvoTro
                             CarName = F12026Strings.GetTeamName(participantData.m_teamId),
                             CarClass = F12026Strings.GetTeamName(participantData.m_teamId),
                             BestLapTime = this.TimeSpanFromMilliseconds(GetBestLapTimeMS(i)),
-                            LastLapTime = this.TimeSpanFromMilliseconds((float)lapData.m_lastLapTimeInMS),
+                            LastLapTime = this.TimeSpanFromMilliseconds(lapData.m_lastLapTimeInMS),
                             Coordinates = new double[] { motion.m_worldPositionX, motion.m_worldPositionY, motion.m_worldPositionZ },
-                            Position = (int)lapData.m_carPosition,
+                            Position = lapData.m_carPosition,
                             IsPlayer = i == NewData.Raw.PacketLapData.m_header.m_playerCarIndex,
                             Name = GetName(participantData.m_name),
                             Id = i.ToString(),
                             IsCarInPit = lapData.m_pitStatus > 1,
                             IsCarInPitLane = lapData.m_pitStatus > 0,
-                            CurrentLap = (int)lapData.m_currentLapNum,
+                            CurrentLap = lapData.m_currentLapNum,
                             TrackPositionPercent = lapData.m_lapDistance / GD_TrackLength(),
                             GaptoLeader = lapData.m_deltaToRaceLeaderInMS() / 1000.0,
                             Speed = carTelemetry.m_speed,

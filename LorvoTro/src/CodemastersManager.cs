@@ -38,9 +38,9 @@ namespace LorvoTro
 
         protected override int GD_CurrentSectorIndex() => (int)NewData.Raw.Sector + 1;
 
-        protected override TimeSpan? GD_Sector1Time() => NewData.Raw.TimeSector1 > 0 ? TimeSpan.FromSeconds(NewData.Raw.TimeSector1) : (TimeSpan?)null;
+        protected override TimeSpan? GD_Sector1Time() => NewData.Raw.TimeSector1 > 0 ? TimeSpan.FromSeconds(NewData.Raw.TimeSector1) : null;
 
-        protected override TimeSpan? GD_Sector2Time() => NewData.Raw.TimeSector2 > 0 ? TimeSpan.FromSeconds(NewData.Raw.TimeSector2) : (TimeSpan?)null;
+        protected override TimeSpan? GD_Sector2Time() => NewData.Raw.TimeSector2 > 0 ? TimeSpan.FromSeconds(NewData.Raw.TimeSector2) : null;
 
         protected override double GD_TrackLength() => NewData.Raw.TrackLength;
 

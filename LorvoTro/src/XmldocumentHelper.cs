@@ -49,7 +49,7 @@ namespace LorvoTro
         public static void SetAttribute(this XmlNode node, string name, string value)
         {
             // Find a case insensitive version
-            foreach (XmlAttribute attr in ((IEnumerable)node.Attributes).OfType<XmlAttribute>())
+            foreach (XmlAttribute attr in (node.Attributes).OfType<XmlAttribute>())
             {
                 // If several attributes match without regard to case, the last one wins. An
                 // existing attribute keeps its original casing.
@@ -71,7 +71,7 @@ namespace LorvoTro
         public static string GetAttributeValue(this XmlNode node, string name)
         {
             // Find a case insensitive version
-            foreach (XmlAttribute attr in ((IEnumerable)node.Attributes).OfType<XmlAttribute>())
+            foreach (XmlAttribute attr in (node.Attributes).OfType<XmlAttribute>())
             {
                 if (attr.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -91,7 +91,7 @@ namespace LorvoTro
         public static void SetAttribute(this XmlNode node, string name, object value)
         {
             // Find a case insensitive version
-            foreach (XmlAttribute attr in ((IEnumerable)node.Attributes).OfType<XmlAttribute>())
+            foreach (XmlAttribute attr in (node.Attributes).OfType<XmlAttribute>())
             {
                 if (attr.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -75,7 +75,7 @@ namespace LorvoTro.F12022
                             // event history.
                             case "BUTN":
                                 var buttonEvent = ConvertEventData<EventButtons>(receiveBytes);
-                                SetLastButtonStatus((uint)((buttonEvent as EventData<EventButtons, PacketHeader>).Data.m_buttonStatus));
+                                SetLastButtonStatus((buttonEvent as EventData<EventButtons, PacketHeader>).Data.m_buttonStatus);
                                 return false;
                         }
                         // Codes with no specific payload type are still recorded, as a bare event

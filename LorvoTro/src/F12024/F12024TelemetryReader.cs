@@ -186,7 +186,7 @@ namespace LorvoTro.F12024
                         {
                             // The newest history packet for each car replaces the older one, keyed
                             // by car index.
-                            LatestData.PacketSessionHistoryData[(int)history.m_carIdx] = history;
+                            LatestData.PacketSessionHistoryData[history.m_carIdx] = history;
                         }
                     }
                     LatestData.PacketSessionHistoryDataReceived = DateTime.UtcNow;
@@ -195,7 +195,7 @@ namespace LorvoTro.F12024
                     var tyreSets = receiveBytes.ConvertToPacket<PacketTyreSetsData>();
                     lock (LatestData.PacketTyreSetsData)
                     {
-                        LatestData.PacketTyreSetsData[(int)tyreSets.m_carIdx] = tyreSets;
+                        LatestData.PacketTyreSetsData[tyreSets.m_carIdx] = tyreSets;
                     }
                     LatestData.PacketTyreSetsDataReceived = DateTime.UtcNow;
                     break;

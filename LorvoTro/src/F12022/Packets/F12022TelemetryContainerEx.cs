@@ -66,9 +66,9 @@ namespace LorvoTro.F12022.Packets
             PacketCarDamageData = source.PacketCarDamageData;
             if (PacketCarDamageData.m_carDamageData != null)
                 PlayerCarDamageData = PacketCarDamageData.m_carDamageData[carIndex];
-            else PlayerCarDamageData = ((byte[])new byte[1]).ConvertToPacket<CarDamageData>();
+            else PlayerCarDamageData = (new byte[1]).ConvertToPacket<CarDamageData>();
             // A car with no history packet yet gets a default history rather than an exception.
-            PlayerLapHistoryData = PacketSessionHistoryData.GetValueOrDefault((int)carIndex, default(PacketSessionHistoryData));
+            PlayerLapHistoryData = PacketSessionHistoryData.GetValueOrDefault(carIndex, default(PacketSessionHistoryData));
         }
 
         public PacketCarDamageData PacketCarDamageData;
