@@ -783,7 +783,7 @@ namespace PCarsSharedMemory {
         NewData.Raw.mParticipantData[NewData.Raw.mViewedParticipantIndex].mName == OldData.Raw.mParticipantData[OldData.Raw.mViewedParticipantIndex].mName
       )) {
         oldplayerName = NewData.Raw.mParticipantData[NewData.Raw.mViewedParticipantIndex].mName;
-        return (Int32)NewData.Raw.mViewedParticipantIndex;
+        return NewData.Raw.mViewedParticipantIndex;
       }
 
       if (oldplayerName != null) {

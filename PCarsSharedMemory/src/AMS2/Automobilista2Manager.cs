@@ -595,8 +595,8 @@ namespace PCarsSharedMemory.AMS2
 
                         CurrentLapSectorTimes = SectorTimes.FromMillisecondsSplits(new double?[]
                         {
-                            lastKnownSector >= 2 ? (double?)(this.NewData.Raw.mCurrentSector1Times[i] * 1000) : null,
-                            lastKnownSector >= 3 ? (double?)(this.NewData.Raw.mCurrentSector2Times[i] * 1000) : null,                            
+                            lastKnownSector >= 2 ? (this.NewData.Raw.mCurrentSector1Times[i] * 1000) : null,
+                            lastKnownSector >= 3 ? (this.NewData.Raw.mCurrentSector2Times[i] * 1000) : null,                            
                         }),
                         ExtraData = new List<object>() { this.NewData.Raw.mCurrentSector3Times[i] }
                 };
@@ -674,7 +674,7 @@ namespace PCarsSharedMemory.AMS2
             if (this.GD_CurrentSectorIndex() > 1)
             {
                 return this.NewData.Raw.mCurrentSector1Time > 0 ?
-                    TimeSpan.FromSeconds(this.NewData.Raw.mCurrentSector1Time) : (TimeSpan?)null;
+                    TimeSpan.FromSeconds(this.NewData.Raw.mCurrentSector1Time) : null;
             }
             return null;
         }
@@ -684,7 +684,7 @@ namespace PCarsSharedMemory.AMS2
             if (this.GD_CurrentSectorIndex() > 2)
             {
                 return this.NewData.Raw.mCurrentSector2Time > 0 ?
-                    TimeSpan.FromSeconds(this.NewData.Raw.mCurrentSector2Time + this.NewData.Raw.mCurrentSector1Time) : (TimeSpan?)null;
+                    TimeSpan.FromSeconds(this.NewData.Raw.mCurrentSector2Time + this.NewData.Raw.mCurrentSector1Time) : null;
             }
             return null;
         }

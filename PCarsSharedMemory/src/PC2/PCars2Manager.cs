@@ -630,8 +630,8 @@ namespace PCarsSharedMemory.PC2
                             (NewData.Raw.mFastestSector1Times[i] * 1000), (NewData.Raw.mFastestSector2Times[i] * 1000), (NewData.Raw.mFastestSector3Times[i] * 1000)),
                         CurrentLapSectorTimes =
                             SectorTimes.FromMillisecondsSplits(
-                                lastKnownSector >= 2 ? (double?)(NewData.Raw.mCurrentSector1Times[i] * 1000) : null,
-                                lastKnownSector >= 3 ? (double?)(NewData.Raw.mCurrentSector2Times[i] * 1000) : null),
+                                lastKnownSector >= 2 ? (NewData.Raw.mCurrentSector1Times[i] * 1000) : null,
+                                lastKnownSector >= 3 ? (NewData.Raw.mCurrentSector2Times[i] * 1000) : null),
                         ExtraData = new List<object>{NewData.Raw.mCurrentSector3Times[i]}
 
 
@@ -1035,7 +1035,7 @@ namespace PCarsSharedMemory.PC2
                     // changes the viewed slot, for example when spectating or when slots shift.
                     oldplayerName = this.NewData.Raw.mParticipantData[this.NewData.Raw.mViewedParticipantIndex].GetName();
 
-                    return (int)this.NewData.Raw.mViewedParticipantIndex;
+                    return this.NewData.Raw.mViewedParticipantIndex;
                 }
                 else
                 {

@@ -136,17 +136,17 @@ namespace PCarsSharedMemory.PC2UDP
         {
             // The pitch, yaw and roll indices are 0, 1 and 2, matching the order used in the
             // orientation methods below.
-            return GeometryUtilities.RadianToDegree((double)NewData.Raw.sTelemetryData.sOrientation[0]);
+            return GeometryUtilities.RadianToDegree(NewData.Raw.sTelemetryData.sOrientation[0]);
         }
 
         protected override double GD_OrientationRoll()
         {
-            return GeometryUtilities.RadianToDegree((double)NewData.Raw.sTelemetryData.sOrientation[2]);
+            return GeometryUtilities.RadianToDegree(NewData.Raw.sTelemetryData.sOrientation[2]);
         }
 
         protected override double GD_OrientationYaw()
         {
-            return GeometryUtilities.RadianToDegree((double)NewData.Raw.sTelemetryData.sOrientation[1]);
+            return GeometryUtilities.RadianToDegree(NewData.Raw.sTelemetryData.sOrientation[1]);
         }
 
         public override PC2UDPTelemetryContainer GetDataSample()
