@@ -100,9 +100,9 @@ namespace PibosoReader.Models.MXBikes
                 return GetGear(base.NewData.Raw.m_sData.m_iGear);
         }
 
-        protected override double GD_Rpms() => (double)base.NewData.Raw.m_sData.m_iRPM;
+        protected override double GD_Rpms() => base.NewData.Raw.m_sData.m_iRPM;
 
-		protected override double GD_MaxRpm() => (double)base.NewData.Raw.m_sEvent.m_iMaxRPM;
+		protected override double GD_MaxRpm() => base.NewData.Raw.m_sEvent.m_iMaxRPM;
 
 		protected override bool IsGameInMenus() => false;
 
