@@ -363,12 +363,12 @@ namespace RfactorReader
         protected override int GD_IsInPit()
         {
             // Pit and pit lane read the same inPits field, so the two values always match.
-            return ((int)NewData.Raw.CurrentPlayer.inPits > 0) ? 1 : 0;
+            return (NewData.Raw.CurrentPlayer.inPits > 0) ? 1 : 0;
         }
 
         protected override int GD_IsInPitLane()
         {
-            return ((int)NewData.Raw.CurrentPlayer.inPits > 0) ? 1 : 0;
+            return (NewData.Raw.CurrentPlayer.inPits > 0) ? 1 : 0;
         }
 
         protected override TimeSpan GD_LastLapTime()
@@ -408,7 +408,7 @@ namespace RfactorReader
                     o.Name = getNameFromBytes(i.driverName);
                     o.CarName = getNameFromBytes(i.vehicleName);
                     o.CarClass = getNameFromBytes(i.vehicleClass);
-                    o.Position = (int)i.place;
+                    o.Position = i.place;
                     o.IsPlayer = i.isPlayer > 0;
                     o.BestLapTime = TimeSpanFromSeconds(i.bestLapTime, TimeSpan.Zero);
                     o.IsCarInPit = i.inPits > 0;
@@ -681,7 +681,7 @@ namespace RfactorReader
 
         protected override bool IsGamePaused()
         {
-            return (int)NewData.Raw.Data.inRealtime <= 0;
+            return NewData.Raw.Data.inRealtime <= 0;
         }
 
         protected override bool IsGameRunning()

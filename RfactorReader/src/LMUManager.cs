@@ -571,7 +571,7 @@ namespace RfactorReader
         /// </summary>
         protected override void PreParseData()
         {
-            NewData.Raw.PlayerNativeTelemetry = NewData.Raw.LMUNativeTelemetry.telemetry.telemInfo.ItemAtIndexOrDefault((int)NewData.Raw.LMUNativeTelemetry.telemetry.playerVehicleIdx);
+            NewData.Raw.PlayerNativeTelemetry = NewData.Raw.LMUNativeTelemetry.telemetry.telemInfo.ItemAtIndexOrDefault(NewData.Raw.LMUNativeTelemetry.telemetry.playerVehicleIdx);
             NewData.Raw.PlayerNativeScoring = NewData.Raw.LMUNativeTelemetry.scoring.vehScoringInfo.FirstOrDefault(i => i.mID == NewData.Raw.PlayerNativeTelemetry.mID);
             base.PreParseData();
         }
@@ -842,7 +842,7 @@ namespace RfactorReader
             double lasttimebehindleader = 0;
             int idx = 0;
             // The player id is -1 when the player has no vehicle, so no opponent gets IsPlayer.
-            int playerid = NewData.Raw.LMUNativeTelemetry.telemetry.playerHasVehicle ? NewData.Raw.LMUNativeTelemetry.telemetry.telemInfo.ItemAtIndexOrDefault((int)NewData.Raw.LMUNativeTelemetry.telemetry.playerVehicleIdx).mID : -1;
+            int playerid = NewData.Raw.LMUNativeTelemetry.telemetry.playerHasVehicle ? NewData.Raw.LMUNativeTelemetry.telemetry.telemInfo.ItemAtIndexOrDefault(NewData.Raw.LMUNativeTelemetry.telemetry.playerVehicleIdx).mID : -1;
             // The list is cut to activeVehicles first and then sorted by mPlace, so the list order
             // is the race order.
             var opps = NewData.Raw.LMUNativeTelemetry
@@ -1344,7 +1344,7 @@ namespace RfactorReader
 
         protected override int? GD_EngineMap()
         {
-            return (int)NewData.Raw.PlayerNativeTelemetry.mMotorMap;
+            return NewData.Raw.PlayerNativeTelemetry.mMotorMap;
         }
 
         public override LMUWrapV2 GetDataSample()
