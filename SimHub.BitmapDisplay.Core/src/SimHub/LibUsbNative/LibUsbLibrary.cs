@@ -13,6 +13,6 @@ namespace SimHub.LibUsbNative
     {
         public static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
 
-        public static ILibUsbApi Api { get; set; } = IsWindows ? (ILibUsbApi)new LibUsbWindowsApi() : new LibUsbLinux();
+        public static ILibUsbApi Api { get; set; } = IsWindows ? new LibUsbWindowsApi() : new LibUsbLinux();
     }
 }
