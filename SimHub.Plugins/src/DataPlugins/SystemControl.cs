@@ -55,7 +55,7 @@ namespace SimHub.Plugins.DataPlugins
         /// </summary>
         public static void MonitorSleep()
         {
-            Application.Current.Dispatcher.InvokeAsync((Action)(() =>
+            Application.Current.Dispatcher.InvokeAsync((() =>
             {
                 // With SC_MONITORPOWER, an lParam of 2 turns the display off; 1 would mean low
                 // power and -1 would turn it back on.

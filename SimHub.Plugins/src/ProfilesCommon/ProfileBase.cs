@@ -186,7 +186,7 @@ namespace SimHub.Plugins.ProfilesCommon
         {
             if (Settings != null)
                 foreach (var profile in Settings.AvailableProfiles)
-                    if ((object)profile != this)
+                    if (profile != this)
                         (profile as ProfileBase<TProfile, TSettings>).RaisePropertyChanged(profile as TProfile, nameof(DisplayName));
         }
 
@@ -198,7 +198,7 @@ namespace SimHub.Plugins.ProfilesCommon
                 var result = Name;
                 // Profiles of the same game that sort before this one; only those count, so the
                 // first profile keeps its bare name and later ones get numbered.
-                var profilesWithSameName = Settings?.SortedProfiles?.Where(i => i.GameCode == GameCode).TakeWhile(i => (object)i != this).ToList();
+                var profilesWithSameName = Settings?.SortedProfiles?.Where(i => i.GameCode == GameCode).TakeWhile(i => i != this).ToList();
                 if (profilesWithSameName != null && profilesWithSameName.Any())
                 {
                     var sameNames = profilesWithSameName.Where(i => i.Name == result).Count();

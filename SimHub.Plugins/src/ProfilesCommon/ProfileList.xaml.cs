@@ -35,7 +35,7 @@ namespace SimHub.Plugins.ProfilesCommon
 
         public object RightContent
         {
-            get { return (object)GetValue(RightContentProperty); }
+            get { return GetValue(RightContentProperty); }
             set { SetValue(RightContentProperty, value); }
         }
 

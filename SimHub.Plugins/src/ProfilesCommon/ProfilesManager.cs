@@ -380,7 +380,7 @@ namespace SimHub.Plugins.ProfilesCommon
             var selectedProfile = (sender as FrameworkElement).GetDataContext<ProfileGroup<TProfile, TSettings>>().Profile;
             // Edits are made on a clone, so cancelling the dialog leaves the selected profile
             // unchanged. Fields are copied back only on OK.
-            var profile = ((IProfile<TProfile, TSettings>)selectedProfile).Clone();
+            var profile = (selectedProfile).Clone();
             ((IProfile<TProfile, TSettings>)profile).Settings = ((IProfile<TProfile, TSettings>)selectedProfile).Settings;
             var dlg = new ProfileProperties(profile);
             if (await dlg.ShowPropertiesWindow(this) == System.Windows.Forms.DialogResult.OK)
@@ -390,15 +390,15 @@ namespace SimHub.Plugins.ProfilesCommon
                 ((IProfile)selectedProfile).Description = ((IProfile)profile).Description;
 
                 // Copy profile properties
-                ((IProfile)selectedProfile).CarChoices.Clear();
+                (selectedProfile).CarChoices.Clear();
                 ((IProfile)selectedProfile).CarChoices.AddAll(((IProfile)profile).CarChoices);
 
-                ((IProfile<TProfile, TSettings>)selectedProfile).CopyProfilePropertiesFrom(profile);
+                (selectedProfile).CopyProfilePropertiesFrom(profile);
 
                 RefreshList();
             }
 
-            ((IProfile<TProfile, TSettings>)selectedProfile).Settings.RefreshSortedProfiles();
+            (selectedProfile).Settings.RefreshSortedProfiles();
         }
 
         protected override void File_Drop(object sender, DragEventArgs e)

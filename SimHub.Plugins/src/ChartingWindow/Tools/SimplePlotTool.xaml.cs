@@ -11,7 +11,7 @@ namespace SimHub.Plugins.ChartingWindow.Tools
 	{
 		public static readonly DependencyProperty SimplePlotViewModelProperty =
 			DependencyProperty.Register("SimplePlotViewModel", typeof(SimplePlotViewModel), typeof(SimplePlotTool),
-				new PropertyMetadata((PropertyChangedCallback) null));
+				new PropertyMetadata(null));
 
 		public SimplePlotTool()
 		{

@@ -68,7 +68,7 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
             imageMapRenderer.CloseLoop = asMap;
 
             imageMapRenderer.BackgroundColor = Colors.Black;
-            var img = (BitmapSource)imageMapRenderer.GetMap((double)2);
+            var img = (BitmapSource)imageMapRenderer.GetMap(2);
             // Freezing lets the bitmap be handed across threads to the encoder.
             img.Freeze();
             return img;

@@ -250,7 +250,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItWind
 		{
 			// Depends on lastMode, so before the first DataUpdate this always returns the idle
 			// settings.
-			return this.lastMode ? (Settings.IWindSettings) this.Settings.CurrentProfile.DynamicWindSettings 
+			return this.lastMode ? this.Settings.CurrentProfile.DynamicWindSettings 
 				: this.Settings.CurrentProfile.StaticWindSettings;
 		}
 

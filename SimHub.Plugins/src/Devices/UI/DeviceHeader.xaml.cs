@@ -434,7 +434,7 @@ nameof(Settings), typeof(DevicesPluginSettings), typeof(DeviceHeader), new Prope
             // OK.
             device.LastStandardDevicePreset = devicePreset;
 
-            return showDialogWindow == System.Windows.Forms.DialogResult.OK ? (bool?)metadataDialog.InstallPreset : null;
+            return showDialogWindow == System.Windows.Forms.DialogResult.OK ? metadataDialog.InstallPreset : null;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace SimHub.Plugins.ExternalSims.Telemetry
         public static TimeSpan? GetNullableTimeSpanFromSeconds(this ExternalSimTelemetry telemetry, StandardFieldType field)
         {
             var seconds = telemetry.GetValueOrNull<double>(field);
-            return seconds.HasValue ? TimeSpan.FromSeconds(seconds.Value) : (TimeSpan?)null;
+            return seconds.HasValue ? TimeSpan.FromSeconds(seconds.Value) : null;
         }
 
         public static TimeSpan GetTimeSpanFromSeconds(this ExternalSimTelemetry telemetry, StandardFieldType field)

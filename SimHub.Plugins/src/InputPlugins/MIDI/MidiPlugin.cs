@@ -45,7 +45,7 @@ public class MidiPlugin : IPlugin, IInputPlugin
             // The axis is re-attached on every control change, and the delegate captures this
             // event, so the axis reads this message's value scaled to 0..1; for example 64 gives
             // about 0.504.
-            this.PluginManager.AttachAxisDelegate((sender as InputDevice).Name + "_ControlChange_" + cce.ControlNumber.ToString(),() =>(double)cce.ControlValue / 127.0,() => true, typeof(PluginManager), true);
+            this.PluginManager.AttachAxisDelegate((sender as InputDevice).Name + "_ControlChange_" + cce.ControlNumber.ToString(),() =>cce.ControlValue / 127.0,() => true, typeof(PluginManager), true);
         }
     }
 

@@ -354,7 +354,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                             // Vertical line between side-by-side panes.
                             var lineY0 = Math.Max(_primaryRect.Left, _secondaryRect.Left);
                             var lineY1 = Math.Min(_primaryRect.Right, _secondaryRect.Right);
-                            var lineX = (float)(lineY0 + lineY1) * 0.5f;
+                            var lineX = (lineY0 + lineY1) * 0.5f;
 
                             // The line spans the area inside the top and bottom margins. It is
                             // drawn on the translated canvas, so it moves with the panes.
@@ -371,7 +371,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                             // Horizontal line between stacked panes.
                             var lineY0 = Math.Max(_primaryRect.Top, _secondaryRect.Top);
                             var lineY1 = Math.Min(_primaryRect.Bottom, _secondaryRect.Bottom);
-                            var lineY = (float)(lineY0 + lineY1) * 0.5f;
+                            var lineY = (lineY0 + lineY1) * 0.5f;
 
                             var x0 = (float)margin.Left;
                             var x1 = _renderWidth - margin.Right;

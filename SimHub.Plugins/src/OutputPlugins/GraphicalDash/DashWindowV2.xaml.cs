@@ -340,7 +340,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         {
             // The renderer is disposed only while it is still hosted in this window; a renderer
             // that has moved to another window is left alone.
-            if (System.Windows.Window.GetWindow((DependencyObject)(Renderer as UIElement)) == this)
+            if (System.Windows.Window.GetWindow(Renderer as UIElement) == this)
             {
                 // make sure graphs are disposed
                 Renderer.Dispose();

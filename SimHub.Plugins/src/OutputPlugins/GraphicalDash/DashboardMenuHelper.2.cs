@@ -13,7 +13,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         {
             cm.DataContext = (sender as FrameworkElement).DataContext;
             cm.IsEnabled = true;
-            cm.PlacementTarget = (UIElement)(sender as UIElement);
+            cm.PlacementTarget = sender as UIElement;
             cm.Placement = PlacementMode.Bottom;
             cm.IsOpen = true;
         }

@@ -106,7 +106,7 @@ public class GraphicalDashItemThumbnail : INotifyPropertyChanged
 
 		BitmapEncoder encoder = new PngBitmapEncoder();
 		// Encoded every time, but written only when a cache path was chosen.
-		encoder.Frames.Add(BitmapFrame.Create((BitmapSource)img));
+		encoder.Frames.Add(BitmapFrame.Create(img));
 
 		if (thumbnailFile != null)
 		{

@@ -70,7 +70,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.LedsContainers
         public override LedResult SetResultBase(LedsGameData data, LedResult result, List<Profile> includedFrom)
         {
             // An empty colour array is the fallback, which leaves every LED transparent.
-            var content = ParentProfile.NcalcEngine.ParseValueOrDefault(ContentFormula, new Color[]{}, (Func<string>)null);
+            var content = ParentProfile.NcalcEngine.ParseValueOrDefault(ContentFormula, new Color[]{}, null);
             // Fill first so LEDs beyond the script's list stay transparent instead of keeping
             // earlier colours.
             result.Fill(LedCount, Color.Transparent);

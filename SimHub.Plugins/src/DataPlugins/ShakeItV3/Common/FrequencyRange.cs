@@ -33,7 +33,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, eventArgs);
+      propertyChanged(this, eventArgs);
     }
   }
 }

@@ -42,7 +42,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device
         /// here instead, for the caller's factory.
         /// </summary>
         public StandardProtocolMotorsDeviceExtension(Func<IMotorsDriver> driverProvider, int motorsCount = 6, bool hasFrequency = true, int minimumFrequency = 1, int maximumFrequency = 255)
-            : this((LedModuleDevice)null, null, null, motorsCount, hasFrequency, minimumFrequency, maximumFrequency)
+            : this(null, null, null, motorsCount, hasFrequency, minimumFrequency, maximumFrequency)
         {
             this.sharedDriverKey = Guid.NewGuid().ToString("N");
             StandardProtocolMotorsSharedDrivers.Register(this.sharedDriverKey, driverProvider);
@@ -52,7 +52,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Device
         /// Uses the given USB ids directly; no shared driver key is registered.
         /// </summary>
         public StandardProtocolMotorsDeviceExtension(int vid, int pid, int motorsCount = 6, bool hasFrequency = true, int minimumFrequency = 1, int maximumFrequency = 255)
-            : this((LedModuleDevice)null, vid, pid, motorsCount, hasFrequency, minimumFrequency, maximumFrequency)
+            : this(null, vid, pid, motorsCount, hasFrequency, minimumFrequency, maximumFrequency)
         {
         }
 

@@ -41,7 +41,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 			// makes no vibration.
 			if (data.GameRunning && !data.GamePaused && !data.GameInMenu && data.NewData != null && Math.Abs(data.NewData.SpeedKmh) > 1.0)
 			{
-				double value = data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1));
+				double value = data.NewData.GlobalAccelerationG * (Acceleration ? 1 : (-1));
 				// The auto maximum rises by at most 0.1 g per call. For example, going from 0 to a
 				// 0.35 g spike takes four calls: 0.1, 0.2, 0.3, then 0.35.
 				if (value > MaxG)
@@ -55,12 +55,12 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.Effects
 				{
 					// The upper bound never falls below LowForce + 2, which keeps the range from
 					// collapsing while MaxG is still small.
-					upperBound = Math.Max((double)(((GForceContainerBase)effectsContainer).LowForce + 2),
+					upperBound = Math.Max(((GForceContainerBase)effectsContainer).LowForce + 2,
 						MaxG * ((GForceContainerBase)effectsContainer).MaxGPercent / 100.0);
 				}
 
 				return ((double)((GForceContainerBase)effectsContainer).LowForce).Offset(upperBound,
-					data.NewData.GlobalAccelerationG * (double)(Acceleration ? 1 : (-1)), clamp: true);
+					data.NewData.GlobalAccelerationG * (Acceleration ? 1 : (-1)), clamp: true);
 			}
 
 			return 0.0;

@@ -30,7 +30,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
     private double maxSpeedPercent = 90.0;
 
     [JsonIgnore]
-    public EffectBase Center { get; } = (EffectBase) new SpeedEffect("Speed", FFBPlacement.Center);
+    public EffectBase Center { get; } = new SpeedEffect("Speed", FFBPlacement.Center);
 
     public SpeedContainer()
     {
@@ -50,13 +50,13 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
     /// </summary>
     public override void SetAudioDefaults(ToneOutput output) => output.Frequency = 55;
 
-    public override FilterBase Filter => (FilterBase) this.filter;
+    public override FilterBase Filter => this.filter;
 
     protected override UserControl GetEditControl()
     {
-      return (UserControl) new SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects.Speed()
+      return new SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects.Speed()
       {
-        DataContext = ((object) this)
+        DataContext = (this)
       };
     }
 

@@ -19,16 +19,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
     private double autocalibrationMin = 50.0;
 
     [JsonIgnore]
-    public EffectBase FrontLeft { get; } = (EffectBase) new WheelImpactEffect("Front left", FFBPlacement.Wheel1Vibration);
+    public EffectBase FrontLeft { get; } = new WheelImpactEffect("Front left", FFBPlacement.Wheel1Vibration);
 
     [JsonIgnore]
-    public EffectBase FrontRight { get; } = (EffectBase) new WheelImpactEffect("Front right", FFBPlacement.Wheel2Vibration);
+    public EffectBase FrontRight { get; } = new WheelImpactEffect("Front right", FFBPlacement.Wheel2Vibration);
 
     [JsonIgnore]
-    public EffectBase RearLeft { get; } = (EffectBase) new WheelImpactEffect("Rear left", FFBPlacement.Wheel3Vibration);
+    public EffectBase RearLeft { get; } = new WheelImpactEffect("Rear left", FFBPlacement.Wheel3Vibration);
 
     [JsonIgnore]
-    public EffectBase RearRight { get; } = (EffectBase) new WheelImpactEffect("Rear right", FFBPlacement.Wheel4Vibration);
+    public EffectBase RearRight { get; } = new WheelImpactEffect("Rear right", FFBPlacement.Wheel4Vibration);
 
     public WheelsImpactContainer()
     {
@@ -86,13 +86,13 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
       }
     }
 
-    public override FilterBase Filter => (FilterBase) this.filter;
+    public override FilterBase Filter => this.filter;
 
     protected override UserControl GetEditControl()
     {
-      return (UserControl) new SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects.WheelsImpact()
+      return new SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects.WheelsImpact()
       {
-        DataContext = ((object) this)
+        DataContext = (this)
       };
     }
   }

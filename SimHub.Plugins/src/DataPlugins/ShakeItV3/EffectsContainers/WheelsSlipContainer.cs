@@ -28,16 +28,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
     private int throttleFilter = 10;
 
     [JsonIgnore]
-    public EffectBase FrontLeft { get; } = (EffectBase) new WheelSlipEffect("Front left", FFBPlacement.Wheel1Vibration);
+    public EffectBase FrontLeft { get; } = new WheelSlipEffect("Front left", FFBPlacement.Wheel1Vibration);
 
     [JsonIgnore]
-    public EffectBase FrontRight { get; } = (EffectBase) new WheelSlipEffect("Front right", FFBPlacement.Wheel2Vibration);
+    public EffectBase FrontRight { get; } = new WheelSlipEffect("Front right", FFBPlacement.Wheel2Vibration);
 
     [JsonIgnore]
-    public EffectBase RearLeft { get; } = (EffectBase) new WheelSlipEffect("Rear left", FFBPlacement.Wheel3Vibration);
+    public EffectBase RearLeft { get; } = new WheelSlipEffect("Rear left", FFBPlacement.Wheel3Vibration);
 
     [JsonIgnore]
-    public EffectBase RearRight { get; } = (EffectBase) new WheelSlipEffect("Rear right", FFBPlacement.Wheel4Vibration);
+    public EffectBase RearRight { get; } = new WheelSlipEffect("Rear right", FFBPlacement.Wheel4Vibration);
 
     /// <summary>
     /// Always false: this container is for slip, not lock.
@@ -95,9 +95,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
       {
         allowed = false;
         if (this.UseBrakeFilter)
-          allowed = allowed || data.NewData.Brake > (double) this.BrakeFilter || !caps.Brake;
+          allowed = allowed || data.NewData.Brake > this.BrakeFilter || !caps.Brake;
         if (this.UseThrottleFilter)
-          allowed = allowed || data.NewData.Throttle > (double) this.ThrottleFilter || !caps.Throttle;
+          allowed = allowed || data.NewData.Throttle > this.ThrottleFilter || !caps.Throttle;
       }
       return allowed;
     }
@@ -160,7 +160,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
           case 3:
             return "{0} does not always provide accurate slip information, when missing a fallback will be used, you can complete this effect with the traction loss effect";
           default:
-            return (string) null;
+            return null;
         }
       }
     }
@@ -174,7 +174,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
       }
     }
 
-    public override FilterBase Filter => (FilterBase) this.filter;
+    public override FilterBase Filter => this.filter;
 
     public bool MuteWhenLockEffectIsActive
     {
@@ -244,9 +244,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
 
     protected override UserControl GetEditControl()
     {
-      return (UserControl) new SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects.WheelsSlip()
+      return new SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects.WheelsSlip()
       {
-        DataContext = ((object) this)
+        DataContext = (this)
       };
     }
   }

@@ -26,16 +26,16 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
     /// expected to handle them.
     /// </summary>
     [JsonIgnore]
-    public EffectBase FrontLeft { get; } = (EffectBase) new WheelVibrationEffect("Front left", FFBPlacement.Wheel1Vibration);
+    public EffectBase FrontLeft { get; } = new WheelVibrationEffect("Front left", FFBPlacement.Wheel1Vibration);
 
     [JsonIgnore]
-    public EffectBase FrontRight { get; } = (EffectBase) new WheelVibrationEffect("Front right", FFBPlacement.Wheel2Vibration);
+    public EffectBase FrontRight { get; } = new WheelVibrationEffect("Front right", FFBPlacement.Wheel2Vibration);
 
     [JsonIgnore]
-    public EffectBase RearLeft { get; } = (EffectBase) new WheelVibrationEffect("Rear left", FFBPlacement.Wheel3Vibration);
+    public EffectBase RearLeft { get; } = new WheelVibrationEffect("Rear left", FFBPlacement.Wheel3Vibration);
 
     [JsonIgnore]
-    public EffectBase RearRight { get; } = (EffectBase) new WheelVibrationEffect("Rear right", FFBPlacement.Wheel4Vibration);
+    public EffectBase RearRight { get; } = new WheelVibrationEffect("Rear right", FFBPlacement.Wheel4Vibration);
 
     /// <summary>
     /// Default gain for this container; saved settings loaded later can replace it.
@@ -132,7 +132,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
       }
     }
 
-    public override FilterBase Filter => (FilterBase) this.filter;
+    public override FilterBase Filter => this.filter;
 
     /// <summary>
     /// Runtime value only, excluded from JSON so a live calibration reading is never saved with the
@@ -153,9 +153,9 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
 
     protected override UserControl GetEditControl()
     {
-      return (UserControl) new SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects.WheelsVibration()
+      return new SimHub.Plugins.DataPlugins.ShakeItV3.UI.Effects.WheelsVibration()
       {
-        DataContext = ((object) this)
+        DataContext = (this)
       };
     }
   }

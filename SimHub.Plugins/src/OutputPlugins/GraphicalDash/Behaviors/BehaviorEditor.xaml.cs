@@ -28,7 +28,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Behaviors
 
         public object SelectedObject
         {
-            get { return (object) GetValue(SelectedObjectProperty); }
+            get { return GetValue(SelectedObjectProperty); }
             set { SetValue(SelectedObjectProperty, value); }
         }
 

@@ -93,7 +93,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist
 
         [JsonIgnore]
         public GlobalDashPlaylist EffectivePlaylist => CurrentGamePlaylist.OverrideDefaultPlaylistSettings
-            ? (GlobalDashPlaylist)CurrentGamePlaylist
+            ? CurrentGamePlaylist
             : DefaultPlaylist;
         [JsonIgnore]
         public GameDashPlaylist CurrentGamePlaylist

@@ -84,7 +84,7 @@ public StandardHIDLedManager(int vid,
         /// until SetRequestedSerialNumber is called.
         /// </summary>
         public override StandardHIDLedDriver GetDriver() =>
-            (StandardHIDLedDriver)
+            
             StandardHIDLedDriver.GetDevice(mapper ?? new NeutralLedsMapper(128), vid, pid,
                 RequestedSerialNumber,
                 reportSize,

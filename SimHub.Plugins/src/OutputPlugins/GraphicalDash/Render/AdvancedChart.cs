@@ -309,7 +309,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 				drawingContext.PushClip(new RectangleGeometry(new Rect(horizontalMargin, Math.Max(0.0, (double)verticalMargin - maxLineThickness), base.ActualWidth - (double)(horizontalMargin * 2), Math.Min(base.ActualHeight, base.ActualHeight - (double)(verticalMargin * 2) + maxLineThickness * 2.0))));
 				// Origin moves to the bottom-left of the plot and y is flipped, so y grows upward
 				// from the lower margin.
-				drawingContext.PushTransform(new TranslateTransform(horizontalMargin, base.ActualHeight - (double)verticalMargin));
+				drawingContext.PushTransform(new TranslateTransform(horizontalMargin, base.ActualHeight - verticalMargin));
 				drawingContext.PushTransform(new ScaleTransform(1.0, -1.0));
 				// Pixels per sample, for example 400 wide, margin 10 and 95 points gives (400 -
 				// 20) / 95 = 4.
@@ -339,10 +339,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 					}
 					// Negative factor because y is flipped: (value - max) * scaleY gives 0 at max
 					// and the full plot height at min; equal min and max divide by zero.
-					double scaleY = (base.ActualHeight - (double)(verticalMargin * 2)) / (min - max);
+					double scaleY = (base.ActualHeight - (verticalMargin * 2)) / (min - max);
 					if (ShowZero)
 					{
-						drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point(0.0, Math.Round((0.0 - max) * scaleY)), new Point(base.ActualWidth - (double)(horizontalMargin * 2), Math.Round((0.0 - max) * scaleY)));
+						drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point(0.0, Math.Round((0.0 - max) * scaleY)), new Point(base.ActualWidth - (horizontalMargin * 2), Math.Round((0.0 - max) * scaleY)));
 					}
 					SimpleStreamChartPointsCollection dataPoints = item.DataPoints;
 					double lineThickness = item.LineThickness;
@@ -355,12 +355,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 					if (item.DataPoints.TopBoundLine.HasValue)
 					{
 						double topBound = item.DataPoints.TopBoundLine.Value;
-						drawingContext.DrawLine(pen, new Point(0.0, Math.Round((topBound - max) * scaleY)), new Point(Math.Round(base.ActualWidth - (double)(horizontalMargin * 2)), Math.Round((topBound - max) * scaleY)));
+						drawingContext.DrawLine(pen, new Point(0.0, Math.Round((topBound - max) * scaleY)), new Point(Math.Round(base.ActualWidth - (horizontalMargin * 2)), Math.Round((topBound - max) * scaleY)));
 					}
 					if (item.DataPoints.BottomBoundLine.HasValue)
 					{
 						double bottomBound = item.DataPoints.BottomBoundLine.Value;
-						drawingContext.DrawLine(pen, new Point(0.0, Math.Round((bottomBound - max) * scaleY)), new Point(Math.Round(base.ActualWidth - (double)(horizontalMargin * 2)), Math.Round((bottomBound - max) * scaleY)));
+						drawingContext.DrawLine(pen, new Point(0.0, Math.Round((bottomBound - max) * scaleY)), new Point(Math.Round(base.ActualWidth - (horizontalMargin * 2)), Math.Round((bottomBound - max) * scaleY)));
 					}
 					if (dataPoints != null && (dataPoints.Points?.Any() ?? false))
 					{
@@ -378,7 +378,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 						int pointCount = Math.Min(dataPoints.Points.Count, maxPointCount);
 						for (int i = 1; i < pointCount; i++)
 						{
-							Point currentPoint = new Point((double)i * scaleX, Math.Round((dataPoints.Points[i].Y - max) * scaleY));
+							Point currentPoint = new Point(i * scaleX, Math.Round((dataPoints.Points[i].Y - max) * scaleY));
 							// A point is only kept when it changes height more than one pixel to
 							// the right of the last kept point, or is the final sample; others are
 							// merged.
@@ -523,7 +523,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 			Point position = e.GetPosition(this);
 			// Inverse of the x mapping; for example x = 90, margin 10 and scale 4 gives index 20.
 			// Before any render the scale is 0, giving an infinite index.
-			double crossHairIndex = Math.Round((position.X - (double)lastXMargin) / lastScaleX, 0);
+			double crossHairIndex = Math.Round((position.X - lastXMargin) / lastScaleX, 0);
 			foreach (AdvancedChartSeries item in Series)
 			{
 				item.CrossHairPosition = (int)crossHairIndex;

@@ -31,7 +31,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
 		/// </summary>
 		public static readonly DependencyProperty WorkspaceSettingsProperty =
 			DependencyProperty.Register("WorkspaceSettings", typeof(WorkspaceSettings), typeof(DashboardEditorSettings),
-			new PropertyMetadata((PropertyChangedCallback)null));
+			new PropertyMetadata(null));
 
 		public WorkspaceSettings WorkspaceSettings
 		{

@@ -109,7 +109,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
             {
                 var screen = (sender as System.Windows.FrameworkElement).GetDataContext<Screen>();
 
-                var rendering = new DashHostRendering() { DataContext = (object)screen.Owner.Editor, Width = screen.Owner.BaseWidth, Height = screen.Owner.BaseHeight, ShownScreen = screen };
+                var rendering = new DashHostRendering() { DataContext = screen.Owner.Editor, Width = screen.Owner.BaseWidth, Height = screen.Owner.BaseHeight, ShownScreen = screen };
                 // Measure, Arrange and UpdateLayout must run before capture; a control never added
                 // to a window is otherwise never laid out and would render empty.
                 rendering.Measure(new Size(screen.Owner.BaseWidth, screen.Owner.BaseHeight));

@@ -24,7 +24,7 @@ namespace SimHub.Plugins.OutputPlugins.Nextion.Roles
                 Tyres.FrontRight => (double)newdata.TyreWearFrontRight,
                 Tyres.RearLeft => (double)newdata.TyreWearRearLeft,
                 Tyres.RearRight => (double)newdata.TyreWearRearRight,
-                _ => (double?)null,
+                _ => null,
             };
         }
 

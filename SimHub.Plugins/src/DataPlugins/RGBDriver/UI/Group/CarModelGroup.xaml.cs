@@ -17,7 +17,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.UI.Group
         /// </summary>
         private void ComboBox_DropDownOpened(object sender, System.EventArgs e)
         {
-            (sender as ComboBox).ItemsSource = ((ICarManager)PluginManager.Instance.GameManager).CarManager.GameSettings.CarSettings
+            (sender as ComboBox).ItemsSource = (PluginManager.Instance.GameManager).CarManager.GameSettings.CarSettings
                 .Select(i => i.CarModel)
                 .OrderBy(i => i)
                 .ToList();

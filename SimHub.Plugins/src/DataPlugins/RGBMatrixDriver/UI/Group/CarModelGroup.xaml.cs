@@ -22,7 +22,7 @@ namespace SimHub.Plugins.DataPlugins.RGBMatrixDriver.UI.Group
         /// </summary>
         private void ComboBox_DropDownOpened(object sender, EventArgs e)
         {
-            (sender as ComboBox).ItemsSource = ((ICarManager)PluginManager.Instance.GameManager).CarManager
+            (sender as ComboBox).ItemsSource = (PluginManager.Instance.GameManager).CarManager
                 .GameSettings.CarSettings.Select(i => i.CarModel).OrderBy(i => i).ToList();
         }
     }

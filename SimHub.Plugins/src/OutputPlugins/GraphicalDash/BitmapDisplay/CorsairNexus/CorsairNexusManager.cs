@@ -259,9 +259,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.CorsairNexus
 
                             // Source pixels are read as 32-bit ARGB values and written out as
                             // B,G,R with alpha forced to 0xFF.
-                            uint R = ((uint)pixel & 0xFF0000) >> 16;
-                            uint G = ((uint)pixel & 0xFF00) >> 8;
-                            uint B = ((uint)pixel & 0xFF);
+                            uint R = (pixel & 0xFF0000) >> 16;
+                            uint G = (pixel & 0xFF00) >> 8;
+                            uint B = (pixel & 0xFF);
 
                             pictureDataBufferPointer[8 + (j * 4) + 0] = (byte)B;
                             pictureDataBufferPointer[8 + (j * 4) + 1] = (byte)G;

@@ -195,7 +195,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.ThermalTakeLC
                 brightnessSetupPacket[2] = 0x01;
                 brightnessSetupPacket[4] = 0x80;
                 //brightness
-                brightnessSetupPacket[5] = (byte)(((double)brightness / 100d) * 100d);
+                brightnessSetupPacket[5] = (byte)((brightness / 100d) * 100d);
 
                 ControlDeviceStream.Write(brightnessSetupPacket);
             }

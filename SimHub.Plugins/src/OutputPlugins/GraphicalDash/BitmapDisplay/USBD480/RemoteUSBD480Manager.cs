@@ -24,7 +24,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
         /// </summary>
         public override int GetBufferSize(Wrapper.DisplayInfo displayinfo)
         {
-            return (int)((uint)displayinfo.Width * displayinfo.Height) * 4;
+            return (int)(displayinfo.Width * displayinfo.Height) * 4;
         }
 
         protected override Size GetCurrentSize(Wrapper.DisplayInfo displayinfo)

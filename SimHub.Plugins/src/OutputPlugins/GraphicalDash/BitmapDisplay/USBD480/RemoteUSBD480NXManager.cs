@@ -37,7 +37,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
         public override int GetBufferSize(WrapperNX.DisplayInfoNX displayinfo)
         {
             // Width times height times 4 bytes; for example 480 x 272 gives 522240 bytes.
-            return (int)((uint)displayinfo.Width * displayinfo.Height) * 4;
+            return (int)(displayinfo.Width * displayinfo.Height) * 4;
         }
 
         protected override Size GetCurrentSize(WrapperNX.DisplayInfoNX displayinfo)

@@ -104,7 +104,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.DashPlaylist.UI
         /// </summary>
         private async Task<GameReaderCommon.GameSettings.Car.CarSettings> PromptForUnusedCar()
         {
-            var unusedCars = ((GameReaderCommon.ICarManager)PluginManager.Instance.GameManager).CarManager.GameSettings.CarSettings.Where(i => !DashPlaylistManager.DashPlaylistSettings.CurrentGamePlaylist.CarDashes.SelectMany(a => a.Cars).Any(j => j.CarId == i.CarId)).ToList();
+            var unusedCars = (PluginManager.Instance.GameManager).CarManager.GameSettings.CarSettings.Where(i => !DashPlaylistManager.DashPlaylistSettings.CurrentGamePlaylist.CarDashes.SelectMany(a => a.Cars).Any(j => j.CarId == i.CarId)).ToList();
             
             var pp = new SettingsPropertiesPicker(new NCalcEngineBase(), () => unusedCars.Select(i => new EditorPropertyEntry()
             {

@@ -34,7 +34,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.BuiltIn
 
         public override double? GetValue(ref StatusDataBase newdata)
         {
-            return new double?((double)newdata.CurrentLap);
+            return new double?(newdata.CurrentLap);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         public System.Windows.Size? GetSize()
         {
             var source = Image;
-            return source == null ? (System.Windows.Size?)null : new System.Windows.Size(source.Width, source.Height);
+            return source == null ? null : new System.Windows.Size(source.Width, source.Height);
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI.DefaultColor
 
         public object PreviewContent
         {
-            get { return (object)GetValue(PreviewContentProperty); }
+            get { return GetValue(PreviewContentProperty); }
             set { SetValue(PreviewContentProperty, value); }
         }
 

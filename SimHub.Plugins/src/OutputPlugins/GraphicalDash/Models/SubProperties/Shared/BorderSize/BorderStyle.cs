@@ -90,7 +90,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models.SubProperties.Shared
 
         private static int? Same(params int[] values)
         {
-            return values.All(v => v == values[0]) ? values[0] : (int?)null;
+            return values.All(v => v == values[0]) ? values[0] : null;
         }
     }
 }
