@@ -509,7 +509,7 @@ namespace SimHub.Plugins.Motion
                             if (device.Output.SettingsBase.ExtParams != null)
                             {
                                 var jsonSerializer = new JsonSerializer();
-                                jsonSerializer.Populate(((JToken)device.Output.SettingsBase.ExtParams).CreateReader(), device.PowerSettings);
+                                jsonSerializer.Populate((device.Output.SettingsBase.ExtParams).CreateReader(), device.PowerSettings);
                             }
 
                             device.PowerSettings.IsInitialized = true;

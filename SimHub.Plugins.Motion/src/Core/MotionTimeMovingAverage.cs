@@ -45,7 +45,7 @@ namespace SimHub.Plugins.Motion.Core
             return t.Value;
         }
 
-        public int Count => (int)keyValuePairs.Count;
+        public int Count => keyValuePairs.Count;
         public double CurrentAverage => avg;
 
         public void Enqueue(double timeMs, double value)

@@ -72,7 +72,7 @@ namespace SimHub.Plugins.Motion.MotionPresets
                     preset => preset.CanUsePrimaryGeometryAsSecondary());
                 // The single standalone preset moves to secondary because the fixed preset holds
                 // primary.
-                secondaryPresetIndex = standaloneIndex >= 0 ? (int?)standaloneIndex : null;
+                secondaryPresetIndex = standaloneIndex >= 0 ? standaloneIndex : null;
             }
 
             // Moving a preset needs the secondary rig free.

@@ -414,7 +414,7 @@ namespace SimHub.Plugins.Motion.Outputs
 
         protected virtual double? GetUnassignedAxisValue(int idx, TSettings settings)
         {
-            return (double?)null;
+            return null;
         }
 
         /// <summary>
@@ -570,7 +570,7 @@ namespace SimHub.Plugins.Motion.Outputs
         {
             if ((currentSettings is IActuatorOrderingSettings) )
             {
-                var parkPosition = (double?)((((object)currentSettings) as IActuatorOrderingSettings).ActuatorOrderingSettings.GetCurrentRolesLight().ItemAtIndexOrDefault(idx)?.ParkPositionFromRole);
+                var parkPosition = (((object)currentSettings) as IActuatorOrderingSettings).ActuatorOrderingSettings.GetCurrentRolesLight().ItemAtIndexOrDefault(idx)?.ParkPositionFromRole;
                 if (((currentSettings) as IActuatorOrderingSettings).ActuatorOrderingSettings.GetCurrentRolesLight().ItemAtIndexOrDefault(idx)?.ReverseDirection ?? false)
                 {
                     parkPosition *= -1;

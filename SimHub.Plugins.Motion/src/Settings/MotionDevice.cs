@@ -2485,7 +2485,7 @@ namespace Simhub.Plugins.Motion.Settings
                             }
                             // Suspended or idle frames get empty input data, so telemetry-driven
                             // geometry terms stay at rest.
-                            geometryResult = GeometryAggregator.UpdateCore(lastDt, state, IsSuspended || GoInIdleMode ? new MotionInputData() : (IMotionInputData)currentMotionInputData);
+                            geometryResult = GeometryAggregator.UpdateCore(lastDt, state, IsSuspended || GoInIdleMode ? new MotionInputData() : currentMotionInputData);
                         }
                         else
                         {

@@ -230,12 +230,12 @@ namespace Simhub.Plugins.Motion.Settings
         #endregion
         #region Constructors
         public MotionEffectFilteredCollection(MotionEffectsProfile model)
-            : this(model, false, (MotionCategory[])null)
+            : this(model, false, null)
         {
         }
 
         public MotionEffectFilteredCollection(MotionEffectsProfile model, bool assignCollection, bool currentGameOnly)
-            : this(model, currentGameOnly, assignCollection, null, (MotionCategory[])null)
+            : this(model, currentGameOnly, assignCollection, null, null)
         {
         }
 

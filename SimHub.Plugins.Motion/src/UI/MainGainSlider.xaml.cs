@@ -53,19 +53,19 @@ namespace SimHub.Plugins.Motion.UI
 
         public object RightTitle
         {
-            get { return (object)GetValue(RightTitleProperty); }
+            get { return GetValue(RightTitleProperty); }
             set { SetValue(RightTitleProperty, value); }
         }
 
         public object LeftIcon
         {
-            get { return (object)GetValue(LeftIconProperty); }
+            get { return GetValue(LeftIconProperty); }
             set { SetValue(LeftIconProperty, value); }
         }
 
         public object RightContent
         {
-            get { return (object)GetValue(RightContentProperty); }
+            get { return GetValue(RightContentProperty); }
             set { SetValue(RightContentProperty, value); }
         }
 

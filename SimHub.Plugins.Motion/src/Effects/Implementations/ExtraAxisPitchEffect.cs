@@ -17,7 +17,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         /// </summary>
         protected override void InitSettings(PitchSettings initializedSettings)
         {
-            ((ISimpleRangeSettings)initializedSettings).SetMotionUnits(MotionAxis.ExtraPitchDegrees, UnitKind.Degrees);
+            (initializedSettings).SetMotionUnits(MotionAxis.ExtraPitchDegrees, UnitKind.Degrees);
         }
 
         /// <summary>

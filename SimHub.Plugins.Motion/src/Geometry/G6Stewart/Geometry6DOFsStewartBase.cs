@@ -299,7 +299,7 @@ namespace SimHub.Plugins.Motion.Geometry.G6Stewart
             for (var i = 0; i < currentSettings.GetActuatorCount(); i++)
             {
                 var actuator = currentSettings.GetActuator(i);
-                geometryResult.SetAxisPosition((ActuatorRole)(ActuatorRole.SixDOFsHexapodFrontRight + i),
+                geometryResult.SetAxisPosition(ActuatorRole.SixDOFsHexapodFrontRight + i,
                     actuator.GetActuatorRange(),
                     actuator.GetActuatorMovementUnit(),
                     actuator.ActuatorPositionPercent.Clamp(-1, 1),

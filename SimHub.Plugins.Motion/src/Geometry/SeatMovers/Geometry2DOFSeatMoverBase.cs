@@ -32,7 +32,7 @@ namespace SimHub.Plugins.Motion.Geometry.SeatMovers
         #region Simulation Properties
 
         public TSettings SimulationSettings => simulationSettings;
-        public ISeatMoverSettings SeatMoverSimulationSettings => (ISeatMoverSettings)SimulationSettings;
+        public ISeatMoverSettings SeatMoverSimulationSettings => SimulationSettings;
 
         /// <summary>
         /// Null until the first Update, so the preview has nothing to replay before motion has run

@@ -96,7 +96,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericSerialV2
             {
 
                 string properties = "";
-                var source = command.GetWaitForString(Settings.GenericProtocolDefinition, geometryResult == null ? null : (Func<int, double>)(i => GetAxisValue(geometryResult, i, Settings)),Settings.GenericProtocolDefinition.SettingsBuilder.GetProperties(true).ToList(),geometryResult); 
+                var source = command.GetWaitForString(Settings.GenericProtocolDefinition, geometryResult == null ? null : (i => GetAxisValue(geometryResult, i, Settings)),Settings.GenericProtocolDefinition.SettingsBuilder.GetProperties(true).ToList(),geometryResult); 
                 DateTime start = DateTime.UtcNow;
                 // Received text accumulates, so a reply split across several reads still matches.
                 // With WaitForDelay 500 the wait stops after about 500 ms.
@@ -355,7 +355,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericSerialV2
 
                 // With no geometry the axis getter is null, so the command cannot read axis
                 // values.
-                var source = command.GetBytes(new ProtcolContext(geometryResult == null ? null : (Func<int, double>)(i => GetAxisValue(geometryResult, i, Settings, true)), geometryResult ,Settings.GenericProtocolDefinition.SettingsBuilder.GetProperties(true).ToList()));
+                var source = command.GetBytes(new ProtcolContext(geometryResult == null ? null : (i => GetAxisValue(geometryResult, i, Settings, true)), geometryResult ,Settings.GenericProtocolDefinition.SettingsBuilder.GetProperties(true).ToList()));
 
                 SerialPort.Write(source);
                 SerialPort.LogSeparator();

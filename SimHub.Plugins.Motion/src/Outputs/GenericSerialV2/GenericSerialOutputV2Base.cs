@@ -87,7 +87,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericSerialV2
                 string message = "";
                 // The expected reply can contain axis values. With no geometry, as in stop
                 // commands, no axis function is passed.
-                var responseToWaitFor = command.GetWaitForString(this.Definition, geometryResult == null ? (Func<int, double>)null : (i => this.GetAxisValue(geometryResult, i, this.Settings)), this.Definition.SettingsBuilder.GetProperties(true).ToList(), geometryResult);
+                var responseToWaitFor = command.GetWaitForString(this.Definition, geometryResult == null ? null : (i => this.GetAxisValue(geometryResult, i, this.Settings)), this.Definition.SettingsBuilder.GetProperties(true).ToList(), geometryResult);
 
                 var start = DateTime.UtcNow;
                 // Reads accumulate, so a reply split across several reads still matches.

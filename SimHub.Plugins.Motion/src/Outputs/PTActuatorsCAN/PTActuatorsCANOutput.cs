@@ -337,7 +337,7 @@ namespace SimHub.Plugins.Motion.Outputs.PTActuatorsCAN
                     lastResult = result;
                     // Homing succeeds only when every motor passed in reports reached. Extra
                     // reached bits do not matter.
-                    if (calibratedMotors.ContainsAll((IEnumerable<int>)enabledMotors))
+                    if (calibratedMotors.ContainsAll(enabledMotors))
                     {
                         Thread.Sleep(250);
                         break;

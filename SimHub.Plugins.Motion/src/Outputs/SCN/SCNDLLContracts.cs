@@ -26,7 +26,7 @@ namespace SimHub.Plugins.Motion.Outputs.SCN
                 // slot 30 holds address 30; data stays zero until filled.
                 for (int i = 0; i <= this.address.Length - 1; i++)
                 {
-                    this.address[i] = (long)i;
+                    this.address[i] = i;
                 }
             }
         }

@@ -9,7 +9,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
 		/// Registered without a change callback or default, so Geometry starts null and setting it
 		/// triggers nothing here.
 		/// </summary>
-		public static readonly DependencyProperty GeometryProperty = DependencyProperty.Register("Geometry", typeof(IHexapodGeometry), typeof(HexapodSimulator), new PropertyMetadata((PropertyChangedCallback)null));
+		public static readonly DependencyProperty GeometryProperty = DependencyProperty.Register("Geometry", typeof(IHexapodGeometry), typeof(HexapodSimulator), new PropertyMetadata(null));
 
 		public IHexapodGeometry Geometry
 		{

@@ -224,7 +224,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.ThreeDofsRotarys
                 var motor = this.Motors[i];
 
 
-                var pos = ((Point3D)motor.TopLinkConfig.NeutralPlatformPosition).ToDVector3();
+                var pos = (motor.TopLinkConfig.NeutralPlatformPosition).ToDVector3();
                 // Each neutral anchor is shifted down by the platform height before the transform
                 // and back up after it. Without this, rotations would pivot around the floor
                 // instead of the neutral platform plane.

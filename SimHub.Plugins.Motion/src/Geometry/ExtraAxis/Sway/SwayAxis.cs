@@ -45,7 +45,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.Sway
 
         public override double? GetMotionAxisMaxValue(MotionAxis motionAxis)
         {
-            return motionAxis == MotionAxis.ExtraSwayMm ? this.Settings.ActuatorStrokeHalf : (double?)null;
+            return motionAxis == MotionAxis.ExtraSwayMm ? this.Settings.ActuatorStrokeHalf : null;
         }
 
         public override GeometryResult Update(ITimeData timeData, IMotionState state, SwayAxisSettings currentSettings, IMotionInputData currentMotionInputData, MotionStateContext motionStateContext)
@@ -72,7 +72,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.Sway
         {
             double? bound = this.Settings.SwayLimit.Enabled
                 ? Math.Min(this.Settings.SwayLimit.Limit, this.Settings.BoundsEasing ? this.Settings.ActuatorStrokeHalf : double.MaxValue)
-                : this.Settings.BoundsEasing ? this.Settings.ActuatorStrokeHalf : (double?)null;
+                : this.Settings.BoundsEasing ? this.Settings.ActuatorStrokeHalf : null;
             if (bound == null) return state;
             var newState = new MotionState(state);
             newState.SetAxis(MotionAxis.ExtraSwayMm, AxisLimitingHelper.ScaleMedium(bound.Value, newState.GetAxis(MotionAxis.ExtraSwayMm)));

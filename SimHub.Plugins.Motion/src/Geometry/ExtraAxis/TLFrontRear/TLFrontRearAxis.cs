@@ -140,7 +140,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.TLFrontRear
             Vector3 F = new Vector3(0, (float)frontActuatorPositionMm, 0);
             Vector3 A = new Vector3(0f, 0f, 0f) - F;
             Vector3 R = new Vector3((float)(-actuatorSpacingMm), 0f, 0f) - F;
-            Vector3 pSeat = new Vector3((float)(-seatMeasurementOffsetMm), (float)(0), 0f);
+            Vector3 pSeat = new Vector3((float)(-seatMeasurementOffsetMm), 0, 0f);
 
             // The angle arrives in degrees. The roll argument of CreateFromYawPitchRoll turns
             // about the Z axis, and all of this math runs in float.
@@ -414,7 +414,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.TLFrontRear
         [JsonIgnore]
         public string TypicalTimeLeftToRight =>
             "On a platform allowing +/- 75mm of TL, this will take  " +
-            ((double)75 / ActuatorsSpikeMMPerSecond).ToString("0.0") +
+            (75 / ActuatorsSpikeMMPerSecond).ToString("0.0") +
             "s to complete the travel from the full left to the full right position.";
     }
 }

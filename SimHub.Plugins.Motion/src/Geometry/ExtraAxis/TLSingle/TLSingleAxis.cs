@@ -290,7 +290,7 @@ namespace SimHub.Plugins.Motion.Geometry.ExtraAxis.TLSingle
         [JsonIgnore]
         public string TypicalTimeLeftToRight =>
             "On a platform allowing +/- 10° of TL, this will take  " +
-            ((double)20 / ActuatorsSpikeFilterDegreesPerSecond).ToString("0.0") +
+            (20 / ActuatorsSpikeFilterDegreesPerSecond).ToString("0.0") +
             "s to complete the travel from the full left to the full right position.";
     }
 }

@@ -7,7 +7,7 @@ public partial class CommandParserPartActuatorDefaultEditorUI : UserControl
   /// <summary>
   /// No change callback is registered, so the view reacts to a new model only through its bindings.
   /// </summary>
-  public static readonly DependencyProperty EditorModelProperty = DependencyProperty.Register(nameof (EditorModel), typeof (CommandParserPartActuatorDefaultEditorModel), typeof (CommandParserPartActuatorDefaultEditorUI), new PropertyMetadata((PropertyChangedCallback) null));
+  public static readonly DependencyProperty EditorModelProperty = DependencyProperty.Register(nameof (EditorModel), typeof (CommandParserPartActuatorDefaultEditorModel), typeof (CommandParserPartActuatorDefaultEditorUI), new PropertyMetadata(null));
 
   public CommandParserPartActuatorDefaultEditorUI() => this.InitializeComponent();
 
@@ -19,7 +19,7 @@ public partial class CommandParserPartActuatorDefaultEditorUI : UserControl
       // CommandParserPartActuatorDefaultEditorModel.
       return (CommandParserPartActuatorDefaultEditorModel) this.GetValue(CommandParserPartActuatorDefaultEditorUI.EditorModelProperty);
     }
-    set => this.SetValue(CommandParserPartActuatorDefaultEditorUI.EditorModelProperty, (object) value);
+    set => this.SetValue(CommandParserPartActuatorDefaultEditorUI.EditorModelProperty, value);
   }
 }
 }

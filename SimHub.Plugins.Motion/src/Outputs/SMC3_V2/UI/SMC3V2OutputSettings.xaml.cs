@@ -54,7 +54,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2.UI
         {
             // Only settings that implement ILoggableOutputSettings have a log window; otherwise
             // the click does nothing.
-            if (((IMotionOutput)Output).SettingsBase is ILoggableOutputSettings loggable)
+            if ((Output).SettingsBase is ILoggableOutputSettings loggable)
             {
                 loggable.ShowLoggingWindow();
             }
@@ -62,7 +62,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2.UI
 
         private async void SHToggleCheckbox_Click(object sender, RoutedEventArgs e)
         {
-            if (((IMotionOutput)Output).SettingsBase is ILoggableOutputSettings)
+            if ((Output).SettingsBase is ILoggableOutputSettings)
             {
                 var cb = sender as CheckBox;
                 // Unchecking needs no confirmation and takes effect at once.

@@ -150,7 +150,7 @@ namespace SimHub.Plugins.Motion.UI
                         // Importing geometry alone clears its setup warnings. The full settings
                         // import above assigns geometry without doing this.
                         MotionDevice.Geometry = settings.Geometry;
-                        ((IMotionGeometryItem)MotionDevice.Geometry).ResetSetupWarnings();
+                        (MotionDevice.Geometry).ResetSetupWarnings();
                     }
                 }
             }
