@@ -81,7 +81,7 @@ namespace SimHub.Plugins.SimuLight.UI
         {
             // Only the control showing the area that raised the event is repositioned, and not
             // while it is being dragged or resized, since the mouse handlers already position it.
-            var control = this.Children.OfType<LedArea>().FirstOrDefault(i => (object)i.CaptureArea == sender);
+            var control = this.Children.OfType<LedArea>().FirstOrDefault(i => i.CaptureArea == sender);
             if (control != null && control.CaptureArea != this.movedArea?.CaptureArea && control.CaptureArea != this.resizedArea?.CaptureArea)
             {
                 SetSizeAndPosition(control);
