@@ -154,7 +154,7 @@ namespace XPlaneReader
                 return null;
 
             int elementCount = IsArrayType(entry.type) ? count : 1;
-            long end = (long)entry.offset + (long)elementSize * elementCount;
+            long end = entry.offset + (long)elementSize * elementCount;
             if (end > SHDataRefValues.kMaxData)
                 return null;
 

@@ -104,11 +104,11 @@ namespace XPlaneReader
                        data.GameNewData.Raw.SharedData.vy_acf_axis * data.GameNewData.Raw.SharedData.vy_acf_axis +
                        data.GameNewData.Raw.SharedData.vz_acf_axis * data.GameNewData.Raw.SharedData.vz_acf_axis) * 3.6;
 
-        protected override double? GD_RollChangeVelocity() => FeedbackEnabled() ? data.GameNewData.Raw.SharedData.roll_rate : (double?)null;
+        protected override double? GD_RollChangeVelocity() => FeedbackEnabled() ? data.GameNewData.Raw.SharedData.roll_rate : null;
 
-        protected override double? GD_PitchChangeVelocity() => FeedbackEnabled() ? -data.GameNewData.Raw.SharedData.pitch_rate : (double?)null;
+        protected override double? GD_PitchChangeVelocity() => FeedbackEnabled() ? -data.GameNewData.Raw.SharedData.pitch_rate : null;
 
-        protected override double? GD_YawChangeVelocity() => FeedbackEnabled() ? data.GameNewData.Raw.SharedData.yaw_rate : (double?)null;
+        protected override double? GD_YawChangeVelocity() => FeedbackEnabled() ? data.GameNewData.Raw.SharedData.yaw_rate : null;
 
         protected override FeedbackData GD_FeedbackData()
         {
