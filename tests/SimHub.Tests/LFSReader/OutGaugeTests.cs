@@ -47,7 +47,7 @@ namespace SimHub.Tests.LFSReader
                 Loopback.Send(port, new byte[40]);
                 Assert.True(Loopback.WaitFor(() => !reader.IsRunning));
 
-                var d = new LFSData(reader.LatestData, (OutSimEventArgs)null);
+                var d = new LFSData(reader.LatestData, null);
                 Assert.Equal("XRT", d.Car);
                 Assert.Equal(3, d.Gear);
                 Assert.Equal(27.5f, d.Speed);

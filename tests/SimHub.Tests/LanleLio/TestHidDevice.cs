@@ -73,7 +73,7 @@ namespace SimHub.Tests.LanleLio
                 }
                 if (input.Count == 0)
                 {
-                    throw closed ? (Exception)new ObjectDisposedException("stream") : new TimeoutException();
+                    throw closed ? new ObjectDisposedException("stream") : new TimeoutException();
                 }
                 var report = input.Dequeue();
                 var n = Math.Min(count, report.Length);

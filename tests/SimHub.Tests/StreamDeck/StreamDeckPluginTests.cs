@@ -112,10 +112,10 @@ namespace SimHub.Tests.StreamDeck
             var key = Key("{StreamDeckButtonSetting:{States:[{LabelMode:'Static',StaticLabel:'PIT'}]}}", face);
             var data = new global::GameReaderCommon.GameData();
 
-            ((IDataPlugin)plugin).DataUpdate(manager, ref data);
-            ((IDataPlugin)plugin).DataUpdate(manager, ref data);
+            (plugin).DataUpdate(manager, ref data);
+            (plugin).DataUpdate(manager, ref data);
             key.ButtonSettings.DefaultState.StaticLabel = "BOX";
-            ((IDataPlugin)plugin).DataUpdate(manager, ref data);
+            (plugin).DataUpdate(manager, ref data);
 
             Assert.Equal(2, face.Images.Count);
             Assert.Equal(0x89, face.Images[0][0]);
@@ -132,10 +132,10 @@ namespace SimHub.Tests.StreamDeck
             var key = Key(JsonConvert.SerializeObject(new StreamDeckButtonInstance { StreamDeckButtonSetting = setting }));
             var data = new global::GameReaderCommon.GameData();
 
-            ((IDataPlugin)plugin).DataUpdate(manager, ref data);
+            (plugin).DataUpdate(manager, ref data);
             Assert.Same(key.ButtonSettings.DefaultState, key.ButtonInstance.ActiveState);
             manager.SetPropertyValue("Wet", GetType(), 1);
-            ((IDataPlugin)plugin).DataUpdate(manager, ref data);
+            (plugin).DataUpdate(manager, ref data);
             Assert.Equal("WET", key.ButtonInstance.ActiveState.StaticLabel);
         }
     }

@@ -37,7 +37,7 @@ namespace SimHub.Tests.VJoyFeeder
         {
             lock (vJoy.Acquired)
             {
-                return vJoy.Acquired.TryGetValue(1, out var axes) && axes.TryGetValue(HID_USAGES.HID_USAGE_Z, out var v) ? v : (int?)null;
+                return vJoy.Acquired.TryGetValue(1, out var axes) && axes.TryGetValue(HID_USAGES.HID_USAGE_Z, out var v) ? v : null;
             }
         }
 

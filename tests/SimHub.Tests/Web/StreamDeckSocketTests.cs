@@ -78,7 +78,7 @@ namespace SimHub.Tests.Web
             while (!message.Wait(20) && DateTime.UtcNow < end)
             {
                 var data = new GameData();
-                ((IDataPlugin)manager.GetPlugin<IStreamDeckPlugin>()).DataUpdate(manager, ref data);
+                (manager.GetPlugin<IStreamDeckPlugin>()).DataUpdate(manager, ref data);
             }
             Assert.True(message.IsCompleted);
             return message.Result;
