@@ -134,7 +134,7 @@ namespace ACToolsUtilities
                     {
                         try
                         {
-                            AquireCore(device);
+                            AcquireCore(device);
                             SetAxisValues(device);
                             // Interface paths containing "&IG_00#" to "&IG_03#" mark the device as
                             // XInput. The upper-casing makes the match case-insensitive.
@@ -180,7 +180,7 @@ namespace ACToolsUtilities
         /// polling forever. On any failure, the partly built joystick is disposed and the exception
         /// is rethrown to Acquire.
         /// </summary>
-        private void AquireCore(JoystickDevice device)
+        private void AcquireCore(JoystickDevice device)
         {
             Joystick joystick = null;
             try

@@ -10,12 +10,12 @@ namespace SimHub.Bluetooth
 		/// Formats as six colon-separated hex bytes, most significant first, e.g. 0x001A7DDA7113
 		/// becomes 00:1A:7D:DA:71:13.
 		/// </summary>
-		public static string FromAddress(ulong bluetoothAdress)
+		public static string FromAddress(ulong bluetoothAddress)
 		{
 
 			// Leading zero bytes are stripped and then padded back to six, so an address over six
 			// bytes would print longer.
-			var fromlong = BitConverter.GetBytes(bluetoothAdress).
+			var fromlong = BitConverter.GetBytes(bluetoothAddress).
 			Reverse().SkipWhile(i => i == 0).ToList();
 
 			while (fromlong.Count < 6)

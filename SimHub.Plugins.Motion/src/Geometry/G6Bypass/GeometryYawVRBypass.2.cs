@@ -192,18 +192,18 @@ namespace SimHub.Plugins.Motion.Geometry.G6Bypass
 
             // This is the same lookup as GetStatusInternal, but here a missing output leaves all
             // external compensation angles unset.
-            var yawVROuput = MotionDevice?.Output?.AggregatedOutputs?.FirstOrDefault(i => i.Output is YawVROutput)?.Output as YawVROutput;
-            if (yawVROuput != null)
+            var yawVROutput = MotionDevice?.Output?.AggregatedOutputs?.FirstOrDefault(i => i.Output is YawVROutput)?.Output as YawVROutput;
+            if (yawVROutput != null)
             {
                 // Extrapolate motion for the center of the seat.
                 // Inputs from YawVR are at the rotation center, which is the motor base. We need to compensate to make this the center of the sim
-                if (yawVROuput.Settings?.UseYawVRForMotionCompensation == true)
+                if (yawVROutput.Settings?.UseYawVRForMotionCompensation == true)
                 {
                     // Yaw and pitch from the tracker are negated and roll is not. Each value is
                     // null when the output has no status yet.
-                    geometryResult.MotionCompensationExternalYaw = - yawVROuput.YawVRStatus?.TrackerYaw;
-                    geometryResult.MotionCompensationExternalPitch = -yawVROuput.YawVRStatus?.TrackerPitch;
-                    geometryResult.MotionCompensationExternalRoll = yawVROuput.YawVRStatus?.TrackerRoll;
+                    geometryResult.MotionCompensationExternalYaw = - yawVROutput.YawVRStatus?.TrackerYaw;
+                    geometryResult.MotionCompensationExternalPitch = -yawVROutput.YawVRStatus?.TrackerPitch;
+                    geometryResult.MotionCompensationExternalRoll = yawVROutput.YawVRStatus?.TrackerRoll;
                 }
             }
 
@@ -211,8 +211,8 @@ namespace SimHub.Plugins.Motion.Geometry.G6Bypass
             // is no YawVR output.
             geometryResult.MotionCompensationRotationCenter = new RotationCenter()
             {
-                Heave = -(yawVROuput?.Settings?.SeatRotationDistanceUP ?? 0),
-                Surge = -(yawVROuput?.Settings?.SeatRotationDistanceForward ?? 0)
+                Heave = -(yawVROutput?.Settings?.SeatRotationDistanceUP ?? 0),
+                Surge = -(yawVROutput?.Settings?.SeatRotationDistanceForward ?? 0)
             };
             geometryResult.MotionCompensationFixedDistanceToFloor = 500;
 

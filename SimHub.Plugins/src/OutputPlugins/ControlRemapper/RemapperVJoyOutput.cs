@@ -181,7 +181,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
 					vmapping.VJoyIsBusy = true;
 				}
 
-				//Update last aquired vjoy.
+				//Update last acquired vjoy.
 				lastVjoyAcquired = (int)jid;
 			}
 

@@ -183,7 +183,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper
         private bool ReadController(ControllerSourceMapping mapping)
         {
             var state = mapping.ControllerState;
-            if (!SharpHelper.AquireController(directInput, mapping, variants, UpdateControllerList, settings.VJoyMapping.TargetVJoyId))
+            if (!SharpHelper.AcquireController(directInput, mapping, variants, UpdateControllerList, settings.VJoyMapping.TargetVJoyId))
                 return false;
             JoystickState js;
             try

@@ -9,7 +9,7 @@ namespace SimHub.Plugins.OutputPlugins.EditorControls;
 /// </summary>
 public partial class WebPageView : UserControl, IDisposable
 {
-    public static readonly DependencyProperty AdressProperty = DependencyProperty.Register(nameof(Adress), typeof(string), typeof(WebPageView), new PropertyMetadata("", adressChanged));
+    public static readonly DependencyProperty AdressProperty = DependencyProperty.Register(nameof(Adress), typeof(string), typeof(WebPageView), new PropertyMetadata("", addressChanged));
     /// <summary>
     /// Registered with UserControl as owner type, not WebPageView, and its change callback does
     /// nothing.
@@ -98,7 +98,7 @@ public partial class WebPageView : UserControl, IDisposable
     /// Before the first Loaded there is no browser; the new address is then picked up by
     /// InitBrowser, which reads Adress.
     /// </summary>
-    private static void adressChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    private static void addressChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         try
         {

@@ -31,7 +31,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 		private Task setContrastTask;
 		private string lastLoadedAddress;
 		private Task setOverlayTask;
-		private Task setBrighnessTask;
+		private Task setBrightnessTask;
 
 		public IOfflineWebBrowser webBrowser { get; private set; }
 		public BitmapDisplayBase Source { get; }
@@ -201,20 +201,20 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
 			// The address gets a per-device, per-target context id when SaveLastScreens is on, so
 			// the same dash on two targets yields distinct addresses.
-			string wantedAdress = shownDash.GetLocalAdress(renderTarget != RenderTarget.PrimarySplit);
+			string wantedAddress = shownDash.GetLocalAdress(renderTarget != RenderTarget.PrimarySplit);
 
 			if (Source.Settings.SaveLastScreens)
 			{
-				wantedAdress += "|contextid," + Source.OwnerDevice.RootInstance.InstanceId + "_" + renderTarget;
+				wantedAddress += "|contextid," + Source.OwnerDevice.RootInstance.InstanceId + "_" + renderTarget;
 			}
 
 			// Loading happens only when the address changes; ForceDashReload clears
 			// lastLoadedAddress to force this branch.
-			if (lastLoadedAddress != wantedAdress)
+			if (lastLoadedAddress != wantedAddress)
 			{
 				lastContrast = -1;
 				lastVirtualBrightness = -1;
-				Logging.Current.InfoFormat(Source.DisplayTypeName + " : Loading {0}", wantedAdress);
+				Logging.Current.InfoFormat(Source.DisplayTypeName + " : Loading {0}", wantedAddress);
 
 				string jsOffsets = GetOffsetsAsJs(OffsetSettings);
 
@@ -230,9 +230,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 				// Loading about:blank first forces a real navigation even if the browser already
 				// shows the same URL.
 				webBrowser.Load("about:blank");
-				webBrowser.Load(wantedAdress);
+				webBrowser.Load(wantedAddress);
 				lastLoadedDash = shownDash;
-				lastLoadedAddress = wantedAdress;
+				lastLoadedAddress = wantedAddress;
 				// Cleared so the next SetOverlay resends its overlay to the fresh page.
 				lastVirtualOverlay = null;
 			}
@@ -376,11 +376,11 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
 		public void SetBrightness(double brightness)
 		{
-			if (setBrighnessTask == null || (setBrighnessTask?.IsCompleted == true || setBrighnessTask?.IsFaulted == true))
+			if (setBrightnessTask == null || (setBrightnessTask?.IsCompleted == true || setBrightnessTask?.IsFaulted == true))
 			{
 				if (lastVirtualBrightness != brightness && webBrowser != null)
 				{
-					setBrighnessTask = Task.Run(async () =>
+					setBrightnessTask = Task.Run(async () =>
 					{
 						try
 						{
@@ -394,7 +394,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 								}
 							}
 
-							setBrighnessTask = null;
+							setBrightnessTask = null;
 						}
 						catch (Exception ex)
 						{

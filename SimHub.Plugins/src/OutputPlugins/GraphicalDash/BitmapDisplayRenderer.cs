@@ -398,7 +398,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             }
         }
 
-        Task setBrighnessTask;
+        Task setBrightnessTask;
         double lastVirtualBrightness = -1;
 
         /// <summary>
@@ -407,13 +407,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
         /// </summary>
         public void SetBrightness(double brightness)
         {
-            if (setBrighnessTask == null || (setBrighnessTask?.IsCompleted ?? false) || (setBrighnessTask?.IsFaulted ?? false))
+            if (setBrightnessTask == null || (setBrightnessTask?.IsCompleted ?? false) || (setBrightnessTask?.IsFaulted ?? false))
             {
                 if (lastVirtualBrightness != brightness)
                 {
                     if (webBrowser != null)
                     {
-                        setBrighnessTask = Task.Run(async () => {
+                        setBrightnessTask = Task.Run(async () => {
                             try
                             {
                                 if (lastVirtualBrightness != brightness)
@@ -429,7 +429,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
                                     }
                                 }
 
-                                setBrighnessTask = null;
+                                setBrightnessTask = null;
                             }
                             catch (Exception err)
                             {

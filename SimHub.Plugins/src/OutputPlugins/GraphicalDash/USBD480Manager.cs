@@ -39,7 +39,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 		/// </summary>
 		private int lastdispcount = -1;
 
-		private string lastloadedAdress;
+		private string lastLoadedAddress;
 
 		/// <summary>
 		/// 480 x 272 pixels at 4 bytes each is 522240 bytes, one full BGRA32 frame that stays
@@ -128,7 +128,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
 		public void ForceUSBD480Reload()
 		{
-			lastloadedAdress = null;
+			lastLoadedAddress = null;
 		}
 
 		public void ShowUSBD480(GameData data, string serialNumber)
@@ -473,15 +473,15 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 						(GraphicalDashItem i) => i.Parameters.SendToUSBD480Idle);
 			if (graphicalDashItem != null)
 			{
-				string localAdress = graphicalDashItem.GetLocalAdress();
-				// A page is only loaded when its address changes. Clearing lastloadedAdress forces
+				string localAddress = graphicalDashItem.GetLocalAdress();
+				// A page is only loaded when its address changes. Clearing lastLoadedAddress forces
 				// a reload.
-				if (lastloadedAdress != localAdress)
+				if (lastLoadedAddress != localAddress)
 				{
-					Logging.Current.InfoFormat("USBD480 : Loading {0}", localAdress);
-					webBrowser.Load(localAdress);
+					Logging.Current.InfoFormat("USBD480 : Loading {0}", localAddress);
+					webBrowser.Load(localAddress);
 					webBrowser.Reload();
-					lastloadedAdress = localAdress;
+					lastLoadedAddress = localAddress;
 				}
 			}
 		}
@@ -492,7 +492,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 			webBrowser = COfflineWebBrowserFactory.GetInstance();
 			webBrowser.BrowserSettingsWindowlessFrameRate = 60;
 			webBrowser.Size = new Size(480, 272);
-			lastloadedAdress = null;
+			lastLoadedAddress = null;
 		}
 
 		private static DisplayInfo GetDisplayConfiguration(int idx)
@@ -545,7 +545,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
 
 		internal void ForceDashReload()
 		{
-			lastloadedAdress = null;
+			lastLoadedAddress = null;
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace SimHub.Plugins.UI.DeviceScannerModels
     {
         private readonly DeviceLister lister;
 
-        public BluetoothLister(DeviceLister lister, IEnumerable<string> existingAdresses) : base(existingAdresses)
+        public BluetoothLister(DeviceLister lister, IEnumerable<string> existingAddresses) : base(existingAddresses)
         {
             this.lister = lister;
             lister.DeviceAdded += (s, e) => OnDeviceAdded(ToListedDevice(e));

@@ -11,11 +11,11 @@ namespace SimHub.Plugins.UI.DeviceScannerModels
     /// </summary>
     public abstract class ListerBase : ILister
     {
-        private readonly HashSet<string> existingAdresses;
+        private readonly HashSet<string> existingAddresses;
 
-        protected ListerBase(IEnumerable<string> existingAdresses)
+        protected ListerBase(IEnumerable<string> existingAddresses)
         {
-            this.existingAdresses = new HashSet<string>((existingAdresses ?? Enumerable.Empty<string>()).Where(i => i != null), StringComparer.OrdinalIgnoreCase);
+            this.existingAddresses = new HashSet<string>((existingAddresses ?? Enumerable.Empty<string>()).Where(i => i != null), StringComparer.OrdinalIgnoreCase);
         }
 
         public event EventHandler<ListedDevice> DeviceAdded;
@@ -26,7 +26,7 @@ namespace SimHub.Plugins.UI.DeviceScannerModels
         protected void OnDeviceRemoved(ListedDevice device) => DeviceRemoved?.Invoke(this, device);
         protected void OnDeviceScanned(ListedDevice device) => DeviceScanned?.Invoke(this, device);
 
-        public virtual bool IsAlreadyInUse(ListedDevice device) => device?.UniqueId != null && existingAdresses.Contains(device.UniqueId);
+        public virtual bool IsAlreadyInUse(ListedDevice device) => device?.UniqueId != null && existingAddresses.Contains(device.UniqueId);
 
         public abstract object GetAllFoundDevices();
         public abstract void Start();

@@ -887,14 +887,14 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Hexapods
 
                 double dot = DVector3.Dot(normal, direction);
 
-                double directionLenght = direction.Length();
+                double directionLength = direction.Length();
 
-                double normalLenght = normal.Length();
+                double normalLength = normal.Length();
 
                 // Asin of the normalized dot product is the angle between the actuator direction
                 // and the platform plane, in the range -90 to 90 degrees. A direction lying in the
                 // plane gives 0, and one along the normal gives ±90.
-                double rad = Math.Asin(dot / (directionLenght * normalLenght));
+                double rad = Math.Asin(dot / (directionLength * normalLength));
 
                 double deg = rad * (180.0 / Math.PI);
 

@@ -7,7 +7,7 @@ namespace SimHub.Plugins.Devices.StandardFirmwareBuilder.Diagnostic
 {
     internal static class OEMProtocolDriverSerialExtensions
     {
-        public static void SendBrighness(this SHSerialPort sp, int brightness)
+        public static void SendBrightness(this SHSerialPort sp, int brightness)
         {
             sp.WriteCommand("sbrig", (byte)brightness);
         }

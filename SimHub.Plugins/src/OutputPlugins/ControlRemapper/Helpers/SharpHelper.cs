@@ -95,7 +95,7 @@ namespace SimHub.Plugins.OutputPlugins.ControlRemapper.Helpers
         /// afterwards. Devices driven by vJoy from SimHub are never acquired here, and a held one
         /// is released.
         /// </summary>
-        public static bool AquireController(DirectInput directInput, ControllerSourceMapping controller, VariantHelper providers, System.Action onConnect, int ignoreVJOYID)
+        public static bool AcquireController(DirectInput directInput, ControllerSourceMapping controller, VariantHelper providers, System.Action onConnect, int ignoreVJOYID)
         {
             if (controller.ControllerState.Device == null)
             {

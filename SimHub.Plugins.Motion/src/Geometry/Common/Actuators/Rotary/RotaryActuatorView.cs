@@ -152,7 +152,7 @@ Motor = motor;
 this.helixViewportMotorView = helixViewportMotorView;
 
 motorGroup = new Model3DGroup();
-Model3D motorRessource = RenderingHelpers.LoadBodyFromRessourceObj(new DiffuseMaterial(new SolidColorBrush(Colors.DarkGray)
+Model3D motorResource = RenderingHelpers.LoadBodyFromRessourceObj(new DiffuseMaterial(new SolidColorBrush(Colors.DarkGray)
 {
 Opacity = 0.8
 }), Ressources.Help.MotorBody);
@@ -166,7 +166,7 @@ scaleTransformation.Children.Add(new
 RotateTransform3D(new AxisAngleRotation3D(new Vector3D(0, 1, 0), -90)));
 scaleTransformation.Children.Add(new TranslateTransform3D(0, -50, -50));
 modelAdapted.Transform = scaleTransformation;
-modelAdapted.Children.Add(motorRessource);
+modelAdapted.Children.Add(motorResource);
 
 MotorBody = new Model3DGroup();
 MotorBody.Children.Add(modelAdapted);

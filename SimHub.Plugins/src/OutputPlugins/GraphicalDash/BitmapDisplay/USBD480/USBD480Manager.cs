@@ -104,13 +104,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
         public void ForceUSBD480Reload()
         {
-            lastloadedAdress = null;
+            lastLoadedAddress = null;
         }
 
         bool islcdopen;
         DateTime lastlcdtry;
 
-        string lastloadedAdress;
+        string lastLoadedAddress;
         DateTime lasttouch;
         DateTime lastBrightnessSet;
 
@@ -443,7 +443,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
             {
                 Logging.Current.Error(ex.ToString());
                 // A failed frame drops the browser. The next frame creates a new one, and
-                // CreateWebBrowser clears lastloadedAdress, so the dash is loaded again.
+                // CreateWebBrowser clears lastLoadedAddress, so the dash is loaded again.
                 webBrowser.Dispose();
                 webBrowser = null;
             }
@@ -491,12 +491,12 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
                 var url = item.GetLocalAdress();
                 // The page is loaded only when its address changes. ForceDashReload and
                 // ForceUSBD480Reload clear the address to force a reload.
-                if (lastloadedAdress != url)
+                if (lastLoadedAddress != url)
                 {
                     Logging.Current.InfoFormat("USBD480 : Loading {0}", url);
                     webBrowser.Load(url);
                     webBrowser.Reload();
-                    lastloadedAdress = url;
+                    lastLoadedAddress = url;
                 }
             }
         }
@@ -511,7 +511,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
             webBrowser.Size = new System.Drawing.Size(480, 272);
 
-            lastloadedAdress = null;
+            lastLoadedAddress = null;
         }
 
         static Wrapper.DisplayInfo GetDisplayConfiguration(int idx)
@@ -565,7 +565,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.USBD480
 
         internal void ForceDashReload()
         {
-            this.lastloadedAdress = null;
+            this.lastLoadedAddress = null;
         }
     }
 
