@@ -47,7 +47,7 @@ namespace WelraLix {
                 return enumObj.ToString();
             }
 
-            LocDescription attrib = customAttributes[0] as LocDescription;
+            LocDescription attrib = customAttributes[0];
 
             return LocalizationProvider.Instance.GetValue(attrib.Key, attrib.DefaultText) ?? attrib.DefaultText ?? attrib.Key;
         }

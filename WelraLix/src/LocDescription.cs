@@ -29,7 +29,7 @@ namespace WelraLix {
                 return enumObj.ToString();
             }
 
-            LocDescription attrib = customAttributes[0] as LocDescription;
+            LocDescription attrib = customAttributes[0];
 
             // Uses the first LocDescription only. Falls back to the default text, then the key.
             return LocalizationProvider.Instance.GetValue(attrib.Key, attrib.DefaultText) ?? attrib.DefaultText ?? attrib.Key;

@@ -61,33 +61,33 @@ namespace LorvoTro.F12021
 					{
 
 						case "FTLP":
-							newEvent = ConvertEventData<EventFastestLap>(receiveBytes as byte[]);
+							newEvent = ConvertEventData<EventFastestLap>(receiveBytes);
 							break;
 
 						case "RTMT":
-							newEvent = ConvertEventData<EventRetirement>(receiveBytes as byte[]);
+							newEvent = ConvertEventData<EventRetirement>(receiveBytes);
 							break;
 
 						case "TMPT":
-							newEvent = ConvertEventData<EventTeamMateInPits>(receiveBytes as byte[]);
+							newEvent = ConvertEventData<EventTeamMateInPits>(receiveBytes);
 							break;
 
 						case "RCWN":
-							newEvent = ConvertEventData<EventRaceWinner>(receiveBytes as byte[]);
+							newEvent = ConvertEventData<EventRaceWinner>(receiveBytes);
 							break;
 
 						case "PENA":
-							newEvent = ConvertEventData<EventPenalty>(receiveBytes as byte[]);
+							newEvent = ConvertEventData<EventPenalty>(receiveBytes);
 							break;
 
 						case "SPTP":
-							newEvent = ConvertEventData<EventSpeedTrap>(receiveBytes as byte[]);
+							newEvent = ConvertEventData<EventSpeedTrap>(receiveBytes);
 							break;
 
 						// Button events only update the last button state; they return before the
 						// history step, so held or pressed buttons never fill the event history.
 						case "BUTN":
-							var eventButtons = ConvertEventData<EventButtons>(receiveBytes as byte[]);
+							var eventButtons = ConvertEventData<EventButtons>(receiveBytes);
 							SetLastButtonStatus((eventButtons as EventData<EventButtons, PacketHeader>).Data.m_buttonStatus);
 							return false;
 					};

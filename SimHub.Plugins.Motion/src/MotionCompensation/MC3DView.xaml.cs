@@ -425,7 +425,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation
 
             // Because of the fallback, cor is never null, so the block below runs on every tick.
             RotationCenter cor = this.Device.LastGeometryResult?.MotionCompensationRotationCenter ?? new RotationCenter();
-            SixDofsMotionCompensationSettings mc = (this.Device.GetGeometry(Models.MotionTarget.Primary) as IMotionGeometryItem).MotionCompensationSettings ?? new SixDofsMotionCompensationSettings();
+            SixDofsMotionCompensationSettings mc = this.Device.GetGeometry(Models.MotionTarget.Primary).MotionCompensationSettings ?? new SixDofsMotionCompensationSettings();
 
             if (cor != null)
             {

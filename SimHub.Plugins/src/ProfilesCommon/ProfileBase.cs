@@ -187,7 +187,7 @@ namespace SimHub.Plugins.ProfilesCommon
             if (Settings != null)
                 foreach (var profile in Settings.AvailableProfiles)
                     if (profile != this)
-                        (profile as ProfileBase<TProfile, TSettings>).RaisePropertyChanged(profile as TProfile, nameof(DisplayName));
+                        (profile as ProfileBase<TProfile, TSettings>).RaisePropertyChanged(profile, nameof(DisplayName));
         }
 
         [JsonIgnore]

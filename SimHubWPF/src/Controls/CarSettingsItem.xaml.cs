@@ -41,7 +41,7 @@ namespace SimHubWPF.Controls
                 // The car comes from the clicked element's DataContext, not from the CarSettings
                 // property. If that context isn't a CarSettings, null is passed to RemoveCar.
                 var carSettings = (sender as FrameworkElement).DataContext as GameReaderCommon.GameSettings.Car.CarSettings;
-                (PluginManager.Instance.GameManager as ICarManager).CarManager.RemoveCar(carSettings);
+                PluginManager.Instance.GameManager.CarManager.RemoveCar(carSettings);
             }
         }
     }

@@ -42,7 +42,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         protected override void SyncWithParent(IMotionEffect parentEffect)
         {
             var parent = parentEffect as PitchEffect;
-            var settings = Settings as PitchSettings;
+            var settings = Settings;
 
             settings.UseTrackProfilerAdjustment = parent.Settings.UseTrackProfilerAdjustment;
             settings.CopyInputRangeFrom(parent.Settings);

@@ -150,7 +150,7 @@ namespace SimHub.Plugins.Motion.Effects.Implementations
         {
             // Defaults are marked as version 2, so Upgrade leaves them alone.
             base.LoadDefaultSettingsInternal(targetGameFamily);
-            (this.Settings as RumbleStripEffectSettings).SettingsVersion = 2;
+            this.Settings.SettingsVersion = 2;
         }
 
         protected override IEnumerable<MotionEffectComponent> GetMotionComponentsCore(IMotionGeometry geometry, IMotionInputData data, RumbleStripEffectSettings settings, AxisCapabilities axisCapabilities)

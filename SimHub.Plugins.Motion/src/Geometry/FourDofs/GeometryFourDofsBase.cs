@@ -50,7 +50,7 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
         {
             ReviewManager.Register(ReviewKey.Dimensions, ReviewDefaultBehaviour.Required);
         }
-        public IFourDofsettings FourDofsettings => Settings as IFourDofsettings;
+        public IFourDofsettings FourDofsettings => Settings;
         public override bool Has3DView => true;
         public override Control Get3DView()
         {
@@ -67,7 +67,7 @@ namespace SimHub.Plugins.Motion.Geometry.FourDofs
         public TSettings SimulationSettings 
         { get => simulationSettings; 
             set => simulationSettings = value; }
-        public IFourDofsettings FourDofsimulationSettings => SimulationSettings as IFourDofsettings;
+        public IFourDofsettings FourDofsimulationSettings => SimulationSettings;
 
         public override void UpdateUIData()
         {

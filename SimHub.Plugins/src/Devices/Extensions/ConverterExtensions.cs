@@ -72,7 +72,7 @@ internal static class ConverterExtensions
             result.InstanceId = device.InstanceId;
             result.CustomName = device.CustomName;
             result.AutomaticName = device.AutomaticName;
-            result.DeviceDescriptor = model as DeviceDescriptor;
+            result.DeviceDescriptor = model;
             result.CustomPicture = device.CustomPicture;
             // Defaults do not carry over enabled state, monitor suspension or the last preset.
             if (!isDefault)

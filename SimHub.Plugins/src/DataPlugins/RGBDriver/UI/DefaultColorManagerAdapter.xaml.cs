@@ -76,7 +76,7 @@ namespace SimHub.Plugins.DataPlugins.RGBDriver.UI
                     i.MaxZoomFactor = 9999;
                 }
 
-                var uiElement = DefaultColorManager.CreateControlEditor() as Control;
+                var uiElement = DefaultColorManager.CreateControlEditor();
 
                 uiElement.HorizontalAlignment = HorizontalAlignment.Stretch;
                 uiElement.VerticalAlignment = VerticalAlignment.Stretch;

@@ -60,7 +60,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.UI
             {
                 // Assumes every item is a PropertyItem; any other item type gives null and throws
                 // on the next access.
-                var pi = Properties[i] as PropertyItem;
+                var pi = Properties[i];
 
                 //Find the property corresponding to the item
                 if (pi.Instance != null && pi.PropertyName != null)
