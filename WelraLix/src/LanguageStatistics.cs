@@ -51,7 +51,7 @@ namespace WelraLix
         /// Gives the percentage of valid entries, truncated: 7 of 9 gives 77.77…, shown as 77. This
         /// is double division, so a total of zero gives NaN rather than throwing.
         /// </summary>
-        public double TranslationProgress => System.Math.Truncate((double)TranslatedAndValidCount / (double)TotalTranslations * 100.0);
+        public double TranslationProgress => System.Math.Truncate(TranslatedAndValidCount / (double)TotalTranslations * 100.0);
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -244,7 +244,7 @@ namespace PibosoReader.Models.KRP
         {
             // Z is negated and X and Y are kept, which flips the handedness of the game's
             // coordinates for the host.
-            return new double[] { (double)NewData.Raw.m_sData.m_fPosX, (double)NewData.Raw.m_sData.m_fPosY, -(double)NewData.Raw.m_sData.m_fPosZ };
+            return new double[] { NewData.Raw.m_sData.m_fPosX, (double)NewData.Raw.m_sData.m_fPosY, -(double)NewData.Raw.m_sData.m_fPosZ };
         }
 
         [NotAvailable()]

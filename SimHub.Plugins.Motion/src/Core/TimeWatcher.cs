@@ -37,8 +37,8 @@ namespace SimHub.Plugins.Motion.Core
             long now = Stopwatch.GetTimestamp();
             long elapsedTicks = now - this.oldTimestamp;
             this.oldTimestamp = now;
-            float dt_ms = (float)elapsedTicks / (float)ticksPerMs;
-            double time_ms = (double)now / (double)ticksPerMs;
+            float dt_ms = elapsedTicks / (float)ticksPerMs;
+            double time_ms = now / (double)ticksPerMs;
 
             return new TimeData(dt_ms, time_ms);
         }

@@ -180,9 +180,9 @@ namespace SimHub.Plugins.Motion.TrackProfiler
                 idx = 0;
                 // Weights fall from 1 at the near edge towards 0 at the far edge, so distant
                 // slopes count less; idx is captured, hence its reset before each query.
-                var frontAverage = aheadData.Select(i => i * TransitionHelpers.EaseInOut(1d - ((double)idx++ / (double)aheadData.Count), 0, 1d)).ToList();
+                var frontAverage = aheadData.Select(i => i * TransitionHelpers.EaseInOut(1d - (idx++ / (double)aheadData.Count), 0, 1d)).ToList();
                 idx = 0;
-                var rearAverage = beforeData.Select(i => i * TransitionHelpers.EaseInOut(1d - ((double)idx++ / (double)beforeData.Count), 0, 1d)).ToList();
+                var rearAverage = beforeData.Select(i => i * TransitionHelpers.EaseInOut(1d - (idx++ / (double)beforeData.Count), 0, 1d)).ToList();
 
                 // Clamping against zero keeps MaxPitch ≥ 0 and MinPitch ≤ 0 even on a steady
                 // slope.

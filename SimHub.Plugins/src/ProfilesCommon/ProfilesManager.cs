@@ -381,17 +381,17 @@ namespace SimHub.Plugins.ProfilesCommon
             // Edits are made on a clone, so cancelling the dialog leaves the selected profile
             // unchanged. Fields are copied back only on OK.
             var profile = (selectedProfile).Clone();
-            ((IProfile<TProfile, TSettings>)profile).Settings = ((IProfile<TProfile, TSettings>)selectedProfile).Settings;
+            (profile).Settings = ((IProfile<TProfile, TSettings>)selectedProfile).Settings;
             var dlg = new ProfileProperties(profile);
             if (await dlg.ShowPropertiesWindow(this) == System.Windows.Forms.DialogResult.OK)
             {
-                ((IProfile)selectedProfile).Name = ((IProfile)profile).Name;
-                ((IProfile)selectedProfile).GameCode = ((IProfile)profile).GameCode;
-                ((IProfile)selectedProfile).Description = ((IProfile)profile).Description;
+                (selectedProfile).Name = ((IProfile)profile).Name;
+                (selectedProfile).GameCode = ((IProfile)profile).GameCode;
+                (selectedProfile).Description = ((IProfile)profile).Description;
 
                 // Copy profile properties
                 (selectedProfile).CarChoices.Clear();
-                ((IProfile)selectedProfile).CarChoices.AddAll(((IProfile)profile).CarChoices);
+                (selectedProfile).CarChoices.AddAll(((IProfile)profile).CarChoices);
 
                 (selectedProfile).CopyProfilePropertiesFrom(profile);
 

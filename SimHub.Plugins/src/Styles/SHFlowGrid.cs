@@ -198,7 +198,7 @@ namespace SimHub.Plugins.Styles
                 children = 1;
 
             _columns = Math.Max(1, Math.Max(MinColumns, Math.Min(children, _columns)));
-            _rows = Math.Max(1, (int)Math.Ceiling(((double)children / (double)_columns)));
+            _rows = Math.Max(1, (int)Math.Ceiling(children / (double)_columns));
         }
 
         #endregion

@@ -47,7 +47,7 @@ namespace SimHub.Tests.Devices
             Assert.Null(manager.Device);
             manager.Display(3);
 
-            Assert.Equal(new[] { ((string)null, 1), ((string)null, 2), ("B", 3) }, manager.Shown);
+            Assert.Equal(new[] { (null, 1), ((string)null, 2), ("B", 3) }, manager.Shown);
         }
 
         [Fact]

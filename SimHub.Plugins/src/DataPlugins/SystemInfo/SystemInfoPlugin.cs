@@ -244,7 +244,7 @@ namespace SimHub.Plugins.DataPlugins.SystemInfo
                                     Update($"Drive{driveid}_TotalSpaceText", StrFormatByteSize(drive.TotalSize));
 
                                     // Example: 50 GB free of 200 GB gives 25.
-                                    Update($"Drive{driveid}_FreeSpacePercent", Math.Round((double)drive.TotalFreeSpace / (double)drive.TotalSize * 100, 2));
+                                    Update($"Drive{driveid}_FreeSpacePercent", Math.Round(drive.TotalFreeSpace / (double)drive.TotalSize * 100, 2));
 
 
                                     driveid++;

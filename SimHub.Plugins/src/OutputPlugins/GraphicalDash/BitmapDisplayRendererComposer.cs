@@ -564,7 +564,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash
             // Panes are drawn shifted by the offsets, so the touch is moved back before hit-testing.
             var shiftX = OffsetSettings?.LeftRightShift ?? 0;
             var shiftY = OffsetSettings?.TopBottomShift ?? 0;
-            p = new Point(p.X - (int)shiftX, p.Y - (int)shiftY);
+            p = new Point(p.X - shiftX, p.Y - (int)shiftY);
 
             if (_primaryRect.Contains(p))
             {

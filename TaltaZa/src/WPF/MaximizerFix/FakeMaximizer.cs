@@ -260,10 +260,10 @@ namespace TaltaZa.WPF.MaximizerFix
 			List<Rectangle> rects = new List<Rectangle>();
 			// Counts how many 16:9 screens fit side by side. For example, 5760x1080 gives
 			// 5760/1080/1.777… = 3, so there are three 1920-wide zones.
-			var wide = Math.Truncate((double)monitor.Bounds.Width / (double)monitor.Bounds.Height / (16d / 9d));
+			var wide = Math.Truncate(monitor.Bounds.Width / (double)monitor.Bounds.Height / (16d / 9d));
 			for (int i = 0; i < wide; i++)
 			{
-				rects.Add(new Rectangle((int)((double)monitor.Bounds.X + ((double)monitor.Bounds.Width / wide) * i), monitor.Bounds.Y, (int)((double)monitor.Bounds.Width / wide), monitor.Bounds.Height));
+				rects.Add(new Rectangle((int)(monitor.Bounds.X + ((double)monitor.Bounds.Width / wide) * i), monitor.Bounds.Y, (int)((double)monitor.Bounds.Width / wide), monitor.Bounds.Height));
 			}
 
 			return rects;

@@ -308,7 +308,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2.Core
 
             // 5000 / 500 = 10 attempts. Each attempt takes about 500 ms: a 250 ms wait before
             // reading plus 250 ms after.
-            int MaxAttemptsInternal = (int)((double)responseTimeoutMs / (double)attemptIntervalMs);
+            int MaxAttemptsInternal = (int)(responseTimeoutMs / (double)attemptIntervalMs);
 
             suspendReceive = true;
 
@@ -641,7 +641,7 @@ namespace SimHub.Plugins.Motion.Outputs.SMC3_V2.Core
             int periodTimeoutMs = 50;
             // Example: 500 / 50 = 10 waits of 50 ms. Any parsed packet sets dataReceived, so the
             // handler flag confirms the expected command actually arrived.
-            int maxRetrys = Math.Max(1, (int)((double)timeoutMs / (double)periodTimeoutMs));
+            int maxRetrys = Math.Max(1, (int)(timeoutMs / (double)periodTimeoutMs));
 
             void handler(object sender, Smc3PacketEventArgs e)
             {

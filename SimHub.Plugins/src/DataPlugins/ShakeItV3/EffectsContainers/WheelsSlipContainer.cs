@@ -170,7 +170,7 @@ namespace SimHub.Plugins.DataPlugins.ShakeItV3.EffectsContainers
       get
       {
         // If no game manager is set, the game name is formatted as empty text.
-        return this.SupportWarnInfo == null ? (string) null : string.Format(this.SupportWarnInfo, (object) this.CurrentGameManager?.Name);
+        return this.SupportWarnInfo == null ? null : string.Format(this.SupportWarnInfo, (object) this.CurrentGameManager?.Name);
       }
     }
 

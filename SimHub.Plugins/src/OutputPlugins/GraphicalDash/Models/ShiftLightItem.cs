@@ -161,10 +161,10 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Models
                         // with LedNumber 3 and TotalLeds 5 the threshold is 2/5 = 0.4. Math.Max
                         // keeps TotalLeds of 0 or less from dividing by zero; LedNumber 1 lights
                         // at any value above 0.
-                        value = data.NewData.CarSettings_RPMShiftLight1 > (double)(this.LedNumber-1) / (double)Math.Max(this.TotalLeds, 1);
+                        value = data.NewData.CarSettings_RPMShiftLight1 > (this.LedNumber-1) / (double)Math.Max(this.TotalLeds, 1);
                         break;
                     case ShiftLightMode.ShiftLight2:
-                        value = data.NewData.CarSettings_RPMShiftLight2 > (double)(this.LedNumber-1) / (double)Math.Max(this.TotalLeds, 1);
+                        value = data.NewData.CarSettings_RPMShiftLight2 > (this.LedNumber-1) / (double)Math.Max(this.TotalLeds, 1);
                         break;
                 }
                 if (this.RedlineBlink)

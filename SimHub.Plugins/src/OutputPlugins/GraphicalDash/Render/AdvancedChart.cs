@@ -293,7 +293,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 			// control 20 pixels tall or less keeps its previous drawing.
 			int verticalMargin = 10;
 			int horizontalMargin = 10;
-			if (ActualHeight <= (double)(verticalMargin * 2) || ActualWidth <= (double)(horizontalMargin * 2))
+			if (ActualHeight <= (verticalMargin * 2) || ActualWidth <= (double)(horizontalMargin * 2))
 			{
 				return;
 			}
@@ -306,14 +306,14 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 			{
 				// The clip grows by the thickest line above and below the plot so thick strokes at
 				// min or max are not cut in half.
-				drawingContext.PushClip(new RectangleGeometry(new Rect(horizontalMargin, Math.Max(0.0, (double)verticalMargin - maxLineThickness), base.ActualWidth - (double)(horizontalMargin * 2), Math.Min(base.ActualHeight, base.ActualHeight - (double)(verticalMargin * 2) + maxLineThickness * 2.0))));
+				drawingContext.PushClip(new RectangleGeometry(new Rect(horizontalMargin, Math.Max(0.0, verticalMargin - maxLineThickness), base.ActualWidth - (double)(horizontalMargin * 2), Math.Min(base.ActualHeight, base.ActualHeight - (double)(verticalMargin * 2) + maxLineThickness * 2.0))));
 				// Origin moves to the bottom-left of the plot and y is flipped, so y grows upward
 				// from the lower margin.
 				drawingContext.PushTransform(new TranslateTransform(horizontalMargin, base.ActualHeight - verticalMargin));
 				drawingContext.PushTransform(new ScaleTransform(1.0, -1.0));
 				// Pixels per sample, for example 400 wide, margin 10 and 95 points gives (400 -
 				// 20) / 95 = 4.
-				double scaleX = (base.ActualWidth - (double)(horizontalMargin * 2)) / (double)maxPointCount;
+				double scaleX = (base.ActualWidth - (horizontalMargin * 2)) / (double)maxPointCount;
 				// Kept so UpdateCrossHair can map a mouse x back to a sample index with the same
 				// scale and margin.
 				lastScaleX = scaleX;
@@ -322,7 +322,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
 				{
 					// The crosshair uses the first series' position, including hidden series; all
 					// series are given the same position by UpdateCrossHair.
-					drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point((double)(int)((double)Series.First().CrossHairPosition * scaleX), 0.0), new Point((double)(int)((double)Series.First().CrossHairPosition * scaleX), base.ActualHeight - (double)(verticalMargin * 2)));
+					drawingContext.DrawLine(new Pen(new SolidColorBrush(Colors.White), 1.0), new Point((int)((double)Series.First().CrossHairPosition * scaleX), 0.0), new Point((double)(int)((double)Series.First().CrossHairPosition * scaleX), base.ActualHeight - (double)(verticalMargin * 2)));
 				}
 				int seriesIndex = -1;
 				foreach (AdvancedChartSeries item in visibleSeries)

@@ -316,7 +316,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Windows
                 WINDOWPLACEMENT placement = WindowPlacement.GetPlacement(OwnerWindow);
                 // Hit test against the window's normal-state rectangle: left and top edges
                 // excluded, right and bottom included.
-                if (cursorPosition.X > (double)placement.normalPosition.Left && cursorPosition.Y > (double)placement.normalPosition.Top && cursorPosition.X <= (double)placement.normalPosition.Right && cursorPosition.Y <= (double)placement.normalPosition.Bottom)
+                if (cursorPosition.X > placement.normalPosition.Left && cursorPosition.Y > (double)placement.normalPosition.Top && cursorPosition.X <= (double)placement.normalPosition.Right && cursorPosition.Y <= (double)placement.normalPosition.Bottom)
                 {
                     Show();
                     // Over the buttons, the movable title, or the dash controls, the window must

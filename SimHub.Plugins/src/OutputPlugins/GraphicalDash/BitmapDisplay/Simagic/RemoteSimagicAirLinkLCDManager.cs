@@ -39,7 +39,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Simagic
 
         protected override Size GetCurrentSize(SimagicVersionInfo CurrentModel)
         {
-            return new Size((int)CurrentModel.Width, (int)CurrentModel.Height);
+            return new Size(CurrentModel.Width, (int)CurrentModel.Height);
         }
 
         protected unsafe override void SendBitmap(byte[] bmp, int width, int height, bool flipDisplay)

@@ -29,7 +29,7 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.BitmapDisplay.Simagic
 
         protected override Size GetCurrentSize(SimagicVersionInfo currentModel)
         {
-            return new Size((int)currentModel.Width, (int)currentModel.Height);
+            return new Size(currentModel.Width, (int)currentModel.Height);
         }
 
         protected unsafe override void SendBitmap(byte[] bmp, int width, int height, bool flipDisplay)

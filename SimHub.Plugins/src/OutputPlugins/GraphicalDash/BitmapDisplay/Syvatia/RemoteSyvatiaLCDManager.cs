@@ -30,13 +30,13 @@ public class RemoteSyvatiaLCDManager : RemoteDisplayManagerBase<SyvatiaLCDServic
     public override int GetBufferSize(SyvatiaVersionInfo displayinfo)
     {
         // Two bytes per pixel for the 16-bit output; 480 x 854 needs 819,840 bytes.
-        return (int)displayinfo.Width * (int)displayinfo.Height * 2;
+        return displayinfo.Width * (int)displayinfo.Height * 2;
     }
 
     protected override Size GetCurrentSize(SyvatiaVersionInfo CurrentModel)
     {
         // Width and height are swapped so the dash renders in landscape on a portrait panel.
-        return new Size((int)CurrentModel.Height, (int) CurrentModel.Width);
+        return new Size(CurrentModel.Height, (int) CurrentModel.Width);
     }
 
     protected override unsafe void SendBitmap(byte[] bmp, int width, int height, bool flipDisplay)
