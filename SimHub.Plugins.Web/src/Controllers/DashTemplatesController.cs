@@ -164,7 +164,7 @@ namespace SimHub.Plugins.Web.Controllers
         [Route("/Dash/Video/dummy.avi")]
         public IActionResult Video(string videoPath, string mime)
         {
-            if (!System.IO.File.Exists(videoPath))
+            if (!IsInsideFolder("DashTemplates", videoPath) || !System.IO.File.Exists(videoPath))
             {
                 return NotFound();
             }
