@@ -176,7 +176,7 @@ namespace SimHub.Plugins.Web.Controllers
         public IActionResult Gif(string gifPath)
         {
 
-            if (!System.IO.File.Exists(gifPath))
+            if (!IsInsideFolder("DashTemplates", gifPath) || !System.IO.File.Exists(gifPath))
             {
                 return NotFound();
             }
