@@ -125,5 +125,28 @@ namespace SimHub.Tests.Web
             var response = ProgramWebServer.Send(HttpMethod.Get, "/dashressource?sourceDash=" + b64(file) + "&ressourceName=" + b64("logo.png"));
             Assert.Equal(new byte[] { 1, 2, 3 }, response.Content.ReadAsByteArrayAsync().Result);
         }
+
+        [Fact]
+        public void DashboardGifsAndVideosAreServedFromTheDashboardsFolderAlone()
+        {
+            var media = Path.Combine("DashTemplates", "WebMedia");
+            var outside = Path.Combine(ProgramWebServer.Root, "clip.gif");
+            Directory.CreateDirectory(media);
+            Directory.CreateDirectory(ProgramWebServer.Root);
+            File.WriteAllBytes(Path.Combine(media, "clip.gif"), new byte[] { 1, 2, 3 });
+            File.WriteAllBytes(outside, new byte[] { 4, 5, 6 });
+            try
+            {
+                foreach (var route in new[] { "/dash/gif/dummy.gif?gifPath=", "/Dash/Video/dummy.avi?mime=mp4&videoPath=" })
+                {
+                    Assert.Equal(new byte[] { 1, 2, 3 }, ProgramWebServer.Send(HttpMethod.Get, route + Uri.EscapeDataString(Path.Combine(media, "clip.gif"))).Content.ReadAsByteArrayAsync().Result);
+                    Assert.Equal(HttpStatusCode.NotFound, ProgramWebServer.Send(HttpMethod.Get, route + Uri.EscapeDataString(outside)).StatusCode);
+                }
+            }
+            finally
+            {
+                Directory.Delete(media, true);
+            }
+        }
     }
 }
