@@ -164,7 +164,7 @@ namespace SimHub.Plugins.Web.Controllers
         [Route("/Dash/Video/dummy.avi")]
         public IActionResult Video(string videoPath, string mime)
         {
-            if (!System.IO.File.Exists(videoPath))
+            if (!IsInsideFolder("DashTemplates", videoPath) || !System.IO.File.Exists(videoPath))
             {
                 return NotFound();
             }
@@ -176,7 +176,7 @@ namespace SimHub.Plugins.Web.Controllers
         public IActionResult Gif(string gifPath)
         {
 
-            if (!System.IO.File.Exists(gifPath))
+            if (!IsInsideFolder("DashTemplates", gifPath) || !System.IO.File.Exists(gifPath))
             {
                 return NotFound();
             }
