@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
+using System.Threading;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Geometry.AxisLimiting;
 using SimHub.Plugins.Motion.Geometry.FourDofs;
 using SimHub.Plugins.Motion.Models;
+using SimHub.Plugins.Motion.Outputs.Booster;
 using SimHub.Tests.WelraLix;
 using Xunit;
 
@@ -81,6 +83,24 @@ namespace SimHub.Tests.Motion
 
             Assert.Equal(4, result.Axis.Count);
             Assert.All(result.Axis.Values, actuator => Assert.True(actuator.CanBeBoosted));
+        }
+
+        /// <summary>
+        /// The fine motion booster with its small movement boost at 1 (no boost) hands on the moving target.
+        /// </summary>
+        [Fact]
+        public void ABoostOfOneFollowsTheTarget()
+        {
+            var booster = new FineMotionAssist { SmallMovementBoost = 1 };
+
+            double output = 0;
+            for (int i = 0; i <= 5; i++)
+            {
+                output = booster.Update(i);
+                Thread.Sleep(10);
+            }
+
+            Assert.Equal(5, output, 6);
         }
     }
 }

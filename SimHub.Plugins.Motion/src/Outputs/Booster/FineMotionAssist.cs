@@ -26,7 +26,8 @@ namespace SimHub.Plugins.Motion.Outputs.Booster
         private bool _initialized;
         /// <summary>
         /// Time between calls comes from the internal stopwatch, so the result depends on call
-        /// rate; the first call, or a zero interval, just returns the target and seeds the state.
+        /// rate; the first call, a zero interval or a boost of 1 (no boost) just returns
+        /// the target and seeds the state.
         /// </summary>
         public double Update(double target)
         {
@@ -35,7 +36,7 @@ namespace SimHub.Plugins.Motion.Outputs.Booster
             // Caps the interval so a long pause cannot be treated as one huge slow step.
             dt = Math.Min(dt, MaxDeltaTime);
 
-            if (!_initialized || dt <= 0)
+            if (!_initialized || dt <= 0 || SmallMovementBoost == 1)
             {
                 _lastOutput = target;
                 _lastRawTarget = target;
@@ -67,8 +68,8 @@ namespace SimHub.Plugins.Motion.Outputs.Booster
             // Adjusting scale factor to account for the actual threshold
             double serviceStroke = MaximumBoostedVelocity * (SmallMovementBoost - 1.0) * 0.005;
             // With the defaults of velocity 500, boost 3 and drift 2: stroke is 500 * 2 * 0.005 =
-            // 5 and the threshold is 10. If boost is 1 both become zero and the division below
-            // yields infinity or NaN.
+            // 5 and the threshold is 10. A boost of 1, which would make both zero, returns
+            // above.
             double thresholdDistance = serviceStroke * AllowedDriftFactor;
 
             // Smootherstep damping to prevent "sticky" transition near the edge
