@@ -353,7 +353,7 @@ namespace SimHub.Plugins.Motion
         #region Save Settings
         public void SaveSettings()
         {
-            this.SaveCommonSettings("GeneralSettingsV2", MotionPluginSettings);
+            this.SaveCommonSettings("GeneralSettingsV3", MotionPluginSettings);
 
             foreach (var device in MotionPluginSettings.Devices)
             {
@@ -421,7 +421,7 @@ namespace SimHub.Plugins.Motion
             if (MotionPluginSettings == null)
             {
                 // Reads the V3 settings first and falls back to V2, then to defaults. SaveSettings
-                // writes under the V2 key.
+                // writes under the V3 key.
                 var settings = this.ReadCommonSettings("GeneralSettingsV3", () => this.ReadCommonSettings("GeneralSettingsV2", () => new MotionPluginSettings()));
                 settings = settings ?? new MotionPluginSettings();
 
