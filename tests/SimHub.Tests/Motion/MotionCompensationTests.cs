@@ -3,6 +3,7 @@ using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.MotionCompensation._6DofData;
 using SimHub.Plugins.Motion.MotionCompensation.OpenXR;
+using SimHub.Plugins.Motion.MotionCompensation.OpenXR.CorEstimator;
 using Xunit;
 
 namespace SimHub.Tests.Motion
@@ -46,6 +47,19 @@ namespace SimHub.Tests.Motion
             {
                 compensation.Allocate(false);
             }
+        }
+
+        /// <summary>
+        /// The telemetry block shared with the motion compensation tool: this side marks itself connected while
+        /// the tool has not yet said it is ready, so Ready still reads false.
+        /// </summary>
+        [Fact]
+        public void ConnectedDoesNotMarkTheToolReady()
+        {
+            var telemetry = new EstimatorTelemetry { Connected = true };
+
+            Assert.True(telemetry.Connected);
+            Assert.False(telemetry.Ready);
         }
     }
 }

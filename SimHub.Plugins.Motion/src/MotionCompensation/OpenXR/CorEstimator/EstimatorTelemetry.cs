@@ -34,9 +34,9 @@ namespace SimHub.Plugins.Motion.MotionCompensation.OpenXR.CorEstimator
         // Connection Status
         [FieldOffset(112)] public bool Connected;
         /// <summary>
-        /// Ready shares offset 112 with Connected, so both always read the same byte.
+        /// Ready is the byte after Connected, so each flag reads its own byte.
         /// </summary>
-        [FieldOffset(112)] public bool Ready;
+        [FieldOffset(113)] public bool Ready;
 
         // Padding to round out the struct size to a safe aligned boundary (e.g., 512 bytes)
         [FieldOffset(120), MarshalAs(UnmanagedType.ByValArray, SizeConst = 512 - 120)]
