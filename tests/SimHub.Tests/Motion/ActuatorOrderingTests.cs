@@ -37,5 +37,14 @@ namespace SimHub.Tests.Motion
             Assert.Equal(new[] { 1, 2, 3 }, channels.Select(c => c.OutputNumber));
             Assert.Equal(new[] { 0.1, 0.2, 0.3 }, sent);
         }
+
+        [Fact]
+        public void TheRolesOfAGroupAreThoseAssignedToIt()
+        {
+            var roles = ActuatorRoleMeta.RolesIn(ComponentGroup.ThreeDOF);
+
+            Assert.Contains(ActuatorRole.LinearCornerFrontLeft, roles);
+            Assert.All(roles, role => Assert.Equal(ComponentGroup.ThreeDOF, role.GetGroup()));
+        }
     }
 }
