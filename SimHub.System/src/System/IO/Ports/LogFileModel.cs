@@ -85,7 +85,7 @@ namespace System.IO.Ports
 
         private void OnLinesChanged() => LinesChanged?.Invoke();
 
-        public int LineCount => _models.Sum(m => m.LineCount);
+        public int LineCount { get { lock (_models) return _models.Sum(m => m.LineCount); } }
 
         /// <summary>
         /// Maps a global index onto the file holding it. Example: counts 10 and 5 put index 12 at
@@ -94,14 +94,17 @@ namespace System.IO.Ports
         public string ReadLine(int index)
         {
             int cumulative = 0;
-            foreach (var model in _models)
+            lock (_models)
             {
-                int count = model.LineCount;
-                if (index < cumulative + count)
+                foreach (var model in _models)
                 {
-                    return model.ReadLine(index - cumulative);
+                    int count = model.LineCount;
+                    if (index < cumulative + count)
+                    {
+                        return model.ReadLine(index - cumulative);
+                    }
+                    cumulative += count;
                 }
-                cumulative += count;
             }
             throw new ArgumentOutOfRangeException(nameof(index));
         }
@@ -123,24 +126,30 @@ namespace System.IO.Ports
                         {
                             var model = new LogFileModel(file, _maxOffsetCount);
                             model.LinesChanged += OnLinesChanged;
-                            _models.Add(model);
+                            lock (_models)
+                                _models.Add(model);
                             LinesChanged?.Invoke();
                         }
                     }
 
                     int linesRemoved = 0;
+                    var removed = new List<LogFileModel>();
 
-                    _models.RemoveAll(m =>
-                    {
-                        if (!File.Exists(m.FilePath))
+                    // The readers take the same lock; the removed models are disposed after it, as
+                    // their last change may still be reaching a reader.
+                    lock (_models)
+                        _models.RemoveAll(m =>
                         {
-                            if (previousFiles.TryGetValue(m.FilePath, out int lines))
-                                linesRemoved += lines;
-                            m.Dispose();
-                            return true;
-                        }
-                        return false;
-                    });
+                            if (!File.Exists(m.FilePath))
+                            {
+                                if (previousFiles.TryGetValue(m.FilePath, out int lines))
+                                    linesRemoved += lines;
+                                removed.Add(m);
+                                return true;
+                            }
+                            return false;
+                        });
+                    removed.ForEach(m => m.Dispose());
 
                     if (linesRemoved > 0)
                         LinesDiscarded?.Invoke(linesRemoved);
