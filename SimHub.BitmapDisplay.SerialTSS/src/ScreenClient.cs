@@ -149,8 +149,8 @@ namespace SimHub.BitmapDisplay.SerialTSS
                     i++;
                 }
                 // The check sits after each row; rows narrower than the display are buffered until
-                // at least a full display row has accumulated.
-                if (i >= DISPLAY_WIDTH)
+                // the next row would no longer fit in the one-row buffer.
+                if (i + width > DISPLAY_WIDTH)
                 {
                     SerialPort.Write(bitmapBuffer, 0, i * 2);
                     i = 0;
