@@ -282,5 +282,37 @@ namespace SimHub.Tests.TaltaZa
             Assert.Null(failure);
             Assert.Equal(new object[] { 3 }, seen);
         }
+
+        [Fact]
+        public void SafeFileWatcherStillReportsAfterASubscriberThrew()
+        {
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SafeFileWatcher" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            var file = System.IO.Path.Combine(folder, "settings.json");
+            try
+            {
+                using (var watcher = new SafeFileWatcher(file))
+                using (var again = new System.Threading.ManualResetEventSlim())
+                {
+                    int calls = 0;
+                    watcher.FileReady += (s, e) =>
+                    {
+                        if (System.Threading.Interlocked.Increment(ref calls) == 1)
+                            throw new InvalidOperationException("subscriber failed");
+                        again.Set();
+                    };
+                    System.IO.File.WriteAllText(file, "1");
+                    Assert.True(System.Threading.SpinWait.SpinUntil(() => calls > 0, 10000));
+                    System.Threading.Thread.Sleep(500);
+
+                    System.IO.File.WriteAllText(file, "2");
+                    Assert.True(again.Wait(10000));
+                }
+            }
+            finally
+            {
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }
