@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameReaderCommon;
@@ -149,6 +150,29 @@ namespace SimHub.Tests.DataPlugins
 
             var lap = manager.GetPlugin<PersistantTrackerPlugin>().DBManager.GetLaps(Session).Single();
             Assert.Equal(new TimeSpan?[] { TimeSpan.FromSeconds(20), TimeSpan.FromSeconds(25), TimeSpan.FromSeconds(25) }, new[] { lap.S1Time, lap.S2Time, lap.S3Time });
+        }
+
+        [Fact]
+        public void TheDriverAheadsRaceGapToTheLeaderIsHisGapToTheLeader()
+        {
+            var manager = StartManager();
+            typeof(PluginManager).GetProperty(nameof(PluginManager.GameManager)).SetValue(manager, new global::LorvoTro.CodemastersF12020Manager());
+            var ahead = new Opponent { Name = "A", RelativeDistanceToPlayer = -50, GaptoPlayer = -1.5, LapsToPlayer = 0, GaptoLeader = 12.5, LapsToLeader = 0 };
+            var lapped = new Opponent { Name = "B", RelativeDistanceToPlayer = -80, GaptoPlayer = 40.0, LapsToPlayer = 0, GaptoLeader = 95.0, LapsToLeader = 1 };
+
+            var data = new GameData { OldData = new GameFrame(), NewData = new GameFrame(), GameName = "TestGame" };
+            GameFrame.Set(data, nameof(GameData.GameRunning), true);
+            GameFrame.Set(data, nameof(GameData.SessionId), Session);
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.TrackId), "monza");
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.CarId), "gt3");
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.Opponents), new List<Opponent> { ahead, lapped });
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.OpponentsAheadOnTrack), new List<Opponent> { ahead, lapped });
+            GameFrame.Set(data.NewData, nameof(StatusDataBase.OpponentsBehindOnTrack), new List<Opponent>());
+            manager.OnDataUpdated(data);
+
+            Assert.Equal("-1.5", manager.GetPropertyValue("PersistantTrackerPlugin.DriverAhead_00_RaceGapToPlayer"));
+            Assert.Equal("+12.5", manager.GetPropertyValue("PersistantTrackerPlugin.DriverAhead_00_RaceGapToLeader"));
+            Assert.Equal("+1L", manager.GetPropertyValue("PersistantTrackerPlugin.DriverAhead_01_RaceGapToLeader"));
         }
     }
 }

@@ -73,9 +73,11 @@ namespace SimHub.Plugins.DataPlugins.PersistantTracker
                     target[i].Gap.Value = ahead[i].RelativeGapToPlayer ?? 0;
                     target[i].GapToPlayer.Value = ahead[i].GaptoPlayer ?? 0;
                     target[i].RaceGapToPlayer.Value = ahead[i].GapToPlayerCombined;
-                    // Both race-gap properties take GapToPlayerCombined, so they always show the
-                    // same value.
-                    target[i].RaceGapToLeader.Value = ahead[i].GapToPlayerCombined;
+                    // The leader gap is shown as the player gap is: whole laps when behind by laps,
+                    // else seconds.
+                    target[i].RaceGapToLeader.Value = ahead[i].LapsToLeader.HasValue && ahead[i].LapsToLeader != 0
+                        ? ahead[i].LapsToLeader.Value.ToString("+0;-0", CultureInfo.InvariantCulture) + "L"
+                        : ahead[i].GaptoLeader?.ToString("+0.0;-0.0;0.0", CultureInfo.InvariantCulture);
                     target[i].Distance.Value = ahead[i].RelativeDistanceToPlayer ?? 0;
                     target[i].Irating.Value = ahead[i].IRacing_IRating ?? 0;
                     target[i].CurrentLap.Value = ahead[i].CurrentLap ?? 0;
