@@ -247,11 +247,11 @@ namespace GSIReader.MotoGP18
         }
 		protected override double GD_BrakeTemperatureRearLeft()
         {
-            return this.NewData.Raw.BrakeTempF;
+            return this.NewData.Raw.BrakeTempR;
         }
 		protected override double GD_BrakeTemperatureRearRight()
         {
-            return this.NewData.Raw.BrakeTempF;
+            return this.NewData.Raw.BrakeTempR;
         }
 		protected override double[] GD_CarCoordinates()
         {
