@@ -182,13 +182,13 @@ namespace GSIReader.NascarHeat
 
         protected override double GD_TyreWearRearLeft()
         {
-            // The rear values use the same indices, 0 and 1, as the front.
-            return NewData.Raw.CarComponentStatus.TireStatus[0].Wear * 100;
+            // The rear wheels use tyre indices 2 and 3.
+            return NewData.Raw.CarComponentStatus.TireStatus[2].Wear * 100;
         }
 
         protected override double GD_TyreWearRearRight()
         {
-            return NewData.Raw.CarComponentStatus.TireStatus[1].Wear * 100;
+            return NewData.Raw.CarComponentStatus.TireStatus[3].Wear * 100;
         }
 
         protected override double GD_Rpms()
