@@ -67,7 +67,7 @@ namespace GSIReader.BusBound
 
                 return string.Equals(telemetry[TelemetryKey], "true", StringComparison.InvariantCultureIgnoreCase)
                     ? GameInstallStatus.InstalledAndConfigured
-                    : GameInstallStatus.NotConfigurable;
+                    : GameInstallStatus.NotConfigured;
             }
             catch
             {
