@@ -1,7 +1,8 @@
 using System;
 using System.IO;
+using System.Formats.Nrbf;
+using System.Reflection;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 
 namespace GSIReader.MySummerCar
 {
@@ -30,9 +31,15 @@ namespace GSIReader.MySummerCar
 			object result = null;
 			using (MemoryStream stream = new MemoryStream(param))
 			{
-				BinaryFormatter binaryFormatter = new BinaryFormatter();
-				binaryFormatter.Binder = new MySummerCarReader.PreMergeToMergedDeserializationBinder();
-				result = (binaryFormatter.Deserialize(stream) as DataPacket);
+				// The datagram is read as data only: the binder names the type to fill, and only its
+				// fields are set, from the record's members of the same names.
+				ClassRecord record = NrbfDecoder.DecodeClassRecord(stream);
+				Type type = new MySummerCarReader.PreMergeToMergedDeserializationBinder().BindToType(record.TypeName.AssemblyName?.FullName, record.TypeName.FullName);
+				result = Activator.CreateInstance(type);
+				foreach (FieldInfo field in type.GetFields())
+				{
+					field.SetValue(result, record.GetRawValue(field.Name));
+				}
 			}
 			return result;
 		}
