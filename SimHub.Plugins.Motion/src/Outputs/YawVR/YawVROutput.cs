@@ -186,8 +186,8 @@ namespace SimHub.Plugins.Motion.Outputs.YawVR
                 // Nothing to do anyway we are closing.
             }
 
-            DisposeStreams();
             Thread.Sleep(100); // let packet go out.
+            DisposeStreams();
             StopMMFThread();
         }
 
