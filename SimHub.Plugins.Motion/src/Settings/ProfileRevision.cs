@@ -54,8 +54,8 @@ namespace Simhub.Plugins.Motion.Settings
                 var final = MergeOrderedLists(newEntries.Select(i => i.Key).Distinct().ToList(), old.Select(i => i.Key).ToList());
                 foreach (var item in final)
                 {
-                    var oldV = newByKey.GetValueOrDefault(item);
-                    var newV = oldByKey.GetValueOrDefault(item);
+                    var oldV = oldByKey.GetValueOrDefault(item);
+                    var newV = newByKey.GetValueOrDefault(item);
 
 
                     changes.Add(new RevisionChanges { Key = item, OldValue = oldV ?? "null", NewValue = newV ?? "null" });

@@ -144,6 +144,22 @@ namespace SimHub.Tests.Motion
         }
 
         /// <summary>
+        /// The revisions dialog compares a revision of the current profile with a saved one: the saved value is the
+        /// old one and the current value the new one.
+        /// </summary>
+        [Fact]
+        public void ARevisionComparisonShowsTheSavedValueAsOld()
+        {
+            // Built directly: under Mono the JSON copies of the effects that ToProfileRevision makes come back null.
+            var saved = new ProfileRevision { ProfileSettings = new ProfileSettings { GlobalSmoothing = 10 }, Effects = new List<IMotionEffect>() };
+            var current = new ProfileRevision { ProfileSettings = new ProfileSettings { GlobalSmoothing = 37 }, Effects = new List<IMotionEffect>() };
+
+            var change = current.Compare(Device, saved).Single(i => i.Changed);
+
+            Assert.Equal(("10", "37"), (change.OldValue, change.NewValue));
+        }
+
+        /// <summary>
         /// A stored motion settings file in which the welcome layer was dismissed (written here: saving the whole
         /// settings crashes Mono, whose Json.NET reflection stops on methods naming WPF types the stand-ins lack)
         /// is read by a new start with no motion licence.
