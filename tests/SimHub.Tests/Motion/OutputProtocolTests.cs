@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using SimHub.Plugins.Motion.Models;
+using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;
 using SimHub.Plugins.Motion.Outputs.GenericCommon.Parts.Enums;
 using SimHub.Plugins.Motion.Outputs.YawVR;
@@ -77,6 +79,16 @@ namespace SimHub.Tests.Motion
                 (byte)'[', (byte)'B', 0x00, 0x00, (byte)']',
                 (byte)'[', (byte)'C', 0x01, 0xFF, (byte)']',
             }, bytes);
+        }
+
+        [Fact]
+        public void UsedActuatorsAreTheActuatorPartsOfTheCommands()
+        {
+            var definition = new GenericProtocolDefinitionV2(false);
+            definition.UpdateCommands[0].Command = "<Actuator,LinearCornerFrontLeft><Actuator,SurgeAxis>";
+
+            Assert.Equal(new[] { (MotionTarget.Primary, ActuatorRole.LinearCornerFrontLeft), (MotionTarget.Primary, ActuatorRole.SurgeAxis) },
+                definition.GetUsedActuators());
         }
 
         [Fact]

@@ -108,7 +108,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
 
         /// <summary>
         /// Collects each distinct (target, role) pair found as a CommandParserPartActuatorDefault
-        /// in any list; other elements are skipped.
+        /// among the parsed parts of any list's commands; other parts are skipped.
         /// </summary>
         public List<(MotionTarget Target, ActuatorRole Role)> GetUsedActuators()
         {
@@ -116,7 +116,7 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
 
             foreach (ICommandCollection item in AllCollections())
             {
-                foreach (object parserpar in item)
+                foreach (object parserpar in item.OfType<GenericCommand>().SelectMany(i => i.CommandParserResult))
                 {
                     if (parserpar is CommandParserPartActuatorDefault parserPartDefaultActuator)
                     {
