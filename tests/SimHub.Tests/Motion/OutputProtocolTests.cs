@@ -42,6 +42,18 @@ namespace SimHub.Tests.Motion
         }
 
         [Fact]
+        public void AnAxisRangePartKeepsItsValueWhenTheCommandEditorWritesItBack()
+        {
+            var definition = new GenericProtocolDefinitionV2(false);
+            definition.UpdateCommands[0].Command = "<Axis1,string,0,255>";
+            // The command editor joins its parts' text into the new command
+            var written = string.Join("", definition.UpdateCommands[0].CommandParserResult.Select(i => i.AsString()));
+
+            // 0 onto 0..255 is 127.5, sent as 127
+            Assert.Equal("127", Encoding.ASCII.GetString(Frame(definition, written, 0.0)));
+        }
+
+        [Fact]
         public void GenericUdpDatagramIsReceivedOnThisMachine()
         {
             var definition = new GenericProtocolDefinitionV2(false) { AxisFormat = AxisFormat.Binary, AxisResolution = 16 };

@@ -97,8 +97,8 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon {
         }
 
         public string AsString() {
-            // The format name is lowercased, as in "<Axis1,numberstring,0,255>".
-            return $"<Axis{AxisSource+1},{AxisFormat.ToString().ToLowerInvariant()},{MinValue},{MaxValue}>";
+            // The format is written with the names the parser reads, as in "<Axis1,string,0,255>".
+            return $"<Axis{AxisSource+1},{(AxisFormat == AxisFormat.NumberString ? "string" : AxisFormat == AxisFormat.HexString ? "hex" : AxisFormat.ToString().ToLowerInvariant())},{MinValue},{MaxValue}>";
         }
 
         public ICommandEditorModel ToEditorModel() {
