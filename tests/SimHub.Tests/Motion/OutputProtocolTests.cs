@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using SimHub.Plugins.Motion.Models;
+using SimHub.Plugins.Motion.Outputs.ActuatorOrdering;
 using SimHub.Plugins.Motion.Outputs.GenericCommon;
 using SimHub.Plugins.Motion.Outputs.GenericCommon.Parts.Enums;
 using SimHub.Plugins.Motion.Outputs.YawVR;
@@ -37,6 +39,18 @@ namespace SimHub.Tests.Motion
 
             // -1..1 onto 0..255: 0.5 gives 191.25, sent as 191; -0.5 gives 63.75, sent as 63
             Assert.Equal("X191Y63", Encoding.ASCII.GetString(bytes));
+        }
+
+        [Fact]
+        public void AnAxisRangePartKeepsItsValueWhenTheCommandEditorWritesItBack()
+        {
+            var definition = new GenericProtocolDefinitionV2(false);
+            definition.UpdateCommands[0].Command = "<Axis1,string,0,255>";
+            // The command editor joins its parts' text into the new command
+            var written = string.Join("", definition.UpdateCommands[0].CommandParserResult.Select(i => i.AsString()));
+
+            // 0 onto 0..255 is 127.5, sent as 127
+            Assert.Equal("127", Encoding.ASCII.GetString(Frame(definition, written, 0.0)));
         }
 
         [Fact]
@@ -77,6 +91,16 @@ namespace SimHub.Tests.Motion
                 (byte)'[', (byte)'B', 0x00, 0x00, (byte)']',
                 (byte)'[', (byte)'C', 0x01, 0xFF, (byte)']',
             }, bytes);
+        }
+
+        [Fact]
+        public void UsedActuatorsAreTheActuatorPartsOfTheCommands()
+        {
+            var definition = new GenericProtocolDefinitionV2(false);
+            definition.UpdateCommands[0].Command = "<Actuator,LinearCornerFrontLeft><Actuator,SurgeAxis>";
+
+            Assert.Equal(new[] { (MotionTarget.Primary, ActuatorRole.LinearCornerFrontLeft), (MotionTarget.Primary, ActuatorRole.SurgeAxis) },
+                definition.GetUsedActuators());
         }
 
         [Fact]
