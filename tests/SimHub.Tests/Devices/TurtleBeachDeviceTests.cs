@@ -41,6 +41,7 @@ namespace SimHub.Tests.Devices
             typeof(GameData).GetProperty(nameof(GameData.GameRunning)).SetValue(data, true);
             typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.Rpms)).SetValue(data.NewData, 5000d);
             typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.Gear)).SetValue(data.NewData, "R");
+            typeof(StatusDataBase).GetProperty(nameof(StatusDataBase.TyrePressureRearRight)).SetValue(data.NewData, 27.5d);
 
             device.DataUpdate(pluginManager, ref data);
 
@@ -49,6 +50,9 @@ namespace SimHub.Tests.Devices
             Assert.Equal(new byte[] { 1, 2, 3 }, writes.Select(i => i[5]).ToArray());
             Assert.Equal(5000, BitConverter.ToUInt16(writes[0], 15));
             Assert.Equal(0x80, writes[0][21]);
+            // Rear-right pressure takes bytes 52-55; the four colour thresholds (Celsius here) follow it.
+            Assert.Equal(27.5f, BitConverter.ToSingle(writes[0], 52));
+            Assert.Equal(new byte[] { 80, 100, 120, 200 }, writes[0].Skip(56).Take(4).ToArray());
             Assert.True(device.IsSendingData);
             Directory.Delete(root, true);
         }

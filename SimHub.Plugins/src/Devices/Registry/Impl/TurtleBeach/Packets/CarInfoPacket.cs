@@ -103,16 +103,16 @@ namespace SimHub.Plugins.Devices.Registry.Impl.TurtleBeach.Packets
         [FieldOffset(52)]
         public float TyrePressureRearRight;
 
-        [FieldOffset(53)]
+        [FieldOffset(56)]
         public byte TyreTempBlueGreen;
 
-        [FieldOffset(54)]
+        [FieldOffset(57)]
         public byte TyreTempGreenRed;
 
-        [FieldOffset(55)]
+        [FieldOffset(58)]
         public byte BrakeTempBlueGreen;
 
-        [FieldOffset(56)]
+        [FieldOffset(59)]
         public byte BrakeTempGreenRed;
 
 
