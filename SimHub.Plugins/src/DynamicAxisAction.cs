@@ -11,13 +11,10 @@ namespace SimHub.Plugins
     private string _actionName;
     private Action<PluginManager, double, double> _axisUpdated;
 
-    /// <summary>
-    /// The axisUpdated argument is never stored, so the axisUpdated property stays null until set
-    /// directly.
-    /// </summary>
-    public DynamicAxisAction(string actionName, Func<PluginManager, double, double> axisUpdated, Action onChange = null)
+    public DynamicAxisAction(string actionName, Action<PluginManager, double, double> axisUpdated, Action onChange = null)
     {
       this.ActionName = actionName;
+      this.axisUpdated = axisUpdated;
       this.OnChange = onChange;
     }
 
