@@ -193,14 +193,13 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
                 }
 
                 geometry?.Freeze();
-                // Freezing lets the image be shared by the render thread; an image that cannot be
-                // frozen throws here.
-                ImageSource?.Freeze();
 
                 // The square around the circle, so the image is scaled to the ring's diameter and
                 // not to the full control when width and height differ.
                 var arcBounds = new Rect(ActualWidth / 2 - radius, ActualHeight / 2 - radius, radius * 2, radius * 2);
 
+                // The image is drawn as given and not frozen: it is the caller's, which may still
+                // be downloading it or update it later.
                 if (ImageSource != null )
                 {
                     // The clip limits the drawn image to the ring band; Pop must match PushClip or
@@ -303,7 +302,6 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.Render
             }
 
             geom.Freeze();
-            ImageSource?.Freeze();
             // Here the image fills the whole control, matching the ellipse's full width and
             // height.
             var bounds = new Rect(0, 0, w, h);
