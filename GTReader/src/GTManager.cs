@@ -232,22 +232,22 @@ namespace GTReader
             return (NewData.Raw.TurboBoost - 1) * 100;
         }
 
-        protected override double GD_TyrePressureFrontLeft()
+        protected override double GD_TyreTemperatureFrontLeft()
         {
             return NewData.Raw.TireFL_SurfaceTemperature;
         }
 
-        protected override double GD_TyrePressureFrontRight()
+        protected override double GD_TyreTemperatureFrontRight()
         {
             return NewData.Raw.TireFR_SurfaceTemperature;
         }
 
-        protected override double GD_TyrePressureRearLeft()
+        protected override double GD_TyreTemperatureRearLeft()
         {
             return NewData.Raw.TireRL_SurfaceTemperature;
         }
 
-        protected override double GD_TyrePressureRearRight()
+        protected override double GD_TyreTemperatureRearRight()
         {
             return NewData.Raw.TireRR_SurfaceTemperature;
         }
