@@ -123,11 +123,11 @@ namespace GameReaderCommon
             angles.Pitch = (float)Math.Asin(2 * test / unit);
             angles.Roll = (float)Math.Atan2(2 * q.X * q.W - 2 * q.Y * q.Z, -sqx + sqy - sqz + sqw);
 
-            // In the degree result below, Pitch takes the computed Roll and Roll takes the
-            // computed Pitch.
+            // In both results below, Pitch takes the computed Roll and Roll takes the computed
+            // Pitch.
             if (asRadians)
             {
-                return angles;
+                return new EulerAngle() { Yaw = angles.Yaw, Pitch = angles.Roll, Roll = angles.Pitch };
             }
             return new EulerAngle()
             {
