@@ -26,7 +26,7 @@ namespace XPlaneReader
 
         protected override double? GD_AccelerationSurge() => -NewData.Raw.LocalAcceleration.X;
 
-        protected override double? GD_AccelerationHeave() => NewData.Raw.LocalAcceleration.Z - 9.81;
+        protected override double? GD_AccelerationHeave() => NewData.Raw.LocalAcceleration.Z + 9.81;
 
 
         private static double[] ComputeVectorFromOrigin(double latitude, double longitude)

@@ -1,5 +1,7 @@
+using System.Reflection;
 using GameReaderCommon;
 using LFSReader;
+using XPlaneReader;
 using Xunit;
 
 namespace SimHub.Tests.GameReaderCommon
@@ -23,6 +25,25 @@ namespace SimHub.Tests.GameReaderCommon
             Assert.True(capabilities.PitchChangeVelocity && capabilities.PitchChangeVelocityEstimated);
             Assert.True(capabilities.RollChangeVelocity && capabilities.RollChangeVelocityEstimated);
             Assert.Equal(GameFamily.Flight, capabilities.GameFamily);
+        }
+
+        private class XPlaneHeave : XPlaneManager
+        {
+            public double? Heave(XPlaneDataResult raw)
+            {
+                data.GameNewData = new StatusData<XPlaneDataResult>(GameUnitSettings) { Raw = raw };
+                return GD_AccelerationHeave();
+            }
+        }
+
+        // The computed acceleration already holds gravity, so an aircraft at rest and level has no heave.
+        [Fact]
+        public void XPlaneAircraftAtRestHasNoHeave()
+        {
+            var raw = new XPlaneDataResult { SharedData = new XPlaneReader.Core.SimHubSharedData() };
+            typeof(XPlaneDataResult).GetMethod("UpdateComputedData", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(raw, null);
+
+            Assert.Equal(0, new XPlaneHeave().Heave(raw).Value, 3);
         }
     }
 }
