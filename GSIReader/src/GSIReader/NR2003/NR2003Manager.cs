@@ -77,7 +77,7 @@ namespace GSIReader.NR2003 {
                     // This watcher restarts the exporter whenever it exits, unless Exit has set
                     // the exiting flag. Each restart kills stray copies and adds one more watcher,
                     // so a crashing exporter leads to a restart loop.
-                    Task.Run(() => { proc.WaitForExit(); if(!exiting) { StartReaderProcess(); } TelemetryApp = null; });
+                    Task.Run(() => { proc.WaitForExit(); TelemetryApp = null; if(!exiting) { StartReaderProcess(); } });
                     TelemetryApp = proc;
                 } catch (Exception e) {
                     SimHub.Logging.Current.Error("Can't start NR2003 telemetry plugin : " + e.ToString());
