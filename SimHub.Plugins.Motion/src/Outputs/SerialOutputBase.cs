@@ -209,7 +209,8 @@ public abstract class SerialOutputBase<TSettings> : MotionOutputBase<TSettings>
                     // Subclasses may override the RTS/DTR defaults here before the port is opened.
                     this.BeforeSerialOpen(serial);
                     serial.Open();
-                    this.AfterSerialOpen(serial);
+                    try { this.AfterSerialOpen(serial); }
+                    catch { serial.Dispose(); throw; }
                     // Assigned only after a successful open, so a failure leaves SerialPort null.
                     SerialPort = serial;
 
@@ -228,8 +229,8 @@ public abstract class SerialOutputBase<TSettings> : MotionOutputBase<TSettings>
                 LastErrorMessage = "Could not connect to controller " + this.CompleteName + ": " + ex.Message;
                 MotionLogging.Current.Error(LastErrorMessage);
                 ConnectionState = OutputConnectionState.Failure;
-                // The catch also covers a failure inside AfterSerialOpen, so a half-opened port is
-                // cleaned up.
+                // A failure inside AfterSerialOpen has already disposed the opened port, which
+                // SerialPort did not hold yet.
                 CloseSerialPort();
             }
         }
