@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameReaderCommon;
+using SimHub.Plugins.Motion.Contracts;
 using SimHub.Plugins.Motion.Core;
 using SimHub.Plugins.Motion.Effects.Base.Settings;
 using SimHub.Plugins.Motion.Effects.Implementations;
@@ -76,6 +77,21 @@ namespace SimHub.Tests.Motion
 
             Assert.Equal(-10, tracker.GetContinuousAngle(0.01, 350, 180, profile), 3);
             Assert.Equal(10, tracker.GetContinuousAngle(0.01, 10, 180, profile), 3);
+        }
+
+        [Fact]
+        public void AnEffectWhoseParentLeavesTheProfileIsUnlinkedAndRelinksWhenItComesBack()
+        {
+            // The linker hands the child null when its parent's type is not in the profile.
+            var parent = new SurgeEffect();
+            var child = new Surge6DofsEffect();
+            ChildEffectLinker.LinkAll(new IMotionEffect[] { parent, child });
+            ChildEffectLinker.LinkAll(new IMotionEffect[] { child });
+            Assert.Null(child.ParentEffect);
+
+            ChildEffectLinker.LinkAll(new IMotionEffect[] { parent, child });
+            Assert.Same(parent, child.ParentEffect);
+            Assert.Contains(child, parent.ChildEffects);
         }
 
         [Fact]

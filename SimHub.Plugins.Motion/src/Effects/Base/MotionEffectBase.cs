@@ -226,9 +226,8 @@ namespace SimHub.Plugins.Motion.Effects.Base
 
 
         /// <summary>
-        /// Passing null detaches from the old parent but leaves ParentEffect holding the old
-        /// reference. Only a non-null parent replaces the field. Unsubscribing happens before the
-        /// new subscription, so an effect never listens to two parents.
+        /// Passing null detaches from the old parent and clears ParentEffect. Unsubscribing happens
+        /// before the new subscription, so an effect never listens to two parents.
         /// </summary>
         public void SetParentEffect(IMotionEffect parent)
         {
@@ -242,9 +241,9 @@ namespace SimHub.Plugins.Motion.Effects.Base
                 ParentEffect.RemoveChildEffect(this);
             }
 
+            ParentEffect = parent;
             if (parent != null)
             {
-                ParentEffect = parent;
                 ParentEffect.SettingsChanged += ParentEffect_SettingsChanged;
                 ParentEffect.IsAvailableOnCurrentPlatformChanged += ParentEffect_IsAvailableOnCurrentPlatformChanged;
                 parent?.AddChildEffect(this);
