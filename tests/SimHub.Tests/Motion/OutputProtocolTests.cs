@@ -113,6 +113,18 @@ namespace SimHub.Tests.Motion
         }
 
         [Fact]
+        public void PoseAxisClampWithOneBoundIsKeptWhenTheCommandIsWrittenBack()
+        {
+            var part = new CommandParserPartPoseAxis { PartFormat = PartFormat.Int32, ClampMax = 5 };
+            var definition = new GenericProtocolDefinitionV2(false);
+            definition.UpdateCommands[0].Command = part.AsString();
+            var read = Assert.IsType<CommandParserPartPoseAxis>(definition.UpdateCommands[0].CommandParserResult.Single());
+
+            // 10 clamped to at most 5
+            Assert.Equal(new byte[] { 0, 0, 0, 5 }, read.GetBytesFromValue(10).ToArray());
+        }
+
+        [Fact]
         public void SettingPartClampReadsTheSameOnACommaDecimalSystem()
         {
             var culture = CultureInfo.CurrentCulture;

@@ -471,10 +471,10 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             if (this.TargetUnit != null)
                 sb.Append("|convert=").Append(this.TargetUnit.Value.ToString());
 
-            // Clamp is written only when both bounds are set. A half-set clamp still applies in
-            // GetBytes but is lost on a round trip.
-            if (this.ClampMin != null && this.ClampMax != null)
-                sb.Append("|clamp=").Append(this.ClampMin.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(this.ClampMax.Value.ToString(CultureInfo.InvariantCulture));
+            // A clamp with one bound writes the other as infinity, which clamps nothing, so the
+            // parser reads back the clamp that GetBytes applies.
+            if (this.ClampMin != null || this.ClampMax != null)
+                sb.Append("|clamp=").Append((this.ClampMin ?? double.NegativeInfinity).ToString(CultureInfo.InvariantCulture)).Append(",").Append((this.ClampMax ?? double.PositiveInfinity).ToString(CultureInfo.InvariantCulture));
 
             // Map is written only when all four bounds are set. A partial map is dropped from the
             // string.

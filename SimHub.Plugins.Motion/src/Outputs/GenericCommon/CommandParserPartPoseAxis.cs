@@ -284,10 +284,11 @@ namespace SimHub.Plugins.Motion.Outputs.GenericCommon
             if (TargetUnit != null)
                 sb.Append("|convert=").Append(TargetUnit.Value.ToString());
             
-            // Clamp and map are written only when all their bounds are set, because the parser
-            // needs every value in one option.
-            if (ClampMin != null && ClampMax != null)
-                sb.Append("|clamp=").Append(ClampMin.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(ClampMax.Value.ToString(CultureInfo.InvariantCulture));
+            // The parser needs every value in one option: a clamp with one bound writes the
+            // other as infinity, which clamps nothing, and map is written only when all its
+            // bounds are set.
+            if (ClampMin != null || ClampMax != null)
+                sb.Append("|clamp=").Append((ClampMin ?? double.NegativeInfinity).ToString(CultureInfo.InvariantCulture)).Append(",").Append((ClampMax ?? double.PositiveInfinity).ToString(CultureInfo.InvariantCulture));
             
             if (MapSrcMin != null && MapSrcMax != null && MapDstMin != null && MapDstMax != null)
                 sb.Append("|map=").Append(MapSrcMin.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(MapSrcMax.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(MapDstMin.Value.ToString(CultureInfo.InvariantCulture)).Append(",").Append(MapDstMax.Value.ToString(CultureInfo.InvariantCulture));
