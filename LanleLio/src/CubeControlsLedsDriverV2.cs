@@ -90,8 +90,13 @@ namespace LanleLio
                         }
                     }
                 }
+                catch (TimeoutException)
+                {
+                }
                 catch (Exception)
                 {
+                    // Any other read failure means the device is gone; the loop ends here.
+                    IsConnected = false;
                 }
             }
         }

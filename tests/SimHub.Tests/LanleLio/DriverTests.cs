@@ -82,6 +82,23 @@ namespace SimHub.Tests.LanleLio
         }
 
         [Fact]
+        public void CubeControlsMarksTheDeviceDisconnectedWhenItsReadsFail()
+        {
+            var device = new TestHidDevice();
+            var driver = Open<CubeControlsLedsDriverV2>(device, new PhysicalMapper(new LedMap(0)), -1, 1, 2);
+            try
+            {
+                // The device is unplugged: every read of its stream now fails.
+                device.Stream.Dispose();
+                Assert.True(WaitFor(() => !driver.IsConnected));
+            }
+            finally
+            {
+                driver.Dispose();
+            }
+        }
+
+        [Fact]
         public void SyvatiaHapticReadsPedalAxesFromAnInputReportAndWritesMotorGains()
         {
             var device = new TestHidDevice();
