@@ -51,6 +51,8 @@ namespace LanleLio.Mapper
                     return $"new ButtonMap({LogicalIdx}{colorOrderArgument})";
                 case MappingKind.Encoder:
                     return $"new EncoderMap({LogicalIdx}{colorOrderArgument})";
+                case MappingKind.Matrix:
+                    return $"new MatrixMap({LogicalIdx}{colorOrderArgument})";
                 default:
                     break;
             }

@@ -70,6 +70,16 @@ namespace SimHub.Tests.LanleLio
         }
 
         [Fact]
+        public void ConfigurableMapperExportsEachEntryAsItsMap()
+        {
+            var mapper = new ConfigurablePhysicalMapper();
+            mapper.Map.Add(new ConfigurableMap(MappingKind.Led, 0));
+            mapper.Map.Add(new ConfigurableMap(MappingKind.Matrix, 2));
+
+            Assert.Equal("new LedMap(0),\r\nnew MatrixMap(2)", mapper.GetString());
+        }
+
+        [Fact]
         public void RepeatGroupShiftsEachRepetitionPastTheLastOne()
         {
             var mapper = new PhysicalMapper(new RepeatGroup(new LedRangeMap(0, 2), 2));
