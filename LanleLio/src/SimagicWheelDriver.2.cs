@@ -360,6 +360,11 @@ namespace LanleLio
 
                     }
                 }
+                catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException)
+                {
+                    // The device is gone; the loop ends here.
+                    IsConnected = false;
+                }
                 catch (Exception)
                 {
                 }

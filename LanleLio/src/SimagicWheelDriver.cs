@@ -449,7 +449,8 @@ namespace LanleLio
         public Report InputReport { get; }
 
         /// <summary>
-        /// Read errors are swallowed and the loop keeps going until IsConnected is false.
+        /// A failed read of the stream sets IsConnected to false, which ends the loop; other errors
+        /// are swallowed and the loop keeps going.
         /// </summary>
         private void PollData()
         {
@@ -525,6 +526,11 @@ namespace LanleLio
                             }
                         }
                     }
+                }
+                catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException)
+                {
+                    // The device is gone; the loop ends here.
+                    IsConnected = false;
                 }
                 catch (Exception)
                 {

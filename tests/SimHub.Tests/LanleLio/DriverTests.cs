@@ -99,6 +99,34 @@ namespace SimHub.Tests.LanleLio
         }
 
         [Fact]
+        public void SimagicWheelMarksTheDeviceDisconnectedWhenItsReadsFail()
+        {
+            var device = new DescribedHidDevice();
+            var driver = Open<SimagicWheelDriver>(device, new PhysicalMapper(new LedMap(0)), 1, null, 0);
+            try
+            {
+                device.Stream.Dispose();
+                Assert.True(WaitFor(() => !driver.IsConnected));
+            }
+            finally
+            {
+                driver.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Declares input report 1 with eight one-bit vendor values.
+        /// </summary>
+        private class DescribedHidDevice : TestHidDevice
+        {
+            public override byte[] GetRawReportDescriptor() => new byte[]
+            {
+                0x06, 0x00, 0xFF, 0x09, 0x01, 0xA1, 0x01, 0x85, 0x01, 0x15, 0x00, 0x25, 0x01,
+                0x75, 0x01, 0x95, 0x08, 0x09, 0x01, 0x81, 0x02, 0xC0,
+            };
+        }
+
+        [Fact]
         public void SyvatiaHapticReadsPedalAxesFromAnInputReportAndWritesMotorGains()
         {
             var device = new TestHidDevice();
