@@ -314,5 +314,28 @@ namespace SimHub.Tests.TaltaZa
                 System.IO.Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void SafeFileWatcherReportsAFileRenamedIntoPlace()
+        {
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SafeFileWatcher" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            var file = System.IO.Path.Combine(folder, "settings.json");
+            try
+            {
+                System.IO.File.WriteAllText(file + ".tmp", "1");
+                using (var watcher = new SafeFileWatcher(file))
+                using (var ready = new System.Threading.ManualResetEventSlim())
+                {
+                    watcher.FileReady += (s, e) => ready.Set();
+                    System.IO.File.Move(file + ".tmp", file);
+                    Assert.True(ready.Wait(5000));
+                }
+            }
+            finally
+            {
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }
