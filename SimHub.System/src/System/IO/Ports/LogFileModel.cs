@@ -212,18 +212,20 @@ namespace System.IO.Ports
 
         public string ReadLine(int index)
         {
-            if (index < 0 || index >= _lineOffsets.Count)
-                throw new ArgumentOutOfRangeException(nameof(index));
-
-            long start = _lineOffsets[index];
-            // Without a following offset, the last line runs to the current end of the stream.
-            long end = index + 1 < _lineOffsets.Count ? _lineOffsets[index + 1] : _stream.Length;
-            int length = (int)(end - start);
-            if (length <= 0) return string.Empty;
-
-            byte[] bytes = new byte[length];
+            byte[] bytes;
+            // The watcher appends and trims the offsets under the same lock.
             lock (_stream)
             {
+                if (index < 0 || index >= _lineOffsets.Count)
+                    throw new ArgumentOutOfRangeException(nameof(index));
+
+                long start = _lineOffsets[index];
+                // Without a following offset, the last line runs to the current end of the stream.
+                long end = index + 1 < _lineOffsets.Count ? _lineOffsets[index + 1] : _stream.Length;
+                int length = (int)(end - start);
+                if (length <= 0) return string.Empty;
+
+                bytes = new byte[length];
                 _stream.Seek(start, SeekOrigin.Begin);
                 _stream.Read(bytes, 0, length);
             }
