@@ -8,13 +8,14 @@ namespace SimHub.SHSerialPortRemote
         /// <summary>
         /// Returns false instead of throwing whenever the inner socket cannot be reached.
         /// </summary>
-        public static bool TryDisableNagle<T>(ChannelFactory<T> factory)
+        public static bool TryDisableNagle<T>(ChannelFactory<T> factory, out T channel)
         {
+            channel = default;
             try
             {
                 // This opens a new channel on the factory and only that channel's socket is
-                // changed; it is never closed here.
-                var channel = factory.CreateChannel();
+                // changed; it is handed to the caller, who uses and closes it.
+                channel = factory.CreateChannel();
                 ((ICommunicationObject)channel).Open();
 
                 var dupChannel = (IClientChannel)channel;
