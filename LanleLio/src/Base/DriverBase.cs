@@ -10,8 +10,8 @@ namespace LanleLio.Base
     public abstract class DriverBase
     {
         /// <summary>
-        /// True from construction on; a driver sets it to false when its device fails to open or a
-        /// write fails.
+        /// True from construction on; a driver sets it to false when its device fails to open, or a
+        /// read or write fails.
         /// </summary>
         public bool IsConnected { get; protected set; } = true;
 

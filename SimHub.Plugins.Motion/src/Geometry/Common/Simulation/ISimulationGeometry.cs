@@ -17,7 +17,7 @@ namespace SimHub.Plugins.Motion.Geometry.Common.Simulation
         double GetMotorsUsage();
         double GetSingularityScore();
         /// <summary>
-        /// Returns whether the scaled input could be reached by the geometry.
+        /// Returns true when the geometry cannot reach the scaled input.
         /// </summary>
         bool RunSimulation(SixDofInput scaledInput);
         double GetHitBoxScore();
