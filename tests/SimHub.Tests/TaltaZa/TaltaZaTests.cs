@@ -286,10 +286,7 @@ namespace SimHub.Tests.TaltaZa
         [Fact]
         public void SafeFileWatcherStillReportsAfterASubscriberThrew()
         {
-            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SafeFileWatcher" + Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(folder);
-            var file = System.IO.Path.Combine(folder, "settings.json");
-            try
+            InTempFolder(file =>
             {
                 using (var watcher = new SafeFileWatcher(file))
                 using (var again = new System.Threading.ManualResetEventSlim())
@@ -308,20 +305,13 @@ namespace SimHub.Tests.TaltaZa
                     System.IO.File.WriteAllText(file, "2");
                     Assert.True(again.Wait(10000));
                 }
-            }
-            finally
-            {
-                System.IO.Directory.Delete(folder, true);
-            }
+            });
         }
 
         [Fact]
         public void SafeFileWatcherReportsAFileRenamedIntoPlace()
         {
-            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SafeFileWatcher" + Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(folder);
-            var file = System.IO.Path.Combine(folder, "settings.json");
-            try
+            InTempFolder(file =>
             {
                 System.IO.File.WriteAllText(file + ".tmp", "1");
                 using (var watcher = new SafeFileWatcher(file))
@@ -331,6 +321,19 @@ namespace SimHub.Tests.TaltaZa
                     System.IO.File.Move(file + ".tmp", file);
                     Assert.True(ready.Wait(5000));
                 }
+            });
+        }
+
+        /// <summary>
+        /// Runs the test on a settings.json path in a new temp folder, deleted afterwards.
+        /// </summary>
+        private static void InTempFolder(Action<string> test)
+        {
+            var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SafeFileWatcher" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            try
+            {
+                test(System.IO.Path.Combine(folder, "settings.json"));
             }
             finally
             {
