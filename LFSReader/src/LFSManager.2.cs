@@ -370,14 +370,14 @@ namespace LFSReader
         protected override double GD_TyreDirtRearRight() => 0;
 
         [NotAvailable]
-        protected override double GD_TyreTemperatureFrontLeft() => NewData.Raw.OutSim2.OSWheels[0].AirTemp;
+        protected override double GD_TyreTemperatureFrontLeft() => NewData.Raw.OutSim2.OSWheels[2].AirTemp;
 
         [NotAvailable]
-        protected override double GD_TyreTemperatureFrontRight() => NewData.Raw.OutSim2.OSWheels[1].AirTemp;
+        protected override double GD_TyreTemperatureFrontRight() => NewData.Raw.OutSim2.OSWheels[3].AirTemp;
 
-        protected override double GD_TyreTemperatureRearLeft() => NewData.Raw.OutSim2.OSWheels[2].AirTemp;
+        protected override double GD_TyreTemperatureRearLeft() => NewData.Raw.OutSim2.OSWheels[0].AirTemp;
 
-        protected override double GD_TyreTemperatureRearRight() => NewData.Raw.OutSim2.OSWheels[3].AirTemp;
+        protected override double GD_TyreTemperatureRearRight() => NewData.Raw.OutSim2.OSWheels[1].AirTemp;
 
         [NotAvailable]
         protected override double GD_TyrePressureFrontLeft() => 0;

@@ -615,25 +615,25 @@ namespace LFSReader
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontLeft()
         {
-            // Each tyre temperature uses that wheel's AirTemp; index 0 front left, 1 front right,
-            // 2 rear left, 3 rear right.
-            return NewData.Raw.OutSim2.OSWheels[0].AirTemp; ;
+            // Each tyre temperature uses that wheel's AirTemp; OutSim sends the rear wheels first:
+            // index 0 rear left, 1 rear right, 2 front left, 3 front right.
+            return NewData.Raw.OutSim2.OSWheels[2].AirTemp;
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontRight()
         {
-            return NewData.Raw.OutSim2.OSWheels[1].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[3].AirTemp;
         }
 
         protected override double GD_TyreTemperatureRearLeft()
         {
-            return NewData.Raw.OutSim2.OSWheels[2].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[0].AirTemp;
         }
 
         protected override double GD_TyreTemperatureRearRight()
         {
-            return NewData.Raw.OutSim2.OSWheels[3].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[1].AirTemp;
         }
 
         [NotAvailable]

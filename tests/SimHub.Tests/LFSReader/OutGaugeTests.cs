@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
+using GameReaderCommon;
 using GameReaderCommon.UDP;
 using InSimDotNet.Out;
 using LFSReader;
@@ -108,6 +109,28 @@ namespace SimHub.Tests.LFSReader
                 Assert.Equal(65536 * 2, d.Pos.X);
                 Assert.Equal(9, d.ID);
             }
+        }
+
+        private class Lfs : LFSManager
+        {
+            public double FrontLeftTyre(LFSData raw)
+            {
+                data.GameNewData = new StatusData<LFSData>(GameUnitSettings) { Raw = raw };
+                return GD_TyreTemperatureFrontLeft();
+            }
+        }
+
+        // OutSim sends the wheels rear left, rear right, front left, front right, as the feedback
+        // data reads them.
+        [Fact]
+        public void FrontTyreTemperatureIsReadFromAFrontWheel()
+        {
+            var outsim = new OutSimPack2 { OSWheels = new OutSimWheel[4] };
+            for (var i = 0; i < 4; i++)
+                outsim.OSWheels[i].AirTemp = (byte)(60 + i);
+            var raw = new LFSData(new OutGaugeEventArgs(OutGaugePacket("XRT", 3, 0, 0, 0, 1)), outsim);
+
+            Assert.Equal(62, new Lfs().FrontLeftTyre(raw));
         }
 
         [Fact]
