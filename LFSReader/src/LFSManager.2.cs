@@ -58,8 +58,10 @@ namespace LFSReader
             insim.Bind<IS_RST>((insim, packet) =>
             {
                 LastIsRst = packet;
-                // After a restart, old lap and player data would refer to the previous session.
+                // After a restart, old lap, split and player data would refer to the previous
+                // session.
                 LastIsLap.Clear();
+                LastIsSpx.Clear();
                 LastIsNpl.Clear();
                 // The restart time also becomes the lap start reference used by the current lap
                 // time.

@@ -103,12 +103,13 @@ namespace LFSReader
             {
                 LastIsNpl[packet.PLID] = new IsInfos<IS_NPL>() { Packet = packet, receivedAt = DateTime.Now };
             });
-            // A restart invalidates every cached lap and player packet and resets the fallback lap
-            // timer.
+            // A restart invalidates every cached lap, split and player packet and resets the
+            // fallback lap timer.
             insim.Bind<IS_RST>((insim, packet) =>
             {
                 LastIsRst = packet;
                 LastIsLap.Clear();
+                LastIsSpx.Clear();
                 LastIsNpl.Clear();
                 lastconnectionTime = DateTime.Now;
             });

@@ -1,10 +1,13 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using GameReaderCommon;
 using GameReaderCommon.UDP;
+using InSimDotNet;
 using InSimDotNet.Out;
+using InSimDotNet.Packets;
 using LFSReader;
 using LFSReader.LFS;
 using Xunit;
@@ -113,10 +116,21 @@ namespace SimHub.Tests.LFSReader
 
         private class Lfs : LFSManager
         {
+            /// <summary>Hands an InSim packet (without its size byte) to the manager's handlers.</summary>
+            public void Receive(byte[] body) => typeof(InSim).GetMethod("Dispatch", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(typeof(LFSManager).GetField("insim", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this), new object[] { body });
+
             public double FrontLeftTyre(LFSData raw)
             {
                 data.GameNewData = new StatusData<LFSData>(GameUnitSettings) { Raw = raw };
                 return GD_TyreTemperatureFrontLeft();
+            }
+
+            public TimeSpan LapTime()
+            {
+                datareader.LatestData = new OutGaugeEventArgs(OutGaugePacket("XRT", 3, 0, 0, 0, 1));
+                data.GameNewData = new StatusData<LFSData>(GameUnitSettings) { Raw = GetNewRawData() };
+                return GD_CurrentLapTime();
             }
         }
 
@@ -131,6 +145,27 @@ namespace SimHub.Tests.LFSReader
             var raw = new LFSData(new OutGaugeEventArgs(OutGaugePacket("XRT", 3, 0, 0, 0, 1)), outsim);
 
             Assert.Equal(62, new Lfs().FrontLeftTyre(raw));
+        }
+
+        [Fact]
+        public void RestartDropsTheSplitsOfTheLapBefore()
+        {
+            var manager = new Lfs { UDPPort = Loopback.FreeUdpPort(), LastIsSta = new IS_STA { ViewPLID = 7 } };
+            try
+            {
+                // IS_SPX: split 1 of car 7 at 30 s; then IS_RST.
+                manager.Receive(new byte[] { 25, 0, 7, 0x30, 0x75, 0, 0, 0, 0, 0, 0, 1, 0, 0, 0 });
+                Assert.InRange(manager.LapTime(), TimeSpan.FromSeconds(30), TimeSpan.FromSeconds(31));
+                var restart = new byte[27];
+                restart[0] = 17;
+                manager.Receive(restart);
+
+                Assert.True(manager.LapTime() < TimeSpan.FromSeconds(1));
+            }
+            finally
+            {
+                manager.Exit();
+            }
         }
 
         [Fact]
