@@ -58,8 +58,10 @@ namespace LFSReader
             insim.Bind<IS_RST>((insim, packet) =>
             {
                 LastIsRst = packet;
-                // After a restart, old lap and player data would refer to the previous session.
+                // After a restart, old lap, split and player data would refer to the previous
+                // session.
                 LastIsLap.Clear();
+                LastIsSpx.Clear();
                 LastIsNpl.Clear();
                 // The restart time also becomes the lap start reference used by the current lap
                 // time.
@@ -370,14 +372,14 @@ namespace LFSReader
         protected override double GD_TyreDirtRearRight() => 0;
 
         [NotAvailable]
-        protected override double GD_TyreTemperatureFrontLeft() => NewData.Raw.OutSim2.OSWheels[0].AirTemp;
+        protected override double GD_TyreTemperatureFrontLeft() => NewData.Raw.OutSim2.OSWheels[2].AirTemp;
 
         [NotAvailable]
-        protected override double GD_TyreTemperatureFrontRight() => NewData.Raw.OutSim2.OSWheels[1].AirTemp;
+        protected override double GD_TyreTemperatureFrontRight() => NewData.Raw.OutSim2.OSWheels[3].AirTemp;
 
-        protected override double GD_TyreTemperatureRearLeft() => NewData.Raw.OutSim2.OSWheels[2].AirTemp;
+        protected override double GD_TyreTemperatureRearLeft() => NewData.Raw.OutSim2.OSWheels[0].AirTemp;
 
-        protected override double GD_TyreTemperatureRearRight() => NewData.Raw.OutSim2.OSWheels[3].AirTemp;
+        protected override double GD_TyreTemperatureRearRight() => NewData.Raw.OutSim2.OSWheels[1].AirTemp;
 
         [NotAvailable]
         protected override double GD_TyrePressureFrontLeft() => 0;

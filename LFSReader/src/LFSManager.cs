@@ -103,12 +103,13 @@ namespace LFSReader
             {
                 LastIsNpl[packet.PLID] = new IsInfos<IS_NPL>() { Packet = packet, receivedAt = DateTime.Now };
             });
-            // A restart invalidates every cached lap and player packet and resets the fallback lap
-            // timer.
+            // A restart invalidates every cached lap, split and player packet and resets the
+            // fallback lap timer.
             insim.Bind<IS_RST>((insim, packet) =>
             {
                 LastIsRst = packet;
                 LastIsLap.Clear();
+                LastIsSpx.Clear();
                 LastIsNpl.Clear();
                 lastconnectionTime = DateTime.Now;
             });
@@ -615,25 +616,25 @@ namespace LFSReader
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontLeft()
         {
-            // Each tyre temperature uses that wheel's AirTemp; index 0 front left, 1 front right,
-            // 2 rear left, 3 rear right.
-            return NewData.Raw.OutSim2.OSWheels[0].AirTemp; ;
+            // Each tyre temperature uses that wheel's AirTemp; OutSim sends the rear wheels first:
+            // index 0 rear left, 1 rear right, 2 front left, 3 front right.
+            return NewData.Raw.OutSim2.OSWheels[2].AirTemp;
         }
 
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontRight()
         {
-            return NewData.Raw.OutSim2.OSWheels[1].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[3].AirTemp;
         }
 
         protected override double GD_TyreTemperatureRearLeft()
         {
-            return NewData.Raw.OutSim2.OSWheels[2].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[0].AirTemp;
         }
 
         protected override double GD_TyreTemperatureRearRight()
         {
-            return NewData.Raw.OutSim2.OSWheels[3].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[1].AirTemp;
         }
 
         [NotAvailable]
