@@ -1,4 +1,6 @@
 using System.IO.MemoryMappedFiles;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using SimHub.Plugins.Motion.Geometry;
 using SimHub.Plugins.Motion.Models;
 using SimHub.Plugins.Motion.MotionCompensation._6DofData;
@@ -60,6 +62,31 @@ namespace SimHub.Tests.Motion
 
             Assert.True(telemetry.Connected);
             Assert.False(telemetry.Ready);
+        }
+
+        /// <summary>
+        /// With the receiver on and no block from the tool mapped, the pose read is not active, so it is not
+        /// shown as being received.
+        /// </summary>
+        [Fact]
+        public void AnInactivePoseIsNotShownAsReceived()
+        {
+            var compensation = new OpenXRMotionCompensation { EnableCorEstimatorReceiver = true };
+            var geometry = (IMotionGeometry)new NoAxesGeometry().GetTransparentProxy();
+
+            compensation.GetPose(geometry, null, null);
+            compensation.UpdateUIData();
+
+            Assert.False(compensation.PoseActive);
+        }
+
+        /// <summary>A geometry that reports no axes: every call returns an empty axis list.</summary>
+        private class NoAxesGeometry : RealProxy
+        {
+            public NoAxesGeometry() : base(typeof(IMotionGeometry)) { }
+
+            public override IMessage Invoke(IMessage msg) =>
+                new ReturnMessage(new MotionAxis[0], null, 0, null, (IMethodCallMessage)msg);
         }
     }
 }

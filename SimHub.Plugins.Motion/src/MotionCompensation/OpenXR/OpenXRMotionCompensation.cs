@@ -288,9 +288,8 @@ namespace SimHub.Plugins.Motion.MotionCompensation.OpenXR
                 if (tmmf != null) 
                     tData = (EstimatorTelemetry*)tpointer;
 
-                // Only logs and clears the flag here; the pose is still built and wasSendingPose
-                // is set true again further down, so while the receiver is on the flag ends each
-                // call true.
+                // Only logs and clears the flag here; the pose is still built, and the flag is set
+                // again further down only while the tool's pose is active.
                 if (!tData->Active) {
                     if (wasSendingPose) {
                         MotionLogging.Current.Info("Stopped receiving OXRCM COR calibration pose");
@@ -335,7 +334,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation.OpenXR
                     motionState.ShowExtraTLFrontRear = true;
                 }
 
-                if (!wasSendingPose) {
+                if (tData->Active && !wasSendingPose) {
                     MotionLogging.Current.Info("Started receiving OXRCM COR calibration pose");                       
                 }
                 EstimatorTelemetry.Sway = tData->Sway;
@@ -354,7 +353,7 @@ namespace SimHub.Plugins.Motion.MotionCompensation.OpenXR
                 EstimatorTelemetry.Connected = tData->Connected;
                 EstimatorTelemetry.Ready = tData->Ready;
 
-                wasSendingPose = true;
+                wasSendingPose = tData->Active;
 
                 LastState = motionState;
 
