@@ -134,11 +134,9 @@ namespace SimHub.Plugins.Motion.Setup {
 
 
         private static void MarkLogicalSubtree(DependencyObject root, HashSet<DependencyObject> keepAlive) {
-            // An already marked node is skipped along with its subtree, which avoids repeated
-            // walks when sections overlap.
-            if (!keepAlive.Add(root)) {
-                return;
-            }
+            // An already marked node is walked again, as a parent walk marks a node without its
+            // subtree.
+            keepAlive.Add(root);
             foreach (var child in LogicalTreeHelper.GetChildren(root).OfType<DependencyObject>()) {
                 MarkLogicalSubtree(child, keepAlive);
             }
