@@ -10,8 +10,8 @@ namespace SimHub.Bluetooth
 {
     /// <summary>
     /// Wraps one Bluetooth LE device by address: connects on construction, reconnects from
-    /// advertisements, and tracks every GATT service and characteristic it opened so ResetDevice
-    /// can release them.
+    /// advertisements, and tracks the GATT services and characteristics of its last lookup so
+    /// ResetDevice can release them.
     /// </summary>
     public class BluetoothDeviceProxyBase : IDisposable
     {
@@ -79,7 +79,8 @@ namespace SimHub.Bluetooth
         /// <summary>
         /// Returns null when there is no device, the service query fails or no match is found.
         /// Every service visited is recorded in usedServices, even non-matching ones, so
-        /// ResetDevice disposes them all.
+        /// ResetDevice disposes them all; each query returns new ones, so the previous lookup's
+        /// are disposed first.
         /// </summary>
         internal ServiceCharacteristicTuple GetCharacteristic(Guid serviceuuid, Guid characteristicuuid)
         {
@@ -87,6 +88,11 @@ namespace SimHub.Bluetooth
             {
             if (bluetoothLEDevice == null)
                 return null;
+
+            foreach (var service in usedServices)
+                service.Dispose();
+            usedServices.Clear();
+            usedCharacteristics.Clear();
 
             // Blocks the calling thread until the GATT query completes.
             var result = bluetoothLEDevice.GetGattServicesAsync().GetAwaiter().GetResult();

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using SimHub.Bluetooth;
 using Windows.Devices.Bluetooth;
@@ -103,6 +105,30 @@ namespace SimHub.Tests.Bluetooth
             {
                 monitor.Dispose();
                 StandInRadio.Remove(strap);
+            }
+        }
+
+        [Fact]
+        public void ALightKeepsOnlyTheServicesOfItsLastWrite()
+        {
+            var colour = new StandInCharacteristic(LightCharacteristic, GattCharacteristicProperties.Write);
+            var lamp = new StandInDevice("Lamp", 0x001A7DDA7114, new StandInService(LightService, colour));
+            StandInRadio.Advertise(lamp);
+            var light = new BluetoothLightDeviceProxy(lamp.BluetoothAddress, System.Windows.Media.Colors.Black);
+            try
+            {
+                for (byte i = 1; i <= 3; i++)
+                {
+                    light.SendColor(System.Windows.Media.Color.FromRgb(i, 0, 0));
+                    Assert.True(Within(() => colour.Written.Any(w => w[0] == 0x56 && w[1] == i)));
+                }
+                var services = (HashSet<GattDeviceService>)typeof(BluetoothDeviceProxyBase).GetField("usedServices", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(light);
+                Assert.Single(services);
+            }
+            finally
+            {
+                light.Dispose();
+                StandInRadio.Remove(lamp);
             }
         }
     }
