@@ -109,8 +109,8 @@ namespace SimHub.ScreenCapture
                         try
                         {
                             // Checked before each rebuild so the thread exits once the last target
-                            // is removed.
-                            if (TargetsCopy.Count == 0)
+                            // is removed, or once RemoveTarget has let it go and a newer thread may run.
+                            if (TargetsCopy.Count == 0 || captureThread != Thread.CurrentThread)
                             {
                                 return;
                             }
@@ -187,7 +187,7 @@ namespace SimHub.ScreenCapture
                                         {
                                             try
                                             {
-                                                if (TargetsCopy.Count == 0)
+                                                if (TargetsCopy.Count == 0 || captureThread != Thread.CurrentThread)
                                                 {
                                                     if (frameIsAcquired)
                                                     {
@@ -379,8 +379,9 @@ namespace SimHub.ScreenCapture
             finally
             {
                 // Cleared so RemoveTarget does not release or dispose a duplication already
-                // disposed by this thread.
-                _outputDuplication = null;
+                // disposed by this thread, unless a newer thread has taken the field over.
+                if (captureThread == null || captureThread == Thread.CurrentThread)
+                    _outputDuplication = null;
                 Logging.Current.Info("Stopped screen capture for " + DeviceName);
             }
         }
