@@ -49,6 +49,16 @@ namespace SimHub.Tests.GraphicalDash
             Assert.Equal(new[] { Color.Blue.ToArgb(), Color.Black.ToArgb() }, screen.Frames[1].Select(c => c.ToArgb()));
         }
     
+        [Fact]
+        public void AManagerBuiltWithOnlyAMapperOpensNoDriverAndReportsNoError()
+        {
+            var manager = new BitmapDisplayLedsManager(new NeutralLedsMapper(2));
+            var errors = 0;
+            manager.OnError += (s, e) => errors++;
+            manager.Display(() => new[] { Color.Red }, null, null, null, null, null, false);
+            Assert.Equal(0, errors);
+        }
+
         public class Buttons : LedsGenericManager<ILedButtonsDriver>, ILedButtonsDriver
         {
             public LedDeviceState Sent;

@@ -55,6 +55,8 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         public override ILedButtonsDriver GetDriver()
         {
             // The LED count is taken from the device each time a driver is created.
+            if (this.bitmapDisplayDevice == null)
+                return null;
             LedModuleSettings.Ledcount = this.bitmapDisplayDevice.GetHardwareLedCount();
             return new BitmapDisplayLedsAdapter(this.bitmapDisplayDevice, this);
         }

@@ -29,8 +29,9 @@ namespace SimHub.Plugins.OutputPlugins.GraphicalDash.PSE
         public override ILedButtonsDriver GetDriver()
         {
             // Reads the LED count from the device each time a driver is built, so the settings
-            // match the hardware. A device is required; the mapper-only constructor leaves it
-            // null.
+            // match the hardware. The mapper-only constructor leaves no device, so no driver.
+            if (bitmapDisplayDevice == null)
+                return null;
             LedModuleSettings.Ledcount = bitmapDisplayDevice.GetHardwareLedCount();
 
             return new BitmapDisplayLedsAdapter(bitmapDisplayDevice, this);
