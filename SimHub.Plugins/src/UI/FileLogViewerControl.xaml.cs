@@ -156,6 +156,7 @@ namespace SimHub.Plugins.UI
             if (_model != null)
             {
                 _model.LinesChanged -= OnLinesChanged;
+                _model.LinesDiscarded -= OnLinesDiscarded;
                 _model.Dispose();
                 _model = null;
             }

@@ -126,8 +126,9 @@ namespace System.IO.Ports
                         {
                             var model = new LogFileModel(file, _maxOffsetCount);
                             model.LinesChanged += OnLinesChanged;
+                            // Inserted at its place in file-name order, as the initial files are.
                             lock (_models)
-                                _models.Add(model);
+                                _models.Insert(_models.Count(m => StringComparer.OrdinalIgnoreCase.Compare(m.FilePath, file) < 0), model);
                             LinesChanged?.Invoke();
                         }
                     }
@@ -273,25 +274,29 @@ namespace System.IO.Ports
                 await Task.Delay(100);
 
                 bool changed = false;
+                int discarded = 0;
                 lock (_stream)
                 {
                     // Only growth is detected; a file that shrinks or is rewritten in place is not
                     // re-indexed.
                     if (_stream.Length > _lastLength)
                     {
-                        changed = AppendNewLines();
+                        changed = AppendNewLines(out discarded);
                         _lastLength = _stream.Length;
                     }
                 }
 
+                if (discarded > 0)
+                    LinesDiscarded?.Invoke(discarded);
                 if (changed)
                     LinesChanged?.Invoke();
             }
         }
 
-        private bool AppendNewLines()
+        private bool AppendNewLines(out int discarded)
         {
             bool changed = false;
+            discarded = 0;
 
             _stream.Seek(_lastLength, SeekOrigin.Begin);
             byte[] buffer = new byte[8192];
@@ -317,9 +322,10 @@ namespace System.IO.Ports
             {
                 int excess = _lineOffsets.Count - _maxOffsetCount;
 
-                // Dropping the oldest offsets shifts every index down by the excess, so line
-                // numbers a caller holds then point at different lines.
+                // Dropping the oldest offsets shifts every index down by the excess; the watcher
+                // raises LinesDiscarded with it so callers can move the line numbers they hold.
                 _lineOffsets.RemoveRange(0, excess);
+                discarded = excess;
                 changed = true;
             }
 
